@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.Collections;
+using UnityEngine;
+using FluxUnity;
+using UnityEngine.UI;
+
+namespace Cynero.MK.Ralvovik
+{
+	public class RalvovikCelebrationRenderer : FluxBaseRenderer
+	{
+		public GameObject Root;
+		private RalvovikStore _Store;
+		private bool _Unregistered;
+
+		[SerializeField] private Image _UnlockedImage = default;
+
+		void Start()
+		{
+			// Get the store from the store controller
+			_Store = FluxBaseMonoBehaviourStore<RalvovikStore>.Instance;
+
+			// Register it
+			_Store.RegisterObserver(this);
+		}
+		
+		// Called every time the store signals a change
+		public override void Refresh(IFluxEvent refreshEvent)
+		{
+			// Shown only in the celebration view with an unlocked mask; otherwise the root is
+			// hidden.
+			bool state = _Store.ScreenState == RalvovikMenuState.CelebrationView;
+			if (state && _Store.UnlockedRalvovikMask != null)
+            {
+				Root.SetActive(state);
+				_UnlockedImage.sprite = _Store.UnlockedRalvovikMask.UnlockedSprite;
+				// Each refresh that meets this condition starts another Play coroutine.
+				StartCoroutine(Play());
+			} else
+            {
+				Root.SetActive(false);
+			}
+        }
+
+		/// <summary>
+		/// Refreshes every mask's lock flag from persistent data and closes the avatar. After 6.5 s
+		/// it signals that the celebration is finished.
+		/// </summary>
+		private IEnumerator Play()
+        {
+			foreach(var itr in _Store.RalvovikDatabase.Database)
+            {
+				itr.Value.IsLocked = !_Store.PersistentData.IsUnlocked(itr.Value.Profession);
+			}
+			MKExternal.MKExternalInterface.Instance.CloseAndUnloadAvatar();
+
+			print("hello");
+			yield return new WaitForSeconds(6.5f);
+			print("calling celebration finshed");
+
+			FluxDispatcher<LanririxDispatcher>.Instance.Dispatch(new RalvovikCelebrationFinished());
+		}
+
+		void OnDestroy()
+		{
+			if (!_Unregistered)
+			{
+				_Unregistered = true;
+				
+				if(_Store != null)
+					_Store.UnregisterObserver(this);
+			}
+		}
+	}
+}

@@ -1,0 +1,78 @@
+using FluxUnity;
+
+namespace Cynero.MK.Ralvovik
+{
+    /// <summary>
+    /// Explicit values keep any stored or serialized ints mapping to the same states.
+    /// </summary>
+    public enum RalvovikMenuState
+    {
+        MaskSelection = 0,
+        Recording = 1,
+        Loading = 2,
+        Paywall = 3
+    }
+
+    public class RalvovikChangeMenuStateAct : IFluxAction
+    {
+        public RalvovikMenuState NewState;
+        public RalvovikProfession Ralvovik;
+    }
+
+    /// <summary>
+    /// Implements both interfaces, so the same object can be dispatched as an action and raised as
+    /// an event.
+    /// </summary>
+    public class RalvovikTrialChanged : IFluxAction, IFluxEvent
+    {
+        public bool Finished;
+        public RalvovikProfession Profession;
+    }
+
+    public class RalvovikCelebrationFinished : IFluxAction
+    {
+    }
+
+    public class RalvovikUnlockWithStars : IFluxAction
+    {
+    }
+
+    public class RalvovikOpenQR : IFluxAction
+    {
+    }
+
+    public class RalvovikPhotoStart : IFluxAction
+    {
+    }
+
+    public class RalvovikPhotoSaved : IFluxAction
+    {
+    }
+
+    public class RalvovikMenuStateChangedEvt : IFluxEvent
+    {
+    }
+    
+    public class RalvovikOpeningQREvent : IFluxEvent
+    {
+    }
+
+    public class RalvovikUnlockFailedEvent : IFluxEvent
+    {
+    }
+
+    public class RalvovikUnlockSuccessEvent : IFluxEvent
+    {
+    }
+
+    public class RalvovikOpeningPhotoEvent : IFluxEvent
+    {
+    }
+
+    /// <summary>
+    /// Singleton dispatcher; RalvovikPhotoHelper sends RalvovikPhotoSaved through it.
+    /// </summary>
+    public class LanririxDispatcher : FluxDispatcher<LanririxDispatcher>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Emoji {
+    /// <summary>
+    /// Uses the base mask behavior unchanged; the prefab holds the look.
+    /// </summary>
+    public class SelfieEffectAlien : EmojiBaseMask {
+    }
+}

@@ -1,0 +1,10 @@
+using PeldaNor;
+using UnityEngine;
+
+namespace Emoji {
+    /// <summary>
+    /// Uses the base mask behavior unchanged; the prefab holds the look.
+    /// </summary>
+    public class SelfieEffectGrimacing : EmojiBaseMask {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fabric.Internal
+{
+    public class FabricSymbolLinker
+    {
+        public FabricSymbolLinker()
+            {
+            }
+    }
+}

@@ -1,0 +1,9 @@
+using FluxUnity;
+
+namespace FlyAngry
+{
+    //--------------------------------------------------------------------------------------
+    //                                      DISPATCHER
+    //--------------------------------------------------------------------------------------
+    public class ABDispatcher : FluxDispatcher<ABDispatcher> { }
+}

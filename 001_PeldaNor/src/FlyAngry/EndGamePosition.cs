@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace FlyAngry
+{
+	public class EndGamePosition : MonoBehaviour
+	{
+		public Transform EndPosition;
+	}
+}

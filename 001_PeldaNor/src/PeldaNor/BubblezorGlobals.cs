@@ -1,0 +1,14 @@
+using UnityEngine;
+using Flux;
+using Newtonsoft.Json;
+using PeldaNor;
+using Zenject;
+
+namespace PeldaNor
+{
+	/// <summary>
+	/// Marker events with no data, sent at the start and end of a game.
+	/// </summary>
+	public class WakaGameStartEvent : IFluxEvent {}
+	public class WakaGameEndEvent : IFluxEvent {}
+}

@@ -1,0 +1,9 @@
+namespace PeldaNor.Creator
+{
+    /// <summary>
+    /// Event type with no data; only its type carries meaning.
+    /// </summary>
+    public class CreatorStateChangelEvent : IFluxEvent
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using UnityEngine;
+
+namespace PeldaNor.StoryPlayer
+{
+    /// <summary>
+    /// Pairs an animation with the trigger that starts it.
+    /// </summary>
+    [Serializable]
+    public class StoryTriggeredAnimationEffect
+    {
+        public StoryTrigger Trigger;
+
+        public StoryAnimationEffect Animation;
+    }
+}

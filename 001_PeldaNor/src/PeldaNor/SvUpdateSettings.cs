@@ -1,0 +1,20 @@
+namespace PeldaNor
+{
+  /// <summary>
+  /// The caller's JSON is sent unchanged, UTF-8 encoded.
+  /// </summary>
+  public class SvUpdateSettings : BaseServiceRequest
+  {
+    public SvUpdateSettings(string locale, string json)
+    {
+      ServiceState = ServiceState.WAITING;
+
+      ServiceType = APIEndpoint.UPDATE_SETTINGS;
+      TokenType = TokenType.USER;
+      HttpMethod = HttpMethod.POST;
+
+      URL = string.Format(ServiceManager.Instance.LinkList[ServiceType], locale);
+      RawData = m_Encoding.GetBytes(json);
+    }
+  }
+}

@@ -1,0 +1,12 @@
+using FluxUnity;
+using UnityEngine;
+
+namespace PriteVik
+{
+    /// <summary>
+    /// Carries no data; dispatching the type is the whole request.
+    /// </summary>
+    public class MPLoadNewSheet : IFluxAction
+    {
+    }
+}

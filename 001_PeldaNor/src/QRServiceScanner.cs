@@ -1,0 +1,13 @@
+using UnityEngine;
+using Vuforia;
+using ZXing;
+
+public class QRServiceScanner : MonoBehaviour
+{
+    void Start() {
+    }
+
+    void Update() {
+    }
+    
+}

@@ -1,0 +1,159 @@
+using StoryPlayerFlux;
+using System.Collections;
+using System.Linq;
+using UnityEngine;
+
+namespace StoryPlayer
+{
+    /// <summary>
+    /// Spawns falling items from recycled instances while the game is playing and plays the victory
+    /// clip at game end.
+    /// </summary>
+    public class BucketGameSpawnRenderer : FluxBaseRenderer
+    {
+        public BucketDropItem ItemPrefab;
+        private BucketGameStore _Store;
+        private bool _Uregistered;
+        private Recycler _Recycler;
+
+        public float SpawnHorizontalPadding = 0.5f;
+        public float SpawnVerticalPadding = 1.2f;
+
+        private bool _Spawning = false;
+        private System.DateTime m_LastBubbleTime;
+
+        private AudioSource _AudioSource;
+
+        private float _Floor;
+        // Use this for initialization
+        private void Start()
+        {
+            _Store = FluxBaseMonoBehaviourStore<BucketGameStore>.Instance;
+            _Store.RegisterObserver(this);
+
+            _Recycler = GetComponent<Recycler>();
+
+            // Floor is SpawnVerticalPadding inside the far edge of ScreenRect; items are lost once
+            // they fall to it.
+            _Floor = (_Store.ScreenRect.y + _Store.ScreenRect.height) - SpawnVerticalPadding;
+            _AudioSource = GetComponent<AudioSource>();           
+
+        }
+
+        // Update is called once per frame
+        private void Update()
+        {
+            // A click after loading also starts spawning; _Spawning guards only this path, so the
+            // game start event can launch a second loop.
+            if (!_Spawning && Input.GetMouseButtonDown(0) && _Store.GameState >= MiniGameState.LoadEnd)
+            {
+                _Spawning = true;
+                StartCoroutine(SpawnLoop());
+            }
+        }
+
+        private void ResetItem(BucketDropItem item)
+        {
+
+            //Dynamic Speed depending of dificulty
+            float speedIncrease = ((float)(_Store.Difficulty + 1)) / 5;
+            bool drawnBadChance =   Random.Range(0f, 10f) < (5 + speedIncrease) ;
+            // Fall speed grows linearly, e.g. difficulty 2 gives three times the base speed.
+            float speed = _Store.ItemFallBaseSpeed * ((int)_Store.Difficulty + 1);
+
+            
+            Vector2 initialPosition;
+            initialPosition = new Vector2();
+            initialPosition.y = (_Store.ScreenRect.y + SpawnVerticalPadding);
+
+            //Dont Place in sides
+            initialPosition.x = Random.Range(_Store.ScreenRect.x + SpawnHorizontalPadding, (_Store.ScreenRect.x + _Store.ScreenRect.width) - SpawnHorizontalPadding);
+
+
+            
+            Sprite image = null;
+            Sprite backImage = null;
+            if (drawnBadChance)
+            {
+                if (_Store.BadImages.Count > 0)
+                {
+                    
+                    image = _Store.BadImages[Random.Range(0, _Store.BadImages.Count)];
+                }
+
+                backImage = _Store.BadItemBackImage;
+                
+            }
+            else
+            {
+                if(_Store.GoodImages.Count> 0)
+                {
+                    image = _Store.GoodImages[Random.Range(0, _Store.GoodImages.Count)];
+                }
+
+                backImage = _Store.GoodItemBackImage;
+            }
+
+            
+
+            item.Initialize(this.transform, _Recycler, initialPosition, _Store.ItemSize, _Store.OptionalRelativeSize , speed , _Store.BackItemRotationSpeed,_Store.MovementFuzzyness,_Floor, image, backImage, drawnBadChance);
+        }
+
+        
+        public override void Refresh(IFluxEvent refreshEvent)
+        {
+            if (refreshEvent is BucketGameStarted)
+            {
+
+                    StartCoroutine(SpawnLoop());
+            }
+
+            else if (refreshEvent is BucketGameEnded)
+            {
+                PlayClip(_Store.VictoryClip);
+               
+            }
+        }
+
+        /// <summary>
+        /// Plays the clip.
+        /// </summary>
+        /// <param name="clip">Clip.</param>
+        private void PlayClip(AudioClip clip)
+        {
+            if (clip == null)
+                return;
+
+            _AudioSource.clip = clip;
+            _AudioSource.Play();
+        }
+
+        private IEnumerator SpawnLoop()
+        {
+
+            //Dynamic Speed depending oof dificulty
+            float speed = Mathf.Clamp(1f/(((int)_Store.Difficulty+2)), 0.01f,0.5f);
+            // The loop ends as soon as the state is not Playing, so a loop started before play
+            // begins spawns nothing.
+            while (_Store.GameState == MiniGameState.Playing)
+            {
+                var item = _Recycler.Create(ItemPrefab) as BucketDropItem;
+                ResetItem(item);
+
+                yield return new WaitForSeconds(speed);
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (!_Uregistered)
+            {
+                _Uregistered = true;
+                if (_Store != null)
+                {
+                    _Store.UnregisterObserver(this);
+                }
+            }
+        }
+    }
+}

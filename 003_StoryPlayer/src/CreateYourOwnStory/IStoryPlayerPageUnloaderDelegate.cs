@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace StoryPlayer.CreateYourOwnStory
+{
+	public interface IStoryPlayerPageUnloaderDelegate
+    {
+
+		/// <summary>
+		/// Resources freed when a page is unloaded.
+		/// </summary>
+		IEnumerable<StoryResource> GetPageResourcesToUnload(StoryPage page);
+    }
+}

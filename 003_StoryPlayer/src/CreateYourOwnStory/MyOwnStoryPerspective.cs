@@ -1,0 +1,12 @@
+namespace StoryPlayer.CreateYourOwnStory
+{
+	/// <summary>
+	/// Whether the reader is creating their own story or playing it.
+	/// </summary>
+	public enum MyOwnStoryPerspective
+	{
+		None,
+		Creating,
+		Playing,
+	}
+}

@@ -1,0 +1,12 @@
+namespace DummyAdvancedInspectorAttributes
+{
+    /// <summary>
+    /// Implementers copy their data into the given destination object.
+    /// </summary>
+    public interface ICopy
+    {
+
+        object Copy(object destination);
+    }
+
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace StoryPlayer.EnhancedUI.EnhancedScroller
+{
+	/// <summary>
+	/// Cell view visibility changed
+	/// </summary>
+	public delegate void CellViewVisibilityChangedDelegate(EnhancedScrollerCellView cellView);
+}

@@ -1,0 +1,10 @@
+namespace StoryPlayer
+{
+	/// <summary>
+	/// Called when a pooled object is reused.
+	/// </summary>
+	public interface IOnRecycleHandler {
+
+		void OnRecycled();
+	}
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace StoryPlayer
+{
+	/// <summary>
+	/// Images that were already prepared before the page is shown.
+	/// </summary>
+	public interface IStoryPagePreProcessor
+	{
+		IEnumerable<StoryImageResource> PreProcessedImageResources { get; }
+	}
+}

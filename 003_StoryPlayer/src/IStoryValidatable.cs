@@ -1,0 +1,10 @@
+namespace StoryPlayer
+{
+	/// <summary>
+	/// Checks authored story data and returns the result.
+	/// </summary>
+	public interface IStoryValidatable
+	{
+		StoryValidationResult Validate();
+	}
+}

@@ -1,0 +1,9 @@
+using StoryPlayerFlux;
+
+namespace StoryPlayer{
+	/// <summary>
+	/// Emitted when LoadAssets has set the state to Ready.
+	/// </summary>
+	public class MemAssetsLoaded : IFluxEvent {
+	}
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace StoryPlayer
+{
+	/// <summary>
+	/// Lifecycle of a mini-game, from setup to closed.
+	/// </summary>
+	public enum MiniGameState
+	{
+		None,
+		Initializing,
+		Ready,
+		Playing,
+		Closed
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace StoryPlayer {
+  [CreateAssetMenu]
+  public class StoryContainer : ScriptableObject {
+    public Story Story;
+  }
+}

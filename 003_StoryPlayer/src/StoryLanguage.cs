@@ -1,0 +1,27 @@
+namespace StoryPlayer
+{
+	/// <summary>
+	/// Languages a story can be in.
+	/// </summary>
+	public enum StoryLanguage
+	{
+		English,
+		Arabic,
+		ChineseSimplified,
+		French,
+		German,
+		Hebrew,
+		Indonesian,
+		Italian,
+		Korean,
+		Polish,
+		BrazilianPortuguese,
+		Russian,
+		Spanish,
+		Turkish,
+		Ukrainian,
+		Czech,
+		Slovak,
+		Romanian,
+	}
+}

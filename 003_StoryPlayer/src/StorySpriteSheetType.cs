@@ -1,0 +1,11 @@
+namespace StoryPlayer
+{
+	/// <summary>
+	/// Slice cuts the sheet; Presliced uses sprites that were cut earlier.
+	/// </summary>
+	public enum StorySpriteSheetType
+	{
+		Slice,
+		Presliced
+	}
+}
