@@ -1,0 +1,92 @@
+// Stand-in for UnityEngine.UI: Slider and Scrollbar keeping a clamped value and invoking onValueChanged when it changes.
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public partial class Slider : Selectable
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public partial class SliderEvent : UnityEvent<float> { }
+
+        [SerializeField] RectTransform m_FillRect;
+        [SerializeField] RectTransform m_HandleRect;
+        [SerializeField] Direction m_Direction = Direction.LeftToRight;
+        [SerializeField] float m_MinValue;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] bool m_WholeNumbers;
+        [SerializeField] protected float m_Value;
+        [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+
+        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
+        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
+        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
+        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
+        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
+        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
+        public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+        public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
+
+        public float normalizedValue
+        {
+            get { return Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value); }
+            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
+        }
+
+        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
+
+        float ClampValue(float input)
+        {
+            float v = Mathf.Clamp(input, minValue, maxValue);
+            return m_WholeNumbers ? Mathf.Round(v) : v;
+        }
+
+        protected virtual void Set(float input, bool sendCallback)
+        {
+            float newValue = ClampValue(input);
+            if (m_Value == newValue) return;
+            m_Value = newValue;
+            if (sendCallback) m_OnValueChanged.Invoke(newValue);
+        }
+    }
+
+    public partial class Scrollbar : Selectable
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public partial class ScrollEvent : UnityEvent<float> { }
+
+        [SerializeField] RectTransform m_HandleRect;
+        [SerializeField] Direction m_Direction = Direction.LeftToRight;
+        [Range(0f, 1f)] [SerializeField] float m_Value;
+        [Range(0f, 1f)] [SerializeField] float m_Size = 0.2f;
+        [SerializeField] int m_NumberOfSteps;
+        [SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
+
+        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
+        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
+        public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
+        public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; Set(m_Value, true); } }
+        public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+        public float value
+        {
+            get
+            {
+                float v = m_Value;
+                if (m_NumberOfSteps > 1) v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
+                return v;
+            }
+            set { Set(value, true); }
+        }
+
+        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
+
+        void Set(float input, bool sendCallback)
+        {
+            float old = m_Value;
+            m_Value = Mathf.Clamp01(input);
+            if (old == value) return;
+            if (sendCallback) m_OnValueChanged.Invoke(value);
+        }
+    }
+}

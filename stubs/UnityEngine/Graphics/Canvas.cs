@@ -1,0 +1,129 @@
+// Stand-in for UnityEngine (UI core): Canvas, CanvasGroup, RectOffset and RectTransformUtility mapping screen points to rect-local points.
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+    public sealed partial class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingLayerID { get; set; }
+        public bool overrideSorting { get; set; }
+        public bool pixelPerfect { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public int renderOrder { get { return 0; } }
+
+        public bool isRootCanvas
+        {
+            get { var p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; }
+        }
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                var t = transform.parent;
+                while (t != null) { var c = t.GetComponent<Canvas>(); if (c != null) root = c; t = t.parent; }
+                return root;
+            }
+        }
+
+        public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
+
+        /// <summary>Layout is laid out when asked, so there is nothing pending to flush.</summary>
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public sealed partial class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+
+    [System.Serializable]
+    public partial class RectOffset
+    {
+        [SerializeField] int m_Left, m_Right, m_Top, m_Bottom;
+
+        public RectOffset() { }
+        public RectOffset(int left, int right, int top, int bottom) { m_Left = left; m_Right = right; m_Top = top; m_Bottom = bottom; }
+
+        public int left { get { return m_Left; } set { m_Left = value; } }
+        public int right { get { return m_Right; } set { m_Right = value; } }
+        public int top { get { return m_Top; } set { m_Top = value; } }
+        public int bottom { get { return m_Bottom; } set { m_Bottom = value; } }
+        public int horizontal { get { return m_Left + m_Right; } }
+        public int vertical { get { return m_Top + m_Bottom; } }
+
+        public Rect Add(Rect rect) { return new Rect(rect.x - left, rect.y - bottom, rect.width + horizontal, rect.height + vertical); }
+        public Rect Remove(Rect rect) { return new Rect(rect.x + left, rect.y + bottom, rect.width - horizontal, rect.height - vertical); }
+        public override string ToString() { return string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom); }
+    }
+
+    public static partial class RectTransformUtility
+    {
+        /// <summary>The world point on the rect's plane under a screen point: the screen point itself without a camera (overlay canvas), else along the camera ray.</summary>
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            worldPoint = Vector2.zero;
+            if (rect == null) return false;
+            if (cam == null)
+            {
+                worldPoint = new Vector3(screenPoint.x, screenPoint.y, rect.position.z);
+                return true;
+            }
+            var ray = cam.ScreenPointToRay(screenPoint);
+            var normal = rect.rotation * Vector3.back;
+            float denom = Vector3.Dot(ray.direction, normal);
+            if (Mathf.Abs(denom) < 1e-6f) return false;
+            float enter = Vector3.Dot(rect.position - ray.origin, normal) / denom;
+            if (enter < 0) return false;
+            worldPoint = ray.GetPoint(enter);
+            return true;
+        }
+
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            Vector3 world;
+            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out world)) return false;
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return RectangleContainsScreenPoint(rect, screenPoint, null); }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            Vector2 local;
+            if (rect == null || !ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local)) return false;
+            return rect.rect.Contains(local);
+        }
+
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+        {
+            if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
+            return cam.WorldToScreenPoint(worldPoint);
+        }
+
+        /// <summary>The rect in its own local space, its edges rounded to whole pixels.</summary>
+        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas)
+        {
+            if (rectTransform == null) return new Rect();
+            var r = rectTransform.rect;
+            return Rect.MinMaxRect(Mathf.Round(r.xMin), Mathf.Round(r.yMin), Mathf.Round(r.xMax), Mathf.Round(r.yMax));
+        }
+
+        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas)
+        {
+            return new Vector2(Mathf.Round(point.x), Mathf.Round(point.y));
+        }
+    }
+}

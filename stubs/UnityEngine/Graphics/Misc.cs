@@ -1,0 +1,164 @@
+// Stand-in for UnityEngine (graphics): Font, Gradient (evaluated for real), GL and Graphics drawing into the active render texture's pixels.
+using System;
+
+namespace UnityEngine
+{
+    public sealed partial class Font : Object
+    {
+        public Font() { }
+        public Font(string name) { this.name = name; }
+        public Material material { get; set; }
+        public string[] fontNames { get; set; } = new string[0];
+        public bool dynamic { get { return true; } }
+        public int fontSize { get; set; }
+        public int lineHeight { get { return fontSize; } }
+        public bool HasCharacter(char c) { return true; }
+        public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname) { fontSize = size }; }
+        public static string[] GetOSInstalledFontNames() { return new string[0]; }
+    }
+
+    public enum GradientMode { Blend = 0, Fixed = 1 }
+
+    [Serializable]
+    public partial struct GradientColorKey
+    {
+        public Color color;
+        public float time;
+        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
+    }
+
+    [Serializable]
+    public partial struct GradientAlphaKey
+    {
+        public float alpha;
+        public float time;
+        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
+    }
+
+    [Serializable]
+    public partial class Gradient
+    {
+        GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+        GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+
+        public GradientMode mode { get; set; }
+        public GradientColorKey[] colorKeys { get { return (GradientColorKey[])m_ColorKeys.Clone(); } set { m_ColorKeys = Sorted(value, k => k.time); } }
+        public GradientAlphaKey[] alphaKeys { get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); } set { m_AlphaKeys = Sorted(value, k => k.time); } }
+
+        static T[] Sorted<T>(T[] keys, Func<T, float> time)
+        {
+            var copy = keys != null ? (T[])keys.Clone() : new T[0];
+            Array.Sort(copy, (a, b) => time(a).CompareTo(time(b)));
+            return copy;
+        }
+
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
+        {
+            this.colorKeys = colorKeys;
+            this.alphaKeys = alphaKeys;
+        }
+
+        public Color Evaluate(float time)
+        {
+            Color c = Color.white;
+            if (m_ColorKeys.Length > 0)
+            {
+                c = m_ColorKeys[m_ColorKeys.Length - 1].color;
+                if (time <= m_ColorKeys[0].time) c = m_ColorKeys[0].color;
+                else
+                    for (int i = 0; i + 1 < m_ColorKeys.Length; i++)
+                    {
+                        var a = m_ColorKeys[i]; var b = m_ColorKeys[i + 1];
+                        if (time > b.time) continue;
+                        c = mode == GradientMode.Fixed ? b.color : Color.Lerp(a.color, b.color, b.time > a.time ? (time - a.time) / (b.time - a.time) : 1f);
+                        break;
+                    }
+            }
+            float alpha = 1f;
+            if (m_AlphaKeys.Length > 0)
+            {
+                alpha = m_AlphaKeys[m_AlphaKeys.Length - 1].alpha;
+                if (time <= m_AlphaKeys[0].time) alpha = m_AlphaKeys[0].alpha;
+                else
+                    for (int i = 0; i + 1 < m_AlphaKeys.Length; i++)
+                    {
+                        var a = m_AlphaKeys[i]; var b = m_AlphaKeys[i + 1];
+                        if (time > b.time) continue;
+                        alpha = mode == GradientMode.Fixed ? b.alpha : Mathf.Lerp(a.alpha, b.alpha, b.time > a.time ? (time - a.time) / (b.time - a.time) : 1f);
+                        break;
+                    }
+            }
+            c.a = alpha;
+            return c;
+        }
+    }
+
+    public static partial class GL
+    {
+        /// <summary>Clears the active render texture's pixels to the colour (depth is not kept).</summary>
+        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { Clear(clearDepth, clearColor, backgroundColor, 1f); }
+        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth)
+        {
+            if (clearColor && RenderTexture.active != null) RenderTexture.active.Fill(backgroundColor);
+        }
+
+        public static void PushMatrix() { }
+        public static void PopMatrix() { }
+        public static void LoadPixelMatrix() { }
+        public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
+        public static void LoadOrtho() { }
+        public static void LoadIdentity() { }
+        public static void Flush() { }
+        public static void IssuePluginEvent(IntPtr callback, int eventID) { }
+    }
+
+    public static partial class Graphics
+    {
+        public static RenderTexture activeColorBuffer { get { return RenderTexture.active; } }
+
+        public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
+
+        /// <summary>Copies the source's pixels (scaled) into the destination; shaders are not run, so a material only tints by its colour when it has one set.</summary>
+        public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, (Material)null); }
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest, mat, -1); }
+        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
+        {
+            var target = dest;
+            if (target == null) return;
+            if (source == null && mat != null) source = mat.mainTexture;
+            if (source != null) target.CopyScaledFrom(source);
+            RenderTexture.active = dest;
+        }
+        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { Blit(source, dest); }
+        public static void Blit(Texture source, Material mat) { Blit(source, RenderTexture.active, mat); }
+
+        public static void DrawTexture(Rect screenRect, Texture texture) { DrawTexture(screenRect, texture, null); }
+
+        /// <summary>Stamps the texture into the active render texture at the pixel rect, blending by alpha and tinted by the material's colour.</summary>
+        public static void DrawTexture(Rect screenRect, Texture texture, Material mat)
+        {
+            var target = RenderTexture.active;
+            if (target == null || texture == null) return;
+            Color tint = mat != null && mat.HasProperty("_Color") ? mat.color : Color.white;
+            int x0 = Mathf.FloorToInt(screenRect.xMin), x1 = Mathf.CeilToInt(screenRect.xMax);
+            int y0 = Mathf.FloorToInt(screenRect.yMin), y1 = Mathf.CeilToInt(screenRect.yMax);
+            var dst = target.pixelData;
+            for (int y = Math.Max(0, y0); y < Math.Min(target.height, y1); y++)
+                for (int x = Math.Max(0, x0); x < Math.Min(target.width, x1); x++)
+                {
+                    float u = (x + 0.5f - screenRect.xMin) / screenRect.width, v = (y + 0.5f - screenRect.yMin) / screenRect.height;
+                    Color src = texture.Sample(u, v);
+                    src = new Color(src.r * tint.r, src.g * tint.g, src.b * tint.b, src.a * tint.a);
+                    if (src.a <= 0f) continue;
+                    Color d = dst[y * target.width + x];
+                    dst[y * target.width + x] = new Color(
+                        src.r * src.a + d.r * (1 - src.a), src.g * src.a + d.g * (1 - src.a), src.b * src.a + d.b * (1 - src.a), src.a + d.a * (1 - src.a));
+                }
+        }
+
+        public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Material mat)
+        {
+            DrawTexture(screenRect, texture, mat);
+        }
+    }
+}
