@@ -33,5 +33,10 @@ namespace FluxUnity
         /// Same lookup as the indexer: returns null for an unknown id rather than throwing.
         /// </summary>
         IFluxStore GetStore(int id);
+
+        /// <summary>
+        /// Hands the action to every registered store
+        /// </summary>
+        void Dispatch(IFluxAction action);
     }
 }

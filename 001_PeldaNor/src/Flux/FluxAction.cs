@@ -9,7 +9,7 @@ namespace Flux
 		{
 		}
 
-		public FluxAction (FluxActionType fType, object payload)
+		public FluxAction (FluxActionType fType, object payload = null)
 		{
 			ActionType = fType;
 			Payload = payload;
