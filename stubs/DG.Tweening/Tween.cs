@@ -189,7 +189,10 @@ namespace DG.Tweening
         }
 
         internal override void Startup() { if (startup != null) startup(); }
-        internal override void Apply(float loopTime, int loopIndex) { apply(Eased(loopTime, loopIndex), loopIndex); }
+        internal override void Apply(float loopTime, int loopIndex)
+        {
+            apply(Eased(loopTime, loopIndex) + (loopType == LoopType.Incremental ? loopIndex : 0), loopIndex);
+        }
     }
 
     public sealed partial class Sequence : Tween

@@ -1,5 +1,5 @@
 using DG.Tweening;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
 using UnityEngine;
 using UnityEngine.UI;

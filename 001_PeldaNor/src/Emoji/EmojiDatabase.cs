@@ -3,7 +3,7 @@ using UnityEngine;
 using System;
 using SimpleSQL;
 using Opencoding.Database;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 
 namespace Emoji {
     [CreateAssetMenu(fileName = "New DataBase", menuName = "Emoji/New Database", order = 1)]

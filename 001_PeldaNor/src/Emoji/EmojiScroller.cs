@@ -1,4 +1,4 @@
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using PeldaNor.Cache;
 using UnityEngine;
 using UnityEngine.UI;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
 using UnityEngine.SceneManagement;
 using UnityEngine.Events;

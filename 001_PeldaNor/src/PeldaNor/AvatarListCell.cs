@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 
 namespace PeldaNor
 {

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using EnhancedUI;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using UnityEngine;
 
 namespace PeldaNor

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
 using UnityEngine;
 

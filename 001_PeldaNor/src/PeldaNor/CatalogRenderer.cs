@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using System;
 using Flux;
 using PeldaNor.Flux;

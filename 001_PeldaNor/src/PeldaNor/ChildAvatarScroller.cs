@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EnhancedUI;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using UnityEngine;
 using UnityEngine.UI;
 using RectTransform = UnityEngine.RectTransform;

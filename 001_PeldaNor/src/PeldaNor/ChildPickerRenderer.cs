@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using System;
 
 namespace PeldaNor

@@ -1,5 +1,5 @@
 using EnhancedScrollerDemos.CellSelectionDemo;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
 using UnityEngine;
 using UnityEngine.UI;

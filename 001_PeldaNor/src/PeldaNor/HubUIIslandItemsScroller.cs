@@ -1,5 +1,4 @@
-using EnhancedUI;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
 using System.Collections;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using System.Collections.Generic;
 using System;
 using UnityEngine;

@@ -4,7 +4,7 @@ using System;
 using FluxUnity;
 using System.Collections;
 using PeldaNor.Cache;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using PeldaNor;
 using UnityEngine.Events;
 using Object = UnityEngine.Object;

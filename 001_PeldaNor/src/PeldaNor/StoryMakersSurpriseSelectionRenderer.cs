@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
 using UnityEngine;
 using UnityEngine.UI;

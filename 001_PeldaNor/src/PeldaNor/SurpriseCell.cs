@@ -1,5 +1,5 @@
 using UnityEngine;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 
 namespace PeldaNor
 {

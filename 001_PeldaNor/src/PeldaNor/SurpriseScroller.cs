@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using Sirenix.OdinInspector;
 
 namespace PeldaNor

@@ -9,7 +9,7 @@ namespace PeldaNor.Creator
     /// Scroller cell that shows a drawing's thumbnail and star cost and loads that drawing when
     /// tapped.
     /// </summary>
-    public class GalleryDrawingRenderer : EnhancedUI.EnhancedScroller.EnhancedScrollerCellView, IPointerClickHandler
+    public class GalleryDrawingRenderer : global::StoryPlayer.EnhancedUI.EnhancedScroller.EnhancedScrollerCellView, IPointerClickHandler
     {
         public Drawing Drawing;
 

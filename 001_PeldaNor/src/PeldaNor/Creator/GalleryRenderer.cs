@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using Flux;
 
 namespace PeldaNor.Creator

@@ -2,7 +2,7 @@ namespace PeldaNor.Creator {
 
 	using Flux;
 	using UnityEngine;
-	using EnhancedUI.EnhancedScroller;
+	using global::StoryPlayer.EnhancedUI.EnhancedScroller;
 
     /// <summary>
     /// Supplies the colour palette cells to the scroller from the store's AvailableColors.

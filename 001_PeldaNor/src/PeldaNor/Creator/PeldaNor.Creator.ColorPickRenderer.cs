@@ -1,7 +1,7 @@
 namespace PeldaNor.Creator {
 
 	using UnityEngine;
-	using EnhancedUI.EnhancedScroller;
+	using global::StoryPlayer.EnhancedUI.EnhancedScroller;
 	using Flux;
 
 	/// <summary>

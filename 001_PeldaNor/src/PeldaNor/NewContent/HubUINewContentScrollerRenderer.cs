@@ -1,5 +1,4 @@
-using EnhancedUI;
-using EnhancedUI.EnhancedScroller;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using Flux;
 using FluxUnity;
 using Opencoding.Console;
