@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (graphics): Font, Gradient (evaluated for real), GL and Graphics drawing into the active render texture's pixels.
+// Stand-in for UnityEngine (graphics): Font, GL and Graphics drawing into the active render texture's pixels.
 using System;
 
 namespace UnityEngine
@@ -15,82 +15,6 @@ namespace UnityEngine
         public bool HasCharacter(char c) { return true; }
         public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname) { fontSize = size }; }
         public static string[] GetOSInstalledFontNames() { return new string[0]; }
-    }
-
-    public enum GradientMode { Blend = 0, Fixed = 1 }
-
-    [Serializable]
-    public partial struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    [Serializable]
-    public partial struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
-    [Serializable]
-    public partial class Gradient
-    {
-        GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public GradientMode mode { get; set; }
-        public GradientColorKey[] colorKeys { get { return (GradientColorKey[])m_ColorKeys.Clone(); } set { m_ColorKeys = Sorted(value, k => k.time); } }
-        public GradientAlphaKey[] alphaKeys { get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); } set { m_AlphaKeys = Sorted(value, k => k.time); } }
-
-        static T[] Sorted<T>(T[] keys, Func<T, float> time)
-        {
-            var copy = keys != null ? (T[])keys.Clone() : new T[0];
-            Array.Sort(copy, (a, b) => time(a).CompareTo(time(b)));
-            return copy;
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
-
-        public Color Evaluate(float time)
-        {
-            Color c = Color.white;
-            if (m_ColorKeys.Length > 0)
-            {
-                c = m_ColorKeys[m_ColorKeys.Length - 1].color;
-                if (time <= m_ColorKeys[0].time) c = m_ColorKeys[0].color;
-                else
-                    for (int i = 0; i + 1 < m_ColorKeys.Length; i++)
-                    {
-                        var a = m_ColorKeys[i]; var b = m_ColorKeys[i + 1];
-                        if (time > b.time) continue;
-                        c = mode == GradientMode.Fixed ? b.color : Color.Lerp(a.color, b.color, b.time > a.time ? (time - a.time) / (b.time - a.time) : 1f);
-                        break;
-                    }
-            }
-            float alpha = 1f;
-            if (m_AlphaKeys.Length > 0)
-            {
-                alpha = m_AlphaKeys[m_AlphaKeys.Length - 1].alpha;
-                if (time <= m_AlphaKeys[0].time) alpha = m_AlphaKeys[0].alpha;
-                else
-                    for (int i = 0; i + 1 < m_AlphaKeys.Length; i++)
-                    {
-                        var a = m_AlphaKeys[i]; var b = m_AlphaKeys[i + 1];
-                        if (time > b.time) continue;
-                        alpha = mode == GradientMode.Fixed ? b.alpha : Mathf.Lerp(a.alpha, b.alpha, b.time > a.time ? (time - a.time) / (b.time - a.time) : 1f);
-                        break;
-                    }
-            }
-            c.a = alpha;
-            return c;
-        }
     }
 
     public static partial class GL
