@@ -39,7 +39,11 @@ namespace UnityEngine.UI
         protected virtual void Update()
         {
             var canvas = GetComponent<Canvas>();
-            if (canvas != null && canvas.renderMode != RenderMode.WorldSpace) canvas.scaleFactor = CurrentScale();
+            if (canvas != null && canvas.renderMode != RenderMode.WorldSpace)
+            {
+                canvas.scaleFactor = CurrentScale();
+                canvas.DriveRootRect();
+            }
         }
     }
 
@@ -96,6 +100,7 @@ namespace UnityEngine.UI
         {
             var c = canvas;
             if (c == null) return;
+            c.rootCanvas.DriveRootRect();
             var cam = eventCamera;
             var graphics = GetComponentsInChildren<Graphic>();
             var hits = new List<RaycastResult>();

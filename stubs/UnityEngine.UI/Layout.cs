@@ -122,13 +122,14 @@ namespace UnityEngine.UI
         public virtual void SetLayoutVertical() { SetLayout(); }
 
         /// <summary>Places a child with its top-left corner at (x, y) from the parent's top-left, with the given size.</summary>
-        protected static void Place(RectTransform child, float x, float y, float w, float h)
+        protected void Place(RectTransform child, float x, float y, float w, float h)
         {
             child.anchorMin = new Vector2(0f, 1f);
             child.anchorMax = new Vector2(0f, 1f);
             child.sizeDelta = new Vector2(w, h);
             var pivot = child.pivot;
-            child.anchoredPosition = new Vector2(x + w * pivot.x, -y - h * (1f - pivot.y));
+            var parentRect = rectTransform.rect;
+            child.localPosition = new Vector3(parentRect.xMin + x + w * pivot.x, parentRect.yMax - y - h * (1f - pivot.y), child.localPosition.z);
         }
 
         /// <summary>Share of the spare room that alignment puts before the content: 0, 0.5 or 1.</summary>
@@ -138,8 +139,8 @@ namespace UnityEngine.UI
             return axis == 0 ? (a % 3) * 0.5f : (a / 3) * 0.5f;
         }
 
-        protected override void OnEnable() { base.OnEnable(); if (rectTransform != null) SetLayout(); }
-        protected virtual void LateUpdate() { if (rectTransform != null) SetLayout(); }
+        protected override void OnEnable() { base.OnEnable(); if (rectTransform != null) { Canvas.DriveRootOf(transform); SetLayout(); } }
+        protected virtual void LateUpdate() { if (rectTransform != null) { Canvas.DriveRootOf(transform); SetLayout(); } }
     }
 
     public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -370,6 +371,7 @@ namespace UnityEngine.UI
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
             if (layoutRoot == null) return;
+            Canvas.DriveRootOf(layoutRoot);
             FitSizes(layoutRoot);
             PlaceChildren(layoutRoot);
         }

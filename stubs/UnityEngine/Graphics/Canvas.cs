@@ -35,6 +35,39 @@ namespace UnityEngine
 
         public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
 
+        /// <summary>Sizes and places a root screen-space canvas over the screen (overlay) or in front of its camera, as the engine drives it.</summary>
+        internal void DriveRootRect()
+        {
+            if (renderMode == RenderMode.WorldSpace || !isRootCanvas) return;
+            var rt = transform as RectTransform ?? GetComponent<RectTransform>();
+            if (rt == null) return;
+            float scale = scaleFactor > 0 ? scaleFactor : 1f;
+            var size = new Vector2(Screen.width / scale, Screen.height / scale);
+            rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0.5f, 0.5f);
+            rt.sizeDelta = size;
+            var cam = renderMode == RenderMode.ScreenSpaceCamera ? worldCamera : null;
+            if (cam == null)
+            {
+                rt.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+                rt.rotation = Quaternion.identity;
+                rt.localScale = new Vector3(scale, scale, scale);
+                return;
+            }
+            float halfH = cam.orthographic ? cam.orthographicSize : planeDistance * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float worldScale = 2f * halfH / Mathf.Max(1f, size.y);
+            rt.position = cam.transform.position + cam.transform.rotation * new Vector3(0f, 0f, planeDistance);
+            rt.rotation = cam.transform.rotation;
+            rt.localScale = new Vector3(worldScale, worldScale, worldScale);
+        }
+
+        /// <summary>Drives the root canvas above a UI element before its screen placement is read.</summary>
+        internal static void DriveRootOf(Transform element)
+        {
+            if (element == null) return;
+            var c = element.GetComponentInParent<Canvas>();
+            if (c != null) c.rootCanvas.DriveRootRect();
+        }
+
         /// <summary>Layout is laid out when asked, so there is nothing pending to flush.</summary>
         public static void ForceUpdateCanvases() { }
     }
@@ -74,6 +107,7 @@ namespace UnityEngine
         {
             worldPoint = Vector2.zero;
             if (rect == null) return false;
+            Canvas.DriveRootOf(rect);
             if (cam == null)
             {
                 worldPoint = new Vector3(screenPoint.x, screenPoint.y, rect.position.z);

@@ -32,7 +32,22 @@ namespace UnityEngine
         public int vertexCount { get { return m_Vertices.Length; } }
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
         public bool isReadable { get { return true; } }
-        public int blendShapeCount { get { return 0; } }
+        readonly List<string> m_BlendShapes = new List<string>();
+        public int blendShapeCount { get { return m_BlendShapes.Count; } }
+
+        public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
+        {
+            if (!m_BlendShapes.Contains(shapeName)) m_BlendShapes.Add(shapeName);
+        }
+
+        public string GetBlendShapeName(int shapeIndex)
+        {
+            if (shapeIndex < 0 || shapeIndex >= m_BlendShapes.Count) throw new System.ArgumentOutOfRangeException("shapeIndex", "Blend shape index out of range");
+            return m_BlendShapes[shapeIndex];
+        }
+
+        public int GetBlendShapeIndex(string blendShapeName) { return m_BlendShapes.IndexOf(blendShapeName); }
+        public void ClearBlendShapes() { m_BlendShapes.Clear(); }
 
         public int subMeshCount
         {
@@ -109,6 +124,7 @@ namespace UnityEngine
             m.m_Vertices = m_Vertices; m.m_Normals = m_Normals; m.m_Tangents = m_Tangents;
             m.m_UV = m_UV; m.m_UV2 = m_UV2; m.m_Colors = m_Colors; m.m_Bounds = m_Bounds;
             m.m_SubMeshes.Clear();
+            m.m_BlendShapes.AddRange(m_BlendShapes);
             foreach (var s in m_SubMeshes) m.m_SubMeshes.Add(s);
             return m;
         }
