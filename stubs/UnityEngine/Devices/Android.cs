@@ -1,0 +1,86 @@
+// Stand-in for UnityEngine's Android bridge (AndroidJavaObject/Class, AndroidJNI, Android.Permission): no native calls, plain answers.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public delegate void AndroidJavaRunnable();
+
+    public partial class AndroidJavaException : Exception
+    {
+        public AndroidJavaException(string message) : base(message) { }
+    }
+
+    public partial class AndroidJavaObject : IDisposable
+    {
+        public string javaClassName { get; private set; }
+
+        public AndroidJavaObject(string className, params object[] args) { javaClassName = className; }
+
+        static T Answer<T>(string what)
+        {
+            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(what);
+            return default(T);
+        }
+
+        public void Call(string methodName, params object[] args)
+        {
+            if (methodName == "runOnUiThread" && args != null && args.Length > 0 && args[0] is AndroidJavaRunnable)
+                ((AndroidJavaRunnable)args[0])();
+        }
+
+        public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
+        public void CallStatic(string methodName, params object[] args) { }
+        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
+        public T Get<T>(string fieldName) { return Answer<T>(fieldName); }
+        public void Set<T>(string fieldName, T val) { }
+        public T GetStatic<T>(string fieldName) { return Answer<T>(fieldName); }
+        public void SetStatic<T>(string fieldName, T val) { }
+        public IntPtr GetRawObject() { return IntPtr.Zero; }
+        public IntPtr GetRawClass() { return IntPtr.Zero; }
+        public void Dispose() { }
+    }
+
+    public partial class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+
+    public partial class AndroidJNI
+    {
+        public static int AttachCurrentThread() { return 0; }
+        public static int DetachCurrentThread() { return 0; }
+        public static float[] FromFloatArray(IntPtr array) { return new float[0]; }
+        public static short[] FromShortArray(IntPtr array) { return new short[0]; }
+    }
+}
+
+namespace UnityEngine.Android
+{
+    public partial struct Permission
+    {
+        public const string Camera = "android.permission.CAMERA";
+        public const string Microphone = "android.permission.RECORD_AUDIO";
+        public const string FineLocation = "android.permission.ACCESS_FINE_LOCATION";
+        public const string CoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
+        public const string ExternalStorageRead = "android.permission.READ_EXTERNAL_STORAGE";
+        public const string ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
+
+        static readonly HashSet<string> s_Granted = new HashSet<string>();
+
+        /// <summary>What the (stand-in) user answers to a permission request; the host or a test may change it.</summary>
+        public static bool GrantOnRequest = true;
+
+        public static bool HasUserAuthorizedPermission(string permission) { return permission != null && s_Granted.Contains(permission); }
+
+        public static void RequestUserPermission(string permission)
+        {
+            if (GrantOnRequest && permission != null) s_Granted.Add(permission);
+        }
+
+        public static void SetGranted(string permission, bool granted)
+        {
+            if (granted) s_Granted.Add(permission); else s_Granted.Remove(permission);
+        }
+    }
+}

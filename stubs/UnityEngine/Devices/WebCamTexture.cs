@@ -1,0 +1,55 @@
+// Stand-in for UnityEngine.WebCamTexture: a camera device with no devices and no frames.
+namespace UnityEngine
+{
+    public partial struct WebCamDevice
+    {
+        public string name { get; set; }
+        public bool isFrontFacing { get; set; }
+    }
+
+    public partial class WebCamTexture : Texture
+    {
+        static WebCamDevice[] s_Devices = new WebCamDevice[0];
+
+        bool m_Playing;
+        int m_Width, m_Height;
+
+        public static WebCamDevice[] devices { get { return s_Devices; } set { s_Devices = value ?? new WebCamDevice[0]; } }
+
+        public WebCamTexture() : this("", 0, 0, 0) { }
+        public WebCamTexture(string deviceName) : this(deviceName, 0, 0, 0) { }
+        public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight, 0) { }
+        public WebCamTexture(int requestedWidth, int requestedHeight, int requestedFPS) : this("", requestedWidth, requestedHeight, requestedFPS) { }
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(deviceName, requestedWidth, requestedHeight, 0) { }
+
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
+        {
+            this.deviceName = deviceName;
+            this.requestedWidth = requestedWidth;
+            this.requestedHeight = requestedHeight;
+            this.requestedFPS = requestedFPS;
+            m_Width = 16;
+            m_Height = 16;
+        }
+
+        public string deviceName { get; set; }
+        public int requestedWidth { get; set; }
+        public int requestedHeight { get; set; }
+        public float requestedFPS { get; set; }
+        public bool isPlaying { get { return m_Playing; } }
+        public bool didUpdateThisFrame { get { return false; } }
+        public bool videoVerticallyMirrored { get { return false; } }
+        public int videoRotationAngle { get { return 0; } }
+
+        public override int width { get { return m_Width; } set { } }
+        public override int height { get { return m_Height; } set { } }
+
+        public void Play() { m_Playing = true; }
+        public void Pause() { m_Playing = false; }
+        public void Stop() { m_Playing = false; }
+
+        public Color[] GetPixels() { return new Color[m_Width * m_Height]; }
+        public Color32[] GetPixels32() { return new Color32[m_Width * m_Height]; }
+        public Color32[] GetPixels32(Color32[] colors) { return colors != null && colors.Length == m_Width * m_Height ? colors : new Color32[m_Width * m_Height]; }
+    }
+}

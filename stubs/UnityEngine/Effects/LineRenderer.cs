@@ -1,0 +1,74 @@
+// Stand-in for UnityEngine.LineRenderer: the line's points, widths and colours kept as state (nothing drawn).
+using System;
+
+namespace UnityEngine
+{
+    public partial class LineRenderer : Renderer
+    {
+        Vector3[] m_Positions = new Vector3[0];
+
+        public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public int numCapVertices { get; set; }
+        public int numCornerVertices { get; set; }
+        public Gradient colorGradient { get; set; } = new Gradient();
+        public AnimationCurve widthCurve { get; set; } = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+
+        public int positionCount
+        {
+            get { return m_Positions.Length; }
+            set { Array.Resize(ref m_Positions, Math.Max(0, value)); }
+        }
+
+        public void SetPosition(int index, Vector3 position)
+        {
+            if (index < 0 || index >= m_Positions.Length) throw new ArgumentOutOfRangeException("index", "LineRenderer.SetPosition index out of bounds");
+            m_Positions[index] = position;
+        }
+
+        public Vector3 GetPosition(int index)
+        {
+            if (index < 0 || index >= m_Positions.Length) throw new ArgumentOutOfRangeException("index", "LineRenderer.GetPosition index out of bounds");
+            return m_Positions[index];
+        }
+
+        public void SetPositions(Vector3[] positions)
+        {
+            if (positions == null) return;
+            int n = Math.Min(positions.Length, m_Positions.Length);
+            Array.Copy(positions, m_Positions, n);
+        }
+
+        public int GetPositions(Vector3[] positions)
+        {
+            if (positions == null) return 0;
+            int n = Math.Min(positions.Length, m_Positions.Length);
+            Array.Copy(m_Positions, positions, n);
+            return n;
+        }
+    }
+
+    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+
+    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
+
+    public partial class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Point;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public LightShadows shadows { get; set; }
+    }
+
+    public partial class Projector : Behaviour
+    {
+        public Material material { get; set; }
+        public float orthographicSize { get; set; } = 10f;
+    }
+}

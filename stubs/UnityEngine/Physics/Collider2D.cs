@@ -1,0 +1,215 @@
+// Stand-in for UnityEngine's 2D colliders: shapes kept as state, with world-space point/ray tests for the Physics2D queries.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public partial class PhysicsMaterial2D : Object
+    {
+        public PhysicsMaterial2D() { }
+        public PhysicsMaterial2D(string name) { this.name = name; }
+        public float friction { get; set; } = 0.4f;
+        public float bounciness { get; set; }
+    }
+
+    public partial class Collider2D : Behaviour
+    {
+        public bool isTrigger { get; set; }
+        public bool usedByEffector { get; set; }
+        public bool usedByComposite { get; set; }
+        public float density { get; set; } = 1f;
+        public Vector2 offset { get; set; }
+        public PhysicsMaterial2D sharedMaterial { get; set; }
+        public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
+        public int shapeCount { get { return 1; } }
+
+        /// <summary>The shape's outline in world space (closed polygon); null for circles.</summary>
+        internal virtual Vector2[] WorldPolygon() { return null; }
+
+        internal virtual bool Closed { get { return true; } }
+
+        internal virtual float EdgeRadius { get { return 0f; } }
+
+        internal Vector2 WorldPoint(Vector2 local) { return (Vector2)transform.TransformPoint((Vector3)(local + offset)); }
+
+        public Bounds bounds
+        {
+            get
+            {
+                var poly = WorldPolygon();
+                if (poly == null || poly.Length == 0) return new Bounds(transform.position, Vector3.zero);
+                Vector2 min = poly[0], max = poly[0];
+                foreach (var p in poly) { min = Vector2.Min(min, p); max = Vector2.Max(max, p); }
+                var b = new Bounds();
+                b.SetMinMax(new Vector3(min.x - EdgeRadius, min.y - EdgeRadius, transform.position.z), new Vector3(max.x + EdgeRadius, max.y + EdgeRadius, transform.position.z));
+                return b;
+            }
+        }
+
+        public virtual bool OverlapPoint(Vector2 point)
+        {
+            var poly = WorldPolygon();
+            if (poly == null || poly.Length == 0) return false;
+            if (!Closed || poly.Length < 3) return SegmentDistance(poly, false, point) <= EdgeRadius;
+            bool inside = false;
+            for (int i = 0, j = poly.Length - 1; i < poly.Length; j = i++)
+            {
+                if ((poly[i].y > point.y) != (poly[j].y > point.y) &&
+                    point.x < (poly[j].x - poly[i].x) * (point.y - poly[i].y) / (poly[j].y - poly[i].y) + poly[i].x)
+                    inside = !inside;
+            }
+            return inside || (EdgeRadius > 0f && SegmentDistance(poly, true, point) <= EdgeRadius);
+        }
+
+        internal virtual float DistanceTo(Vector2 point)
+        {
+            if (OverlapPoint(point)) return 0f;
+            var poly = WorldPolygon();
+            if (poly == null || poly.Length == 0) return float.MaxValue;
+            return Mathf.Max(0f, SegmentDistance(poly, Closed, point) - EdgeRadius);
+        }
+
+        internal virtual bool FirstInside(Vector2 origin, Vector2 dir, float maxDistance, out float t)
+        {
+            t = 0f;
+            if (OverlapPoint(origin)) return true;
+            if (dir == Vector2.zero) return false;
+            var poly = WorldPolygon();
+            if (poly == null || poly.Length < 2) return false;
+            float best = float.MaxValue;
+            int n = Closed ? poly.Length : poly.Length - 1;
+            for (int i = 0; i < n; i++)
+            {
+                Vector2 a = poly[i], b = poly[(i + 1) % poly.Length];
+                Vector2 e = b - a;
+                float den = dir.x * e.y - dir.y * e.x;
+                if (Mathf.Abs(den) < 1e-9f) continue;
+                Vector2 ao = a - origin;
+                float s = (ao.x * e.y - ao.y * e.x) / den;
+                float u = (ao.x * dir.y - ao.y * dir.x) / den;
+                if (s >= 0f && u >= 0f && u <= 1f && s < best) best = s;
+            }
+            if (best > maxDistance || best == float.MaxValue) return false;
+            t = best;
+            return true;
+        }
+
+        static float SegmentDistance(Vector2[] poly, bool closed, Vector2 p)
+        {
+            if (poly.Length == 1) return Vector2.Distance(poly[0], p);
+            float best = float.MaxValue;
+            int n = closed ? poly.Length : poly.Length - 1;
+            for (int i = 0; i < n; i++)
+            {
+                Vector2 a = poly[i], b = poly[(i + 1) % poly.Length];
+                Vector2 ab = b - a;
+                float len = ab.sqrMagnitude;
+                float k = len > 0f ? Mathf.Clamp01(Vector2.Dot(p - a, ab) / len) : 0f;
+                best = Mathf.Min(best, Vector2.Distance(p, a + ab * k));
+            }
+            return best;
+        }
+
+        public bool IsTouching(Collider2D collider) { return collider != null && bounds.Intersects(collider.bounds); }
+
+        public bool IsTouchingLayers(int layerMask = Physics2D.AllLayers)
+        {
+            return Object.FindObjectsOfType<Collider2D>().Any(c => c != this && c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && IsTouching(c));
+        }
+    }
+
+    public partial class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+        public float edgeRadius { get; set; }
+        public bool autoTiling { get; set; }
+        internal override float EdgeRadius { get { return edgeRadius; } }
+
+        internal override Vector2[] WorldPolygon()
+        {
+            Vector2 h = size * 0.5f;
+            return new[] { WorldPoint(new Vector2(-h.x, -h.y)), WorldPoint(new Vector2(h.x, -h.y)), WorldPoint(new Vector2(h.x, h.y)), WorldPoint(new Vector2(-h.x, h.y)) };
+        }
+    }
+
+    public partial class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; } = 0.5f;
+
+        Vector2 Center { get { return WorldPoint(Vector2.zero); } }
+
+        float WorldRadius
+        {
+            get
+            {
+                var s = transform.lossyScale;
+                return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y));
+            }
+        }
+
+        internal override Vector2[] WorldPolygon()
+        {
+            var c = Center;
+            float r = WorldRadius;
+            return new[] { c + new Vector2(-r, -r), c + new Vector2(r, -r), c + new Vector2(r, r), c + new Vector2(-r, r) };
+        }
+
+        public override bool OverlapPoint(Vector2 point) { return Vector2.Distance(point, Center) <= WorldRadius; }
+
+        internal override float DistanceTo(Vector2 point) { return Mathf.Max(0f, Vector2.Distance(point, Center) - WorldRadius); }
+
+        internal override bool FirstInside(Vector2 origin, Vector2 dir, float maxDistance, out float t)
+        {
+            t = 0f;
+            if (OverlapPoint(origin)) return true;
+            if (dir == Vector2.zero) return false;
+            Vector2 oc = origin - Center;
+            float b = Vector2.Dot(oc, dir);
+            float c = oc.sqrMagnitude - WorldRadius * WorldRadius;
+            float disc = b * b - c;
+            if (disc < 0f) return false;
+            t = -b - Mathf.Sqrt(disc);
+            return t >= 0f && t <= maxDistance;
+        }
+    }
+
+    public partial class PolygonCollider2D : Collider2D
+    {
+        List<Vector2[]> m_Paths = new List<Vector2[]> { new Vector2[0] };
+
+        public Vector2[] points { get { return m_Paths[0]; } set { m_Paths[0] = value ?? new Vector2[0]; } }
+
+        public int pathCount
+        {
+            get { return m_Paths.Count; }
+            set
+            {
+                while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]);
+                while (m_Paths.Count > value && m_Paths.Count > 1) m_Paths.RemoveAt(m_Paths.Count - 1);
+            }
+        }
+
+        public int GetTotalPointCount() { return m_Paths.Sum(p => p.Length); }
+        public Vector2[] GetPath(int index) { return m_Paths[index]; }
+        public void SetPath(int index, Vector2[] points) { pathCount = Mathf.Max(pathCount, index + 1); m_Paths[index] = points ?? new Vector2[0]; }
+
+        internal override Vector2[] WorldPolygon() { return points.Select(WorldPoint).ToArray(); }
+    }
+
+    public partial class EdgeCollider2D : Collider2D
+    {
+        Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+
+        public Vector2[] points { get { return m_Points; } set { m_Points = value ?? new Vector2[0]; } }
+        public int pointCount { get { return m_Points.Length; } }
+        public int edgeCount { get { return Mathf.Max(0, m_Points.Length - 1); } }
+        public float edgeRadius { get; set; }
+        internal override bool Closed { get { return false; } }
+        internal override float EdgeRadius { get { return edgeRadius; } }
+
+        public bool SetPoints(List<Vector2> points) { m_Points = points.ToArray(); return true; }
+        public int GetPoints(List<Vector2> points) { points.Clear(); points.AddRange(m_Points); return m_Points.Length; }
+
+        internal override Vector2[] WorldPolygon() { return m_Points.Select(WorldPoint).ToArray(); }
+    }
+}
