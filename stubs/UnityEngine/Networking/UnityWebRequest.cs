@@ -191,7 +191,7 @@ namespace UnityEngine.Networking
         internal UnityWebRequestAsyncOperation(UnityWebRequest request)
         {
             webRequest = request;
-            EngineTrack(this, () => request.isDone, () => request.downloadProgress);
+            this.CompleteWhen(() => request.isDone, () => request.downloadProgress);
         }
 
         public UnityWebRequest webRequest { get; private set; }

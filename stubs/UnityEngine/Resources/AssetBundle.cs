@@ -147,7 +147,7 @@ namespace UnityEngine
     {
         readonly AssetBundle m_Bundle;
         public AssetBundleCreateRequest() { }
-        internal AssetBundleCreateRequest(AssetBundle bundle) { m_Bundle = bundle; EngineComplete(this); }
+        internal AssetBundleCreateRequest(AssetBundle bundle) { m_Bundle = bundle; Complete(); }
         public AssetBundle assetBundle { get { return m_Bundle; } }
     }
 

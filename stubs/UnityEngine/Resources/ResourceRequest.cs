@@ -10,7 +10,7 @@ namespace UnityEngine
         internal ResourceRequest(Object asset)
         {
             m_Asset = asset;
-            EngineComplete(this);
+            Complete();
         }
 
         public Object asset { get { return m_Asset; } }
