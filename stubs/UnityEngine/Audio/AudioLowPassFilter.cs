@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.AudioLowPassFilter: the filter's settings kept as state (no audio processing).
+namespace UnityEngine
+{
+    public partial class AudioLowPassFilter : Behaviour
+    {
+        public float cutoffFrequency { get; set; } = 5000f;
+        public float lowpassResonanceQ { get; set; } = 1f;
+    }
+}
