@@ -99,7 +99,7 @@ namespace UnityEngine
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         if (f.IsInitOnly && !engineStruct) continue;
-                        if (f.IsNotSerialized || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) continue;
+                        if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) continue;
                         if (!engineStruct && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                         if (!IsSerializableType(f.FieldType, true)) continue;
                         fields.RemoveAll(x => x.Name == f.Name);

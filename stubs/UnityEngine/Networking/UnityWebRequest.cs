@@ -64,7 +64,7 @@ namespace UnityEngine.Networking
         }
 
         public string error { get { return Deliver() ? transfer.error : null; } }
-        public long responseCode { get { return transfer.responseCode; } }
+        public long responseCode { get { if (transfer.responseCode == 0) transfer.Poll(); return transfer.responseCode; } }
         public float downloadProgress { get { return transfer.Started ? transfer.Progress : -1f; } }
         public float uploadProgress { get { return transfer.Started ? (transfer.responseCode != 0 || transfer.done ? 1f : 0f) : -1f; } }
         public ulong downloadedBytes { get { return (ulong)Math.Max(0, transfer.bytesReceived); } }
@@ -73,7 +73,7 @@ namespace UnityEngine.Networking
         /// <summary>When the transfer has finished, hands its bytes to the download handler (once, on the thread that asks).</summary>
         bool Deliver()
         {
-            if (!transfer.done) return false;
+            if (!transfer.Poll()) return false;
             if (!m_Delivered)
             {
                 m_Delivered = true;

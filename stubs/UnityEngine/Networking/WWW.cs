@@ -30,8 +30,8 @@ namespace UnityEngine
         }
 
         public string url { get; private set; }
-        public bool isDone { get { return m_Transfer.done; } }
-        public override bool keepWaiting { get { return !m_Transfer.done; } }
+        public bool isDone { get { return m_Transfer.Poll(); } }
+        public override bool keepWaiting { get { return !m_Transfer.Poll(); } }
         public float progress { get { return m_Transfer.Progress; } }
         public float uploadProgress { get { return m_Transfer.done || m_Transfer.responseCode != 0 ? 1f : 0f; } }
         public int bytesDownloaded { get { return (int)m_Transfer.bytesReceived; } }
