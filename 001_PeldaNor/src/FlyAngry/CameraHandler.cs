@@ -100,7 +100,7 @@ namespace FlyAngry
         /// Passing null detaches the follower and leaves _Mode unchanged; any reposition coroutine
         /// is stopped in both cases.
         /// </summary>
-        public void TrackObject(Transform trackMe)
+        public void TrackObject(Transform trackMe = null)
         {
             _Follower.SetTarget(trackMe);
 

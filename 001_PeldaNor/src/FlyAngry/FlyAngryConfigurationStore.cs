@@ -62,19 +62,19 @@ namespace FlyAngry
             State = FlyAngryStartMenuState.Logo;
             _PreviousState = FlyAngryStartMenuState.Logo;
 
-            this.PersistentData = PersistentData.Create(ChildID);
-
             // When the host provides no app context, the tester bridge is initialized before
             // GetAppContext is called.
             if (MKExternalInterface.Instance.GetAppContext == null)
             {
                 Debug.LogError("Interface is null. Setting up debug bridge!");
-                MKInterfaceTester.Instance.Initialize();
+                PeldaNor.MKInterfaceTester.Instance.Initialize();
             }
 
             AppContextData = MKExternalInterface.Instance.GetAppContext();
 
             ChildID = AppContextData.ChildID.ToString();
+
+            this.PersistentData = PersistentData.Create(ChildID);
         }
 
         private IEnumerator Start()
@@ -281,7 +281,7 @@ namespace FlyAngry
 
                 if (info != null)
                 {
-                    FlierPersistentData persistentFlierData = PersistentData.GetFlierData(info.FlierType);
+                    FlierData persistentFlierData = PersistentData.GetFlierData(info.FlierType);
 
                     int currentStars = MKExternalInterface.Instance.GetStars();
 
@@ -324,7 +324,7 @@ namespace FlyAngry
             }
         }
 
-        public void DebugCreateCurrentCampaignData(int level)
+        public void DebugCreateCurrentCampaignData(int level = 0)
         {
             // This only creates data when none is set. The level passed in is registered with zero
             // values.

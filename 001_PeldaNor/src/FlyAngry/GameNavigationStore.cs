@@ -1,5 +1,6 @@
 using UnityEngine;
 using FluxUnity;
+using MKExternal;
 
 namespace FlyAngry
 {
@@ -26,7 +27,8 @@ namespace FlyAngry
 	        QR,
 	        FlierUnlock,
 	        EndGame,
-			Transition
+			Transition,
+			Home
 	    }
 	    
 	    public GameNavigationStore.GameNavigationState CurrentNavigationState
@@ -63,6 +65,11 @@ namespace FlyAngry
 	    /// was opened from.
 	    /// </summary>
 	    private GameNavigationState _UnlockRequestOrigin;
+
+	    /// <summary>
+	    /// The state whose scene was opened last; null before any.
+	    /// </summary>
+	    private GameNavigationState? _SceneState;
 		
 	    public override void OnDispatch( IFluxAction action )
 	    {
@@ -103,6 +110,7 @@ namespace FlyAngry
 			        CurrentState = CurrentNavigationState,
 			        PreviousState = _PreviousState,
 	            });
+				SetSceneForState();
 	        }
 	        else if (action is OpenGame)
 	        {
@@ -117,6 +125,7 @@ namespace FlyAngry
 			        CurrentState = CurrentNavigationState,
 			        PreviousState = _PreviousState,
 	            });
+				SetSceneForState();
 
 	        }
 	        else if (action is OpenQR)
@@ -154,6 +163,7 @@ namespace FlyAngry
 				        CurrentState = CurrentNavigationState,
 				        PreviousState = _PreviousState,
 	                });
+				SetSceneForState();
 	            }
 	        }
 	        else if (action is CloseFlierUnlock)
@@ -167,6 +177,7 @@ namespace FlyAngry
 				        CurrentState = CurrentNavigationState,
 				        PreviousState = _PreviousState,
 	                });
+				SetSceneForState();
 	            }
 	        }
 	        else if (action is OpenEndGame)
@@ -181,8 +192,38 @@ namespace FlyAngry
 				        CurrentState = CurrentNavigationState,
 				        PreviousState = _PreviousState,
 	                });
+				SetSceneForState();
 	            }
 	        }
-	    }    
+	    }
+
+	    /// <summary>
+	    /// Opens the scene of the new state through the host, once per change of state. QR and
+	    /// the transition have no scene of their own.
+	    /// </summary>
+	    private void SetSceneForState()
+	    {
+		    if (_SceneState == CurrentNavigationState)
+		    {
+			    return;
+		    }
+		    _SceneState = CurrentNavigationState;
+
+		    switch (CurrentNavigationState)
+		    {
+			    case GameNavigationState.MainMenu:
+				    MKExternalInterface.Instance.OpenScene(GameScene.MainMenuSceneName);
+				    break;
+			    case GameNavigationState.Game:
+				    MKExternalInterface.Instance.OpenScene(GameScene.GameSceneName);
+				    break;
+			    case GameNavigationState.FlierUnlock:
+				    MKExternalInterface.Instance.OpenScene(GameScene.FlierUnlockSceneName);
+				    break;
+			    case GameNavigationState.EndGame:
+				    MKExternalInterface.Instance.OpenScene(GameScene.EndGameSceneName);
+				    break;
+		    }
+	    }
 	}
 }

@@ -1,6 +1,5 @@
 namespace FlyAngry {
 
-    using FluxJson;
     using FluxUnity;
     using System.Collections;
     using System.Collections.Generic;

@@ -5,6 +5,7 @@ namespace FlyAngry {
     using UnityEngine;
     using UnityEngine.UI;
     using DG.Tweening;
+    using FluxUnity;
     public class PowerBarControler : MonoBehaviour {
         public Sprite IncreaseSprite;
         public Sprite DecreaseSprite;

@@ -1,7 +1,6 @@
 namespace FlyAngry {
     using System.Collections.Generic;
     using UnityEngine;
-    using FluxJson;
 
     /// <summary>
     /// Single asset of prefab references, reached through the SingletonScriptableObject base.

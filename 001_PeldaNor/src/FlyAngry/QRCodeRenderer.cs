@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using FluxUnity;
-using Opencoding.QuickQR.Components;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;

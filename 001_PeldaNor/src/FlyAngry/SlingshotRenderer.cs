@@ -1,5 +1,4 @@
 using System.Collections;
-using FlyAngry.Serialization;
 using FluxUnity;
 using UnityEngine;
 

@@ -1,11 +1,8 @@
-using Base;
-using FlyAngry.Serialization;
 using FluxUnity;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using PeldaNor;
-using PeldaNorUtilities;
 using MKExternal;
 using TMPro;
 using UnityEngine.UI;

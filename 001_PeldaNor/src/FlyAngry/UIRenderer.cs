@@ -1,5 +1,3 @@
-using Base;
-using FlyAngry.Feedback;
 using FluxUnity;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,4 +1,3 @@
-using GameSFS;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using FluxUnity;
-using ParticleArsenal;
 using UnityEngine;
 
 namespace FlyAngry

@@ -1,5 +1,4 @@
 using System;
-using GameSFS;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,7 +1,5 @@
 using System.Collections;
-using Flux;
 using FluxUnity;
-using ParticleArsenal;
 using UnityEngine;
 
 namespace FlyAngry

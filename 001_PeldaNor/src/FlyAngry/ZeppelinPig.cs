@@ -1,5 +1,4 @@
 using FluxUnity;
-using GameSFS;
 using UnityEngine;
 
 namespace FlyAngry
