@@ -32,9 +32,9 @@ namespace UnityEngine
         string m_Playing;
         float m_StartTime;
 
-        public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
+        [field: SerializeField] public AnimationClip clip { get; set; }
+        [field: SerializeField] public bool playAutomatically { get; set; } = true;
+        [field: SerializeField] public WrapMode wrapMode { get; set; }
 
         public bool isPlaying { get { return m_Playing != null && IsPlaying(m_Playing); } }
 

@@ -28,14 +28,14 @@ namespace UnityEngine
     [Serializable]
     public partial class AnimationCurve
     {
-        List<Keyframe> m_Keys = new List<Keyframe>();
+        [SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
 
         public AnimationCurve() { }
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
+        [field: SerializeField] public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
+        [field: SerializeField] public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
 
         public Keyframe[] keys
         {

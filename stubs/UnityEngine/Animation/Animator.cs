@@ -32,13 +32,13 @@ namespace UnityEngine
         readonly Dictionary<int, float> m_StateStart = new Dictionary<int, float>();
         readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
 
-        public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool fireEvents { get; set; } = true;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        [field: SerializeField] public float speed { get; set; } = 1f;
+        [field: SerializeField] public bool applyRootMotion { get; set; }
+        [field: SerializeField] public AnimatorUpdateMode updateMode { get; set; }
+        [field: SerializeField] public AnimatorCullingMode cullingMode { get; set; }
+        [field: SerializeField] public bool keepAnimatorControllerStateOnDisable { get; set; }
+        [field: SerializeField] public bool fireEvents { get; set; } = true;
+        [field: SerializeField] public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool isInitialized { get { return runtimeAnimatorController != null; } }
         public bool hasBoundPlayables { get { return runtimeAnimatorController != null; } }
         public int layerCount { get { return Math.Max(1, m_LayerWeights.Count); } }

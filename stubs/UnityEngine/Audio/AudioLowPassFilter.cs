@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public partial class AudioLowPassFilter : Behaviour
     {
-        public float cutoffFrequency { get; set; } = 5000f;
-        public float lowpassResonanceQ { get; set; } = 1f;
+        [field: SerializeField] public float cutoffFrequency { get; set; } = 5000f;
+        [field: SerializeField] public float lowpassResonanceQ { get; set; } = 1f;
     }
 }

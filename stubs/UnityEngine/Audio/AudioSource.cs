@@ -5,7 +5,7 @@ namespace UnityEngine
 
     public partial class AudioSource : Behaviour
     {
-        AudioClip m_Clip;
+        [SerializeField] AudioClip m_Clip;
         bool m_Playing;
         bool m_Paused;
         float m_StartTime;

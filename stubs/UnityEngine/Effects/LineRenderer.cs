@@ -5,19 +5,19 @@ namespace UnityEngine
 {
     public partial class LineRenderer : Renderer
     {
-        Vector3[] m_Positions = new Vector3[0];
+        [SerializeField] Vector3[] m_Positions = new Vector3[0];
 
-        public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
-        public Gradient colorGradient { get; set; } = new Gradient();
-        public AnimationCurve widthCurve { get; set; } = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+        [field: SerializeField] public bool useWorldSpace { get; set; } = true;
+        [field: SerializeField] public bool loop { get; set; }
+        [field: SerializeField] public Color startColor { get; set; } = Color.white;
+        [field: SerializeField] public Color endColor { get; set; } = Color.white;
+        [field: SerializeField] public float startWidth { get; set; } = 1f;
+        [field: SerializeField] public float endWidth { get; set; } = 1f;
+        [field: SerializeField] public float widthMultiplier { get; set; } = 1f;
+        [field: SerializeField] public int numCapVertices { get; set; }
+        [field: SerializeField] public int numCornerVertices { get; set; }
+        [field: SerializeField] public Gradient colorGradient { get; set; } = new Gradient();
+        [field: SerializeField] public AnimationCurve widthCurve { get; set; } = AnimationCurve.Linear(0f, 1f, 1f, 1f);
 
         public int positionCount
         {
@@ -59,16 +59,16 @@ namespace UnityEngine
 
     public partial class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public LightShadows shadows { get; set; }
+        [field: SerializeField] public LightType type { get; set; } = LightType.Point;
+        [field: SerializeField] public Color color { get; set; } = Color.white;
+        [field: SerializeField] public float intensity { get; set; } = 1f;
+        [field: SerializeField] public float range { get; set; } = 10f;
+        [field: SerializeField] public LightShadows shadows { get; set; }
     }
 
     public partial class Projector : Behaviour
     {
-        public Material material { get; set; }
-        public float orthographicSize { get; set; } = 10f;
+        [field: SerializeField] public Material material { get; set; }
+        [field: SerializeField] public float orthographicSize { get; set; } = 10f;
     }
 }

@@ -19,6 +19,7 @@ namespace UnityEngine
 
     public partial class ParticleSystem : Component
     {
+        [System.Serializable]
         class State
         {
             public float duration = 5f;
@@ -50,7 +51,7 @@ namespace UnityEngine
             public MinMaxGradient colorOverLifetime = Color.white;
         }
 
-        readonly State m_State = new State();
+        [SerializeField] State m_State = new State();
         bool m_Playing, m_Paused, m_Emitting;
         float m_StartTime, m_PausedAt;
         int m_Emitted;

@@ -16,10 +16,10 @@ namespace UnityEngine
 
     public partial class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
-        public PhysicMaterial sharedMaterial { get; set; }
+        [field: SerializeField] public bool enabled { get; set; } = true;
+        [field: SerializeField] public bool isTrigger { get; set; }
+        [field: SerializeField] public float contactOffset { get; set; } = 0.01f;
+        [field: SerializeField] public PhysicMaterial sharedMaterial { get; set; }
         public PhysicMaterial material { get { return sharedMaterial ?? (sharedMaterial = new PhysicMaterial()); } set { sharedMaterial = value; } }
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
@@ -60,24 +60,24 @@ namespace UnityEngine
 
     public partial class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
+        [field: SerializeField] public Vector3 center { get; set; }
+        [field: SerializeField] public Vector3 size { get; set; } = Vector3.one;
         internal override Bounds LocalBounds { get { return new Bounds(center, size); } }
     }
 
     public partial class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
+        [field: SerializeField] public Vector3 center { get; set; }
+        [field: SerializeField] public float radius { get; set; } = 0.5f;
         internal override Bounds LocalBounds { get { return new Bounds(center, Vector3.one * radius * 2f); } }
     }
 
     public partial class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
+        [field: SerializeField] public Vector3 center { get; set; }
+        [field: SerializeField] public float radius { get; set; } = 0.5f;
+        [field: SerializeField] public float height { get; set; } = 2f;
+        [field: SerializeField] public int direction { get; set; } = 1;
 
         internal override Bounds LocalBounds
         {
@@ -92,18 +92,18 @@ namespace UnityEngine
 
     public partial class MeshCollider : Collider
     {
-        public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
+        [field: SerializeField] public Mesh sharedMesh { get; set; }
+        [field: SerializeField] public bool convex { get; set; }
         internal override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(); } }
     }
 
     public partial class WheelCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float motorTorque { get; set; }
-        public float brakeTorque { get; set; }
-        public float steerAngle { get; set; }
+        [field: SerializeField] public Vector3 center { get; set; }
+        [field: SerializeField] public float radius { get; set; } = 0.5f;
+        [field: SerializeField] public float motorTorque { get; set; }
+        [field: SerializeField] public float brakeTorque { get; set; }
+        [field: SerializeField] public float steerAngle { get; set; }
         internal override Bounds LocalBounds { get { return new Bounds(center, Vector3.one * radius * 2f); } }
     }
 }

@@ -14,12 +14,12 @@ namespace UnityEngine
 
     public partial class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
-        public bool usedByEffector { get; set; }
-        public bool usedByComposite { get; set; }
-        public float density { get; set; } = 1f;
-        public Vector2 offset { get; set; }
-        public PhysicsMaterial2D sharedMaterial { get; set; }
+        [field: SerializeField] public bool isTrigger { get; set; }
+        [field: SerializeField] public bool usedByEffector { get; set; }
+        [field: SerializeField] public bool usedByComposite { get; set; }
+        [field: SerializeField] public float density { get; set; } = 1f;
+        [field: SerializeField] public Vector2 offset { get; set; }
+        [field: SerializeField] public PhysicsMaterial2D sharedMaterial { get; set; }
         public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
         public int shapeCount { get { return 1; } }
 
@@ -120,9 +120,9 @@ namespace UnityEngine
 
     public partial class BoxCollider2D : Collider2D
     {
-        public Vector2 size { get; set; } = Vector2.one;
-        public float edgeRadius { get; set; }
-        public bool autoTiling { get; set; }
+        [field: SerializeField] public Vector2 size { get; set; } = Vector2.one;
+        [field: SerializeField] public float edgeRadius { get; set; }
+        [field: SerializeField] public bool autoTiling { get; set; }
         internal override float EdgeRadius { get { return edgeRadius; } }
 
         internal override Vector2[] WorldPolygon()
@@ -134,7 +134,7 @@ namespace UnityEngine
 
     public partial class CircleCollider2D : Collider2D
     {
-        public float radius { get; set; } = 0.5f;
+        [field: SerializeField] public float radius { get; set; } = 0.5f;
 
         Vector2 Center { get { return WorldPoint(Vector2.zero); } }
 
@@ -175,7 +175,7 @@ namespace UnityEngine
 
     public partial class PolygonCollider2D : Collider2D
     {
-        List<Vector2[]> m_Paths = new List<Vector2[]> { new Vector2[0] };
+        [SerializeField] List<Vector2[]> m_Paths = new List<Vector2[]> { new Vector2[0] };
 
         public Vector2[] points { get { return m_Paths[0]; } set { m_Paths[0] = value ?? new Vector2[0]; } }
 
@@ -198,12 +198,12 @@ namespace UnityEngine
 
     public partial class EdgeCollider2D : Collider2D
     {
-        Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+        [SerializeField] Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
 
         public Vector2[] points { get { return m_Points; } set { m_Points = value ?? new Vector2[0]; } }
         public int pointCount { get { return m_Points.Length; } }
         public int edgeCount { get { return Mathf.Max(0, m_Points.Length - 1); } }
-        public float edgeRadius { get; set; }
+        [field: SerializeField] public float edgeRadius { get; set; }
         internal override bool Closed { get { return false; } }
         internal override float EdgeRadius { get { return edgeRadius; } }
 

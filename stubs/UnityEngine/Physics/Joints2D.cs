@@ -7,64 +7,64 @@ namespace UnityEngine
 
     public partial class Joint2D : Behaviour
     {
-        public Rigidbody2D connectedBody { get; set; }
-        public bool enableCollision { get; set; }
-        public float breakForce { get; set; } = Mathf.Infinity;
-        public float breakTorque { get; set; } = Mathf.Infinity;
+        [field: SerializeField] public Rigidbody2D connectedBody { get; set; }
+        [field: SerializeField] public bool enableCollision { get; set; }
+        [field: SerializeField] public float breakForce { get; set; } = Mathf.Infinity;
+        [field: SerializeField] public float breakTorque { get; set; } = Mathf.Infinity;
         public Rigidbody2D attachedRigidbody { get { return GetComponent<Rigidbody2D>(); } }
     }
 
     public partial class AnchoredJoint2D : Joint2D
     {
-        public Vector2 anchor { get; set; }
-        public Vector2 connectedAnchor { get; set; }
-        public bool autoConfigureConnectedAnchor { get; set; } = true;
+        [field: SerializeField] public Vector2 anchor { get; set; }
+        [field: SerializeField] public Vector2 connectedAnchor { get; set; }
+        [field: SerializeField] public bool autoConfigureConnectedAnchor { get; set; } = true;
     }
 
     public partial class TargetJoint2D : Joint2D
     {
-        public Vector2 anchor { get; set; }
-        public Vector2 target { get; set; }
-        public bool autoConfigureTarget { get; set; } = true;
-        public float maxForce { get; set; } = 1000f;
-        public float dampingRatio { get; set; } = 0.7f;
-        public float frequency { get; set; } = 5f;
+        [field: SerializeField] public Vector2 anchor { get; set; }
+        [field: SerializeField] public Vector2 target { get; set; }
+        [field: SerializeField] public bool autoConfigureTarget { get; set; } = true;
+        [field: SerializeField] public float maxForce { get; set; } = 1000f;
+        [field: SerializeField] public float dampingRatio { get; set; } = 0.7f;
+        [field: SerializeField] public float frequency { get; set; } = 5f;
     }
 
     public partial class SpringJoint2D : AnchoredJoint2D
     {
-        public bool autoConfigureDistance { get; set; } = true;
-        public float distance { get; set; } = 1f;
-        public float dampingRatio { get; set; }
-        public float frequency { get; set; } = 1f;
+        [field: SerializeField] public bool autoConfigureDistance { get; set; } = true;
+        [field: SerializeField] public float distance { get; set; } = 1f;
+        [field: SerializeField] public float dampingRatio { get; set; }
+        [field: SerializeField] public float frequency { get; set; } = 1f;
     }
 
     public partial class Effector2D : Behaviour
     {
-        public bool useColliderMask { get; set; }
-        public int colliderMask { get; set; } = -1;
+        [field: SerializeField] public bool useColliderMask { get; set; }
+        [field: SerializeField] public int colliderMask { get; set; } = -1;
     }
 
     public partial class AreaEffector2D : Effector2D
     {
-        public float forceAngle { get; set; }
-        public bool useGlobalAngle { get; set; }
-        public float forceMagnitude { get; set; }
-        public float forceVariation { get; set; }
-        public float drag { get; set; }
-        public float angularDrag { get; set; }
-        public EffectorSelection2D forceTarget { get; set; }
+        [field: SerializeField] public float forceAngle { get; set; }
+        [field: SerializeField] public bool useGlobalAngle { get; set; }
+        [field: SerializeField] public float forceMagnitude { get; set; }
+        [field: SerializeField] public float forceVariation { get; set; }
+        [field: SerializeField] public float drag { get; set; }
+        [field: SerializeField] public float angularDrag { get; set; }
+        [field: SerializeField] public EffectorSelection2D forceTarget { get; set; }
     }
 
     public partial class PointEffector2D : Effector2D
     {
-        public float forceMagnitude { get; set; }
-        public float forceVariation { get; set; }
-        public float distanceScale { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; }
-        public EffectorSelection2D forceSource { get; set; }
-        public EffectorSelection2D forceTarget { get; set; }
-        public EffectorForceMode2D forceMode { get; set; }
+        [field: SerializeField] public float forceMagnitude { get; set; }
+        [field: SerializeField] public float forceVariation { get; set; }
+        [field: SerializeField] public float distanceScale { get; set; } = 1f;
+        [field: SerializeField] public float drag { get; set; }
+        [field: SerializeField] public float angularDrag { get; set; }
+        [field: SerializeField] public EffectorSelection2D forceSource { get; set; }
+        [field: SerializeField] public EffectorSelection2D forceTarget { get; set; }
+        [field: SerializeField] public EffectorForceMode2D forceMode { get; set; }
     }
 }

@@ -33,18 +33,18 @@ namespace UnityEngine
 
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
-        public bool freezeRotation { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public float maxAngularVelocity { get; set; } = 7f;
-        public Vector3 centerOfMass { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        [field: SerializeField] public float mass { get; set; } = 1f;
+        [field: SerializeField] public float drag { get; set; }
+        [field: SerializeField] public float angularDrag { get; set; } = 0.05f;
+        [field: SerializeField] public bool useGravity { get; set; } = true;
+        [field: SerializeField] public bool isKinematic { get; set; }
+        [field: SerializeField] public bool freezeRotation { get; set; }
+        [field: SerializeField] public bool detectCollisions { get; set; } = true;
+        [field: SerializeField] public float maxAngularVelocity { get; set; } = 7f;
+        [field: SerializeField] public Vector3 centerOfMass { get; set; }
+        [field: SerializeField] public RigidbodyConstraints constraints { get; set; }
+        [field: SerializeField] public RigidbodyInterpolation interpolation { get; set; }
+        [field: SerializeField] public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
         public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
@@ -104,25 +104,25 @@ namespace UnityEngine
     public partial class Rigidbody2D : Component
     {
         bool m_Sleeping;
-        RigidbodyType2D m_BodyType;
+        [SerializeField] RigidbodyType2D m_BodyType;
 
         public Vector2 velocity { get; set; }
         public float angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public float gravityScale { get; set; } = 1f;
-        public float inertia { get; set; } = 1f;
-        public bool simulated { get; set; } = true;
-        public bool useAutoMass { get; set; }
-        public bool freezeRotation { get; set; }
-        public bool useFullKinematicContacts { get; set; }
-        public Vector2 centerOfMass { get; set; }
-        public RigidbodyConstraints2D constraints { get; set; }
-        public RigidbodyInterpolation2D interpolation { get; set; }
-        public CollisionDetectionMode2D collisionDetectionMode { get; set; }
-        public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
-        public PhysicsMaterial2D sharedMaterial { get; set; }
+        [field: SerializeField] public float mass { get; set; } = 1f;
+        [field: SerializeField] public float drag { get; set; }
+        [field: SerializeField] public float angularDrag { get; set; } = 0.05f;
+        [field: SerializeField] public float gravityScale { get; set; } = 1f;
+        [field: SerializeField] public float inertia { get; set; } = 1f;
+        [field: SerializeField] public bool simulated { get; set; } = true;
+        [field: SerializeField] public bool useAutoMass { get; set; }
+        [field: SerializeField] public bool freezeRotation { get; set; }
+        [field: SerializeField] public bool useFullKinematicContacts { get; set; }
+        [field: SerializeField] public Vector2 centerOfMass { get; set; }
+        [field: SerializeField] public RigidbodyConstraints2D constraints { get; set; }
+        [field: SerializeField] public RigidbodyInterpolation2D interpolation { get; set; }
+        [field: SerializeField] public CollisionDetectionMode2D collisionDetectionMode { get; set; }
+        [field: SerializeField] public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
+        [field: SerializeField] public PhysicsMaterial2D sharedMaterial { get; set; }
 
         public RigidbodyType2D bodyType
         {

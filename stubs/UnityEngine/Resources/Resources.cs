@@ -12,7 +12,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
         static readonly Dictionary<string, Object> s_Registered = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>Project root holding 001_PeldaNor/Resources; default: searched upwards from AppContext.BaseDirectory.</summary>
+        /// <summary>Project root holding 001_PeldaNor/Resources; default: searched upwards from AppContext.BaseDirectory, else the engine host's project root.</summary>
         public static string RootPath
         {
             get
@@ -22,7 +22,7 @@ namespace UnityEngine
                     var dir = new DirectoryInfo(AppContext.BaseDirectory);
                     while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "001_PeldaNor", "Resources")))
                         dir = dir.Parent;
-                    s_RootPath = dir != null ? dir.FullName : AppContext.BaseDirectory;
+                    s_RootPath = dir != null ? dir.FullName : EngineHost.ProjectRoot;
                 }
                 return s_RootPath;
             }
