@@ -3,7 +3,6 @@ using Sirenix.OdinInspector;
 using PeldaNor;
 using UnityEngine;
 using System;
-using PeldaNor.Extensions;
 using TMPro;
 
 [Prefab("Prefabs/MK Language Manager")]

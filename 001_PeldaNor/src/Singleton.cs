@@ -70,6 +70,12 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
             if (prefab != null)
             {
                 var go = Instantiate(prefab);
+                // A prefab held out of the scene as an inactive template comes out active, as an
+                // instance of a prefab asset does.
+                if (!go.activeSelf)
+                {
+                    go.SetActive(true);
+                }
                 var component = go.GetComponent<T>();
                 return component != null ? component : go.AddComponent<T>();
             }

@@ -2,6 +2,7 @@ using MKExternal;
 using FluxUnity;
 using MKEssentials;
 using UnityEngine;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace CalraTra
 {

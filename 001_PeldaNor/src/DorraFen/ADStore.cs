@@ -3,6 +3,7 @@ using FluxUnity;
 using MKExternal;
 using OpenCvSharp;
 using UnityEngine;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace DorraFen {
     /// <summary>

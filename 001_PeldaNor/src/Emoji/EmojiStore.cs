@@ -3,6 +3,7 @@ using UnityEngine;
 using MKExternal;
 using UnityEngine.SceneManagement;
 using UnityEngine.Events;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace Emoji
 {

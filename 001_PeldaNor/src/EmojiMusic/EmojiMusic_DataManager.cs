@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using EMComm = EmojiMusic.COM;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 
 namespace EmojiMusic

@@ -3,6 +3,7 @@ using FluxUnity;
 using MKExternal;
 using TaltaZo;
 using UnityEngine;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace EmojiMusic
 {

@@ -5,6 +5,7 @@ using FluxUnity;
 using MKExternal;
 using TaltaZo;
 using UnityEngine;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace EmojiMusic
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using MKExternal;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace FlyAngry
 {

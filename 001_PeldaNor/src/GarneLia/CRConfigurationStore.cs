@@ -5,6 +5,7 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace GarneLia
 {

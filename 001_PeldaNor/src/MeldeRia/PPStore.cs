@@ -5,6 +5,7 @@ using MKExternal;
 using MeldeRia;
 using UnityEngine;
 using UnityEngine.UI;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace MeldeRia
 {

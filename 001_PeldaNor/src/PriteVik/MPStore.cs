@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using FluxUnity;
 using MKExternal;
 using UnityEngine;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace PriteVik
 {

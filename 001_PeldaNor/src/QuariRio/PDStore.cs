@@ -3,6 +3,7 @@ using OpenCvSharp;
 using FluxUnity;
 using MKExternal;
 using UnityEngine;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace QuariRio
 {

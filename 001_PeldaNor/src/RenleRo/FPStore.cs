@@ -7,6 +7,7 @@ using System.Collections;
 using System.Security.Cryptography;
 using System.Linq;
 using System.Collections.Generic;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace RenleRo
 {

@@ -5,6 +5,7 @@ using MKExternal;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using MKInterfaceTester = PeldaNor.MKInterfaceTester;
 
 namespace Cynero.MK.Ralvovik
 {
