@@ -27,12 +27,11 @@ namespace DG.Tweening
         public static Tweener DOText(this Text target, string endValue, float duration, bool richTextEnabled = true)
         {
             string end = endValue ?? "";
-            var t = ShortcutExtensions.Func(target, duration, null, (p, loop) =>
+            return ShortcutExtensions.Func(target, duration, null, (p, loop) =>
             {
-                int n = (int)Math.Round(end.Length * p);
+                int n = (int)Math.Round(end.Length * Math.Min(1f, p));
                 target.text = end.Substring(0, Math.Max(0, Math.Min(end.Length, n)));
             });
-            return t;
         }
 
         public static Tweener DOHorizontalNormalizedPos(this ScrollRect target, float endValue, float duration, bool snapping = false)

@@ -50,13 +50,13 @@ public partial class UniWebView : MonoBehaviour
         if (success && autoShowWhenLoadComplete) Show(false, UniWebViewTransitionEdge.None, 0f, null);
     }
 
-    public void Show(bool fade, UniWebViewTransitionEdge direction, float duration, Action finishAction)
+    public void Show(bool fade = false, UniWebViewTransitionEdge direction = UniWebViewTransitionEdge.None, float duration = 0.4f, Action finishAction = null)
     {
         _visible = true;
         Run(After(duration, finishAction));
     }
 
-    public void Hide(bool fade, UniWebViewTransitionEdge direction, float duration, Action finishAction)
+    public void Hide(bool fade = false, UniWebViewTransitionEdge direction = UniWebViewTransitionEdge.None, float duration = 0.4f, Action finishAction = null)
     {
         _visible = false;
         Run(After(duration, finishAction));

@@ -1,4 +1,3 @@
-using EnhancedScrollerDemos.CellSelectionDemo;
 using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
 using UnityEngine;

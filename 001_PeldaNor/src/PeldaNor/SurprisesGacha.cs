@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using DG.Tweening;
-using DG.Tweening.Plugins.Options;
 using FluxUnity;
 using I2.Loc;
 using JetBrains.Annotations;
