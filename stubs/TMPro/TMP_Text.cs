@@ -17,18 +17,14 @@ namespace TMPro
     [System.Flags]
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
 
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-
     public partial class TMP_Asset : ScriptableObject
     {
-        public int hashCode;
         public Material material;
     }
 
     public partial class TMP_FontAsset : TMP_Asset
     {
         public Texture2D atlas;
-        public System.Collections.Generic.List<TMP_FontAsset> fallbackFontAssetTable = new System.Collections.Generic.List<TMP_FontAsset>();
         public bool HasCharacter(char character) { return true; }
     }
 
@@ -42,22 +38,13 @@ namespace TMPro
 
         public virtual string text { get { return m_text; } set { m_text = value ?? string.Empty; } }
         public TMP_FontAsset font { get { return m_fontAsset; } set { m_fontAsset = value; } }
-        public virtual Material fontSharedMaterial { get; set; }
         public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
-        public float fontSizeMin { get; set; } = 18;
-        public float fontSizeMax { get; set; } = 72;
-        public bool enableAutoSizing { get; set; }
         public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; } }
         public FontStyles fontStyle { get; set; }
         public bool isRightToLeftText { get { return m_isRightToLeft; } set { m_isRightToLeft = value; } }
         public bool richText { get; set; } = true;
-        public bool enableWordWrapping { get; set; } = true;
-        public TextOverflowModes overflowMode { get; set; }
-        public float characterSpacing { get; set; }
         public float lineSpacing { get; set; }
         public Vector4 margin { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public Color32 faceColor { get { return color; } set { color = value; } }
         public float alpha { get { return color.a; } set { var c = color; c.a = value; color = c; } }
 
         public float preferredWidth { get { return (m_text ?? "").Length * m_fontSize * 0.5f; } }
@@ -89,7 +76,6 @@ namespace TMPro
 
         public void ForceMeshUpdate() { }
         public void ForceMeshUpdate(bool ignoreActiveState) { }
-        public string GetParsedText() { return System.Text.RegularExpressions.Regex.Replace(m_text ?? "", "<[^>]*>", ""); }
     }
 
     public partial class TextMeshProUGUI : TMP_Text { }

@@ -14,8 +14,6 @@ namespace UnityEngine.EventSystems
         }
 
         public int pixelDragThreshold = 10;
-        public bool sendNavigationEvents = true;
-        [SerializeField] GameObject m_FirstSelected;
         GameObject m_CurrentSelected;
         bool m_SelectionGuard;
 
@@ -24,7 +22,6 @@ namespace UnityEngine.EventSystems
         /// <summary>Whether a pointer is on the screen now (pressed touch or a mouse); the host sets it.</summary>
         public bool pointerPresent { get; set; } = true;
 
-        public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
         public GameObject lastSelectedGameObject { get; private set; }
         public bool alreadySelecting { get { return m_SelectionGuard; } }
@@ -93,12 +90,6 @@ namespace UnityEngine.EventSystems
         {
             s_Systems.Remove(this);
             base.OnDisable();
-        }
-
-        protected override void Start()
-        {
-            base.Start();
-            if (m_FirstSelected != null) SetSelectedGameObject(m_FirstSelected);
         }
     }
 }

@@ -12,6 +12,5 @@ namespace UnityEngine.EventSystems
         protected virtual void OnRectTransformDimensionsChange() { }
 
         public virtual bool IsActive() { return isActiveAndEnabled; }
-        public bool IsDestroyed() { return this == null; }
     }
 }

@@ -16,10 +16,8 @@ namespace UnityEngine.UI
         [Range(0, 1)] [SerializeField] float m_MatchWidthOrHeight;
         [SerializeField] float m_ReferencePixelsPerUnit = 100;
 
-        public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; } }
         public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); } }
         public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
-        public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; } }
         public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }
         public float referencePixelsPerUnit { get { return m_ReferencePixelsPerUnit; } set { m_ReferencePixelsPerUnit = value; } }
 
@@ -49,14 +47,7 @@ namespace UnityEngine.UI
 
     public partial class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-
         [SerializeField] bool m_IgnoreReversedGraphics = true;
-        [SerializeField] protected BlockingObjects m_BlockingObjects = BlockingObjects.None;
-        [SerializeField] protected LayerMask m_BlockingMask = -1;
-
-        public bool ignoreReversedGraphics { get { return m_IgnoreReversedGraphics; } set { m_IgnoreReversedGraphics = value; } }
-        public BlockingObjects blockingObjects { get { return m_BlockingObjects; } set { m_BlockingObjects = value; } }
 
         Canvas canvas { get { return GetComponent<Canvas>(); } }
 
@@ -136,10 +127,7 @@ namespace UnityEngine.UI
     public partial class Mask : UIBehaviour
     {
         [SerializeField] bool m_ShowMaskGraphic = true;
-        public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
-        public Graphic graphic { get { return GetComponent<Graphic>(); } }
         public RectTransform rectTransform { get { var rt = transform as RectTransform; return rt != null ? rt : GetComponent<RectTransform>(); } }
-        public virtual bool MaskEnabled() { return IsActive() && graphic != null; }
     }
 
     public partial class RectMask2D : UIBehaviour

@@ -16,7 +16,6 @@ namespace UnityEngine.UI
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
         public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
         public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; } }
-        public virtual Material materialForRendering { get { return material; } }
         public virtual Texture mainTexture { get { return null; } }
         public int depth { get { return transform.GetSiblingIndex(); } }
 
@@ -27,21 +26,9 @@ namespace UnityEngine.UI
 
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
-        public virtual void SetAllDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
-        public virtual void Rebuild(CanvasUpdate update) { }
         public virtual void SetNativeSize() { }
 
-        /// <summary>Nothing is drawn, so a cross fade reaches its target colour at once.</summary>
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-        {
-            var c = targetColor;
-            if (!useAlpha) c.a = m_Color.a;
-            color = c;
-        }
-
+        /// <summary>Nothing is drawn, so a cross fade reaches its target at once.</summary>
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
             var c = color;
@@ -55,12 +42,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
-
     public abstract partial class MaskableGraphic : Graphic
     {
-        [SerializeField] bool m_Maskable = true;
-        public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
-        public bool isMaskingGraphic { get; set; }
     }
 }

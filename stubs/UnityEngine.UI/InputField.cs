@@ -8,11 +8,8 @@ namespace UnityEngine.UI
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         public partial class SubmitEvent : UnityEvent<string> { }
-        public partial class EndEditEvent : UnityEvent<string> { }
         public partial class OnChangeEvent : UnityEvent<string> { }
 
         protected TouchScreenKeyboard m_Keyboard;
@@ -23,12 +20,9 @@ namespace UnityEngine.UI
         [SerializeField] char m_AsteriskChar = '*';
         [SerializeField] TouchScreenKeyboardType m_KeyboardType = TouchScreenKeyboardType.Default;
         [SerializeField] LineType m_LineType = LineType.SingleLine;
-        [SerializeField] bool m_HideMobileInput;
-        [SerializeField] CharacterValidation m_CharacterValidation = CharacterValidation.None;
         [SerializeField] int m_CharacterLimit;
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] OnValidateInput m_OnValidateInput;
         [SerializeField] bool m_ReadOnly;
         [SerializeField] protected string m_Text = string.Empty;
 
@@ -38,22 +32,12 @@ namespace UnityEngine.UI
         public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; } }
-        public InputType inputType { get { return m_InputType; } set { m_InputType = value; } }
-        public char asteriskChar { get { return m_AsteriskChar; } set { m_AsteriskChar = value; } }
         public TouchScreenKeyboardType keyboardType { get { return m_KeyboardType; } set { m_KeyboardType = value; } }
-        public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
         public bool multiLine { get { return m_LineType != LineType.SingleLine; } }
-        public bool shouldHideMobileInput { get { return m_HideMobileInput; } set { m_HideMobileInput = value; } }
-        public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
-        public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
         public bool isFocused { get { return m_AllowInput; } }
-        public TouchScreenKeyboard touchScreenKeyboard { get { return m_Keyboard; } }
         public int caretPosition { get; set; }
-        public int selectionAnchorPosition { get; set; }
-        public int selectionFocusPosition { get; set; }
 
         public int characterLimit
         {
@@ -62,8 +46,6 @@ namespace UnityEngine.UI
         }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
-
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         void SetText(string value, bool sendCallback)
         {

@@ -72,7 +72,6 @@ namespace UnityEngine.UI
         public static float GetFlexibleHeight(RectTransform rect) { return Get(rect, e => e.flexibleHeight, 0); }
         public static float GetPreferredSize(RectTransform rect, int axis) { return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect); }
         public static float GetMinSize(RectTransform rect, int axis) { return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect); }
-        public static float GetFlexibleSize(RectTransform rect, int axis) { return axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect); }
     }
 
     public abstract partial class LayoutGroup : UIBehaviour, ILayoutElement
@@ -150,14 +149,10 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ChildForceExpandHeight = true;
         [SerializeField] protected bool m_ChildControlWidth = true;
         [SerializeField] protected bool m_ChildControlHeight = true;
-        [SerializeField] protected bool m_ReverseArrangement;
 
         public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
         public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
         public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
-        public bool reverseArrangement { get { return m_ReverseArrangement; } set { m_ReverseArrangement = value; } }
 
         protected abstract bool isVertical { get; }
 
@@ -189,7 +184,6 @@ namespace UnityEngine.UI
             int main = isVertical ? 1 : 0;
             var rect = rectTransform.rect;
             var children = rectChildren;
-            if (m_ReverseArrangement) children.Reverse();
             float innerMain = (main == 0 ? rect.width - padding.horizontal : rect.height - padding.vertical);
             float innerCross = (main == 0 ? rect.height - padding.vertical : rect.width - padding.horizontal);
             bool expandMain = main == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
@@ -245,8 +239,6 @@ namespace UnityEngine.UI
         [SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
         [SerializeField] protected int m_ConstraintCount = 2;
 
-        public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-        public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
         public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
         public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
@@ -389,7 +381,5 @@ namespace UnityEngine.UI
                 if (group.isActiveAndEnabled) group.SetLayout();
             for (int i = 0; i < t.childCount; i++) PlaceChildren(t.GetChild(i));
         }
-
-        public static void MarkLayoutForRebuild(RectTransform rect) { ForceRebuildLayoutImmediate(rect); }
     }
 }

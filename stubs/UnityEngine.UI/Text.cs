@@ -23,7 +23,6 @@ namespace UnityEngine.UI
         public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
         public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; } }
         public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
-        public bool supportRichText { get { return m_RichText; } set { m_RichText = value; } }
         public bool resizeTextForBestFit { get { return m_BestFit; } set { m_BestFit = value; } }
         public int resizeTextMinSize { get { return m_MinSize; } set { m_MinSize = value; } }
         public int resizeTextMaxSize { get { return m_MaxSize; } set { m_MaxSize = value; } }

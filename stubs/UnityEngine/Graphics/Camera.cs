@@ -8,13 +8,10 @@ namespace UnityEngine
 
     public sealed partial class Camera : Behaviour
     {
-        public enum MonoOrStereoscopicEye { Left = 0, Right = 1, Mono = 2 }
-
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -23,19 +20,13 @@ namespace UnityEngine
         public DepthTextureMode depthTextureMode { get; set; }
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
 
         float m_Aspect = -1f;
         public float aspect { get { return m_Aspect > 0 ? m_Aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; } set { m_Aspect = value; } }
-        public void ResetAspect() { m_Aspect = -1f; }
 
         public int pixelWidth { get { return (int)(rect.width * (targetTexture != null ? targetTexture.width : Screen.width)); } }
         public int pixelHeight { get { return (int)(rect.height * (targetTexture != null ? targetTexture.height : Screen.height)); } }
         public Rect pixelRect { get { return new Rect(rect.x * (pixelWidth / Mathf.Max(rect.width, 1e-6f)), rect.y * (pixelHeight / Mathf.Max(rect.height, 1e-6f)), pixelWidth, pixelHeight); } }
-        public int scaledPixelWidth { get { return pixelWidth; } }
-        public int scaledPixelHeight { get { return pixelHeight; } }
 
         /// <summary>The first enabled camera tagged MainCamera.</summary>
         public static Camera main
@@ -53,7 +44,6 @@ namespace UnityEngine
         {
             get { var list = new List<Camera>(); foreach (var c in FindObjectsOfType<Camera>()) if (c.isActiveAndEnabled) list.Add(c); return list.ToArray(); }
         }
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
         /// <summary>Nothing is drawn: a camera with a target texture and a solid-colour clear fills it with its background colour.</summary>
         public void Render()

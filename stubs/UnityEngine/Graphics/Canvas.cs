@@ -11,8 +11,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
         public int renderOrder { get { return 0; } }
@@ -67,9 +65,6 @@ namespace UnityEngine
             var c = element.GetComponentInParent<Canvas>();
             if (c != null) c.rootCanvas.DriveRootRect();
         }
-
-        /// <summary>Layout is laid out when asked, so there is nothing pending to flush.</summary>
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed partial class CanvasGroup : Behaviour
@@ -153,11 +148,6 @@ namespace UnityEngine
             if (rectTransform == null) return new Rect();
             var r = rectTransform.rect;
             return Rect.MinMaxRect(Mathf.Round(r.xMin), Mathf.Round(r.yMin), Mathf.Round(r.xMax), Mathf.Round(r.yMax));
-        }
-
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas)
-        {
-            return new Vector2(Mathf.Round(point.x), Mathf.Round(point.y));
         }
     }
 }

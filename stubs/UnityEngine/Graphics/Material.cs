@@ -33,11 +33,6 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(string name, float value) { s_Globals.Set(name, value); }
         public static void SetGlobalFloat(int nameID, float value) { s_Globals.Set(IdToName(nameID), value); }
-        public static void SetGlobalColor(string name, Color value) { s_Globals.Set(name, value); }
-        public static void SetGlobalVector(string name, Vector4 value) { s_Globals.Set(name, value); }
-        public static void SetGlobalTexture(string name, Texture value) { s_Globals.Set(name, value); }
-        public static float GetGlobalFloat(string name) { return s_Globals.Get<float>(name); }
-        public static Color GetGlobalColor(string name) { return s_Globals.Get<Color>(name); }
     }
 
     /// <summary>Named shader values, shared by Material, MaterialPropertyBlock and the shader globals.</summary>
@@ -46,21 +41,17 @@ namespace UnityEngine
         readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
         public void Set(string name, object value) { m_Values[name] = value; }
         public bool Has(string name) { return m_Values.ContainsKey(name); }
-        public T Get<T>(string name) { object v; return m_Values.TryGetValue(name, out v) && v is T ? (T)v : default(T); }
         public void Clear() { m_Values.Clear(); }
-        public int Count { get { return m_Values.Count; } }
+        public T Get<T>(string name) { object v; return m_Values.TryGetValue(name, out v) && v is T ? (T)v : default(T); }
         public void CopyFrom(PropertyStore other) { foreach (var kv in other.m_Values) m_Values[kv.Key] = kv.Value; }
     }
 
     public partial class Material : Object
     {
         internal readonly PropertyStore m_Props = new PropertyStore();
-        readonly HashSet<string> m_Keywords = new HashSet<string>();
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
-        public bool enableInstancing { get; set; }
-        public int passCount { get { return 1; } }
 
         public Material(Shader shader)
         {
@@ -75,14 +66,12 @@ namespace UnityEngine
             name = source.name;
             renderQueue = source.renderQueue;
             m_Props.CopyFrom(source.m_Props);
-            m_Keywords.UnionWith(source.m_Keywords);
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { var v = m_Props.Has("_MainTex_ST_scale") ? m_Props.Get<Vector2>("_MainTex_ST_scale") : Vector2.one; return v; } set { m_Props.Set("_MainTex_ST_scale", value); } }
-        public string[] shaderKeywords { get { return new List<string>(m_Keywords).ToArray(); } set { m_Keywords.Clear(); if (value != null) m_Keywords.UnionWith(value); } }
 
         /// <summary>A property counts as present once set, and the colour and main texture every material has.</summary>
         public bool HasProperty(string name) { return m_Props.Has(name) || name == "_Color" || name == "_MainTex"; }
@@ -110,25 +99,13 @@ namespace UnityEngine
         public Texture GetTexture(int nameID) { return GetTexture(Shader.IdToName(nameID)); }
         public void SetTextureOffset(string name, Vector2 value) { m_Props.Set(name + "_ST_offset", value); }
         public Vector2 GetTextureOffset(string name) { return m_Props.Get<Vector2>(name + "_ST_offset"); }
-        public void SetTextureScale(string name, Vector2 value) { m_Props.Set(name + "_ST_scale", value); }
-        public Vector2 GetTextureScale(string name) { return m_Props.Has(name + "_ST_scale") ? m_Props.Get<Vector2>(name + "_ST_scale") : Vector2.one; }
-        public void SetFloatArray(string name, float[] values) { m_Props.Set(name, values); }
-        public void SetColorArray(string name, Color[] values) { m_Props.Set(name, values); }
-        public void SetVectorArray(string name, Vector4[] values) { m_Props.Set(name, values); }
 
-        public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
-        public void CopyPropertiesFromMaterial(Material mat) { if (mat != null) m_Props.CopyFrom(mat.m_Props); }
-        public bool SetPass(int pass) { return true; }
     }
 
     public sealed partial class MaterialPropertyBlock
     {
         readonly PropertyStore m_Props = new PropertyStore();
 
-        public bool isEmpty { get { return m_Props.Count == 0; } }
-        public void Clear() { m_Props.Clear(); }
         internal void CopyFrom(MaterialPropertyBlock other) { m_Props.Clear(); if (other != null) m_Props.CopyFrom(other.m_Props); }
 
         public void SetColor(string name, Color value) { m_Props.Set(name, value); }

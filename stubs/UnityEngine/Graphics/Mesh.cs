@@ -3,13 +3,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
-
     public sealed partial class Mesh : Object
     {
         Vector3[] m_Vertices = new Vector3[0];
         Vector3[] m_Normals = new Vector3[0];
-        Vector4[] m_Tangents = new Vector4[0];
         Vector2[] m_UV = new Vector2[0];
         Vector2[] m_UV2 = new Vector2[0];
         Color[] m_Colors = new Color[0];
@@ -20,15 +17,9 @@ namespace UnityEngine
 
         public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; RecalculateBounds(); } }
         public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; } }
-        public Vector4[] tangents { get { return (Vector4[])m_Tangents.Clone(); } set { m_Tangents = value != null ? (Vector4[])value.Clone() : new Vector4[0]; } }
         public Vector2[] uv { get { return (Vector2[])m_UV.Clone(); } set { m_UV = value != null ? (Vector2[])value.Clone() : new Vector2[0]; } }
         public Vector2[] uv2 { get { return (Vector2[])m_UV2.Clone(); } set { m_UV2 = value != null ? (Vector2[])value.Clone() : new Vector2[0]; } }
         public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = value != null ? (Color[])value.Clone() : new Color[0]; } }
-        public Color32[] colors32
-        {
-            get { var r = new Color32[m_Colors.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Colors[i]; return r; }
-            set { m_Colors = new Color[value != null ? value.Length : 0]; for (int i = 0; i < m_Colors.Length; i++) m_Colors[i] = value[i]; }
-        }
         public int vertexCount { get { return m_Vertices.Length; } }
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
         public bool isReadable { get { return true; } }
@@ -46,9 +37,6 @@ namespace UnityEngine
             return m_BlendShapes[shapeIndex];
         }
 
-        public int GetBlendShapeIndex(string blendShapeName) { return m_BlendShapes.IndexOf(blendShapeName); }
-        public void ClearBlendShapes() { m_BlendShapes.Clear(); }
-
         public int subMeshCount
         {
             get { return m_SubMeshes.Count; }
@@ -62,7 +50,6 @@ namespace UnityEngine
         }
 
         public int[] GetTriangles(int submesh) { return (int[])m_SubMeshes[submesh].Clone(); }
-        public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
 
         public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
@@ -72,14 +59,6 @@ namespace UnityEngine
             if (calculateBounds) RecalculateBounds();
         }
         public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh); }
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetTriangles(indices, submesh); }
-
-        public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
-        public void GetVertices(List<Vector3> outVertices) { outVertices.Clear(); outVertices.AddRange(m_Vertices); }
-        public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
-        public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else if (channel == 1) uv2 = uvs.ToArray(); }
-        public void GetUVs(int channel, List<Vector2> uvs) { uvs.Clear(); uvs.AddRange(channel == 0 ? m_UV : channel == 1 ? m_UV2 : new Vector2[0]); }
 
         public void RecalculateBounds()
         {
@@ -104,15 +83,9 @@ namespace UnityEngine
             m_Normals = n;
         }
 
-        public void RecalculateTangents() { }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
-
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout)
         {
-            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Tangents = new Vector4[0];
             m_UV = new Vector2[0]; m_UV2 = new Vector2[0]; m_Colors = new Color[0];
             m_SubMeshes.Clear(); m_SubMeshes.Add(new int[0]);
             m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
@@ -121,7 +94,6 @@ namespace UnityEngine
         internal Mesh Copy()
         {
             var m = new Mesh { name = name + " Instance" };
-            m.m_Vertices = m_Vertices; m.m_Normals = m_Normals; m.m_Tangents = m_Tangents;
             m.m_UV = m_UV; m.m_UV2 = m_UV2; m.m_Colors = m_Colors; m.m_Bounds = m_Bounds;
             m.m_SubMeshes.Clear();
             m.m_BlendShapes.AddRange(m_BlendShapes);

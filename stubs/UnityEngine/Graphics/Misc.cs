@@ -8,13 +8,9 @@ namespace UnityEngine
         public Font() { }
         public Font(string name) { this.name = name; }
         public Material material { get; set; }
-        public string[] fontNames { get; set; } = new string[0];
         public bool dynamic { get { return true; } }
         public int fontSize { get; set; }
-        public int lineHeight { get { return fontSize; } }
         public bool HasCharacter(char c) { return true; }
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname) { fontSize = size }; }
-        public static string[] GetOSInstalledFontNames() { return new string[0]; }
     }
 
     public static partial class GL
@@ -30,16 +26,11 @@ namespace UnityEngine
         public static void PopMatrix() { }
         public static void LoadPixelMatrix() { }
         public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
-        public static void LoadOrtho() { }
-        public static void LoadIdentity() { }
         public static void Flush() { }
-        public static void IssuePluginEvent(IntPtr callback, int eventID) { }
     }
 
     public static partial class Graphics
     {
-        public static RenderTexture activeColorBuffer { get { return RenderTexture.active; } }
-
         public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
 
         /// <summary>Copies the source's pixels (scaled) into the destination; shaders are not run, so a material only tints by its colour when it has one set.</summary>

@@ -9,10 +9,5 @@ namespace UnityEngine
         public static int pixelLightCount { get; set; } = 4;
         public static BlendWeights blendWeights { get; set; } = BlendWeights.FourBones;
         public static int antiAliasing { get; set; }
-        public static int masterTextureLimit { get; set; }
-        public static int GetQualityLevel() { return s_Level; }
-        public static void SetQualityLevel(int index) { s_Level = index; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_Level = index; }
-        static int s_Level;
     }
 }

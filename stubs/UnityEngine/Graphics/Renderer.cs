@@ -4,7 +4,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-    public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
 
     public partial class Renderer : Component
     {
@@ -14,12 +13,9 @@ namespace UnityEngine
         bool m_Enabled = true;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
-        public bool receiveShadows { get; set; } = true;
-        public int rendererPriority { get; set; }
 
         public Material sharedMaterial
         {
@@ -60,10 +56,6 @@ namespace UnityEngine
             m_Instanced = true;
         }
 
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_SharedMaterials); }
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
-
-        public bool HasPropertyBlock() { return m_Block != null && !m_Block.isEmpty; }
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
             if (properties == null) { m_Block = null; return; }
@@ -104,7 +96,6 @@ namespace UnityEngine
         public bool flipX { get; set; }
         public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
         Vector2 m_Size;
         public Vector2 size
         {
@@ -134,13 +125,10 @@ namespace UnityEngine
 
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
         public Bounds localBounds { get; set; }
 
         public float GetBlendShapeWeight(int index) { float w; return m_BlendShapeWeights.TryGetValue(index, out w) ? w : 0f; }
         public void SetBlendShapeWeight(int index, float value) { m_BlendShapeWeights[index] = value; }
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null && mesh != null) { mesh.vertices = sharedMesh.vertices; mesh.triangles = sharedMesh.triangles; mesh.uv = sharedMesh.uv; } }
 
         protected override Bounds localBoundsForWorld { get { return sharedMesh != null ? sharedMesh.bounds : localBounds; } }
     }

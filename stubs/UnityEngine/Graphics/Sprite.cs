@@ -2,20 +2,17 @@
 namespace UnityEngine
 {
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-    public enum SpritePackingMode { Tight = 0, Rectangle = 1 }
 
     public sealed partial class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Rect textureRect { get { return rect; } }
-        public Vector2 textureRectOffset { get { return Vector2.zero; } }
         /// <summary>The pivot in pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
         public bool packed { get { return false; } }
-        public Texture2D associatedAlphaSplitTexture { get { return null; } }
 
         /// <summary>Local bounds in world units, centred as the pivot places the rect.</summary>
         public Bounds bounds

@@ -22,12 +22,10 @@ namespace UnityEngine
         public bool resizeTextForBestFit;
         public int resizeTextMinSize;
         public int resizeTextMaxSize;
-        public bool updateBounds;
         public VerticalWrapMode verticalOverflow;
         public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;
         public Vector2 pivot;
-        public bool generateOutOfBounds;
     }
 
     public partial struct UILineInfo
@@ -44,9 +42,7 @@ namespace UnityEngine
         float m_Width;
 
         public IList<UILineInfo> lines { get { return m_Lines; } }
-        public int lineCount { get { return m_Lines.Count; } }
         public int characterCount { get; private set; }
-        public int characterCountVisible { get { return characterCount; } }
         public int fontSizeUsedForBestFit { get; private set; }
 
         static float GlyphWidth(TextGenerationSettings s) { return Mathf.Max(1, s.fontSize) * 0.5f; }

@@ -19,13 +19,9 @@ namespace UnityEngine
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
         public TextureWrapMode wrapMode { get; set; }
-        public TextureWrapMode wrapModeU { get { return wrapMode; } set { wrapMode = value; } }
-        public TextureWrapMode wrapModeV { get { return wrapMode; } set { wrapMode = value; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
         public virtual int mipmapCount { get { return 1; } }
-        public Vector2 texelSize { get { return new Vector2(1f / Mathf.Max(1, width), 1f / Mathf.Max(1, height)); } }
 
         public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
 
@@ -77,7 +73,6 @@ namespace UnityEngine
     {
         public TextureFormat format { get; private set; }
         public bool isReadable { get; private set; } = true;
-        public bool alphaIsTransparency { get; set; }
         int m_MipCount = 1;
         public override int mipmapCount { get { return m_MipCount; } }
 
@@ -92,25 +87,13 @@ namespace UnityEngine
             Fill(new Color32(205, 205, 205, 205));
         }
 
-        static Texture2D s_White, s_Black;
+        static Texture2D s_White;
         public static Texture2D whiteTexture { get { if (s_White == null) { s_White = new Texture2D(4, 4); s_White.Fill(new Color32(255, 255, 255, 255)); } return s_White; } }
-        public static Texture2D blackTexture { get { if (s_Black == null) { s_Black = new Texture2D(4, 4); s_Black.Fill(new Color32(0, 0, 0, 0)); } return s_Black; } }
 
         public Color GetPixel(int x, int y)
         {
             if (m_Width == 0 || m_Height == 0) return Color.clear;
             return m_Pixels[Wrap(y, m_Height) * m_Width + Wrap(x, m_Width)];
-        }
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            if (m_Width == 0 || m_Height == 0) return Color.clear;
-            float fx = u * m_Width - 0.5f, fy = v * m_Height - 0.5f;
-            int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
-            float tx = fx - x0, ty = fy - y0;
-            Color a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-            Color b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.Lerp(a, b, ty);
         }
 
         public Color[] GetPixels() { return GetPixels(0, 0, m_Width, m_Height); }
@@ -223,19 +206,6 @@ namespace UnityEngine
             return true;
         }
 
-        public void LoadRawTextureData(byte[] data)
-        {
-            int n = Math.Min(m_Pixels.Length, data.Length / 4);
-            for (int i = 0; i < n; i++) m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
-        }
-
-        public byte[] GetRawTextureData()
-        {
-            var data = new byte[m_Pixels.Length * 4];
-            for (int i = 0; i < m_Pixels.Length; i++) { data[i * 4] = m_Pixels[i].r; data[i * 4 + 1] = m_Pixels[i].g; data[i * 4 + 2] = m_Pixels[i].b; data[i * 4 + 3] = m_Pixels[i].a; }
-            return data;
-        }
-
         byte[] TopDownRgba()
         {
             var data = new byte[m_Pixels.Length * 4];
@@ -280,10 +250,7 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
         public int antiAliasing { get; set; } = 1;
-        public bool enableRandomWrite { get; set; }
-        bool m_Created;
         bool m_InPool;
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
@@ -298,12 +265,6 @@ namespace UnityEngine
 
         public override int width { get { return m_Width; } set { if (value != m_Width) Allocate(value, m_Height); } }
         public override int height { get { return m_Height; } set { if (value != m_Height) Allocate(m_Width, value); } }
-
-        public bool Create() { m_Created = true; return true; }
-        public bool IsCreated() { return m_Created; }
-        public void Release() { m_Created = false; }
-        public void DiscardContents() { }
-        public void MarkRestoreExpected() { }
 
         public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }

@@ -8,7 +8,6 @@ namespace UnityEngine
         public enum Status { Visible, Done, Canceled, LostFocus }
 
         public static bool isSupported { get { return true; } }
-        public static bool hideInput { get; set; }
         public static TouchScreenKeyboard current { get; private set; }
         public static bool visible { get { return current != null && current.active; } }
 
@@ -16,7 +15,6 @@ namespace UnityEngine
         public Status status { get; set; }
         public TouchScreenKeyboardType type { get; private set; }
         public bool done { get { return status == Status.Done; } }
-        public bool wasCanceled { get { return status == Status.Canceled; } }
         public int characterLimit { get; set; }
 
         bool m_Active;
