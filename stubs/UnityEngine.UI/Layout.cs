@@ -72,7 +72,6 @@ namespace UnityEngine.UI
         public static float GetFlexibleHeight(RectTransform rect) { return Get(rect, e => e.flexibleHeight, 0); }
         public static float GetPreferredSize(RectTransform rect, int axis) { return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect); }
         public static float GetMinSize(RectTransform rect, int axis) { return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect); }
-        public static float GetFlexibleSize(RectTransform rect, int axis) { return axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect); }
     }
 
     public abstract partial class LayoutGroup : UIBehaviour, ILayoutElement
@@ -122,13 +121,14 @@ namespace UnityEngine.UI
         public virtual void SetLayoutVertical() { SetLayout(); }
 
         /// <summary>Places a child with its top-left corner at (x, y) from the parent's top-left, with the given size.</summary>
-        protected static void Place(RectTransform child, float x, float y, float w, float h)
+        protected void Place(RectTransform child, float x, float y, float w, float h)
         {
             child.anchorMin = new Vector2(0f, 1f);
             child.anchorMax = new Vector2(0f, 1f);
             child.sizeDelta = new Vector2(w, h);
             var pivot = child.pivot;
-            child.anchoredPosition = new Vector2(x + w * pivot.x, -y - h * (1f - pivot.y));
+            var parentRect = rectTransform.rect;
+            child.localPosition = new Vector3(parentRect.xMin + x + w * pivot.x, parentRect.yMax - y - h * (1f - pivot.y), child.localPosition.z);
         }
 
         /// <summary>Share of the spare room that alignment puts before the content: 0, 0.5 or 1.</summary>
@@ -138,8 +138,8 @@ namespace UnityEngine.UI
             return axis == 0 ? (a % 3) * 0.5f : (a / 3) * 0.5f;
         }
 
-        protected override void OnEnable() { base.OnEnable(); if (rectTransform != null) SetLayout(); }
-        protected virtual void LateUpdate() { if (rectTransform != null) SetLayout(); }
+        protected override void OnEnable() { base.OnEnable(); if (rectTransform != null) { Canvas.DriveRootOf(transform); SetLayout(); } }
+        protected virtual void LateUpdate() { if (rectTransform != null) { Canvas.DriveRootOf(transform); SetLayout(); } }
     }
 
     public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -149,14 +149,10 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ChildForceExpandHeight = true;
         [SerializeField] protected bool m_ChildControlWidth = true;
         [SerializeField] protected bool m_ChildControlHeight = true;
-        [SerializeField] protected bool m_ReverseArrangement;
 
         public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
         public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
         public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
-        public bool reverseArrangement { get { return m_ReverseArrangement; } set { m_ReverseArrangement = value; } }
 
         protected abstract bool isVertical { get; }
 
@@ -188,7 +184,6 @@ namespace UnityEngine.UI
             int main = isVertical ? 1 : 0;
             var rect = rectTransform.rect;
             var children = rectChildren;
-            if (m_ReverseArrangement) children.Reverse();
             float innerMain = (main == 0 ? rect.width - padding.horizontal : rect.height - padding.vertical);
             float innerCross = (main == 0 ? rect.height - padding.vertical : rect.width - padding.horizontal);
             bool expandMain = main == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
@@ -244,8 +239,6 @@ namespace UnityEngine.UI
         [SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
         [SerializeField] protected int m_ConstraintCount = 2;
 
-        public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-        public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
         public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
         public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
@@ -370,6 +363,7 @@ namespace UnityEngine.UI
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
             if (layoutRoot == null) return;
+            Canvas.DriveRootOf(layoutRoot);
             FitSizes(layoutRoot);
             PlaceChildren(layoutRoot);
         }
@@ -387,7 +381,5 @@ namespace UnityEngine.UI
                 if (group.isActiveAndEnabled) group.SetLayout();
             for (int i = 0; i < t.childCount; i++) PlaceChildren(t.GetChild(i));
         }
-
-        public static void MarkLayoutForRebuild(RectTransform rect) { ForceRebuildLayoutImmediate(rect); }
     }
 }
