@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(Canvas))]
     public partial class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
@@ -45,6 +46,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(Canvas))]
     public partial class GraphicRaycaster : BaseRaycaster
     {
         [SerializeField] bool m_IgnoreReversedGraphics = true;
@@ -124,12 +126,14 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public partial class Mask : UIBehaviour
     {
         [SerializeField] bool m_ShowMaskGraphic = true;
         public RectTransform rectTransform { get { var rt = transform as RectTransform; return rt != null ? rt : GetComponent<RectTransform>(); } }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public partial class RectMask2D : UIBehaviour
     {
         public RectTransform rectTransform { get { var rt = transform as RectTransform; return rt != null ? rt : GetComponent<RectTransform>(); } }

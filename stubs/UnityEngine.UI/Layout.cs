@@ -74,6 +74,7 @@ namespace UnityEngine.UI
         public static float GetMinSize(RectTransform rect, int axis) { return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect); }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract partial class LayoutGroup : UIBehaviour, ILayoutElement
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
@@ -287,6 +288,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public partial class ContentSizeFitter : UIBehaviour
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
@@ -314,6 +316,7 @@ namespace UnityEngine.UI
         protected virtual void LateUpdate() { SetLayoutHorizontal(); SetLayoutVertical(); }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public partial class AspectRatioFitter : UIBehaviour
     {
         public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
