@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems (UI): EventSystem keeping the selection and raycasting the pointer through the raycasters.
+// Stand-in for UnityEngine.EventSystems (UI): EventSystem keeping the selection and raycasting Input's pointer through the raycasters.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -16,11 +16,6 @@ namespace UnityEngine.EventSystems
         public int pixelDragThreshold = 10;
         GameObject m_CurrentSelected;
         bool m_SelectionGuard;
-
-        /// <summary>Where the pointer is on the screen now; the host sets it when it moves the pointer.</summary>
-        public Vector2 pointerPosition { get; set; }
-        /// <summary>Whether a pointer is on the screen now (pressed touch or a mouse); the host sets it.</summary>
-        public bool pointerPresent { get; set; } = true;
 
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
         public GameObject lastSelectedGameObject { get; private set; }
@@ -70,11 +65,22 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
 
-        /// <summary>True when a raycaster reports an object at the pointer's position.</summary>
+        /// <summary>True when a raycaster reports an object under the mouse (pointerId below 0) or under the touch with that finger id, as Input reports them.</summary>
         public bool IsPointerOverGameObject(int pointerId)
         {
-            if (!pointerPresent) return false;
-            var data = new PointerEventData(this) { pointerId = pointerId, position = pointerPosition };
+            Vector2 position;
+            if (pointerId < 0)
+            {
+                if (!Input.mousePresent) return false;
+                position = Input.mousePosition;
+            }
+            else
+            {
+                int i = System.Array.FindIndex(Input.touches, t => t.fingerId == pointerId);
+                if (i < 0) return false;
+                position = Input.touches[i].position;
+            }
+            var data = new PointerEventData(this) { pointerId = pointerId, position = position };
             var results = new List<RaycastResult>();
             RaycastAll(data, results);
             return results.Count > 0;
