@@ -113,8 +113,8 @@ namespace Tests
                 Assert.Equal(FlyAngryStartMenuState.CollectionView, config.State);
 
                 var hub = ScriptableObject.CreateInstance<LocalizationHub>();
-                hub.LocalizationData["EN"] = new LocalizationData { { "PLAY", "Play" } };
-                hub.LocalizationData["PT"] = new LocalizationData { { "PLAY", "Jogar" } };
+                hub.LocalizationData["EN"] = new FlyAngry.LocalizationData { { "PLAY", "Play" } };
+                hub.LocalizationData["PT"] = new FlyAngry.LocalizationData { { "PLAY", "Jogar" } };
                 Assert.Equal("PLAY", config.GetLocalizationText("PLAY"));
                 ABDispatcher.Instance.Dispatch(new InitializeLocalization { LocalizationData = hub.GetLocalization("pt") });
                 Assert.True(config.LanguageInitialized);
