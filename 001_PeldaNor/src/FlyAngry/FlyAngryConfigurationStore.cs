@@ -68,7 +68,7 @@ namespace FlyAngry
             if (MKExternalInterface.Instance.GetAppContext == null)
             {
                 Debug.LogError("Interface is null. Setting up debug bridge!");
-                PeldaNor.MKInterfaceTester.Instance.Initialize();
+                MKInterfaceTester.Instance.Initialize();
             }
 
             AppContextData = MKExternalInterface.Instance.GetAppContext();
