@@ -278,14 +278,20 @@ namespace Tests
             });
         }
 
-        static List<string> BuildLevel(int levelId)
+        /// <summary>
+        /// A level whose chunk catalogue holds one start chunk and pathways of three lengths, each
+        /// pathway with two spawn points for pig fighters from the prefab listing.
+        /// </summary>
+        static ChunkManager BuildLevel(int levelId, int viewLength)
         {
-            EngineHost.Reset();
             Open();
             var chunks = ScriptableObject.CreateInstance<ChunkList>();
             var prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
-            void Add<T>(ChunkType type, LengthType length, string name) where T : BaseChunk
+            var listing = ScriptableObject.CreateInstance<PrefabListing>();
+            listing.PList[SpawnType.FighterPig] = Child(prefabs, "FighterPig");
+            listing.PList[SpawnType.FighterPig].AddComponent<FighterPig>();
+            GameObject Add<T>(ChunkType type, LengthType length, string name) where T : BaseChunk
             {
                 var go = Child(prefabs, name);
                 go.AddComponent<T>().LengthType = length;
@@ -295,27 +301,51 @@ namespace Tests
                 if (!lengths.ContainsKey(length))
                     lengths[length] = new LengthTypeList { PrefabList = new List<GameObject>() };
                 lengths[length].PrefabList.Add(go);
+                return go;
             }
-            Add<StartChunk>(ChunkType.Start, LengthType.Double, "Start");
-            var start = chunks.TypeDictionary[ChunkType.Start].LengthDictionary[LengthType.Double].PrefabList[0];
+            var start = Add<StartChunk>(ChunkType.Start, LengthType.Double, "Start");
             start.GetComponent<StartChunk>().SlingshotAnchor = Child(start, "Anchor").transform;
             foreach (LengthType l in new[] { LengthType.Single, LengthType.Double, LengthType.Triple })
                 for (int i = 0; i < 3; i++)
-                    Add<PathwayChunk>(ChunkType.Pathway, l, "Path" + l + i);
+                {
+                    var chunk = Add<PathwayChunk>(ChunkType.Pathway, l, "Path" + l + i);
+                    var root = Child(chunk, "Spawns");
+                    chunk.GetComponent<PathwayChunk>().SpawnRoot = root.transform;
+                    for (int j = 0; j < 2; j++)
+                    {
+                        var sp = Child(root, "Point" + j).AddComponent<BaseSpawnPoint>();
+                        sp.SpawnType = SpawnType.FighterPig;
+                        sp.Weight = 1;
+                        sp.IgnoreBounds = true;
+                        sp.transform.localPosition = new Vector3(j * 50, 0, 100);
+                    }
+                }
 
             var lp = Level(levelId);
             lp.ChunkList = chunks;
             lp.SpawnParameters = ScriptableObject.CreateInstance<LevelSpawnParameters>();
             ABDispatcher.Instance.Dispatch(new StartGame { Parameters = lp });
             var store = GameScene();
+            store.PrefabListing = listing;
             var manager = new GameObject("Chunks").AddComponent<ChunkManager>();
-            manager.ViewMinLength = 6000;
-            Assert.True(EngineHost.RunUntil(() => store.TeamArea != null, 100));
+            manager.ViewMinLength = viewLength;
+            Assert.True(EngineHost.RunUntil(() => store.TeamArea != null, 200));
+            return manager;
+        }
 
+        static List<string> Chunks(ChunkManager manager)
+        {
             var names = new List<string>();
             foreach (Transform t in manager.transform)
-                names.Add(t.GetComponent<BaseChunk>().PrefabName + "@" + t.localPosition.z);
+                if (t.gameObject.activeSelf)
+                    names.Add(t.GetComponent<BaseChunk>().PrefabName + "@" + t.localPosition.z);
             return names;
+        }
+
+        static List<string> BuildLevel(int levelId)
+        {
+            EngineHost.Reset();
+            return Chunks(BuildLevel(levelId, 6000));
         }
 
         [Fact]
@@ -331,6 +361,47 @@ namespace Tests
                 Assert.True(first.Count > 5);
                 Assert.Equal(first, again);
                 Assert.NotEqual(first, other);
+            });
+        }
+
+        [Fact]
+        public void ACrashRebuildsTheLevelFromTheCheckpoint()
+        {
+            UnityMain.Run(() =>
+            {
+                var manager = BuildLevel(5, 1500);
+                var store = FlyAngryStore.Instance;
+                ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
+                var red = Bird<RedBird>();
+                store.TeamArea.SlingSpawnList[0].SetFlier(red);
+                store.TeamArea.SlingSpawnList[1].SetFlier(Bird<BlueBird>());
+                ABDispatcher.Instance.Dispatch(new TeamSelected());
+                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+
+                // The bird flies on; chunks stream in ahead of it and those behind are dropped.
+                var built = new Dictionary<float, string>();
+                void Record() { foreach (Transform t in manager.transform) built[t.localPosition.z] = t.GetComponent<BaseChunk>().PrefabName; }
+                red.transform.position = new Vector3(0, 0, 2600);
+                EngineHost.Run(20);
+                Record();
+                ABDispatcher.Instance.Dispatch(new ActivateCheckPoint { Position = new Vector3(0, 0, 2000) });
+                red.transform.position = new Vector3(0, 0, 3400);
+                EngineHost.Run(20);
+                Record();
+                Assert.Contains(manager.GetComponentsInChildren<FighterPig>(), p => p.Clock != null);
+
+                ABDispatcher.Instance.Dispatch(new ProcessCrash());
+                Assert.Equal(1, store.CurrentLives);
+                Assert.Equal(new Vector3(0, 0, 2000), store.TeamArea.transform.position);
+                Assert.True(EngineHost.RunUntil(() => store.State == GameState.Aiming, 200));
+                EngineHost.Run(2);
+
+                // The chunk holding the checkpoint and those after it come back as they were.
+                var current = manager.CurrentChunk;
+                Assert.True(current.transform.position.z <= 2000 && current.transform.position.z + current.Length > 2000);
+                foreach (Transform t in manager.transform)
+                    Assert.Equal(built[t.localPosition.z], t.GetComponent<BaseChunk>().PrefabName);
+                Assert.Equal(2, current.GetComponentsInChildren<FighterPig>().Length);
             });
         }
 

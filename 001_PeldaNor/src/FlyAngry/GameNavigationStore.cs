@@ -28,7 +28,8 @@ namespace FlyAngry
 	        FlierUnlock,
 	        EndGame,
 			Transition,
-			Home
+			Home,
+			AdventureDashboard
 	    }
 	    
 	    public GameNavigationStore.GameNavigationState CurrentNavigationState

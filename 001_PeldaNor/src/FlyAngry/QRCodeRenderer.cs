@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using FluxUnity;
 using Sirenix.OdinInspector;
@@ -168,7 +169,7 @@ namespace FlyAngry
             BlockPanel.SetActive(true);
             _Closing = true;
             if (FluxBaseStore<GameNavigationStore>.Instance.PreviousNavigationState ==
-                GameNavigationState.AdventureDashboard)
+                GameNavigationStore.GameNavigationState.AdventureDashboard)
                 FluxDispatcher<ABDispatcher>.Instance.Dispatch(new OpenMainMenu());
             else
             {
