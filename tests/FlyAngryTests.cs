@@ -410,6 +410,9 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
+                var earlier = PersistentData.Create("1");
+                for (int i = 0; i < 3; i++)
+                    earlier.IncreasePowerOnboardingCount(FlierType.Yellow);
                 var config = Open();
                 var red = Bird<RedBird>();
                 var store = StartRound(config, 1, red);
@@ -425,6 +428,13 @@ namespace Tests
                 Assert.Equal(1, config.PersistentData.GetPowerOnboardingCount(FlierType.Red).Key);
                 Assert.False(TimeManager.Instance.Paused);
                 Assert.Equal(0, store.PowerLevel);
+
+                // A bird whose tip was seen three times in earlier sessions gets it no more.
+                var yellow = Bird<YellowBird>();
+                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = yellow });
+                ABDispatcher.Instance.Dispatch(new PowerActivated());
+                Assert.False(TimeManager.Instance.Paused);
+                Assert.Equal(3, config.PersistentData.GetPowerOnboardingCount(FlierType.Yellow).Key);
 
                 Assert.True(config.CanShowToyOnboarding());
                 ABDispatcher.Instance.Dispatch(new ToyOnBoardingShown());
