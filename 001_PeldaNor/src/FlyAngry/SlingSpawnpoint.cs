@@ -24,11 +24,15 @@ namespace FlyAngry
         public bool IsSet { get { return Flier != null; } }
 
         /// <summary>
-        /// Opens the slot empty.
+        /// Opens the slot to clicks.
         /// </summary>
         public void Activate()
         {
-            Flier = null;
+            Collider c = GetComponent<Collider>();
+            if (c != null)
+            {
+                c.enabled = true;
+            }
         }
 
         /// <summary>
@@ -54,12 +58,13 @@ namespace FlyAngry
         }
 
         /// <summary>
-        /// Puts another flier in the slot in place of the one it held, which the caller has taken.
+        /// Puts another flier in the slot in place of the one it held, which the caller has taken;
+        /// the flier goes back to idle.
         /// </summary>
         public void OverrideFlier(BaseFlier flier)
         {
             SetFlier(flier);
-            flier.Reset();
+            flier.SetIdle();
         }
 
         /// <summary>
