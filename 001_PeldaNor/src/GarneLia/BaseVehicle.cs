@@ -101,7 +101,7 @@ namespace GarneLia
         /// The body is made kinematic and stilled so the vehicle can be moved to the waypoint
         /// without physics pushing it. Fire turns physics back on.
         /// </summary>
-        public virtual void Reset(WaypointNode wp)
+        public virtual void Reset(WaypointNode wp = null)
         {
             _Rigidbody.isKinematic = true;
             _Rigidbody.velocity = Vector3.zero;

@@ -269,7 +269,7 @@ namespace GarneLia
             }
         }
 
-        public void DebugCreateCurrentCampaignData(int level)
+        public void DebugCreateCurrentCampaignData(int level = 0)
         {
             // Registers the level with 0 rather than -1, and only when no campaign data is loaded
             // yet.

@@ -7,9 +7,6 @@ using MKExternal;
 
 namespace GarneLia
 {
-[System.Serializable]
-public class VehicleQRCodeDictionary : SDictionary<string, VehicleType>
-{}
 
 /// <summary>
 /// Holds the race state for one run: lives, checkpoint, fuel, game state and the ease values read

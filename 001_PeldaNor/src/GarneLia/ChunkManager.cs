@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using FluxUnity;
+using FlyAngry;
 using UnityEngine;
 
 namespace GarneLia
@@ -479,7 +480,7 @@ namespace GarneLia
             {
                 chunkPrefab = GetRandomChunk(ChunkType.Start, 1000);
             }
-            StartChunk newChunk = Instantiate(chunkPrefab, transform).GetComponent<StartChunk>();
+            BaseChunk newChunk = Instantiate(chunkPrefab, transform).GetComponent<StartChunk>();
             newChunk.transform.position = Vector3.zero;
             var rState = _Random.State;
             newChunk.Initialize(this, _Random, rState, _Store.LevelParameters.SpawnParameters, _Store.EaseTier);

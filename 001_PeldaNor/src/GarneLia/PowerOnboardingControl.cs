@@ -1,4 +1,5 @@
 using UnityEngine;
+using FlyAngry;
 using UnityEngine.UI;
 using FluxUnity;
 namespace GarneLia

@@ -14,8 +14,8 @@ namespace GarneLia
 			// Needs a Button on the same object; the start event is sent before the open event.
 			this.GetComponent<Button>().onClick.AddListener( () =>
 			{
-				FluxDispatcher<CRDispatcher>.Instance.Dispatch<CRStartGame>( new CRStartGame{ Parameters = Parameters});
-				FluxDispatcher<CRDispatcher>.Instance.Dispatch<OpenGame>( new OpenGame());
+				FluxDispatcher<CRDispatcher>.Instance.Dispatch( new CRStartGame{ Parameters = Parameters});
+				FluxDispatcher<CRDispatcher>.Instance.Dispatch( new OpenGame());
 			});
 		}
 	}			
