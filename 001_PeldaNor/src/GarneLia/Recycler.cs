@@ -71,6 +71,7 @@ public class Recycler : Singleton<Recycler>
 	private Dictionary<int, RecycleQueue> 	_Bin;
 	private bool 							_Initialized = false;
 	
+	public Recycler() : this(true, true) { }
 	public Recycler(bool persistent, bool automatic) : base(true, true)
 	{
 	}
