@@ -338,6 +338,20 @@ namespace Tests
         }
 
         [Fact]
+        public void Race_AWinPaysOnlyTheStarsAboveTheLevelsRecord()
+        {
+            UnityMain.Run(() =>
+            {
+                var race = StartRace();
+                race.Config.PersistentData.RegisterCampaignLevel(1, 1);
+                DriveUntil(() => race.Store.State == GameState.Result, 2400);
+                Assert.Equal(3, race.Store.CurrentLives);
+                Assert.Equal(502, MKExternalInterface.Instance.GetStars());
+                Assert.Equal(3, Reload(race.Config).GetCampaignLevelData(1).Stars);
+            });
+        }
+
+        [Fact]
         public void Race_APetrolCanRefillsAndRunningOutOfFuelLoses()
         {
             UnityMain.Run(() =>
@@ -426,19 +440,20 @@ namespace Tests
         }
 
         [Fact]
-        public void Navigation_AStateAlreadyShownIsNotOpenedAgain()
+        public void Navigation_AShownStateIsNotOpenedAgainAndTheUnlockClosesBackToItsOrigin()
         {
             UnityMain.Run(() =>
             {
                 Open();
-                RegisterScenes();
                 var opened = new List<string>();
                 MKExternalInterface.Instance.OpenScene = (name, onFinish, hide) => opened.Add(name);
                 var nav = CRNavigationStore.Instance;
                 Dispatch(new OpenGame());
                 Dispatch(new OpenGame());
+                Dispatch(new OpenVehicleUnlock { VehicleType = VehicleType.NightShifter });
+                Dispatch(new CloseFlierUnlock());
                 Dispatch(new CROpenMainMenu());
-                Assert.Equal(new[] { "GarneLia_Game", "GarneLia_StartMenu" }, opened);
+                Assert.Equal(new[] { "GarneLia_Game", "GarneLia_UnlockScene", "GarneLia_Game", "GarneLia_StartMenu" }, opened);
                 Assert.Equal(CRNavigationStore.GameNavigationState.Game, nav.PreviousNavigationState);
             });
         }
