@@ -8,10 +8,6 @@ namespace UnityEngine
 {
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
-    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
-
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-
     public partial class AnimatorControllerParameter
     {
         public string name { get; set; }
@@ -30,18 +26,10 @@ namespace UnityEngine
         readonly Dictionary<int, float> m_Values = new Dictionary<int, float>();
         readonly Dictionary<int, int> m_StateHash = new Dictionary<int, int>();
         readonly Dictionary<int, float> m_StateStart = new Dictionary<int, float>();
-        readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
 
         [field: SerializeField] public float speed { get; set; } = 1f;
-        [field: SerializeField] public bool applyRootMotion { get; set; }
-        [field: SerializeField] public AnimatorUpdateMode updateMode { get; set; }
-        [field: SerializeField] public AnimatorCullingMode cullingMode { get; set; }
-        [field: SerializeField] public bool keepAnimatorControllerStateOnDisable { get; set; }
-        [field: SerializeField] public bool fireEvents { get; set; } = true;
         [field: SerializeField] public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool isInitialized { get { return runtimeAnimatorController != null; } }
-        public bool hasBoundPlayables { get { return runtimeAnimatorController != null; } }
-        public int layerCount { get { return Math.Max(1, m_LayerWeights.Count); } }
 
         /// <summary>Unity's name hash (CRC-32 of the UTF-8 name).</summary>
         public static int StringToHash(string name)
@@ -77,10 +65,6 @@ namespace UnityEngine
                 return list.ToArray();
             }
         }
-
-        public int parameterCount { get { return parameters.Length; } }
-
-        public AnimatorControllerParameter GetParameter(int index) { return parameters[index]; }
 
         void Set(int id, AnimatorControllerParameterType type, float value)
         {
@@ -137,11 +121,8 @@ namespace UnityEngine
             m_StateStart[l] = Time.time - t * StateLength / Mathf.Max(1e-6f, Mathf.Abs(speed));
         }
 
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) { Play(stateName, layer, float.IsNegativeInfinity(fixedTime) ? fixedTime : fixedTime / StateLength); }
-
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { Play(stateName, layer, normalizedTimeOffset); }
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { Play(stateHashName, layer, normalizedTimeOffset); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) { Play(stateName, layer, fixedTimeOffset / StateLength); }
 
         /// <summary>Length given to every state: the controller's first clip, else one second.</summary>
         float StateLength
@@ -166,43 +147,6 @@ namespace UnityEngine
             int full = name != null ? StringToHash(layerName + "." + name) : hash;
             return new AnimatorStateInfo(hash, full, normalized, length, speed);
         }
-
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
-
-        public bool IsInTransition(int layerIndex) { return false; }
-
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
-
-        public bool HasState(int layerIndex, int stateID) { return m_StateHash.ContainsValue(stateID); }
-
-        public float GetLayerWeight(int layerIndex) { float w; return m_LayerWeights.TryGetValue(layerIndex, out w) ? w : (layerIndex == 0 ? 1f : 0f); }
-
-        public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
-
-        public string GetLayerName(int layerIndex) { return layerIndex == 0 ? "Base Layer" : "Layer " + layerIndex; }
-
-        public void Rebind()
-        {
-            m_Types.Clear();
-            m_Values.Clear();
-            m_StateHash.Clear();
-            m_StateStart.Clear();
-        }
-
-        public void Update(float deltaTime)
-        {
-            foreach (var l in m_StateStart.Keys.ToList()) m_StateStart[l] -= deltaTime;
-        }
-
-        public T GetBehaviour<T>() where T : StateMachineBehaviour
-        {
-            return runtimeAnimatorController != null ? runtimeAnimatorController.behaviours.OfType<T>().FirstOrDefault() : null;
-        }
-
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour
-        {
-            return runtimeAnimatorController != null ? runtimeAnimatorController.behaviours.OfType<T>().ToArray() : new T[0];
-        }
     }
 
     public partial struct AnimatorStateInfo
@@ -221,27 +165,15 @@ namespace UnityEngine
 
         public int shortNameHash { get { return m_ShortName; } }
         public int fullPathHash { get { return m_FullPath; } }
-        public int nameHash { get { return m_FullPath; } }
-        public int tagHash { get { return 0; } }
         public float normalizedTime { get { return m_Normalized; } }
         public float length { get { return m_Length; } }
         public float speed { get { return m_Speed; } }
-        public float speedMultiplier { get { return 1f; } }
-        public bool loop { get { return false; } }
 
         public bool IsName(string name)
         {
             int h = Animator.StringToHash(name);
             return h != 0 && (h == m_ShortName || h == m_FullPath);
         }
-
-        public bool IsTag(string tag) { return false; }
-    }
-
-    public partial struct AnimatorClipInfo
-    {
-        public AnimationClip clip { get; set; }
-        public float weight { get; set; }
     }
 
     public partial class StateMachineBehaviour : ScriptableObject
@@ -249,10 +181,6 @@ namespace UnityEngine
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
-        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
     }
 
     public partial class RuntimeAnimatorController : Object
@@ -260,7 +188,6 @@ namespace UnityEngine
         /// <summary>What the (absent) controller asset declares; the host or a test fills these.</summary>
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
         public List<AnimatorControllerParameter> parameters { get; } = new List<AnimatorControllerParameter>();
-        public List<StateMachineBehaviour> behaviours { get; } = new List<StateMachineBehaviour>();
     }
 
     public partial class AnimatorOverrideController : RuntimeAnimatorController

@@ -10,9 +10,6 @@ namespace UnityEngine
 
     public partial class AudioClip : Object
     {
-        public delegate void PCMReaderCallback(float[] data);
-        public delegate void PCMSetPositionCallback(int position);
-
         float[] m_Data = new float[0];
         int m_Samples;
         int m_Channels = 1;
@@ -25,19 +22,8 @@ namespace UnityEngine
         public float length { get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
         public AudioDataLoadState loadState { get { return m_LoadState; } }
         public bool isReadyToPlay { get { return m_LoadState == AudioDataLoadState.Loaded; } }
-        public bool preloadAudioData { get { return true; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            return Create(name, lengthSamples, channels, frequency, stream, null, null);
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
-        {
-            return Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback)
         {
             if (lengthSamples <= 0) throw new ArgumentException("Length of created clip must be larger than 0");
             if (channels <= 0) throw new ArgumentException("Number of channels in created clip must be greater than 0");
@@ -48,7 +34,6 @@ namespace UnityEngine
             clip.m_Channels = channels;
             clip.m_Frequency = frequency;
             clip.m_Data = new float[lengthSamples * channels];
-            if (pcmreadercallback != null) pcmreadercallback(clip.m_Data);
             return clip;
         }
 
@@ -69,8 +54,6 @@ namespace UnityEngine
                 m_Data[(start + i) % m_Data.Length] = data[i];
             return true;
         }
-
-        public bool LoadAudioData() { m_LoadState = AudioDataLoadState.Loaded; return true; }
 
         public bool UnloadAudioData() { m_LoadState = AudioDataLoadState.Unloaded; return true; }
 

@@ -4,6 +4,5 @@ namespace UnityEngine
     public partial class AudioLowPassFilter : Behaviour
     {
         [field: SerializeField] public float cutoffFrequency { get; set; } = 5000f;
-        [field: SerializeField] public float lowpassResonanceQ { get; set; } = 1f;
     }
 }

@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.AudioSource: keeps play state and position over unscaled time (no audio output).
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
-
     public partial class AudioSource : Behaviour
     {
         [SerializeField] AudioClip m_Clip;
@@ -16,20 +14,10 @@ namespace UnityEngine
         public bool loop;
         public bool mute;
         public bool playOnAwake = true;
-        public float spatialBlend;
-        public float panStereo;
-        public int priority = 128;
-        public float minDistance = 1f;
         public float maxDistance = 500f;
-        public AudioRolloffMode rolloffMode;
-        public bool ignoreListenerPause;
-        public bool ignoreListenerVolume;
-        public bool bypassEffects;
-        public float dopplerLevel = 1f;
 
         /// <summary>The clip last passed to PlayOneShot (for the host and tests to read back).</summary>
         public AudioClip lastOneShotClip { get; private set; }
-        public float lastOneShotVolume { get; private set; }
 
         public AudioClip clip
         {
@@ -88,8 +76,6 @@ namespace UnityEngine
             m_StartTime = Now;
         }
 
-        public void Play(ulong delay) { Play(); }
-
         public void PlayDelayed(float delay)
         {
             Play();
@@ -101,7 +87,6 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             lastOneShotClip = clip;
-            lastOneShotVolume = volumeScale;
         }
 
         public void Stop()
@@ -128,14 +113,7 @@ namespace UnityEngine
             }
         }
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }
 
-    public partial class AudioListener : Behaviour
-    {
-        public static float volume = 1f;
-        public static bool pause;
-    }
 }

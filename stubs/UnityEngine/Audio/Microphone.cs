@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public partial class Microphone
     {
-        public static string[] devices { get { return new string[0]; } }
-
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
         {
             Debug.LogWarning("Microphone: no recording device");
@@ -14,9 +12,5 @@ namespace UnityEngine
         public static void End(string deviceName) { }
 
         public static bool IsRecording(string deviceName) { return false; }
-
-        public static int GetPosition(string deviceName) { return 0; }
-
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }
     }
 }

@@ -35,9 +35,7 @@ namespace UnityEngine
         public T Get<T>(string fieldName) { return Answer<T>(fieldName); }
         public void Set<T>(string fieldName, T val) { }
         public T GetStatic<T>(string fieldName) { return Answer<T>(fieldName); }
-        public void SetStatic<T>(string fieldName, T val) { }
         public IntPtr GetRawObject() { return IntPtr.Zero; }
-        public IntPtr GetRawClass() { return IntPtr.Zero; }
         public void Dispose() { }
     }
 
@@ -61,10 +59,6 @@ namespace UnityEngine.Android
     {
         public const string Camera = "android.permission.CAMERA";
         public const string Microphone = "android.permission.RECORD_AUDIO";
-        public const string FineLocation = "android.permission.ACCESS_FINE_LOCATION";
-        public const string CoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
-        public const string ExternalStorageRead = "android.permission.READ_EXTERNAL_STORAGE";
-        public const string ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
 
         static readonly HashSet<string> s_Granted = new HashSet<string>();
 
@@ -76,6 +70,12 @@ namespace UnityEngine.Android
         public static void RequestUserPermission(string permission)
         {
             if (GrantOnRequest && permission != null) s_Granted.Add(permission);
+        }
+
+        internal static void ResetGrants()
+        {
+            s_Granted.Clear();
+            GrantOnRequest = true;
         }
 
         public static void SetGranted(string permission, bool granted)

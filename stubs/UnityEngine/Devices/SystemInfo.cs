@@ -3,24 +3,13 @@ using System;
 
 namespace UnityEngine
 {
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
-
     public partial class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
-
         public static string deviceModel { get; set; } = "PC";
-        public static string deviceName { get { return Environment.MachineName; } }
-        public static string deviceUniqueIdentifier { get; set; } = Guid.Empty.ToString("N");
-        public static DeviceType deviceType { get; set; } = DeviceType.Desktop;
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
-        public static int graphicsMemorySize { get; set; } = 1024;
         public static UnityEngine.Rendering.GraphicsDeviceType graphicsDeviceType { get; set; } = UnityEngine.Rendering.GraphicsDeviceType.Null;
         public static bool supportsGyroscope { get; set; }
-        public static bool supportsAccelerometer { get; set; }
-        public static bool supportsVibration { get; set; }
 
         public static bool SupportsTextureFormat(TextureFormat format) { return true; }
     }

@@ -16,26 +16,16 @@ namespace UnityEngine
 
         public static WebCamDevice[] devices { get { return s_Devices; } set { s_Devices = value ?? new WebCamDevice[0]; } }
 
-        public WebCamTexture() : this("", 0, 0, 0) { }
-        public WebCamTexture(string deviceName) : this(deviceName, 0, 0, 0) { }
-        public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight, 0) { }
-        public WebCamTexture(int requestedWidth, int requestedHeight, int requestedFPS) : this("", requestedWidth, requestedHeight, requestedFPS) { }
-        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(deviceName, requestedWidth, requestedHeight, 0) { }
+        public WebCamTexture() : this("") { }
 
-        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
+        public WebCamTexture(string deviceName)
         {
             this.deviceName = deviceName;
-            this.requestedWidth = requestedWidth;
-            this.requestedHeight = requestedHeight;
-            this.requestedFPS = requestedFPS;
             m_Width = 16;
             m_Height = 16;
         }
 
         public string deviceName { get; set; }
-        public int requestedWidth { get; set; }
-        public int requestedHeight { get; set; }
-        public float requestedFPS { get; set; }
         public bool isPlaying { get { return m_Playing; } }
         public bool didUpdateThisFrame { get { return false; } }
         public bool videoVerticallyMirrored { get { return false; } }
@@ -50,6 +40,6 @@ namespace UnityEngine
 
         public Color[] GetPixels() { return new Color[m_Width * m_Height]; }
         public Color32[] GetPixels32() { return new Color32[m_Width * m_Height]; }
-        public Color32[] GetPixels32(Color32[] colors) { return colors != null && colors.Length == m_Width * m_Height ? colors : new Color32[m_Width * m_Height]; }
+        public Color32[] GetPixels32(Color32[] colors) { return colors != null && colors.Length == m_Width * m_Height ? colors : GetPixels32(); }
     }
 }

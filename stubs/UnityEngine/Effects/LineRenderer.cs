@@ -13,11 +13,6 @@ namespace UnityEngine
         [field: SerializeField] public Color endColor { get; set; } = Color.white;
         [field: SerializeField] public float startWidth { get; set; } = 1f;
         [field: SerializeField] public float endWidth { get; set; } = 1f;
-        [field: SerializeField] public float widthMultiplier { get; set; } = 1f;
-        [field: SerializeField] public int numCapVertices { get; set; }
-        [field: SerializeField] public int numCornerVertices { get; set; }
-        [field: SerializeField] public Gradient colorGradient { get; set; } = new Gradient();
-        [field: SerializeField] public AnimationCurve widthCurve { get; set; } = AnimationCurve.Linear(0f, 1f, 1f, 1f);
 
         public int positionCount
         {
@@ -55,20 +50,12 @@ namespace UnityEngine
 
     public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
 
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-
     public partial class Light : Behaviour
     {
-        [field: SerializeField] public LightType type { get; set; } = LightType.Point;
-        [field: SerializeField] public Color color { get; set; } = Color.white;
-        [field: SerializeField] public float intensity { get; set; } = 1f;
-        [field: SerializeField] public float range { get; set; } = 10f;
         [field: SerializeField] public LightShadows shadows { get; set; }
     }
 
     public partial class Projector : Behaviour
     {
-        [field: SerializeField] public Material material { get; set; }
-        [field: SerializeField] public float orthographicSize { get; set; } = 10f;
     }
 }

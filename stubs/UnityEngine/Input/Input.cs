@@ -44,15 +44,10 @@ namespace UnityEngine
         static Gyroscope s_Gyro = new Gyroscope();
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta { get; set; }
         public static Vector3 acceleration { get; set; }
         public static DeviceOrientation deviceOrientation { get; set; }
-        public static string inputString { get; set; } = "";
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool simulateMouseWithTouches { get; set; } = true;
-        public static bool touchSupported { get; set; } = true;
-        public static bool mousePresent { get; set; } = true;
-        public static bool compensateSensors { get; set; } = true;
         public static Gyroscope gyro { get { return s_Gyro; } }
 
         static Edge Get<TKey>(Dictionary<TKey, Edge> map, TKey key)
@@ -70,18 +65,9 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return Get(s_Keys, key).held; }
         public static bool GetKeyDown(KeyCode key) { return Get(s_Keys, key).Down; }
         public static bool GetKeyUp(KeyCode key) { return Get(s_Keys, key).Up; }
-        public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
-        public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
-
-        public static bool GetButton(string buttonName) { return Get(s_Buttons, buttonName).held; }
-        public static bool GetButtonDown(string buttonName) { return Get(s_Buttons, buttonName).Down; }
-        public static bool GetButtonUp(string buttonName) { return Get(s_Buttons, buttonName).Up; }
 
         public static float GetAxis(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { return Mathf.Sign(GetAxis(axisName)) * (GetAxis(axisName) != 0f ? 1f : 0f); }
 
-        public static bool anyKey { get { return s_Keys.Values.Any(e => e.held) || s_Mouse.Values.Any(e => e.held); } }
         public static bool anyKeyDown
         {
             get
@@ -99,7 +85,6 @@ namespace UnityEngine
         // --- what the host or a test sets ---
         public static void SetMouseButton(int button, bool down) { Get(s_Mouse, button).Set(down); }
         public static void SetKey(KeyCode key, bool down) { Get(s_Keys, key).Set(down); }
-        public static void SetButton(string buttonName, bool down) { Get(s_Buttons, buttonName).Set(down); }
         public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
         public static void SetTouches(params Touch[] current) { s_Touches = new List<Touch>(current ?? new Touch[0]); }
 
@@ -113,29 +98,10 @@ namespace UnityEngine
             s_Touches.Clear();
             s_Gyro = new Gyroscope();
             mousePosition = Vector3.zero;
-            mouseScrollDelta = Vector2.zero;
             acceleration = Vector3.zero;
             deviceOrientation = DeviceOrientation.Unknown;
-            inputString = "";
         }
 
-        static KeyCode KeyFromName(string name)
-        {
-            KeyCode k;
-            if (name != null && name.Length == 1 && char.IsLetter(name[0])) return (KeyCode)char.ToLowerInvariant(name[0]);
-            if (name != null && name.Length == 1 && char.IsDigit(name[0])) return KeyCode.Alpha0 + (name[0] - '0');
-            switch (name)
-            {
-                case "space": return KeyCode.Space;
-                case "escape": return KeyCode.Escape;
-                case "return": case "enter": return KeyCode.Return;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-            }
-            return System.Enum.TryParse(name, true, out k) ? k : KeyCode.None;
-        }
     }
 
     public partial class Gyroscope
@@ -143,32 +109,16 @@ namespace UnityEngine
         public bool enabled { get; set; }
         public Quaternion attitude { get; set; } = Quaternion.identity;
         public Vector3 gravity { get; set; } = new Vector3(0f, -1f, 0f);
-        public Vector3 rotationRate { get; set; }
-        public Vector3 rotationRateUnbiased { get; set; }
-        public Vector3 userAcceleration { get; set; }
-        public float updateInterval { get; set; } = 0.0167f;
     }
 
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
 
-    public enum TouchType { Direct = 0, Indirect = 1, Stylus = 2 }
-
     public partial struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public TouchType type { get; set; }
-        public float pressure { get; set; }
-        public float maximumPossiblePressure { get; set; }
-        public float radius { get; set; }
-        public float radiusVariance { get; set; }
-        public float altitudeAngle { get; set; }
-        public float azimuthAngle { get; set; }
     }
 
     public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }

@@ -41,7 +41,6 @@ namespace UnityEngine.Networking
 
     public partial class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) { return www.downloadHandler != null ? www.downloadHandler.text : null; }
     }
 
     public partial class DownloadHandlerTexture : DownloadHandler
@@ -58,8 +57,6 @@ namespace UnityEngine.Networking
         {
             if (request.result == UnityWebRequest.Result.Success) m_Texture = AssetFiles.TextureFrom(bytes);
         }
-
-        public static Texture2D GetContent(UnityWebRequest www) { var h = www.downloadHandler as DownloadHandlerTexture; return h != null ? h.texture : null; }
     }
 
     public partial class DownloadHandlerAudioClip : DownloadHandler
@@ -70,8 +67,6 @@ namespace UnityEngine.Networking
         public DownloadHandlerAudioClip(string url, AudioType audioType) { m_Url = url; }
         public DownloadHandlerAudioClip(Uri uri, AudioType audioType) : this(uri.AbsoluteUri, audioType) { }
 
-        public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
         public AudioClip audioClip { get { return m_Clip; } }
 
         protected override void Completed(byte[] bytes, UnityWebRequest request)
@@ -79,8 +74,6 @@ namespace UnityEngine.Networking
             if (request.result == UnityWebRequest.Result.Success)
                 m_Clip = AudioClip.FromBytes(Path.GetFileNameWithoutExtension(new Uri(m_Url, UriKind.RelativeOrAbsolute).IsAbsoluteUri ? new Uri(m_Url).AbsolutePath : m_Url), bytes);
         }
-
-        public static AudioClip GetContent(UnityWebRequest www) { var h = www.downloadHandler as DownloadHandlerAudioClip; return h != null ? h.audioClip : null; }
     }
 
     public partial class DownloadHandlerFile : DownloadHandler
@@ -90,7 +83,6 @@ namespace UnityEngine.Networking
         public DownloadHandlerFile(string path) { m_Path = path; }
         public DownloadHandlerFile(string path, bool append) { m_Path = path; this.append = append; }
 
-        public bool removeFileOnAbort { get; set; }
         bool append;
 
         protected override byte[] GetData() { throw new NotSupportedException("Raw data access is not supported"); }
@@ -117,7 +109,5 @@ namespace UnityEngine.Networking
         {
             if (request.result == UnityWebRequest.Result.Success) m_Bundle = AssetBundle.LoadFromMemory(bytes);
         }
-
-        public static AssetBundle GetContent(UnityWebRequest www) { var h = www.downloadHandler as DownloadHandlerAssetBundle; return h != null ? h.assetBundle : null; }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
         public const string kHttpVerbDELETE = "DELETE";
 
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -24,7 +23,6 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest() : this(null, kHttpVerbGET) { }
         public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
-        public UnityWebRequest(Uri uri) : this(uri.AbsoluteUri, kHttpVerbGET) { }
         public UnityWebRequest(string url, string method) : this(url, method, null, null) { }
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -41,12 +39,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; } = true;
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public CertificateHandler certificateHandler { get; set; }
 
         public bool isDone { get { return Deliver(); } }
         public bool isNetworkError { get { return Deliver() && transfer.networkError; } }
@@ -66,9 +58,6 @@ namespace UnityEngine.Networking
         public string error { get { return Deliver() ? transfer.error : null; } }
         public long responseCode { get { if (transfer.responseCode == 0) transfer.Poll(); return transfer.responseCode; } }
         public float downloadProgress { get { return transfer.Started ? transfer.Progress : -1f; } }
-        public float uploadProgress { get { return transfer.Started ? (transfer.responseCode != 0 || transfer.done ? 1f : 0f) : -1f; } }
-        public ulong downloadedBytes { get { return (ulong)Math.Max(0, transfer.bytesReceived); } }
-        public ulong uploadedBytes { get { return uploadHandler != null && transfer.responseCode != 0 ? (ulong)uploadHandler.data.Length : 0UL; } }
 
         /// <summary>When the transfer has finished, hands its bytes to the download handler (once, on the thread that asks).</summary>
         bool Deliver()
@@ -88,7 +77,7 @@ namespace UnityEngine.Networking
             m_Headers[name] = value;
         }
 
-        public string GetRequestHeader(string name) { string v; return m_Headers.TryGetValue(name, out v) ? v : null; }
+        string GetRequestHeader(string name) { string v; return m_Headers.TryGetValue(name, out v) ? v : null; }
 
         public string GetResponseHeader(string name)
         {
@@ -117,14 +106,13 @@ namespace UnityEngine.Networking
         public void Dispose()
         {
             if (!transfer.done) transfer.Abort();
-            if (disposeDownloadHandlerOnDispose && downloadHandler != null) downloadHandler.Dispose();
-            if (disposeUploadHandlerOnDispose && uploadHandler != null) uploadHandler.Dispose();
+            if (downloadHandler != null) downloadHandler.Dispose();
+            if (uploadHandler != null) uploadHandler.Dispose();
         }
 
         // ----- factories -----
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
-        public static UnityWebRequest Get(Uri uri) { return Get(uri.AbsoluteUri); }
         public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, kHttpVerbDELETE); }
         public static UnityWebRequest Head(string uri) { return new UnityWebRequest(uri, kHttpVerbHEAD); }
 
@@ -142,26 +130,12 @@ namespace UnityEngine.Networking
             return request;
         }
 
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            var request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
-            request.uploadHandler.contentType = contentType;
-            return request;
-        }
-
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             var request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), formData != null ? new UploadHandlerRaw(formData.data) : null);
             if (formData != null)
                 foreach (var h in formData.headers) request.SetRequestHeader(h.Key, h.Value);
             return request;
-        }
-
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            var form = new WWWForm();
-            foreach (var p in formFields) form.AddField(p.Key, p.Value);
-            return Post(uri, form);
         }
 
         public static string EscapeURL(string s) { return s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+").ToLowerEscapes(); }
@@ -207,7 +181,6 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; protected set; } = new byte[0];
         public string contentType { get; set; } = "application/octet-stream";
-        public float progress { get { return 1f; } }
         public void Dispose() { }
     }
 

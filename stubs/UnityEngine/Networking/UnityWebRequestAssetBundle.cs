@@ -40,9 +40,5 @@ namespace UnityEngine
             HashSet<uint> set;
             return url != null && s_Versions.TryGetValue(url, out set) && set.Contains((uint)version);
         }
-
-        public static bool IsVersionCached(string url, int version) { return MarkAsUsed(url, version); }
-
-        public static bool ClearCache() { s_Versions.Clear(); return true; }
     }
 }

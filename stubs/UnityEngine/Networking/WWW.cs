@@ -33,8 +33,6 @@ namespace UnityEngine
         public bool isDone { get { return m_Transfer.Poll(); } }
         public override bool keepWaiting { get { return !m_Transfer.Poll(); } }
         public float progress { get { return m_Transfer.Progress; } }
-        public float uploadProgress { get { return m_Transfer.done || m_Transfer.responseCode != 0 ? 1f : 0f; } }
-        public int bytesDownloaded { get { return (int)m_Transfer.bytesReceived; } }
         public int size { get { return isDone ? m_Transfer.data.Length : 0; } }
         public int responseCode { get { return (int)m_Transfer.responseCode; } }
         public string error { get { return isDone ? m_Transfer.error : null; } }
@@ -80,12 +78,6 @@ namespace UnityEngine
 
         public Texture2D textureNonReadable { get { return texture; } }
 
-        public void LoadImageIntoTexture(Texture2D texture)
-        {
-            MustBeDone();
-            if (texture != null && m_Transfer.data.Length > 0) texture.LoadImage(m_Transfer.data);
-        }
-
         public AssetBundle assetBundle
         {
             get
@@ -108,8 +100,6 @@ namespace UnityEngine
             return AudioClip.FromBytes(name, m_Transfer.data);
         }
 
-        public AudioClip GetAudioClipCompressed() { return GetAudioClip(); }
-
         public void Dispose() { if (!m_Transfer.done) m_Transfer.Abort(); }
 
         public static string EscapeURL(string s) { return UnityWebRequest.EscapeURL(s); }
@@ -118,73 +108,20 @@ namespace UnityEngine
 
     public partial class WWWForm
     {
-        readonly List<KeyValuePair<string, byte[]>> m_Fields = new List<KeyValuePair<string, byte[]>>();
-        readonly List<string> m_FileNames = new List<string>();
-        readonly List<string> m_Types = new List<string>();
-        readonly string m_Boundary = "----UnityStandIn" + Guid.NewGuid().ToString("N").Substring(0, 16);
+        readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
 
-        bool Multipart { get { return m_FileNames.Any(n => n != null); } }
-
-        public void AddField(string fieldName, string value) { AddField(fieldName, value, Encoding.UTF8); }
-
-        public void AddField(string fieldName, string value, Encoding e)
-        {
-            m_Fields.Add(new KeyValuePair<string, byte[]>(fieldName, e.GetBytes(value ?? "")));
-            m_FileNames.Add(null);
-            m_Types.Add("text/plain; charset=\"" + e.WebName + "\"");
-        }
+        public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
 
         public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
-        public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, null, null); }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents, fileName, null); }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-        {
-            m_Fields.Add(new KeyValuePair<string, byte[]>(fieldName, contents ?? new byte[0]));
-            m_FileNames.Add(fileName ?? fieldName + ".dat");
-            m_Types.Add(mimeType ?? "application/octet-stream");
-        }
-
         public Dictionary<string, string> headers
         {
-            get
-            {
-                return new Dictionary<string, string>
-                {
-                    { "Content-Type", Multipart ? "multipart/form-data; boundary=\"" + m_Boundary + "\"" : "application/x-www-form-urlencoded" }
-                };
-            }
+            get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
         }
 
         public byte[] data
         {
-            get
-            {
-                if (!Multipart)
-                {
-                    string s = string.Join("&", m_Fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(Encoding.UTF8.GetString(f.Value))));
-                    return Encoding.UTF8.GetBytes(s);
-                }
-                var ms = new MemoryStream();
-                for (int i = 0; i < m_Fields.Count; i++)
-                {
-                    var head = new StringBuilder();
-                    head.Append("--").Append(m_Boundary).Append("\r\n");
-                    head.Append("Content-Type: ").Append(m_Types[i]).Append("\r\n");
-                    head.Append("Content-disposition: form-data; name=\"").Append(m_Fields[i].Key).Append('"');
-                    if (m_FileNames[i] != null) head.Append("; filename=\"").Append(m_FileNames[i]).Append('"');
-                    head.Append("\r\n\r\n");
-                    var hb = Encoding.UTF8.GetBytes(head.ToString());
-                    ms.Write(hb, 0, hb.Length);
-                    ms.Write(m_Fields[i].Value, 0, m_Fields[i].Value.Length);
-                    ms.Write(new byte[] { 13, 10 }, 0, 2);
-                }
-                var tail = Encoding.UTF8.GetBytes("--" + m_Boundary + "--\r\n");
-                ms.Write(tail, 0, tail.Length);
-                return ms.ToArray();
-            }
+            get { return Encoding.UTF8.GetBytes(string.Join("&", m_Fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value)))); }
         }
     }
 }

@@ -1,24 +1,16 @@
 // Stand-in for UnityEngine's 3D colliders: shapes kept as state; world bounds (axis-aligned) serve the Physics queries.
 namespace UnityEngine
 {
-    public enum PhysicMaterialCombine { Average = 0, Minimum = 2, Multiply = 1, Maximum = 3 }
-
     public partial class PhysicMaterial : Object
     {
         public PhysicMaterial() { }
         public PhysicMaterial(string name) { this.name = name; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
-        public float bounciness { get; set; }
-        public PhysicMaterialCombine frictionCombine { get; set; }
-        public PhysicMaterialCombine bounceCombine { get; set; }
     }
 
     public partial class Collider : Component
     {
         [field: SerializeField] public bool enabled { get; set; } = true;
         [field: SerializeField] public bool isTrigger { get; set; }
-        [field: SerializeField] public float contactOffset { get; set; } = 0.01f;
         [field: SerializeField] public PhysicMaterial sharedMaterial { get; set; }
         public PhysicMaterial material { get { return sharedMaterial ?? (sharedMaterial = new PhysicMaterial()); } set { sharedMaterial = value; } }
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
@@ -42,10 +34,6 @@ namespace UnityEngine
                 return world;
             }
         }
-
-        public Vector3 ClosestPoint(Vector3 position) { return bounds.ClosestPoint(position); }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -101,9 +89,7 @@ namespace UnityEngine
     {
         [field: SerializeField] public Vector3 center { get; set; }
         [field: SerializeField] public float radius { get; set; } = 0.5f;
-        [field: SerializeField] public float motorTorque { get; set; }
-        [field: SerializeField] public float brakeTorque { get; set; }
-        [field: SerializeField] public float steerAngle { get; set; }
+        public float motorTorque { get; set; }
         internal override Bounds LocalBounds { get { return new Bounds(center, Vector3.one * radius * 2f); } }
     }
 }

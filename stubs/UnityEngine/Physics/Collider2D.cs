@@ -8,20 +8,15 @@ namespace UnityEngine
     {
         public PhysicsMaterial2D() { }
         public PhysicsMaterial2D(string name) { this.name = name; }
-        public float friction { get; set; } = 0.4f;
-        public float bounciness { get; set; }
     }
 
     public partial class Collider2D : Behaviour
     {
         [field: SerializeField] public bool isTrigger { get; set; }
-        [field: SerializeField] public bool usedByEffector { get; set; }
-        [field: SerializeField] public bool usedByComposite { get; set; }
         [field: SerializeField] public float density { get; set; } = 1f;
         [field: SerializeField] public Vector2 offset { get; set; }
         [field: SerializeField] public PhysicsMaterial2D sharedMaterial { get; set; }
         public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
-        public int shapeCount { get { return 1; } }
 
         /// <summary>The shape's outline in world space (closed polygon); null for circles.</summary>
         internal virtual Vector2[] WorldPolygon() { return null; }
@@ -109,21 +104,11 @@ namespace UnityEngine
             }
             return best;
         }
-
-        public bool IsTouching(Collider2D collider) { return collider != null && bounds.Intersects(collider.bounds); }
-
-        public bool IsTouchingLayers(int layerMask = Physics2D.AllLayers)
-        {
-            return Object.FindObjectsOfType<Collider2D>().Any(c => c != this && c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && IsTouching(c));
-        }
     }
 
     public partial class BoxCollider2D : Collider2D
     {
         [field: SerializeField] public Vector2 size { get; set; } = Vector2.one;
-        [field: SerializeField] public float edgeRadius { get; set; }
-        [field: SerializeField] public bool autoTiling { get; set; }
-        internal override float EdgeRadius { get { return edgeRadius; } }
 
         internal override Vector2[] WorldPolygon()
         {
@@ -175,23 +160,12 @@ namespace UnityEngine
 
     public partial class PolygonCollider2D : Collider2D
     {
-        [SerializeField] List<Vector2[]> m_Paths = new List<Vector2[]> { new Vector2[0] };
+        [SerializeField] Vector2[] m_Points = new Vector2[0];
 
-        public Vector2[] points { get { return m_Paths[0]; } set { m_Paths[0] = value ?? new Vector2[0]; } }
+        public Vector2[] points { get { return m_Points; } set { m_Points = value ?? new Vector2[0]; } }
 
-        public int pathCount
-        {
-            get { return m_Paths.Count; }
-            set
-            {
-                while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]);
-                while (m_Paths.Count > value && m_Paths.Count > 1) m_Paths.RemoveAt(m_Paths.Count - 1);
-            }
-        }
-
-        public int GetTotalPointCount() { return m_Paths.Sum(p => p.Length); }
-        public Vector2[] GetPath(int index) { return m_Paths[index]; }
-        public void SetPath(int index, Vector2[] points) { pathCount = Mathf.Max(pathCount, index + 1); m_Paths[index] = points ?? new Vector2[0]; }
+        /// <summary>Only one path is kept: path 0 is the collider's points.</summary>
+        public void SetPath(int index, Vector2[] points) { if (index == 0) this.points = points; }
 
         internal override Vector2[] WorldPolygon() { return points.Select(WorldPoint).ToArray(); }
     }
@@ -201,14 +175,7 @@ namespace UnityEngine
         [SerializeField] Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
 
         public Vector2[] points { get { return m_Points; } set { m_Points = value ?? new Vector2[0]; } }
-        public int pointCount { get { return m_Points.Length; } }
-        public int edgeCount { get { return Mathf.Max(0, m_Points.Length - 1); } }
-        [field: SerializeField] public float edgeRadius { get; set; }
         internal override bool Closed { get { return false; } }
-        internal override float EdgeRadius { get { return edgeRadius; } }
-
-        public bool SetPoints(List<Vector2> points) { m_Points = points.ToArray(); return true; }
-        public int GetPoints(List<Vector2> points) { points.Clear(); points.AddRange(m_Points); return m_Points.Length; }
 
         internal override Vector2[] WorldPolygon() { return m_Points.Select(WorldPoint).ToArray(); }
     }

@@ -14,19 +14,11 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSimulation { get; set; } = true;
 
-        static readonly HashSet<long> s_IgnoredLayerPairs = new HashSet<long>();
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        internal static void ResetSettings()
         {
-            long key = System.Math.Min(layer1, layer2) * 64L + System.Math.Max(layer1, layer2);
-            if (ignore) s_IgnoredLayerPairs.Add(key); else s_IgnoredLayerPairs.Remove(key);
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return s_IgnoredLayerPairs.Contains(System.Math.Min(layer1, layer2) * 64L + System.Math.Max(layer1, layer2));
+            gravity = new Vector3(0f, -9.81f, 0f);
+            queriesHitTriggers = true;
         }
 
         // Raycast overloads
@@ -80,12 +72,6 @@ namespace UnityEngine
         public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction)
         {
             return BoxCastAll(center, halfExtents, direction, Quaternion.identity);
-        }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
-        {
-            var probe = new Bounds(position, Vector3.one * radius * 2f);
-            return Colliders(layerMask, QueryTriggerInteraction.UseGlobal).Where(c => c.bounds.Intersects(probe)).ToArray();
         }
 
         static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction triggers)
@@ -152,9 +138,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector3 barycentricCoordinate { get; set; }
-        public Vector2 textureCoord { get; set; }
-        public int triangleIndex { get { return -1; } }
         public Collider collider { get; set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
         public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }

@@ -12,23 +12,21 @@ namespace UnityEngine
 
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool queriesStartInColliders { get; set; } = true;
-        public static bool autoSimulation { get; set; } = true;
 
         static readonly HashSet<long> s_IgnoredLayerPairs = new HashSet<long>();
+
+        internal static void ResetSettings()
+        {
+            gravity = new Vector2(0f, -9.81f);
+            queriesHitTriggers = true;
+            s_IgnoredLayerPairs.Clear();
+        }
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
             long key = System.Math.Min(layer1, layer2) * 64L + System.Math.Max(layer1, layer2);
             if (ignore) s_IgnoredLayerPairs.Add(key); else s_IgnoredLayerPairs.Remove(key);
         }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return s_IgnoredLayerPairs.Contains(System.Math.Min(layer1, layer2) * 64L + System.Math.Max(layer1, layer2));
-        }
-
-        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true) { }
 
         static IEnumerable<Collider2D> Colliders(int layerMask, float minDepth, float maxDepth)
         {
@@ -42,16 +40,6 @@ namespace UnityEngine
                 if (c.attachedRigidbody != null && !c.attachedRigidbody.simulated) continue;
                 yield return c;
             }
-        }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = -Mathf.Infinity, float maxDepth = Mathf.Infinity)
-        {
-            return OverlapPointAll(point, layerMask, minDepth, maxDepth).FirstOrDefault();
-        }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = -Mathf.Infinity, float maxDepth = Mathf.Infinity)
-        {
-            return Colliders(layerMask, minDepth, maxDepth).Where(c => c.OverlapPoint(point)).OrderBy(c => c.transform.position.z).ToArray();
         }
 
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers, float minDepth = -Mathf.Infinity, float maxDepth = Mathf.Infinity)
@@ -85,7 +73,7 @@ namespace UnityEngine
                 if (!c.FirstInside(origin, dir, distance, out t)) continue;
                 var p = origin + dir * t;
                 var n = dir == Vector2.zero ? Vector2.zero : -dir;
-                hits.Add(new RaycastHit2D { point = p, normal = n, distance = t, fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : t / distance, collider = c, centroid = p });
+                hits.Add(new RaycastHit2D { point = p, normal = n, distance = t, collider = c });
             }
             hits.Sort((a, b) => a.distance != b.distance ? a.distance.CompareTo(b.distance) : a.collider.transform.position.z.CompareTo(b.collider.transform.position.z));
             return hits.ToArray();
@@ -108,7 +96,7 @@ namespace UnityEngine
                 if (t < 0f || t > distance) continue;
                 Vector3 p = ray.GetPoint(t);
                 if (!c.OverlapPoint(p)) continue;
-                hits.Add(new RaycastHit2D { point = p, normal = -(Vector2)ray.direction, distance = t, collider = c, centroid = p });
+                hits.Add(new RaycastHit2D { point = p, normal = -(Vector2)ray.direction, distance = t, collider = c });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
@@ -119,9 +107,7 @@ namespace UnityEngine
     {
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
-        public Vector2 centroid { get; set; }
         public float distance { get; set; }
-        public float fraction { get; set; }
         public Collider2D collider { get; set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
         public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }

@@ -63,18 +63,6 @@ namespace UnityEngine
         public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
 
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
-
-        public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
-
-        public Vector3 ClosestPointOnPlane(Vector3 point) { return point - m_Normal * GetDistanceToPoint(point); }
-
         public bool Raycast(Ray ray, out float enter)
         {
             float vdot = Vector3.Dot(ray.direction, m_Normal);

@@ -7,44 +7,15 @@ namespace UnityEngine
 
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
 
-    public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
-
-    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
-
-    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
-
-    public enum CollisionDetectionMode2D { None = 0, Discrete = 0, Continuous = 1 }
-
-    public enum RigidbodySleepMode2D { NeverSleep = 0, StartAwake = 1, StartAsleep = 2 }
-
-    [System.Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-    }
-
-    [System.Flags]
-    public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezePosition = 3, FreezeRotation = 4, FreezeAll = 7 }
-
     public partial class Rigidbody : Component
     {
-        bool m_Sleeping;
-
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         [field: SerializeField] public float mass { get; set; } = 1f;
         [field: SerializeField] public float drag { get; set; }
-        [field: SerializeField] public float angularDrag { get; set; } = 0.05f;
         [field: SerializeField] public bool useGravity { get; set; } = true;
         [field: SerializeField] public bool isKinematic { get; set; }
-        [field: SerializeField] public bool freezeRotation { get; set; }
-        [field: SerializeField] public bool detectCollisions { get; set; } = true;
-        [field: SerializeField] public float maxAngularVelocity { get; set; } = 7f;
         [field: SerializeField] public Vector3 centerOfMass { get; set; }
-        [field: SerializeField] public RigidbodyConstraints constraints { get; set; }
-        [field: SerializeField] public RigidbodyInterpolation interpolation { get; set; }
-        [field: SerializeField] public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
         public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
@@ -65,12 +36,9 @@ namespace UnityEngine
         {
             if (isKinematic) return;
             velocity += DeltaV(force, mode);
-            m_Sleeping = false;
         }
 
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { AddForce(new Vector3(x, y, z), mode); }
-
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.TransformDirection(force), mode); }
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
         {
@@ -93,35 +61,19 @@ namespace UnityEngine
             float k = explosionRadius > 0f ? 1f - d.magnitude / explosionRadius : 1f;
             AddForce((d.normalized + Vector3.up * upwardsModifier).normalized * explosionForce * k, mode);
         }
-
-        public void MovePosition(Vector3 position) { transform.position = position; }
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-        public void Sleep() { m_Sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { m_Sleeping = false; }
-        public bool IsSleeping() { return m_Sleeping; }
     }
 
     public partial class Rigidbody2D : Component
     {
-        bool m_Sleeping;
         [SerializeField] RigidbodyType2D m_BodyType;
 
         public Vector2 velocity { get; set; }
         public float angularVelocity { get; set; }
         [field: SerializeField] public float mass { get; set; } = 1f;
         [field: SerializeField] public float drag { get; set; }
-        [field: SerializeField] public float angularDrag { get; set; } = 0.05f;
         [field: SerializeField] public float gravityScale { get; set; } = 1f;
-        [field: SerializeField] public float inertia { get; set; } = 1f;
         [field: SerializeField] public bool simulated { get; set; } = true;
-        [field: SerializeField] public bool useAutoMass { get; set; }
-        [field: SerializeField] public bool freezeRotation { get; set; }
-        [field: SerializeField] public bool useFullKinematicContacts { get; set; }
         [field: SerializeField] public Vector2 centerOfMass { get; set; }
-        [field: SerializeField] public RigidbodyConstraints2D constraints { get; set; }
-        [field: SerializeField] public RigidbodyInterpolation2D interpolation { get; set; }
-        [field: SerializeField] public CollisionDetectionMode2D collisionDetectionMode { get; set; }
-        [field: SerializeField] public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
         [field: SerializeField] public PhysicsMaterial2D sharedMaterial { get; set; }
 
         public RigidbodyType2D bodyType
@@ -151,10 +103,7 @@ namespace UnityEngine
             if (!Moves) return;
             float m = mass > 0f ? mass : 1f;
             velocity += mode == ForceMode2D.Impulse ? force / m : force / m * Time.fixedDeltaTime;
-            m_Sleeping = false;
         }
-
-        public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode = ForceMode2D.Force) { AddForce(transform.TransformDirection(relativeForce), mode); }
 
         public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
         {
@@ -166,18 +115,7 @@ namespace UnityEngine
         public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
         {
             if (!Moves) return;
-            float i = inertia > 0f ? inertia : 1f;
-            angularVelocity += (mode == ForceMode2D.Impulse ? torque / i : torque / i * Time.fixedDeltaTime) * Mathf.Rad2Deg;
+            angularVelocity += (mode == ForceMode2D.Impulse ? torque : torque * Time.fixedDeltaTime) * Mathf.Rad2Deg;
         }
-
-        public void MovePosition(Vector2 position) { this.position = position; }
-        public void MoveRotation(float angle) { rotation = angle; }
-        public void Sleep() { m_Sleeping = true; }
-        public void WakeUp() { m_Sleeping = false; }
-        public bool IsSleeping() { return m_Sleeping; }
-        public bool IsAwake() { return !m_Sleeping; }
-        public Vector2 GetPoint(Vector2 point) { return transform.InverseTransformPoint(point); }
-        public Vector2 GetRelativePoint(Vector2 relativePoint) { return transform.TransformPoint(relativePoint); }
-        public Vector2 GetPointVelocity(Vector2 point) { return velocity; }
     }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine
         readonly Dictionary<string, Func<byte[]>> m_Entries = new Dictionary<string, Func<byte[]>>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Object> m_Cache = new Dictionary<string, Object>();
 
-        public bool isStreamedSceneAssetBundle { get { return false; } }
-
         public static AssetBundle LoadFromFile(string path) { return LoadFromFile(path, 0, 0); }
 
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
@@ -61,15 +59,6 @@ namespace UnityEngine
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path); }
 
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest(LoadFromMemory(binary)); }
-
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return s_Loaded.ToArray(); }
-
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (var b in s_Loaded.ToArray()) b.Unload(unloadAllObjects);
-        }
-
         void ReadZip(byte[] bytes)
         {
             using (var zip = new ZipArchive(new MemoryStream(bytes), ZipArchiveMode.Read))
@@ -98,8 +87,6 @@ namespace UnityEngine
 
         public string[] GetAllAssetNames() { return m_Entries.Keys.Select(k => k.ToLowerInvariant()).ToArray(); }
 
-        public string[] GetAllScenePaths() { return m_Entries.Keys.Where(k => k.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).ToArray(); }
-
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
 
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
@@ -116,12 +103,6 @@ namespace UnityEngine
             return asset;
         }
 
-        public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
-
-        public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).OfType<T>().ToArray(); }
-
-        public Object[] LoadAllAssets(Type type) { return m_Entries.Keys.Select(k => LoadAsset(k, type)).Where(a => a != null).ToArray(); }
-
         public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
 
         public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
@@ -131,8 +112,6 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name) { return LoadAssetAsync(name); }
 
         public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name, Type type) { return LoadAssetAsync(name, type); }
-
-        public AssetBundleRequest LoadAllAssetsAsync() { var all = LoadAllAssets(); return new AssetBundleRequest(all.FirstOrDefault(), all); }
 
         public void Unload(bool unloadAllLoadedObjects)
         {
