@@ -20,6 +20,8 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
         public static event Action<bool> focusChanged;
+        public delegate void LowMemoryCallback();
+        public static event LowMemoryCallback lowMemory;
 
         internal static void RaiseLog(string text, string stack, LogType type)
         {

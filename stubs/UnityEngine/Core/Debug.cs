@@ -5,9 +5,16 @@ namespace UnityEngine
 {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
+    public partial class Logger
+    {
+        public bool logEnabled { get; set; } = true;
+        public LogType filterLogType { get; set; } = LogType.Log;
+    }
+
     public static partial class Debug
     {
         public static bool isDebugBuild { get { return false; } }
+        public static readonly Logger unityLogger = new Logger();
         public static bool developerConsoleVisible { get; set; }
 
         internal static void Write(LogType type, object message, string stackTrace = "")
@@ -15,7 +22,8 @@ namespace UnityEngine
             string text = message == null ? "Null" : message.ToString();
             string line = type == LogType.Log ? text : type + ": " + text;
             lock (typeof(Debug)) Console.WriteLine(line);
-            Application.RaiseLog(text, stackTrace, type);
+            // the host's console shows the whole player log; the app's own log listeners only hear it while logging is on
+            if (unityLogger.logEnabled) Application.RaiseLog(text, stackTrace, type);
         }
 
         public static void Log(object message) { Write(LogType.Log, message); }
