@@ -202,11 +202,6 @@ namespace DG.Tweening
                 target.anchoredPosition = new Vector2(target.anchoredPosition.x, snapping ? (float)Math.Round(y) : y), endValue, duration);
         }
 
-        public static Tweener DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
-        {
-            return V2(target, () => target.sizeDelta, v => target.sizeDelta = v, endValue, duration);
-        }
-
         public static Tweener DOPivotY(this RectTransform target, float endValue, float duration)
         {
             return Float(target, () => target.pivot.y, y => target.pivot = new Vector2(target.pivot.x, y), endValue, duration);
@@ -233,11 +228,6 @@ namespace DG.Tweening
         public static Tweener DOColor(this Material target, Color endValue, string property, float duration)
         {
             return Col(target, () => target.GetColor(property), c => target.SetColor(property, c), endValue, duration);
-        }
-
-        public static Tweener DOFade(this Material target, float endValue, float duration)
-        {
-            return Float(target, () => target.color.a, a => target.color = WithAlpha(target.color, a), endValue, duration);
         }
 
         public static Tweener DOColor(this SpriteRenderer target, Color endValue, float duration)
@@ -273,9 +263,5 @@ namespace DG.Tweening
             return DOTween.Kill(target, complete);
         }
 
-        public static int DOKill(this Material target, bool complete = false)
-        {
-            return DOTween.Kill(target, complete);
-        }
     }
 }

@@ -18,7 +18,7 @@ namespace DG.Tweening
         public object id;
         public object target;
         public float timeScale = 1f;
-        public TweenCallback onPlay, onPause, onRewind, onUpdate, onStepComplete, onComplete, onKill;
+        public TweenCallback onPlay, onPause, onUpdate, onStepComplete, onComplete, onKill;
 
         internal float delay;
         internal int loops = 1;

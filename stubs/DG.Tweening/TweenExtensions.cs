@@ -111,11 +111,6 @@ namespace DG.Tweening
             return s;
         }
 
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback)
-        {
-            if (s != null) s.AddCallback(atPosition, callback);
-            return s;
-        }
     }
 
     public static partial class TweenExtensions

@@ -19,14 +19,14 @@ namespace SimpleJSON
 
     public abstract partial class JSONNode : IEnumerable<JSONNode>
     {
-        public virtual JSONNode this[string aKey] { get { return new JSONLazyCreator(); } set { } }
-        public virtual JSONNode this[int aIndex] { get { return new JSONLazyCreator(); } set { } }
+        public virtual JSONNode this[string aKey] { get { return new JSONLazyCreator(); } }
+        public virtual JSONNode this[int aIndex] { get { return new JSONLazyCreator(); } }
         public virtual string Value { get { return ""; } }
         public virtual int Count { get { return 0; } }
         public virtual IEnumerable<JSONNode> Children { get { yield break; } }
 
-        public virtual void Add(string aKey, JSONNode aItem) { }
-        public virtual void Add(JSONNode aItem) { Add(null, aItem); }
+        internal virtual void Add(string aKey, JSONNode aItem) { }
+        internal void Add(JSONNode aItem) { Add(null, aItem); }
 
         public virtual double AsDouble
         {
@@ -37,15 +37,6 @@ namespace SimpleJSON
             }
         }
         public virtual int AsInt { get { return (int)AsDouble; } }
-        public virtual long AsLong
-        {
-            get
-            {
-                long v;
-                return long.TryParse(Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : (long)AsDouble;
-            }
-        }
-        public virtual float AsFloat { get { return (float)AsDouble; } }
         public virtual bool AsBool
         {
             get
@@ -56,7 +47,6 @@ namespace SimpleJSON
             }
         }
         public virtual JSONArray AsArray { get { return this as JSONArray; } }
-        public virtual JSONObject AsObject { get { return this as JSONObject; } }
 
         internal abstract void WriteTo(StringBuilder sb);
 
@@ -70,16 +60,7 @@ namespace SimpleJSON
         public IEnumerator<JSONNode> GetEnumerator() { return Children.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
-        public static implicit operator JSONNode(string s) { return s == null ? (JSONNode)new JSONNull() : new JSONString(s); }
         public static implicit operator string(JSONNode d) { return d == null ? null : d.Value; }
-        public static implicit operator JSONNode(double n) { return new JSONNumber(n); }
-        public static implicit operator double(JSONNode d) { return d == null ? 0 : d.AsDouble; }
-        public static implicit operator JSONNode(float n) { return new JSONNumber(n); }
-        public static implicit operator float(JSONNode d) { return d == null ? 0 : d.AsFloat; }
-        public static implicit operator JSONNode(int n) { return new JSONNumber(n); }
-        public static implicit operator int(JSONNode d) { return d == null ? 0 : d.AsInt; }
-        public static implicit operator JSONNode(bool b) { return new JSONBool(b); }
-        public static implicit operator bool(JSONNode d) { return d == null ? false : d.AsBool; }
 
         // A missing key (lazy node) and a JSON null compare equal to null, as SimpleJSON's callers test.
         public static bool operator ==(JSONNode a, object b)
@@ -146,16 +127,10 @@ namespace SimpleJSON
         public override JSONNode this[int aIndex]
         {
             get { return aIndex < 0 || aIndex >= m_List.Count ? new JSONLazyCreator() : m_List[aIndex]; }
-            set
-            {
-                if (value == null) value = new JSONNull();
-                if (aIndex < 0 || aIndex >= m_List.Count) m_List.Add(value); else m_List[aIndex] = value;
-            }
         }
-        public override JSONNode this[string aKey] { get { return new JSONLazyCreator(); } set { m_List.Add(value ?? new JSONNull()); } }
         public override int Count { get { return m_List.Count; } }
         public override IEnumerable<JSONNode> Children { get { return m_List.ToArray(); } }
-        public override void Add(string aKey, JSONNode aItem) { m_List.Add(ReferenceEquals(aItem, null) ? new JSONNull() : aItem); }
+        internal override void Add(string aKey, JSONNode aItem) { m_List.Add(ReferenceEquals(aItem, null) ? new JSONNull() : aItem); }
 
         internal override void WriteTo(StringBuilder sb)
         {
@@ -182,22 +157,19 @@ namespace SimpleJSON
         public override JSONNode this[string aKey]
         {
             get { int i = IndexOf(aKey); return i < 0 ? new JSONLazyCreator() : m_Dict[i].Value; }
-            set { Add(aKey, value); }
         }
         public override JSONNode this[int aIndex]
         {
             get { return aIndex < 0 || aIndex >= m_Dict.Count ? new JSONLazyCreator() : m_Dict[aIndex].Value; }
-            set { if (aIndex >= 0 && aIndex < m_Dict.Count) m_Dict[aIndex] = new KeyValuePair<string, JSONNode>(m_Dict[aIndex].Key, value); }
         }
         public override int Count { get { return m_Dict.Count; } }
         public override IEnumerable<JSONNode> Children
         {
             get { foreach (var kv in m_Dict.ToArray()) yield return kv.Value; }
         }
-        public override void Add(string aKey, JSONNode aItem)
+        internal override void Add(string aKey, JSONNode aItem)
         {
             if (ReferenceEquals(aItem, null)) aItem = new JSONNull();
-            if (aKey == null) aKey = Guid.NewGuid().ToString();
             int i = IndexOf(aKey);
             var kv = new KeyValuePair<string, JSONNode>(aKey, aItem);
             if (i < 0) m_Dict.Add(kv); else m_Dict[i] = kv;
