@@ -48,6 +48,7 @@ namespace UnityEngine
         public static DeviceOrientation deviceOrientation { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool simulateMouseWithTouches { get; set; } = true;
+        public static bool mousePresent { get; set; } = true;
         public static Gyroscope gyro { get { return s_Gyro; } }
 
         static Edge Get<TKey>(Dictionary<TKey, Edge> map, TKey key)
@@ -115,6 +116,7 @@ namespace UnityEngine
 
     public partial struct Touch
     {
+        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
