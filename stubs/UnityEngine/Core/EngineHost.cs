@@ -90,6 +90,7 @@ namespace UnityEngine
             BeforeUpdate = null;
             SceneManager.Reset();
             Time.Reset();
+            ResetDevices();
         }
 
         /// <summary>Sends OnApplicationQuit to every behaviour, as the player does when it closes.</summary>
