@@ -9,7 +9,7 @@ namespace PoolingSystem
 	/// How one prefab is pooled: how many copies are made up front and whether the count is capped.
 	/// </summary>
 	[Serializable]
-	public class PoolOptions
+	public partial class PoolOptions
 	{
 		public GameObject Prefab;
 		public int PreLoad;
@@ -22,7 +22,7 @@ namespace PoolingSystem
 	/// A pool of reusable GameObjects kept as inactive children of the pool's object. Spawn hands out
 	/// an idle copy of the prefab (making one when none is idle), Despawn takes it back.
 	/// </summary>
-	public class Pool : MonoBehaviour
+	public partial class Pool : MonoBehaviour
 	{
 		public List<PoolOptions> PoolOptionsContainer = new List<PoolOptions>();
 
