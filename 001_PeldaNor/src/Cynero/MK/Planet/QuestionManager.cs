@@ -1,3 +1,4 @@
+using Cynero.Utilities;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

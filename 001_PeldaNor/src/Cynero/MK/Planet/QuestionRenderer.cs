@@ -1,7 +1,6 @@
 using Cynero.Utilities;
 using DG.Tweening;
 using FluxUnity;
-using Kochava.Base;
 using MKExternal;
 using Sirenix.OdinInspector;
 using System.Collections;

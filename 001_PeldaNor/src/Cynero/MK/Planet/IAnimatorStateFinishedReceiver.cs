@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Cynero.MK.Planet
+{
+    public interface IAnimatorStateFinishedReceiver
+    {
+        void OnAnimatorStateFinished(AnimatorStateInfo stateInfo);
+    }
+}
