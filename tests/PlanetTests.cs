@@ -1,0 +1,370 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Cynero.MK.Planet;
+using MKExternal;
+using PeldaNor;
+using PeldaNor.Utils;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class PlanetTests
+    {
+        const int London = 0, Rome = 1, Nairobi = 3, Rio = 9, MexicoCity = 10, NewYork = 11;
+
+        /// <summary>The Planet scene's objects, each reference set as the scene sets it, then activated.</summary>
+        class PlanetScene
+        {
+            public readonly GameObject Root = new GameObject("Planet");
+            public readonly PlanetRenderer Planet;
+            public readonly CameraController Camera;
+            public readonly VehicleController Vehicle;
+            public readonly QuestionRenderer Question;
+            public readonly AnswerRenderer[] Answers = new AnswerRenderer[3];
+            public readonly QuestionButtonRenderer QuestionButton;
+            public readonly InitialInfoRenderer Intro;
+            public readonly PlanetPlayButtonRenderer Continue;
+            public readonly FinishRestartRenderer Finish;
+            public PlanetStore Store { get { return PlanetStore.Instance; } }
+
+            public PlanetScene()
+            {
+                Root.SetActive(false);
+                var effects = Add<MasterEffectsController>("Effects");
+                effects.Effects = new List<EffectController>();
+                effects.AnimatorController = new List<AnimatorParameterController>();
+                effects.Curve = new AnimationCurve();
+                var globe = Add<MeshFilter>("Globe");
+                globe.sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one * 2) };
+                // Execution order -300: the planet renderer starts and registers first.
+                Planet = Add<PlanetRenderer>("PlanetRenderer");
+                Set(Planet, "m_MasterEffects", effects);
+                Set(Planet, "m_PlanetTransform", globe.transform);
+                Set(Planet, "m_MusicRenderer", Add<PlanetBackgroundMusicRenderer>("Music"));
+                Camera = Add<CameraController>("Camera");
+                Vehicle = Add<VehicleController>("Vehicle");
+                Set(Camera, "m_PlanetRenderer", Planet);
+                Set(Camera, "m_Target", Vehicle.transform);
+                Set(Camera, "m_GlobeSpeedCurve", new AnimationCurve(new Keyframe(0, 360), new Keyframe(1, 360)));
+                Set(Vehicle, "m_CameraController", Camera);
+                Set(Vehicle, "m_PlanetRenderer", Planet);
+                var route = Add<RouteRenderer>("Route");
+                var routeMesh = Add<MeshRenderer>("RouteMesh");
+                routeMesh.sharedMaterial = new Material((Shader)null);
+                Set(route, "_RouteRenderer", routeMesh);
+                Set(Vehicle, "m_RouteRenderer", route);
+                var mascot = Add<PlanetMascotRenderer>("Mascot");
+                Set(mascot, "m_SleepWaitTime", 600f);
+                Question = Add<QuestionRenderer>("Question");
+                for (int i = 0; i < Answers.Length; i++)
+                {
+                    var answer = Answers[i] = Add<AnswerRenderer>("Answer" + i);
+                    var button = answer.gameObject.AddComponent<Button>();
+                    button.interactable = false;
+                    button.onClick.AddListener(answer.PickAnswer);
+                    Set(answer, "m_Animator", answer.gameObject.AddComponent<Animator>());
+                    Set(answer, "m_MascotRenderer", mascot);
+                }
+                Set(Question, "m_Answers", Answers);
+                QuestionButton = Add<QuestionButtonRenderer>("QuestionButton");
+                Intro = Add<InitialInfoRenderer>("Intro");
+                Set(Intro, "m_Effects", effects);
+                Continue = Add<PlanetPlayButtonRenderer>("Continue");
+                Finish = Add<FinishRestartRenderer>("Finish");
+                foreach (var c in Root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Namespace == typeof(PlanetStore).Namespace).ToList())
+                    Wire(c);
+                Get<Button>(QuestionButton, "m_Button").interactable = false;
+                Get<Button>(Continue, "_Root").onClick.AddListener(Continue.ProcessButtonClick);
+                Root.SetActive(true);
+            }
+
+            T Add<T>(string name) where T : Component
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(Root.transform);
+                return go.AddComponent<T>();
+            }
+
+            /// <summary>Every serialized object reference still empty gets an object of its own.</summary>
+            static void Wire(MonoBehaviour c)
+            {
+                for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) != null) continue;
+                        var type = f.FieldType;
+                        GameObject Child() { var go = new GameObject(f.Name); go.transform.SetParent(c.transform); return go; }
+                        object value = null;
+                        if (type == typeof(GameObject)) value = Child();
+                        else if (type == typeof(Transform)) value = Child().transform;
+                        else if (type == typeof(AudioClip)) value = AudioClip.Create(f.Name, 44100, 1, 44100, false);
+                        else if (typeof(Component).IsAssignableFrom(type)) value = Child().AddComponent(type);
+                        if (value != null) f.SetValue(c, value);
+                    }
+            }
+        }
+
+        static void Set(object target, string field, object value) { Field(target, field).SetValue(target, value); }
+
+        static T Get<T>(object target, string field) { return (T)Field(target, field).GetValue(target); }
+
+        static FieldInfo Field(object target, string name)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (f != null) return f;
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        static void Click(Button button) { button.OnSubmit(null); }
+
+        /// <summary>The host's side: the tester bridge, with the child's country set.</summary>
+        static MKAppContextData Host(string country)
+        {
+            MKInterfaceTester.Instance.SaveFolder = "Planet";
+            MKInterfaceTester.Instance.Initialize();
+            var context = MKInterfaceTester.Instance.GetAppContext();
+            context.CountryCode = country;
+            MKExternalInterface.Instance.GetAppContext = () => context;
+            PlanetDispatcher.Instance.Clear();
+            return context;
+        }
+
+        static string SavePath(MKAppContextData context) { return context.ContentSavePath + "PlanetSave" + context.ChildID + ".json"; }
+
+        static PlanetDatabase Saved(MKAppContextData context) { return JsonUtility.FromJson<PlanetDatabase>(File.ReadAllText(SavePath(context))); }
+
+        static void WriteSave(MKAppContextData context, int startWp, int currentWp)
+        {
+            Directory.CreateDirectory(context.ContentSavePath);
+            File.WriteAllText(SavePath(context), JsonUtility.ToJson(new PlanetDatabase { StartWp = startWp, CurrentWp = currentWp }));
+        }
+
+        [Fact]
+        public void NewGameShowsThreeWelcomePagesThenTheGlobeAtTheStopNearestTheChildsCountry()
+        {
+            UnityMain.Run(() =>
+            {
+                Host("BR");
+                var scene = new PlanetScene();
+                Assert.True(EngineHost.RunUntil(() => scene.Store.CurrentUiState == PlanetUIState.Finish, 10));
+                var welcome = Get<Transform>(scene.Intro, "_Root").gameObject;
+                Assert.True(welcome.activeSelf);
+                Assert.Equal(PlanetGameState.NewGame, scene.Store.CurrentGameState);
+
+                var next = Get<Button>(scene.Intro, "m_NextButton");
+                Click(next);
+                Click(next);
+                Assert.Equal(2f, Get<Animator>(scene.Intro, "m_Animator").GetFloat("State"));
+                Assert.True(welcome.activeSelf);
+                Click(next);
+
+                Assert.False(welcome.activeSelf);
+                Assert.Equal(PlanetUIState.Planet, scene.Store.CurrentUiState);
+                Assert.Equal(PlanetGameState.NewGame, scene.Store.CurrentGameState);
+                Assert.Equal(Rio, scene.Store.Database.StartWp);
+                Assert.Equal(Rio, scene.Store.Database.CurrentWp);
+
+                Assert.True(EngineHost.RunUntil(() => Get<Button>(scene.QuestionButton, "m_Button").interactable, 900));
+                var stop = scene.Planet.ConvertGeoPositionToWorld(scene.Store.GetSegmentData(Rio).PointA);
+                Assert.True(Vector3.Distance(stop, scene.Camera.transform.position) < 0.01f);
+                Assert.True(Get<PlanetNavigationScrollRect>(scene.Camera, "m_NavigationRect").gameObject.activeSelf);
+            });
+        }
+
+        [Fact]
+        public void QuestionOfTheCurrentContinentRightAnswerIsRegisteredAndEveryFifthGivesAStar()
+        {
+            UnityMain.Run(() =>
+            {
+                Host("UK");
+                var stars = new List<int>();
+                var scene = new PlanetScene();
+                EngineHost.RunUntil(() => scene.Store.CurrentUiState == PlanetUIState.Finish, 10);
+                MKExternalInterface.Instance.AddStarsAvatar = (amount, pos, reason, caller, done) => stars.Add(amount);
+                PlanetDispatcher.Instance.Dispatch(new PlanetStartNewGame());
+                var questionButton = Get<Button>(scene.QuestionButton, "m_Button");
+                Assert.True(EngineHost.RunUntil(() => questionButton.interactable, 900));
+
+                for (int round = 0; round < 5; round++)
+                {
+                    if (round == 0) Click(questionButton);
+                    else PlanetDispatcher.Instance.Dispatch(new PlanetShowQuestion());
+                    Assert.Equal(PlanetUIState.Question, scene.Store.CurrentUiState);
+                    var question = scene.Store.CurrentQuestion;
+                    if (round == 0) Assert.Equal(Continents.EU, question.Question.ContinentType);
+                    Assert.True(EngineHost.RunUntil(() => scene.Answers.All(a => a.GetComponent<Button>().interactable), 900));
+
+                    var answered = question.Remote ? scene.Store.Database.AnsweredRemoteQuestionsIds : scene.Store.Database.AnsweredLocalQuestionsIds;
+                    if (round == 0)
+                    {
+                        var wrong = scene.Answers.First(a => !a.m_Answer.IsValid).GetComponent<Button>();
+                        Click(wrong);
+                        Assert.False(wrong.interactable);
+                        Assert.Equal(PlanetUIState.Question, scene.Store.CurrentUiState);
+                        Assert.DoesNotContain(question.Question.Id, answered);
+                    }
+                    Click(scene.Answers.First(a => a.m_Answer.IsValid).GetComponent<Button>());
+                    Assert.Contains(question.Question.Id, answered);
+                    Assert.Equal(round + 1, scene.Store.Database.TotalAnsweredQuestions);
+                    for (int i = 0; i < 40; i++)
+                        Assert.NotEqual(question.Question.Id, QuestionManager.GetQuestion(Continents.EU).Question.Id);
+
+                    Assert.True(EngineHost.RunUntil(() => scene.Store.CurrentGameState == PlanetGameState.Resume, 300));
+                    Assert.Equal(PlanetUIState.Planet, scene.Store.CurrentUiState);
+                    Assert.True(Get<Button>(scene.Continue, "_Root").gameObject.activeSelf);
+                }
+                Assert.Equal(new[] { 1 }, stars);
+                Assert.Equal(5, Saved(MKExternalInterface.Instance.GetAppContext()).TotalAnsweredQuestions);
+            });
+        }
+
+        [Fact]
+        public void TravelSavesEachStopFinishesBackAtTheStartAndRestartResetsTheSave()
+        {
+            UnityMain.Run(() =>
+            {
+                var context = Host("UK");
+                WriteSave(context, London, MexicoCity);
+                var scene = new PlanetScene();
+                var continueButton = Get<Button>(scene.Continue, "_Root");
+                Assert.True(EngineHost.RunUntil(() => scene.Store.CurrentGameState == PlanetGameState.Resume, 10));
+                Assert.True(continueButton.gameObject.activeSelf);
+                Assert.Equal(MexicoCity, scene.Store.Database.CurrentWp);
+
+                var engine = Get<AudioSource>(scene.Vehicle, "m_AudioSource");
+                var sounds = new HashSet<AudioClip>();
+                EngineHost.BeforeUpdate += () => { if (engine.isPlaying) sounds.Add(engine.clip); };
+                Click(continueButton);
+                Assert.Equal(PlanetGameState.InGame, scene.Store.CurrentGameState);
+                Assert.True(EngineHost.RunUntil(() => scene.Store.Database.CurrentWp == NewYork, 1500));
+                Assert.Equal(NewYork, Saved(context).CurrentWp);
+                Assert.Equal(new[] { Get<AudioClip>(scene.Vehicle, "m_CarAudioClip") }, sounds);
+
+                sounds.Clear();
+                PlanetDispatcher.Instance.Dispatch(new PlanetResumeGame());
+                Assert.True(EngineHost.RunUntil(() => scene.Store.CurrentUiState == PlanetUIState.Restart, 1500));
+                Assert.Equal(new[] { Get<AudioClip>(scene.Vehicle, "m_AirPlaneAudioClip") }, sounds);
+                Assert.Equal(London, scene.Store.Database.CurrentWp);
+                Assert.True(Saved(context).Finished);
+                Assert.True(Get<Animator>(scene.Finish, "m_Animator").GetBool("Finish"));
+
+                Click(Get<Button>(scene.Finish, "m_RestartButton"));
+                var save = Saved(context);
+                Assert.False(save.Finished);
+                Assert.Equal(London, save.CurrentWp);
+                Assert.Equal(0, save.TotalAnsweredQuestions);
+                Assert.Equal(PlanetUIState.Planet, scene.Store.CurrentUiState);
+                Assert.Equal(PlanetGameState.NewGame, scene.Store.CurrentGameState);
+            });
+        }
+
+        [Fact]
+        public void VehicleDrivesOnLandAndTurnsIntoABoatAtSea()
+        {
+            UnityMain.Run(() =>
+            {
+                var context = Host("UK");
+                WriteSave(context, London, Rome);
+                var scene = new PlanetScene();
+                EngineHost.RunUntil(() => scene.Store.CurrentGameState == PlanetGameState.Resume, 10);
+                var engine = Get<AudioSource>(scene.Vehicle, "m_AudioSource");
+                var sounds = new List<AudioClip>();
+                EngineHost.BeforeUpdate += () => { if (engine.isPlaying && (sounds.Count == 0 || sounds.Last() != engine.clip)) sounds.Add(engine.clip); };
+                PlanetDispatcher.Instance.Dispatch(new PlanetResumeGame());
+                Assert.True(EngineHost.RunUntil(() => scene.Store.Database.CurrentWp == Rome + 1, 1500));
+                var car = Get<AudioClip>(scene.Vehicle, "m_CarAudioClip");
+                Assert.Equal(new[] { car, Get<AudioClip>(scene.Vehicle, "m_BoatAudioClip"), car }, sounds);
+            });
+        }
+
+        [Fact]
+        public void QuestionPoolsAlternateRemoteAndFlagQuestionsAndStartOverOnceAllAreAnswered()
+        {
+            UnityMain.Run(() =>
+            {
+                var quiz = Resources.Load<PlanetQuizDB>("Planet/PlanetQuizDB");
+                var path = Path.Combine(Application.persistentDataPath, "save.json");
+                var db = PlanetDatabase.Load(path);
+                QuestionManager.LoadQuestions(quiz, db);
+                var drawn = Enumerable.Range(0, 30).Select(i => QuestionManager.GetQuestion(Continents.AF)).ToList();
+                Assert.All(drawn, q => Assert.Equal(Continents.AF, q.Question.ContinentType));
+                // Two remote questions, then one flag question.
+                for (int i = 3; i < drawn.Count; i++)
+                    Assert.Equal(drawn[i - 3].Remote, drawn[i].Remote);
+                Assert.Equal(2, drawn.Take(3).Count(q => q.Remote));
+
+                var flags = drawn.Where(q => !q.Remote).ToList();
+                foreach (var q in flags)
+                {
+                    var country = quiz.Answers.Single(a => a.Flag == q.Question.Image).Country;
+                    Assert.Equal(quiz.Questions[0].Question, q.Question.Text);
+                    Assert.Equal(3, q.Question.Answers.Select(a => a.Text).Distinct().Count());
+                    var right = q.Question.Answers.Single(a => a.IsValid);
+                    Assert.Equal(country, right.Text);
+                    Assert.EndsWith("0", right.Id);
+                }
+                var remote = drawn.First(q => q.Remote && !string.IsNullOrEmpty(q.Question.InfoId));
+                Assert.Equal(quiz.Infos.Single(i => i.Id == remote.Question.InfoId).Info, remote.Info.Info);
+
+                db.AnsweredRemoteQuestionsIds.AddRange(quiz.Regions.SelectMany(r => r.Questions).Select(q => q.Id));
+                db.AnsweredLocalQuestionsIds.AddRange(quiz.Answers.Select(a => quiz.CustomPrefixId + "0" + a.Id));
+                QuestionManager.LoadQuestions(quiz, db);
+                Assert.Empty(PlanetDatabase.Load(path).AnsweredRemoteQuestionsIds);
+                Assert.NotNull(QuestionManager.GetQuestion(Continents.OC));
+            });
+        }
+
+        [Fact]
+        public void AnswersCountOnlyWhileAQuestionIsUpAndAWrongAnswerKeepsTheQuestion()
+        {
+            UnityMain.Run(() =>
+            {
+                Host("UK");
+                var store = PlanetStore.Instance;
+                var seen = new List<FluxUnity.IFluxEvent>();
+                var observer = new Observer(seen);
+                store.RegisterObserver(observer);
+                PlanetDispatcher.Instance.Dispatch(new PlanetChooseAnswer { IsCorrect = true });
+                Assert.DoesNotContain(seen, e => e is PlanetChooseAnswerEvt);
+
+                PlanetDispatcher.Instance.Dispatch(new PlanetShowQuestion());
+                PlanetDispatcher.Instance.Dispatch(new PlanetChooseAnswer { IsCorrect = false });
+                Assert.False(seen.OfType<PlanetChooseAnswerEvt>().Single().IsCorrect);
+                PlanetDispatcher.Instance.Dispatch(new PlanetChangeStateAct { NewState = PlanetUIState.Planet, NewGameState = PlanetGameState.None });
+                Assert.Equal(PlanetGameState.None, store.CurrentGameState);
+                Assert.Null(store.GetSegmentData(99));
+            });
+        }
+
+        [Fact]
+        public void UnknownCountryAndUnreadableSaveStartAFreshTripFromLatitudeAndLongitudeZero()
+        {
+            UnityMain.Run(() =>
+            {
+                var context = Host("ZZ");
+                Directory.CreateDirectory(context.ContentSavePath);
+                File.WriteAllText(SavePath(context), "not json");
+                var store = PlanetStore.Instance;
+                Assert.Equal(Vector2.zero, store.GetCountryGeoLocation());
+                Assert.Equal(-1, store.Database.StartWp);
+                Assert.Equal(Nairobi, store.Database.CurrentWp);
+                Assert.False(store.Database.Finished);
+            });
+        }
+
+        class Observer : FluxUnity.IFluxStoreObserver
+        {
+            readonly List<FluxUnity.IFluxEvent> seen;
+            public Observer(List<FluxUnity.IFluxEvent> seen) { this.seen = seen; }
+            public void Refresh(FluxUnity.IFluxEvent e) { if (e != null) seen.Add(e); }
+        }
+    }
+}
