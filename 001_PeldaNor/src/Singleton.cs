@@ -104,9 +104,10 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
         }
         _SetUp = true;
 
-        if (_Persistent)
+        // As in Unity, only a root object can be kept across scene loads.
+        if (_Persistent && transform.parent == null)
         {
-            DontDestroyOnLoad(transform.root.gameObject);
+            DontDestroyOnLoad(gameObject);
         }
         Initialize();
     }

@@ -37,6 +37,7 @@ namespace MKExternal
         simpleString = 6,
 
         Texture = Texture2D,
+        TEXTURE = Texture2D,
     }
 
     public enum RequestPermissionType
