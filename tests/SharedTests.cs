@@ -1,3 +1,4 @@
+using System.Collections;
 using System.IO;
 using System.Reflection;
 using MKExternal;
@@ -89,6 +90,65 @@ namespace Tests
                 Assert.False(CountingManager.HasInstance);
                 Assert.NotSame(counting, CountingManager.Instance);
                 Assert.Equal(2, CountingManager.Initialized);
+            });
+        }
+        [Fact]
+        public void ContentDataIsSavedInTheFolderItsContextNamesAndComesBack()
+        {
+            UnityMain.Run(() =>
+            {
+                MKInterfaceTester.Instance.Initialize();
+                MKInterfaceTester.Instance.SaveFolder = "KidsRoom";
+                var context = MKExternalInterface.Instance.GetAppContext();
+
+                var data = CalraTra.KidsRoom_PersistentData.Load(context, "KidsRoom_1");
+                Assert.False(data.ExistsInDisk);
+                data.SetNavigationIndex(3);
+                data.Save();
+                Assert.True(File.Exists(context.ContentSavePath + "KidsRoom_1.json"));
+
+                var again = CalraTra.KidsRoom_PersistentData.Load(context, "KidsRoom_1");
+                Assert.True(again.ExistsInDisk);
+                Assert.Equal(3, again.LastNavigationIndex);
+            });
+        }
+
+        [Fact]
+        public void LanguageHubDictionariesSurviveUnitySerialization()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = ScriptableObject.CreateInstance<MKLocalizationHub>();
+                hub.LocalizationData["en"] = new LocalizationData { { "PLAY", "Play" } };
+                hub.LocalizationData["de"] = new LocalizationData { { "PLAY", "Spielen" } };
+
+                var loaded = ScriptableObject.CreateInstance<MKLocalizationHub>();
+                JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(hub), loaded);
+                Assert.Equal(new[] { "en", "de" }, loaded.GetLanguageCodes());
+                Assert.Equal("Spielen", loaded.GetLocalization("DE")["PLAY"]);
+                Assert.Equal("Play", loaded.GetLocalization("fr")["PLAY"]);
+            });
+        }
+
+        public class Waiter : MonoBehaviour
+        {
+            public Coroutine<bool> Result;
+            public void Begin() { Result = this.StartCoroutine<bool>(Steps()); }
+            IEnumerator Steps() { yield return null; yield return new WaitForEndOfFrame(); yield return true; yield return false; }
+        }
+
+        [Fact]
+        public void ValueCoroutineEndsWithTheFirstValueOfItsType()
+        {
+            UnityMain.Run(() =>
+            {
+                var waiter = new GameObject("waiter").AddComponent<Waiter>();
+                waiter.Begin();
+                Assert.False(waiter.Result.Value);
+                EngineHost.RunUntil(() => waiter.Result.Value, 10);
+                Assert.True(waiter.Result.Value);
+                EngineHost.Run(3);
+                Assert.True(waiter.Result.Value);
             });
         }
     }
