@@ -92,6 +92,7 @@ namespace Tests
                 Assert.Equal(2, CountingManager.Initialized);
             });
         }
+
         [Fact]
         public void ContentDataIsSavedInTheFolderItsContextNamesAndComesBack()
         {
