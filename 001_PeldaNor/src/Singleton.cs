@@ -56,9 +56,12 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
         get { return Instance; }
     }
 
+    /// <summary>
+    /// Whether one exists now (made, or placed in a loaded scene); never creates it.
+    /// </summary>
     public static bool HasInstance
     {
-        get { return _Instance != null; }
+        get { return _Instance != null || FindObjectOfType<T>() != null; }
     }
 
     static T Create()
