@@ -63,8 +63,6 @@ namespace FlyAngry
             State = FlyAngryStartMenuState.Logo;
             _PreviousState = FlyAngryStartMenuState.Logo;
 
-            this.PersistentData = PersistentData.Create(ChildID);
-
             // When the host provides no app context, the tester bridge is initialized before
             // GetAppContext is called.
             if (MKExternalInterface.Instance.GetAppContext == null)
@@ -76,6 +74,8 @@ namespace FlyAngry
             AppContextData = MKExternalInterface.Instance.GetAppContext();
 
             ChildID = AppContextData.ChildID.ToString();
+
+            this.PersistentData = PersistentData.Create(ChildID);
         }
 
         private IEnumerator Start()
@@ -282,7 +282,7 @@ namespace FlyAngry
 
                 if (info != null)
                 {
-                    FlierPersistentData persistentFlierData = PersistentData.GetFlierData(info.FlierType);
+                    FlierData persistentFlierData = PersistentData.GetFlierData(info.FlierType);
 
                     int currentStars = MKExternalInterface.Instance.GetStars();
 
@@ -325,7 +325,7 @@ namespace FlyAngry
             }
         }
 
-        public void DebugCreateCurrentCampaignData(int level)
+        public void DebugCreateCurrentCampaignData(int level = 0)
         {
             // This only creates data when none is set. The level passed in is registered with zero
             // values.
