@@ -1,6 +1,7 @@
 using System.Collections;
 using System.IO;
 using System.Reflection;
+using FlyAngry;
 using MKExternal;
 using PeldaNor;
 using UnityEngine;
@@ -21,33 +22,29 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                // What a content store does on start when no host has set the bridge.
+                // No host has set the bridge: the content's store falls back to the tester.
                 var bridge = MKExternalInterface.Instance;
-                MKInterfaceTester.Instance.Initialize();
-                MKInterfaceTester.Instance.SaveFolder = "KidsRoom";
-
-                MKAppContextData context = bridge.GetAppContext();
-                Assert.Equal(1, context.ChildID);
-                Assert.Equal(Application.persistentDataPath + "/ContentManager/KidsRoom/", context.ContentSavePath);
-                Assert.True(Directory.Exists(context.ContentSavePath));
-
+                bridge.GetAppContext = null;
                 MKInterfaceTester.Instance.StarCount = 500;
+                ABDispatcher.Instance.Clear();
+                ABDispatcher.Instance.RegisterStore(GameNavigationStore.Instance);
+                var content = FlyAngryConfigurationStore.Instance;
+
+                Assert.NotNull(bridge.GetAppContext);
+                Assert.Equal(1, content.AppContextData.ChildID);
+                Assert.Equal("1", content.ChildID);
+                Assert.True(Directory.Exists(content.AppContextData.ContentSavePath));
                 Assert.Equal(500, bridge.GetStars());
-                bridge.UseStars(120, "unlock");
+
+                // Stars go to an unlock the balance covers; one it does not cover is refused.
+                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Red, Cost = 120 } });
                 Assert.Equal(380, bridge.GetStars());
-                bridge.AddStars(20, "reward");
-                Assert.Equal(400, bridge.GetStars());
+                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Blue, Cost = 381 } });
+                Assert.Equal(380, bridge.GetStars());
+                Assert.Null(content.PersistentData.GetFlierData(FlierType.Blue));
 
-                // The tester itself spends without a check (its own comment says so): the
-                // contents refuse by asking GetStars first, so a 600-star unlock leaves 400.
-                int cost = 600;
-                if (bridge.GetStars() >= cost) bridge.UseStars(cost, "too dear");
-                Assert.Equal(400, bridge.GetStars());
-
-                bridge.TrackAnalyticsEvent("KidsRoom", "Opened");
-                bool granted = false;
-                bridge.RequestPermission(RequestPermissionType.Camera, () => granted = true, null);
-                Assert.True(granted);
+                bridge.TrackAnalyticsEvent("AngryBirds", "Opened");
+                MKInterfaceTester.Instance.StarCount = 500;
             });
         }
 
