@@ -141,10 +141,10 @@ namespace Tests
 
         static PlanetDatabase Saved(MKAppContextData context) { return JsonUtility.FromJson<PlanetDatabase>(File.ReadAllText(SavePath(context))); }
 
-        static void WriteSave(MKAppContextData context, int startWp, int currentWp)
+        static void WriteSave(MKAppContextData context, int startWp, int currentWp, bool finished = false)
         {
             Directory.CreateDirectory(context.ContentSavePath);
-            File.WriteAllText(SavePath(context), JsonUtility.ToJson(new PlanetDatabase { StartWp = startWp, CurrentWp = currentWp }));
+            File.WriteAllText(SavePath(context), JsonUtility.ToJson(new PlanetDatabase { StartWp = startWp, CurrentWp = currentWp, Finished = finished, TotalAnsweredQuestions = 6 }));
         }
 
         [Fact]
@@ -341,6 +341,26 @@ namespace Tests
                 PlanetDispatcher.Instance.Dispatch(new PlanetChangeStateAct { NewState = PlanetUIState.Planet, NewGameState = PlanetGameState.None });
                 Assert.Equal(PlanetGameState.None, store.CurrentGameState);
                 Assert.Null(store.GetSegmentData(99));
+            });
+        }
+
+        [Fact]
+        public void AFinishedTripOpensTheWelcomeAgainAndANewGameStartsAFreshSave()
+        {
+            UnityMain.Run(() =>
+            {
+                var context = Host("MX");
+                WriteSave(context, London, London, true);
+                var store = PlanetStore.Instance;
+                Assert.True(EngineHost.RunUntil(() => store.CurrentUiState == PlanetUIState.Finish, 10));
+                Assert.Equal(PlanetGameState.NewGame, store.CurrentGameState);
+
+                PlanetDispatcher.Instance.Dispatch(new PlanetStartNewGame());
+                var save = Saved(context);
+                Assert.False(save.Finished);
+                Assert.Equal(0, save.TotalAnsweredQuestions);
+                Assert.Equal(MexicoCity, save.StartWp);
+                Assert.Equal(MexicoCity, save.CurrentWp);
             });
         }
 
