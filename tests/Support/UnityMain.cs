@@ -21,6 +21,25 @@ namespace Tests
             thread.Start();
         }
 
+        /// <summary>
+        /// A fresh app has no stores: persistent stores stay registered when their objects go, as
+        /// they do when the app quits, so each test starts with empty dispatchers.
+        /// </summary>
+        static void ClearDispatchers()
+        {
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (asm.IsDynamic || !(asm.GetName().Name == "PeldaNor" || asm.GetName().Name == "Tests")) continue;
+                foreach (var t in asm.GetTypes())
+                {
+                    if (t.IsAbstract || t.IsGenericTypeDefinition || t.BaseType == null || !t.BaseType.IsGenericType) continue;
+                    if (t.BaseType.GetGenericTypeDefinition() != typeof(FluxUnity.FluxDispatcher<>)) continue;
+                    var instance = t.BaseType.GetProperty("Instance").GetValue(null) as FluxUnity.IFluxDispatcher;
+                    instance?.Clear();
+                }
+            }
+        }
+
         /// <summary>Runs the body on the main thread after a fresh engine and data folder.</summary>
         public static void Run(Action body)
         {
@@ -32,6 +51,7 @@ namespace Tests
                     try
                     {
                         EngineHost.Reset();
+                        ClearDispatchers();
                         Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PeldaNorTests", Guid.NewGuid().ToString("N"));
                         body();
                     }
