@@ -26,8 +26,9 @@ namespace Tests
                 var bridge = MKExternalInterface.Instance;
                 bridge.GetAppContext = null;
                 MKInterfaceTester.Instance.StarCount = 500;
+                var navigation = GameNavigationStore.Instance;
                 ABDispatcher.Instance.Clear();
-                ABDispatcher.Instance.RegisterStore(GameNavigationStore.Instance);
+                ABDispatcher.Instance.RegisterStore(navigation);
                 var content = FlyAngryConfigurationStore.Instance;
 
                 Assert.NotNull(bridge.GetAppContext);
