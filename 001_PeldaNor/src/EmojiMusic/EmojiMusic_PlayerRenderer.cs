@@ -306,7 +306,7 @@ namespace EmojiMusic {
 			}
 		}
 
-		private void AddSongToAnalytics(float playedTime, Tracklist.Track track) {
+		private void AddSongToAnalytics(float playedTime, COM.Tracklist.Track track) {
 			// Over 30 s of play counts as played, 30 s or less as skipped, whatever the stop
 			// reason.
 			if(playedTime > 30.0f) {

@@ -257,6 +257,14 @@ namespace EmojiMusic
             }
         }
 
+        /// <summary>
+        /// The actions of this content are their own events: they are passed on as such.
+        /// </summary>
+        private void EmitChanges(IFluxAction action)
+        {
+            base.EmitChanges(action as IFluxEvent);
+        }
+
         public override int FluxStoreID
         {
             get { return 1; }
