@@ -309,14 +309,14 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var s = Load(saved: Saved(("5001", "Happy Days #01", DateTime.UtcNow - Macros.MAX_TIME + TimeSpan.FromSeconds(2))));
+                var s = Load(saved: Saved(("5001", "Happy Days #01", DateTime.UtcNow - Macros.MAX_TIME + TimeSpan.FromSeconds(3))));
                 using (s.server)
                 {
                     MenuReady(s);
                     var playlist = s.Playlist("5001");
                     Assert.True(playlist.IsUnlocked());
                     s.Store.currentPlaylist = playlist;
-                    Until(() => s.menuTimer.text_seconds.text == "01" || s.menuTimer.text_seconds.text == "00");
+                    Until(() => s.menuTimer.text_seconds.text != "" && int.Parse(s.menuTimer.text_seconds.text) <= 2);
                     Assert.Equal("00", s.menuTimer.text_days.text);
 
                     Until(() => s.seen.OfType<EmojiMusic_TimesUp>().Any(), 10);
@@ -347,6 +347,7 @@ namespace Tests
                     Until(() => { try { return EmojiMusic.AvoEx.AesEncryptor.Decrypt(File.ReadAllBytes(first.GetTrackLocalPath())).SequenceEqual(wav); } catch (Exception) { return false; } });
                     Assert.NotEqual(wav, File.ReadAllBytes(first.GetTrackLocalPath()));
 
+                    EngineHost.Run(3);
                     s.playerRenderer.NextButtonPressed();
                     Assert.Equal(1, s.Store.currentMusicIndex);
                     Until(() => player.IsPlaying() && s.Playlist("5001").tracks[1].IsAvailableOffline());
@@ -367,6 +368,9 @@ namespace Tests
                     s.playerRenderer.PreviousButtonPressed();
                     Assert.Equal(2, s.Store.currentMusicIndex);
                     ShowsMessage(s, ErrorMessages.TITLE_SONG_OFFLINE);
+
+                    Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+                    Until(() => s.server.Logs.Any(l => l.Contains("userSkipped")) && s.server.Logs.Any(l => l.Contains("\"end_reason\"")));
                 }
             });
         }
@@ -392,16 +396,19 @@ namespace Tests
         [Fact]
         public void SyncMergesUpdatesPrunesAndOrdersByCollectionNumber()
         {
-            var data = Saved(("5003", "Old name #03", DateTime.UtcNow), ("4999", "Gone #09", null));
-            var root = new EmojiMusic.COM.Playlists.RootObject { result = new EmojiMusic.COM.Playlists.Result { list = new EmojiMusic.COM.Playlists.PlaylistList() } };
-            foreach (var (id, title) in new[] { ("5003", "Sleepy Time #03"), ("5002", "Dance Party #02") })
-                root.result.list.hits.Add(new EmojiMusic.COM.Playlists.Hit { _id = id, playlist = new EmojiMusic.COM.Playlists.Playlist { id = int.Parse(id), title = title } });
-            root.result.list.count = 2;
-            data.AddPlaylists(root);
-            Assert.Equal(new[] { "5002", "5003" }, data.playlists.Select(p => p.tracklistID));
-            Assert.Equal("Sleepy Time #03", data.GetPlaylist(5003).GetName());
-            Assert.True(data.GetPlaylistTracklistId(5003).IsUnlocked());
-            Assert.False(data.GetPlaylistTracklistId("5002").IsUnlocked());
+            UnityMain.Run(() =>
+            {
+                var data = Saved(("5003", "Old name #03", DateTime.UtcNow), ("4999", "Gone #09", null));
+                var root = new EmojiMusic.COM.Playlists.RootObject { result = new EmojiMusic.COM.Playlists.Result { list = new EmojiMusic.COM.Playlists.PlaylistList() } };
+                foreach (var (id, title) in new[] { ("5003", "Sleepy Time #03"), ("5002", "Dance Party #02") })
+                    root.result.list.hits.Add(new EmojiMusic.COM.Playlists.Hit { _id = id, playlist = new EmojiMusic.COM.Playlists.Playlist { id = int.Parse(id), title = title } });
+                root.result.list.count = 2;
+                data.AddPlaylists(root);
+                Assert.Equal(new[] { "5002", "5003" }, data.playlists.Select(p => p.tracklistID));
+                Assert.Equal("Sleepy Time #03", data.GetPlaylist(5003).GetName());
+                Assert.True(data.GetPlaylistTracklistId(5003).IsUnlocked());
+                Assert.False(data.GetPlaylistTracklistId("5002").IsUnlocked());
+            });
         }
 
         [Fact]
