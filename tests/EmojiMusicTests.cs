@@ -448,5 +448,21 @@ namespace Tests
                 }
             });
         }
+
+        [Fact]
+        public void AQrCodeTheServerKnowsOpensTheUnlockPanelOfItsPlaylist()
+        {
+            UnityMain.Run(() =>
+            {
+                var s = Load(qr: "EMQR2002");
+                using (s.server)
+                {
+                    Until(() => s.menu.activeSelf && s.unlock.gameObject.activeSelf && s.unlock.text_Name.text != "");
+                    Assert.Contains("GET /internal/qrcode/EMQR2002/GB_en", s.server.Received);
+                    Assert.Equal("Sleepy Time #03", s.unlock.text_Name.text);
+                    Assert.Equal(s.Playlist("5003"), s.Store.currentPlaylist);
+                }
+            });
+        }
     }
 }
