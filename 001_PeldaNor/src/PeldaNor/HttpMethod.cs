@@ -1,0 +1,8 @@
+namespace PeldaNor
+{
+    public enum HttpMethod
+    {
+        GET,
+        POST
+    }
+}

@@ -1,0 +1,439 @@
+// Stand-in for the app's web API server: an HttpListener on 127.0.0.1 answering the endpoints of 001_PeldaNor/StreamingAssets/ServerLinks.txt from the requests it gets and the data files beside it.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+
+namespace PeldaNorServer
+{
+    /// <summary>
+    /// Keeps devices, sessions, users (registered by REGISTER, logged in by email and MD5 password),
+    /// their children, settings, notifications, unlocked surprises and used QR codes in memory;
+    /// serves the country, avatar, catalog, content, planet, surprise, terms and about replies from
+    /// data/*.json. Replies carry {"result": ...}; an unknown address gets 404, a missing or wrong
+    /// token 401.
+    /// </summary>
+    public partial class LoopbackServer : IDisposable
+    {
+        public const int WrongCredentials = 401;
+        public const int EmailNotValid = 465;
+        public const int DuplicateChild = 466;
+        public const int QRAlreadyUsed = 480;
+
+        class Account
+        {
+            public string Password;
+            public string Token;
+            public JsonObject Info;
+            public JsonObject Notifications;
+            public JsonObject ChildSettings;
+            public readonly List<JsonObject> Children = new List<JsonObject>();
+        }
+
+        readonly object m_Lock = new object();
+        readonly Dictionary<string, string> m_Routes = new Dictionary<string, string>();
+        readonly string m_DataFolder;
+        readonly Dictionary<string, Account> m_Users = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
+        readonly HashSet<string> m_Devices = new HashSet<string>();
+        readonly HashSet<string> m_Sessions = new HashSet<string>();
+        readonly Dictionary<int, List<string>> m_Unlocked = new Dictionary<int, List<string>>();
+        readonly HashSet<string> m_UsedQRCodes = new HashSet<string>();
+        HttpListener m_Listener;
+        int m_NextId = 1000;
+
+        /// <summary>Every request the server got, as "ENDPOINT token body" (tests read it).</summary>
+        public readonly List<string> Received = new List<string>();
+
+        public string BaseUrl { get; private set; }
+
+        /// <summary>Reads the endpoint addresses from the app's links file; the data files lie in dataFolder.</summary>
+        public LoopbackServer(string linksFile, string dataFolder)
+        {
+            m_DataFolder = dataFolder;
+            foreach (var raw in File.ReadAllLines(linksFile))
+            {
+                var line = raw.Trim();
+                int space = line.IndexOf(' ');
+                if (line.Length == 0 || line.StartsWith("#") || space < 0) continue;
+                var value = line.Substring(space + 1).Trim();
+                if (value.StartsWith("/")) m_Routes[value.Split('?')[0]] = line.Substring(0, space);
+            }
+        }
+
+        /// <summary>The data files that ship beside this stand-in (stubs/PeldaNorServer/data).</summary>
+        public static string DefaultDataFolder(string projectRoot) { return Path.Combine(projectRoot, "stubs", "PeldaNorServer", "data"); }
+
+        /// <summary>Listens on 127.0.0.1 at the port (0: a free one) and answers on a background thread.</summary>
+        public void Start(int port = 0)
+        {
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            BaseUrl = "http://127.0.0.1:" + port;
+            m_Listener = new HttpListener();
+            m_Listener.Prefixes.Add(BaseUrl + "/");
+            m_Listener.Start();
+            var listener = m_Listener;
+            new Thread(() => Serve(listener)) { IsBackground = true, Name = "PeldaNorServer" }.Start();
+        }
+
+        public void Stop()
+        {
+            if (m_Listener == null) return;
+            try { m_Listener.Close(); } catch (ObjectDisposedException) { }
+            m_Listener = null;
+        }
+
+        public void Dispose() { Stop(); }
+
+        void Serve(HttpListener listener)
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = listener.GetContext(); }
+                catch (Exception) { return; }
+                ThreadPool.QueueUserWorkItem(_ => Answer(context));
+            }
+        }
+
+        void Answer(HttpListenerContext context)
+        {
+            int code;
+            string reply;
+            try
+            {
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
+                string endpoint;
+                m_Routes.TryGetValue(context.Request.Url.AbsolutePath, out endpoint);
+                var request = new Request
+                {
+                    Endpoint = endpoint,
+                    Method = context.Request.HttpMethod,
+                    Token = context.Request.Headers["X-Reply-Token"],
+                    Body = body,
+                    Query = context.Request.QueryString
+                };
+                lock (m_Lock)
+                {
+                    Received.Add(endpoint + " " + request.Token + " " + body);
+                    code = Handle(request, out reply);
+                }
+            }
+            catch (Exception e)
+            {
+                code = 500;
+                reply = Error(e.Message);
+            }
+
+            try
+            {
+                var bytes = Encoding.UTF8.GetBytes(reply ?? "");
+                context.Response.StatusCode = code;
+                context.Response.ContentType = "application/json";
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception) { }
+        }
+
+        class Request
+        {
+            public string Endpoint, Method, Token, Body;
+            public System.Collections.Specialized.NameValueCollection Query;
+            public string Arg(string name) { return Query[name] ?? ""; }
+            public JsonObject Json() { return string.IsNullOrWhiteSpace(Body) ? new JsonObject() : (JsonNode.Parse(Body) as JsonObject ?? new JsonObject()); }
+        }
+
+        static string Result(JsonNode result) { return new JsonObject { ["result"] = result }.ToJsonString(); }
+        static string Error(string message) { return new JsonObject { ["error"] = message }.ToJsonString(); }
+
+        string Data(string file) { return File.ReadAllText(Path.Combine(m_DataFolder, file)); }
+
+        int Handle(Request r, out string reply)
+        {
+            reply = Error("unknown address");
+            if (r.Endpoint == null) return 404;
+
+            switch (r.Endpoint)
+            {
+                // Open endpoints.
+                case "DEVICE_REGISTER":
+                    {
+                        var token = "device-" + m_NextId++;
+                        m_Devices.Add(token);
+                        reply = Result(new JsonObject { ["device_token"] = token });
+                        return 200;
+                    }
+                case "COUNTRY_LIST": reply = Data("countries.json"); return 200;
+                case "AVATAR_LIST": reply = Data("avatars.json"); return 200;
+                case "CATALOG": reply = Data("catalog.json"); return 200;
+                case "GET_CONTENT_MANAGER": reply = Data("content_manager.json"); return 200;
+                case "GET_PLANETCATALOG": reply = Data("planets.json"); return 200;
+                case "GET_SURPRISERYCATALOG": reply = Data("surprises.json"); return 200;
+                case "TERMS": reply = Data("terms.json"); return 200;
+                case "SMSVALIDATION": reply = Result(new JsonObject { ["sent"] = true }); return 200;
+                case "UNLOCK_SURPRISE": return UnlockSurprise(r, out reply);
+            }
+
+            if (r.Endpoint == "SESSION_START")
+            {
+                if (r.Token == null || !m_Devices.Contains(r.Token)) { reply = Error("unknown device"); return 401; }
+                var session = "session-" + m_NextId++;
+                m_Sessions.Add(session);
+                reply = Result(new JsonObject { ["session_id"] = session, ["request_app_rate"] = "0" });
+                return 200;
+            }
+
+            if (r.Endpoint == "GET_IP_ADDRESS" || r.Endpoint == "CHECK_DP_FOOTPRINT")
+            {
+                if (string.IsNullOrEmpty(r.Token)) { reply = Error("no token"); return 401; }
+                // The footprint reply is read without the result wrapper; -1 means no code waits.
+                reply = r.Endpoint == "GET_IP_ADDRESS"
+                    ? Result(new JsonObject { ["ip_address"] = "127.0.0.1", ["country_code"] = "US" })
+                    : new JsonObject { ["qr_code"] = "-1" }.ToJsonString();
+                return 200;
+            }
+
+            switch (r.Endpoint)
+            {
+                case "LOGIN": case "REGISTER": case "ABOUT": case "PASSWORDRECOVERY": case "EMAILVALIDATION": case "REGISTER_PUSH":
+                    if (r.Token == null || !m_Sessions.Contains(r.Token)) { reply = Error("no session"); return 401; }
+                    return HandleSession(r, out reply);
+            }
+
+            var account = m_Users.Values.FirstOrDefault(a => a.Token != null && a.Token == r.Token);
+            if (account == null) { reply = Error("not logged in"); return 401; }
+            return HandleUser(r, account, out reply);
+        }
+
+        int HandleSession(Request r, out string reply)
+        {
+            var json = r.Json();
+            Account account;
+            switch (r.Endpoint)
+            {
+                case "LOGIN":
+                    {
+                        var email = (string)json["username"] ?? "";
+                        if (!m_Users.TryGetValue(email, out account) || account.Password != (string)json["password"])
+                        {
+                            reply = Error("wrong email or password");
+                            return WrongCredentials;
+                        }
+                        account.Token = "user-" + m_NextId++;
+                        reply = Result(UserInfo(account));
+                        return 200;
+                    }
+                case "REGISTER":
+                    {
+                        var email = (string)json["email"] ?? "";
+                        if (!email.Contains("@") && !email.StartsWith("+")) { reply = Error("email not valid"); return EmailNotValid; }
+                        if (m_Users.ContainsKey(email)) { reply = Error("already registered"); return DuplicateChild; }
+                        int userId = m_NextId++;
+                        account = new Account
+                        {
+                            Password = (string)json["password"],
+                            Info = new JsonObject
+                            {
+                                ["id"] = userId, ["email"] = email, ["firstname"] = (string)json["avatar"]?["name"] ?? "",
+                                ["lastname"] = "", ["gender"] = (string)json["gender"] ?? "", ["date_of_birth"] = (long?)json["date_of_birth"] ?? -1,
+                                ["country"] = (string)json["country"] ?? "", ["pincode"] = (string)json["pincode"] ?? "", ["maxchildtime"] = 0, ["allowNotif"] = true
+                            },
+                            Notifications = new JsonObject { ["email_notification_enable"] = true, ["mk_promotions"] = true, ["mk_events"] = true, ["mk_educational_contents"] = true },
+                            ChildSettings = new JsonObject
+                            {
+                                ["content_settings"] = new JsonObject { ["age_content_control_enabled"] = false },
+                                ["time_settings"] = new JsonObject { ["hours_per_day"] = 0, ["time_range"] = false },
+                                ["show_physical_activity"] = false, ["physical_activity_repeat_time"] = 10
+                            }
+                        };
+                        foreach (var child in (json["child_avatars"] as JsonArray) ?? new JsonArray())
+                        {
+                            var created = NewChild((string)child?["name"] ?? "", "1");
+                            account.Children.Add(created);
+                            var unlocked = Unlocked((int)created["id"]);
+                            foreach (var sup in (child?["unlocked_surprises"] as JsonArray) ?? new JsonArray()) unlocked.Add((string)sup?["id"]);
+                        }
+                        m_Users[email] = account;
+                        reply = Result(new JsonObject { ["user_id"] = userId });
+                        return 200;
+                    }
+                case "ABOUT": reply = Data("about.json"); return 200;
+                case "PASSWORDRECOVERY":
+                    if (!m_Users.ContainsKey((string)json["email"] ?? "")) { reply = Error("email not valid"); return EmailNotValid; }
+                    reply = Result(new JsonObject { ["sent"] = true });
+                    return 200;
+                case "EMAILVALIDATION":
+                    // The register screen goes on when the reply says the email is not taken ("false").
+                    reply = Result(new JsonObject { ["exists"] = m_Users.ContainsKey(r.Arg("email")) });
+                    return 200;
+                default: // REGISTER_PUSH
+                    reply = Result(new JsonObject { ["registered"] = true });
+                    return 200;
+            }
+        }
+
+        int HandleUser(Request r, Account account, out string reply)
+        {
+            var json = r.Json();
+            int childId;
+            int.TryParse(r.Arg("child"), out childId);
+            var child = account.Children.FirstOrDefault(c => (int)c["id"] == childId);
+            switch (r.Endpoint)
+            {
+                case "LOGOUT":
+                    account.Token = null;
+                    reply = Result(new JsonObject { ["logged_out"] = true });
+                    return 200;
+                case "USER_INFO": reply = Result(UserInfo(account)); return 200;
+                case "USER_AVATAR": reply = Result(AvatarSettings(account)); return 200;
+                case "USER_NOTIFICATION_SETTINGS": reply = Result(account.Notifications.DeepClone()); return 200;
+                case "GET_CHILD_SETTINGS": reply = Result(account.ChildSettings.DeepClone()); return 200;
+                case "UPDATE_SETTINGS":
+                    foreach (var pair in json) account.Info[pair.Key] = pair.Value?.DeepClone();
+                    reply = Result(UserInfo(account));
+                    return 200;
+                case "UPDATE_NOTIFICATIONS":
+                    foreach (var pair in json) if (pair.Key != "email") account.Notifications[pair.Key] = AsBool(pair.Value);
+                    reply = Result(account.Notifications.DeepClone());
+                    return 200;
+                case "SET_CHILD_SETTINGS":
+                    // The app sends flags as 0/1; they are kept in the shape the settings reply has.
+                    account.ChildSettings["content_settings"]["age_content_control_enabled"] = AsBool(json["content_settings"]?["age_content_control_enabled"]);
+                    account.ChildSettings["time_settings"]["hours_per_day"] = (int?)json["time_settings"]?["hours_per_day"] ?? 0;
+                    account.ChildSettings["time_settings"]["time_range"] = AsBool(json["time_settings"]?["time_range"]);
+                    account.ChildSettings["show_physical_activity"] = AsBool(json["show_physical_activity"]);
+                    account.ChildSettings["physical_activity_repeat_time"] = (int?)json["physical_activity_repeat_time"] ?? 10;
+                    account.Info["maxchildtime"] = (int?)json["time_settings"]?["hours_per_day"] ?? 0;
+                    reply = Result(account.ChildSettings.DeepClone());
+                    return 200;
+                case "CREATE_AVATAR":
+                    {
+                        var name = (string)json["name"] ?? "";
+                        if (account.Children.Any(c => (string)c["name"] == name)) { reply = Error("duplicate child"); return DuplicateChild; }
+                        var created = NewChild(name, (string)json["avatar_id"] ?? "1");
+                        account.Children.Add(created);
+                        reply = Result(new JsonObject { ["id"] = (int)created["id"] });
+                        return 200;
+                    }
+                case "UPDATE_AVATAR":
+                    if (child == null) { reply = Error("unknown child"); return 404; }
+                    if (json["name"] != null && account.Children.Any(c => c != child && (string)c["name"] == (string)json["name"])) { reply = Error("duplicate child"); return DuplicateChild; }
+                    foreach (var pair in json) if (pair.Key != "id") child[pair.Key] = pair.Value?.DeepClone();
+                    reply = Result(child.DeepClone());
+                    return 200;
+                case "DELETE_AVATAR":
+                    if (child == null) { reply = Error("unknown child"); return 404; }
+                    account.Children.Remove(child);
+                    reply = Result(new JsonObject { ["deleted"] = childId });
+                    return 200;
+                case "UNLOCKED_SURPRISES":
+                    reply = Result(new JsonObject { ["unlockedSurprise"] = Strings(Unlocked(childId)) });
+                    return 200;
+                case "DAILY_SUP":
+                    {
+                        // The daily surprise is the first catalog surprise the child has not unlocked yet.
+                        var catalog = JsonNode.Parse(Data("surprises.json"))["result"]["surprises_detail"] as JsonArray;
+                        var unlocked = Unlocked(childId);
+                        var daily = catalog.FirstOrDefault(s => !unlocked.Contains(s["id"].ToString())) ?? catalog[0];
+                        reply = Result(new JsonObject
+                        {
+                            ["lastUpdate"] = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds, ["id"] = daily["id"].ToString(),
+                            ["title"] = (string)daily["title"], ["description"] = (string)daily["description"], ["image"] = (string)daily["image"], ["imageDetail"] = (string)daily["imageDetail"]
+                        });
+                        return 200;
+                    }
+                case "VALIDATE_QR":
+                    {
+                        var code = r.Arg("code");
+                        if (m_UsedQRCodes.Contains(code)) { reply = Error("code already used"); return QRAlreadyUsed; }
+                        var codes = JsonNode.Parse(Data("qr_codes.json"))["result"];
+                        var surprise = codes[code];
+                        if (surprise == null) { reply = Error("unknown code"); return 404; }
+                        m_UsedQRCodes.Add(code);
+                        reply = Result(new JsonObject { ["content_id"] = (int)surprise });
+                        return 200;
+                    }
+            }
+            reply = Error("unknown address");
+            return 404;
+        }
+
+        /// <summary>Unlocks a surprise for the child (guests send child -1) and answers the child's unlocked list.</summary>
+        int UnlockSurprise(Request r, out string reply)
+        {
+            int childId;
+            int.TryParse(r.Arg("child"), out childId);
+            var unlocked = Unlocked(childId);
+            var surprise = r.Arg("surprise");
+            if (!unlocked.Contains(surprise)) unlocked.Add(surprise);
+            reply = Result(new JsonObject { ["unlockedSurprise"] = Strings(unlocked) });
+            return 200;
+        }
+
+        List<string> Unlocked(int childId)
+        {
+            List<string> list;
+            if (!m_Unlocked.TryGetValue(childId, out list)) m_Unlocked[childId] = list = new List<string>();
+            return list;
+        }
+
+        static JsonArray Strings(IEnumerable<string> values) { var array = new JsonArray(); foreach (var v in values) array.Add(v); return array; }
+
+        static bool AsBool(JsonNode node)
+        {
+            if (node == null) return false;
+            var value = node.ToString();
+            return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
+        }
+
+        JsonObject NewChild(string name, string avatarId)
+        {
+            return new JsonObject
+            {
+                ["id"] = m_NextId++, ["name"] = name, ["image"] = "", ["one_eye_image"] = "", ["eye_closed_image"] = "", ["image_diary"] = "",
+                ["gender"] = "", ["date_of_birth"] = "", ["skin"] = avatarId, ["type"] = avatarId, ["avatar_locked"] = false,
+                ["use_generics_settings"] = true, ["isKinderino"] = false, ["stars"] = 0,
+                ["unlocked_drawings"] = new JsonArray(), ["unlocked_avatars"] = new JsonArray()
+            };
+        }
+
+        static JsonObject UserInfo(Account account)
+        {
+            var info = (JsonObject)account.Info.DeepClone();
+            var first = account.Children.FirstOrDefault();
+            info["token"] = account.Token;
+            info["childs_number"] = account.Children.Count;
+            info["avatar_settings"] = new JsonObject
+            {
+                ["id"] = first != null ? first["id"].ToString() : "", ["name"] = (string)info["firstname"], ["image"] = "",
+                ["one_eye_image"] = "", ["eye_closed_image"] = "", ["image_diary"] = ""
+            };
+            return info;
+        }
+
+        static JsonObject AvatarSettings(Account account)
+        {
+            var children = new JsonArray();
+            foreach (var child in account.Children)
+            {
+                var item = (JsonObject)child.DeepClone();
+                item["id"] = child["id"].ToString();
+                children.Add(item);
+            }
+            return new JsonObject { ["avatars_settings"] = children };
+        }
+    }
+}
