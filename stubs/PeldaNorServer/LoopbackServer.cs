@@ -65,6 +65,19 @@ namespace PeldaNorServer
             }
         }
 
+        /// <summary>
+        /// What the player starts: the server on the port of the BASE_URL setting in the app's links
+        /// file (001_PeldaNor/StreamingAssets/ServerLinks.txt), with the data files beside this stand-in.
+        /// </summary>
+        public static LoopbackServer StartForApp(string projectRoot)
+        {
+            string links = Path.Combine(projectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+            var baseUrl = File.ReadAllLines(links).Select(l => l.Trim()).First(l => l.StartsWith("BASE_URL ")).Substring(9).Trim();
+            var server = new LoopbackServer(links, DefaultDataFolder(projectRoot));
+            server.Start(new Uri(baseUrl).Port);
+            return server;
+        }
+
         /// <summary>The data files that ship beside this stand-in (stubs/PeldaNorServer/data).</summary>
         public static string DefaultDataFolder(string projectRoot) { return Path.Combine(projectRoot, "stubs", "PeldaNorServer", "data"); }
 
