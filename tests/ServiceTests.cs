@@ -108,7 +108,7 @@ namespace Tests
                 {
                     using (StartServer())
                     {
-                        Send(new SvRegister("en-US", RegisterBody("ben@mail.example", "pass1")));
+                        var register = Send(new SvRegister("en-US", RegisterBody("ben@mail.example", "pass1")));
 
                         var login = new SvLogin("en-US", "ben@mail.example", ServiceManager.ToMD5Hash("wrong"));
                         Assert.Equal(LoopbackServer.WrongCredentials, Send(login).ResponseCode);
@@ -118,6 +118,8 @@ namespace Tests
                         Assert.Equal(true, Run(ServiceManager.Instance.Login("ben@mail.example", ServiceManager.ToMD5Hash("pass1"))));
                         var doLogin = Assert.IsType<MKUserDoLogin>(Assert.Single(store.seen));
                         Assert.Equal("ben@mail.example", doLogin.UserInfo.email);
+                        // The register screen reads the new account's id as the first number of the reply.
+                        Assert.Equal(System.Text.RegularExpressions.Regex.Match(register.Body, @"(\d+)").Value, doLogin.UserInfo.avatar_settings.id);
                         Assert.Equal(ServiceManager.ToMD5Hash("pass1"), doLogin.UserInfo.password);
                         Assert.Equal(doLogin.UserInfo.token, ServiceManager.Instance.UserToken);
                         Assert.Equal("Leo", Assert.Single(doLogin.AvatarSettings.avatars_settings).name);

@@ -426,12 +426,12 @@ namespace PeldaNorServer
         static JsonObject UserInfo(Account account)
         {
             var info = (JsonObject)account.Info.DeepClone();
-            var first = account.Children.FirstOrDefault();
             info["token"] = account.Token;
             info["childs_number"] = account.Children.Count;
+            // The app takes the account's own id from its avatar settings.
             info["avatar_settings"] = new JsonObject
             {
-                ["id"] = first != null ? first["id"].ToString() : "", ["name"] = (string)info["firstname"], ["image"] = "",
+                ["id"] = info["id"].ToString(), ["name"] = (string)info["firstname"], ["image"] = "",
                 ["one_eye_image"] = "", ["eye_closed_image"] = "", ["image_diary"] = ""
             };
             return info;
