@@ -1,5 +1,4 @@
 using PeldaNor;
-using SimpleSQL;
 using System;
 using System.Collections;
 using System.Collections.Generic;
