@@ -1,9 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using FluxUnity;
-using Opencoding.QuickQR.Components;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
@@ -169,7 +169,7 @@ namespace FlyAngry
             BlockPanel.SetActive(true);
             _Closing = true;
             if (FluxBaseStore<GameNavigationStore>.Instance.PreviousNavigationState ==
-                GameNavigationState.AdventureDashboard)
+                GameNavigationStore.GameNavigationState.AdventureDashboard)
                 FluxDispatcher<ABDispatcher>.Instance.Dispatch(new OpenMainMenu());
             else
             {
