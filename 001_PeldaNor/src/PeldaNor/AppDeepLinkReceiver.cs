@@ -1,5 +1,4 @@
 using System.Collections;
-using PeldaNor.Store;
 using UnityEngine;
 
 namespace PeldaNor

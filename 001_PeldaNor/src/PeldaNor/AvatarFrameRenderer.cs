@@ -5,7 +5,6 @@ namespace PeldaNor
 	using System.Collections.Generic;
 	using UnityEngine;
 	using UnityEngine.UI;
-	using MK.Analytics;
 	using DG.Tweening;
 
 	[PrefabSettings("avatarframeprefab", false)]

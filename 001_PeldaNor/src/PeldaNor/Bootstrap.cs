@@ -1,13 +1,11 @@
-using Com.PeldaNor.ContentManagement;
 using Flux;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using PeldaNor.Cache;
-using PeldaNor.Extensions;
-using PeldaNor.MKExternal;
-using PeldaNor.Store;
+using MKExternal;
 using SimpleJSON;
 using Sirenix.OdinInspector;
 using UnityEngine;

@@ -1,15 +1,13 @@
 using System.Collections.Generic;
 using FluxUnity;
-using Lean.Common;
 using Sirenix.OdinInspector;
 using System;
 using System.Collections;
 using System.Linq;
 using PeldaNor.Cache;
-using PeldaNor.Crashlytics;
-using PeldaNor.Environment;
-using PeldaNor.Utility;
 using UnityEngine;
+using SurpriseryRenderState = Flux.SurpriseryRenderState;
+using SurpriseryColletionState = Flux.SurpriseryColletionState;
 
 namespace PeldaNor
 {

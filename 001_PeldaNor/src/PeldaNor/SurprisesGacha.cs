@@ -4,16 +4,11 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using DG.Tweening;
 using FluxUnity;
-using I2.Loc;
 using JetBrains.Annotations;
 using PeldaNor;
-using PeldaNor.Core;
-using PeldaNor.Extensions;
 using SimpleJSON;
 using UnityEngine;
-using UnityEngine.Analytics;
 using UnityEngine.UI;
-using VacuumShaders.CurvedWorld;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 

@@ -5,6 +5,9 @@ using UnityEngine;
 using FluxUnity;
 using System.Security.Cryptography;
 using MKExternal;
+using UserManagerRenderState = Flux.UserManagerRenderState;
+using SectionStatus = Flux.SectionStatus;
+using SyncResult = Flux.SyncResult;
 
 
 namespace PeldaNor

@@ -28,9 +28,9 @@ namespace PeldaNor.Cache
 			m_Resource = fileFullPath;
 		}
 
-		public override ResourceType ResourceType {
+		public override MKExternal.ResourceType ResourceType {
 			get {
-				return ResourceType.VIDEO;
+				return MKExternal.ResourceType.VIDEO;
 			}
 		}
 

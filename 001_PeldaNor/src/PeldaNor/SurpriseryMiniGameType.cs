@@ -1,0 +1,13 @@
+namespace PeldaNor
+{
+    /// <summary>
+    /// The mini-games a surprise can open.
+    /// </summary>
+    public enum SurpriseryMiniGameType
+    {
+        Arkanoid,
+        Bubblezor,
+        Bucket,
+        Memory
+    }
+}

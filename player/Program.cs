@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using PeldaNor;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace PeldaNorPlayer
+{
+    /// <summary>
+    /// The Unity player's part: loads the start scene and steps the frame loop until the hub scene
+    /// is open, tapping OK on a message box that waits for the user. The log goes to the console.
+    /// </summary>
+    public static class Program
+    {
+        const int MaxFrames = 3000;
+
+        public static int Main(string[] args)
+        {
+            Application.persistentDataPath = Path.Combine(EngineHost.ProjectRoot, "player", "data");
+            StartScenes.Register();
+            SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+
+            int boxShownAt = -1;
+            for (int frame = 0; frame < MaxFrames; frame++)
+            {
+                EngineHost.Step();
+
+                // The user reads the box for a moment, then taps OK.
+                var box = StartScenes.ShownMessageBox();
+                if (box == null)
+                {
+                    boxShownAt = -1;
+                }
+                else if (boxShownAt < 0)
+                {
+                    boxShownAt = frame;
+                }
+                else if (frame == boxShownAt + 10)
+                {
+                    Console.WriteLine("[Player] message box \"" + box.TextTitle.text + "\": " + box.TextMessage.text);
+                    Console.WriteLine("[Player] tapping OK");
+                    StartScenes.PressOk(box);
+                }
+
+                if (SceneManager.GetActiveScene().name == StartScenes.HubScene)
+                {
+                    Console.WriteLine("[Player] hub scene '" + StartScenes.HubScene + "' opened at frame " + Time.frameCount
+                        + "; active content: " + AppNavigationStore.Instance.ActiveContent.ContentType);
+                    Application.Quit();
+                    return 0;
+                }
+            }
+
+            Console.WriteLine("[Player] the hub scene was not opened within " + MaxFrames + " frames");
+            return 1;
+        }
+    }
+}
