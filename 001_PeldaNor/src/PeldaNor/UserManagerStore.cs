@@ -8,6 +8,8 @@ using MKExternal;
 using UserManagerRenderState = Flux.UserManagerRenderState;
 using SectionStatus = Flux.SectionStatus;
 using SyncResult = Flux.SyncResult;
+using ProcessState = Flux.ProcessState;
+using MKHubPanelState = PeldaNor.HubScreenState;
 
 
 namespace PeldaNor

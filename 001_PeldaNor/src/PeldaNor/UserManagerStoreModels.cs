@@ -1,4 +1,5 @@
 using FluxUnity;
+using ProcessState = Flux.ProcessState;
 
 namespace PeldaNor
 {
