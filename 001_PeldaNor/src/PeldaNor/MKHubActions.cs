@@ -2,25 +2,6 @@ using FluxUnity;
 
 namespace PeldaNor
 {
-    /// <summary>
-    /// The panels the hub shows over the islands.
-    /// </summary>
-    public enum HubScreenState
-    {
-        None,
-        AppRater,
-        AvatarEdit,
-        AvatarPicker,
-        Catalog,
-        Download,
-        NewContent,
-        ParentalGate,
-        ProfileList,
-        ReasonToRegister,
-        Waka,
-        UserSelectState = AvatarPicker
-    }
-
     public class MKHubOpenPanel : IFluxAction
     {
         public HubScreenState NewState;

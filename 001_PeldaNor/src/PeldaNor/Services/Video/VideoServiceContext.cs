@@ -1,4 +1,3 @@
-using PeldaNor.Common;
 using UnityEngine.Events;
 
 namespace PeldaNor.Services.Video
