@@ -5,6 +5,7 @@ using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using ArabicSupport;
+using PeldaNor;
 
 public static class TextHelper {
     /// <summary>

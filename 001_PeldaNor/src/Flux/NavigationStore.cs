@@ -289,7 +289,9 @@ namespace Flux
 	/// </summary>
 	public enum SurpriseryRenderState {
 		COLLECTION,
-		QRREADER
+		QRREADER,
+		MACHINE,
+		Open = COLLECTION
 	}
 	/// <summary>
 	/// VIEW_COLLECTION is the zero value, so a default-initialised state shows the collection.

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using FluxUnity;
 using KochavaUnity;
+using SurpriseryRenderState = Flux.SurpriseryRenderState;
 
 
 
@@ -352,7 +353,7 @@ namespace PeldaNor
 				// Appends every breadcrumb title to the content screen. Example: "/Hub" with
 				// crumbs "Cartoons" and "Animals" gives "/Hub/Cartoons/Animals".
 				case HubScreenState.Catalog:
-					List<CatalogContainer> currentCatalogBreadcrumb =  HubNavigatorStore.CurrentBreadcrumb;
+					List<CatalogContainer> currentCatalogBreadcrumb =  HubNavigatorStore.CurrentBreadcrumb.Reverse().ToList();
 					CatalogContainer[] catalogs = currentCatalogBreadcrumb.ToArray ();
 
 					string screenName = _ContentScreen;

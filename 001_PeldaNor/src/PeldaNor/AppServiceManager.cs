@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using FluxUnity;
 using System.Linq;
 using PeldaNor.Services.Video;
 using MKExternal;

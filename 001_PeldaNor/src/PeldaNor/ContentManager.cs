@@ -675,7 +675,7 @@ namespace PeldaNor
             }
         }
 
-        public void OpenScene(string sceneName, UnityEngine.Events.UnityAction onFinish, bool hideTransisitionAnimation=true)
+        public void OpenScene(string sceneName, UnityEngine.Events.UnityAction onFinish = null, bool hideTransisitionAnimation=true)
         {
             FluxDispatcher<MKDispatcher>.Instance.Dispatch(new MKOpenContentScene()
             {

@@ -51,7 +51,7 @@ namespace PeldaNor
             m_Parser = parser;
             m_OnRunFinishedCallback = OnRunFinishedCallback;
             m_OnFailedCallback = OnFailedCallback;
-            CoroutineHelper.Run(UnitySingleton<ServiceManager>.Instance.GetService(request), ServiceCallback);
+            CoroutineHelper.Run<IServiceRequest>(UnitySingleton<ServiceManager>.Instance.GetService(request), ServiceCallback);
         }
 
         /// <summary>

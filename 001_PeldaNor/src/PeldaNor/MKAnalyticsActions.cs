@@ -18,4 +18,9 @@ namespace PeldaNor
         public string ScreenName;
         public Dictionary<int, string> Dimensions;
     }
+
+    public class MK_ANALYTICS_TRACK_SCREEN : IFluxAction
+    {
+        public string Screen;
+    }
 }

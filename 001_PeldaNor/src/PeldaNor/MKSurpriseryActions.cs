@@ -31,4 +31,14 @@ namespace PeldaNor
     {
         public UnlockQRCodeAction UnlockQRCodeAction;
     }
+
+    public class MK_SUP_MINIGAME_ENDED : IFluxAction
+    {
+        public SurpriseryMiniGameType GameType;
+    }
+
+    public class MK_BUBBLE_GOALCOMPLETE : IFluxAction
+    {
+        public SurpriseryMiniGameType GameType;
+    }
 }

@@ -101,4 +101,14 @@ namespace PeldaNor
     {
         public ChildReachedDrawingProgress Payload;
     }
+
+    public class MK_USR_DO_REGISTER : IFluxAction
+    {
+        public string UserID;
+    }
+
+    public class MK_USR_CHANGE_SLEEP_TIME : IFluxAction
+    {
+        public int SleepTime;
+    }
 }

@@ -99,6 +99,14 @@ namespace PeldaNor
             AskForPermission(permission, callback, () => ShowPermissionRequiredDialog(messageBodyStringKey));
         }
 
+        /// <summary>
+        /// The form the external contents ask with: the QR scanner needs the camera.
+        /// </summary>
+        public static void AskForPermission(MKExternal.RequestPermissionType permission, Action OnPermissionAccepted, Action OnPermissionRejected)
+        {
+            AskForPermission(permission == MKExternal.RequestPermissionType.Microphone ? DevicePermission.Micro : DevicePermission.Camera, OnPermissionAccepted, OnPermissionRejected);
+        }
+
         public static void AskForPermission(DevicePermission permission, Action OnPermissionAccepted, Action OnPermissionRejected)
         {
             if(Application.platform == RuntimePlatform.IPhonePlayer)

@@ -9,7 +9,9 @@ namespace PeldaNor
         {
             CatalogItem = 0,
             MKInternalGame = 1,
-            MKInternalDrawing = 2
+            MKInternalDrawing = 2,
+            Library = 3,
+            Catalog = CatalogItem
         }
 
         public LinkType Type;

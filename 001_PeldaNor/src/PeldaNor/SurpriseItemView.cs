@@ -209,7 +209,7 @@ namespace PeldaNor
 
         private IEnumerator ShowReasonRegister()
         {
-            var coroutine = this.StartCoroutine(AssetSingleton<ReasonRegisterFrame>.WaitForInstance());
+            var coroutine = this.StartCoroutine<ReasonRegisterFrame>(AssetSingleton<ReasonRegisterFrame>.WaitForInstance());
             yield return coroutine.coroutine;
             // Shown with a 5-second argument once the register frame asset exists.
             AssetSingleton<ReasonRegisterFrame>.Instance.Show(5f);
@@ -217,7 +217,7 @@ namespace PeldaNor
 
         private IEnumerator OpenAppRater()
         {
-            var coroutine = this.StartCoroutine(AssetSingleton<AppRaterRenderer>.WaitForInstance());
+            var coroutine = this.StartCoroutine<AppRaterRenderer>(AssetSingleton<AppRaterRenderer>.WaitForInstance());
             yield return coroutine.coroutine;
             AssetSingleton<AppRaterRenderer>.Instance.Show();
         }

@@ -11,6 +11,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
+using SurpriseRenderState = Flux.SurpriseryRenderState;
+using SurpriseryColletionState = Flux.SurpriseryColletionState;
 
 namespace PeldaNor
 {
