@@ -1,3 +1,4 @@
+using PeldaNor.StoryPlayer;
 namespace StoryPlayer
 {
 	public enum StoryNavigationDelegateResponse

@@ -3,6 +3,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer {
 	/// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using StoryPlayer.DrawingActivity;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer {
 	[RequireComponent(typeof(RectTransform))]

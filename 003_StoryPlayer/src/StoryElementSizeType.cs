@@ -7,5 +7,6 @@ namespace StoryPlayer
 	{
 		Absolute,
 		FitContent,
+		ParentPercentage,
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using StoryPlayer.DrawingActivity;
 using UnityEngine;
 
 namespace StoryPlayer

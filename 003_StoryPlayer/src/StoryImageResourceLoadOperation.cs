@@ -1,7 +1,7 @@
 using StoryPlayer;
 using System;
-using TorroTec.Native;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

@@ -2,6 +2,7 @@ using DG.Tweening;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer {
 	public class StoryImageResourceRenderer : MonoBehaviour {

@@ -23,5 +23,9 @@ namespace StoryPlayer
 		Czech,
 		Slovak,
 		Romanian,
+		Portugues = BrazilianPortuguese,
+		ChineseMandarin = ChineseSimplified,
+		Deutsch = German,
+		Slovakian = Slovak,
 	}
 }

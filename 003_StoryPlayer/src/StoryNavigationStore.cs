@@ -2,6 +2,7 @@ using FluxUnity;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {
@@ -42,7 +43,9 @@ namespace StoryPlayer
 			WaitingForFirstPageToLoad,
 			Page,
 			Loading,
-			Exit
+			Exit,
+			Reading = Page,
+			Finish = Exit
 		}
 
 		public int CurrentPageIndex = 0; // from 0 to n-1

@@ -2,8 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Flux;
 using FluxUnity;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

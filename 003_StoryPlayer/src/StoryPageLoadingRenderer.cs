@@ -1,6 +1,7 @@
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer {
 	/// <summary>

@@ -1,6 +1,7 @@
 using System.Collections;
 using FluxUnity;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

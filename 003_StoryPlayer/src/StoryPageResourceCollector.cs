@@ -1,4 +1,5 @@
 using System.Linq;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Linq;
 using FluxUnity;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

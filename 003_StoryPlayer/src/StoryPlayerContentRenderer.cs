@@ -1,6 +1,7 @@
 using System;
 using FluxUnity;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

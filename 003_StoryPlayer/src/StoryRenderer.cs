@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using FluxUnity;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

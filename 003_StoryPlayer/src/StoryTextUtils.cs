@@ -1,5 +1,5 @@
 using System;
-using StoryPlayer.RTLSupport;
+using ArabicSupport;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 using MKExternal;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using System.Collections;
 
 using System.Collections.Generic;
+using PeldaNor.StoryPlayer;
 namespace StoryPlayer {
 	public class StoryTriggerDetector : MonoBehaviour, 
 		IPointerClickHandler,

@@ -1,6 +1,7 @@
 using System;
 using StoryPlayer;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 namespace StoryPlayer
 {
 	public class StoryTriggeredActionPerformer : MonoBehaviour

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using StoryPlayer.WhacGame;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer {
   [System.Serializable]

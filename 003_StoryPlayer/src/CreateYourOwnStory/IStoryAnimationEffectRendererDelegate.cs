@@ -1,4 +1,5 @@
 using UnityEngine.Events;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer.CreateYourOwnStory
 {

@@ -1,3 +1,4 @@
+using PeldaNor.StoryPlayer;
 namespace StoryPlayer.CreateYourOwnStory
 {
     public interface IStoryImageResourceRendererDelegate

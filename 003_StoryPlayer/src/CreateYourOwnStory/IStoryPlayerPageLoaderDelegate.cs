@@ -1,4 +1,5 @@
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer.CreateYourOwnStory
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FluxUnity;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer.CreateYourOwnStory
 {

@@ -1,6 +1,7 @@
 using FluxUnity;
 using UnityEngine;
 using UnityEngine.UI;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer.CreateYourOwnStory
 {

@@ -2,6 +2,7 @@ using System.Linq;
 using FluxUnity;
 using UnityEngine;
 using UnityEngine.UI;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer.CreateYourOwnStory
 {

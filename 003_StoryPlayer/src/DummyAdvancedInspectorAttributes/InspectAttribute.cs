@@ -1,11 +1,15 @@
+using System;
+
 namespace DummyAdvancedInspectorAttributes
 {
-    /// <summary>
-    /// Marks a member to show in the inspector; it has no effect at run time.
-    /// </summary>
-    [System.AttributeUsage(System.AttributeTargets.All, AllowMultiple = true, Inherited = true)]
-    public class InspectAttribute : System.Attribute
-    {
-    }
+	/// <summary>
+	/// Marks a member the inspector shows; it has no effect at run time.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+	public class InspectAttribute : Attribute
+	{
+		public InspectAttribute() { }
 
+		public InspectAttribute(string condition) { }
+	}
 }

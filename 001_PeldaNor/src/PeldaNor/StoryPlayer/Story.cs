@@ -1,5 +1,8 @@
+using System.Linq;
 using UnityEngine;
 using AdvancedInspector;
+using StoryPlayer;
+using StoryPlayer.CreateYourOwnStory;
 
 namespace PeldaNor.StoryPlayer
 {
@@ -7,6 +10,13 @@ namespace PeldaNor.StoryPlayer
 	public class Story: ISerializationCallbackReceiver {
 
 		public string Name;
+		public StoryType Type;
+		public string GUID;
+		public StoryExportSettings ExportSettings;
+		public bool IgnoreLastMilestonePage;
+		public StoryCustomization Customization;
+		[Group("Shared")]
+		public StoryAudioResource ButtonClickSound;
 		[Group("Shared")]
 		public StoryAudioResource BackgroundMusic;
 		[Group("Shared")]
@@ -32,6 +42,12 @@ namespace PeldaNor.StoryPlayer
 		/// <summary>
 		/// Throws if Pages is empty.
 		/// </summary>
+		public int NumberOfPages {
+			get {
+				return Pages.Length;
+			}
+		}
+
 		public StoryPage FirstPage {
 			get {
 				return Pages[0];
@@ -55,6 +71,7 @@ namespace PeldaNor.StoryPlayer
             Pages.ForEach((StoryPage page, int index) => {
                 page.Index = index;
 				page.Story = this;
+				page.QuizzGame.Page = page;
 			});
 		}
 
@@ -65,7 +82,7 @@ namespace PeldaNor.StoryPlayer
 			var defaults = TextAttributes.DefaultedTo(StoryTextAttributes.DefaultAttributes);
 			foreach (StoryPage page in Pages)
 			{
-				var texts = StoryPageUtils.GetTexts(page);
+				var texts = page.Elements.Where(element => !element.Text.IsEmpty).Select(element => element.Text);
 				foreach (StoryText text in texts)
 				{
 					text.SetDefaultAttributes(defaults);
@@ -128,7 +145,7 @@ namespace PeldaNor.StoryPlayer
 					// default instead of null.
 					var element = StoryElement.Empty;
 					element.BackgroundImage = this.NextButton;
-					element.Transform.Position = StoryElementPosition.BottomRight(20);
+					element.Transform = StoryElementTransform.BottomRight(20);
 					element.OnTapAction = StoryAction.GoToNextPage;
 					element.OnTouchDownAnimation = StoryAnimationEffect.OnTouchDownDefaultAnimation;
 					element.OnTouchUpAnimation = StoryAnimationEffect.OnTouchUpDefaultAnimation;
@@ -144,7 +161,7 @@ namespace PeldaNor.StoryPlayer
 				{
 					var element = StoryElement.Empty;
 					element.BackgroundImage = this.PreviousButton;
-					element.Transform.Position = StoryElementPosition.BottomLeft(20);
+					element.Transform = StoryElementTransform.BottomLeft(20);
 					element.OnTapAction = StoryAction.GoToPreviousPage;
 					element.OnTouchDownAnimation = StoryAnimationEffect.OnTouchDownDefaultAnimation;
 					element.OnTouchUpAnimation = StoryAnimationEffect.OnTouchUpDefaultAnimation;
@@ -160,7 +177,7 @@ namespace PeldaNor.StoryPlayer
 				{
 					var element = StoryElement.Empty;
 					element.BackgroundImage = this.CloseButton;
-					element.Transform.Position = StoryElementPosition.TopRight(20);
+					element.Transform = StoryElementTransform.TopRight(20);
 					element.OnTapAction = StoryAction.ExitStory;
 					element.OnTouchDownAnimation = StoryAnimationEffect.OnTouchDownDefaultAnimation;
 					element.OnTouchUpAnimation = StoryAnimationEffect.OnTouchUpDefaultAnimation;

@@ -1,5 +1,6 @@
-using Flux;
+using FluxUnity;
 using System;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer {
 	[System.Serializable]
@@ -9,6 +10,19 @@ namespace PeldaNor.StoryPlayer {
 		/// These static shared instances are mutable; changing one changes it for every button that
 		/// uses it.
 		/// </summary>
+		public static StoryAction None = new StoryAction {
+			Type = StoryActionType.None
+		};
+
+		public static StoryAction ReloadPage = new StoryAction {
+			Type = StoryActionType.ReloadPage
+		};
+
+		public static StoryAction GoToPage(int page)
+		{
+			return new StoryAction { Type = StoryActionType.GoToPage, Page = page };
+		}
+
 		public static StoryAction GoToNextPage = new StoryAction {
 			Type = StoryActionType.GoToNextPage
 		};
@@ -23,6 +37,10 @@ namespace PeldaNor.StoryPlayer {
 			
 		public StoryActionType Type;
 		public int Page;
+		/// <summary>
+		/// When set, GoToPage goes to the page with this Id instead of the index Page.
+		/// </summary>
+		public string PageId;
 
 		/// <summary>
 		/// None is treated as no action at all.
@@ -43,29 +61,52 @@ namespace PeldaNor.StoryPlayer {
 		/// </summary>
 		public void Perform()
 		{
+			Perform(true);
+		}
+
+		/// <summary>
+		/// The navigation delegate may stop the action first, unless askNavigationDelegate is false
+		/// (a delegate performing its own choice).
+		/// </summary>
+		public void Perform(bool askNavigationDelegate)
+		{
+			if (askNavigationDelegate && StoryPlayContext.Current.NavigationDelegate.WillPerformAction(this) == StoryNavigationDelegateResponse.Stop)
+			{
+				return;
+			}
 			var storyNavigationStore = FluxBaseMonoBehaviourStore<StoryNavigationStore>.Instance;
-			FluxAction action = null;
+			IFluxAction action = null;
 			if (this.Type == StoryActionType.GoToNextPage)
 			{
-				action = new FluxAction(FluxActionType.STORYPLAYER_START_LOAD_PAGE, storyNavigationStore.CurrentPageIndex + 1);
+				action = new STORYPLAYER_START_LOAD_PAGE { PageIndex = storyNavigationStore.CurrentPageIndex + 1 };
 			}
 			else if (this.Type == StoryActionType.GoToPreviousPage)
 			{
-				action = new FluxAction(FluxActionType.STORYPLAYER_START_LOAD_PAGE, storyNavigationStore.CurrentPageIndex - 1);
+				action = new STORYPLAYER_START_LOAD_PAGE { PageIndex = storyNavigationStore.CurrentPageIndex - 1 };
 			}
 			else if (this.Type == StoryActionType.GoToPage)
 			{
-				action = new FluxAction(FluxActionType.STORYPLAYER_START_LOAD_PAGE, this.Page);
+				action = string.IsNullOrEmpty(this.PageId)
+					? (IFluxAction)new STORYPLAYER_START_LOAD_PAGE { PageIndex = this.Page }
+					: new STORYPLAYER_START_LOAD_PAGE_BY_ID { PageID = this.PageId };
+			}
+			else if (this.Type == StoryActionType.ReloadPage)
+			{
+				action = new STORYPLAYER_START_LOAD_PAGE { PageIndex = storyNavigationStore.CurrentPageIndex };
 			}
 			else if (this.Type == StoryActionType.ExitStory)
 			{
-				action = new FluxAction(FluxActionType.STORYPLAYER_EXIT_STORY, null);
+				action = new STORYPLAYER_EXIT_STORY();
+			}
+			else if (this.Type == StoryActionType.OpenAr)
+			{
+				StoryPlayContext.Current.EventHandler.OnOpenAr();
 			}
 			if (action != null)
 			{
-				FluxDispatcher.Instance.Dispatch(action);
+				SPDispatcher.Instance.Dispatch(action);
 			}
-
 		}
+
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using DG.Tweening;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer {
 	[System.Serializable]
@@ -8,7 +10,7 @@ namespace PeldaNor.StoryPlayer {
 		/// Durations and delays are in milliseconds; 200 comes out as 0.2 s. Press shrinks the
 		/// element to 0.7 and release brings it back to 1.0.
 		/// </summary>
-		public static readonly StoryAnimationEffect OnTouchDownDefaultAnimation = new StoryAnimationEffect{
+		public static StoryAnimationEffect OnTouchDownDefaultAnimation => new StoryAnimationEffect{
 			Type = StoryAnimationEffectType.Scale,
 			Value = 0.7f,
 			Delay = 0,
@@ -16,7 +18,7 @@ namespace PeldaNor.StoryPlayer {
 			Sound = new StoryAudioResource()
 		};
 
-        public static readonly StoryAnimationEffect OnTouchUpDefaultAnimation = new StoryAnimationEffect{
+        public static StoryAnimationEffect OnTouchUpDefaultAnimation => new StoryAnimationEffect{
 			Type = StoryAnimationEffectType.Scale,
 			Value = 1.0f,
 			Delay = 0,
@@ -32,6 +34,16 @@ namespace PeldaNor.StoryPlayer {
 		public int Delay;
 		public StoryAudioResource Sound;
 		public float Value;
+		public bool Loop;
+		public LoopType LoopType;
+		public bool CanCustomizeEase;
+		public Ease Ease;
+		/// <summary>
+		/// Char-by-char text runs at Speed letters per second instead of over Duration.
+		/// </summary>
+		public bool UseSpeedInsteadOfDuration;
+		public float Speed;
+		public StoryGameElementVector Move;
 
 		public bool IsValid {
 			get {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer {
     [System.Serializable]
@@ -10,6 +11,16 @@ namespace PeldaNor.StoryPlayer {
 		/// </summary>
 		[NonSerialized]
 		public AudioClip Clip;
+
+        public override bool IsLoaded
+        {
+            get { return Clip != null; }
+        }
+
+        public override void Unload()
+        {
+            Clip = null;
+        }
 
         public override StoryResourceKind Kind
         {

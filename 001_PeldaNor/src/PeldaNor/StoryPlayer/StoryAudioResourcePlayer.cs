@@ -1,5 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {

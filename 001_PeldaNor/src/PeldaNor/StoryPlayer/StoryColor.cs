@@ -1,6 +1,8 @@
 using AdvancedInspector;
 using System;
 using UnityEngine;
+using FlyAngry;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer {
 	[System.Serializable]

@@ -1,20 +1,37 @@
 using System.Collections.Generic;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {
     [System.Serializable]
     public class StoryElement
     {
+		public string Id;
 		public StoryElementTransform Transform;
 		public StoryText Text;
 		public StoryImageResource BackgroundImage;
 		public StoryColor BackgroundColor;
 		public StoryElementSize Size;
+		public StoryElementPadding Padding;
 		public StoryAnimationEffect OnEnterAnimation;
 		public StoryAnimationEffect OnTouchDownAnimation;
 		public StoryAnimationEffect OnTouchUpAnimation;
 
 		public StoryAction OnTapAction;
+
+		public List<StoryTriggeredAction> ToyActions = new List<StoryTriggeredAction>();
+
+		/// <summary>
+		/// Milestone filter: the element shows only once, or hides once, the page MilestonePageToReach is reached.
+		/// </summary>
+		public bool ShowOnlyIfMilestoneReached;
+		public bool HideIfMilestoneReached;
+		public StoryMilestonePageRef MilestonePageToReach;
+
+		public List<StoryTriggeredAnimationEffect> Animations
+		{
+			get { return TriggeredAnimations; }
+		}
 
 		[System.NonSerialized]
 		private List<StoryTriggeredAnimationEffect> _TriggeredAnimations;
@@ -46,6 +63,11 @@ namespace PeldaNor.StoryPlayer
 				}
 				return _TriggeredAnimations;
 			}
+		}
+
+		public void AddAnimationToList(StoryAnimationEffect effect, StoryTriggerType trigger)
+		{
+			AddAnimationToList(effect, trigger, TriggeredAnimations);
 		}
 
 		void AddAnimationToList(StoryAnimationEffect effect, StoryTriggerType trigger, List<StoryTriggeredAnimationEffect> list)
@@ -127,7 +149,11 @@ namespace PeldaNor.StoryPlayer
         // to the size of the image of the BackgroundImage property.
         public StoryElementSize EffectiveSize
         {
-            get
+            get { return GetEffectiveSize(BackgroundImage); }
+        }
+
+        public StoryElementSize GetEffectiveSize(StoryImageResource BackgroundImage)
+        {
             {
                 StoryElementSize size = Size;
                 // Works on a copy so filling in the image size never changes the stored Size.

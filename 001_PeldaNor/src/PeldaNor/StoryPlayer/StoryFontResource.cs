@@ -1,6 +1,7 @@
 using Flux;
 using System;
 using UnityEngine;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer {
 	[System.Serializable]

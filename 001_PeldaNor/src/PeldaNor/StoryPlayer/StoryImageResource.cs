@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using AdvancedInspector;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {
@@ -11,6 +12,13 @@ namespace PeldaNor.StoryPlayer
 
 		[Inspect("ShowSpritesheetAttrs")]
 		public StorySpritesheetAttributes SpritesheetAttributes;
+
+		public StorySpriteSheetType SpriteSheetType;
+		public StorySpriteSheetSliceAttributes Slice;
+		public StorySpriteSheetAnimationAttributes Animation;
+		public string[] InnerSpriteNames;
+		public StoryColor Tint = StoryColor.White;
+		public string UniqueIdentifier;
 
 
         [NonSerialized]
@@ -30,10 +38,34 @@ namespace PeldaNor.StoryPlayer
 			}
 		}
 
-        public bool IsLoaded {
+        public override bool IsLoaded {
             get {
                 return Sprites != null && Sprites.Length > 0;
             }
+        }
+
+        public override void Unload()
+        {
+            Sprites = null;
+        }
+
+        /// <summary>
+        /// Resources with a unique identifier are the same image when the identifiers match;
+        /// others when their URLs do.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as StoryImageResource;
+            if (other == null) return false;
+            if (ReferenceEquals(this, other)) return true;
+            if (!string.IsNullOrEmpty(UniqueIdentifier) || !string.IsNullOrEmpty(other.UniqueIdentifier))
+                return UniqueIdentifier == other.UniqueIdentifier;
+            return !IsEmpty && URL == other.URL;
+        }
+
+        public override int GetHashCode()
+        {
+            return (UniqueIdentifier ?? URL ?? "").GetHashCode();
         }
 
         public Sprite MainSprite {

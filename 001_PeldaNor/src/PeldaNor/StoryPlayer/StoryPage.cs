@@ -2,6 +2,7 @@ using AdvancedInspector;
 using ArabicSupport;
 using System;
 using UnityEngine;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {
@@ -15,6 +16,8 @@ namespace PeldaNor.StoryPlayer
         [HideInInspector] public static StoryElementSize Size = new StoryElementSize {Width = 1920, Height = 1080};
 
         public string Name;
+
+        public string Id;
 
         /// <summary>
         /// Runtime back-references filled after loading; they are not serialized, so a freshly
@@ -30,6 +33,8 @@ namespace PeldaNor.StoryPlayer
 
         public StoryImageResource BackgroundImage;
 
+        public StoryImageFitMode BackgroundImageFit;
+
         public StoryAudioResource BackgroundMusic;
 
         /// <summary>
@@ -40,15 +45,42 @@ namespace PeldaNor.StoryPlayer
 
         [SerializeField] public StoryElement[] Elements;
 
-        [Inspect("IsBucketGame")] public StoryBucketGame BucketGame;
+        /// <summary>
+        /// A milestone page is recorded in the reader's progress when reached, and reading resumes there.
+        /// </summary>
+        public bool IsMilestone;
 
-        [Inspect("IsMemoryGame")] public StoryMemoryGame MemoryGame;
+        public bool ShowNextButton = true;
+
+        public bool ShowPreviousButton = true;
+
+        public bool ShowCloseButton = true;
 
         [Inspect("IsPaintingGame")] public StoryPaintingActivity PaintingGame;
 
-        [Inspect("IsQuizzGame")] public StoryQuizzGame QuizzGame;
+        [Inspect("IsQuizzGame")] public StoryQuizGame QuizzGame;
 
-        [Inspect("IsWhackGame")] public StoryWhackGame WhackGame;
+        [Inspect("IsJigsawPuzzleGame")] public StoryJigsawPuzzleGame JigsawPuzzleGame;
+
+        [Inspect("IsSlidePuzzleGame")] public StorySlidePuzzleGame SlidePuzzleGame;
+
+        /// <summary>
+        /// The game description that GameType names; null on a page that is not a game.
+        /// </summary>
+        public IStoryGame Game
+        {
+            get
+            {
+                if (!IsGame) return null;
+                switch (GameType)
+                {
+                    case StoryGameKind.Quizz: return QuizzGame;
+                    case StoryGameKind.JigsawPuzzle: return JigsawPuzzleGame;
+                    case StoryGameKind.SlidePuzzle: return SlidePuzzleGame;
+                    default: return null;
+                }
+            }
+        }
 
         /// <summary>
         /// Falls back to index and kinds when the page has no name, so unnamed pages can still be
@@ -87,12 +119,12 @@ namespace PeldaNor.StoryPlayer
 
         public bool IsPaintingGame
         {
-            get { return GameType == StoryGameKind.Painting; }
+            get { return GameType == StoryGameKind.DrawingActivity; }
         }
 
         public bool IsWhackGame
         {
-            get { return GameType == StoryGameKind.Whack; }
+            get { return GameType == StoryGameKind.Whac; }
         }
 
         public bool IsQuizzGame

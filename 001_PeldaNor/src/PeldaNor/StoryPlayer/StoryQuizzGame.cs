@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {
@@ -17,8 +18,21 @@ namespace PeldaNor.StoryPlayer
     [Serializable]
     public class StoryQuizzQuestion
     {
-        public string Question;
-        public string CorrectAnswer;
-        public string[] OtherAnswers;
+        public StoryString Question;
+        public StoryString CorrectAnswer;
+        public StoryString[] OtherAnswers;
+        public StoryString ExtraInfo;
+
+        /// <summary>
+        /// A question needs its text, its correct answer and at least one other answer.
+        /// </summary>
+        public StoryValidationResult Validate()
+        {
+            var e = new StoryValidationResult();
+            if (Question.IsEmpty) e.AddError(new StoryValidationError("The question is required!"));
+            if (CorrectAnswer.IsEmpty) e.AddError(new StoryValidationError("The correct answer is required!"));
+            if (OtherAnswers == null || OtherAnswers.Length == 0) e.AddError(new StoryValidationError("At least one other answer is required!"));
+            return e;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {
@@ -11,7 +12,20 @@ namespace PeldaNor.StoryPlayer
         [HideInInspector]
         public string URL;
 
+        /// <summary>
+        /// The asset inside the resource's bundle and the object inside that asset.
+        /// </summary>
+        public string AssetName;
+        public string ObjectName;
+
         public abstract StoryResourceKind Kind{ get; }
+
+        public abstract bool IsLoaded { get; }
+
+        /// <summary>
+        /// Drops the loaded media; the resource can be loaded again.
+        /// </summary>
+        public abstract void Unload();
 
         protected StoryResource()
         {

@@ -1,3 +1,4 @@
+using StoryPlayer;
 namespace PeldaNor.StoryPlayer
 {
 	[System.Serializable]

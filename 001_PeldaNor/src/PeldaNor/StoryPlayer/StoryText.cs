@@ -2,6 +2,7 @@ using System;
 using AdvancedInspector;
 using UnityEngine.Serialization;
 using UnityEngine;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {

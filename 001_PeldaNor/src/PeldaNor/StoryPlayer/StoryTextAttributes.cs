@@ -1,4 +1,5 @@
 using System;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {

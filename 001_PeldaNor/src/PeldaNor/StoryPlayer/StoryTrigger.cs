@@ -1,8 +1,10 @@
 using System;
 using UnityEngine;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {
+    [Serializable]
     public class StoryTrigger
     {
         /// <summary>
@@ -16,6 +18,7 @@ namespace PeldaNor.StoryPlayer
 
         public StoryTriggerType Type;
         public int Delay;
+        public StorySiblingElementRef SiblingElement;
 
         /// <summary>
         /// Delay is in milliseconds, so 1500 gives 1.5 seconds.

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using StoryPlayer;
 
 namespace PeldaNor.StoryPlayer
 {
