@@ -9,29 +9,29 @@ namespace StoryPlayer
 	/// </summary>
 	public interface IStoryPlayerResourceFetcher
 	{
-		void PreloadSound (string url, Action OnSucess, Action<String> OnFailure);
+		void PreloadSound (string url, Action onSuccess, Action<String> onError);
 
-		void PreloadImage (string url, Action OnSucess, Action<String> OnFailure);
+		void PreloadImage (string url, Action onSuccess, Action<String> onError);
 
 		void LoadSound (
 			string url,
 			string assetName,
 			string objectNameInsideAsset,
-			Action<AudioClip> OnSucess,
-			Action<String> OnFailure);
+			Action<AudioClip> onSuccess,
+			Action<String> onError);
 
 		void LoadImageAsSprite (
 			string url,
 			string assetName,
 			string objectNameInsideAsset,
-			Action<Sprite> OnSucess,
-			Action<String> OnFailure);
+			Action<Sprite> onSuccess,
+			Action<String> onError);
 
 		void LoadImageAsTexture (
 			string url,
 			string assetName,
-			Action<Texture2D> OnSucess,
-			Action<String> OnFailure);
+			Action<Texture2D> onSuccess,
+			Action<String> onError);
 
 		 /// <summary>
 		 /// Loads several named sprites cut from one texture in one call.
@@ -40,7 +40,7 @@ namespace StoryPlayer
 			string url,
 			string assetName,
 			string[] spriteNamesInsideTexture,
-			Action<Sprite[]> OnSucess,
-			Action<String> OnFailure);
+			Action<Sprite[]> onSuccess,
+			Action<String> onError);
 	}
 }

@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 
-using StoryPlayer.Minigame;
 
 namespace StoryPlayer.JigsawPuzzle
 {
