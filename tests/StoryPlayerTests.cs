@@ -1,0 +1,353 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using FluxUnity;
+using PeldaNor.StoryPlayer;
+using StoryPlayer;
+using StoryPlayer.CreateYourOwnStory;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class StoryPlayerTests
+    {
+        /// <summary>The player scene's objects, set up as the scene holds them.</summary>
+        class Player
+        {
+            public StoryPlayerContentRenderer Content;
+            public StoryRenderer Renderer;
+            public string BaseUrl;
+
+            public StoryNavigationStore Nav { get { return StoryNavigationStore.Instance; } }
+
+            public StoryPageRenderer Page
+            {
+                get { return UnityEngine.Object.FindObjectsOfType<StoryPageRenderer>().FirstOrDefault(p => p != null && p.Page != null && p.Page.Index == Nav.CurrentPageIndex); }
+            }
+
+            public void Start(Story story, StoryProgress progress, StoryLanguage language = StoryLanguage.English)
+            {
+                Content.StoryBaseURL = BaseUrl;
+                Content.Render(story, new StoryPlaySettings { Language = language }, progress);
+            }
+
+            public void WaitForPage(int index)
+            {
+                Assert.True(EngineHost.RunUntil(() => Nav.CurrentState == StoryNavigationStore.State.Page && Nav.CurrentPageIndex == index && Page != null, 600), "page " + index + " not shown, state " + Nav.CurrentState);
+                EngineHost.Run(5);
+            }
+        }
+
+        static Player BuildScene()
+        {
+            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            camera.GetComponent<Camera>().orthographicSize = 5;
+
+            var root = new GameObject("StoryPlayer", typeof(RectTransform));
+            root.SetActive(false);
+            root.AddComponent<StoryNavigationStore>();
+            var fonts = ScriptableObject.CreateInstance<StorySharedFontCache>();
+            foreach (StoryFontType type in Enum.GetValues(typeof(StoryFontType)))
+                fonts.Entries.Add(new StorySharedFontCacheEntry { FontType = type, FontAsset = new Font(type.ToString()) });
+
+            var bundles = root.AddComponent<StoryPlayerAssetBundleManager>();
+            var fetcher = root.AddComponent<StoryPlayerResourceFetcher>();
+            fetcher.StoryPlayerAssetBundleManager = bundles;
+            var persistent = root.AddComponent<StoryPersistentResourcesLoader>();
+            persistent.SharedFontCache = fonts;
+            persistent.ResourceFetcher = fetcher;
+            root.AddComponent<StoryPageLoader>().SharedFontCache = fonts;
+            root.AddComponent<StoryProgressNotifier>();
+
+            var loading = new GameObject("Loading", typeof(RectTransform), typeof(CanvasGroup));
+            loading.transform.SetParent(root.transform, false);
+            loading.GetComponent<CanvasGroup>().alpha = 1;
+            var loadingRenderer = loading.AddComponent<StoryPageLoadingRenderer>();
+            loadingRenderer.LoadingContainer = loading.GetComponent<RectTransform>();
+            loadingRenderer.BackgroundImage = loading.AddComponent<Image>();
+            loadingRenderer.LoadingActivityImageRenderer = Child(loading, "Activity").AddComponent<StoryImageResourceRenderer>();
+            loadingRenderer.LoadingBackgroundImageRenderer = Child(loading, "Background").AddComponent<StoryImageResourceRenderer>();
+            loadingRenderer.LoadingTextRenderer = Child(loading, "Text").AddComponent<StoryTextRenderer>();
+
+            var renderer = root.AddComponent<StoryRenderer>();
+            renderer.LoadingRenderer = loadingRenderer;
+            renderer.PageRendererContainer = Child(root, "Pages").GetComponent<RectTransform>();
+            renderer.BackgroundMusicPlayer = Child(root, "Music").AddComponent<StoryAudioResourcePlayer>();
+            renderer.GameReferenceContainer = root.AddComponent<StoryGameReferenceContainer>();
+
+            var content = root.AddComponent<StoryPlayerContentRenderer>();
+            content.DefaultDelegate = root.AddComponent<StoryPlayerDefaultDelegate>();
+            root.SetActive(true);
+            EngineHost.Step();
+
+            var baseDir = Path.Combine(Application.persistentDataPath, "story");
+            Directory.CreateDirectory(baseDir);
+            return new Player { Content = content, Renderer = renderer, BaseUrl = new Uri(baseDir).AbsoluteUri };
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        /// <summary>Writes an image bundle where the resolver sends "/img/{name}.png" (Android path).</summary>
+        static void WriteImageBundle(Player player, string name, int width, int height)
+        {
+            var dir = Path.Combine(new Uri(player.BaseUrl).LocalPath, "android");
+            Directory.CreateDirectory(dir);
+            var png = new Texture2D(width, height).EncodeToPNG();
+            using (var zip = ZipFile.Open(Path.Combine(dir, "img" + name + ".png"), ZipArchiveMode.Create))
+            using (var s = zip.CreateEntry(name + ".png").Open())
+                s.Write(png, 0, png.Length);
+        }
+
+        static string Image(string name) { return "{\"URL\":\"/img/" + name + ".png\",\"AssetName\":\"" + name + ".png\"}"; }
+
+        /// <summary>A story of plain pages; pageExtras holds each page's extra JSON members.</summary>
+        static Story ParseStory(string storyExtras, params string[] pageExtras)
+        {
+            var pages = pageExtras.Select((extra, i) => "{\"Name\":\"p" + i + "\",\"Id\":\"id" + i + "\"" + (extra.Length > 0 ? "," + extra : "") + "}");
+            var json = "{\"Name\":\"Test\",\"ExportSettings\":{\"Version\":1}" + (storyExtras.Length > 0 ? "," + storyExtras : "") + ",\"Pages\":[" + string.Join(",", pages) + "]}";
+            return JsonUtility.FromJson<Story>(json);
+        }
+
+        static StoryProgress NoProgress() { return new StoryProgress(); }
+
+        [Fact]
+        public void LoadStoryResolvesAndLoadsResourcesThenShowsFirstPage()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                WriteImageBundle(player, "next", 60, 40);
+                WriteImageBundle(player, "bg", 8, 8);
+                WriteImageBundle(player, "close", 40, 40);
+                var story = ParseStory("\"NextButton\":" + Image("next") + ",\"CloseButton\":" + Image("close"), "\"BackgroundImage\":" + Image("bg"), "");
+
+                player.Start(story, NoProgress());
+                player.WaitForPage(0);
+
+                Assert.Equal(player.BaseUrl + "/android/imgnext.png", story.NextButton.URL);
+                Assert.True(story.NextButton.IsLoaded);
+                Assert.True(story.Pages[0].BackgroundImage.IsLoaded);
+                var background = player.Page.transform.Find("Background").GetComponent<Image>();
+                Assert.Same(story.Pages[0].BackgroundImage.MainSprite, background.sprite);
+            });
+        }
+
+        static StoryElementRenderer Element(Player player, int index)
+        {
+            return player.Page.GetElementRenderer(index);
+        }
+
+        static void Tap(Component element)
+        {
+            foreach (var handler in element.GetComponents<IPointerClickHandler>())
+                handler.OnPointerClick(new PointerEventData(null));
+        }
+
+        [Fact]
+        public void RenderPageGivesElementsSizeTextColourAnimationAndTapAction()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                WriteImageBundle(player, "close", 40, 40);
+                const string arabic = "\u0645\u0631\u062D\u0628\u0627";
+                var element = "{\"Id\":\"hello\",\"Text\":{\"String\":\"" + arabic + "\",\"UserDefinedAttributes\":{\"FontSize\":60}}," +
+                    "\"BackgroundColor\":{\"RGB\":\"#FF0000FF\"},\"Size\":{\"Width\":300,\"Height\":100}," +
+                    "\"Transform\":{\"Position\":{\"HorizontalAlignment\":1,\"VerticalAlignment\":0,\"HorizontalDistance\":10,\"VerticalDistance\":20}}," +
+                    "\"OnEnterAnimation\":{\"Type\":2,\"Duration\":200},\"OnTapAction\":{\"Type\":1,\"Page\":2}}";
+                var story = ParseStory("\"CloseButton\":" + Image("close"), "\"Elements\":[" + element + "]", "", "");
+
+                player.Start(story, NoProgress(), StoryLanguage.Arabic);
+                player.WaitForPage(0);
+
+                var rendered = Element(player, 0);
+                var rt = rendered.GetComponent<RectTransform>();
+                Assert.Equal(new Vector2(300, 100), rt.sizeDelta);
+                Assert.Equal(new Vector2(0.5f, 1f), rt.anchorMin);
+                Assert.Equal(new Vector2(10, -20), rt.anchoredPosition);
+                Assert.Equal(Color.red, rendered.GetComponent<Image>().color);
+                var text = rendered.GetComponentInChildren<StoryPlayerUIText>();
+                Assert.True(text.IsRTL);
+                Assert.Equal(arabic, text.BaseText);
+                Assert.Equal(60, text.fontSize);
+                Assert.NotEqual(arabic, text.text);
+                Assert.True(EngineHost.RunUntil(() => rendered.GetComponent<CanvasGroup>().alpha == 1, 300));
+
+                Tap(rendered);
+                player.WaitForPage(2);
+            });
+        }
+
+        [Fact]
+        public void NavigateNextPreviousByIdReloadAndExit()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                WriteImageBundle(player, "next", 40, 40);
+                WriteImageBundle(player, "prev", 40, 40);
+                WriteImageBundle(player, "close", 40, 40);
+                var story = ParseStory("\"NextButton\":" + Image("next") + ",\"PreviousButton\":" + Image("prev") + ",\"CloseButton\":" + Image("close"), "", "", "");
+                var changes = 0;
+                var refreshes = 0;
+                player.Nav.RegisterObserver(new Observer(e => { if (e is PageChanged) changes++; if (e is PageRefreshed) refreshes++; }));
+
+                player.Start(story, NoProgress());
+                player.WaitForPage(0);
+                var next = player.Page.GetComponentsInChildren<StoryElementRenderer>().First(r => r.Element.OnTapAction.Type == StoryActionType.GoToNextPage);
+                Tap(next);
+                player.WaitForPage(1);
+                StoryAction.GoToPreviousPage.Perform();
+                player.WaitForPage(0);
+                new StoryAction { Type = StoryActionType.GoToPage, PageId = "id2" }.Perform();
+                player.WaitForPage(2);
+                StoryAction.ReloadPage.Perform();
+                Assert.Equal(StoryNavigationStore.State.Loading, player.Nav.CurrentState);
+                player.WaitForPage(2);
+                Assert.Equal(3, changes);
+                Assert.Equal(1, refreshes);
+
+                StoryAction.ExitStory.Perform();
+                Assert.Equal(StoryNavigationStore.State.Finish, player.Nav.CurrentState);
+            });
+        }
+
+        [Fact]
+        public void NavigationOutOfRangeOrWhileLoadingIsIgnored()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                WriteImageBundle(player, "close", 40, 40);
+                var story = ParseStory("\"CloseButton\":" + Image("close"), "", "");
+                player.Start(story, NoProgress());
+                player.WaitForPage(0);
+
+                SPDispatcher.Instance.Dispatch(new STORYPLAYER_START_LOAD_PAGE { PageIndex = 5 });
+                StoryAction.GoToPreviousPage.Perform();
+                Assert.Equal(StoryNavigationStore.State.Page, player.Nav.CurrentState);
+                Assert.Equal(0, player.Nav.CurrentPageIndex);
+
+                StoryAction.GoToNextPage.Perform();
+                SPDispatcher.Instance.Dispatch(new STORYPLAYER_START_LOAD_PAGE { PageIndex = 0 });
+                player.WaitForPage(1);
+                Assert.True(player.Nav.WasPageVisited(1));
+            });
+        }
+
+        [Fact]
+        public void MilestoneReachedIsRecordedAndTheNextLoadResumesThere()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                WriteImageBundle(player, "close", 40, 40);
+                var story = ParseStory("\"CloseButton\":" + Image("close"), "", "\"IsMilestone\":true", "");
+                var progress = StoryProgress.Empty;
+                player.Start(story, progress);
+                player.WaitForPage(0);
+                Assert.Same(StoryMilestone.NoMilestone, progress.LastMilestoneReached);
+
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(1);
+                Assert.True(progress.ReachedMilestone(1));
+                StoryAction.GoToPreviousPage.Perform();
+                player.WaitForPage(0);
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(1);
+                Assert.Single(progress.MilestonesReached);
+            });
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                WriteImageBundle(player, "close", 40, 40);
+                var story = ParseStory("\"CloseButton\":" + Image("close"), "", "\"IsMilestone\":true", "");
+                var progress = new StoryProgress();
+                progress.AddMilestone(1);
+                player.Start(story, progress);
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
+        public void ParsedStoryLinksPagesAndDefaultsTexts()
+        {
+            UnityMain.Run(() =>
+            {
+                var story = ParseStory("\"TextAttributes\":{\"FontSize\":90}", "\"Elements\":[{\"Text\":{\"String\":\"Hi\"}}]", "");
+                Assert.Equal(2, story.NumberOfPages);
+                Assert.Same(story, story.Pages[1].Story);
+                Assert.Equal(1, story.Pages[1].Index);
+                var attributes = story.Pages[0].Elements[0].Text.Attributes;
+                Assert.Equal(90, attributes.FontSize);
+                Assert.Equal(200, attributes.MaxSize);
+                Assert.Equal(StoryFontType.Londrina, attributes.Font.Type);
+                Assert.True(story.Pages[0].ShowCloseButton);
+                Assert.Null(story.Pages[0].Game);
+            });
+        }
+
+        [Fact]
+        public void StoryStringReadsTheDisplayLanguageElseItsDefault()
+        {
+            UnityMain.Run(() =>
+            {
+                var text = JsonUtility.FromJson<StoryString>("{\"String\":\"Hello\",\"Translations\":[{\"Language\":12,\"Value\":\"Hola\"}]}");
+                StoryPlayContext.SetCurrentContext(new StoryPlayContext { CurrentDisplayLanguage = StoryLanguage.Spanish });
+                Assert.Equal("Hola", (string)text);
+                StoryPlayContext.SetCurrentContext(new StoryPlayContext { CurrentDisplayLanguage = StoryLanguage.French });
+                Assert.Equal("Hello", text.ValueForCurrentContext);
+                Assert.True(new StoryString().IsEmpty);
+            });
+        }
+
+        [Fact]
+        public void ResourceUrlsGetTheStoryGuidFromPlayerVersion1011()
+        {
+            UnityMain.Run(() =>
+            {
+                var story = ParseStory("\"GUID\":\"G1\",\"ExportSettings\":{\"ExportedForStoryPlayerVersion\":\"1.0.11\"},\"NextButton\":" + Image("Next") +
+                    ",\"CloseButton\":{\"URL\":\"https://cdn.example/close.png\"}", "");
+                StoryResourceURLResolver.ResolveResourceURLs("http://host/story", story);
+                Assert.Equal("http://host/story/android/g1imgnext.png", story.NextButton.URL);
+                Assert.Equal("https://cdn.example/close.png", story.CloseButton.URL);
+                Assert.False(new SemanticVersion("1.0.9").IsEqualOrGreaterThan(new SemanticVersion("1.0.11")));
+            });
+        }
+
+        [Fact]
+        public void MissingResourceIsReportedAndTheStoryWaits()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                string failedUrl = null;
+                var handler = new StoryPlayerEventHandler { OnResourceFailedToLoad = (url, reason) => failedUrl = url };
+                var story = ParseStory("\"CloseButton\":" + Image("close"), "");
+                player.Content.StoryBaseURL = player.BaseUrl;
+                player.Content.Render(story, new StoryPlaySettings { EventHandler = handler }, NoProgress());
+
+                Assert.True(EngineHost.RunUntil(() => failedUrl != null, 300));
+                EngineHost.Run(10);
+                Assert.Equal(story.CloseButton.URL, failedUrl);
+                Assert.Equal(StoryNavigationStore.State.WaitingForRequiredResourcesToLoad, player.Nav.CurrentState);
+            });
+        }
+
+        class Observer : IFluxStoreObserver
+        {
+            readonly Action<IFluxEvent> onRefresh;
+            public Observer(Action<IFluxEvent> onRefresh) { this.onRefresh = onRefresh; }
+            public void Refresh(IFluxEvent e) { onRefresh(e); }
+        }
+    }
+}
