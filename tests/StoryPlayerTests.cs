@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using FluxUnity;
+using PeldaNor;
 using PeldaNor.StoryPlayer;
 using StoryPlayer;
 using StoryPlayer.CreateYourOwnStory;
@@ -245,36 +246,64 @@ namespace Tests
         }
 
         [Fact]
-        public void MilestoneReachedIsRecordedAndTheNextLoadResumesThere()
+        public void MilestoneReachedIsSavedByTheHostDatabaseAndTheNextLoadResumesThere()
         {
+            StoryProgress saved = null;
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
                 WriteImageBundle(player, "close", 40, 40);
                 var story = ParseStory("\"CloseButton\":" + Image("close"), "", "\"IsMilestone\":true", "");
-                var progress = StoryProgress.Empty;
-                player.Start(story, progress);
+                player.Start(story, StoryPlayerDatabase.Instance.LoadStoryProgress("milestones"));
                 player.WaitForPage(0);
-                Assert.Same(StoryMilestone.NoMilestone, progress.LastMilestoneReached);
+                Assert.Same(StoryMilestone.NoMilestone, player.Nav.CurrentProgress.LastMilestoneReached);
 
                 StoryAction.GoToNextPage.Perform();
                 player.WaitForPage(1);
-                Assert.True(progress.ReachedMilestone(1));
                 StoryAction.GoToPreviousPage.Perform();
                 player.WaitForPage(0);
                 StoryAction.GoToNextPage.Perform();
                 player.WaitForPage(1);
-                Assert.Single(progress.MilestonesReached);
+                StoryAction.ExitStory.Perform();
+                // what the host does once the player reaches Finish
+                StoryPlayerDatabase.Instance.SaveStoryProgress("milestones", player.Nav.CurrentProgress);
+
+                Assert.Single(player.Nav.CurrentProgress.MilestonesReached);
+                Assert.Contains("\"PageIndex\":1", File.ReadAllText(Path.Combine(DeviceUtils.PersistentInternalDataPath, "story_player_db.json")));
+                saved = StoryPlayerDatabase.Instance.LoadStoryProgress("milestones");
             });
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
                 WriteImageBundle(player, "close", 40, 40);
                 var story = ParseStory("\"CloseButton\":" + Image("close"), "", "\"IsMilestone\":true", "");
+                player.Start(story, saved);
+                player.WaitForPage(1);
+                Assert.Equal(1, player.Nav.CurrentProgress.LastMilestoneReached.PageIndex);
+            });
+        }
+
+        [Fact]
+        public void AnExplicitStartPageOrIgnoringMilestonesOverridesTheResume()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                WriteImageBundle(player, "close", 40, 40);
                 var progress = new StoryProgress();
                 progress.AddMilestone(1);
-                player.Start(story, progress);
-                player.WaitForPage(1);
+                player.Start(ParseStory("\"CloseButton\":" + Image("close") + ",\"IgnoreLastMilestonePage\":true", "", "\"IsMilestone\":true", ""), progress);
+                player.WaitForPage(0);
+            });
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                WriteImageBundle(player, "close", 40, 40);
+                var progress = new StoryProgress();
+                progress.AddMilestone(1);
+                player.Content.StoryInitialPageIndex = 2;
+                player.Start(ParseStory("\"CloseButton\":" + Image("close"), "", "\"IsMilestone\":true", ""), progress);
+                player.WaitForPage(2);
             });
         }
 
