@@ -18,7 +18,7 @@ namespace PeldaNor
 
         public StoryMakersAvatarDatabase                    AvatarDatabase;
 
-        public StoryPlayer.CreateYourOwnStory.CreateYourOwnStoryDelegate CreateYourOwnStoryDelegate;
+        public global::StoryPlayer.CreateYourOwnStory.CreateYourOwnStoryDelegate CreateYourOwnStoryDelegate;
 
         public StoryMakersLocalSurpriseDatabase             LocalSurpriseDatabase;
 
@@ -158,9 +158,9 @@ namespace PeldaNor
             {
                 MyOwnStoryPerspective       perspective = MyOwnStoryPerspective.FirstPerson;
                 var                         unityObject = ContentManager.Instance.GetPayload(ContentType.StoryPlayer);
-                MyOwnStoryAvatar            myAvatar    = new StoryPlayer.CreateYourOwnStory.MyOwnStoryAvatar();
-                MyOwnStorySurprise          mySurprise  = new StoryPlayer.CreateYourOwnStory.MyOwnStorySurprise();
-                StoryPlayer.CreateYourOwnStory.StoryChoicesResults   choices     = null; 
+                MyOwnStoryAvatar            myAvatar    = new global::StoryPlayer.CreateYourOwnStory.MyOwnStoryAvatar();
+                MyOwnStorySurprise          mySurprise  = new global::StoryPlayer.CreateYourOwnStory.MyOwnStorySurprise();
+                global::StoryPlayer.CreateYourOwnStory.StoryChoicesResults   choices     = null; 
 
                 if (unityObject is CreateStory)
                   {

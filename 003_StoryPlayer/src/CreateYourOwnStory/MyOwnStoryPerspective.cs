@@ -8,5 +8,7 @@ namespace StoryPlayer.CreateYourOwnStory
 		None,
 		Creating,
 		Playing,
+		FirstPerson = Creating,
+		SecondPerson = Playing,
 	}
 }
