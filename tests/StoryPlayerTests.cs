@@ -100,12 +100,16 @@ namespace Tests
         /// <summary>Writes an image bundle where the resolver sends "/img/{name}.png" (Android path).</summary>
         static void WriteImageBundle(Player player, string name, int width, int height)
         {
+            WriteBundle(player, "img" + name + ".png", name + ".png", new Texture2D(width, height).EncodeToPNG());
+        }
+
+        static void WriteBundle(Player player, string bundle, string entry, byte[] bytes)
+        {
             var dir = Path.Combine(new Uri(player.BaseUrl).LocalPath, "android");
             Directory.CreateDirectory(dir);
-            var png = new Texture2D(width, height).EncodeToPNG();
-            using (var zip = ZipFile.Open(Path.Combine(dir, "img" + name + ".png"), ZipArchiveMode.Create))
-            using (var s = zip.CreateEntry(name + ".png").Open())
-                s.Write(png, 0, png.Length);
+            using (var zip = ZipFile.Open(Path.Combine(dir, bundle), ZipArchiveMode.Create))
+            using (var s = zip.CreateEntry(entry).Open())
+                s.Write(bytes, 0, bytes.Length);
         }
 
         static string Image(string name) { return "{\"URL\":\"/img/" + name + ".png\",\"AssetName\":\"" + name + ".png\"}"; }
@@ -129,7 +133,9 @@ namespace Tests
                 WriteImageBundle(player, "next", 60, 40);
                 WriteImageBundle(player, "bg", 8, 8);
                 WriteImageBundle(player, "close", 40, 40);
-                var story = ParseStory("\"NextButton\":" + Image("next") + ",\"CloseButton\":" + Image("close"), "\"BackgroundImage\":" + Image("bg"), "");
+                WriteBundle(player, "sndmusic.wav", "music.wav", new byte[64]);
+                var story = ParseStory("\"NextButton\":" + Image("next") + ",\"CloseButton\":" + Image("close") +
+                    ",\"BackgroundMusic\":{\"URL\":\"/snd/music.wav\",\"AssetName\":\"music.wav\"}", "\"BackgroundImage\":" + Image("bg"), "");
 
                 player.Start(story, NoProgress());
                 player.WaitForPage(0);
@@ -139,6 +145,8 @@ namespace Tests
                 Assert.True(story.Pages[0].BackgroundImage.IsLoaded);
                 var background = player.Page.transform.Find("Background").GetComponent<Image>();
                 Assert.Same(story.Pages[0].BackgroundImage.MainSprite, background.sprite);
+                Assert.NotNull(story.BackgroundMusic.Clip);
+                Assert.True(EngineHost.RunUntil(() => player.Renderer.BackgroundMusicPlayer.GetComponent<AudioSource>().clip == story.BackgroundMusic.Clip, 120));
             });
         }
 
