@@ -39,15 +39,15 @@ namespace PeldaNor.StoryPlayer
 		[Constructor("StoryPageConstructor")]
 		public StoryPage[] Pages;
 
-		/// <summary>
-		/// Throws if Pages is empty.
-		/// </summary>
 		public int NumberOfPages {
 			get {
 				return Pages.Length;
 			}
 		}
 
+		/// <summary>
+		/// Throws if Pages is empty.
+		/// </summary>
 		public StoryPage FirstPage {
 			get {
 				return Pages[0];

@@ -56,9 +56,15 @@ namespace PeldaNor.StoryPlayer
 
         public bool ShowCloseButton = true;
 
+        [Inspect("IsBucketGame")] public StoryBucketGame BucketGame;
+
+        [Inspect("IsMemoryGame")] public StoryMemoryGame MemoryGame;
+
         [Inspect("IsPaintingGame")] public StoryPaintingActivity PaintingGame;
 
         [Inspect("IsQuizzGame")] public StoryQuizGame QuizzGame;
+
+        [Inspect("IsWhackGame")] public StoryWhackGame WhackGame;
 
         [Inspect("IsJigsawPuzzleGame")] public StoryJigsawPuzzleGame JigsawPuzzleGame;
 
