@@ -61,7 +61,9 @@ namespace Tests
             var persistent = root.AddComponent<StoryPersistentResourcesLoader>();
             persistent.SharedFontCache = fonts;
             persistent.ResourceFetcher = fetcher;
-            root.AddComponent<StoryPageLoader>().SharedFontCache = fonts;
+            var pageLoader = root.AddComponent<StoryPageLoader>();
+            pageLoader.SharedFontCache = fonts;
+            root.AddComponent<StoryPagePreloader>().SharedFontCache = fonts;
             root.AddComponent<StoryProgressNotifier>();
 
             var loading = new GameObject("Loading", typeof(RectTransform), typeof(CanvasGroup));
@@ -79,6 +81,11 @@ namespace Tests
             renderer.PageRendererContainer = Child(root, "Pages").GetComponent<RectTransform>();
             renderer.BackgroundMusicPlayer = Child(root, "Music").AddComponent<StoryAudioResourcePlayer>();
             renderer.GameReferenceContainer = root.AddComponent<StoryGameReferenceContainer>();
+
+            var unloader = root.AddComponent<StoryPageUnloader>();
+            unloader.StoryRenderer = renderer;
+            unloader.PageLoader = pageLoader;
+            unloader.StoryPlayerAssetBundleManager = bundles;
 
             var content = root.AddComponent<StoryPlayerContentRenderer>();
             content.DefaultDelegate = root.AddComponent<StoryPlayerDefaultDelegate>();
