@@ -45,7 +45,8 @@ namespace PeldaNorPlayer
                 if (SceneManager.GetActiveScene().name == StartScenes.HubScene)
                 {
                     Console.WriteLine("[Player] hub scene '" + StartScenes.HubScene + "' opened at frame " + Time.frameCount
-                        + "; active content: " + AppNavigationStore.Instance.ActiveContent.ContentType);
+                        + "; active content: " + AppNavigationStore.Instance.ActiveContent.ContentType
+                        + "; sessions counted: " + DBManager.Instance.GetSetting("number_of_sessions", 0));
                     Application.Quit();
                     return 0;
                 }
