@@ -97,30 +97,68 @@ namespace Tests
             return store;
         }
 
+        /// <summary>
+        /// The start menu scene: main camera, canvas, the collection with two birds, and the
+        /// renderer with its localisation hub.
+        /// </summary>
+        static StartMenuRenderer MenuScene()
+        {
+            var cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            var go = new GameObject("StartMenu");
+            go.SetActive(false);
+            var menu = go.AddComponent<StartMenuRenderer>();
+            menu.Root = Child(go, "Root");
+            menu.GameCanvas = Child(go, "Canvas").AddComponent<Canvas>();
+            menu.BirdContainer = Child(menu.Root, "Birds").transform;
+            foreach (var type in new[] { FlierType.Hatchling, FlierType.Red })
+            {
+                var bird = Child(menu.BirdContainer.gameObject, type.ToString()).AddComponent<FlierCollectionControl>();
+                bird.FlierType = type;
+                bird.LockedObject = Child(bird.gameObject, "Lock");
+            }
+            menu.LocalizationHub = ScriptableObject.CreateInstance<LocalizationHub>();
+            menu.LocalizationHub.LocalizationData["EN"] = new FlyAngry.LocalizationData { { "PLAY", "Play" } };
+            menu.LocalizationHub.LocalizationData["PT"] = new FlyAngry.LocalizationData { { "PLAY", "Jogar" } };
+            go.SetActive(true);
+            return menu;
+        }
+
         [Fact]
-        public void MenuSwitchesBetweenCollectionAndCampaignAndReadsItsTexts()
+        public void MenuShowsTheCollectionAndTheCampaignWithItsTexts()
         {
             UnityMain.Run(() =>
             {
                 var config = Open();
+                Assert.Equal("PLAY", config.GetLocalizationText("PLAY"));
+                var menu = MenuScene();
+                EngineHost.Step();
+                Assert.True(config.LanguageInitialized);
+                Assert.Equal("Play", config.GetLocalizationText("PLAY"));
+                Assert.Equal("Missing EXIT", config.GetLocalizationText("EXIT"));
+                Assert.Equal("Jogar", menu.LocalizationHub.GetLocalization("pt")["PLAY"]);
                 Assert.Equal(FlyAngryStartMenuState.Logo, config.State);
+                Assert.False(menu.Root.activeSelf);
 
                 ABDispatcher.Instance.Dispatch(new ShowBirdCollection());
                 Assert.Equal(FlyAngryStartMenuState.CollectionView, config.State);
+                Assert.True(menu.Root.activeSelf);
+                var birds = menu.BirdContainer.GetComponentsInChildren<FlierCollectionControl>();
+                Assert.True(birds[0].Unlocked);
+                Assert.False(birds[1].Unlocked);
+
+                // A bird bought with stars is shown unlocked half a second later.
+                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Red, Cost = 15 } });
+                Assert.True(EngineHost.RunUntil(() => birds[1].Unlocked, 60));
+                Assert.False(birds[1].LockedObject.activeSelf);
+
                 ABDispatcher.Instance.Dispatch(new ShowCampaingMenu());
                 Assert.Equal(FlyAngryStartMenuState.CampainView, config.State);
+                Assert.False(menu.Root.activeSelf);
                 ABDispatcher.Instance.Dispatch(new OpenMainMenu());
                 Assert.Equal(FlyAngryStartMenuState.CollectionView, config.State);
-
-                var hub = ScriptableObject.CreateInstance<LocalizationHub>();
-                hub.LocalizationData["EN"] = new FlyAngry.LocalizationData { { "PLAY", "Play" } };
-                hub.LocalizationData["PT"] = new FlyAngry.LocalizationData { { "PLAY", "Jogar" } };
-                Assert.Equal("PLAY", config.GetLocalizationText("PLAY"));
-                ABDispatcher.Instance.Dispatch(new InitializeLocalization { LocalizationData = hub.GetLocalization("pt") });
-                Assert.True(config.LanguageInitialized);
-                Assert.Equal("Jogar", config.GetLocalizationText("PLAY"));
-                Assert.Equal("Missing EXIT", config.GetLocalizationText("EXIT"));
-                Assert.Equal("Play", hub.GetLocalization("de")["PLAY"]);
+                MKExternalInterface.Instance.AddStars(15, "test");
             });
         }
 
@@ -143,11 +181,11 @@ namespace Tests
                 Assert.Contains(seen.Seen, e => e is BirdUnlockedEvent && ((BirdUnlockedEvent)e).FlierType == FlierType.Red);
                 Assert.Equal(20, config.PersistentData.GetFlierUnlockCost());
 
-                host.UseStars(host.GetStars() - 5, "test");
+                host.UseStars(stars - cost - 5, "test");
                 ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Blue, Cost = 20 } });
                 Assert.Null(config.PersistentData.GetFlierData(FlierType.Blue));
                 Assert.Equal(5, host.GetStars());
-                host.AddStars(495, "test");
+                host.AddStars(stars - 5, "test");
             });
         }
 
