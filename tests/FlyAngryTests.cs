@@ -163,6 +163,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ClosingTheGameHandsBackToTheHost()
+        {
+            UnityMain.Run(() =>
+            {
+                var config = Open();
+                var menu = MenuScene();
+                EngineHost.Step();
+                bool closed = false;
+                MKExternalInterface.Instance.CloseExternalApp = () => closed = true;
+
+                menu.CloseGame();
+                Assert.True(closed);
+                Assert.False(FlyAngryConfigurationStore.InstanceExists);
+                Assert.False(ABDispatcher.Instance.IsStoreRegistered(config.FluxStoreID));
+                PeldaNor.MKInterfaceTester.Instance.Initialize();
+            });
+        }
+
+        [Fact]
         public void BirdsUnlockWithStarsAtARisingCostAndNotWithTooFew()
         {
             UnityMain.Run(() =>
