@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using SimpleSQL;
-using Opencoding.Database;
 using StoryPlayer.EnhancedUI.EnhancedScroller;
 
 namespace Emoji {

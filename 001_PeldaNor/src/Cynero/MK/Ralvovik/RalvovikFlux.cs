@@ -7,10 +7,11 @@ namespace Cynero.MK.Ralvovik
     /// </summary>
     public enum RalvovikMenuState
     {
-        MaskSelection = 0,
-        Recording = 1,
-        Loading = 2,
-        Paywall = 3
+        SelectionView = 0,
+        MainView = 1,
+        CelebrationView = 2,
+        UnlockView = 3,
+        PhotoView = 4
     }
 
     public class RalvovikChangeMenuStateAct : IFluxAction
