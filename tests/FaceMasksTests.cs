@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Cynero.MK.Ralvovik;
 using Emoji;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
 using MKExternal;
 using PeldaNor;
@@ -139,7 +140,10 @@ namespace Tests
             public CelebrationRenderer Celebration;
             public PhotoRenderer Photo;
             public UnlockRenderer Unlock;
+            public MainRenderer Main;
+            public EnhancedScroller Scroller;
             public EmojiScriptable Happy, Robot, Alien;
+            public EmojiCard Card(EmojiScriptable e) { var cells = Scroller.GetActiveCells(); return cells.data.Take(cells.Count).Cast<EmojiCard>().First(c => c.EData == e); }
             public EmojiScriptable Get(string name) { return Store.EmojiDatabase.database.First(e => e.name == name); }
         }
 
@@ -174,6 +178,21 @@ namespace Tests
             var helper = Load<EmojiPhotoHelper>("PhotoHelper", "_ScreenshotManager", Node("Screenshots").AddComponent<AlmostEngine.Screenshot.ScreenshotManager>());
             s.Photo = Load<PhotoRenderer>("Photo", "Root", photo, "_PhotoHelper", helper, "_PhotoImage", Img(photo.transform),
                 "_SuccessPanel", Node("Success", photo.transform), "_FlashImage", Img(photo.transform), "_FlashCamera", Node("FlashCamera"));
+
+            var cell = Node("Card", PrefabRoot());
+            cell.AddComponent<LayoutElement>();
+            var card = cell.AddComponent<EmojiCard>();
+            Set(card, "_CardImage", Img(cell.transform));
+            Set(card, "_CardButton", Node("Button", cell.transform).AddComponent<Button>());
+            Set(card, "_LockObject", Node("Lock", cell.transform));
+            var scroller = Node("Scroller", null, false);
+            scroller.GetComponent<RectTransform>().sizeDelta = new Vector2(1000, 300);
+            scroller.AddComponent<ScrollRect>();
+            s.Scroller = scroller.AddComponent<EnhancedScroller>();
+            var emojiScroller = scroller.AddComponent<EmojiScroller>();
+            emojiScroller.CellPrefab = card;
+            scroller.SetActive(true);
+            s.Main = Load<MainRenderer>("Main", "Root", Node("MainRoot"), "_EmojiScroller", emojiScroller, "_PhotoHelper", helper);
         }
 
         static EmojiBaseMask WornMask(EmojiScene s) { return s.Spawn.GetComponentInChildren<EmojiBaseMask>(); }
@@ -184,16 +203,16 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var host = new Host();
+                EmojiPersistentData.Create("1").UnlockEmoji("Robot");
                 var s = OpenEmoji(host);
                 Assert.Equal(EmojiMenuState.MainView, s.Store.State);
                 Assert.IsType<SelfieEffectHappy>(WornMask(s));
+                Assert.Equal(3, s.Scroller.GetActiveCells().Count);
+                Assert.Equal(300f, s.Card(s.Happy).GetComponent<LayoutElement>().minWidth);
 
-                var card = Load<EmojiCard>("Cell", "_CardImage", Img(), "_CardButton", Node("Button").AddComponent<Button>(), "_LockObject", Node("Lock"));
-                card.gameObject.AddComponent<LayoutElement>();
-                s.Robot.Locked = false;
-                card.SetData(s.Robot, false);
-                ((Button)typeof(EmojiCard).GetField("_CardButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(card)).onClick.Invoke();
+                s.Card(s.Robot).GetComponentInChildren<Button>().onClick.Invoke();
                 EngineHost.Step();
+                Assert.Equal(300f, s.Card(s.Robot).GetComponent<LayoutElement>().minWidth);
 
                 Assert.Same(s.Robot, s.Store.SelectedEmoji);
                 var mask = WornMask(s);
@@ -203,6 +222,12 @@ namespace Tests
                 Assert.Equal("au_lower_lip_drop", binding.ActionUnitName);
                 Assert.Same(mask.GetComponentInChildren<SkinnedMeshRenderer>(), binding.Targets[0].Renderer);
                 Assert.True(s.Tracker.CurrentTracker.IsTracking);
+
+                s.Card(s.Alien).GetComponentInChildren<Button>().onClick.Invoke();
+                Assert.Equal(EmojiMenuState.UnlockView, s.Store.State);
+                Assert.Same(s.Alien, s.Store.ToUnlock);
+                Assert.False(s.Main.Root.activeSelf);
+                Assert.False(s.Tracker.CurrentTracker.IsTracking);
             });
         }
 
@@ -279,7 +304,8 @@ namespace Tests
             {
                 var host = new Host();
                 var s = OpenEmoji(host);
-                EMDispatcher.Instance.Dispatch(new PhotoStart());
+                s.Main.TakePhoto();
+                Assert.Equal(EmojiMenuState.PhotoView, s.Store.State);
                 Assert.True(s.Photo.Root.activeSelf);
                 Seconds(0.3f);
                 var photo = (Image)typeof(PhotoRenderer).GetField("_PhotoImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Photo);
