@@ -70,7 +70,7 @@ public class FSM_GameLoader : FSM_SceneLoader
 		gameManager.InitLevel();
 		
 		gameManager.SetGameRenderingMode(ac.GetGameRenderingMode());
-		if (ac.GetGameRenderingMode() == ApplicationController.GameRenderingMode.Screen)
+		if (ac.GetGameRenderingMode() == GameManager.GameRenderingMode.Normal)
 		{
 			gameManager.SetSphereOpacity(generalSettings.GetEnvironmentOpacity());
 		}

@@ -59,7 +59,8 @@ namespace Forge.Unity.IxraDor
         public enum BehaviourType
         {
             Target,
-            NPC
+            NPC,
+            Free
         }
 
         public void Init(FishView view, FishesTable.FishData fishData, WaypointConfiguration configuration, BehaviourType type)

@@ -224,7 +224,7 @@ namespace Forge.Unity.IxraDor
         {
             animator.SetTrigger(FSM_Constants.ANIMATOR_TRIGGER_ESCAPE);
 
-            AudioClipEnum audioClipEnum = owner != null && owner.GetBehaviourType() == BehaviourType.Free ? AudioClipEnum.KidsMini_FishDie : AudioClipEnum.KidsMini_FishGrab;
+            AudioClipEnum audioClipEnum = owner != null && owner.GetBehaviourType() == Fish.BehaviourType.Free ? AudioClipEnum.KidsMini_FishDie : AudioClipEnum.KidsMini_FishGrab;
             float pitch = UnityEngine.Random.Range(0.8f, 1.2f);
             AudioManager.Instance.PlayAndDestroySFX(audioClipEnum, 1f, pitch);
 

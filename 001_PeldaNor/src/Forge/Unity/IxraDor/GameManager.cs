@@ -67,7 +67,8 @@ namespace Forge.Unity.IxraDor
         {
             Undefined = -1,
             AR,
-            Normal
+            Normal,
+            ARCore = AR
         }
 
         private GameMode gameMode = GameMode.Endless;

@@ -52,6 +52,7 @@ namespace Forge.Unity.IxraDor
             Gyro = 0,
             Panning,
             RotationByDistance,
+            Scanner = Gyro,
         }
 
         [Header("UseGyro")]
