@@ -1,0 +1,310 @@
+using System;
+using System.Reflection;
+using Forge.Unity.IxraDor;
+using MKExternal;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Tester = PeldaNor.MKInterfaceTester;
+
+namespace Tests
+{
+    public class IxraDorTests
+    {
+        const string CatalogJson = "{\"DefaultLanguage\":\"English\",\"SupportedLanguages\":[\"English\",\"Italian\"],\"Entries\":["
+            + "{\"TextKey\":\"CRAB_NAME\",\"Localization\":[{\"Language\":\"English\",\"Value\":\"Crab\"},{\"Language\":\"Italian\",\"Value\":\"Granchio\"}]}]}";
+
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, Fields);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var go = new GameObject(name, components);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        /// <summary>
+        /// Fills a component's empty scene references as the scene holds them: a child object per
+        /// component or GameObject field (UI objects with their Animator, the game's own components
+        /// wired in turn), empty arrays, new assets.
+        /// </summary>
+        static T Wire<T>(T c) where T : Component
+        {
+            Type[] kind = c.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0];
+            for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(Fields))
+                {
+                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.GetValue(c) != null) continue;
+                    var ft = f.FieldType;
+                    object value = null;
+                    if (ft == typeof(GameObject)) value = Child(c.gameObject, f.Name, kind);
+                    else if (ft == typeof(Transform)) value = Child(c.gameObject, f.Name, kind).transform;
+                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
+                    {
+                        var go = Child(c.gameObject, f.Name, kind);
+                        if (typeof(UIObject).IsAssignableFrom(ft)) go.AddComponent<Animator>();
+                        if (typeof(AnimalCardUI).IsAssignableFrom(ft)) go.AddComponent<Button>();
+                        var made = go.AddComponent(ft);
+                        value = ft.Namespace == typeof(UIObject).Namespace ? Wire(made) : made;
+                    }
+                    else if (ft.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(ft.GetElementType())) value = Array.CreateInstance(ft.GetElementType(), 0);
+                    else if (ft == typeof(Material)) value = new Material((Shader)null);
+                    else if (typeof(ScriptableObject).IsAssignableFrom(ft)) value = ScriptableObject.CreateInstance(ft);
+                    else if (typeof(RuntimeAnimatorController).IsAssignableFrom(ft)) value = Activator.CreateInstance(ft, true);
+                    if (value != null) f.SetValue(c, value);
+                }
+            return c;
+        }
+
+        static AnimationCurve Flat(float value) { return new AnimationCurve(new Keyframe(0f, value), new Keyframe(10f, value)); }
+
+        static FishesTable.FishData Fish(FishesTable.FishType type, string key)
+        {
+            return new FishesTable.FishData
+            {
+                type = type, size = FishesTable.FishSizeMask.Small, nameLocKey = key, lockableObject = new LockableObject("fish_" + type),
+                maxNumberOfWaypointsRange = new Vector2(3f, 3f), floatTimeRange = new Vector2(30f, 30f),
+                numberOfRightPoseRange = new Vector2(10f, 10f), waitPoseTimeRange = new Vector2(1f, 1f), rightPoseTimeRange = new Vector2(2f, 2f)
+            };
+        }
+
+        /// <summary>The data assets: two story levels (Crab at difficulty 1, then Turtle at 3); curves
+        /// grow with difficulty, one target, no NPC, a compass.</summary>
+        static void Tables(out LevelsTable levels, out FishesTable fishes)
+        {
+            levels = ScriptableObject.CreateInstance<LevelsTable>();
+            foreach (var f in typeof(LevelsTable).GetFields(Fields))
+                if (f.FieldType == typeof(AnimationCurve)) f.SetValue(levels, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(10f, 1f)));
+            Set(levels, "engagementTime", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(10f, 3f)));
+            Set(levels, "fishTargetNumber", Flat(1f));
+            Set(levels, "maxNumberOfNPCs", Flat(0f));
+            Set(levels, "compassOrSonar", Flat(1f));
+            Set(levels, "cameraCooldownTime", Flat(1f));
+            levels.levels = new[]
+            {
+                new LevelsTable.Level { lockableObject = new LockableObject("level_1"), targetType = FishesTable.FishType.Crab, difficultyLevel = 1 },
+                new LevelsTable.Level { lockableObject = new LockableObject("level_2"), targetType = FishesTable.FishType.Turtle, difficultyLevel = 3 }
+            };
+            fishes = ScriptableObject.CreateInstance<FishesTable>();
+            fishes.fishesList = new[] { Fish(FishesTable.FishType.Crab, "CRAB_NAME"), Fish(FishesTable.FishType.Turtle, "TURTLE_NAME") };
+        }
+
+        /// <summary>The root scene: the host bridge (tester, with the Catalog resource) and the
+        /// ApplicationController with its data assets, as the content opens.</summary>
+        static ApplicationController Boot(ApplicationController.GameVersionType version = ApplicationController.GameVersionType.Normal)
+        {
+            Service.DestroyInstance();
+            Tester.Instance.Initialize();
+            Tester.Instance.StarCount = 500;
+            MKExternalInterface.Instance.LoadResource = name => name == "Catalog" ? new TextAsset(CatalogJson) : null;
+
+            LevelsTable levels; FishesTable fishes;
+            Tables(out levels, out fishes);
+            var go = new GameObject("ApplicationController", typeof(Animator));
+            go.SetActive(false);
+            var app = go.AddComponent<ApplicationController>();
+            Set(app, "levelsTable", levels);
+            Set(app, "fishesTable", fishes);
+            Wire(app);
+            Set(app, "gameVersionType", version);
+            var flow = typeof(ApplicationController).GetNestedType("PersistentData", BindingFlags.NonPublic);
+            Set(app, "persistentFlowData", Activator.CreateInstance(flow, new object[] { "flow" }));
+            go.SetActive(true);
+            EngineHost.Step();
+            return app;
+        }
+
+        class Round
+        {
+            public ApplicationController App;
+            public GameManager Game;
+            public GameUI Ui;
+            public Animator Fsm;
+            public Fish Target;
+            public GameObject FrustumObject;
+        }
+
+        /// <summary>The game scene: GameManager with waypoints behind the player, the player's view
+        /// frustum, the fish prefabs and the GameUI; then the level set up as FSM_GameLoader does.</summary>
+        static Round Play(ApplicationController app)
+        {
+            var r = new Round { App = app, Fsm = app.GetComponent<Animator>() };
+            var scene = new GameObject("GameScene");
+            scene.SetActive(false);
+
+            var prefabs = Child(scene, "Prefabs");
+            prefabs.SetActive(false);
+            var fishPrefab = Child(prefabs, "Fish", typeof(Animator)).AddComponent<Fish>();
+            var viewPrefab = Wire(Child(prefabs, "CrabView", typeof(Animator), typeof(BoxCollider)).AddComponent<FishView>());
+            foreach (var data in app.GetFishesTable().fishesList) data.fishPrefab = viewPrefab;
+
+            var waypoints = Child(scene, "Waypoints").AddComponent<WaypointsManager>();
+            var row = Child(waypoints.gameObject, "Row");
+            for (int i = 0; i < 4; i++)
+            {
+                var point = Child(row, "Waypoint" + i).AddComponent<Waypoint>();
+                point.acceptedFishSize = FishesTable.FishSizeMask.Small;
+                point.transform.position = new Vector3(i * 6f - 9f, i % 2 * 4f, -20f - i * i);
+            }
+
+            var player = Child(scene, "Player").AddComponent<Player>();
+            var frustum = Wire(Child(player.gameObject, "Frustum").AddComponent<FrustumPyramid>());
+            frustum.transform.Find("frustumSphere").gameObject.AddComponent<MeshFilter>();
+            r.FrustumObject = frustum.gameObject;
+            Set(player, "frustumPyramid", frustum);
+            Set(player, "playerTransform", Child(player.gameObject, "CanvasLayer", typeof(RectTransform), typeof(BoxCollider)).transform);
+
+            var uiRoot = new GameObject("GameUI", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
+            uiRoot.SetActive(false);
+            uiRoot.GetComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
+            r.Ui = Wire(uiRoot.AddComponent<GameUI>());
+            uiRoot.transform.Find("infoPanel").gameObject.AddComponent<Button>();
+            ((RectTransform)uiRoot.transform.Find("gameAreaBounding")).sizeDelta = new Vector2(400f, 300f);
+
+            r.Game = Child(scene, "GameManager").AddComponent<GameManager>();
+            Set(r.Game, "waypointsManager", waypoints);
+            Set(r.Game, "fishPrefab", fishPrefab);
+            Set(r.Game, "player", player);
+            Set(r.Game, "gameUI", r.Ui);
+            Wire(r.Game);
+            scene.SetActive(true);
+            uiRoot.SetActive(true);
+            EngineHost.Step();
+
+            // FSM_GameLoader's set-up of the story level.
+            var level = app.GetLevelsTable().levels[0];
+            app.SetCurrentStoryLevel(level);
+            var parameters = app.GetLevelsTable().CreateLevel(level.difficultyLevel, level.targetType);
+            r.Game.SetLevelParameters(parameters);
+            r.Game.SetFishesTable(app.GetFishesTable());
+            r.Game.InitLevel();
+            r.Game.SetGameMode(app.GetGameMode());
+            r.Ui.InitBoard(app.GetLevelsTable(), app.GetFishesTable());
+            r.Ui.SetCurrentTarget(parameters.targetType);
+            EngineHost.Step();
+            r.Target = r.Game.GetFishesList()[0];
+            return r;
+        }
+
+        static bool Fired(Animator animator, string trigger)
+        {
+            bool set = animator.IsTriggerSet(trigger);
+            animator.ResetTrigger(trigger);
+            return set;
+        }
+
+        /// <summary>Search: the floating target enters the view frustum and stays until it is engaged.</summary>
+        static void Engage(Round r)
+        {
+            var search = ScriptableObject.CreateInstance<FSM_SearchPhase>();
+            search.OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+            ScriptableObject.CreateInstance<FSM_TargetFloat>().OnStateEnter(r.Target.GetComponent<Animator>(), default(AnimatorStateInfo), 0);
+            r.FrustumObject.SendMessage("OnTriggerEnter", r.Target.GetView().GetComponent<Collider>());
+            Assert.True(EngineHost.RunUntil(() =>
+            {
+                search.OnStateUpdate(r.Fsm, default(AnimatorStateInfo), 0);
+                return Fired(r.Fsm, "Proceed");
+            }, 200));
+            search.OnStateExit(r.Fsm, default(AnimatorStateInfo), 0);
+            Assert.True(r.Game.IsFishEngaged(r.Target));
+        }
+
+        /// <summary>Follow: the follow phase starts and the engaged target enters its pose state.</summary>
+        static FSM_FollowPhase Follow(Round r)
+        {
+            var follow = ScriptableObject.CreateInstance<FSM_FollowPhase>();
+            follow.OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+            ScriptableObject.CreateInstance<FSM_TargetPose>().OnStateEnter(r.Target.GetComponent<Animator>(), default(AnimatorStateInfo), 0);
+            return follow;
+        }
+
+        [Fact]
+        public void Boot_reads_the_catalog_and_the_child_save_and_a_story_level_gets_its_parameters()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                Assert.Equal("Crab", Service.Instance.GetText("CRAB_NAME"));
+                Assert.True(app.IsFirstTime());
+
+                var parameters = app.GetLevelsTable().CreateLevel(5, FishesTable.FishType.Turtle);
+                Assert.Equal(2f, parameters.engagementTime, 3);
+                Assert.Equal(1, parameters.fishTargetNumber);
+                Assert.Equal(GameUI.RadarType.Compass, parameters.radarType);
+                Assert.Equal(FishesTable.FishType.Turtle, parameters.targetType);
+
+                app.SetFirstIntroSeen(true);
+                app.Save();
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "IxraDor/1/SaveGame.Sav")));
+                UnityEngine.Object.DestroyImmediate(app.gameObject);
+                Assert.False(Boot().IsFirstTime());
+            });
+        }
+
+        [Fact]
+        public void A_photo_of_the_engaged_fish_in_the_right_pose_wins_the_story_level_and_unlocks_it_in_the_save()
+        {
+            UnityMain.Run(() =>
+            {
+                var r = Play(Boot());
+                Engage(r);
+
+                var follow = Follow(r);
+                Assert.True(EngineHost.RunUntil(() => r.Target.IsInRightPose(), 100));
+                r.Ui.SendMessage("OnCameraPressed");
+                Assert.Equal(GameManager.GameStatus.Won, r.Game.GetStatus());
+                Assert.True(EngineHost.RunUntil(() => Fired(r.Fsm, "Proceed"), 300));
+                follow.OnStateExit(r.Fsm, default(AnimatorStateInfo), 0);
+
+                ScriptableObject.CreateInstance<FSM_EndFollowPhase>().OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+                r.Target.GetComponent<Animator>().Play("Idle");
+                Assert.True(EngineHost.RunUntil(() => Fired(r.Fsm, "Win"), 10));
+
+                ScriptableObject.CreateInstance<FSM_CommitResult>().OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+                Assert.True(Fired(r.Fsm, "Proceed"));
+                Assert.Equal(500, Tester.Instance.StarCount);
+
+                UnityEngine.Object.DestroyImmediate(r.App.gameObject);
+                var again = Boot();
+                Assert.True(again.GetLevelsTable().levels[0].lockableObject.unlocked);
+                Assert.False(again.GetLevelsTable().levels[1].lockableObject.unlocked);
+                Assert.Equal(new[] { FishesTable.FishType.Crab }, again.GetFishesTable().GetUnlockedFishTypes());
+                Assert.True(again.IsAnyNewUnlockedEntry());
+            });
+        }
+
+        [Fact]
+        public void A_photo_in_the_wrong_pose_does_not_win_and_the_target_escaping_loses()
+        {
+            UnityMain.Run(() =>
+            {
+                var r = Play(Boot());
+                Engage(r);
+
+                var follow = Follow(r);
+                r.Ui.SendMessage("OnCameraPressed");
+                Assert.NotEqual(GameManager.GameStatus.Won, r.Game.GetStatus());
+
+                // The target swims through its last waypoints; when its pose ends it escapes.
+                for (int i = 0; i < 3; i++) r.Target.OnWayPointReached();
+                Assert.True(EngineHost.RunUntil(() => Fired(r.Fsm, "Proceed"), 300));
+                Assert.Equal(GameManager.GameStatus.Lost, r.Game.GetStatus());
+                follow.OnStateExit(r.Fsm, default(AnimatorStateInfo), 0);
+
+                ScriptableObject.CreateInstance<FSM_EndFollowPhase>().OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+                r.Target.GetComponent<Animator>().Play("Idle");
+                Assert.True(EngineHost.RunUntil(() => Fired(r.Fsm, "Lose"), 10));
+            });
+        }
+    }
+}
