@@ -90,6 +90,7 @@ namespace Tests
             Set(levels, "maxNumberOfNPCs", Flat(0f));
             Set(levels, "compassOrSonar", Flat(1f));
             Set(levels, "cameraCooldownTime", Flat(1f));
+            Set(levels, "numberOfRightPoseMultiplier", Flat(0.1f));
             levels.levels = new[]
             {
                 new LevelsTable.Level { lockableObject = new LockableObject("level_1"), targetType = FishesTable.FishType.Crab, difficultyLevel = 1 },
