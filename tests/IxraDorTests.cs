@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Forge.Unity.IxraDor;
 using MKExternal;
@@ -9,8 +10,15 @@ using Tester = PeldaNor.MKInterfaceTester;
 
 namespace Tests
 {
-    public class IxraDorTests
+    public class IxraDorTests : IDisposable
     {
+        /// <summary>ApplicationController.Awake switches the engine log off; later tests get it back.</summary>
+        public void Dispose()
+        {
+            Debug.unityLogger.logEnabled = true;
+            UnityEngine.Assertions.Assert.raiseExceptions = true;
+        }
+
         const string CatalogJson = "{\"DefaultLanguage\":\"English\",\"SupportedLanguages\":[\"English\",\"Italian\"],\"Entries\":["
             + "{\"TextKey\":\"CRAB_NAME\",\"Localization\":[{\"Language\":\"English\",\"Value\":\"Crab\"},{\"Language\":\"Italian\",\"Value\":\"Granchio\"}]}]}";
 
@@ -91,6 +99,7 @@ namespace Tests
             Set(levels, "compassOrSonar", Flat(1f));
             Set(levels, "cameraCooldownTime", Flat(1f));
             Set(levels, "numberOfRightPoseMultiplier", Flat(0.1f));
+            Set(levels, "starsRevenueMultiplier", Flat(3f));
             levels.levels = new[]
             {
                 new LevelsTable.Level { lockableObject = new LockableObject("level_1"), targetType = FishesTable.FishType.Crab, difficultyLevel = 1 },
@@ -305,6 +314,61 @@ namespace Tests
                 ScriptableObject.CreateInstance<FSM_EndFollowPhase>().OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
                 r.Target.GetComponent<Animator>().Play("Idle");
                 Assert.True(EngineHost.RunUntil(() => Fired(r.Fsm, "Lose"), 10));
+            });
+        }
+
+        [Fact]
+        public void An_endless_win_pays_stars_through_the_host_while_the_panel_counts_them_up()
+        {
+            UnityMain.Run(() =>
+            {
+                var r = Play(Boot());
+                r.App.SetCurrentStoryLevel(null);
+                r.Game.SetGameMode(r.App.GetGameMode());
+
+                ScriptableObject.CreateInstance<FSM_CommitResult>().OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+                Assert.Equal(503, Tester.Instance.StarCount);
+                Assert.False(r.App.GetLevelsTable().levels[0].lockableObject.unlocked);
+
+                // The panel's animation events, as its animator would send them.
+                var panel = r.Ui.StarPointsPanel;
+                panel.SendMessage("OnPanelVisible");
+                Assert.True(EngineHost.RunUntil(() =>
+                {
+                    if (Fired(panel.Animator, "TriggerIncrease"))
+                    {
+                        panel.SendMessage("IncreaseDisplayedSPs");
+                        panel.SendMessage("OnIncreaseAnimationCompleted");
+                    }
+                    return Fired(r.Fsm, "Proceed");
+                }, 100));
+                Assert.Equal("503", panel.GetComponentInChildren<Text>().text);
+            });
+        }
+
+        [Fact]
+        public void The_final_video_opens_through_the_host_video_service_and_is_saved_as_seen()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                var fsm = app.GetComponent<Animator>();
+                ScriptableObject.CreateInstance<FSM_VideoSelector>().OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                Assert.True(Fired(fsm, "MKAVideo"));
+
+                List<ExternalVideoItem> opened = null;
+                UnityEngine.Events.UnityAction onExit = null;
+                MKExternalInterface.Instance.OpenVideoService = (videos, loop, exit) => { opened = videos; onExit = exit; };
+                var video = ScriptableObject.CreateInstance<FSM_MKAVideo>();
+                video.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                Assert.True(EngineHost.RunUntil(() => opened != null, 100));
+                Assert.Equal("mka_ixrador", Assert.Single(opened).Id);
+
+                onExit();
+                Assert.True(EngineHost.RunUntil(() => Fired(fsm, "Proceed"), 100));
+                video.OnStateExit(fsm, default(AnimatorStateInfo), 0);
+                UnityEngine.Object.DestroyImmediate(app.gameObject);
+                Assert.True(Boot().GetFinalVideoSeen());
             });
         }
     }

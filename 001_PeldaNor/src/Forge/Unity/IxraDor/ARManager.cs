@@ -22,7 +22,7 @@ namespace Forge.Unity.IxraDor
 
         public bool CanRecognize { get; set; } = true;
 
-        public bool IsTracking { get; private set; }
+        private bool IsTracking { get; set; }
 
         private void Awake()
         {

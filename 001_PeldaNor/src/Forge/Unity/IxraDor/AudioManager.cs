@@ -66,7 +66,7 @@ namespace Forge.Unity.IxraDor
             }
         }
 
-        public AudioClip GetClip(AudioClipEnum type)
+        private AudioClip GetClip(AudioClipEnum type)
         {
             foreach (ClipBinding binding in clips)
             {
@@ -112,11 +112,6 @@ namespace Forge.Unity.IxraDor
         public void SetMusicChannelVolume(MusicChannelTypeEnum channel, float volume)
         {
             GetChannel(channel).volume = volume;
-        }
-
-        public float GetMusicChannelVolume(MusicChannelTypeEnum channel)
-        {
-            return GetChannel(channel).volume;
         }
 
         private AudioSource GetChannel(MusicChannelTypeEnum channel)
