@@ -145,8 +145,8 @@ namespace Tests
         }
 
         /// <summary>The game scene: GameManager with waypoints behind the player, the player's view
-        /// frustum, the fish prefabs and the GameUI; then the level set up as FSM_GameLoader does.</summary>
-        static Round Play(ApplicationController app)
+        /// frustum and camera, the fish prefabs and the GameUI.</summary>
+        static Round Scene(ApplicationController app)
         {
             var r = new Round { App = app, Fsm = app.GetComponent<Animator>() };
             var scene = new GameObject("GameScene");
@@ -170,6 +170,7 @@ namespace Tests
             var player = Child(scene, "Player").AddComponent<Player>();
             var frustum = Wire(Child(player.gameObject, "Frustum").AddComponent<FrustumPyramid>());
             frustum.transform.Find("frustumSphere").gameObject.AddComponent<MeshFilter>();
+            frustum.GetCamera().gameObject.AddComponent<MoveCamera>();
             r.FrustumObject = frustum.gameObject;
             Set(player, "frustumPyramid", frustum);
             Set(player, "playerTransform", Child(player.gameObject, "CanvasLayer", typeof(RectTransform), typeof(BoxCollider)).transform);
@@ -189,9 +190,14 @@ namespace Tests
             Wire(r.Game);
             scene.SetActive(true);
             uiRoot.SetActive(true);
-            EngineHost.Step();
+            return r;
+        }
 
-            // FSM_GameLoader's set-up of the story level.
+        /// <summary>The game scene with the first story level set up as FSM_GameLoader does.</summary>
+        static Round Play(ApplicationController app)
+        {
+            var r = Scene(app);
+            EngineHost.Step();
             var level = app.GetLevelsTable().levels[0];
             app.SetCurrentStoryLevel(level);
             var parameters = app.GetLevelsTable().CreateLevel(level.difficultyLevel, level.targetType);
@@ -369,6 +375,38 @@ namespace Tests
                 video.OnStateExit(fsm, default(AnimatorStateInfo), 0);
                 UnityEngine.Object.DestroyImmediate(app.gameObject);
                 Assert.True(Boot().GetFinalVideoSeen());
+            });
+        }
+
+        [Fact]
+        public void The_game_loader_plays_the_first_locked_level_then_endless_rounds_change_the_unlocked_fish()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                var fsm = app.GetComponent<Animator>();
+                EngineHost.RegisterScene("Game", () => Scene(app));
+                var scene = new SceneField();
+                Set(scene, "m_SceneName", "Game");
+                var loader = ScriptableObject.CreateInstance<FSM_GameLoader>();
+                Set(loader, "sceneToLoad", scene);
+                Func<FishesTable.FishType> load = () =>
+                {
+                    loader.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                    Assert.True(EngineHost.RunUntil(() => Fired(fsm, "Proceed"), 300));
+                    loader.OnStateExit(fsm, default(AnimatorStateInfo), 0);
+                    Assert.Single(GameManager.GetInstance().GetFishesList());
+                    return GameManager.GetInstance().GetLevelParameters().targetType;
+                };
+
+                Assert.Equal(FishesTable.FishType.Crab, load());
+                Assert.Equal(GameManager.GameMode.Story, app.GetGameMode());
+
+                foreach (var level in app.GetLevelsTable().levels) level.lockableObject.unlocked = true;
+                foreach (var fish in app.GetFishesTable().fishesList) fish.lockableObject.unlocked = true;
+                Assert.Equal(FishesTable.FishType.Turtle, load());
+                Assert.Equal(GameManager.GameMode.Endless, app.GetGameMode());
+                Assert.Equal(FishesTable.FishType.Crab, load());
             });
         }
     }

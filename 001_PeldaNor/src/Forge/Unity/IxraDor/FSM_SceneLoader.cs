@@ -60,7 +60,7 @@ namespace Forge.Unity.IxraDor
         /// </summary>
         protected virtual void OnLoadingAnimationCompleted(LoadingScreenUI.FadeType fadeType)
         {
-            if (fadeType == LoadingScreenUI.FadeType.FadeOut)
+            if (fadeType == LoadingScreenUI.FadeType.FadeIn)
             {
                 // Run on the application controller, which stays alive across the scene change.
                 ApplicationController.GetInstance().StartCoroutine(LoadScene(sceneToLoad.SceneName));

@@ -10,7 +10,7 @@ namespace Forge.Unity.IxraDor
     /// </summary>
     public class LoadingScreenUI : UIObject
     {
-        public enum FadeType { FadeIn, FadeOut, In = FadeOut };
+        public enum FadeType { FadeIn, FadeOut, In = FadeIn };
         public enum LoadingScreenType { BlackOverlay, ProgressBar, SubmersionMask, CrappyCrab };
         public LoadingScreenType LoadingType { get; private set; }
 
