@@ -63,9 +63,10 @@ namespace Tests
                         if (typeof(UIObject).IsAssignableFrom(ft)) go.AddComponent<Animator>();
                         if (typeof(AnimalCardUI).IsAssignableFrom(ft)) go.AddComponent<Button>();
                         var made = go.AddComponent(ft);
-                        value = ft.Namespace == typeof(UIObject).Namespace ? Wire(made) : made;
+                        value = ft.Namespace.StartsWith("Forge") ? Wire(made) : made;
                     }
                     else if (ft.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(ft.GetElementType())) value = Array.CreateInstance(ft.GetElementType(), 0);
+                    else if (ft == typeof(string)) value = "";
                     else if (ft == typeof(Material)) value = new Material((Shader)null);
                     else if (typeof(ScriptableObject).IsAssignableFrom(ft)) value = ScriptableObject.CreateInstance(ft);
                     else if (typeof(RuntimeAnimatorController).IsAssignableFrom(ft)) value = Activator.CreateInstance(ft, true);
@@ -407,6 +408,51 @@ namespace Tests
                 Assert.Equal(FishesTable.FishType.Turtle, load());
                 Assert.Equal(GameManager.GameMode.Endless, app.GetGameMode());
                 Assert.Equal(FishesTable.FishType.Crab, load());
+            });
+        }
+
+        /// <summary>The menu scene: the diorama with one bound creature per fish of the table, and the
+        /// main menu UI.</summary>
+        static void Menu(FishesTable fishes)
+        {
+            var diorama = new GameObject("Diorama");
+            diorama.SetActive(false);
+            var manager = diorama.AddComponent<DioramaManager>();
+            var bindings = new List<FishBinding>();
+            foreach (var fish in fishes.fishesList)
+            {
+                var view = Wire(Child(diorama, fish.type + "View", typeof(Animator), typeof(BoxCollider)).AddComponent<FishView>());
+                bindings.Add(new FishBinding { fishView = view, fishType = fish.type });
+            }
+            Set(manager, "_fishesBindList", bindings);
+            var ui = new GameObject("MainMenuUI", typeof(RectTransform), typeof(Canvas));
+            ui.SetActive(false);
+            Set(manager, "mainUI", Wire(ui.AddComponent<MainMenuUI>()));
+            Wire(manager);
+            ui.SetActive(true);
+            diorama.SetActive(true);
+        }
+
+        [Fact]
+        public void The_menu_loader_shows_only_the_unlocked_creatures_and_announces_the_new_one()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                var fsm = app.GetComponent<Animator>();
+                app.GetFishesTable().GetFishData(FishesTable.FishType.Turtle).lockableObject.unlocked = true;
+                EngineHost.RegisterScene("Menu", () => Menu(app.GetFishesTable()));
+                var scene = new SceneField();
+                Set(scene, "m_SceneName", "Menu");
+                var loader = ScriptableObject.CreateInstance<FSM_MenuLoader>();
+                Set(loader, "sceneToLoad", scene);
+
+                loader.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                Assert.True(EngineHost.RunUntil(() => Fired(fsm, "UnlockedCreature"), 300));
+                Assert.True(DioramaManager.IsReady);
+                Assert.Equal(FishesTable.FishType.Turtle, app.GetFishesTable().GetLatestUnlockedType());
+                Assert.False(DioramaManager.Instance.GetFishViewByType(FishesTable.FishType.Crab).gameObject.activeSelf);
+                Assert.True(DioramaManager.Instance.GetFishViewByType(FishesTable.FishType.Turtle).gameObject.activeSelf);
             });
         }
     }
