@@ -455,5 +455,37 @@ namespace Tests
                 Assert.True(DioramaManager.Instance.GetFishViewByType(FishesTable.FishType.Turtle).gameObject.activeSelf);
             });
         }
+
+        [Fact]
+        public void AR_mode_shows_the_tutorial_once_then_the_package_marker_starts_the_game_in_AR()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                var fsm = app.GetComponent<Animator>();
+                var scene = new GameObject("ARScene");
+                scene.SetActive(false);
+                var ar = scene.AddComponent<ARManager>();
+                ar.uiManager = Wire(Child(scene, "ARUI", typeof(RectTransform), typeof(Canvas)).AddComponent<ARUI>());
+                scene.SetActive(true);
+                EngineHost.Step();
+                Assert.True(ARManager.IsReady);
+
+                var start = ScriptableObject.CreateInstance<FSM_StartTracking>();
+                start.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                Assert.False(Fired(fsm, "Proceed"));
+                ar.uiManager.tutorialPopup.OnCloseButtonPressed();
+                Assert.True(Fired(fsm, "Proceed"));
+                Assert.True(app.GetARTutorialSeen());
+                start.OnStateExit(fsm, default(AnimatorStateInfo), 0);
+
+                var tracking = ScriptableObject.CreateInstance<FSM_TrackingPhase>();
+                tracking.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                ar.OnMarkerFound();
+                Assert.True(Fired(fsm, "Proceed"));
+                Assert.Equal(GameManager.GameRenderingMode.AR, app.GetGameRenderingMode());
+                tracking.OnStateExit(fsm, default(AnimatorStateInfo), 0);
+            });
+        }
     }
 }
