@@ -91,6 +91,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Time.Reset();
             ResetDevices();
+            Debug.unityLogger.logEnabled = true;
         }
 
         /// <summary>Sends OnApplicationQuit to every behaviour, as the player does when it closes.</summary>
