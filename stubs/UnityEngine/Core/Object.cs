@@ -192,7 +192,7 @@ namespace UnityEngine
                 foreach (var item in list) copy.Add(CopyValue(item, map, depth + 1));
                 return copy;
             }
-            if (type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && type.Namespace != "System")
+            if ((type.IsDefined(typeof(SerializableAttribute), false) || v is Events.UnityEventBase) && !typeof(Delegate).IsAssignableFrom(type) && type.Namespace != "System")
             {
                 object clone = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
                     ? CloneMethod.Invoke(v, null) : Activator.CreateInstance(type, true);
