@@ -339,7 +339,7 @@ namespace Tests
         /// A level whose chunk catalogue holds one start chunk and pathways of three lengths, each
         /// pathway with two spawn points for pig fighters from the prefab listing.
         /// </summary>
-        static ChunkManager BuildLevel(int levelId, int viewLength)
+        static ChunkManager BuildLevel(int levelId, int viewLength, int length = 0, int checkpoints = 0)
         {
             Open();
             var chunks = ScriptableObject.CreateInstance<ChunkList>();
@@ -378,7 +378,12 @@ namespace Tests
                     }
                 }
 
+            Add<CheckpointChunk>(ChunkType.Checkpoint, LengthType.Double, "Checkpoint");
+            Add<EndChunk>(ChunkType.End, LengthType.Double, "End");
+
             var lp = Level(levelId);
+            lp.LevelLength = length;
+            lp.CheckPointCount = checkpoints;
             lp.ChunkList = chunks;
             lp.SpawnParameters = ScriptableObject.CreateInstance<LevelSpawnParameters>();
             ABDispatcher.Instance.Dispatch(new StartGame { Parameters = lp });
@@ -418,6 +423,36 @@ namespace Tests
                 Assert.True(first.Count > 5);
                 Assert.Equal(first, again);
                 Assert.NotEqual(first, other);
+            });
+        }
+
+        [Fact]
+        public void ALevelRunsThroughItsCheckpointsToItsEnd()
+        {
+            UnityMain.Run(() =>
+            {
+                var manager = BuildLevel(3, 1500, 6000, 2);
+                var store = FlyAngryStore.Instance;
+                var red = Bird<RedBird>();
+                store.TeamArea.SlingSpawnList[0].SetFlier(red);
+                ABDispatcher.Instance.Dispatch(new TeamSelected());
+                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+
+                var types = new SortedDictionary<float, ChunkType>();
+                for (int z = 0; z <= 7000; z += 250)
+                {
+                    red.transform.position = new Vector3(0, 0, z);
+                    EngineHost.Run(3);
+                    foreach (var chunk in manager.GetComponentsInChildren<BaseChunk>())
+                        types[chunk.transform.localPosition.z] = chunk.ChunkType;
+                }
+
+                Assert.Equal(ChunkType.Start, types[0]);
+                Assert.Equal(ChunkType.Checkpoint, types[2000]);
+                Assert.Equal(ChunkType.Checkpoint, types[4000]);
+                Assert.Equal(ChunkType.End, types[6000]);
+                Assert.Equal(6000, System.Linq.Enumerable.Last(types.Keys));
+                Assert.Equal(2, System.Linq.Enumerable.Count(types.Values, t => t == ChunkType.Checkpoint));
             });
         }
 
