@@ -7,6 +7,7 @@ using OpenCvSharp;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Rect = UnityEngine.Rect;
 
 namespace DorraFen
 {

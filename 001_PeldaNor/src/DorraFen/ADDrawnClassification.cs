@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using FluxUnity;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,6 +5,7 @@ namespace DorraFen
     using System.Collections.Generic;
     using OpenCvSharp;
     using UnityEngine;
+    using Rect = UnityEngine.Rect;
 
     /// <summary>
     /// One reference picture for a drawing step. Its contour is compared with a drawn contour to

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using FluxUnity;
 using UnityEngine;
 using UnityEngine.UI;
