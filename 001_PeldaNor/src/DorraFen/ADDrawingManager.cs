@@ -284,6 +284,7 @@ namespace DorraFen
                         CloneNumber--;
                         Destroy(clone);
                     }
+                    else FluxBaseMonoBehaviourStore<ADStore>.Instance.SheetHolder.ProcessDraw(ref pathLineRenderer);
                 }
                 // Reset even for blocked presses, so the next press is tested afresh.
                 canDraw = true;

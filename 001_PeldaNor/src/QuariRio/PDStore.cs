@@ -57,6 +57,7 @@ namespace QuariRio
         private IEnumerator Start()
         {
             yield return null;
+            PDDispatcher.Instance.Dispatch(new PDBackgroundAnimFinished());
         }
 
         /// <summary>
