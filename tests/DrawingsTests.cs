@@ -1,0 +1,361 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DorraFen;
+using FluxUnity;
+using MKExternal;
+using PeldaNor;
+using QuariRio;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class DrawingsTests
+    {
+        const int PrintLayer = 8;
+        static readonly Color Good = Color.green, Near = Color.yellow, Bad = Color.red, Final = Color.black;
+
+        #region Pictures
+        /// <summary>Points round a regular polygon, the first vertex at the given angle; with many sides a circle.</summary>
+        static Vector2[] Polygon(Vector2 c, float r, int sides, float degrees = 90f)
+        {
+            return Enumerable.Range(0, sides).Select(i => c + r * Dir(degrees + 360f * i / sides)).ToArray();
+        }
+
+        static Vector2[] Star(Vector2 c, float rOut, float rIn)
+        {
+            return Enumerable.Range(0, 10).Select(i => c + (i % 2 == 0 ? rOut : rIn) * Dir(90f + 36f * i)).ToArray();
+        }
+
+        static Vector2[] Box(Vector2 c, float w, float h)
+        {
+            return new[] { c + new Vector2(-w, -h) / 2, c + new Vector2(w, -h) / 2, c + new Vector2(w, h) / 2, c + new Vector2(-w, h) / 2 };
+        }
+
+        static Vector2 Dir(float degrees) { return new Vector2(Mathf.Cos(degrees * Mathf.Deg2Rad), Mathf.Sin(degrees * Mathf.Deg2Rad)); }
+
+        /// <summary>The closed outline walked as a pointer would: the corners and points between them, back to the start.</summary>
+        static List<Vector2> Walk(Vector2[] outline, int perEdge = 4)
+        {
+            var walk = new List<Vector2>();
+            for (int i = 0; i <= outline.Length; i++)
+                for (int k = 0; k < (i == outline.Length ? 1 : perEdge); k++)
+                    walk.Add(Vector2.Lerp(outline[i % outline.Length], outline[(i + 1) % outline.Length], (float)k / perEdge));
+            return walk;
+        }
+
+        /// <summary>A picture of the outline in ink on the background, lines the given pixels thick.</summary>
+        static Texture2D Picture(int w, int h, Vector2[] outline, Color32 ink, Color32 background, int thickness = 5)
+        {
+            var tex = new Texture2D(w, h);
+            var pixels = Enumerable.Repeat(background, w * h).ToArray();
+            for (int i = 0; i < outline.Length; i++)
+            {
+                Vector2 a = outline[i], b = outline[(i + 1) % outline.Length];
+                int steps = Mathf.CeilToInt(Vector2.Distance(a, b) * 2) + 1;
+                for (int s = 0; s <= steps; s++)
+                {
+                    Vector2 p = Vector2.Lerp(a, b, (float)s / steps);
+                    for (int y = (int)p.y - thickness / 2; y <= (int)p.y + thickness / 2; y++)
+                        for (int x = (int)p.x - thickness / 2; x <= (int)p.x + thickness / 2; x++)
+                            if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = ink;
+                }
+            }
+            tex.SetPixels32(pixels);
+            tex.Apply();
+            return tex;
+        }
+
+        /// <summary>A step's reference picture: the outline opaque on a transparent sheet.</summary>
+        static Texture2D StepPicture(Vector2[] outline) { return Picture(200, 200, outline, new Color32(0, 0, 0, 255), new Color32(0, 0, 0, 0)); }
+        #endregion
+
+        #region Scene helpers
+        static void Set(object target, string field, object value) { Field(target, field).SetValue(target, value); }
+
+        static T Get<T>(object target, string field) { return (T)Field(target, field).GetValue(target); }
+
+        static FieldInfo Field(object target, string name)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (f != null) return f;
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go;
+        }
+
+        static T Add<T>(GameObject parent, string name) where T : Component { return Child(parent, name).AddComponent<T>(); }
+
+        /// <summary>Records every event a store emits.</summary>
+        class Recorder : IFluxStoreObserver
+        {
+            public readonly List<IFluxEvent> Events = new List<IFluxEvent>();
+            public void Refresh(IFluxEvent e) { if (e != null) Events.Add(e); }
+        }
+
+        /// <summary>The host's side: the tester bridge, recording analytics, closes and drawing saves.</summary>
+        class Host
+        {
+            public readonly List<string> Analytics = new List<string>();
+            public readonly List<string> Saved = new List<string>();
+            public int Closed;
+
+            public Host(Dictionary<string, GameObject> resources = null)
+            {
+                MKInterfaceTester.Instance.Initialize();
+                var i = MKExternalInterface.Instance;
+                i.TrackAnalyticsEvent = (category, action, label, value) => Analytics.Add(category + "/" + action + "/" + label);
+                i.CloseExternalApp = () => Closed++;
+                i.SaveDrawing = (category, path, token) => Saved.Add(path);
+                i.LoadResource = name => resources[name];
+            }
+        }
+
+        /// <summary>The cameras both scenes hold: an orthographic main camera and the print camera rendering one layer into a screen-sized texture.</summary>
+        static Camera MainCamera(GameObject root)
+        {
+            Screen.width = 1920;
+            Screen.height = 1080;
+            var main = Add<Camera>(root, "Main Camera");
+            main.tag = "MainCamera";
+            main.orthographic = true;
+            main.transform.position = new Vector3(0, 0, -10);
+            return main;
+        }
+
+        static Camera PrintCamera(GameObject go)
+        {
+            var camera = go.AddComponent<Camera>();
+            camera.cullingMask = 1 << PrintLayer;
+            camera.clearFlags = CameraClearFlags.Nothing;
+            camera.targetTexture = new RenderTexture(Screen.width, Screen.height, 0);
+            return camera;
+        }
+
+        static void Pointer(GameObject root)
+        {
+            var pointer = Child(root, "MousePointer");
+            pointer.AddComponent<TargetJoint2D>();
+            pointer.AddComponent<CircleCollider2D>();
+        }
+
+        /// <summary>The stroke prefab: a line with a body and both kinds of collider, the manager keeping one.</summary>
+        static GameObject StrokePrefab(GameObject prefabs)
+        {
+            var stroke = Child(prefabs, "Path");
+            stroke.AddComponent<LineRenderer>();
+            stroke.AddComponent<Rigidbody2D>();
+            stroke.AddComponent<PolygonCollider2D>();
+            stroke.AddComponent<EdgeCollider2D>();
+            return stroke;
+        }
+
+        /// <summary>
+        /// Draws a stroke with the pointer, one point a frame. The pointer body follows the finger
+        /// (the joint's work) and, before the finger lifts, the print camera's picture of the stroke
+        /// is put into its texture, as the render would.
+        /// </summary>
+        static void Draw(Camera main, Camera print, List<Vector2> points)
+        {
+            var pointer = GameObject.Find("MousePointer");
+            Graphics.Blit(Picture(Screen.width, Screen.height, points.ToArray(), new Color32(0, 0, 0, 255), new Color32(255, 255, 255, 255)), print.targetTexture);
+            for (int i = 0; i < points.Count; i++)
+            {
+                Input.mousePosition = points[i];
+                pointer.transform.position = main.ScreenToWorldPoint(points[i]);
+                if (i == 0) Input.SetMouseButton(0, true);
+                EngineHost.Step();
+            }
+            Input.SetMouseButton(0, false);
+            EngineHost.Step();
+        }
+        #endregion
+
+        #region Animated drawings scene
+        class ADScene
+        {
+            public readonly GameObject Root = new GameObject("AnimatedDrawings");
+            public readonly GameObject Prefabs;
+            public readonly Camera Main, Print;
+            public readonly ADShapeEvaluator Evaluator;
+            public readonly ADDrawingManager Drawing;
+            public readonly ADSheetHolder Holder;
+            public readonly ADTopLayerRenderer TopLayer;
+            public readonly AudioSource Music;
+            public readonly Recorder Events = new Recorder();
+            public readonly Host Host;
+            public readonly GameObject Stroke, ClassifiedStroke;
+            public ADStore Store { get { return ADStore.Instance; } }
+
+            /// <summary>The scene with the named sheet prefabs, which the host hands out as resources.</summary>
+            public ADScene(params GameObject[] sheets) : this(s => sheets) { }
+
+            public ADScene(Func<ADScene, GameObject[]> sheets)
+            {
+                ADFreezeMoving.Freeze = false;
+                Root.SetActive(false);
+                Prefabs = Child(Root, "Prefabs");
+                Prefabs.SetActive(false);
+                Main = MainCamera(Root);
+                Pointer(Root);
+                Stroke = StrokePrefab(Prefabs);
+                ClassifiedStroke = StrokePrefab(Prefabs);
+                var classification = ClassifiedStroke.AddComponent<ADDrawnClassification>();
+                classification.MaximumClosedLineDistance = 0.5f;
+                classification.ParticleSystems = new[] { Child(Prefabs, "Particles") };
+                var explosion = Child(Prefabs, "Explosion");
+                explosion.AddComponent<CircleCollider2D>();
+                explosion.AddComponent<PointEffector2D>();
+
+                var store = Child(Root, "ADStore").AddComponent<ADStore>();
+                Evaluator = Add<ADShapeEvaluator>(Root, "ShapeEvaluator");
+                Configure(Evaluator);
+                Set(Evaluator, "_MainCamera", Main);
+                Drawing = Add<ADDrawingManager>(Root, "DrawingManager");
+                Drawing.camera = Main;
+                Drawing.Path = Stroke;
+                Drawing.Raycaster = Drawing.gameObject.AddComponent<GraphicRaycaster>();
+                var printObject = Child(Root, "PrintCamera");
+                Print = PrintCamera(printObject);
+                var printCamera = printObject.AddComponent<ADPrintCamera>();
+                printCamera.MainCamera = Main;
+                Holder = Add<ADSheetHolder>(Root, "SheetHolder");
+                Holder.DoneButton = Add<Button>(Root, "Done");
+                Holder.DoneButton.onClick.AddListener(Holder.Done);
+                Holder.CenterStepImage = Add<Image>(Root, "StepImage");
+                Holder.CenterGhostImage = Add<Image>(Root, "GhostImage");
+                Holder.LeftSheetCover = Child(Root, "LeftCover");
+                Music = Add<AudioSource>(Root, "Music");
+                TopLayer = Add<ADTopLayerRenderer>(Root, "TopLayer");
+                Set(TopLayer, "_ResetBtn", Add<Button>(Root, "Reset"));
+                Set(TopLayer, "_CloseBtn", Add<Button>(Root, "Close"));
+                Set(TopLayer, "_TapAudioSource", Add<AudioSource>(Root, "Tap"));
+
+                Set(store, "_ShapeEvaluator", Evaluator);
+                Set(store, "_DrawingManager", Drawing);
+                Set(store, "_SheetHolder", Holder);
+                Set(store, "_PrintCamera", printCamera);
+                Set(store, "_ExplosionPrefab", explosion);
+                Set(store, "_BackgroundMusic", Music);
+                Set(store, "_UseStepEvaluation", true);
+
+                var resources = new Dictionary<string, GameObject>();
+                foreach (var sheet in sheets(this)) { sheet.transform.SetParent(Prefabs.transform); resources[sheet.name] = sheet; }
+                Set(Holder, "sheetsNames", resources.Keys.ToArray());
+                Host = new Host(resources);
+                Root.SetActive(true);
+                Store.RegisterObserver(Events);
+            }
+
+            public void Draw(List<Vector2> points) { DrawingsTests.Draw(Main, Print, points); }
+
+            /// <summary>A sheet of steps, each a reference picture matched by distance.</summary>
+            public GameObject StepSheet(string name, StepByStepType type, params (string name, Vector2[] outline)[] steps)
+            {
+                var go = new GameObject(name);
+                var sheet = go.AddComponent<ADDrawStepByStep>();
+                sheet.Name = name;
+                sheet.Type = type;
+                sheet.DrawObjectPrefab = Stroke;
+                sheet.LineWidth = 0.1f;
+                sheet.HelperPosition = HelperPositions.Center;
+                sheet.Final = StepPicture(steps[0].outline);
+                sheet.GoodMatchColor = Good;
+                sheet.NearGoodMatchColor = Near;
+                sheet.BadMatchColor = Bad;
+                sheet.FinalColor = Final;
+                sheet._AdSteps = steps.Select(s =>
+                {
+                    var step = new ADStep { DrawnSteps = new List<LineRenderer>() };
+                    Set(step, "name", s.name);
+                    Set(step, "texture", StepPicture(s.outline));
+                    return step;
+                }).ToArray();
+                return go;
+            }
+
+            /// <summary>A free sheet: each stroke is classified as a shape.</summary>
+            public GameObject FreeSheet(string name)
+            {
+                var go = new GameObject(name);
+                var sheet = go.AddComponent<ADSheet>();
+                sheet.DrawObjectPrefab = ClassifiedStroke;
+                sheet.LineWidth = 0.1f;
+                return go;
+            }
+
+            public ADDrawStepByStep Sheet { get { return (ADDrawStepByStep)Holder.CurrentSheet; } }
+
+            /// <summary>Runs the frames until the sheet is loaded and its step contours are computed.</summary>
+            public void Ready()
+            {
+                Assert.True(EngineHost.RunUntil(() => Holder.CurrentSheet != null && Holder.CurrentSheet.HasBeenProcessed(), 200));
+            }
+        }
+
+        static void Configure(object evaluator)
+        {
+            Set(evaluator, "MaximumApproxPolygonFactor", 3f);
+            Set(evaluator, "SmallMaximumApproxPolygonFactor", 3f);
+            Set(evaluator, "SmallPolygonLength", 0f);
+            Set(evaluator, "BigMaximumApproxPolygonFactor", 3f);
+            Set(evaluator, "BigPolygonLength", 100000f);
+            Set(evaluator, "MaximumRegularPolygonApprox", 80f);
+            Set(evaluator, "MaximumApproxCirclePolygonFactor", 0.7f);
+            Set(evaluator, "MaximumApproxCircleRadiusFactor", 85f);
+            Set(evaluator, "CircleSides", 32);
+        }
+
+        static readonly Vector2 Centre = new Vector2(960, 540);
+        static Vector2[] StepCircle { get { return Polygon(new Vector2(100, 100), 80, 48); } }
+        static Vector2[] StepSquare { get { return Box(new Vector2(100, 100), 150, 150); } }
+        #endregion
+
+        [Fact]
+        public void DrawnOutlinesAreRecognisedAsTheirShapes()
+        {
+            UnityMain.Run(() =>
+            {
+                var scene = new ADScene(s => new[] { s.FreeSheet("Free") });
+                EngineHost.RunUntil(() => scene.Holder.CurrentSheet != null, 10);
+                var outlines = new Dictionary<string, Vector2[]>
+                {
+                    { "Circle", Polygon(Centre, 150, 64) },
+                    { "Triangle", Polygon(Centre, 160, 3) },
+                    { "Square", Box(Centre, 260, 260) },
+                    { "Rectangle", Box(Centre, 400, 180) },
+                    { "Pentagon", Polygon(Centre, 160, 5) },
+                    { "Hexagon", Polygon(Centre, 160, 6, 0) },
+                    { "Star", Star(Centre, 200, 80) },
+                };
+                foreach (var outline in outlines)
+                {
+                    var mat = OpenCvSharp.Unity.TextureToMat(Picture(Screen.width, Screen.height, outline.Value, new Color32(0, 0, 0, 255), new Color32(255, 255, 255, 255)));
+                    var shape = scene.Store.Classify(ref mat);
+                    Assert.True(shape.IsRecognized, outline.Key);
+                    Assert.Equal(outline.Key, shape.ToString());
+                }
+
+                // A stroke drawn on the free sheet becomes a coloured, draggable shape with a collider.
+                scene.Draw(Walk(Star(Centre, 200, 80)));
+                EngineHost.Run(3);
+                var stroke = GameObject.Find("Drawing0");
+                Assert.NotNull(stroke.transform.Find("Shape").GetComponent<PolygonCollider2D>());
+                Assert.NotNull(stroke.GetComponent<ADDraggableObject>());
+                Assert.Null(stroke.GetComponent<LineRenderer>());
+                Assert.Contains(scene.Events.Events, e => e is ADPlayAudioShot shot && shot.Type == ADAudioType.Transformation);
+            });
+        }
+    }
+}
