@@ -320,6 +320,7 @@ namespace Tests
         static readonly Vector2 Centre = new Vector2(960, 540);
         static Vector2[] StepCircle { get { return Polygon(new Vector2(100, 100), 80, 48); } }
         static Vector2[] StepSquare { get { return Box(new Vector2(100, 100), 150, 150); } }
+        static Vector2[] StepTriangle { get { return Polygon(new Vector2(100, 100), 85, 3); } }
         #endregion
 
         [Fact]
@@ -355,6 +356,45 @@ namespace Tests
                 Assert.NotNull(stroke.GetComponent<ADDraggableObject>());
                 Assert.Null(stroke.GetComponent<LineRenderer>());
                 Assert.Contains(scene.Events.Events, e => e is ADPlayAudioShot shot && shot.Type == ADAudioType.Transformation);
+            });
+        }
+
+        [Fact]
+        public void StepByStepStrokesAreColouredByTheirMatchAndTheDoneStepsAssembleTheFigure()
+        {
+            UnityMain.Run(() =>
+            {
+                var scene = new ADScene(s => new[] { s.StepSheet("Snowman", StepByStepType.StepByStep, ("Head", StepCircle), ("Body", StepSquare), ("Hat", StepTriangle)) });
+                scene.Ready();
+                var sheet = scene.Sheet;
+                var stepImages = Get<Sprite[]>(sheet, "_steps");
+                Assert.Same(stepImages[0], scene.Holder.CenterStepImage.sprite);
+
+                // The head drawn as a circle matches its step; the helper moves on to the body.
+                scene.Draw(Walk(Polygon(Centre, 150, 48)));
+                var head = GameObject.Find("Drawing0").GetComponent<LineRenderer>();
+                Assert.Equal(Good, head.startColor);
+                Assert.Same(stepImages[1], scene.Holder.CenterStepImage.sprite);
+                Assert.False(sheet.IsDone);
+
+                // The body drawn as a triangle does not match.
+                scene.Draw(Walk(Polygon(Centre, 160, 3)));
+                var body = GameObject.Find("Drawing1").GetComponent<LineRenderer>();
+                Assert.Equal(Bad, body.startColor);
+                Assert.False(sheet.IsDone);
+
+                // The last step assembles the figure: every stroke under it, named by its step.
+                scene.Draw(Walk(Polygon(Centre, 160, 3)));
+                Assert.True(sheet.IsDone);
+                Assert.Equal(Final, body.startColor);
+                var complete = scene.Events.Events.OfType<ADDrawingComplete>().Single();
+                Assert.Equal("Snowman", complete.DrawingName);
+                var figure = sheet.transform.Find("Snowman");
+                Assert.Equal(new[] { "Head", "Body", "Hat" }, figure.Cast<Transform>().Select(t => t.name).ToArray());
+                Assert.Same(figure, head.transform.parent);
+                Assert.Equal(0.025f, scene.Music.volume);
+                Assert.Contains("Animated Drawings/Drawing Completed/Snowman", scene.Host.Analytics);
+                Assert.False(scene.Drawing.gameObject.activeSelf);
             });
         }
     }
