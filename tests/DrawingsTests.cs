@@ -304,6 +304,94 @@ namespace Tests
             }
         }
 
+        #region Physics drawings scene
+        class PDScene
+        {
+            public readonly GameObject Root = new GameObject("PhysicsDrawings");
+            public readonly Camera Main, Print;
+            public readonly PDDrawingManager Drawing;
+            public readonly PDSheetHolder Holder;
+            public readonly Transform Shapes;
+            public readonly GameObject Explosion;
+            public readonly Recorder Events = new Recorder();
+            public readonly Host Host = new Host();
+            public PDStore Store { get { return PDStore.Instance; } }
+
+            public PDScene()
+            {
+                PDFreezeMoving.Freeze = false;
+                Root.SetActive(false);
+                var prefabs = Child(Root, "Prefabs");
+                prefabs.SetActive(false);
+                Main = MainCamera(Root);
+                Pointer(Root);
+                var stroke = StrokePrefab(prefabs);
+                var classification = stroke.AddComponent<PDDrawnClassification>();
+                classification.MaximumClosedLineDistance = 0.5f;
+                classification.ParticleSystems = new[] { Child(prefabs, "Particles") };
+                Explosion = Child(prefabs, "Explosion");
+                Explosion.AddComponent<CircleCollider2D>();
+                Explosion.AddComponent<PointEffector2D>();
+
+                var store = Child(Root, "PDStore").AddComponent<PDStore>();
+                var evaluator = Add<PDShapeEvaluator>(Root, "ShapeEvaluator");
+                Configure(evaluator);
+                Set(evaluator, "_MainCamera", Main);
+                Drawing = Add<PDDrawingManager>(Root, "DrawingManager");
+                Drawing.Camera = Main;
+                Drawing.Path = stroke;
+                Drawing.MousePointer = Root.transform.Find("MousePointer").gameObject;
+                Drawing.MousePointerTargetJoin = Drawing.MousePointer.GetComponent<TargetJoint2D>();
+                Drawing.MousePointerCircleCollider = Drawing.MousePointer.GetComponent<CircleCollider2D>();
+                Shapes = Drawing.ShapesHolder = Child(Root, "Shapes").transform;
+                var printObject = Child(Root, "PrintCamera");
+                Print = PrintCamera(printObject);
+                var printCamera = printObject.AddComponent<PDPrintCamera>();
+                printCamera.MainCamera = Main;
+                var sheet = Add<PDSheet>(Root, "Sheet");
+                sheet.DrawObjectPrefab = stroke;
+                sheet.LineWidth = 0.2f;
+                Holder = Add<PDSheetHolder>(Root, "SheetHolder");
+                Set(Holder, "_PdSheets", new[] { sheet });
+                Set(Holder, "_PdDrawingManager", Drawing);
+                Holder.DoneButton = Add<Button>(Root, "Done");
+                Holder.CenterStepImage = Add<Image>(Root, "StepImage");
+                Holder.CenterGhostImage = Add<Image>(Root, "GhostImage");
+                Holder.LeftSheetCover = Child(Root, "LeftCover");
+                Holder.ImageController = Add<PDStepImageController>(Root, "SideImage");
+                Holder.ImageController.Image = Holder.ImageController.gameObject.AddComponent<Image>();
+                Holder.ImageController.Animator = Holder.ImageController.gameObject.AddComponent<Animator>();
+
+                Set(store, "_ShapeEvaluator", evaluator);
+                Set(store, "_DrawingManager", Drawing);
+                Set(store, "_PrintCamera", printCamera);
+                Set(store, "_ExplosionPrefab", Explosion);
+                Root.SetActive(true);
+                Store.RegisterObserver(Events);
+            }
+
+            public void Draw(List<Vector2> points) { DrawingsTests.Draw(Main, Print, points); }
+
+            /// <summary>A short line, too short to be classified: it stays a line with its own collider.</summary>
+            public GameObject Line(Vector2 from)
+            {
+                Draw(Enumerable.Range(0, 5).Select(i => from + new Vector2(30 * i, 0)).ToList());
+                EngineHost.Run(2);
+                return Shapes.GetChild(Shapes.childCount - 1).gameObject;
+            }
+
+            /// <summary>What the engine sends when the first object's body touches the second's collider.</summary>
+            public void Touch(GameObject a, GameObject b)
+            {
+                a.SendMessage("OnCollisionEnter2D", new Collision2D
+                {
+                    collider = b.GetComponent<Collider2D>(),
+                    contacts = new[] { new ContactPoint2D { point = b.transform.position } }
+                });
+            }
+        }
+        #endregion
+
         static void Configure(object evaluator)
         {
             Set(evaluator, "MaximumApproxPolygonFactor", 3f);
@@ -395,6 +483,43 @@ namespace Tests
                 Assert.Equal(0.025f, scene.Music.volume);
                 Assert.Contains("Animated Drawings/Drawing Completed/Snowman", scene.Host.Analytics);
                 Assert.False(scene.Drawing.gameObject.activeSelf);
+            });
+        }
+
+        [Fact]
+        public void PhysicsStrokesBecomeBodiesAfterTheIntroAndSameColouredShapesExplodeOnTouch()
+        {
+            UnityMain.Run(() =>
+            {
+                var scene = new PDScene();
+                // While the background animation plays, a press draws nothing.
+                Input.SetMouseButton(0, true);
+                EngineHost.Step();
+                Input.SetMouseButton(0, false);
+                EngineHost.Step();
+                Assert.Equal(0, scene.Drawing.CloneNumber);
+                Assert.Contains(scene.Events.Events, e => e is PDBackgroundAnimFinished);
+
+                // After it, a drawn circle becomes a dynamic body carrying the recognised shape.
+                scene.Draw(Walk(Polygon(Centre, 150, 48)));
+                EngineHost.Run(3);
+                var circle = scene.Shapes.GetChild(0);
+                Assert.Equal(RigidbodyType2D.Dynamic, circle.GetComponent<Rigidbody2D>().bodyType);
+                Assert.NotNull(circle.Find("Shape").GetComponent<PolygonCollider2D>());
+                Assert.NotNull(circle.GetComponent<PDDraggableObject>());
+                Assert.Contains(scene.Events.Events, e => e is PDShapeCreated);
+                Assert.Contains("Physics Drawings/Drawn Shape/Circle", scene.Host.Analytics);
+
+                // Two drawings of one colour touching explode and are both destroyed.
+                var a = scene.Line(new Vector2(200, 200));
+                var b = scene.Line(new Vector2(200, 800));
+                b.GetComponent<PDShapeCollisionDetector>().Color = a.GetComponent<PDShapeCollisionDetector>().Color;
+                scene.Touch(a, b);
+                EngineHost.Run(3);
+                Assert.True(a == null && b == null);
+                Assert.NotNull(GameObject.Find("Explosion(Clone)"));
+                Assert.Contains(scene.Events.Events, e => e is PDPlayAudioShot shot && shot.Type == PDAudioType.Explosion);
+                Assert.Equal(1, scene.Shapes.childCount);
             });
         }
     }
