@@ -522,5 +522,31 @@ namespace Tests
                 Assert.Equal(1, scene.Shapes.childCount);
             });
         }
+
+        [Fact]
+        public void ResetClearsTheSheetAndCloseLeavesThroughTheHostSavingNothing()
+        {
+            UnityMain.Run(() =>
+            {
+                var scene = new ADScene(s => new[] { s.StepSheet("Snowman", StepByStepType.StepByStep, ("Head", StepCircle), ("Body", StepSquare)) });
+                scene.Ready();
+                scene.Draw(Walk(Polygon(Centre, 150, 48)));
+                var stroke = GameObject.Find("Drawing0");
+                Assert.NotSame(Get<Sprite[]>(scene.Sheet, "_steps")[0], scene.Holder.CenterStepImage.sprite);
+
+                Get<Button>(scene.TopLayer, "_ResetBtn").OnSubmit(null);
+                EngineHost.Step();
+                Assert.True(stroke == null);
+                Assert.Contains(scene.Events.Events, e => e is ADReset);
+                Assert.Same(Get<Sprite[]>(scene.Sheet, "_steps")[0], scene.Holder.CenterStepImage.sprite);
+
+                var savePath = scene.Store.AppContextData.ContentSavePath;
+                Get<Button>(scene.TopLayer, "_CloseBtn").OnSubmit(null);
+                Assert.Equal(1, scene.Host.Closed);
+                Assert.False(ADStore.InstanceExists);
+                Assert.Empty(scene.Host.Saved);
+                Assert.False(System.IO.Directory.Exists(savePath) && System.IO.Directory.EnumerateFiles(savePath, "*", System.IO.SearchOption.AllDirectories).Any());
+            });
+        }
     }
 }
