@@ -548,5 +548,127 @@ namespace Tests
                 Assert.False(System.IO.Directory.Exists(savePath) && System.IO.Directory.EnumerateFiles(savePath, "*", System.IO.SearchOption.AllDirectories).Any());
             });
         }
+
+        [Fact]
+        public void LimitedStepsGiveEachStrokeTheStepItMatchesBestWhateverTheOrder()
+        {
+            UnityMain.Run(() =>
+            {
+                var scene = new ADScene(s => new[] { s.StepSheet("Snowman", StepByStepType.LimitedSteps, ("Head", StepCircle), ("Body", StepSquare)) });
+                scene.Ready();
+                scene.Draw(Walk(Box(Centre, 300, 300)));
+                var square = GameObject.Find("Drawing0");
+                Assert.False(scene.Sheet.IsDone);
+                scene.Draw(Walk(Polygon(Centre, 150, 48)));
+
+                Assert.True(scene.Sheet.IsDone);
+                var figure = scene.Sheet.transform.Find("Snowman");
+                Assert.Same(square.transform, figure.Find("Body"));
+                Assert.NotSame(square.transform, figure.Find("Head"));
+                Assert.Single(scene.Events.Events.OfType<ADDrawingComplete>());
+            });
+        }
+
+        [Fact]
+        public void UnlimitedStepsWaitForDoneThenJoinEachStrokeToTheNearestStep()
+        {
+            UnityMain.Run(() =>
+            {
+                Vector2 Screen(Vector2 p) { return Centre + 3 * (p - new Vector2(100, 100)); }
+                var head = Polygon(new Vector2(100, 150), 35, 48);
+                var body = Box(new Vector2(100, 60), 80, 80);
+                var scene = new ADScene(s => new[] { s.StepSheet("Snowman", StepByStepType.UnlimitedSteps, ("Head", head), ("Body", body)) });
+                scene.Ready();
+                Assert.True(scene.Holder.DoneButton.gameObject.activeSelf);
+
+                scene.Draw(Walk(body.Select(Screen).ToArray()));
+                var bodyStroke = GameObject.Find("Drawing0");
+                scene.Draw(Walk(head.Select(Screen).ToArray()));
+                var headStroke = GameObject.Find("Drawing1");
+                EngineHost.Run(3);
+                Assert.False(scene.Sheet.IsDone);
+                Assert.Empty(scene.Events.Events.OfType<ADDrawingComplete>());
+
+                scene.Holder.DoneButton.OnSubmit(null);
+                Assert.False(scene.Holder.DoneButton.gameObject.activeSelf);
+                EngineHost.Run(2);
+                Assert.True(scene.Sheet.IsDone);
+                Assert.Equal(new[] { "Head", "Body" }, new[] { headStroke.name, bodyStroke.name });
+                Assert.Single(scene.Events.Events.OfType<ADDrawingComplete>());
+            });
+        }
+
+        [Fact]
+        public void MatchShapesAndHausdorffScoreAGoodStrokeAboveAPoorOne()
+        {
+            UnityMain.Run(() =>
+            {
+                ADFreezeMoving.Freeze = false;
+                OpenCvSharp.Point[] Contour(Vector2[] outline)
+                {
+                    var mat = OpenCvSharp.Unity.TextureToMat(Picture(600, 600, outline, new Color32(0, 0, 0, 255), new Color32(255, 255, 255, 255)));
+                    ADShapeEvaluator.RetrieveContour(ref mat, out var contour);
+                    return contour;
+                }
+                var good = Contour(Polygon(new Vector2(300, 300), 200, 48));
+                var poor = Contour(Polygon(new Vector2(300, 300), 200, 3));
+                foreach (var algorithm in new[] { ADStep.MatchAlgorythm.MatchShapes, ADStep.MatchAlgorythm.Distance })
+                {
+                    var step = new ADStep();
+                    Set(step, "texture", StepPicture(StepCircle));
+                    Set(step, "algorythm", algorithm);
+                    var compute = step.ComputeContour();
+                    while (compute.MoveNext()) { }
+                    float goodScore = step.Classify(ref good, true, out _), poorScore = step.Classify(ref poor, true, out _);
+                    Assert.True(goodScore > 50 && poorScore < goodScore, algorithm + ": " + goodScore + " / " + poorScore);
+                }
+            });
+        }
+
+        [Fact]
+        public void ASheetOutsideTheListIsRefused()
+        {
+            UnityMain.Run(() =>
+            {
+                var scene = new ADScene(s => new[] { s.FreeSheet("Free") });
+                EngineHost.RunUntil(() => scene.Holder.CurrentSheet != null, 10);
+                Assert.Throws<ArgumentOutOfRangeException>(() => scene.Holder.LoadSheet(1));
+                Assert.Throws<ArgumentOutOfRangeException>(() => scene.Holder.LoadSheet(-1));
+            });
+        }
+
+        [Fact]
+        public void PhysicsClicksAndPressesOnBlockedObjectsMakeNoBodyAndDifferentColoursDoNotExplode()
+        {
+            UnityMain.Run(() =>
+            {
+                var scene = new PDScene();
+                scene.Drawing.LayerMask = 1;
+                scene.Drawing.MousePointer.layer = 2;
+                var wall = Child(scene.Root, "Wall");
+                wall.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
+                wall.AddComponent<PDPreventDraw>();
+                EngineHost.Run(3);
+
+                // A press on the blocked object draws nothing.
+                scene.Draw(Walk(Polygon(Centre, 50, 8)));
+                Assert.Equal(0, scene.Drawing.CloneNumber);
+                Assert.Equal(0, scene.Shapes.childCount);
+
+                // A click without a stroke leaves no body either.
+                scene.Draw(new List<Vector2> { new Vector2(200, 200) });
+                EngineHost.Step();
+                Assert.Equal(0, scene.Drawing.CloneNumber);
+                Assert.Equal(0, scene.Shapes.childCount);
+
+                var a = scene.Line(new Vector2(200, 200));
+                var b = scene.Line(new Vector2(200, 800));
+                b.GetComponent<PDShapeCollisionDetector>().Color = new Color(0.5f, 0.5f, 0.5f);
+                scene.Touch(a, b);
+                EngineHost.Run(3);
+                Assert.False(a == null || b == null);
+                Assert.DoesNotContain(scene.Events.Events, e => e is PDPlayAudioShot shot && shot.Type == PDAudioType.Explosion);
+            });
+        }
     }
 }
