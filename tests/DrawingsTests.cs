@@ -15,6 +15,20 @@ namespace Tests
 {
     public class DrawingsTests
     {
+        /// <summary>
+        /// A test that calls OpenCV: the served runtime (OpenCvSharp4.official.runtime.linux-x64) has
+        /// native code for x64 only, so on another processor the test is skipped, saying so.
+        /// </summary>
+        public sealed class OpenCvFactAttribute : FactAttribute
+        {
+            public OpenCvFactAttribute()
+            {
+                var cpu = System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture;
+                if (cpu != System.Runtime.InteropServices.Architecture.X64)
+                    Skip = "OpenCV: the served OpenCvSharp4 runtime has no native build for linux-" + cpu.ToString().ToLowerInvariant();
+            }
+        }
+
         const int PrintLayer = 8;
         static readonly Color Good = Color.green, Near = Color.yellow, Bad = Color.red, Final = Color.black;
 
@@ -411,7 +425,7 @@ namespace Tests
         static Vector2[] StepTriangle { get { return Polygon(new Vector2(100, 100), 85, 3); } }
         #endregion
 
-        [Fact]
+        [OpenCvFact]
         public void DrawnOutlinesAreRecognisedAsTheirShapes()
         {
             UnityMain.Run(() =>
@@ -447,7 +461,7 @@ namespace Tests
             });
         }
 
-        [Fact]
+        [OpenCvFact]
         public void StepByStepStrokesAreColouredByTheirMatchAndTheDoneStepsAssembleTheFigure()
         {
             UnityMain.Run(() =>
@@ -486,7 +500,7 @@ namespace Tests
             });
         }
 
-        [Fact]
+        [OpenCvFact]
         public void PhysicsStrokesBecomeBodiesAfterTheIntroAndSameColouredShapesExplodeOnTouch()
         {
             UnityMain.Run(() =>
@@ -523,7 +537,7 @@ namespace Tests
             });
         }
 
-        [Fact]
+        [OpenCvFact]
         public void ResetClearsTheSheetAndCloseLeavesThroughTheHostSavingNothing()
         {
             UnityMain.Run(() =>
@@ -549,7 +563,7 @@ namespace Tests
             });
         }
 
-        [Fact]
+        [OpenCvFact]
         public void LimitedStepsGiveEachStrokeTheStepItMatchesBestWhateverTheOrder()
         {
             UnityMain.Run(() =>
@@ -569,7 +583,7 @@ namespace Tests
             });
         }
 
-        [Fact]
+        [OpenCvFact]
         public void UnlimitedStepsWaitForDoneThenJoinEachStrokeToTheNearestStep()
         {
             UnityMain.Run(() =>
@@ -598,7 +612,7 @@ namespace Tests
             });
         }
 
-        [Fact]
+        [OpenCvFact]
         public void MatchShapesAndHausdorffScoreAGoodStrokeAboveAPoorOne()
         {
             UnityMain.Run(() =>
