@@ -466,34 +466,35 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var scene = new ADScene(s => new[] { s.StepSheet("Snowman", StepByStepType.StepByStep, ("Head", StepCircle), ("Body", StepSquare), ("Hat", StepTriangle)) });
+                var scene = new ADScene(s => new[] { s.StepSheet("Snowman", StepByStepType.StepByStep, ("Head", StepCircle), ("Belly", StepCircle), ("Body", StepSquare), ("Hat", StepTriangle)) });
                 scene.Ready();
                 var sheet = scene.Sheet;
                 var stepImages = Get<Sprite[]>(sheet, "_steps");
                 Assert.Same(stepImages[0], scene.Holder.CenterStepImage.sprite);
 
-                // The head drawn as a circle matches its step; the helper moves on to the body.
-                scene.Draw(Walk(Polygon(Centre, 150, 48)));
-                var head = GameObject.Find("Drawing0").GetComponent<LineRenderer>();
-                Assert.Equal(Good, head.startColor);
-                Assert.Same(stepImages[1], scene.Holder.CenterStepImage.sprite);
-                Assert.False(sheet.IsDone);
-
-                // The body drawn as a triangle does not match.
-                scene.Draw(Walk(Polygon(Centre, 160, 3)));
-                var body = GameObject.Find("Drawing1").GetComponent<LineRenderer>();
-                Assert.Equal(Bad, body.startColor);
-                Assert.False(sheet.IsDone);
+                // Each stroke is scored against its step: a circle matches the head, a hexagon
+                // comes near the belly, a triangle is no body; the helper moves on each time.
+                var outlines = new[] { Polygon(Centre, 150, 48), Polygon(Centre, 150, 6), Polygon(Centre, 160, 3) };
+                var colours = new[] { Good, Near, Bad };
+                var strokes = new List<LineRenderer>();
+                for (int i = 0; i < outlines.Length; i++)
+                {
+                    scene.Draw(Walk(outlines[i]));
+                    strokes.Add(GameObject.Find("Drawing" + i).GetComponent<LineRenderer>());
+                    Assert.Equal(colours[i], strokes[i].startColor);
+                    Assert.Same(stepImages[i + 1], scene.Holder.CenterStepImage.sprite);
+                    Assert.False(sheet.IsDone);
+                }
 
                 // The last step assembles the figure: every stroke under it, named by its step.
                 scene.Draw(Walk(Polygon(Centre, 160, 3)));
                 Assert.True(sheet.IsDone);
-                Assert.Equal(Final, body.startColor);
+                Assert.All(strokes, s => Assert.Equal(Final, s.startColor));
                 var complete = scene.Events.Events.OfType<ADDrawingComplete>().Single();
                 Assert.Equal("Snowman", complete.DrawingName);
                 var figure = sheet.transform.Find("Snowman");
-                Assert.Equal(new[] { "Head", "Body", "Hat" }, figure.Cast<Transform>().Select(t => t.name).ToArray());
-                Assert.Same(figure, head.transform.parent);
+                Assert.Equal(new[] { "Head", "Belly", "Body", "Hat" }, figure.Cast<Transform>().Select(t => t.name).ToArray());
+                Assert.Same(figure, strokes[0].transform.parent);
                 Assert.Equal(0.025f, scene.Music.volume);
                 Assert.Contains("Animated Drawings/Drawing Completed/Snowman", scene.Host.Analytics);
                 Assert.False(scene.Drawing.gameObject.activeSelf);
