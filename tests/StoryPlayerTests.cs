@@ -5,10 +5,12 @@ using System.Linq;
 using FluxUnity;
 using PeldaNor;
 using PeldaNor.StoryPlayer;
+using PeldaNorPlayer;
 using StoryPlayer;
 using StoryPlayer.CreateYourOwnStory;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -47,61 +49,15 @@ namespace Tests
         {
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             camera.GetComponent<Camera>().orthographicSize = 5;
-
             var root = new GameObject("StoryPlayer", typeof(RectTransform));
             root.SetActive(false);
-            root.AddComponent<StoryNavigationStore>();
-            var fonts = ScriptableObject.CreateInstance<StorySharedFontCache>();
-            foreach (StoryFontType type in Enum.GetValues(typeof(StoryFontType)))
-                fonts.Entries.Add(new StorySharedFontCacheEntry { FontType = type, FontAsset = new Font(type.ToString()) });
-
-            var bundles = root.AddComponent<StoryPlayerAssetBundleManager>();
-            var fetcher = root.AddComponent<StoryPlayerResourceFetcher>();
-            fetcher.StoryPlayerAssetBundleManager = bundles;
-            var persistent = root.AddComponent<StoryPersistentResourcesLoader>();
-            persistent.SharedFontCache = fonts;
-            persistent.ResourceFetcher = fetcher;
-            var pageLoader = root.AddComponent<StoryPageLoader>();
-            pageLoader.SharedFontCache = fonts;
-            root.AddComponent<StoryPagePreloader>().SharedFontCache = fonts;
-            root.AddComponent<StoryProgressNotifier>();
-
-            var loading = new GameObject("Loading", typeof(RectTransform), typeof(CanvasGroup));
-            loading.transform.SetParent(root.transform, false);
-            loading.GetComponent<CanvasGroup>().alpha = 1;
-            var loadingRenderer = loading.AddComponent<StoryPageLoadingRenderer>();
-            loadingRenderer.LoadingContainer = loading.GetComponent<RectTransform>();
-            loadingRenderer.BackgroundImage = loading.AddComponent<Image>();
-            loadingRenderer.LoadingActivityImageRenderer = Child(loading, "Activity").AddComponent<StoryImageResourceRenderer>();
-            loadingRenderer.LoadingBackgroundImageRenderer = Child(loading, "Background").AddComponent<StoryImageResourceRenderer>();
-            loadingRenderer.LoadingTextRenderer = Child(loading, "Text").AddComponent<StoryTextRenderer>();
-
-            var renderer = root.AddComponent<StoryRenderer>();
-            renderer.LoadingRenderer = loadingRenderer;
-            renderer.PageRendererContainer = Child(root, "Pages").GetComponent<RectTransform>();
-            renderer.BackgroundMusicPlayer = Child(root, "Music").AddComponent<StoryAudioResourcePlayer>();
-            renderer.GameReferenceContainer = root.AddComponent<StoryGameReferenceContainer>();
-
-            var unloader = root.AddComponent<StoryPageUnloader>();
-            unloader.StoryRenderer = renderer;
-            unloader.PageLoader = pageLoader;
-            unloader.StoryPlayerAssetBundleManager = bundles;
-
-            var content = root.AddComponent<StoryPlayerContentRenderer>();
-            content.DefaultDelegate = root.AddComponent<StoryPlayerDefaultDelegate>();
+            var content = StoryPlayerScenes.BuildPlayer(root);
             root.SetActive(true);
             EngineHost.Step();
 
             var baseDir = Path.Combine(Application.persistentDataPath, "story");
             Directory.CreateDirectory(baseDir);
-            return new Player { Content = content, Renderer = renderer, BaseUrl = new Uri(baseDir).AbsoluteUri };
-        }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return go;
+            return new Player { Content = content, Renderer = root.GetComponent<StoryRenderer>(), BaseUrl = new Uri(baseDir).AbsoluteUri };
         }
 
         /// <summary>Writes an image bundle where the resolver sends "/img/{name}.png" (Android path).</summary>
@@ -384,6 +340,52 @@ namespace Tests
                 EngineHost.Run(10);
                 Assert.Equal(story.CloseButton.URL, failedUrl);
                 Assert.Equal(StoryNavigationStore.State.WaitingForRequiredResourcesToLoad, player.Nav.CurrentState);
+            });
+        }
+
+        [Fact]
+        public void HostOpensAStoryFromContentManagerAndSavesItsProgressOnExit()
+        {
+            UnityMain.Run(() =>
+            {
+                try
+                {
+                    StartScenes.Register();
+                    StoryPlayerScenes.Register();
+                    SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+                    Assert.True(EngineHost.RunUntil(() =>
+                    {
+                        var box = StartScenes.ShownMessageBox();
+                        if (box != null) StartScenes.PressOk(box);
+                        return SceneManager.GetActiveScene().name == StartScenes.HubScene;
+                    }, 2000));
+
+                    var dir = Path.Combine(Application.persistentDataPath, "content", "5643");
+                    var files = new Player { BaseUrl = new Uri(dir).AbsoluteUri };
+                    WriteImageBundle(files, "close", 40, 40);
+                    File.WriteAllText(Path.Combine(dir, "story.json"), "{\"Name\":\"x\",\"CloseButton\":" + Image("close") +
+                        ",\"Pages\":[{\"Name\":\"p0\"},{\"Name\":\"p1\",\"IsMilestone\":true}]}");
+
+                    ContentManager.OpenStoryPlayer(new StoryPlayerParams { StoryURL = new Uri(Path.Combine(dir, "story.json")).AbsoluteUri, StoryID = "5643", EnglishTitle = "Crazy Friends" });
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryPlayerScenes.SceneName && StoryNavigationStore.InstanceExists
+                        && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Reading, 2000));
+                    Assert.Equal("Crazy Friends", StoryNavigationStore.Instance.CurrentStory.Name);
+
+                    StoryAction.GoToNextPage.Perform();
+                    Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Reading, 600));
+                    StoryAction.ExitStory.Perform();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
+                    Assert.True(StoryPlayerDatabase.Instance.LoadStoryProgress("5643").ReachedMilestone(1));
+                }
+                finally
+                {
+                    for (int id = 0; id <= ActionLog.StoreID; id++)
+                    {
+                        var store = MKDispatcher.Instance.GetStore(id);
+                        if (store is MonoBehaviour || store is ActionLog)
+                            MKDispatcher.Instance.UnregisterStore(store);
+                    }
+                }
             });
         }
 
