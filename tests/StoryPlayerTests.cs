@@ -7,7 +7,6 @@ using PeldaNor;
 using PeldaNor.StoryPlayer;
 using PeldaNorPlayer;
 using StoryPlayer;
-using StoryPlayer.CreateYourOwnStory;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
