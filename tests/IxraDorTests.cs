@@ -1,0 +1,491 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Forge.Unity.IxraDor;
+using MKExternal;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Tester = PeldaNor.MKInterfaceTester;
+
+namespace Tests
+{
+    public class IxraDorTests : IDisposable
+    {
+        /// <summary>ApplicationController.Awake switches the engine log off; later tests get it back.</summary>
+        public void Dispose()
+        {
+            Debug.unityLogger.logEnabled = true;
+            UnityEngine.Assertions.Assert.raiseExceptions = true;
+        }
+
+        const string CatalogJson = "{\"DefaultLanguage\":\"English\",\"SupportedLanguages\":[\"English\",\"Italian\"],\"Entries\":["
+            + "{\"TextKey\":\"CRAB_NAME\",\"Localization\":[{\"Language\":\"English\",\"Value\":\"Crab\"},{\"Language\":\"Italian\",\"Value\":\"Granchio\"}]}]}";
+
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, Fields);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var go = new GameObject(name, components);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        /// <summary>
+        /// Fills a component's empty scene references as the scene holds them: a child object per
+        /// component or GameObject field (UI objects with their Animator, the game's own components
+        /// wired in turn), empty arrays, new assets.
+        /// </summary>
+        static T Wire<T>(T c) where T : Component
+        {
+            Type[] kind = c.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0];
+            for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(Fields))
+                {
+                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.GetValue(c) != null) continue;
+                    var ft = f.FieldType;
+                    object value = null;
+                    if (ft == typeof(GameObject)) value = Child(c.gameObject, f.Name, kind);
+                    else if (ft == typeof(Transform)) value = Child(c.gameObject, f.Name, kind).transform;
+                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
+                    {
+                        var go = Child(c.gameObject, f.Name, kind);
+                        if (typeof(UIObject).IsAssignableFrom(ft)) go.AddComponent<Animator>();
+                        if (typeof(AnimalCardUI).IsAssignableFrom(ft)) go.AddComponent<Button>();
+                        var made = go.AddComponent(ft);
+                        value = ft.Namespace.StartsWith("Forge") ? Wire(made) : made;
+                    }
+                    else if (ft.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(ft.GetElementType())) value = Array.CreateInstance(ft.GetElementType(), 0);
+                    else if (ft == typeof(string)) value = "";
+                    else if (ft == typeof(Material)) value = new Material((Shader)null);
+                    else if (typeof(ScriptableObject).IsAssignableFrom(ft)) value = ScriptableObject.CreateInstance(ft);
+                    else if (typeof(RuntimeAnimatorController).IsAssignableFrom(ft)) value = Activator.CreateInstance(ft, true);
+                    if (value != null) f.SetValue(c, value);
+                }
+            return c;
+        }
+
+        static AnimationCurve Flat(float value) { return new AnimationCurve(new Keyframe(0f, value), new Keyframe(10f, value)); }
+
+        static FishesTable.FishData Fish(FishesTable.FishType type, string key)
+        {
+            return new FishesTable.FishData
+            {
+                type = type, size = FishesTable.FishSizeMask.Small, nameLocKey = key, lockableObject = new LockableObject("fish_" + type),
+                maxNumberOfWaypointsRange = new Vector2(3f, 3f), floatTimeRange = new Vector2(30f, 30f),
+                numberOfRightPoseRange = new Vector2(10f, 10f), waitPoseTimeRange = new Vector2(1f, 1f), rightPoseTimeRange = new Vector2(2f, 2f)
+            };
+        }
+
+        /// <summary>The data assets: two story levels (Crab at difficulty 1, then Turtle at 3); curves
+        /// grow with difficulty, one target, no NPC, a compass.</summary>
+        static void Tables(out LevelsTable levels, out FishesTable fishes)
+        {
+            levels = ScriptableObject.CreateInstance<LevelsTable>();
+            foreach (var f in typeof(LevelsTable).GetFields(Fields))
+                if (f.FieldType == typeof(AnimationCurve)) f.SetValue(levels, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(10f, 1f)));
+            Set(levels, "engagementTime", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(10f, 3f)));
+            Set(levels, "fishTargetNumber", Flat(1f));
+            Set(levels, "maxNumberOfNPCs", Flat(0f));
+            Set(levels, "compassOrSonar", Flat(1f));
+            Set(levels, "cameraCooldownTime", Flat(1f));
+            Set(levels, "numberOfRightPoseMultiplier", Flat(0.1f));
+            Set(levels, "starsRevenueMultiplier", Flat(3f));
+            levels.levels = new[]
+            {
+                new LevelsTable.Level { lockableObject = new LockableObject("level_1"), targetType = FishesTable.FishType.Crab, difficultyLevel = 1 },
+                new LevelsTable.Level { lockableObject = new LockableObject("level_2"), targetType = FishesTable.FishType.Turtle, difficultyLevel = 3 }
+            };
+            fishes = ScriptableObject.CreateInstance<FishesTable>();
+            fishes.fishesList = new[] { Fish(FishesTable.FishType.Crab, "CRAB_NAME"), Fish(FishesTable.FishType.Turtle, "TURTLE_NAME") };
+        }
+
+        /// <summary>The root scene: the host bridge (tester, with the Catalog resource) and the
+        /// ApplicationController with its data assets, as the content opens.</summary>
+        static ApplicationController Boot(ApplicationController.GameVersionType version = ApplicationController.GameVersionType.Normal)
+        {
+            Service.DestroyInstance();
+            Tester.Instance.Initialize();
+            Tester.Instance.StarCount = 500;
+            MKExternalInterface.Instance.LoadResource = name => name == "Catalog" ? new TextAsset(CatalogJson) : null;
+
+            LevelsTable levels; FishesTable fishes;
+            Tables(out levels, out fishes);
+            var go = new GameObject("ApplicationController", typeof(Animator));
+            go.SetActive(false);
+            var app = go.AddComponent<ApplicationController>();
+            Set(app, "levelsTable", levels);
+            Set(app, "fishesTable", fishes);
+            Wire(app);
+            Set(app, "gameVersionType", version);
+            var flow = typeof(ApplicationController).GetNestedType("PersistentData", BindingFlags.NonPublic);
+            Set(app, "persistentFlowData", Activator.CreateInstance(flow, new object[] { "flow" }));
+            go.SetActive(true);
+            EngineHost.Step();
+            return app;
+        }
+
+        class Round
+        {
+            public ApplicationController App;
+            public GameManager Game;
+            public GameUI Ui;
+            public Animator Fsm;
+            public Fish Target;
+            public GameObject FrustumObject;
+        }
+
+        /// <summary>The game scene: GameManager with waypoints behind the player, the player's view
+        /// frustum and camera, the fish prefabs and the GameUI.</summary>
+        static Round Scene(ApplicationController app)
+        {
+            var r = new Round { App = app, Fsm = app.GetComponent<Animator>() };
+            var scene = new GameObject("GameScene");
+            scene.SetActive(false);
+
+            var prefabs = Child(scene, "Prefabs");
+            prefabs.SetActive(false);
+            var fishPrefab = Child(prefabs, "Fish", typeof(Animator)).AddComponent<Fish>();
+            var viewPrefab = Wire(Child(prefabs, "CrabView", typeof(Animator), typeof(BoxCollider)).AddComponent<FishView>());
+            foreach (var data in app.GetFishesTable().fishesList) data.fishPrefab = viewPrefab;
+
+            var waypoints = Child(scene, "Waypoints").AddComponent<WaypointsManager>();
+            var row = Child(waypoints.gameObject, "Row");
+            for (int i = 0; i < 4; i++)
+            {
+                var point = Child(row, "Waypoint" + i).AddComponent<Waypoint>();
+                point.acceptedFishSize = FishesTable.FishSizeMask.Small;
+                point.transform.position = new Vector3(i * 6f - 9f, i % 2 * 4f, -20f - i * i);
+            }
+
+            var player = Child(scene, "Player").AddComponent<Player>();
+            var frustum = Wire(Child(player.gameObject, "Frustum").AddComponent<FrustumPyramid>());
+            frustum.transform.Find("frustumSphere").gameObject.AddComponent<MeshFilter>();
+            frustum.GetCamera().gameObject.AddComponent<MoveCamera>();
+            r.FrustumObject = frustum.gameObject;
+            Set(player, "frustumPyramid", frustum);
+            Set(player, "playerTransform", Child(player.gameObject, "CanvasLayer", typeof(RectTransform), typeof(BoxCollider)).transform);
+
+            var uiRoot = new GameObject("GameUI", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
+            uiRoot.SetActive(false);
+            uiRoot.GetComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
+            r.Ui = Wire(uiRoot.AddComponent<GameUI>());
+            uiRoot.transform.Find("infoPanel").gameObject.AddComponent<Button>();
+            ((RectTransform)uiRoot.transform.Find("gameAreaBounding")).sizeDelta = new Vector2(400f, 300f);
+
+            r.Game = Child(scene, "GameManager").AddComponent<GameManager>();
+            Set(r.Game, "waypointsManager", waypoints);
+            Set(r.Game, "fishPrefab", fishPrefab);
+            Set(r.Game, "player", player);
+            Set(r.Game, "gameUI", r.Ui);
+            Wire(r.Game);
+            scene.SetActive(true);
+            uiRoot.SetActive(true);
+            return r;
+        }
+
+        /// <summary>The game scene with the first story level set up as FSM_GameLoader does.</summary>
+        static Round Play(ApplicationController app)
+        {
+            var r = Scene(app);
+            EngineHost.Step();
+            var level = app.GetLevelsTable().levels[0];
+            app.SetCurrentStoryLevel(level);
+            var parameters = app.GetLevelsTable().CreateLevel(level.difficultyLevel, level.targetType);
+            r.Game.SetLevelParameters(parameters);
+            r.Game.SetFishesTable(app.GetFishesTable());
+            r.Game.InitLevel();
+            r.Game.SetGameMode(app.GetGameMode());
+            r.Ui.InitBoard(app.GetLevelsTable(), app.GetFishesTable());
+            r.Ui.SetCurrentTarget(parameters.targetType);
+            EngineHost.Step();
+            r.Target = r.Game.GetFishesList()[0];
+            return r;
+        }
+
+        static bool Fired(Animator animator, string trigger)
+        {
+            bool set = animator.IsTriggerSet(trigger);
+            animator.ResetTrigger(trigger);
+            return set;
+        }
+
+        /// <summary>Search: the floating target enters the view frustum and stays until it is engaged.</summary>
+        static void Engage(Round r)
+        {
+            var search = ScriptableObject.CreateInstance<FSM_SearchPhase>();
+            search.OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+            ScriptableObject.CreateInstance<FSM_TargetFloat>().OnStateEnter(r.Target.GetComponent<Animator>(), default(AnimatorStateInfo), 0);
+            r.FrustumObject.SendMessage("OnTriggerEnter", r.Target.GetView().GetComponent<Collider>());
+            Assert.True(EngineHost.RunUntil(() =>
+            {
+                search.OnStateUpdate(r.Fsm, default(AnimatorStateInfo), 0);
+                return Fired(r.Fsm, "Proceed");
+            }, 200));
+            search.OnStateExit(r.Fsm, default(AnimatorStateInfo), 0);
+            Assert.True(r.Game.IsFishEngaged(r.Target));
+        }
+
+        /// <summary>Follow: the follow phase starts and the engaged target enters its pose state.</summary>
+        static FSM_FollowPhase Follow(Round r)
+        {
+            var follow = ScriptableObject.CreateInstance<FSM_FollowPhase>();
+            follow.OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+            ScriptableObject.CreateInstance<FSM_TargetPose>().OnStateEnter(r.Target.GetComponent<Animator>(), default(AnimatorStateInfo), 0);
+            return follow;
+        }
+
+        [Fact]
+        public void Boot_reads_the_catalog_and_the_child_save_and_a_story_level_gets_its_parameters()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                Assert.Equal("Crab", Service.Instance.GetText("CRAB_NAME"));
+                Assert.True(app.IsFirstTime());
+
+                var parameters = app.GetLevelsTable().CreateLevel(5, FishesTable.FishType.Turtle);
+                Assert.Equal(2f, parameters.engagementTime, 3);
+                Assert.Equal(1, parameters.fishTargetNumber);
+                Assert.Equal(GameUI.RadarType.Compass, parameters.radarType);
+                Assert.Equal(FishesTable.FishType.Turtle, parameters.targetType);
+
+                app.SetFirstIntroSeen(true);
+                app.Save();
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "IxraDor/1/SaveGame.Sav")));
+                UnityEngine.Object.DestroyImmediate(app.gameObject);
+                Assert.False(Boot().IsFirstTime());
+            });
+        }
+
+        [Fact]
+        public void A_photo_of_the_engaged_fish_in_the_right_pose_wins_the_story_level_and_unlocks_it_in_the_save()
+        {
+            UnityMain.Run(() =>
+            {
+                var r = Play(Boot());
+                Engage(r);
+
+                var follow = Follow(r);
+                Assert.True(EngineHost.RunUntil(() => r.Target.IsInRightPose(), 100));
+                r.Ui.SendMessage("OnCameraPressed");
+                Assert.Equal(GameManager.GameStatus.Won, r.Game.GetStatus());
+                Assert.True(EngineHost.RunUntil(() => Fired(r.Fsm, "Proceed"), 300));
+                follow.OnStateExit(r.Fsm, default(AnimatorStateInfo), 0);
+
+                ScriptableObject.CreateInstance<FSM_EndFollowPhase>().OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+                r.Target.GetComponent<Animator>().Play("Idle");
+                Assert.True(EngineHost.RunUntil(() => Fired(r.Fsm, "Win"), 10));
+
+                ScriptableObject.CreateInstance<FSM_CommitResult>().OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+                Assert.True(Fired(r.Fsm, "Proceed"));
+                Assert.Equal(500, Tester.Instance.StarCount);
+
+                UnityEngine.Object.DestroyImmediate(r.App.gameObject);
+                var again = Boot();
+                Assert.True(again.GetLevelsTable().levels[0].lockableObject.unlocked);
+                Assert.False(again.GetLevelsTable().levels[1].lockableObject.unlocked);
+                Assert.Equal(new[] { FishesTable.FishType.Crab }, again.GetFishesTable().GetUnlockedFishTypes());
+                Assert.True(again.IsAnyNewUnlockedEntry());
+            });
+        }
+
+        [Fact]
+        public void A_photo_in_the_wrong_pose_does_not_win_and_the_target_escaping_loses()
+        {
+            UnityMain.Run(() =>
+            {
+                var r = Play(Boot());
+                Engage(r);
+
+                var follow = Follow(r);
+                r.Ui.SendMessage("OnCameraPressed");
+                Assert.NotEqual(GameManager.GameStatus.Won, r.Game.GetStatus());
+
+                // The target swims through its last waypoints; when its pose ends it escapes.
+                for (int i = 0; i < 3; i++) r.Target.OnWayPointReached();
+                Assert.True(EngineHost.RunUntil(() => Fired(r.Fsm, "Proceed"), 300));
+                Assert.Equal(GameManager.GameStatus.Lost, r.Game.GetStatus());
+                follow.OnStateExit(r.Fsm, default(AnimatorStateInfo), 0);
+
+                ScriptableObject.CreateInstance<FSM_EndFollowPhase>().OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+                r.Target.GetComponent<Animator>().Play("Idle");
+                Assert.True(EngineHost.RunUntil(() => Fired(r.Fsm, "Lose"), 10));
+            });
+        }
+
+        [Fact]
+        public void An_endless_win_pays_stars_through_the_host_while_the_panel_counts_them_up()
+        {
+            UnityMain.Run(() =>
+            {
+                var r = Play(Boot());
+                r.App.SetCurrentStoryLevel(null);
+                r.Game.SetGameMode(r.App.GetGameMode());
+
+                ScriptableObject.CreateInstance<FSM_CommitResult>().OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
+                Assert.Equal(503, Tester.Instance.StarCount);
+                Assert.False(r.App.GetLevelsTable().levels[0].lockableObject.unlocked);
+
+                // The panel's animation events, as its animator would send them.
+                var panel = r.Ui.StarPointsPanel;
+                panel.SendMessage("OnPanelVisible");
+                Assert.True(EngineHost.RunUntil(() =>
+                {
+                    if (Fired(panel.Animator, "TriggerIncrease"))
+                    {
+                        panel.SendMessage("IncreaseDisplayedSPs");
+                        panel.SendMessage("OnIncreaseAnimationCompleted");
+                    }
+                    return Fired(r.Fsm, "Proceed");
+                }, 100));
+                Assert.Equal("503", panel.GetComponentInChildren<Text>().text);
+            });
+        }
+
+        [Fact]
+        public void The_final_video_opens_through_the_host_video_service_and_is_saved_as_seen()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                var fsm = app.GetComponent<Animator>();
+                ScriptableObject.CreateInstance<FSM_VideoSelector>().OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                Assert.True(Fired(fsm, "MKAVideo"));
+
+                List<ExternalVideoItem> opened = null;
+                UnityEngine.Events.UnityAction onExit = null;
+                MKExternalInterface.Instance.OpenVideoService = (videos, loop, exit) => { opened = videos; onExit = exit; };
+                var video = ScriptableObject.CreateInstance<FSM_MKAVideo>();
+                video.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                Assert.True(EngineHost.RunUntil(() => opened != null, 100));
+                Assert.Equal("mka_ixrador", Assert.Single(opened).Id);
+
+                onExit();
+                Assert.True(EngineHost.RunUntil(() => Fired(fsm, "Proceed"), 100));
+                video.OnStateExit(fsm, default(AnimatorStateInfo), 0);
+                UnityEngine.Object.DestroyImmediate(app.gameObject);
+                Assert.True(Boot().GetFinalVideoSeen());
+            });
+        }
+
+        [Fact]
+        public void The_game_loader_plays_the_first_locked_level_then_endless_rounds_change_the_unlocked_fish()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                var fsm = app.GetComponent<Animator>();
+                EngineHost.RegisterScene("Game", () => Scene(app));
+                var scene = new SceneField();
+                Set(scene, "m_SceneName", "Game");
+                var loader = ScriptableObject.CreateInstance<FSM_GameLoader>();
+                Set(loader, "sceneToLoad", scene);
+                Func<FishesTable.FishType> load = () =>
+                {
+                    loader.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                    Assert.True(EngineHost.RunUntil(() => Fired(fsm, "Proceed"), 300));
+                    loader.OnStateExit(fsm, default(AnimatorStateInfo), 0);
+                    Assert.Single(GameManager.GetInstance().GetFishesList());
+                    return GameManager.GetInstance().GetLevelParameters().targetType;
+                };
+
+                Assert.Equal(FishesTable.FishType.Crab, load());
+                Assert.Equal(GameManager.GameMode.Story, app.GetGameMode());
+
+                foreach (var level in app.GetLevelsTable().levels) level.lockableObject.unlocked = true;
+                foreach (var fish in app.GetFishesTable().fishesList) fish.lockableObject.unlocked = true;
+                Assert.Equal(FishesTable.FishType.Turtle, load());
+                Assert.Equal(GameManager.GameMode.Endless, app.GetGameMode());
+                Assert.Equal(FishesTable.FishType.Crab, load());
+            });
+        }
+
+        /// <summary>The menu scene: the diorama with one bound creature per fish of the table, and the
+        /// main menu UI.</summary>
+        static void Menu(FishesTable fishes)
+        {
+            var diorama = new GameObject("Diorama");
+            diorama.SetActive(false);
+            var manager = diorama.AddComponent<DioramaManager>();
+            var bindings = new List<FishBinding>();
+            foreach (var fish in fishes.fishesList)
+            {
+                var view = Wire(Child(diorama, fish.type + "View", typeof(Animator), typeof(BoxCollider)).AddComponent<FishView>());
+                bindings.Add(new FishBinding { fishView = view, fishType = fish.type });
+            }
+            Set(manager, "_fishesBindList", bindings);
+            var ui = new GameObject("MainMenuUI", typeof(RectTransform), typeof(Canvas));
+            ui.SetActive(false);
+            Set(manager, "mainUI", Wire(ui.AddComponent<MainMenuUI>()));
+            Wire(manager);
+            ui.SetActive(true);
+            diorama.SetActive(true);
+        }
+
+        [Fact]
+        public void The_menu_loader_shows_only_the_unlocked_creatures_and_announces_the_new_one()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                var fsm = app.GetComponent<Animator>();
+                app.GetFishesTable().GetFishData(FishesTable.FishType.Turtle).lockableObject.unlocked = true;
+                EngineHost.RegisterScene("Menu", () => Menu(app.GetFishesTable()));
+                var scene = new SceneField();
+                Set(scene, "m_SceneName", "Menu");
+                var loader = ScriptableObject.CreateInstance<FSM_MenuLoader>();
+                Set(loader, "sceneToLoad", scene);
+
+                loader.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                Assert.True(EngineHost.RunUntil(() => Fired(fsm, "UnlockedCreature"), 300));
+                Assert.True(DioramaManager.IsReady);
+                Assert.Equal(FishesTable.FishType.Turtle, app.GetFishesTable().GetLatestUnlockedType());
+                Assert.False(DioramaManager.Instance.GetFishViewByType(FishesTable.FishType.Crab).gameObject.activeSelf);
+                Assert.True(DioramaManager.Instance.GetFishViewByType(FishesTable.FishType.Turtle).gameObject.activeSelf);
+            });
+        }
+
+        [Fact]
+        public void AR_mode_shows_the_tutorial_once_then_the_package_marker_starts_the_game_in_AR()
+        {
+            UnityMain.Run(() =>
+            {
+                var app = Boot();
+                var fsm = app.GetComponent<Animator>();
+                var scene = new GameObject("ARScene");
+                scene.SetActive(false);
+                var ar = scene.AddComponent<ARManager>();
+                ar.uiManager = Wire(Child(scene, "ARUI", typeof(RectTransform), typeof(Canvas)).AddComponent<ARUI>());
+                scene.SetActive(true);
+                EngineHost.Step();
+                Assert.True(ARManager.IsReady);
+
+                var start = ScriptableObject.CreateInstance<FSM_StartTracking>();
+                start.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                Assert.False(Fired(fsm, "Proceed"));
+                ar.uiManager.tutorialPopup.OnCloseButtonPressed();
+                Assert.True(Fired(fsm, "Proceed"));
+                Assert.True(app.GetARTutorialSeen());
+                start.OnStateExit(fsm, default(AnimatorStateInfo), 0);
+
+                var tracking = ScriptableObject.CreateInstance<FSM_TrackingPhase>();
+                tracking.OnStateEnter(fsm, default(AnimatorStateInfo), 0);
+                ar.OnMarkerFound();
+                Assert.True(Fired(fsm, "Proceed"));
+                Assert.Equal(GameManager.GameRenderingMode.AR, app.GetGameRenderingMode());
+                tracking.OnStateExit(fsm, default(AnimatorStateInfo), 0);
+            });
+        }
+    }
+}
