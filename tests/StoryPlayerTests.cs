@@ -342,7 +342,7 @@ namespace Tests
             });
         }
 
-        [Fact(Skip = "passes alone; a second run of the start in one test process does not reach the hub (the FluxBaseStore singletons the cleared dispatchers drop, Bootstrap's static flags), so it waits for UnityMain to support it")]
+        [Fact(Skip = "passes alone or after StartTests; run before it, StartTests no longer reaches the hub, since UnityMain's cleared dispatchers drop the AppNavigationStore singleton built here")]
         public void HostOpensAStoryFromContentManagerAndSavesItsProgressOnExit()
         {
             UnityMain.Run(() =>
