@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using PeldaNor.StoryPlayer;
 
 namespace StoryPlayer
 {

@@ -5,6 +5,11 @@ using UnityEngine;
 using FluxUnity;
 using System.Security.Cryptography;
 using MKExternal;
+using UserManagerRenderState = Flux.UserManagerRenderState;
+using SectionStatus = Flux.SectionStatus;
+using SyncResult = Flux.SyncResult;
+using ProcessState = Flux.ProcessState;
+using MKHubPanelState = PeldaNor.HubScreenState;
 
 
 namespace PeldaNor
