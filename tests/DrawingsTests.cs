@@ -132,7 +132,7 @@ namespace Tests
                 i.TrackAnalyticsEvent = (category, action, label, value) => Analytics.Add(category + "/" + action + "/" + label);
                 i.CloseExternalApp = () => Closed++;
                 i.SaveDrawing = (category, path, token) => Saved.Add(path);
-                i.LoadResource = name => resources[name];
+                i.LoadResource = name => resources != null && resources.ContainsKey(name) ? resources[name] : null;
             }
         }
 
