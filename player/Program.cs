@@ -18,6 +18,7 @@ namespace PeldaNorPlayer
         {
             Application.persistentDataPath = Path.Combine(EngineHost.ProjectRoot, "player", "data");
             StartScenes.Register();
+            StoryPlayerScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

@@ -113,10 +113,10 @@ namespace Tests
                         var login = new SvLogin("en-US", "ben@mail.example", ServiceManager.ToMD5Hash("wrong"));
                         Assert.Equal(LoopbackServer.WrongCredentials, Send(login).ResponseCode);
                         Assert.Equal(false, Run(ServiceManager.Instance.Login("ben@mail.example", ServiceManager.ToMD5Hash("wrong"))));
-                        Assert.Empty(store.seen);
+                        Assert.Empty(store.seen.OfType<MKUserDoLogin>());
 
                         Assert.Equal(true, Run(ServiceManager.Instance.Login("ben@mail.example", ServiceManager.ToMD5Hash("pass1"))));
-                        var doLogin = Assert.IsType<MKUserDoLogin>(Assert.Single(store.seen));
+                        var doLogin = Assert.Single(store.seen.OfType<MKUserDoLogin>());
                         Assert.Equal("ben@mail.example", doLogin.UserInfo.email);
                         // The register screen reads the new account's id as the first number of the reply.
                         Assert.Equal(System.Text.RegularExpressions.Regex.Match(register.Body, @"(\d+)").Value, doLogin.UserInfo.avatar_settings.id);

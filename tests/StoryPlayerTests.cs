@@ -342,7 +342,7 @@ namespace Tests
             });
         }
 
-        [Fact(Skip = "passes alone or after StartTests; run before it, StartTests no longer reaches the hub, since UnityMain's cleared dispatchers drop the AppNavigationStore singleton built here")]
+        [Fact]
         public void HostOpensAStoryFromContentManagerAndSavesItsProgressOnExit()
         {
             UnityMain.Run(() =>

@@ -37,9 +37,13 @@ namespace EmojiMusicServer
         int m_Next = 1;
 
         /// <summary>Every request as "METHOD path" (tests read it).</summary>
-        public readonly List<string> Received = new List<string>();
+        readonly List<string> receivedList = new List<string>();
+        /// <summary>A copy of what has arrived so far (the listener adds on its own thread).</summary>
+        public List<string> Received { get { lock (receivedList) return new List<string>(receivedList); } }
         /// <summary>The play log bodies received, music server's and internal.</summary>
-        public readonly List<string> Logs = new List<string>();
+        readonly List<string> logsList = new List<string>();
+        /// <summary>A copy of what has arrived so far (the listener adds on its own thread).</summary>
+        public List<string> Logs { get { lock (logsList) return new List<string>(logsList); } }
 
         public string BaseUrl { get; private set; }
 
@@ -122,7 +126,7 @@ namespace EmojiMusicServer
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                 lock (m_Lock)
                 {
-                    Received.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
+                    lock (receivedList) receivedList.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
                     reply = Handle(context.Request, body);
                 }
             }
@@ -208,7 +212,7 @@ namespace EmojiMusicServer
             }
             if (method == "POST" && Regex.IsMatch(path, "^/([^/]+)/([^/]+)/logs$"))
             {
-                Logs.Add(body);
+                lock (logsList) logsList.Add(body);
                 return Json(Result(new JsonArray("OK")));
             }
             return Error(404, "unknown address");
@@ -253,7 +257,7 @@ namespace EmojiMusicServer
             }
             if (method == "POST" && path == "/logs")
             {
-                Logs.Add(args.ToJsonString());
+                lock (logsList) logsList.Add(args.ToJsonString());
                 return Json(new JsonObject { ["result"] = "OK" });
             }
             return Error(404, "unknown address");

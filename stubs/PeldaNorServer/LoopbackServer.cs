@@ -47,7 +47,9 @@ namespace PeldaNorServer
         int m_NextId = 1000;
 
         /// <summary>Every request the server got, as "ENDPOINT token body" (tests read it).</summary>
-        public readonly List<string> Received = new List<string>();
+        readonly List<string> receivedList = new List<string>();
+        /// <summary>A copy of what has arrived so far (the listener adds on its own thread).</summary>
+        public List<string> Received { get { lock (receivedList) return new List<string>(receivedList); } }
 
         public string BaseUrl { get; private set; }
 
@@ -139,7 +141,7 @@ namespace PeldaNorServer
                 };
                 lock (m_Lock)
                 {
-                    Received.Add(endpoint + " " + request.Token + " " + body);
+                    lock (receivedList) receivedList.Add(endpoint + " " + request.Token + " " + body);
                     code = Handle(request, out reply);
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using UnityEngine;
@@ -22,8 +23,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// A fresh app has no stores: persistent stores stay registered when their objects go, as
-        /// they do when the app quits, so each test starts with empty dispatchers.
+        /// A fresh app holds no destroyed stores: a persistent store stays registered when its
+        /// object goes, as it does when the app quits, so each test starts without those.
         /// </summary>
         static void ClearDispatchers()
         {
@@ -35,7 +36,11 @@ namespace Tests
                     if (t.IsAbstract || t.IsGenericTypeDefinition || t.BaseType == null || !t.BaseType.IsGenericType) continue;
                     if (t.BaseType.GetGenericTypeDefinition() != typeof(FluxUnity.FluxDispatcher<>)) continue;
                     var instance = t.BaseType.GetProperty("Instance").GetValue(null) as FluxUnity.IFluxDispatcher;
-                    instance?.Clear();
+                    var stores = t.BaseType.GetField("_StoreList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(instance) as System.Collections.IDictionary;
+                    var dead = new System.Collections.Generic.List<int>();
+                    foreach (System.Collections.DictionaryEntry e in stores)
+                        if (e.Value is UnityEngine.Object o && o == null) dead.Add((int)e.Key);
+                    foreach (var id in dead) stores.Remove(id);
                 }
             }
         }
@@ -52,6 +57,7 @@ namespace Tests
                     {
                         EngineHost.Reset();
                         ClearDispatchers();
+                        Application.streamingAssetsPath = null;
                         Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PeldaNorTests", Guid.NewGuid().ToString("N"));
                         body();
                     }
