@@ -26,11 +26,18 @@ namespace Tests
             public void UnregisterObserver(IFluxStoreObserver o) { }
         }
 
+        /// <summary>The stand-in for one test; disposing it stops it and gives the app back its own links file.</summary>
+        class TestServer : LoopbackServer, IDisposable
+        {
+            public TestServer(string links, string data) : base(links, data) { }
+            void IDisposable.Dispose() { Stop(); Application.streamingAssetsPath = null; }
+        }
+
         /// <summary>Starts the stand-in on a free port and points the app's links file (a copy) at it.</summary>
-        static LoopbackServer StartServer(string timeout = "10", string baseUrl = null)
+        static TestServer StartServer(string timeout = "10", string baseUrl = null)
         {
             string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
-            var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+            var server = new TestServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
             server.Start();
             string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             Directory.CreateDirectory(folder);

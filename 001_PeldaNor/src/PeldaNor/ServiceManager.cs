@@ -45,7 +45,8 @@ namespace PeldaNor
         public string DeviceToken { get; private set; }
 
         /// <summary>
-        /// The logged-in account's token; Login sets it from the server's reply.
+        /// The token of the account logged in during this run; Login sets it from the server's
+        /// reply.
         /// </summary>
         public string UserToken { get; set; }
 
@@ -239,7 +240,11 @@ namespace PeldaNor
                 case TokenType.SESSION:
                     return SessionToken;
                 case TokenType.USER:
-                    return UserToken;
+                    // The token of this run's login, else the one the remembered account was
+                    // stored with.
+                    if (!string.IsNullOrEmpty(UserToken) || !FluxBaseMonoBehaviourStore<UserManagerStore>.InstanceExists)
+                        return UserToken;
+                    return FluxBaseMonoBehaviourStore<UserManagerStore>.Instance.CurrentUser.Token;
                 case TokenType.DEVICE:
                     return DeviceToken;
                 case TokenType.IP:
