@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Threading;
 using FluxUnity;
 using PeldaNor;
+using PeldaNorPlayer;
 using PeldaNorServer;
 using UnityEngine;
 using Xunit;
@@ -269,6 +270,66 @@ namespace Tests
                     }
                 }
                 finally { MKDispatcher.Instance.UnregisterStore(store); }
+            });
+        }
+            [Fact]
+        public void LoginAndSyncReachTheUserManagerStore()
+        {
+            UnityMain.Run(() =>
+            {
+                StartScenes.Register();
+                using (StartServer())
+                {
+                    var store = UserManagerStore.Instance;
+                    Assert.True(store.CurrentUser.IsGuest);
+                    Send(new SvRegister("en-US", RegisterBody("eva@mail.example", "pw")));
+                    Assert.Equal(true, Run(ServiceManager.Instance.Login("eva@mail.example", ServiceManager.ToMD5Hash("pw"))));
+
+                    Assert.False(store.CurrentUser.IsGuest);
+                    Assert.Equal("eva@mail.example", store.CurrentUser.Email);
+                    Assert.Equal("Leo", store.CurrentChild.Avatar.Name);
+
+                    MKDispatcher.Instance.Dispatch(new MK_USR_SYNC_DATA());
+                    RunUntil(() => store.SyncResult != Flux.SyncResult.Loading);
+                    Assert.Equal(Flux.SyncResult.OK, store.SyncResult);
+                    Assert.Equal(5, store.CountryList.Count);
+                    Assert.Equal(3, store.AvatarList.Count);
+                }
+            });
+        }
+
+        [Fact]
+        public void CatalogParsesIntoTheCatalog()
+        {
+            UnityMain.Run(() =>
+            {
+                using (StartServer())
+                {
+                    var request = Send(new SvGetCatalog(User.Default, 0));
+                    Assert.Equal(200, request.ResponseCode);
+                    var catalog = new Catalog(request.Body, User.Default.Locale);
+                    Assert.Equal(1700000000, catalog.TimeStamp);
+                    Assert.NotEmpty(catalog.CatalogItems);
+                }
+            });
+        }
+
+        [Fact]
+        public void WithTheServerStoppedTheSyncFails()
+        {
+            UnityMain.Run(() =>
+            {
+                StartScenes.Register();
+                using (var server = StartServer())
+                {
+                    var store = UserManagerStore.Instance;
+                    Send(new SvRegister("en-US", RegisterBody("fay@mail.example", "pw")));
+                    Assert.Equal(true, Run(ServiceManager.Instance.Login("fay@mail.example", ServiceManager.ToMD5Hash("pw"))));
+                    server.Stop();
+                    MKDispatcher.Instance.Dispatch(new MK_USR_SYNC_DATA());
+                    RunUntil(() => store.SyncResult != Flux.SyncResult.Loading);
+                    Assert.Equal(Flux.SyncResult.Failed, store.SyncResult);
+                }
             });
         }
     }

@@ -153,6 +153,8 @@ namespace PeldaNorServer
             {
                 var bytes = Encoding.UTF8.GetBytes(reply ?? "");
                 context.Response.StatusCode = code;
+                // No kept-alive connections, so that a stopped server refuses the next request at once.
+                context.Response.KeepAlive = false;
                 context.Response.ContentType = "application/json";
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
