@@ -24,6 +24,7 @@ namespace PeldaNorServer
         public const int EmailNotValid = 465;
         public const int DuplicateChild = 466;
         public const int QRAlreadyUsed = 480;
+        public const int PhoneAlreadyRegistered = 483;
 
         class Account
         {
@@ -45,6 +46,7 @@ namespace PeldaNorServer
         readonly HashSet<string> m_UsedQRCodes = new HashSet<string>();
         HttpListener m_Listener;
         int m_NextId = 1000;
+        readonly Random m_Random = new Random();
 
         /// <summary>Every request the server got, as "ENDPOINT token body" (tests read it).</summary>
         public readonly List<string> Received = new List<string>();
@@ -198,7 +200,11 @@ namespace PeldaNorServer
                 case "GET_PLANETCATALOG": reply = Data("planets.json"); return 200;
                 case "GET_SURPRISERYCATALOG": reply = Data("surprises.json"); return 200;
                 case "TERMS": reply = Data("terms.json"); return 200;
-                case "SMSVALIDATION": reply = Result(new JsonObject { ["sent"] = true }); return 200;
+                case "SMSVALIDATION":
+                    // The register screen reads the first number of the reply as the code the text message carried.
+                    if (m_Users.ContainsKey(r.Arg("number"))) { reply = Error("phone already registered"); return PhoneAlreadyRegistered; }
+                    reply = Result(new JsonObject { ["code"] = m_Random.Next(1000, 10000).ToString() });
+                    return 200;
                 case "UNLOCK_SURPRISE": return UnlockSurprise(r, out reply);
             }
 
@@ -346,7 +352,8 @@ namespace PeldaNorServer
                 case "UPDATE_AVATAR":
                     if (child == null) { reply = Error("unknown child"); return 404; }
                     if (json["name"] != null && account.Children.Any(c => c != child && (string)c["name"] == (string)json["name"])) { reply = Error("duplicate child"); return DuplicateChild; }
-                    foreach (var pair in json) if (pair.Key != "id") child[pair.Key] = pair.Value?.DeepClone();
+                    // The body's "id" is the avatar picture, not the child; the birthday is kept as the text the avatar settings carry.
+                    foreach (var pair in json) if (pair.Key != "id") child[pair.Key] = pair.Key == "date_of_birth" ? JsonValue.Create(pair.Value?.ToString()) : pair.Value?.DeepClone();
                     reply = Result(child.DeepClone());
                     return 200;
                 case "DELETE_AVATAR":
