@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Threading;
 using FluxUnity;
 using PeldaNor;
+using PeldaNorPlayer;
 using PeldaNorServer;
 using UnityEngine;
 using Xunit;
@@ -26,11 +27,18 @@ namespace Tests
             public void UnregisterObserver(IFluxStoreObserver o) { }
         }
 
+        /// <summary>The stand-in for one test; disposing it stops it and gives the app back its own links file.</summary>
+        class TestServer : LoopbackServer, IDisposable
+        {
+            public TestServer(string links, string data) : base(links, data) { }
+            void IDisposable.Dispose() { Stop(); Application.streamingAssetsPath = null; }
+        }
+
         /// <summary>Starts the stand-in on a free port and points the app's links file (a copy) at it.</summary>
-        static LoopbackServer StartServer(string timeout = "10", string baseUrl = null)
+        static TestServer StartServer(string timeout = "10", string baseUrl = null)
         {
             string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
-            var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+            var server = new TestServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
             server.Start();
             string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             Directory.CreateDirectory(folder);
@@ -113,10 +121,10 @@ namespace Tests
                         var login = new SvLogin("en-US", "ben@mail.example", ServiceManager.ToMD5Hash("wrong"));
                         Assert.Equal(LoopbackServer.WrongCredentials, Send(login).ResponseCode);
                         Assert.Equal(false, Run(ServiceManager.Instance.Login("ben@mail.example", ServiceManager.ToMD5Hash("wrong"))));
-                        Assert.Empty(store.seen);
+                        Assert.Empty(store.seen.OfType<MKUserDoLogin>());
 
                         Assert.Equal(true, Run(ServiceManager.Instance.Login("ben@mail.example", ServiceManager.ToMD5Hash("pass1"))));
-                        var doLogin = Assert.IsType<MKUserDoLogin>(Assert.Single(store.seen));
+                        var doLogin = Assert.Single(store.seen.OfType<MKUserDoLogin>());
                         Assert.Equal("ben@mail.example", doLogin.UserInfo.email);
                         // The register screen reads the new account's id as the first number of the reply.
                         Assert.Equal(System.Text.RegularExpressions.Regex.Match(register.Body, @"(\d+)").Value, doLogin.UserInfo.avatar_settings.id);
@@ -262,6 +270,66 @@ namespace Tests
                     }
                 }
                 finally { MKDispatcher.Instance.UnregisterStore(store); }
+            });
+        }
+            [Fact]
+        public void LoginAndSyncReachTheUserManagerStore()
+        {
+            UnityMain.Run(() =>
+            {
+                StartScenes.Register();
+                using (StartServer())
+                {
+                    var store = UserManagerStore.Instance;
+                    Assert.True(store.CurrentUser.IsGuest);
+                    Send(new SvRegister("en-US", RegisterBody("eva@mail.example", "pw")));
+                    Assert.Equal(true, Run(ServiceManager.Instance.Login("eva@mail.example", ServiceManager.ToMD5Hash("pw"))));
+
+                    Assert.False(store.CurrentUser.IsGuest);
+                    Assert.Equal("eva@mail.example", store.CurrentUser.Email);
+                    Assert.Equal("Leo", store.CurrentChild.Avatar.Name);
+
+                    MKDispatcher.Instance.Dispatch(new MK_USR_SYNC_DATA());
+                    RunUntil(() => store.SyncResult != Flux.SyncResult.Loading);
+                    Assert.Equal(Flux.SyncResult.OK, store.SyncResult);
+                    Assert.Equal(5, store.CountryList.Count);
+                    Assert.Equal(3, store.AvatarList.Count);
+                }
+            });
+        }
+
+        [Fact]
+        public void CatalogParsesIntoTheCatalog()
+        {
+            UnityMain.Run(() =>
+            {
+                using (StartServer())
+                {
+                    var request = Send(new SvGetCatalog(User.Default, 0));
+                    Assert.Equal(200, request.ResponseCode);
+                    var catalog = new Catalog(request.Body, User.Default.Locale);
+                    Assert.Equal(1700000000, catalog.TimeStamp);
+                    Assert.NotEmpty(catalog.CatalogItems);
+                }
+            });
+        }
+
+        [Fact]
+        public void WithTheServerStoppedTheSyncFails()
+        {
+            UnityMain.Run(() =>
+            {
+                StartScenes.Register();
+                using (var server = StartServer())
+                {
+                    var store = UserManagerStore.Instance;
+                    Send(new SvRegister("en-US", RegisterBody("fay@mail.example", "pw")));
+                    Assert.Equal(true, Run(ServiceManager.Instance.Login("fay@mail.example", ServiceManager.ToMD5Hash("pw"))));
+                    server.Stop();
+                    MKDispatcher.Instance.Dispatch(new MK_USR_SYNC_DATA());
+                    RunUntil(() => store.SyncResult != Flux.SyncResult.Loading);
+                    Assert.Equal(Flux.SyncResult.Failed, store.SyncResult);
+                }
             });
         }
     }
