@@ -21,8 +21,9 @@ namespace UnityEngine
         public Vector3 impulse { get; set; }
         public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
         public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
+        // as in Unity: the object of the attached rigidbody when there is one, else the collider's
+        public Transform transform { get { return gameObject != null ? gameObject.transform : null; } }
+        public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null; } }
     }
 
     public partial class Collision2D
@@ -31,7 +32,8 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public ContactPoint2D[] contacts { get; set; } = new ContactPoint2D[0];
         public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
+        // as in Unity: the object of the attached rigidbody when there is one, else the collider's
+        public Transform transform { get { return gameObject != null ? gameObject.transform : null; } }
+        public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null; } }
     }
 }
