@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine.Events;
 using PeldaNor;
-using PeldaNor.Cache;
+using CacheManager = PeldaNor.Cache.CacheManager;
 using MKExternal;
 
 public static class DownloadManager

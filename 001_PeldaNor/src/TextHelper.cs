@@ -100,7 +100,7 @@ public static class TextHelper {
                              .Replace ("：", ": ");
     }
 
-    public static string SetText (string text)
+    public static string SetText (this string text)
     {
         text = StringWithFullWidthCharactersReplaced(text);
 

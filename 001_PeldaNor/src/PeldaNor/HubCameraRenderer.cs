@@ -309,7 +309,7 @@ namespace PeldaNor
                 {
                     // Zooms out only once the navigation level is back at the islands; closing an
                     // inner level keeps the zoom.
-                    if (HubNavigatorStore.Instance.CurrentNavLevel == HubNavLevel.Islands)
+                    if (HubNavigatorStore.Instance.CurrentNavLevel == HubNavigationLevel.First)
                     {
                         PerformZoomOutIsland();
                     }

@@ -1,5 +1,4 @@
 using FluxUnity;
-using MKAnalyticsSystem;
 using Sirenix.OdinInspector;
 using System;
 using System.Collections;

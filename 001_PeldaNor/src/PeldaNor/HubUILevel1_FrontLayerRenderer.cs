@@ -1,6 +1,7 @@
 using System.Collections;
 using FluxUnity;
 using JetBrains.Annotations;
+using ProcessState = Flux.ProcessState;
 using UnityEngine;
 
 namespace PeldaNor

@@ -9,11 +9,11 @@ namespace PeldaNor
     /// Loads images by url through the cache into UI images, raw images and sprite renderers. A
     /// load cancelled by url before it finishes leaves its target as it was.
     /// </summary>
-    public static class ImageHelper
+    public static partial class ImageHelper
     {
         private static readonly HashSet<string> _Cancelled = new HashSet<string>();
 
-        public static void LoadSpriteIntoImage(Image image, string url, Sprite placeholder = null, SpriteMeshType meshType = SpriteMeshType.FullRect, UnityAction callback = null)
+        public static void LoadSpriteIntoImage(this Image image, string url, Sprite placeholder = null, SpriteMeshType meshType = SpriteMeshType.FullRect, UnityAction callback = null)
         {
             if (placeholder != null)
                 image.sprite = placeholder;

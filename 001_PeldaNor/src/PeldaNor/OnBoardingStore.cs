@@ -105,7 +105,7 @@ namespace PeldaNor
             {
                 // Only an unlock from the daily chest completes the daily step; other unlock
                 // sources are ignored.
-                if (!HasDoneDaily && SurpriseryStore.Instance.CurrentUnlockSource == UnlockSource.DailyChest)
+                if (!HasDoneDaily && SurpriseryStore.Instance.CurrentUnlockSource == SurpriseryStore.SurpriseUnlockSource.Daily)
                 {
                     HasDoneDaily = true;
                     DBManager.Instance.AddSetting(S_ONBOARDING_DAILY, HasDoneDaily);

@@ -1,4 +1,5 @@
 using PeldaNor;
+using FluxUnity;
 using UnityEngine;
 
 namespace PeldaNor {

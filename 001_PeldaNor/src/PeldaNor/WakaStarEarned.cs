@@ -1,3 +1,4 @@
+using FluxUnity;
 using PeldaNor;
 using UnityEngine;
 using UnityEngine.UI;

@@ -14,7 +14,7 @@ namespace PeldaNor.Cache
 	/// the files are listed in the database (CachedFile rows) so they survive a restart. Textures
 	/// stay in memory until ClearMemCache.
 	/// </summary>
-	public class CacheManager : UnitySingleton<CacheManager>
+	public partial class CacheManager : UnitySingleton<CacheManager>
 	{
 		private const string CacheFolder = "ResourceCache";
 
@@ -37,6 +37,7 @@ namespace PeldaNor.Cache
 		/// </summary>
 		public ulong LoadResource(string url, MKExternal.ResourceType type, MKExternal.ResourceCallback onLoaded, MKExternal.FailureCallback onFailure, MKExternal.ProgressCallback onProgress = null, bool storeInCache = true)
 		{
+			_CancelledUrls.Remove(url);
 			ulong id = ++_NextID;
 			StartCoroutine(Load(id, url, type, onLoaded, onFailure, onProgress, storeInCache));
 			return id;
@@ -98,6 +99,8 @@ namespace PeldaNor.Cache
 					request.SendWebRequest();
 					while (!request.isDone)
 					{
+						if (_CancelledUrls.Remove(url))
+							yield break;
 						onProgress?.Invoke(id, Mathf.Max(0f, request.downloadProgress));
 						yield return null;
 					}

@@ -1,7 +1,5 @@
 using StoryPlayer.EnhancedUI.EnhancedScroller;
-using Flux;
 using FluxUnity;
-using Opencoding.Console;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
