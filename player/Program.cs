@@ -47,13 +47,30 @@ namespace PeldaNorPlayer
                     Console.WriteLine("[Player] hub scene '" + StartScenes.HubScene + "' opened at frame " + Time.frameCount
                         + "; active content: " + AppNavigationStore.Instance.ActiveContent.ContentType
                         + "; sessions counted: " + DBManager.Instance.GetSetting("number_of_sessions", 0));
-                    Application.Quit();
-                    return 0;
+                    return ShowHub() ? 0 : 1;
                 }
             }
 
             Console.WriteLine("[Player] the hub scene was not opened within " + MaxFrames + " frames");
             return 1;
+        }
+
+        /// <summary>Steps the hub until its islands are built from the catalog, and prints them.</summary>
+        static bool ShowHub()
+        {
+            bool built = EngineHost.RunUntil(() => HubNavigatorStore.InstanceExists && HubNavigatorStore.Instance.Islands != null, 600);
+            if (built)
+            {
+                foreach (var island in HubNavigatorStore.Instance.Islands)
+                    Console.WriteLine("[Player] island " + island.RenderIndex + ": " + island.Item.EnglishTitle + " (" + island.Item.ItemType + ")");
+                Console.WriteLine("[Player] focused island: " + HubNavigatorStore.Instance.FocusedIsland.Item.EnglishTitle);
+            }
+            else
+            {
+                Console.WriteLine("[Player] the hub built no islands");
+            }
+            Application.Quit();
+            return built;
         }
     }
 }

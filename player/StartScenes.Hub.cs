@@ -1,0 +1,190 @@
+using DG.Tweening;
+using PeldaNor;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PeldaNorPlayer
+{
+    /// <summary>
+    /// The hub scene: the navigator store, the islands on their scroller and camera path, the hub
+    /// camera, the level-1 buttons and panels, the level-2 container layer, the Waka game and the
+    /// app's extra panels; and the asset-bundle prefabs its panels load (parent gate, reason to
+    /// register, app rater, screen lock, Waka loader).
+    /// </summary>
+    public static partial class StartScenes
+    {
+        public const int IslandPlaces = 6;
+
+        /// <summary>The services the app opens (the video service), and the analytics store.</summary>
+        static void HubDependencies()
+        {
+            var video = ScriptableObject.CreateInstance<AppServiceInfo>();
+            Set(video, "_ServiceType", AppServiceType.VideoService);
+            video._SceneName = "VideoService";
+            video._BundleName = "";
+            var services = ScriptableObject.CreateInstance<AppServiceDatabase>();
+            Set(services, "_Database", new AppServiceDictionary { { AppServiceType.VideoService, video } });
+            Set(new GameObject("AppServiceManager").AddComponent<AppServiceManager>(), "_ServiceDB", services);
+
+            var analytics = new GameObject("AnalyticsStore");
+            analytics.AddComponent<AnalyticsStore>().googleAnalytics = analytics.AddComponent<GoogleAnalyticsV3>();
+        }
+
+        static void HubSceneSetUp()
+        {
+            var prefabs = Hidden(null, "Hub prefabs").transform;
+            AssetSingleton<ParentGate>.Prefab = Bundled<ParentGate>(prefabs, "ParentGate");
+            AssetSingleton<ReasonRegisterFrame>.Prefab = Bundled<ReasonRegisterFrame>(prefabs, "ReasonRegisterFrame");
+            AssetSingleton<AppRaterRenderer>.Prefab = AppRaterPrefab(prefabs);
+            AssetSingleton<ScreenlockHelper>.Prefab = Bundled<ScreenlockHelper>(prefabs, "Screenlock");
+            AssetSingleton<WakaLoader>.Prefab = WakaLoaderPrefab(prefabs);
+
+            // Camera, islands scroller and the camera path the scroller drives.
+            var camera = new GameObject("Main Camera", typeof(Camera));
+            camera.tag = "MainCamera";
+            var correction = Child(camera.transform, "Correction");
+            var path = Child(null, "Camera Path").AddComponent<TweenUtils>();
+            var canvas = new GameObject("Hub Canvas", typeof(Canvas));
+            var scroller = Child(canvas.transform, "Islands Scroller").AddComponent<ScrollRect>();
+            scroller.content = Child(scroller.transform, "Content").AddComponent<RectTransform>();
+            scroller.content.sizeDelta = new Vector2(6000, 600);
+            scroller.onValueChanged.AddListener(path.SetPathProgress);
+
+            var navigatorGo = new GameObject("HubNavigator");
+            navigatorGo.SetActive(false);
+            var navigator = navigatorGo.AddComponent<HubNavigatorStore>();
+            Set(navigator, "_IslandsScroller", scroller);
+            Set(navigator, "_WebViewContainer", Child(canvas.transform, "WebView"));
+            navigatorGo.SetActive(true);
+
+            var cameraRenderer = camera.AddComponent<HubCameraRenderer>();
+            Set(cameraRenderer, "_MainCameraAnimator", camera.AddComponent<Animator>());
+            Set(cameraRenderer, "_Scroller", scroller);
+            Set(cameraRenderer, "_TweenUtils", path);
+            Set(cameraRenderer, "_CameraCorrection", correction.transform);
+            Set(cameraRenderer, "_Camera", camera.GetComponent<Camera>());
+
+            var islands = new GameObject("Islands");
+            islands.SetActive(false);
+            var islandsRenderer = islands.AddComponent<HubIslandsRenderer>();
+            var places = new IslandPlaceholder[IslandPlaces];
+            for (int i = 0; i < places.Length; i++)
+                places[i] = IslandPlace(islands.transform, i);
+            var database = ScriptableObject.CreateInstance<IslandsDatabase>();
+            database.ContentsDict = new IslandsContentDict();
+            database.ContainersDict = new IslandsContainerDict();
+            database.DefaultIsland = new IslandResources { IslandPrefab = IslandPrefab(prefabs), ShowDefaultClouds = true };
+            Set(islandsRenderer, "_CameraTween", path);
+            Set(islandsRenderer, "_ScrollViewContent", scroller.content);
+            Set(islandsRenderer, "_IslandPositions", places);
+            Set(islandsRenderer, "_IslandsDatabase", database);
+            islands.SetActive(true);
+
+            // Level 1: the buttons over the islands and the panels in front of them.
+            var level1 = Child(canvas.transform, "Level 1");
+            var back = Child(level1.transform, "Back Layer");
+            back.SetActive(false);
+            var backLayer = back.AddComponent<HubUILevel1_BackLayerRenderer>();
+            foreach (var button in new[] { "_AvatarPortaitButton", "_AvatarEditButton", "_NoInternetButton", "_NewContentButton",
+                "_PlanetButton", "_DailySurpriseButton", "_SurpriseryButton", "_PrivacyPolicyButton", "_ParentGateButton", "_CloseWakkaButton" })
+                Set(backLayer, button, Hidden(back.transform, button.Substring(1)).AddComponent<Button>());
+            Set(backLayer, "_AvatarEditButtonAnimator", back.AddComponent<Animator>());
+            back.SetActive(true);
+
+            var level2 = Hidden(canvas.transform, "Level 2");
+            var manager = new GameObject("HubUIManager");
+            manager.SetActive(false);
+            var uiManager = manager.AddComponent<HubUIManager>();
+            Set(uiManager, "_HubLevel1Container", new[] { level1 });
+            Set(uiManager, "_HubLevel2Container", level2);
+            manager.SetActive(true);
+
+            var waka = new GameObject("Waka");
+            waka.SetActive(false);
+            Set(waka.AddComponent<HubWakaBubbleRenderer>(), "_BlockPanel", Hidden(canvas.transform, "Waka Block"));
+            waka.SetActive(true);
+
+            new GameObject("Extra Panels").AddComponent<HubUIAppExtraPanelsRenderer>();
+        }
+
+        /// <summary>
+        /// The Camera_Intro state of the hub camera's animator reaches its end, as the engine
+        /// reports it to the receivers on the animator's object.
+        /// </summary>
+        public static void FinishCameraIntro()
+        {
+            var camera = Object.FindObjectOfType<HubCameraRenderer>();
+            if (camera != null)
+                camera.OnAnimatorStateFinished(new AnimatorStateInfo(Animator.StringToHash("Camera_Intro"), 0, 1f, 1f, 1f));
+        }
+
+        static IslandPlaceholder IslandPlace(Transform parent, int index)
+        {
+            var go = Child(parent, "Island Place " + index);
+            go.transform.localPosition = new Vector3(index * 10, 0, 0);
+            Tween(go, 1);
+            var place = go.AddComponent<IslandPlaceholder>();
+            place.Placeholder = Child(go.transform, "Placeholder").transform;
+            Tween(place.Placeholder.gameObject, 1);
+            Tween(place.Placeholder.gameObject, -1);
+            place.DefaultClouds = Child(go.transform, "Clouds").transform;
+            place.BrandedClouds = Child(go.transform, "Branded Clouds").transform;
+            return place;
+        }
+
+        static void Tween(GameObject go, int loops)
+        {
+            var tween = go.AddComponent<DOTweenAnimation>();
+            tween.animationType = DOTweenAnimationType.Scale;
+            tween.endValueV3 = Vector3.one * 1.1f;
+            tween.loops = loops;
+            tween.loopType = LoopType.Yoyo;
+            tween.autoPlay = false;
+        }
+
+        static GameObject IslandPrefab(Transform holder)
+        {
+            var go = Child(holder, "Island");
+            var island = go.AddComponent<HubIslandRenderer>();
+            Set(island, "_ImageRenderer", Child(go.transform, "Image").AddComponent<SpriteRenderer>());
+            Set(island, "_LogoRenderer", Child(go.transform, "Logo").AddComponent<SpriteRenderer>());
+            Set(island, "_Animator", go.AddComponent<Animator>());
+            var button = go.AddComponent<Button>();
+            Wire(button, island, "OnIslandClicked");
+            return go;
+        }
+
+        static GameObject WakaLoaderPrefab(Transform holder)
+        {
+            var go = Child(holder, "WakaLoader");
+            var loader = go.AddComponent<WakaLoader>();
+            loader.Root = Child(go.transform, "Root");
+            loader.GameCanvas = loader.Root.AddComponent<Canvas>();
+            loader.Root.AddComponent<WakaBubbleStore>();
+            return go;
+        }
+
+        static GameObject AppRaterPrefab(Transform holder)
+        {
+            var go = Child(holder, "AppRater");
+            var rater = go.AddComponent<AppRaterRenderer>();
+            rater.root = Hidden(go.transform, "Root");
+            rater.boxAnimator = rater.root.AddComponent<Animator>();
+            rater.yesButton = Child(rater.root.transform, "Yes").AddComponent<Button>();
+            rater.noButton = Child(rater.root.transform, "No").AddComponent<Button>();
+            rater.remindMeLaterButton = Child(rater.root.transform, "Later").AddComponent<Button>();
+            return go;
+        }
+
+        /// <summary>An asset-bundle prefab holding one panel with its root object.</summary>
+        static GameObject Bundled<T>(Transform holder, string name) where T : MonoBehaviour
+        {
+            var go = Child(holder, name);
+            var panel = go.AddComponent<T>();
+            var root = panel.GetType().GetField("Root");
+            if (root != null)
+                root.SetValue(panel, Hidden(go.transform, "Root"));
+            return go;
+        }
+    }
+}
