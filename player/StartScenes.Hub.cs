@@ -1,6 +1,7 @@
 using DG.Tweening;
 using PeldaNor;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace PeldaNorPlayer
@@ -101,7 +102,11 @@ namespace PeldaNorPlayer
 
             var waka = new GameObject("Waka");
             waka.SetActive(false);
-            Set(waka.AddComponent<HubWakaBubbleRenderer>(), "_BlockPanel", Hidden(canvas.transform, "Waka Block"));
+            var wakaRenderer = waka.AddComponent<HubWakaBubbleRenderer>();
+            Set(wakaRenderer, "_BlockPanel", Hidden(canvas.transform, "Waka Block"));
+            wakaRenderer.OnGameStartedEvent = new UnityEvent();
+            wakaRenderer.OnGameEndedEvent = new UnityEvent();
+            wakaRenderer.OnStarEarnedEvent = new UnityEvent();
             waka.SetActive(true);
 
             new GameObject("Extra Panels").AddComponent<HubUIAppExtraPanelsRenderer>();

@@ -17,6 +17,7 @@ namespace Tests
                 {
                     StartScenes.Register();
                     DBManager.Instance.AddSetting("number_of_sessions", 4);
+                    AppStores.RegisterAgain();
 
                     SceneManager.LoadScene(MKConstants.BootstrapSceneName);
                     bool warned = false;

@@ -1,0 +1,323 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using FluxUnity;
+using PeldaNor;
+using PeldaNor.NewContent;
+using PeldaNor.Services.Video;
+using PeldaNorPlayer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    public class HubTests
+    {
+        readonly List<string> opened = new List<string>();
+
+        /// <summary>
+        /// Starts the app through Bootstrap to the hub with the given content bundles installed,
+        /// and lets the hub camera's intro finish. Content scenes only record that they opened.
+        /// </summary>
+        HubNavigatorStore StartHub(params string[] bundles)
+        {
+            StartScenes.Register();
+            AppStores.RegisterAgain();
+            string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), Path.Combine(streaming, "ServerLinks.txt"));
+            foreach (var bundle in bundles)
+                ZipFile.Open(Path.Combine(folder, bundle), ZipArchiveMode.Create).Dispose();
+            Application.streamingAssetsPath = streaming;
+
+            foreach (var scene in new[] { MKConstants.TransitionScene, "Bubblezor", "UserManagerScene", "VideoService" })
+            {
+                string name = scene;
+                EngineHost.RegisterScene(name, () => opened.Add(name));
+            }
+            HubNavigatorStore.CurrentBreadcrumb.Clear();
+            DBManager.Instance.AddSetting("AcceptedARWarning", true);
+
+            SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => HubNavigatorStore.InstanceExists && HubNavigatorStore.Instance.Islands != null, 3000));
+            int seen = ActionLog.Dispatched.Count;
+            StartScenes.FinishCameraIntro();
+            Assert.True(EngineHost.RunUntil(() => ActionLog.Dispatched.Skip(seen).Contains(nameof(MKHubCameraIntroFinished)), 1000));
+            EngineHost.Run(5);
+            return HubNavigatorStore.Instance;
+        }
+
+        /// <summary>The content closes: the hub opens again and the content's bundle is unloaded.</summary>
+        static void BackToTheHub()
+        {
+            // The navigator drops requests until its scene change has finished.
+            Assert.True(EngineHost.RunUntil(() => !AppNavigationStore.Instance.IsTransitioning, 600));
+            EngineHost.Run(10);
+            Dispatch(new MKOpenHub());
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 600));
+        }
+
+        static HubIslandRenderer Island(HubNavigatorStore hub, string title)
+        {
+            return hub.Islands.First(i => i.Item.EnglishTitle == title);
+        }
+
+        static void Dispatch(IFluxAction action)
+        {
+            MKDispatcher.Instance.Dispatch(action);
+        }
+
+        [Fact]
+        public void IslandsAreBuiltFromTheCatalogAndAContainerOpensTheSecondLevel()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub();
+                // The Games container gets no island.
+                Assert.Equal(new[] { "Surprises", "Draw and Paint", "Stories", "Bubbles", "Cartoons" }, hub.Islands.Select(i => i.Item.EnglishTitle));
+
+                // A tap on another island scrolls to it; the camera's tween then focuses it.
+                var cartoons = Island(hub, "Cartoons");
+                cartoons.OnIslandClicked();
+                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == cartoons, 300));
+                Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
+
+                // A tap on the focused container opens the second level.
+                var level2 = GameObject.Find("Hub Canvas").transform.Find("Level 2").gameObject;
+                cartoons.OnIslandClicked();
+                Assert.Equal(HubNavigationLevel.Second, hub.CurrentNavLevel);
+                Assert.Equal(HubScreenState.Catalog, hub.CurrentHubScreenState);
+                Assert.Same(cartoons.Item, HubNavigatorStore.CurrentBreadcrumb.Peek());
+                Assert.True(level2.activeSelf);
+
+                Dispatch(new MkHubCloseIslandContainer());
+                Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
+                Assert.Empty(HubNavigatorStore.CurrentBreadcrumb);
+                Assert.False(level2.activeSelf);
+
+                // At the first level there is nothing to close.
+                Dispatch(new MkHubCloseIslandContainer());
+                Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
+            });
+        }
+
+        [Fact]
+        public void AContentIslandOpensItsSceneThroughTheTransitionScene()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub("bubblezor");
+                var bubbles = Island(hub, "Bubbles");
+                Dispatch(new MKHubFocusInIsland { FocusedIsland = bubbles });
+                bubbles.OnIslandClicked();
+
+                Assert.Equal(ContentType.Bubblezor, AppNavigationStore.Instance.ActiveContent.ContentType);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Bubblezor", 600));
+                Assert.Equal(new[] { MKConstants.TransitionScene, "Bubblezor" }, opened);
+                Assert.True(EngineHost.RunUntil(() => !AppNavigationStore.Instance.IsTransitioning, 100));
+                BackToTheHub();
+            });
+        }
+
+        [Fact]
+        public void AVideoOfAContainerOpensTheVideoServiceWithTheContainersPlaylist()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub();
+                var cartoons = (CatalogContainer)Island(hub, "Cartoons").Item;
+                Dispatch(new MKHubOpenContent { Item = cartoons });
+                Dispatch(new MKHubOpenContent { Item = cartoons.CatalogItems.Last() });
+
+                var service = AppNavigationStore.Instance.ActiveService;
+                Assert.Equal("VideoService", service.SceneName);
+                var playlist = ((VideoServiceContext)service.ServiceContext).VideoList;
+                Assert.Equal("Cartoons", playlist.PlayListName);
+                // The chosen video plays first, then the rest of the container.
+                Assert.Equal(new[] { "Animals", "Songs" }, playlist.Videos.Select(v => v.VideoName));
+                Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService"), 600));
+            });
+        }
+
+        [Fact]
+        public void OpeningANewItemMarksItViewedAndDropsItFromTheNewContent()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub();
+                var bubbles = Island(hub, "Bubbles").Item;
+                Dispatch(new MKHubOpenContent { Item = bubbles });
+
+                // Bubbles is not installed: the hub stays, and the item counts as viewed.
+                Assert.False(CatalogStore.Instance.IsItemNewContent(bubbles.ID));
+                Assert.True(CatalogStore.Instance.IsItemNewContent(6));
+                var saved = new NewContentDatabase(StoragePathProvider.GetStorageDirectoryPath(ContentType.Hub));
+                saved.LoadFromDisk();
+                Assert.Contains(bubbles.ID, saved.ViewedItems);
+
+                // The new-content panel opens over the hub and its close button closes it.
+                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.NewContent });
+                Assert.Equal(HubScreenState.NewContent, hub.CurrentHubScreenState);
+                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.None });
+                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+            });
+        }
+
+        [Fact]
+        public void TheParentalGateLeadsToTheUserSettingsOnlyWhenPassed()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub("usermanager");
+                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ParentalGate });
+                Assert.True(EngineHost.RunUntil(() => AssetSingleton<ParentGate>.Instance != null && AssetSingleton<ParentGate>.Instance.Root.activeSelf, 100));
+                AssetSingleton<ParentGate>.Instance.Verify();
+
+                Assert.True(EngineHost.RunUntil(() => opened.Contains("UserManagerScene"), 600));
+                Assert.Equal(ContentType.UserManager, AppNavigationStore.Instance.ActiveContent.ContentType);
+                BackToTheHub();
+            });
+        }
+
+        [Fact]
+        public void ACancelledParentalGateOpensNothing()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub("usermanager");
+                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ParentalGate });
+                Assert.True(EngineHost.RunUntil(() => AssetSingleton<ParentGate>.Instance != null && AssetSingleton<ParentGate>.Instance.Root.activeSelf, 100));
+                AssetSingleton<ParentGate>.Instance.Cancel();
+                Dispatch(new MKParentGateCancel());
+
+                EngineHost.Run(60);
+                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+                Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
+                Assert.DoesNotContain(opened, s => s != MKConstants.TransitionScene);
+            });
+        }
+
+        [Fact]
+        public void AGuestCannotOpenTheAvatarPicker()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub();
+                Assert.True(UserManagerStore.Instance.CurrentUser.IsGuest);
+                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarPicker });
+                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+            });
+        }
+
+        [Fact]
+        public void ThePrivacyPageOpensInAWebView()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub();
+                Dispatch(new MKOpenPrivacyPolicy());
+                var webView = hub.GetComponent<UniWebView>();
+                Assert.Equal(AppConfig.GetPrivacyPolicyURL(UserManagerStore.Instance.CurrentUser.GetLanguageCode), webView.url);
+            });
+        }
+
+        [Fact]
+        public void TheAppRaterAndTheReasonToRegisterCloseWithTheirAnswers()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub();
+                var rater = Object.Instantiate(AssetSingleton<AppRaterRenderer>.Prefab).GetComponent<AppRaterRenderer>();
+                EngineHost.Step();
+                rater.Show();
+                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AppRater });
+                Assert.Equal(HubScreenState.AppRater, hub.CurrentHubScreenState);
+                rater.remindMeLaterButton.onClick.Invoke();
+                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+
+                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ReasonToRegister });
+                Assert.Equal(HubScreenState.ReasonToRegister, hub.CurrentHubScreenState);
+                Dispatch(new MKCancelReasonToRegister());
+                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+            });
+        }
+
+        [Fact]
+        public void WakaBubblePopsFillTheStarBarAndTheGameEndsWhenTimeRunsOut()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub();
+                int stars = 0;
+                Object.FindObjectOfType<HubWakaBubbleRenderer>().OnStarEarnedEvent.AddListener(() => stars++);
+                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.Waka });
+                Assert.True(EngineHost.RunUntil(() => WakaBubbleStore.InstanceExists && WakaBubbleStore.Instance.GameState == WakaGameState.Playing, 100));
+                var game = WakaBubbleStore.Instance;
+                EngineHost.Step();
+
+                for (int i = 0; i < game.MaxStarPower - 1; i++)
+                    Dispatch(new MKWakaBubblePopped());
+                Assert.Equal(game.MaxStarPower - 1, game.CurStarPower);
+                Assert.Equal(0, stars);
+                Dispatch(new MKWakaBubblePopped());
+                Assert.Equal(0, game.CurStarPower);
+                Assert.Equal(1, stars);
+
+                // The round lasts MaxTime seconds of the clock.
+                game.MaxTime = 0;
+                Assert.True(EngineHost.RunUntil(() => game.GameState == WakaGameState.Closed, 10));
+                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+                Dispatch(new MKWakaBubblePopped());
+                Assert.Equal(0, game.CurStarPower);
+            });
+        }
+
+        [Fact]
+        public void OnboardingStepsAreRecordedInTheDatabase()
+        {
+            UnityMain.Run(() =>
+            {
+                StartHub();
+                Dispatch(new MK_ONB_SWIPED_ISLANDS());
+                Dispatch(new MK_ONB_SWIPED_CONTENT());
+                Assert.True(OnBoardingStore.Instance.HasSwipedIslands);
+                Assert.True(OnBoardingStore.Instance.HasSwipedContent);
+                Assert.True(DBManager.Instance.GetSetting("ONBOARDING_SWIPED_ISLANDS", false));
+                Assert.True(DBManager.Instance.GetSetting("ONBOARDING_SWIPED_CONTENT", false));
+            });
+        }
+
+        [Fact]
+        public void ADeepLinkOpensTheContentItsQRCodeNames()
+        {
+            UnityMain.Run(() =>
+            {
+                StartHub("bubblezor");
+                var receiver = Object.FindObjectOfType<AppDeepLinkReceiver>();
+                receiver.OnDeepLinkReceived("https://qr.example/BUBBLES");
+                Assert.Equal(ContentType.Bubblezor, AppNavigationStore.Instance.ActiveContent.ContentType);
+                Assert.True(EngineHost.RunUntil(() => opened.Contains("Bubblezor"), 600));
+                Assert.Equal("", receiver.RetrieveCode());
+                BackToTheHub();
+            });
+        }
+
+        [Fact]
+        public void ADeepLinkWithAnUnknownCodeOrUninstalledContentOpensNothing()
+        {
+            UnityMain.Run(() =>
+            {
+                StartHub();
+                var receiver = Object.FindObjectOfType<AppDeepLinkReceiver>();
+                receiver.OnDeepLinkReceived("https://qr.example/NOSUCHCODE");
+                receiver.OnDeepLinkReceived("utm_source=x&utm_medium=BUBBLES");
+                EngineHost.Run(60);
+                Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
+                Assert.DoesNotContain(opened, s => s != MKConstants.TransitionScene);
+            });
+        }
+    }
+}
