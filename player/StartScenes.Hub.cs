@@ -110,6 +110,18 @@ namespace PeldaNorPlayer
             waka.SetActive(true);
 
             new GameObject("Extra Panels").AddComponent<HubUIAppExtraPanelsRenderer>();
+
+            var download = new GameObject("Download");
+            download.SetActive(false);
+            var downloadRenderer = download.AddComponent<DownloadRenderer>();
+            var downloadRoot = Child(canvas.transform, "Download Area");
+            Set(downloadRenderer, "_Root", downloadRoot);
+            Set(downloadRenderer, "_ProgressText", Child(downloadRoot.transform, "Progress").AddComponent<Text>());
+            Set(downloadRenderer, "_LoadingText", Child(downloadRoot.transform, "Fun Fact").AddComponent<Text>());
+            Set(downloadRenderer, "_CancelButton", Child(downloadRoot.transform, "Cancel").AddComponent<Button>());
+            Set(downloadRenderer, "_DownloadAreaAnimator", downloadRoot.AddComponent<Animator>());
+            Set(downloadRenderer, "_ProgressBar", Child(downloadRoot.transform, "Bar").AddComponent<RectTransform>());
+            download.SetActive(true);
         }
 
         /// <summary>

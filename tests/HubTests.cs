@@ -151,7 +151,11 @@ namespace Tests
                 var bubbles = Island(hub, "Bubbles").Item;
                 Dispatch(new MKHubOpenContent { Item = bubbles });
 
-                // Bubbles is not installed: the hub stays, and the item counts as viewed.
+                // Bubbles is not installed and the app is offline: the child is told, the hub
+                // stays, and the item counts as viewed.
+                Assert.True(EngineHost.RunUntil(() => StartScenes.ShownMessageBox() != null, 100));
+                Assert.Equal(MKLanguageManager.Instance.GetTextValue("ERROR_MESSAGE_NETWORK_NOT_AVAILABLE"), StartScenes.ShownMessageBox().TextMessage.text);
+                Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.False(CatalogStore.Instance.IsItemNewContent(bubbles.ID));
                 Assert.True(CatalogStore.Instance.IsItemNewContent(6));
                 var saved = new NewContentDatabase(StoragePathProvider.GetStorageDirectoryPath(ContentType.Hub));

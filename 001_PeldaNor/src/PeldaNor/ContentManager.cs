@@ -1444,7 +1444,7 @@ namespace PeldaNor
         /// <summary>
         /// Updates the content to the latest version for the specified content type
         /// </summary>
-        public void UpdateContent(ContentType cType, UnityEngine.Events.UnityAction onComplete, UnityEngine.Events.UnityAction onFail, UnityEngine.Events.UnityAction onCancel, UnityEngine.Events.UnityAction<float> onProgress)
+        public void UpdateContent(ContentType cType, UnityEngine.Events.UnityAction onComplete, UnityEngine.Events.UnityAction onFail, UnityEngine.Events.UnityAction onCancel = null, UnityEngine.Events.UnityAction<float> progress = null)
         {
             if (!_ContentList.ContainsKey(cType))
             {
@@ -1536,7 +1536,7 @@ namespace PeldaNor
                         {
                             DeleteDownloadedContents(cInfo.BundleName);
                             onCancel?.Invoke();
-                        }, onProgress));
+                        }, progress));
 
                     }
                     else
@@ -1558,7 +1558,7 @@ namespace PeldaNor
                 {
                     DeleteDownloadedContents(cInfo.BundleName);
                     onCancel?.Invoke();
-                }, onProgress));
+                }, progress));
             }
         }
 
