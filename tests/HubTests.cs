@@ -24,7 +24,6 @@ namespace Tests
         HubNavigatorStore StartHub(params string[] bundles)
         {
             StartScenes.Register();
-            AppStores.RegisterAgain();
             string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
             Directory.CreateDirectory(folder);
