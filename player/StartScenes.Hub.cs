@@ -1,5 +1,7 @@
 using DG.Tweening;
 using PeldaNor;
+using PeldaNor.NewContent;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -92,6 +94,15 @@ namespace PeldaNorPlayer
             Set(backLayer, "_AvatarEditButtonAnimator", back.AddComponent<Animator>());
             back.SetActive(true);
 
+            var front = Child(level1.transform, "Front Layer");
+            front.SetActive(false);
+            var frontLayer = front.AddComponent<HubUILevel1_FrontLayerRenderer>();
+            Set(frontLayer, "_BlockPanel", Hidden(front.transform, "Block"));
+            Set(frontLayer, "_AvatarEditPanel", Child(front.transform, "Avatar Edit").AddComponent<HubUIAvatarEditPanel>());
+            Set(frontLayer, "_AvatarPickerPanel", Hidden(front.transform, "Avatar Picker").AddComponent<HubUIAvatarPickerPanel>());
+            Set(frontLayer, "_NewContentScroller", NewContentPanel(front.transform, prefabs));
+            front.SetActive(true);
+
             var level2 = Hidden(canvas.transform, "Level 2");
             var manager = new GameObject("HubUIManager");
             manager.SetActive(false);
@@ -100,6 +111,7 @@ namespace PeldaNorPlayer
             Set(uiManager, "_HubLevel2Container", level2);
             manager.SetActive(true);
 
+            new GameObject("WakaBubbleStore").AddComponent<WakaBubbleStore>();
             var waka = new GameObject("Waka");
             waka.SetActive(false);
             var wakaRenderer = waka.AddComponent<HubWakaBubbleRenderer>();
@@ -108,6 +120,20 @@ namespace PeldaNorPlayer
             wakaRenderer.OnGameEndedEvent = new UnityEvent();
             wakaRenderer.OnStarEarnedEvent = new UnityEvent();
             waka.SetActive(true);
+
+            var mascotGo = new GameObject("Mascot");
+            mascotGo.SetActive(false);
+            var mascot = mascotGo.AddComponent<HubMascotRenderer>();
+            var model = Child(mascotGo.transform, "Model");
+            Set(mascot, "_Container", model);
+            Set(mascot, "_MascotModel", model.transform);
+            Set(mascot, "_Animator", model.AddComponent<Animator>());
+            Set(mascot, "_JumpTrigger", "Jump");
+            Set(mascot, "_SleepWaitTime", 30f);
+            Set(mascot, "_BoxCollider", mascotGo.AddComponent<BoxCollider>());
+            Set(mascot, "_AudioSource", mascotGo.AddComponent<AudioSource>());
+            Set(mascot, "_HubCamera", camera.GetComponent<Camera>());
+            mascotGo.SetActive(true);
 
             new GameObject("Extra Panels").AddComponent<HubUIAppExtraPanelsRenderer>();
 
@@ -171,13 +197,56 @@ namespace PeldaNorPlayer
             return go;
         }
 
+        /// <summary>The new-content list: a header and rows of items per island with new items.</summary>
+        static HubUINewContentScrollerRenderer NewContentPanel(Transform parent, Transform prefabs)
+        {
+            var go = Child(parent, "New Content");
+            go.SetActive(false);
+            var panel = go.AddComponent<HubUINewContentScrollerRenderer>();
+            var container = Child(go.transform, "Container");
+            var list = Child(container.transform, "Scroller");
+            list.AddComponent<RectTransform>().sizeDelta = new Vector2(1200, 600);
+            list.AddComponent<ScrollRect>();
+            var scroller = list.AddComponent<EnhancedScroller>();
+            scroller.scrollDirection = EnhancedScroller.ScrollDirectionEnum.Vertical;
+            var sample = Child(go.transform, "Item Sample").AddComponent<RectTransform>();
+            sample.sizeDelta = new Vector2(200, 200);
+            var header = Child(prefabs, "Header").AddComponent<HubUINewContentCellViewHeader>();
+            header.cellIdentifier = "Header";
+            Set(header, "_SectionText", Child(header.transform, "Text").AddComponent<Text>());
+            Set(header, "_ShadowText", Child(header.transform, "Shadow").AddComponent<Text>());
+            Set(header, "_BgImage", Child(header.transform, "Bg").AddComponent<RectTransform>());
+            Set(header, "_FgImage", Child(header.transform, "Fg").AddComponent<RectTransform>());
+            var row = Child(prefabs, "Row").AddComponent<HubUINewContentCellViewRow>();
+            row.cellIdentifier = "Row";
+            var items = new HubUINewContentItemRenderer[3];
+            for (int i = 0; i < items.Length; i++)
+            {
+                items[i] = Child(row.transform, "Item " + i).AddComponent<HubUINewContentItemRenderer>();
+                Set(items[i], "_ItemImageRenderer", items[i].gameObject.AddComponent<RawImage>());
+                Set(items[i], "_Button", items[i].gameObject.AddComponent<Button>());
+            }
+            Set(row, "_ItemRenderers", items);
+            Set(panel, "_Container", container);
+            Set(panel, "_Scroller", scroller);
+            Set(panel, "_Animator", go.AddComponent<Animator>());
+            Set(panel, "_RowCellViewPrefab", row);
+            Set(panel, "_HeaderCellViewPrefab", header);
+            Set(panel, "_CloseButton", Child(go.transform, "Close").AddComponent<Button>());
+            Set(panel, "_ScrollerContainer", list.GetComponent<RectTransform>());
+            Set(panel, "_CellItemSample", sample);
+            Set(panel, "_RowHorGroupSample", row.gameObject.AddComponent<HorizontalLayoutGroup>());
+            container.SetActive(false);
+            go.SetActive(true);
+            return panel;
+        }
+
         static GameObject WakaLoaderPrefab(Transform holder)
         {
             var go = Child(holder, "WakaLoader");
             var loader = go.AddComponent<WakaLoader>();
             loader.Root = Child(go.transform, "Root");
             loader.GameCanvas = loader.Root.AddComponent<Canvas>();
-            loader.Root.AddComponent<WakaBubbleStore>();
             return go;
         }
 

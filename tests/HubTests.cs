@@ -9,6 +9,7 @@ using PeldaNor.Services.Video;
 using PeldaNorPlayer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -137,7 +138,7 @@ namespace Tests
                 Assert.Equal("Cartoons", playlist.PlayListName);
                 // The chosen video plays first, then the rest of the container.
                 Assert.Equal(new[] { "Animals", "Songs" }, playlist.Videos.Select(v => v.VideoName));
-                Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService"), 600));
+                Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService") && !AppNavigationStore.Instance.IsTransitioning, 600));
             });
         }
 
@@ -161,11 +162,17 @@ namespace Tests
                 saved.LoadFromDisk();
                 Assert.Contains(bubbles.ID, saved.ViewedItems);
 
-                // The new-content panel opens over the hub and its close button closes it.
+                // The new-content panel lists the one new item left; a tap on it opens it.
+                StartScenes.PressOk(StartScenes.ShownMessageBox());
                 Dispatch(new MKHubOpenPanel { NewState = HubScreenState.NewContent });
                 Assert.Equal(HubScreenState.NewContent, hub.CurrentHubScreenState);
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.None });
+                HubUINewContentItemRenderer songs = null;
+                Assert.True(EngineHost.RunUntil(() => (songs = Object.FindObjectsOfType<HubUINewContentItemRenderer>().FirstOrDefault(i => i.gameObject.activeInHierarchy)) != null, 100));
+                songs.GetComponent<Button>().onClick.Invoke();
                 Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+                Assert.Equal("Songs", AppNavigationStore.Instance.ActiveService.ServiceContext is VideoServiceContext v ? v.VideoList.Videos[0].VideoName : null);
+                Assert.False(CatalogStore.Instance.HasNewData);
+                Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService") && !AppNavigationStore.Instance.IsTransitioning, 600));
             });
         }
 
@@ -256,8 +263,10 @@ namespace Tests
                 var hub = StartHub();
                 int stars = 0;
                 Object.FindObjectOfType<HubWakaBubbleRenderer>().OnStarEarnedEvent.AddListener(() => stars++);
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.Waka });
-                Assert.True(EngineHost.RunUntil(() => WakaBubbleStore.InstanceExists && WakaBubbleStore.Instance.GameState == WakaGameState.Playing, 100));
+                // A tap on the mascot opens the game.
+                Object.FindObjectOfType<HubMascotRenderer>().OnMascotClicked();
+                Assert.Equal(HubScreenState.Waka, hub.CurrentHubScreenState);
+                Assert.True(EngineHost.RunUntil(() => WakaBubbleStore.Instance.GameState == WakaGameState.Playing, 100));
                 var game = WakaBubbleStore.Instance;
                 EngineHost.Step();
 
