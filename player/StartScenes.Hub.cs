@@ -41,6 +41,7 @@ namespace PeldaNorPlayer
             AssetSingleton<AppRaterRenderer>.Prefab = AppRaterPrefab(prefabs);
             AssetSingleton<ScreenlockHelper>.Prefab = Bundled<ScreenlockHelper>(prefabs, "Screenlock");
             AssetSingleton<WakaLoader>.Prefab = WakaLoaderPrefab(prefabs);
+            AssetSingleton<AvatarFrameRenderer>.Prefab = AvatarFramePrefab(prefabs);
 
             // Camera, islands scroller and the camera path the scroller drives.
             var camera = new GameObject("Main Camera", typeof(Camera));
@@ -98,7 +99,7 @@ namespace PeldaNorPlayer
             front.SetActive(false);
             var frontLayer = front.AddComponent<HubUILevel1_FrontLayerRenderer>();
             Set(frontLayer, "_BlockPanel", Hidden(front.transform, "Block"));
-            Set(frontLayer, "_AvatarEditPanel", Child(front.transform, "Avatar Edit").AddComponent<HubUIAvatarEditPanel>());
+            Set(frontLayer, "_AvatarEditPanel", AvatarEditPanel(front.transform, prefabs));
             Set(frontLayer, "_AvatarPickerPanel", Hidden(front.transform, "Avatar Picker").AddComponent<HubUIAvatarPickerPanel>());
             Set(frontLayer, "_NewContentScroller", NewContentPanel(front.transform, prefabs));
             front.SetActive(true);
@@ -194,6 +195,64 @@ namespace PeldaNorPlayer
             Set(island, "_Animator", go.AddComponent<Animator>());
             var button = go.AddComponent<Button>();
             Wire(button, island, "OnIslandClicked");
+            return go;
+        }
+
+        /// <summary>The avatar editor: a scroller of the avatars, the star lock, age and gender.</summary>
+        static HubUIAvatarEditPanel AvatarEditPanel(Transform parent, Transform prefabs)
+        {
+            var go = Child(parent, "Avatar Edit");
+            var panel = go.AddComponent<HubUIAvatarEditPanel>();
+            var list = Child(go.transform, "Avatars");
+            list.AddComponent<RectTransform>().sizeDelta = new Vector2(810, 270);
+            list.AddComponent<ScrollRect>();
+            list.AddComponent<EnhancedScroller>();
+            var scroller = list.AddComponent<ChildAvatarScroller>();
+            var cell = Child(prefabs, "Avatar Cell").AddComponent<AvatarListCell>();
+            cell.cellIdentifier = "Avatar";
+            cell.ImgPortrait = cell.gameObject.AddComponent<Image>();
+            cell.AvatarAnimator = cell.gameObject.AddComponent<Animator>();
+            cell.Button = cell.gameObject.AddComponent<Button>();
+            Set(scroller, "_CellPrefab", cell);
+            Set(scroller, "_ScrollerAnimator", list.AddComponent<Animator>());
+            var age = Child(go.transform, "Age").AddComponent<HubUIAvatarAgeEditPanel>();
+            age.OnToggleOn = new UnityEvent();
+            foreach (var toggle in new[] { "_MaleTier1", "_FemaleTier1", "_MaleTier2", "_FemaleTier2", "_MaleTier3", "_FemaleTier3" })
+                Set(age, toggle, Child(age.transform, toggle.Substring(1)).AddComponent<Toggle>());
+            Set(panel, "_AvatarEditAnimator", go.AddComponent<Animator>());
+            Set(panel, "_AvatarScroller", scroller);
+            Set(panel, "_AgeEditPanel", age);
+            Set(panel, "_StarsLockAnimator", Child(go.transform, "Stars Lock").AddComponent<Animator>());
+            var validate = Child(go.transform, "Validate").AddComponent<Button>();
+            Wire(validate, panel, "SaveAndClose");
+            Set(panel, "_ValidationButton", validate);
+            var unlock = Child(go.transform, "Lock").AddComponent<Button>();
+            Wire(unlock, panel, "OnLockClicked");
+            Set(panel, "_LockButton", unlock);
+            Set(panel, "_ArrowAnimator", Child(go.transform, "Arrow").AddComponent<Animator>());
+            return panel;
+        }
+
+        /// <summary>The child's portrait with the star counter, shown over the hub and contents.</summary>
+        static GameObject AvatarFramePrefab(Transform holder)
+        {
+            var go = Child(holder, "AvatarFrame");
+            go.AddComponent<Recycler>().RecycleBin = Hidden(go.transform, "Recycle Bin").transform;
+            var frame = go.AddComponent<AvatarFrameRenderer>();
+            frame.FrameCanvas = go.AddComponent<Canvas>();
+            frame.RootTransform = Child(go.transform, "Root").AddComponent<RectTransform>();
+            frame.StarHolder = Child(frame.RootTransform, "Stars").AddComponent<RectTransform>();
+            frame.ImgPortrait = Child(frame.RootTransform, "Portrait").AddComponent<Image>();
+            frame.NamePlate = Child(frame.RootTransform, "Name Plate");
+            frame.TextName = frame.NamePlate.AddComponent<Text>();
+            frame.TextStarCount = frame.StarHolder.gameObject.AddComponent<Text>();
+            frame.AvatarAnimator = frame.RootTransform.gameObject.AddComponent<Animator>();
+            frame.BlockPanel = Hidden(go.transform, "Block");
+            var star = Child(holder, "Star Trail").AddComponent<AvatarStarTrail>();
+            star.gameObject.AddComponent<RectTransform>();
+            star.StarChild = Child(star.transform, "Star").transform;
+            star.gameObject.AddComponent<AudioSource>();
+            frame.AvatarStarPrefab = star;
             return go;
         }
 

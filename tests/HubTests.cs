@@ -7,6 +7,7 @@ using PeldaNor;
 using PeldaNor.NewContent;
 using PeldaNor.Services.Video;
 using PeldaNorPlayer;
+using PeldaNorServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -17,6 +18,7 @@ namespace Tests
     public class HubTests
     {
         readonly List<string> opened = new List<string>();
+        string baseUrl;
 
         /// <summary>
         /// Starts the app through Bootstrap to the hub with the given content bundles installed,
@@ -28,7 +30,8 @@ namespace Tests
             string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
             Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), Path.Combine(streaming, "ServerLinks.txt"));
+            File.WriteAllLines(Path.Combine(streaming, "ServerLinks.txt"), File.ReadAllLines(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"))
+                .Select(l => baseUrl != null && l.StartsWith("BASE_URL ") ? "BASE_URL " + baseUrl : l));
             foreach (var bundle in bundles)
                 ZipFile.Open(Path.Combine(folder, bundle), ZipArchiveMode.Create).Dispose();
             Application.streamingAssetsPath = streaming;
@@ -174,6 +177,67 @@ namespace Tests
                 Assert.False(CatalogStore.Instance.HasNewData);
                 Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService") && !AppNavigationStore.Instance.IsTransitioning, 600));
             });
+        }
+
+        [Fact]
+        public void AStarPricedAvatarIsUnlockedOnlyWithEnoughStars()
+        {
+            UnityMain.Run(() =>
+            {
+                // The app starts offline; the server comes up once the hub is open.
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                baseUrl = "http://127.0.0.1:" + port;
+                var hub = StartHub();
+                var server = new LoopbackServer(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+                server.Start(port);
+                try
+                {
+                    var progress = UserManagerStore.Instance.CurrentChild.CurrentProgress;
+                    // The avatars are fetched when the picker is asked for, even for a guest.
+                    Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarPicker });
+                    Assert.True(RunUntil(() => UserManagerStore.Instance.AvatarList != null));
+                    Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarEdit });
+                    var panel = Object.FindObjectOfType<HubUIAvatarEditPanel>();
+                    var scroller = Object.FindObjectOfType<ChildAvatarScroller>();
+                    Assert.True(RunUntil(() => scroller.SelectedAvatarInfo != null));
+
+                    var priced = UserManagerStore.Instance.AvatarList.First(a => !progress.IsAvatarUnlocked(a));
+                    scroller.SelectCell(UserManagerStore.Instance.AvatarList.IndexOf(priced));
+                    var unlock = panel.transform.Find("Lock").GetComponent<Button>();
+                    unlock.onClick.Invoke();
+                    EngineHost.Step();
+                    Assert.False(progress.IsAvatarUnlocked(priced));
+
+                    progress.AddStars(9, "test");
+                    unlock.onClick.Invoke();
+                    EngineHost.Step();
+                    Assert.True(progress.IsAvatarUnlocked(priced));
+                    // The nine stars fly from the counter of the avatar frame.
+                    var frame = AssetSingleton<AvatarFrameRenderer>.Instance;
+                    Assert.True(RunUntil(() => frame.TextStarCount.text == "0"));
+                }
+                finally
+                {
+                    server.Stop();
+                }
+            });
+        }
+
+        /// <summary>Steps frames until done; the server's answers take wall-clock time.</summary>
+        static bool RunUntil(System.Func<bool> done, int seconds = 10)
+        {
+            var until = System.DateTime.Now.AddSeconds(seconds);
+            while (!done())
+            {
+                if (System.DateTime.Now > until)
+                    return false;
+                EngineHost.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+            return true;
         }
 
         [Fact]
