@@ -104,7 +104,16 @@ namespace PeldaNorPlayer
             Set(frontLayer, "_NewContentScroller", NewContentPanel(front.transform, prefabs));
             front.SetActive(true);
 
+            // Level 2: the items of the open container, with a close button.
             var level2 = Hidden(canvas.transform, "Level 2");
+            var layer2 = new GameObject("Level 2 Layer");
+            layer2.SetActive(false);
+            var front2 = layer2.AddComponent<HubUILevel2_FrontLayerRenderer>();
+            Set(front2, "_BlockPanel", Hidden(level2.transform, "Block"));
+            Set(front2, "_ItemsScroller", ItemsScroller(level2.transform, prefabs));
+            var close = Hidden(level2.transform, "Close");
+            Set(front2, "_CloseContainerButton", close.AddComponent<Button>());
+            layer2.SetActive(true);
             var manager = new GameObject("HubUIManager");
             manager.SetActive(false);
             var uiManager = manager.AddComponent<HubUIManager>();
@@ -196,6 +205,24 @@ namespace PeldaNorPlayer
             var button = go.AddComponent<Button>();
             Wire(button, island, "OnIslandClicked");
             return go;
+        }
+
+        static HubUIIslandItemsScroller ItemsScroller(Transform parent, Transform prefabs)
+        {
+            var go = Hidden(parent, "Items");
+            go.AddComponent<RectTransform>().sizeDelta = new Vector2(1716, 400);
+            go.AddComponent<ScrollRect>();
+            var scroller = go.AddComponent<EnhancedScroller>();
+            var items = go.AddComponent<HubUIIslandItemsScroller>();
+            var cell = Child(prefabs, "Catalog Item").AddComponent<HubUICatalogItemRenderer>();
+            cell.cellIdentifier = "Item";
+            Set(cell, "_Thumbnail", cell.gameObject.AddComponent<RawImage>());
+            Set(cell, "_Button", cell.gameObject.AddComponent<Button>());
+            Set(cell, "_Animator", cell.gameObject.AddComponent<Animator>());
+            Set(cell, "_NewBorderAnimator", Child(cell.transform, "New Border").AddComponent<Animator>());
+            Set(items, "_Scroller", scroller);
+            Set(items, "_Prefab", cell);
+            return items;
         }
 
         /// <summary>The avatar editor: a scroller of the avatars, the star lock, age and gender.</summary>

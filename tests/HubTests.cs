@@ -95,8 +95,9 @@ namespace Tests
                 Assert.Equal(HubScreenState.Catalog, hub.CurrentHubScreenState);
                 Assert.Same(cartoons.Item, HubNavigatorStore.CurrentBreadcrumb.Peek());
                 Assert.True(level2.activeSelf);
+                Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<HubUICatalogItemRenderer>().Count(c => c.gameObject.activeInHierarchy) == 2, 200));
 
-                Dispatch(new MkHubCloseIslandContainer());
+                level2.transform.Find("Close").GetComponent<Button>().onClick.Invoke();
                 Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
                 Assert.Empty(HubNavigatorStore.CurrentBreadcrumb);
                 Assert.False(level2.activeSelf);
@@ -133,7 +134,9 @@ namespace Tests
                 var hub = StartHub();
                 var cartoons = (CatalogContainer)Island(hub, "Cartoons").Item;
                 Dispatch(new MKHubOpenContent { Item = cartoons });
-                Dispatch(new MKHubOpenContent { Item = cartoons.CatalogItems.Last() });
+                HubUICatalogItemRenderer animals = null;
+                Assert.True(EngineHost.RunUntil(() => (animals = Object.FindObjectsOfType<HubUICatalogItemRenderer>().FirstOrDefault(c => c.gameObject.activeInHierarchy && c.Item.EnglishTitle == "Animals")) != null, 200));
+                animals.GetComponent<Button>().onClick.Invoke();
 
                 var service = AppNavigationStore.Instance.ActiveService;
                 Assert.Equal("VideoService", service.SceneName);
