@@ -49,10 +49,16 @@ namespace PeldaNorPlayer
             var correction = Child(camera.transform, "Correction");
             var path = Child(null, "Camera Path").AddComponent<TweenUtils>();
             var canvas = new GameObject("Hub Canvas", typeof(Canvas));
-            var scroller = Child(canvas.transform, "Islands Scroller").AddComponent<ScrollRect>();
+            var scrollerGo = Child(canvas.transform, "Islands Scroller");
+            scrollerGo.AddComponent<RectTransform>();
+            var scroller = scrollerGo.AddComponent<ScrollRect>();
             scroller.content = Child(scroller.transform, "Content").AddComponent<RectTransform>();
             scroller.content.sizeDelta = new Vector2(6000, 600);
             scroller.onValueChanged.AddListener(path.SetPathProgress);
+            scroller.GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+            scroller.horizontal = true;
+            scroller.vertical = false;
+            Set(scroller.gameObject.AddComponent<HubUIIslandsScroller>(), "_ScrollRect", scroller);
 
             var navigatorGo = new GameObject("HubNavigator");
             navigatorGo.SetActive(false);

@@ -9,6 +9,7 @@ using PeldaNor.Services.Video;
 using PeldaNorPlayer;
 using PeldaNorServer;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -105,6 +106,33 @@ namespace Tests
                 // At the first level there is nothing to close.
                 Dispatch(new MkHubCloseIslandContainer());
                 Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
+            });
+        }
+
+        [Fact]
+        public void ASwipeOverTheIslandsSnapsToAnIslandAndFocusesIt()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub();
+                var first = hub.FocusedIsland;
+                var scroller = GameObject.Find("Hub Canvas").transform.Find("Islands Scroller").gameObject;
+                var e = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(1500, 500) };
+                foreach (var h in scroller.GetComponents<IInitializePotentialDragHandler>()) h.OnInitializePotentialDrag(e);
+                foreach (var h in scroller.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(e);
+                for (int i = 0; i < 10; i++)
+                {
+                    e.position += new Vector2(-60, 0);
+                    foreach (var h in scroller.GetComponents<IDragHandler>()) h.OnDrag(e);
+                    EngineHost.Step();
+                }
+                foreach (var h in scroller.GetComponents<IEndDragHandler>()) h.OnEndDrag(e);
+
+                var rect = scroller.GetComponent<ScrollRect>();
+                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland != first && rect.velocity == Vector2.zero, 600));
+                Assert.Equal(hub.FocusedIsland.ScrollPos, rect.horizontalNormalizedPosition, 3);
+                // The first swipe completes that onboarding step.
+                Assert.True(OnBoardingStore.Instance.HasSwipedIslands);
             });
         }
 
