@@ -408,6 +408,8 @@ namespace Tests
                 Assert.Equal(ContentType.Bubblezor, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.True(EngineHost.RunUntil(() => opened.Contains("Bubblezor"), 600));
                 Assert.Equal("", receiver.RetrieveCode());
+                // The scan is counted by the analytics tracker.
+                Assert.Contains(AnalyticsStore.Instance.googleAnalytics.LoggedEvents, h => h.EventCategory == "QR Code scan completed" && h.EventAction == "Code -> BUBBLES");
                 BackToTheHub();
             });
         }
