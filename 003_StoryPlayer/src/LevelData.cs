@@ -1,6 +1,8 @@
 using System;
 using UnityEngine;
 
+using PeldaNor.StoryPlayer;
+
 namespace StoryPlayer
 {
 	[Serializable]

@@ -24,7 +24,8 @@ namespace PeldaNor
         EmojiMusic,
         HotWheels,
         KidsRoom,
-        Ralvovik
+        Ralvovik,
+        CVSandbox
     }
 
     /// <summary>

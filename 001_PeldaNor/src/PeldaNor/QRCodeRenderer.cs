@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using FluxUnity;
 using SimpleJSON;
 using UnityEngine;
+using SurpriseryRenderState = Flux.SurpriseryRenderState;
 
 namespace PeldaNor
 {

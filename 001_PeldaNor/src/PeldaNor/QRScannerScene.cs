@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using FluxUnity;
-using PeldaNor.Flux.Hub.Redux.Actions;
 using SimpleJSON;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using FluxUnity;
 using UnityEngine;
 using System.Collections.Generic;
-using MKExternalInterface;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
