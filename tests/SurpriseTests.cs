@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using FluxUnity;
+using PeldaNor;
+using PeldaNor.Cache;
+using PeldaNorServer;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class SurpriseTests
+    {
+        class RecordingStore : IFluxStore
+        {
+            public readonly List<IFluxAction> seen = new List<IFluxAction>();
+            public int FluxStoreID { get { return 902; } }
+            public IFluxDispatcher Dispatcher { get { return MKDispatcher.Instance; } }
+            public void OnDispatch(IFluxAction action) { seen.Add(action); }
+            public void RegisterObserver(IFluxStoreObserver o) { }
+            public void UnregisterObserver(IFluxStoreObserver o) { }
+        }
+
+        static LoopbackServer StartServer()
+        {
+            string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+            var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+            server.Start();
+            string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL " + server.BaseUrl : l));
+            Application.streamingAssetsPath = folder;
+            // The prefabs the app's singletons are made from (language manager, message box).
+            PeldaNorPlayer.StartScenes.Register();
+            return server;
+        }
+
+        /// <summary>Steps frames (real HTTP answers take wall-clock time) until done.</summary>
+        static void RunUntil(Func<bool> done, int seconds = 15)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (!done())
+            {
+                Assert.True(DateTime.Now < until, "timed out");
+                EngineHost.Step();
+                Thread.Sleep(1);
+            }
+        }
+
+        /// <summary>Runs the frames of the given game time.</summary>
+        static void RunFor(float seconds)
+        {
+            float end = Time.time + seconds;
+            while (Time.time < end) EngineHost.Step();
+        }
+
+        /// <summary>
+        /// The surprise pictures the device has seen before, as the resource cache holds them
+        /// (the server stand-in serves no pictures).
+        /// </summary>
+        static void CachePictures()
+        {
+            var catalog = SimpleJSON.JSON.Parse(File.ReadAllText(Path.Combine(LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot), "surprises.json")));
+            var png = new Texture2D(4, 4).EncodeToPNG();
+            foreach (SimpleJSON.JSONNode item in catalog["result"]["surprises_detail"].Children)
+            {
+                foreach (var url in new[] { item["image"].Value, item["imageDetail"].Value })
+                {
+                    string file = Path.Combine(Application.persistentDataPath, "picture" + item["id"].AsInt + Path.GetFileName(url));
+                    File.WriteAllBytes(file, png);
+                    DBManager.Instance.AddCachedFile(new CachedFile { Url = url, Filename = file, ResourceType = (int)MKExternal.ResourceType.TEXTURE, SizeOnDisk = png.Length });
+                }
+            }
+        }
+
+        /// <summary>
+        /// The store as a new start of the app has it: the singleton lives for the whole test run, so
+        /// its state is cleared, it is registered again and initialised against this test's data.
+        /// </summary>
+        static SurpriseryStore StartStore()
+        {
+            var store = SurpriseryStore.Instance;
+            for (var t = typeof(SurpriseryStore); t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                    if (f.FieldType != typeof(Thread)) f.SetValue(store, null);
+            if (MKDispatcher.Instance.GetStore(store.FluxStoreID) != store) MKDispatcher.Instance.RegisterStore(store);
+            store.Initialize();
+            return store;
+        }
+
+        static SurpriseryStore StartStoreWithCatalog()
+        {
+            var store = StartStore();
+            RunUntil(() => store.SIUpToDate && store.SurpriseInfo != null);
+            return store;
+        }
+
+        static void Dispatch(IFluxAction action) { MKDispatcher.Instance.Dispatch(action); }
+
+        static MachineRenderer Machine()
+        {
+            var root = new GameObject("MachineScene");
+            root.SetActive(false);
+            var machine = root.AddComponent<MachineRenderer>();
+            machine.MachineView = new GameObject("MachineView");
+            machine.Machine = new GameObject("Machine");
+            machine.SupSprite = new GameObject("Surprise").AddComponent<SpriteRenderer>();
+            machine.ButtonAnim = new GameObject("Button").AddComponent<Animator>();
+            machine.MachineAnim = machine.Machine.AddComponent<Animator>();
+            machine.MachineView.SetActive(false);
+            root.SetActive(true);
+            EngineHost.Step();
+            return machine;
+        }
+
+        static void Register(LoopbackServer server, string email)
+        {
+            var body = "{\"pincode\": \"1234\",\"avatar\": {\"name\": \"Ana\" },\"password\": \"" + ServiceManager.ToMD5Hash("pw") +
+                "\",\"gender\": \"F\",\"terms_conds\": [],\"email\": \"" + email + "\",\"child_avatars\": [{\"name\": \"Leo\" }],\"country\": \"526151\",\"date_of_birth\": 500000000}";
+            var request = new SvRegister("en-US", body);
+            bool done = false;
+            ServiceManager.Instance.StartCoroutine(Wait(ServiceManager.Instance.GetService(request), () => done = true));
+            RunUntil(() => done);
+            bool loggedIn = false;
+            ServiceManager.Instance.StartCoroutine(Wait(ServiceManager.Instance.Login(email, ServiceManager.ToMD5Hash("pw")), () => loggedIn = true));
+            RunUntil(() => loggedIn);
+            Assert.False(UserManagerStore.Instance.CurrentUser.IsGuest);
+        }
+
+        static System.Collections.IEnumerator Wait(System.Collections.IEnumerator routine, Action end)
+        {
+            while (routine.MoveNext()) yield return routine.Current;
+            end();
+        }
+
+        [Fact]
+        public void CollectionComesFromServerAndDatabaseAndShowsAFamilyAndAnItem()
+        {
+            UnityMain.Run(() =>
+            {
+                using (var server = StartServer())
+                {
+                    // A guest (child -1) unlocked the blue moon on this device before.
+                    DBManager.Instance.AddSurprise(-1, 2);
+                    DBManager.Instance.FlushRequests();
+                    var store = StartStoreWithCatalog();
+
+                    Assert.Contains(server.Received, r => r.StartsWith("GET_SURPRISERYCATALOG"));
+                    Assert.Equal(new[] { "Sky", "Sea" }, store.SurpriseInfo.families.Select(f => f.title));
+                    Assert.True(store.SurpriseInfo.AllItemList[2].unlocked);
+                    Assert.False(store.SurpriseInfo.AllItemList[1].unlocked);
+                    Assert.Equal("Sky", store.FamilyWithMostUnlockedItems.title);
+                    // The catalog is kept for the next start without network.
+                    Assert.NotNull(DBManager.Instance.GetSupCatalog(UserManagerStore.Instance.CurrentUser.CountryID));
+
+                    var sea = store.SurpriseInfo.families[1];
+                    Dispatch(new MK_SUP_SELECT_FAMILY { SurpriseFamily = sea });
+                    Assert.Same(sea, store.CurrentFamily);
+
+                    var fish = store.SurpriseInfo.AllItemList[4];
+                    Dispatch(new MK_SUP_VIEW_ITEM { SupSelectedItem = new SupSelectedItem { Item = fish } });
+                    Assert.Equal(Flux.SurpriseryColletionState.VIEW_ITEM, store.CollectionState);
+                    Assert.Same(fish, store.CurrentItem.Item);
+
+                    // While an item is open, another family cannot be picked.
+                    Dispatch(new MK_SUP_SELECT_FAMILY { SurpriseFamily = store.SurpriseInfo.families[0] });
+                    Assert.Same(sea, store.CurrentFamily);
+
+                    Dispatch(new MK_SUP_CLOSE_ITEM());
+                    Assert.Null(store.CurrentItem);
+                    Assert.Equal(Flux.SurpriseryColletionState.VIEW_COLLECTION, store.CollectionState);
+                }
+            });
+        }
+
+        [Fact]
+        public void GuestGetsOneDailySurpriseADayFromTheMachine()
+        {
+            UnityMain.Run(() =>
+            {
+                using (StartServer())
+                {
+                    CachePictures();
+                    var store = StartStoreWithCatalog();
+                    RunUntil(() => store.DailyInfo != null && store.DailyInfo.texture != null);
+                    Assert.True(store.IsDailySurpriseAvailable());
+                    int daily = int.Parse(store.DailyInfo.id);
+
+                    var machine = Machine();
+                    Assert.True(machine.MachineView.activeSelf);
+                    Assert.NotNull(machine.SupSprite.sprite);
+
+                    machine.ButtonClick();
+                    RunFor(5.2f);
+
+                    var item = store.SurpriseInfo.AllItemList[daily];
+                    Assert.True(item.unlocked);
+                    Assert.Same(item, store.SupItem);
+                    Assert.Equal(Flux.SurpriseryColletionState.VIEW_UNLOCKED, store.CollectionState);
+                    Assert.Contains(daily, DBManager.Instance.GetSurprises(-1));
+                    Assert.Equal(DateTime.Now.DayOfYear.ToString(), DBManager.Instance.GetSetting("last_daily_sup_unlock", ""));
+                    Assert.False(store.IsDailySurpriseAvailable());
+
+                    // The next start on the same day offers none.
+                    StartStoreWithCatalog();
+                    RunUntil(() => store.DailyUnlocked);
+                    Assert.Null(store.DailyInfo);
+                    Assert.False(store.IsDailySurpriseAvailable());
+                }
+            });
+        }
+
+        [Fact]
+        public void MachineUnlocksARegisteredChildsSurpriseThroughTheServer()
+        {
+            UnityMain.Run(() =>
+            {
+                using (var server = StartServer())
+                {
+                    CachePictures();
+                    var store = StartStoreWithCatalog();
+                    Register(server, "mia@mail.example");
+                    RunUntil(() => store.SIUpToDate && store.SurpriseInfo != null && store.DailyInfo != null && store.DailyInfo.texture != null);
+                    Assert.Contains(server.Received, r => r.StartsWith("DAILY_SUP user-"));
+                    int child = UserManagerStore.Instance.CurrentChild.ChildID;
+
+                    var machine = Machine();
+                    machine.ButtonClick();
+                    RunUntil(() => store.SupItem != null);
+
+                    int daily = store.SupItem.id;
+                    Assert.Contains(server.Received, r => r.StartsWith("UNLOCK_SURPRISE"));
+                    Assert.True(store.SurpriseInfo.AllItemList[daily].unlocked);
+                    Assert.Contains(daily, DBManager.Instance.GetSurprises(child));
+                }
+            });
+        }
+    }
+}
