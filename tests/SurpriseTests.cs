@@ -239,5 +239,109 @@ namespace Tests
                 }
             });
         }
-    }
+    
+        /// <summary>A printed QR code as a camera sees it: the code's picture in Color32 pixels.</summary>
+        static Color32[] QRImage(string text, out int width, out int height)
+        {
+            var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 160, Height = 160, Margin = 2 } };
+            var data = writer.Write(text);
+            width = data.Width;
+            height = data.Height;
+            var pixels = new Color32[width * height];
+            for (int i = 0; i < pixels.Length; i++)
+                pixels[i] = new Color32(data.Pixels[i * 4 + 2], data.Pixels[i * 4 + 1], data.Pixels[i * 4], data.Pixels[i * 4 + 3]);
+            return pixels;
+        }
+
+        /// <summary>The QR service's scene: the scanner with its camera image, the interface over it.</summary>
+        static QRServiceInterface QRService(List<string> scanned)
+        {
+            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            var holder = new GameObject("Screenlock");
+            holder.SetActive(false);
+            holder.AddComponent<ScreenlockHelper>();
+            AssetSingleton<ScreenlockHelper>.Prefab = holder;
+
+            var info = ScriptableObject.CreateInstance<AppServiceInfo>();
+            info.ServiceContext = new QRServiceContext(() => { }, code => scanned.Add(code), ScreenOrientation.Portrait);
+            var navigation = AppNavigationStore.Instance;
+            if (MKDispatcher.Instance.GetStore(navigation.FluxStoreID) != navigation) MKDispatcher.Instance.RegisterStore(navigation);
+            Dispatch(new MK_OPEN_APP_SERVICE { Service = info });
+
+            var root = new GameObject("QRService");
+            root.SetActive(false);
+            var image = new GameObject("Cam", typeof(RectTransform)).AddComponent<UnityEngine.UI.RawImage>();
+            image.gameObject.AddComponent<UnityEngine.UI.AspectRatioFitter>();
+            image.transform.SetParent(root.transform, false);
+            var scanner = root.AddComponent<PeldaNor.QRScanner>();
+            scanner.CamImage = image;
+            var service = root.AddComponent<QRServiceInterface>();
+            PeldaNorPlayer.StartScenes.Set(service, "_Scanner", scanner);
+            service.CrossairAnimator = root.AddComponent<Animator>();
+            service.ErrorBox = new GameObject("ErrorBox");
+            service.ErrorBoxText = service.ErrorBox.AddComponent<UnityEngine.UI.Text>();
+            service.BlockPanel = new GameObject("Block");
+            root.SetActive(true);
+            EngineHost.Step();
+            return service;
+        }
+
+        /// <summary>Holds the code up to the camera: the scanner's reader decodes the frame and the scanner reports the text.</summary>
+        static void Scan(QRServiceInterface service, string code)
+        {
+            int width, height;
+            var frame = QRImage(code, out width, out height);
+            var reader = new ZXing.BarcodeReader { AutoRotate = true };
+            reader.Options.TryHarder = true;
+            var result = reader.Decode(frame, width, height);
+            Assert.NotNull(result);
+            service.GetComponent<PeldaNor.QRScanner>().OnCodeScanned(result.Text);
+        }
+
+        [Fact]
+        public void ValidQRCodeUnlocksItsSurpriseThroughTheMachineAndAUsedOneIsRefused()
+        {
+            UnityMain.Run(() =>
+            {
+                var recorder = new RecordingStore();
+                using (var server = StartServer())
+                {
+                    CachePictures();
+                    var store = StartStoreWithCatalog();
+                    Register(server, "qr@mail.example");
+                    RunUntil(() => store.SIUpToDate && store.SurpriseInfo != null);
+                    MKDispatcher.Instance.RegisterStore(recorder);
+                    var service = QRService(new List<string>());
+
+                    Scan(service, "SUP3");
+                    RunUntil(() => recorder.seen.OfType<MkOpenSupMachine>().Any());
+                    Assert.Equal(3, store.ItemToUnlock);
+                    Assert.Equal(Flux.SurpriseryRenderState.COLLECTION, store.RenderState);
+                    Assert.Equal(SurpriseryStore.SurpriseUnlockSource.QRCode, store.CurrentUnlockSource);
+                    string dayCode = "SUP3" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day;
+                    Assert.Equal(dayCode, store.CodeToUnlock);
+
+                    // The same code again: the server has it as used (480) and the scanner says so.
+                    Scan(service, "SUP3");
+                    RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
+                    Assert.Equal(MKLanguageManager.Instance.GetTextValue("SORPRESARIO_QRCODE_ALREADY_USED"), MessageBox.Instance.TextMessage.text);
+                    Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
+                    PeldaNorPlayer.StartScenes.PressOk(MessageBox.Instance);
+
+                    var machine = Machine();
+                    machine.ButtonClick();
+                    RunUntil(() => store.SupItem != null);
+                    Assert.True(store.SurpriseInfo.AllItemList[3].unlocked);
+                    Assert.Contains(server.Received, r => r.StartsWith("UNLOCK_SURPRISE"));
+                    Assert.True(store.UsedQRCodes.ContainsKey(dayCode));
+
+                    // Once unlocked, the code is refused on the device without asking the server.
+                    EngineHost.RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() == null, 200);
+                    Scan(service, "SUP3");
+                    RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
+                    Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
+                }
+            });
+        }
+}
 }
