@@ -9,6 +9,7 @@ namespace StoryPlayer
 	{
 		None,
 		Initializing,
+		LoadingAssets,
 		Ready,
 		Playing,
 		Closed
