@@ -343,5 +343,131 @@ namespace Tests
                 }
             });
         }
+
+        static Sprite Picture(string name)
+        {
+            var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
+            sprite.name = name;
+            return sprite;
+        }
+
+        /// <summary>
+        /// The memory game's handler as the mini-games scene holds it: its game prefab (the game's
+        /// store on an inactive object until the game starts), card pictures and cell sizes per level.
+        /// </summary>
+        static MemGameHandler MemoryHandler()
+        {
+            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var game = new GameObject("MemGame");
+            game.transform.SetParent(prefabs.transform, false);
+            var asset = game.AddComponent<StoryPlayer.MemoryGame.MemGameAsset>();
+            var storeObject = new GameObject("Store");
+            storeObject.transform.SetParent(game.transform, false);
+            storeObject.SetActive(false);
+            asset.Store = storeObject.AddComponent<StoryPlayer.MemoryGame.MemGameStore>();
+            asset.Store.GameCanvas = storeObject.AddComponent<Canvas>();
+            asset.Store.OnGameStarted = new UnityEngine.Events.UnityEvent();
+            asset.Store.OnGameEnded = new UnityEngine.Events.UnityEvent();
+            asset.Store.OnUnlockSuccess = new StoryPlayer.MyBoolEvent();
+
+            var handler = new GameObject("MemGameHandler").AddComponent<MemGameHandler>();
+            handler.GamePrefab = asset;
+            handler.CardImages = Enumerable.Range(0, 7).Select(i => Picture("card" + i)).ToList();
+            handler.PowerUpBackSprite = new List<Sprite> { Picture("power") };
+            handler.CellSizesPerLevel = Enumerable.Range(0, 5).Select(i => new Vector2(2 - i * 0.2f, 2 - i * 0.2f)).ToArray();
+            return handler;
+        }
+
+        /// <summary>
+        /// The guest of a new install: the guest user and child are made once per process, so they
+        /// are made again (their progress is read from this test's data folder).
+        /// </summary>
+        static ChildProgress NewGuestProgress()
+        {
+            typeof(User).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(Child).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            return UserManagerStore.Instance.CurrentChild.CurrentProgress;
+        }
+
+        /// <summary>Plays a memory round: 'm' a matched pair, 'f' a wrong pair, as the board reports them.</summary>
+        static void Play(string moves)
+        {
+            foreach (char move in moves)
+            {
+                if (move == 'm') StoryPlayer.SPDispatcher.Instance.Dispatch(new StoryPlayer.MemoryGame.MEM_UNLOCKED_CARD());
+                else StoryPlayer.SPDispatcher.Instance.Dispatch(new StoryPlayer.MemoryGame.MEM_UNLOCK_FAILED());
+                EngineHost.Step();
+            }
+        }
+
+        [Fact]
+        public void SurpriseMemoryGameRunsARoundAndTheMeterGivesStars()
+        {
+            UnityMain.Run(() =>
+            {
+                PeldaNorPlayer.StartScenes.Register();
+                var progress = NewGuestProgress();
+                var surprise = progress.RegisterSurprise(3);
+                var handler = MemoryHandler();
+                int finished = 0, meterChanges = 0;
+                handler.Initalize(new PlaySurpriseryGameParameters { SurpriseProgress = surprise, MiniGameType = SurpriseryMiniGameType.Memory },
+                    Picture("surprise"), () => finished++, () => meterChanges++);
+
+                // Level 0: three pairs of cards plus the surprise's own picture.
+                var store = handler.GetComponentInChildren<StoryPlayer.MemoryGame.MemGameStore>(true);
+                Assert.Equal(4, store.NumCards);
+                Assert.Equal("surprise", store.CardImages.Last().name);
+                Assert.Equal(new Vector2(2, 2), store.CellSize);
+
+                handler.StartGame();
+                Assert.Equal(StoryPlayer.MiniGameState.Playing, store.GameState);
+                // A match is worth 100/3 = 33 points, a miss takes 20.
+                Play("mf");
+                Assert.Equal(13, handler.StarMeter);
+                Play("mmm");
+                Assert.Equal(StoryPlayer.MiniGameState.Closed, store.GameState);
+                Assert.Equal(1, finished);
+                Assert.Equal(5, meterChanges);
+                Assert.Equal(100, handler.StarMeter);
+                Assert.Equal(3, handler.StarsGained);
+                Assert.Equal(3, surprise.UnlockedStars);
+                Assert.Equal(1, progress.MemoryPlayedGames);
+
+                // Moves after the end change nothing.
+                Play("m");
+                Assert.Equal(1, finished);
+                Assert.Equal(5, meterChanges);
+            });
+        }
+
+        [Theory]
+        [InlineData("mffmffmffm", 33, 1)]
+        [InlineData("mffmfmfm", 59, 2)]
+        public void MemoryMeterThresholdsGiveOneOrTwoStarsAndOnlyNewStarsCount(string moves, int meter, int stars)
+        {
+            UnityMain.Run(() =>
+            {
+                PeldaNorPlayer.StartScenes.Register();
+                var surprise = NewGuestProgress().RegisterSurprise(4);
+                var handler = MemoryHandler();
+                handler.Initalize(new PlaySurpriseryGameParameters { SurpriseProgress = surprise }, Picture("surprise"), null, null);
+                handler.StartGame();
+                Play(moves);
+                Assert.Equal(meter, handler.StarMeter);
+                Assert.Equal(stars, handler.StarsGained);
+
+                // A second round as good as the first earns no more stars for this surprise.
+                UnityEngine.Object.Destroy(handler.gameObject);
+                EngineHost.Step();
+                var again = MemoryHandler();
+                again.Initalize(new PlaySurpriseryGameParameters { SurpriseProgress = surprise }, Picture("surprise"), null, null);
+                again.StartGame();
+                Play(moves);
+                Assert.Equal(0, again.StarsGained);
+                Assert.Equal(stars, surprise.UnlockedStars);
+            });
+        }
 }
 }
