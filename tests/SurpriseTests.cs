@@ -324,7 +324,7 @@ namespace Tests
                     // The same code again: the server has it as used (480) and the scanner says so.
                     Scan(service, "SUP3");
                     RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
-                    Assert.Equal(MKLanguageManager.Instance.GetTextValue("SORPRESARIO_QRCODE_ALREADY_USED"), MessageBox.Instance.TextMessage.text);
+                    Assert.Equal("This code has already been used.", MessageBox.Instance.TextMessage.text);
                     Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
                     PeldaNorPlayer.StartScenes.PressOk(MessageBox.Instance);
 
@@ -339,8 +339,43 @@ namespace Tests
                     EngineHost.RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() == null, 200);
                     Scan(service, "SUP3");
                     RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
+                    Assert.Equal("This code has already been used.", MessageBox.Instance.TextMessage.text);
                     Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
+                    PeldaNorPlayer.StartScenes.PressOk(MessageBox.Instance);
+
+                    // A code the server does not know is an error, not an unlock.
+                    InternetChecker.Instance.Start();
+                    RunUntil(() => InternetChecker.Instance.HasInternet);
+                    EngineHost.RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() == null, 200);
+                    Scan(service, "NOT-A-SURPRISE");
+                    RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
+                    Assert.Equal("Something went wrong. Please try again.", MessageBox.Instance.TextMessage.text);
+                    Assert.Equal(1, recorder.seen.OfType<MkOpenSupMachine>().Count());
                 }
+            });
+        }
+
+        [Fact]
+        public void UsedCodesExpireAfterADayAndBadRepliesParseToNothing()
+        {
+            UnityMain.Run(() =>
+            {
+                using (StartServer())
+                {
+                    string key = "guest_qr_list" + UserManagerStore.Instance.CurrentChild.ChildID;
+                    DBManager.Instance.AddSetting(key, "OLD," + DateTime.Now.AddHours(-25).Ticks + ";NEW," + DateTime.Now.AddHours(-23).Ticks + ";");
+                    var store = StartStoreWithCatalog();
+                    Assert.Equal(new[] { "NEW" }, store.UsedQRCodes.Keys);
+
+                    // A code registered by external content is kept with its time.
+                    Dispatch(new RegisterExternalQR { UnlockCode = "EXT1" });
+                    Assert.Contains("EXT1,", DBManager.Instance.GetSetting(key, ""));
+                }
+
+                Assert.Equal(new[] { "1", "3" }, new UnlockedSurpriseListParser().Parse("{\"result\":{\"unlockedSurprise\":[\"1\",\"3\"]}}").unlockedSurprise);
+                Assert.Null(new UnlockedSurpriseListParser().Parse(""));
+                Assert.Null(new SurpriseParser().Parse("{\"result\":{\"timestamp\":1}}"));
+                Assert.Equal("7", new DailyInfoParser().Parse("{\"result\":{\"id\":\"7\",\"title\":\"Moon\"}}").id);
             });
         }
 
