@@ -8,7 +8,9 @@ using FluxUnity;
 using PeldaNor;
 using PeldaNor.Cache;
 using PeldaNorServer;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -84,6 +86,8 @@ namespace Tests
         static SurpriseryStore StartStore()
         {
             var store = SurpriseryStore.Instance;
+            // Made just now, it has asked for the catalog already: that answer is waited for first.
+            RunUntil(() => store.SIUpToDate);
             for (var t = typeof(SurpriseryStore); t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
                     if (f.FieldType != typeof(Thread)) f.SetValue(store, null);
@@ -502,6 +506,132 @@ namespace Tests
                 Play(moves);
                 Assert.Equal(0, again.StarsGained);
                 Assert.Equal(stars, surprise.UnlockedStars);
+            });
+        }
+
+        static GameObject Node(string name, Transform parent = null)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        static SurpriseCellItem CellItem(Transform cell, string name)
+        {
+            var go = Node(name, cell);
+            go.AddComponent<Button>();
+            var item = go.AddComponent<SurpriseCellItem>();
+            item.SurpriseImage = Node("Picture", go.transform).AddComponent<Image>();
+            item.LockedImage = Node("Lock", go.transform).AddComponent<Image>();
+            item.Animator = go.AddComponent<Animator>();
+            item.StarList = new List<Image>();
+            return item;
+        }
+
+        /// <summary>
+        /// The collection scene: the family tabs (a tab button prefab), the scroller of two-item
+        /// cells, the item view and the renderer over them.
+        /// </summary>
+        static CollectionRenderer Collection()
+        {
+            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            var prefabs = Node("Prefabs");
+            prefabs.SetActive(false);
+            var tab = Node("Tab", prefabs.transform);
+            var button = tab.AddComponent<TabButton>();
+            button.CollectionImage = Node("Logo", tab.transform).AddComponent<RawImage>();
+            button.ColorCircle = Node("Circle", tab.transform).AddComponent<Image>();
+            button.Animator = tab.AddComponent<Animator>();
+            var cell = Node("Cell", prefabs.transform).AddComponent<SurpriseCell>();
+            cell.Top = CellItem(cell.transform, "Top");
+            cell.Bottom = CellItem(cell.transform, "Bottom");
+
+            var root = Node("Collection");
+            root.GetComponent<RectTransform>().sizeDelta = new Vector2(1200, 800);
+            root.SetActive(false);
+            var renderer = root.AddComponent<CollectionRenderer>();
+            var tabs = Node("Tabs", root.transform);
+            Node("Container", tabs.transform).AddComponent<LayoutElement>();
+            renderer.TabManager = tabs.AddComponent<TabManager>();
+            renderer.TabManager.ButtonPrefab = tab;
+            renderer.TabManager.Container = tabs.transform.GetChild(0);
+            var scroller = Node("Scroller", root.transform);
+            scroller.GetComponent<RectTransform>().sizeDelta = new Vector2(1200, 600);
+            scroller.AddComponent<ScrollRect>();
+            scroller.AddComponent<EnhancedScroller>();
+            renderer.Scroller = scroller.AddComponent<SurpriseScroller>();
+            renderer.Scroller.CanvasRect = root.GetComponent<RectTransform>();
+            renderer.Scroller.CellPrefab = cell;
+
+            var view = Node("ItemView", root.transform).AddComponent<SurpriseItemView>();
+            view.RTransform = view.GetComponent<RectTransform>();
+            view.BoxAnimator = view.gameObject.AddComponent<Animator>();
+            view.SupriseAnimator = Node("Toy", view.transform).AddComponent<Animator>();
+            view.SupriseImage = view.SupriseAnimator.gameObject.AddComponent<Image>();
+            view.PlayButtons = new[] { Node("Play", view.transform).AddComponent<Button>() };
+            view.PlayContentButton = Node("PlayContent", view.transform).AddComponent<Button>();
+            view.PlayContentContainer = Node("ContentButtons", view.transform);
+            view.PlayButtonsContainer = Node("GameButtons", view.transform);
+            view.BlockPanel = Node("Block", view.transform);
+            view.StarList = Enumerable.Range(0, 3).Select(i => Node("Star" + i, view.transform).AddComponent<Animator>()).ToList();
+            renderer.SurpriseItemView = view;
+
+            renderer.CollectionView = Node("View", root.transform);
+            renderer.CameraObject = Node("CollectionCamera", root.transform);
+            renderer.Title = Node("Title", root.transform).AddComponent<Text>();
+            renderer.BackgroundList = new List<GameObject>();
+            root.SetActive(true);
+            EngineHost.Step();
+            return renderer;
+        }
+
+        static SurpriseCellItem Shown(CollectionRenderer collection, int id)
+        {
+            return collection.Scroller.GetComponentsInChildren<SurpriseCellItem>().FirstOrDefault(i => i.TestID == id && i.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void CollectionScreenShowsFamiliesPicksOneAndOpensAnUnlockedItem()
+        {
+            UnityMain.Run(() =>
+            {
+                using (StartServer())
+                {
+                    // Online from the start, so the catalog is not asked for again while the screen shows.
+                    InternetChecker.Instance.Start();
+                    RunUntil(() => InternetChecker.Instance.HasInternet);
+                    CachePictures();
+                    DBManager.Instance.AddSurprise(-1, 2);
+                    DBManager.Instance.FlushRequests();
+                    var store = StartStoreWithCatalog();
+                    var collection = Collection();
+
+                    // The family with the most unlocked surprises shows first, the unlocked one first.
+                    var tabs = collection.TabManager.Container.GetComponentsInChildren<TabButton>();
+                    Assert.Equal(2, tabs.Length);
+                    Assert.Equal("Sky", collection.TabManager.ActiveButton.Family.title);
+                    Assert.Equal(new[] { 2, 3, 1 }, store.SurpriseInfo.families[0].ItemList.Select(i => i.id));
+                    Assert.NotNull(Shown(collection, 1));
+
+                    // Picking the sea tab shows its surprise; a locked one does not open.
+                    tabs.First(t => t.Family.title == "Sea").Click();
+                    EngineHost.Step();
+                    Assert.Equal("Sea", store.CurrentFamily.title);
+                    Assert.Equal("Sea", collection.TabManager.ActiveButton.Family.title);
+                    Shown(collection, 4).GetComponent<Button>().onClick.Invoke();
+                    Assert.Null(store.CurrentItem);
+
+                    tabs.First(t => t.Family.title == "Sky").Click();
+                    EngineHost.Step();
+                    Shown(collection, 2).GetComponent<Button>().onClick.Invoke();
+                    Assert.Equal(2, store.CurrentItem.Item.id);
+                    RunFor(1.2f);
+                    Assert.True(collection.SurpriseItemView.Active);
+                    Assert.True(collection.SurpriseItemView.PlayButtons[0].gameObject.activeSelf);
+
+                    Dispatch(new MK_SUP_CLOSE_ITEM());
+                    Assert.Null(store.CurrentItem);
+                }
             });
         }
 }
