@@ -9,6 +9,10 @@ namespace StoryPlayer
 	{
 		None,
 		Initializing,
+		// Older names of the loading steps; the stores go from Initializing to Ready, so ">= any of them" means loaded.
+		LoadingAssets,
+		LoadEnd,
+		AssetsLoaded = LoadEnd,
 		Ready,
 		Playing,
 		Closed

@@ -30,6 +30,14 @@ namespace StoryPlayer.DrawingActivity
 
 		public MiniGameState GameState { get; private set; }
 
+		/// <summary>
+		/// The older name of the game states the tool buttons compare with.
+		/// </summary>
+		public static class eGameState
+		{
+			public const MiniGameState AssetsLoaded = MiniGameState.AssetsLoaded;
+		}
+
 		public List<Color32> ColorPalette { get; private set; }
 		public Color32 SelectedButtonColor { get; private set; }
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using FluxUnity;
 
-using StoryPlayer.Minigame;
 
 
 

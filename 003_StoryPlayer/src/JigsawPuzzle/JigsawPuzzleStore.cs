@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 
 using StoryPlayer;
-using StoryPlayer.Minigame;
 
 namespace StoryPlayer.JigsawPuzzle
 {

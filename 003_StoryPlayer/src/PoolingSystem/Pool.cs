@@ -22,7 +22,7 @@ namespace PoolingSystem
 	/// A pool of reusable GameObjects kept as inactive children of the pool's object. Spawn hands out
 	/// an idle copy of the prefab (making one when none is idle), Despawn takes it back.
 	/// </summary>
-	public class Pool : MonoBehaviour
+	public partial class Pool : MonoBehaviour
 	{
 		public List<PoolOptions> PoolOptionsContainer = new List<PoolOptions>();
 
