@@ -1,5 +1,6 @@
 using DG.Tweening;
-using StoryPlayerFlux;
+using FluxUnity;
+using StoryPlayer.BucketGame;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -34,6 +35,12 @@ namespace StoryPlayer
         private ParticleSystem TrailParticleSystem;
         public ParticleSystem BadHitParticleSpawner;
         public ParticleSystem GoodHitParticleSpawner;
+
+        /// <summary>
+        /// Seconds a picked shield keeps bad items from costing points.
+        /// </summary>
+        public float ShieldDuration = 5f;
+        private float _ShieldedUntil = -1f;
    
         private void Start()
         {
@@ -64,8 +71,10 @@ namespace StoryPlayer
                 PlaceTrailParticleSystem();
                 StartCoroutine(AnimatePaddle());
             }
-            
-          
+            else if (refreshEvent is BucketPickedPower power && power.Type == BucketPowerItem.PowerUpType.Shield)
+            {
+                _ShieldedUntil = Time.time + ShieldDuration;
+            }
         }
 
 
@@ -223,7 +232,7 @@ namespace StoryPlayer
             if (item != null)
             {
                 // The catch is dispatched before any effects, for good and bad items alike.
-                FluxDispatcher.Instance.Dispatch(new FluxAction(FluxActionType.BUCKET_COUGHT_ITEM, item.Bad));
+                FluxDispatcher<SPDispatcher>.Instance.Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = item.Bad, IsShielded = Time.time < _ShieldedUntil } });
 
                 if (item.Bad)
                 {
@@ -255,7 +264,7 @@ namespace StoryPlayer
                     item.transform.DOMove(this.transform.position, 0.3f).SetEase(Ease.OutQuad);
                     // The good item is recycled only when the shrink tween finishes.
                     item.transform.DOScale(0, 0.3f).SetEase(Ease.OutQuad).OnComplete(() => {
-                            item.Destroy();
+                            item.RemoveItem();
                     });
 
                     PlayClip(_Store.GoodPopClip);
@@ -268,7 +277,7 @@ namespace StoryPlayer
                 if (item.Bad)
                 {
                     // Bad items are recycled at once with no tween.
-                    item.Destroy();
+                    item.RemoveItem();
                 }
 
                 if (_Animator != null && !string.IsNullOrEmpty(_Store.PadleHitTrigger))
@@ -316,6 +325,9 @@ namespace StoryPlayer
         private void PlayClip(AudioClip clip)
         {
             if (clip == null)
+                return;
+
+            if (_AudioSource == null)
                 return;
 
             _AudioSource.clip = clip;

@@ -1,6 +1,7 @@
 using DG.Tweening;
 
-using StoryPlayerFlux;
+using FluxUnity;
+using StoryPlayer.BucketGame;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,6 @@
-using StoryPlayerFlux;
+using FluxUnity;
+using PoolingSystem;
+using StoryPlayer.BucketGame;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
@@ -15,6 +17,8 @@ namespace StoryPlayer
         private BucketGameStore _Store;
         private bool _Uregistered;
         private Recycler _Recycler;
+
+        const string POOL_ITEMS = "Items";
 
         public float SpawnHorizontalPadding = 0.5f;
         public float SpawnVerticalPadding = 1.2f;
@@ -71,7 +75,7 @@ namespace StoryPlayer
 
 
             
-            Sprite image = null;
+            AnimatedSprite image = null;
             Sprite backImage = null;
             if (drawnBadChance)
             {
@@ -96,7 +100,7 @@ namespace StoryPlayer
 
             
 
-            item.Initialize(this.transform, _Recycler, initialPosition, _Store.ItemSize, _Store.OptionalRelativeSize , speed , _Store.BackItemRotationSpeed,_Store.MovementFuzzyness,_Floor, image, backImage, drawnBadChance);
+            item.Initialize(this.transform, initialPosition, _Store.ItemSize, _Store.OptionalRelativeSize , speed , _Store.BackItemRotationSpeed,_Store.MovementFuzzyness,_Floor, image, backImage, drawnBadChance);
         }
 
         
@@ -137,7 +141,7 @@ namespace StoryPlayer
             // begins spawns nothing.
             while (_Store.GameState == MiniGameState.Playing)
             {
-                var item = _Recycler.Create(ItemPrefab) as BucketDropItem;
+                var item = PoolManager.Pools[POOL_ITEMS].Spawn(ItemPrefab);
                 ResetItem(item);
 
                 yield return new WaitForSeconds(speed);

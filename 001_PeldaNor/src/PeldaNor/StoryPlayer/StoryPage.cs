@@ -64,7 +64,11 @@ namespace PeldaNor.StoryPlayer
 
         [Inspect("IsQuizzGame")] public StoryQuizGame QuizzGame;
 
-        [Inspect("IsWhackGame")] public StoryWhackGame WhackGame;
+        [Inspect("IsWhackGame")] public StoryWhacGame WhacGame;
+
+        [Inspect("IsArkanoidGame")] public StoryArkanoidGame ArkanoidGame;
+
+        [Inspect("IsPaintingGame")] public StoryDrawingActivityGame DrawingActivityGame;
 
         [Inspect("IsJigsawPuzzleGame")] public StoryJigsawPuzzleGame JigsawPuzzleGame;
 
@@ -80,9 +84,14 @@ namespace PeldaNor.StoryPlayer
                 if (!IsGame) return null;
                 switch (GameType)
                 {
+                    case StoryGameKind.Bucket: return BucketGame;
+                    case StoryGameKind.Memory: return MemoryGame;
                     case StoryGameKind.Quizz: return QuizzGame;
+                    case StoryGameKind.Arkanoid: return ArkanoidGame;
                     case StoryGameKind.JigsawPuzzle: return JigsawPuzzleGame;
                     case StoryGameKind.SlidePuzzle: return SlidePuzzleGame;
+                    case StoryGameKind.DrawingActivity: return DrawingActivityGame;
+                    case StoryGameKind.Whac: return WhacGame;
                     default: return null;
                 }
             }
@@ -131,6 +140,11 @@ namespace PeldaNor.StoryPlayer
         public bool IsWhackGame
         {
             get { return GameType == StoryGameKind.Whac; }
+        }
+
+        public bool IsArkanoidGame
+        {
+            get { return GameType == StoryGameKind.Arkanoid; }
         }
 
         public bool IsQuizzGame
