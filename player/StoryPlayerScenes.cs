@@ -84,6 +84,7 @@ namespace PeldaNorPlayer
             renderer.PageRendererContainer = Child(root, "Pages").GetComponent<RectTransform>();
             renderer.BackgroundMusicPlayer = Child(root, "Music").AddComponent<StoryAudioResourcePlayer>();
             renderer.GameReferenceContainer = root.AddComponent<StoryGameReferenceContainer>();
+            StoryGamePrefabs.AddTo(renderer.GameReferenceContainer, root.transform);
 
             var unloader = root.AddComponent<StoryPageUnloader>();
             unloader.StoryRenderer = renderer;
