@@ -9,9 +9,9 @@ namespace PeldaNor
     /// </summary>
     public static partial class ImageHelper
     {
-        public static void LoadImage(GameObject owner, string url, string placeholderUrl, UnityAction<Texture2D> onLoaded, UnityAction onFailed, bool forceReload = false)
+        public static void LoadImage(GameObject owner, string url, string placeholderUrl, UnityAction<Texture2D> onLoaded, UnityAction onFailed, bool force = false)
         {
-            if (forceReload)
+            if (force)
                 UnloadImage(url);
             if (!string.IsNullOrEmpty(placeholderUrl))
             {

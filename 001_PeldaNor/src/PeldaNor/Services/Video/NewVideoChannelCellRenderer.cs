@@ -1,6 +1,5 @@
 using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
-using PeldaNor.HubUI;
 using PeldaNor.NewContent;
 using UnityEngine;
 using UnityEngine.EventSystems;

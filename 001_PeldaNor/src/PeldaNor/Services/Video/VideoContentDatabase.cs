@@ -1,4 +1,3 @@
-using Opencoding.Console;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,6 +4,7 @@ using PeldaNor.Utils;
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -523,7 +524,7 @@ namespace PeldaNor.Services.Video
         /// same video is reloaded. m_FirstVideoIndex is unchanged, so manual skips count toward the
         /// end-of-pass check.
         /// </summary>
-        public void ChangeVideo(bool next)
+        public void ChangeVideo(bool forward)
         {
             if (!m_IsReady)
                 return;
@@ -537,7 +538,7 @@ namespace PeldaNor.Services.Video
 
             if (m_CurrentPlayList.Videos.Count > 1)
             {
-                if (next)
+                if (forward)
                 {
                     IncrementPlayList();
                 }
