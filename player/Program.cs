@@ -19,6 +19,7 @@ namespace PeldaNorPlayer
             Application.persistentDataPath = Path.Combine(EngineHost.ProjectRoot, "player", "data");
             StartScenes.Register();
             StoryPlayerScenes.Register();
+            VideoScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

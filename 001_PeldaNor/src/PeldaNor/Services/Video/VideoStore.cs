@@ -43,6 +43,10 @@ namespace PeldaNor.Services.Video
             if (payload is VideoServiceContext)
             {
                 Context = payload as VideoServiceContext;
+                // The progress database serves every context: CATALOG reads the saved position,
+                // SERVICE saves progress and reads the watched time back when a video ends.
+                Database = new VideoContentDatabase(StoragePathProvider.GetStorageDirectoryPath(ContentType.UserManager));
+                Database.LoadOrCreateDatabase();
 
                 if (Context.VideoCatalog != null)
                 {
@@ -78,10 +82,6 @@ namespace PeldaNor.Services.Video
                         if (isSingleItem)
                         {
                             CurrentContext = VideoOpeningContext.CATALOG;
-                            // The progress database is created only here, so in SERVICE mode
-                            // Database stays null.
-                            Database = new VideoContentDatabase(StoragePathProvider.GetStorageDirectoryPath(ContentType.UserManager));
-                            Database.LoadOrCreateDatabase();
                             EmitChanges(new VideoStoreInitializedEvent());
                         }
                         else
