@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using FluxUnity;
+using MKExternal;
+using PeldaNor;
+using PeldaNor.Services.Video;
+using PeldaNorPlayer;
+using PeldaNorServer;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class VideoTests
+    {
+        /// <summary>The app's server stand-in for one test; disposing it stops it.</summary>
+        class TestServer : LoopbackServer, IDisposable
+        {
+            public TestServer(string links, string data) : base(links, data) { }
+            void IDisposable.Dispose() { Stop(); Application.streamingAssetsPath = null; }
+        }
+
+        /// <summary>
+        /// Starts the app through Bootstrap to the hub with the video scene registered, then the
+        /// app's server (on the port of the app's links file, a copy), so that the app goes online.
+        /// </summary>
+        static IDisposable StartApp()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+            string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            Directory.CreateDirectory(Path.Combine(folder, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName()));
+            File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL http://127.0.0.1:" + port : l));
+            Application.streamingAssetsPath = folder;
+
+            StartScenes.Register();
+            VideoScenes.Register();
+            DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(InHub, 3000));
+
+            var server = new TestServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+            server.Start(port);
+            Assert.True(PlayUntil(() => InternetChecker.Instance.HasInternet, 10000));
+            return server;
+        }
+
+        static bool InHub()
+        {
+            return SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning;
+        }
+
+        static void BackToHub()
+        {
+            MKDispatcher.Instance.Dispatch(new MKOpenHub());
+        }
+
+        /// <summary>Runs frames until the service scene's store has read its context.</summary>
+        static VideoStore WaitForService()
+        {
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == VideoScenes.SceneName && VideoStore.InstanceExists
+                && !AppNavigationStore.Instance.IsTransitioning, 600));
+            EngineHost.Run(3);
+            return VideoStore.Instance;
+        }
+
+        /// <summary>Steps frames while real time passes (the player plays in real time) until the condition holds.</summary>
+        static bool PlayUntil(Func<bool> condition, int maxMs = 15000)
+        {
+            var start = DateTime.Now;
+            while ((DateTime.Now - start).TotalMilliseconds < maxMs)
+            {
+                if (condition()) return true;
+                EngineHost.Step();
+                Thread.Sleep(2);
+            }
+            return condition();
+        }
+
+        class Observer : IFluxStoreObserver
+        {
+            public readonly List<IFluxEvent> Events = new List<IFluxEvent>();
+            public void Refresh(IFluxEvent e) { Events.Add(e); }
+        }
+
+        /// <summary>The events the store emits from now on.</summary>
+        static List<IFluxEvent> Observe(VideoStore store)
+        {
+            var observer = new Observer();
+            store.RegisterObserver(observer);
+            return observer.Events;
+        }
+
+        static void Tap(Button button)
+        {
+            button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        }
+
+        static T Find<T>(string path) where T : Component
+        {
+            return UnityEngine.Object.FindObjectOfType<VideoStore>().transform.Find(path).GetComponent<T>();
+        }
+
+        static MediaPlayerCtrl Player { get { return UnityEngine.Object.FindObjectOfType<MediaPlayerCtrl>(); } }
+
+        static int Stars { get { return UserManagerStore.Instance.CurrentChild.CurrentProgress.CurrentStarCount; } }
+
+        static string Link(string id, int lengthMs)
+        {
+            string link = "videos/" + id + ".m3u8";
+            MediaPlayerCtrl.Media[link] = lengthMs;
+            return link;
+        }
+
+        static List<ExternalVideoItem> Playlist(int lengthMs, params string[] ids)
+        {
+            return ids.Select(id => new ExternalVideoItem(id, "Video " + id, Link(id, lengthMs), false, true, false)).ToList();
+        }
+
+        /// <summary>
+        /// The catalog the hub opens the service with: a video island whose categories hold
+        /// channels of videos. Category 1 holds channels 11 (videos 111-113) and 12 (video 121).
+        /// </summary>
+        static VideoCatalog Catalog(int categories, out CatalogContainer island)
+        {
+            var items = new StringBuilder("{\"id\":1,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Videos\",\"title\":\"Videos\"}");
+            var structure = new StringBuilder("{\"id\":1,\"referenceList\":[");
+            for (int c = 1; c <= categories; c++)
+            {
+                items.Append(",{\"id\":" + c * 1000 + ",\"itemType\":200,\"containerType\":30,\"englishTitle\":\"" + VideoScenes.Categories[(c - 1) % 6] + "\",\"title\":\"\"}");
+                structure.Append((c > 1 ? "," : "") + "{\"id\":" + c * 1000 + ",\"referenceList\":[");
+                if (c == 1)
+                {
+                    structure.Append("{\"id\":11,\"referenceList\":[{\"id\":111},{\"id\":112},{\"id\":113}]},{\"id\":12,\"referenceList\":[{\"id\":121}]}");
+                    items.Append(",{\"id\":11,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Bears\",\"title\":\"Bears\"}");
+                    items.Append(",{\"id\":12,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Trains\",\"title\":\"Trains\"}");
+                    foreach (var id in new[] { "111", "112", "113", "121" })
+                        items.Append(",{\"id\":" + id + ",\"itemType\":300,\"englishTitle\":\"Video " + id + "\",\"title\":\"Video " + id + "\",\"link\":\"" + Link(id, 2000) + "\"}");
+                }
+                structure.Append("]}");
+            }
+            structure.Append("]}");
+            var catalog = new Catalog("{\"result\":{\"timestamp\":1,\"catalogitems\":[" + items + "],\"catalogstructure\":[" + structure + "]}}", null);
+            island = (CatalogContainer)catalog.CatalogItems[0];
+            return new VideoCatalog(catalog);
+        }
+
+        [Fact]
+        public void FinishingAVideoGrantsTheStarAndTheLastOneClosesToTheHub()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                int stars = Stars;
+                AppServiceManager.OpenVideoServiceWithName(Playlist(300, "s1"), "Cartoons", false, BackToHub);
+                var store = WaitForService();
+                Assert.Equal(VideoOpeningContext.SERVICE, store.CurrentContext);
+
+                var events = Observe(store);
+
+                Assert.True(PlayUntil(() => Stars == stars + 1));
+                var finished = events.OfType<VideoFinishedEvent>().Single();
+                Assert.Equal("s1", finished.VideoId);
+                Assert.True(finished.TotalWatched >= 0.8f);
+                Assert.True(PlayUntil(InHub));
+                Assert.Equal("s1", events.OfType<VideoPlayerClosedEvent>().Single().VideoId);
+            });
+        }
+    }
+}
