@@ -78,7 +78,6 @@ namespace PeldaNorPlayer
 
             // The browser: category cells, the channel rows of a category, and the carousels.
             var menu = Child(canvas.transform, "Main Menu");
-            menu.SetActive(false);
             var categories = Child(menu.transform, "Categories");
             var channelRows = Child(menu.transform, "Channels");
             var back = Child(menu.transform, "Back");

@@ -178,5 +178,43 @@ namespace Tests
                 Assert.Equal("s1", events.OfType<VideoPlayerClosedEvent>().Single().VideoId);
             });
         }
+
+        [Fact]
+        public void TheCatalogListsItsCategoriesAndChannelsAndAVideoPlaysFromItsSavedPosition()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                CatalogContainer island;
+                var catalog = Catalog(6, out island);
+                AppServiceManager.OpenVideoService(catalog, island, BackToHub);
+                var store = WaitForService();
+                Assert.Equal(VideoOpeningContext.CATALOG, store.CurrentContext);
+                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("112") { SeekTime = 0.5f } });
+
+                // One cell per category, named as the catalog names them; a tap lists its channels
+                // with their videos.
+                var categories = Find<Transform>("Canvas/Main Menu/Categories");
+                Assert.True(EngineHost.RunUntil(() => categories.childCount == 6, 100));
+                Assert.Equal(VideoScenes.Categories, categories.Cast<Transform>().Select(c => c.name));
+                Tap(categories.GetChild(0).GetComponent<Button>());
+                var rows = Find<Transform>("Canvas/Main Menu/Channels").GetComponentsInChildren<NewVideoChannelCellRenderer>();
+                Assert.Equal(new[] { "Bears", "Trains" }, rows.Select(r => r.Item.EnglishTitle));
+                var tiles = rows[0].Content.GetComponentsInChildren<NewVideoItemCellRenderer>();
+                Assert.Equal(new[] { 111, 112, 113 }, tiles.Select(t => t.Item.ID));
+
+                // Selecting the channel lists its videos in the video carousel.
+                rows[0].SetSelected(true);
+                Assert.Same(rows[0].Item, store.SelectedChannel);
+                Assert.Equal(3, Find<VideoItemsRenderer>("Canvas/Video Carousel").GetNumberOfCells(null));
+
+                // The second video plays from the position saved for it.
+                Tap(tiles[1].GetComponentInParent<Button>());
+                Assert.True(PlayUntil(() => Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar").GetVideoIsReady()));
+                Assert.Equal("videos/112.m3u8", Player.m_strFileName);
+                Assert.InRange(Player.GetSeekBarValue(), 0.5f, 0.6f);
+                Assert.True(Find<VideoRenderer>("Player").IsPlaying);
+            });
+        }
     }
 }
