@@ -98,13 +98,11 @@ namespace PeldaNorPlayer
             playerUI.SetActive(false);
             playerUI.AddComponent<Animator>();
             var timeline = Child(playerUI.transform, "Timeline");
-            timeline.SetActive(false);
             var seekGo = Child(timeline.transform, "Seek Bar");
             var seekBar = seekGo.AddComponent<VideoSeekBarRenderer>();
             Set(seekBar, "m_Slider", seekGo.AddComponent<Slider>(), "m_CurrentTime", Child(seekGo.transform, "Time").AddComponent<Text>(),
                 "m_CurrentTimeShadow", Child(seekGo.transform, "Time Shadow").AddComponent<Text>(), "m_VideoRenderer", renderer);
             var controlsGo = Child(playerUI.transform, "Controls");
-            controlsGo.SetActive(false);
             Set(controlsGo.AddComponent<VideoControlsRenderer>(), "m_PlayButton", Child(controlsGo.transform, "Play").AddComponent<Button>(),
                 "m_NextButton", Child(controlsGo.transform, "Next").AddComponent<Button>(), "m_PreviousButton", Child(controlsGo.transform, "Previous").AddComponent<Button>(),
                 "m_CloseButton", Child(controlsGo.transform, "Stop").AddComponent<Button>(), "m_VideoRenderer", renderer, "m_PlayAnimator", controlsGo.AddComponent<Animator>());

@@ -216,5 +216,133 @@ namespace Tests
                 Assert.True(Find<VideoRenderer>("Player").IsPlaying);
             });
         }
+
+        static VideoContentDatabase SavedProgress()
+        {
+            var database = new VideoContentDatabase(StoragePathProvider.GetStorageDirectoryPath(ContentType.UserManager));
+            database.LoadOrCreateDatabase();
+            return database;
+        }
+
+        [Fact]
+        public void APlaylistStartsAtItsFirstVideoAndClosingKeepsTheProgressAndReturnsToTheHub()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                AppServiceManager.OpenVideoServiceWithName(Playlist(5000, "p1", "p2", "p3"), "Cartoons", false, BackToHub);
+                WaitForService();
+                var seekBar = Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar");
+                Assert.True(PlayUntil(() => seekBar.GetVideoIsReady()));
+                Assert.Equal("videos/p1.m3u8", Player.m_strFileName);
+                Assert.False(Find<Transform>("Canvas/Player UI/Controls/Previous").gameObject.activeSelf);
+                Assert.True(Find<Transform>("Canvas/Player UI/Controls/Next").gameObject.activeSelf);
+
+                Assert.True(PlayUntil(() => Player.GetSeekBarValue() > 0.1f));
+                Tap(Find<Button>("Canvas/Close"));
+                Assert.True(PlayUntil(InHub));
+                var progress = SavedProgress().GetProgress("p1");
+                Assert.InRange(progress.SeekTime, 0.05f, 0.9f);
+                Assert.InRange(progress.WatchedTime, 400, 4500);
+            });
+        }
+
+        [Fact]
+        public void SavedProgressAddsTheWatchedTimeAndKeepsTheLastPosition()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                AppServiceManager.OpenVideoServiceWithName(Playlist(5000, "w1"), "Cartoons", false, BackToHub);
+                WaitForService();
+                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("w1") { SeekTime = 0.3f, WatchedTime = 30 } });
+                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("w1") { SeekTime = 0.6f, WatchedTime = 20 } });
+                var progress = SavedProgress().GetProgress("w1");
+                Assert.Equal(0.6f, progress.SeekTime);
+                Assert.Equal(50, progress.WatchedTime);
+            });
+        }
+
+        [Fact]
+        public void ACatalogWithoutSixCategoriesOrAnEmptyPlaylistGoesBackToTheHub()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                CatalogContainer island;
+                AppServiceManager.OpenVideoService(Catalog(5, out island), island, BackToHub);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == VideoScenes.SceneName, 600));
+                Assert.True(PlayUntil(InHub));
+
+                AppServiceManager.OpenVideoService(new List<ExternalVideoItem>(), false, BackToHub);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == VideoScenes.SceneName, 600));
+                Assert.True(PlayUntil(InHub));
+            });
+        }
+
+        [Fact]
+        public void AVideoThatCannotBeOpenedIsSkippedAndALoneOneClosesTheService()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                var videos = Playlist(5000, "e2");
+                videos.Insert(0, new ExternalVideoItem("e1", "Video e1", "videos/missing.m3u8", false, true, false));
+                AppServiceManager.OpenVideoServiceWithName(videos, "Cartoons", false, BackToHub);
+                WaitForService();
+                Assert.True(PlayUntil(() => Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar").GetVideoIsReady()));
+                Assert.Equal("videos/e2.m3u8", Player.m_strFileName);
+                Tap(Find<Button>("Canvas/Close"));
+                Assert.True(PlayUntil(InHub));
+
+                AppServiceManager.OpenVideoService(new List<ExternalVideoItem> { videos[0] }, false, BackToHub);
+                WaitForService();
+                Assert.True(PlayUntil(InHub));
+            });
+        }
+
+        [Fact]
+        public void AVideoWatchedUnderEightyPercentGivesNoStarAndTheNextOnePlays()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                int stars = Stars;
+                AppServiceManager.OpenVideoServiceWithName(Playlist(3000, "u1", "u2"), "Cartoons", false, BackToHub);
+                var events = Observe(WaitForService());
+                var seekBar = Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar");
+                Assert.True(PlayUntil(() => seekBar.GetVideoIsReady()));
+
+                // The child drags the seek bar near the end.
+                seekBar.OnPointerDown(null);
+                Find<Slider>("Canvas/Player UI/Timeline/Seek Bar").value = 0.9f;
+                seekBar.OnPointerUp(null);
+                Assert.True(PlayUntil(() => Player.m_strFileName == "videos/u2.m3u8" && Player.GetDuration() > 0));
+                Assert.True(events.OfType<VideoFinishedEvent>().Single().TotalWatched < 0.8f);
+                Assert.Empty(events.OfType<VideoRewardedEvent>());
+                Assert.Equal(stars, Stars);
+            });
+        }
+
+        [Fact]
+        public void AFinishedPositionInTheCatalogStartsTheVideoOver()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                CatalogContainer island;
+                var catalog = Catalog(6, out island);
+                AppServiceManager.OpenVideoService(catalog, island, BackToHub);
+                var store = WaitForService();
+                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("111") { SeekTime = 0.97f } });
+                var channel = (CatalogContainer)((CatalogContainer)island.CatalogItems[0]).CatalogItems[0];
+                MKDispatcher.Instance.Dispatch(new OpenSelectedVideoChannelAction { SelectedItem = channel });
+                MKDispatcher.Instance.Dispatch(new OpenSelectedVideoAction { Item = (CatalogVideo)channel.CatalogItems[0] });
+                var events = Observe(store);
+                Assert.True(PlayUntil(() => events.OfType<VideoPlayerReadyEvent>().Any()));
+                Assert.Equal(0f, events.OfType<VideoPlayerReadyEvent>().Single().SeekTime);
+                Assert.True(Player.GetSeekBarValue() < 0.5f);
+            });
+        }
     }
 }
