@@ -1,5 +1,7 @@
 using DG.Tweening;
 using PeldaNor;
+using PeldaNor.NewContent;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -39,6 +41,7 @@ namespace PeldaNorPlayer
             AssetSingleton<AppRaterRenderer>.Prefab = AppRaterPrefab(prefabs);
             AssetSingleton<ScreenlockHelper>.Prefab = Bundled<ScreenlockHelper>(prefabs, "Screenlock");
             AssetSingleton<WakaLoader>.Prefab = WakaLoaderPrefab(prefabs);
+            AssetSingleton<AvatarFrameRenderer>.Prefab = AvatarFramePrefab(prefabs);
 
             // Camera, islands scroller and the camera path the scroller drives.
             var camera = new GameObject("Main Camera", typeof(Camera));
@@ -46,10 +49,16 @@ namespace PeldaNorPlayer
             var correction = Child(camera.transform, "Correction");
             var path = Child(null, "Camera Path").AddComponent<TweenUtils>();
             var canvas = new GameObject("Hub Canvas", typeof(Canvas));
-            var scroller = Child(canvas.transform, "Islands Scroller").AddComponent<ScrollRect>();
+            var scrollerGo = Child(canvas.transform, "Islands Scroller");
+            scrollerGo.AddComponent<RectTransform>();
+            var scroller = scrollerGo.AddComponent<ScrollRect>();
             scroller.content = Child(scroller.transform, "Content").AddComponent<RectTransform>();
             scroller.content.sizeDelta = new Vector2(6000, 600);
             scroller.onValueChanged.AddListener(path.SetPathProgress);
+            scroller.GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+            scroller.horizontal = true;
+            scroller.vertical = false;
+            Set(scroller.gameObject.AddComponent<HubUIIslandsScroller>(), "_ScrollRect", scroller);
 
             var navigatorGo = new GameObject("HubNavigator");
             navigatorGo.SetActive(false);
@@ -92,7 +101,25 @@ namespace PeldaNorPlayer
             Set(backLayer, "_AvatarEditButtonAnimator", back.AddComponent<Animator>());
             back.SetActive(true);
 
+            var front = Child(level1.transform, "Front Layer");
+            front.SetActive(false);
+            var frontLayer = front.AddComponent<HubUILevel1_FrontLayerRenderer>();
+            Set(frontLayer, "_BlockPanel", Hidden(front.transform, "Block"));
+            Set(frontLayer, "_AvatarEditPanel", AvatarEditPanel(front.transform, prefabs));
+            Set(frontLayer, "_AvatarPickerPanel", Hidden(front.transform, "Avatar Picker").AddComponent<HubUIAvatarPickerPanel>());
+            Set(frontLayer, "_NewContentScroller", NewContentPanel(front.transform, prefabs));
+            front.SetActive(true);
+
+            // Level 2: the items of the open container, with a close button.
             var level2 = Hidden(canvas.transform, "Level 2");
+            var layer2 = new GameObject("Level 2 Layer");
+            layer2.SetActive(false);
+            var front2 = layer2.AddComponent<HubUILevel2_FrontLayerRenderer>();
+            Set(front2, "_BlockPanel", Hidden(level2.transform, "Block"));
+            Set(front2, "_ItemsScroller", ItemsScroller(level2.transform, prefabs));
+            var close = Hidden(level2.transform, "Close");
+            Set(front2, "_CloseContainerButton", close.AddComponent<Button>());
+            layer2.SetActive(true);
             var manager = new GameObject("HubUIManager");
             manager.SetActive(false);
             var uiManager = manager.AddComponent<HubUIManager>();
@@ -100,6 +127,7 @@ namespace PeldaNorPlayer
             Set(uiManager, "_HubLevel2Container", level2);
             manager.SetActive(true);
 
+            new GameObject("WakaBubbleStore").AddComponent<WakaBubbleStore>();
             var waka = new GameObject("Waka");
             waka.SetActive(false);
             var wakaRenderer = waka.AddComponent<HubWakaBubbleRenderer>();
@@ -108,6 +136,20 @@ namespace PeldaNorPlayer
             wakaRenderer.OnGameEndedEvent = new UnityEvent();
             wakaRenderer.OnStarEarnedEvent = new UnityEvent();
             waka.SetActive(true);
+
+            var mascotGo = new GameObject("Mascot");
+            mascotGo.SetActive(false);
+            var mascot = mascotGo.AddComponent<HubMascotRenderer>();
+            var model = Child(mascotGo.transform, "Model");
+            Set(mascot, "_Container", model);
+            Set(mascot, "_MascotModel", model.transform);
+            Set(mascot, "_Animator", model.AddComponent<Animator>());
+            Set(mascot, "_JumpTrigger", "Jump");
+            Set(mascot, "_SleepWaitTime", 30f);
+            Set(mascot, "_BoxCollider", mascotGo.AddComponent<BoxCollider>());
+            Set(mascot, "_AudioSource", mascotGo.AddComponent<AudioSource>());
+            Set(mascot, "_HubCamera", camera.GetComponent<Camera>());
+            mascotGo.SetActive(true);
 
             new GameObject("Extra Panels").AddComponent<HubUIAppExtraPanelsRenderer>();
 
@@ -171,13 +213,132 @@ namespace PeldaNorPlayer
             return go;
         }
 
+        static HubUIIslandItemsScroller ItemsScroller(Transform parent, Transform prefabs)
+        {
+            var go = Hidden(parent, "Items");
+            go.AddComponent<RectTransform>().sizeDelta = new Vector2(1716, 400);
+            go.AddComponent<ScrollRect>();
+            var scroller = go.AddComponent<EnhancedScroller>();
+            var items = go.AddComponent<HubUIIslandItemsScroller>();
+            var cell = Child(prefabs, "Catalog Item").AddComponent<HubUICatalogItemRenderer>();
+            cell.cellIdentifier = "Item";
+            Set(cell, "_Thumbnail", cell.gameObject.AddComponent<RawImage>());
+            Set(cell, "_Button", cell.gameObject.AddComponent<Button>());
+            Set(cell, "_Animator", cell.gameObject.AddComponent<Animator>());
+            Set(cell, "_NewBorderAnimator", Child(cell.transform, "New Border").AddComponent<Animator>());
+            Set(items, "_Scroller", scroller);
+            Set(items, "_Prefab", cell);
+            return items;
+        }
+
+        /// <summary>The avatar editor: a scroller of the avatars, the star lock, age and gender.</summary>
+        static HubUIAvatarEditPanel AvatarEditPanel(Transform parent, Transform prefabs)
+        {
+            var go = Child(parent, "Avatar Edit");
+            var panel = go.AddComponent<HubUIAvatarEditPanel>();
+            var list = Child(go.transform, "Avatars");
+            list.AddComponent<RectTransform>().sizeDelta = new Vector2(810, 270);
+            list.AddComponent<ScrollRect>();
+            list.AddComponent<EnhancedScroller>();
+            var scroller = list.AddComponent<ChildAvatarScroller>();
+            var cell = Child(prefabs, "Avatar Cell").AddComponent<AvatarListCell>();
+            cell.cellIdentifier = "Avatar";
+            cell.ImgPortrait = cell.gameObject.AddComponent<Image>();
+            cell.AvatarAnimator = cell.gameObject.AddComponent<Animator>();
+            cell.Button = cell.gameObject.AddComponent<Button>();
+            Set(scroller, "_CellPrefab", cell);
+            Set(scroller, "_ScrollerAnimator", list.AddComponent<Animator>());
+            var age = Child(go.transform, "Age").AddComponent<HubUIAvatarAgeEditPanel>();
+            age.OnToggleOn = new UnityEvent();
+            foreach (var toggle in new[] { "_MaleTier1", "_FemaleTier1", "_MaleTier2", "_FemaleTier2", "_MaleTier3", "_FemaleTier3" })
+                Set(age, toggle, Child(age.transform, toggle.Substring(1)).AddComponent<Toggle>());
+            Set(panel, "_AvatarEditAnimator", go.AddComponent<Animator>());
+            Set(panel, "_AvatarScroller", scroller);
+            Set(panel, "_AgeEditPanel", age);
+            Set(panel, "_StarsLockAnimator", Child(go.transform, "Stars Lock").AddComponent<Animator>());
+            var validate = Child(go.transform, "Validate").AddComponent<Button>();
+            Wire(validate, panel, "SaveAndClose");
+            Set(panel, "_ValidationButton", validate);
+            var unlock = Child(go.transform, "Lock").AddComponent<Button>();
+            Wire(unlock, panel, "OnLockClicked");
+            Set(panel, "_LockButton", unlock);
+            Set(panel, "_ArrowAnimator", Child(go.transform, "Arrow").AddComponent<Animator>());
+            return panel;
+        }
+
+        /// <summary>The child's portrait with the star counter, shown over the hub and contents.</summary>
+        static GameObject AvatarFramePrefab(Transform holder)
+        {
+            var go = Child(holder, "AvatarFrame");
+            go.AddComponent<Recycler>().RecycleBin = Hidden(go.transform, "Recycle Bin").transform;
+            var frame = go.AddComponent<AvatarFrameRenderer>();
+            frame.FrameCanvas = go.AddComponent<Canvas>();
+            frame.RootTransform = Child(go.transform, "Root").AddComponent<RectTransform>();
+            frame.StarHolder = Child(frame.RootTransform, "Stars").AddComponent<RectTransform>();
+            frame.ImgPortrait = Child(frame.RootTransform, "Portrait").AddComponent<Image>();
+            frame.NamePlate = Child(frame.RootTransform, "Name Plate");
+            frame.TextName = frame.NamePlate.AddComponent<Text>();
+            frame.TextStarCount = frame.StarHolder.gameObject.AddComponent<Text>();
+            frame.AvatarAnimator = frame.RootTransform.gameObject.AddComponent<Animator>();
+            frame.BlockPanel = Hidden(go.transform, "Block");
+            var star = Child(holder, "Star Trail").AddComponent<AvatarStarTrail>();
+            star.gameObject.AddComponent<RectTransform>();
+            star.StarChild = Child(star.transform, "Star").transform;
+            star.gameObject.AddComponent<AudioSource>();
+            frame.AvatarStarPrefab = star;
+            return go;
+        }
+
+        /// <summary>The new-content list: a header and rows of items per island with new items.</summary>
+        static HubUINewContentScrollerRenderer NewContentPanel(Transform parent, Transform prefabs)
+        {
+            var go = Child(parent, "New Content");
+            go.SetActive(false);
+            var panel = go.AddComponent<HubUINewContentScrollerRenderer>();
+            var container = Child(go.transform, "Container");
+            var list = Child(container.transform, "Scroller");
+            list.AddComponent<RectTransform>().sizeDelta = new Vector2(1200, 600);
+            list.AddComponent<ScrollRect>();
+            var scroller = list.AddComponent<EnhancedScroller>();
+            scroller.scrollDirection = EnhancedScroller.ScrollDirectionEnum.Vertical;
+            var sample = Child(go.transform, "Item Sample").AddComponent<RectTransform>();
+            sample.sizeDelta = new Vector2(200, 200);
+            var header = Child(prefabs, "Header").AddComponent<HubUINewContentCellViewHeader>();
+            header.cellIdentifier = "Header";
+            Set(header, "_SectionText", Child(header.transform, "Text").AddComponent<Text>());
+            Set(header, "_ShadowText", Child(header.transform, "Shadow").AddComponent<Text>());
+            Set(header, "_BgImage", Child(header.transform, "Bg").AddComponent<RectTransform>());
+            Set(header, "_FgImage", Child(header.transform, "Fg").AddComponent<RectTransform>());
+            var row = Child(prefabs, "Row").AddComponent<HubUINewContentCellViewRow>();
+            row.cellIdentifier = "Row";
+            var items = new HubUINewContentItemRenderer[3];
+            for (int i = 0; i < items.Length; i++)
+            {
+                items[i] = Child(row.transform, "Item " + i).AddComponent<HubUINewContentItemRenderer>();
+                Set(items[i], "_ItemImageRenderer", items[i].gameObject.AddComponent<RawImage>());
+                Set(items[i], "_Button", items[i].gameObject.AddComponent<Button>());
+            }
+            Set(row, "_ItemRenderers", items);
+            Set(panel, "_Container", container);
+            Set(panel, "_Scroller", scroller);
+            Set(panel, "_Animator", go.AddComponent<Animator>());
+            Set(panel, "_RowCellViewPrefab", row);
+            Set(panel, "_HeaderCellViewPrefab", header);
+            Set(panel, "_CloseButton", Child(go.transform, "Close").AddComponent<Button>());
+            Set(panel, "_ScrollerContainer", list.GetComponent<RectTransform>());
+            Set(panel, "_CellItemSample", sample);
+            Set(panel, "_RowHorGroupSample", row.gameObject.AddComponent<HorizontalLayoutGroup>());
+            container.SetActive(false);
+            go.SetActive(true);
+            return panel;
+        }
+
         static GameObject WakaLoaderPrefab(Transform holder)
         {
             var go = Child(holder, "WakaLoader");
             var loader = go.AddComponent<WakaLoader>();
             loader.Root = Child(go.transform, "Root");
             loader.GameCanvas = loader.Root.AddComponent<Canvas>();
-            loader.Root.AddComponent<WakaBubbleStore>();
             return go;
         }
 

@@ -97,30 +97,87 @@ namespace Tests
             return store;
         }
 
+        /// <summary>
+        /// The start menu scene: main camera, canvas, the collection with two birds, and the
+        /// renderer with its localisation hub.
+        /// </summary>
+        static StartMenuRenderer MenuScene()
+        {
+            var cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            var go = new GameObject("StartMenu");
+            go.SetActive(false);
+            var menu = go.AddComponent<StartMenuRenderer>();
+            menu.Root = Child(go, "Root");
+            menu.GameCanvas = Child(go, "Canvas").AddComponent<Canvas>();
+            menu.BirdContainer = Child(menu.Root, "Birds").transform;
+            foreach (var type in new[] { FlierType.Hatchling, FlierType.Red })
+            {
+                var bird = Child(menu.BirdContainer.gameObject, type.ToString()).AddComponent<FlierCollectionControl>();
+                bird.FlierType = type;
+                bird.LockedObject = Child(bird.gameObject, "Lock");
+            }
+            menu.LocalizationHub = ScriptableObject.CreateInstance<LocalizationHub>();
+            menu.LocalizationHub.LocalizationData["EN"] = new FlyAngry.LocalizationData { { "PLAY", "Play" } };
+            menu.LocalizationHub.LocalizationData["PT"] = new FlyAngry.LocalizationData { { "PLAY", "Jogar" } };
+            go.SetActive(true);
+            return menu;
+        }
+
         [Fact]
-        public void MenuSwitchesBetweenCollectionAndCampaignAndReadsItsTexts()
+        public void MenuShowsTheCollectionAndTheCampaignWithItsTexts()
         {
             UnityMain.Run(() =>
             {
                 var config = Open();
+                Assert.Equal("PLAY", config.GetLocalizationText("PLAY"));
+                var menu = MenuScene();
+                EngineHost.Step();
+                Assert.True(config.LanguageInitialized);
+                Assert.Equal("Play", config.GetLocalizationText("PLAY"));
+                Assert.Equal("Missing EXIT", config.GetLocalizationText("EXIT"));
+                Assert.Equal("Jogar", menu.LocalizationHub.GetLocalization("pt")["PLAY"]);
                 Assert.Equal(FlyAngryStartMenuState.Logo, config.State);
+                Assert.False(menu.Root.activeSelf);
 
                 ABDispatcher.Instance.Dispatch(new ShowBirdCollection());
                 Assert.Equal(FlyAngryStartMenuState.CollectionView, config.State);
+                Assert.True(menu.Root.activeSelf);
+                var birds = menu.BirdContainer.GetComponentsInChildren<FlierCollectionControl>();
+                Assert.True(birds[0].Unlocked);
+                Assert.False(birds[1].Unlocked);
+
+                // A bird bought with stars is shown unlocked half a second later.
+                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Red, Cost = 15 } });
+                Assert.True(EngineHost.RunUntil(() => birds[1].Unlocked, 60));
+                Assert.False(birds[1].LockedObject.activeSelf);
+
                 ABDispatcher.Instance.Dispatch(new ShowCampaingMenu());
                 Assert.Equal(FlyAngryStartMenuState.CampainView, config.State);
+                Assert.False(menu.Root.activeSelf);
                 ABDispatcher.Instance.Dispatch(new OpenMainMenu());
                 Assert.Equal(FlyAngryStartMenuState.CollectionView, config.State);
+                MKExternalInterface.Instance.AddStars(15, "test");
+            });
+        }
 
-                var hub = ScriptableObject.CreateInstance<LocalizationHub>();
-                hub.LocalizationData["EN"] = new FlyAngry.LocalizationData { { "PLAY", "Play" } };
-                hub.LocalizationData["PT"] = new FlyAngry.LocalizationData { { "PLAY", "Jogar" } };
-                Assert.Equal("PLAY", config.GetLocalizationText("PLAY"));
-                ABDispatcher.Instance.Dispatch(new InitializeLocalization { LocalizationData = hub.GetLocalization("pt") });
-                Assert.True(config.LanguageInitialized);
-                Assert.Equal("Jogar", config.GetLocalizationText("PLAY"));
-                Assert.Equal("Missing EXIT", config.GetLocalizationText("EXIT"));
-                Assert.Equal("Play", hub.GetLocalization("de")["PLAY"]);
+        [Fact]
+        public void ClosingTheGameHandsBackToTheHost()
+        {
+            UnityMain.Run(() =>
+            {
+                var config = Open();
+                var menu = MenuScene();
+                EngineHost.Step();
+                bool closed = false;
+                MKExternalInterface.Instance.CloseExternalApp = () => closed = true;
+
+                menu.CloseGame();
+                Assert.True(closed);
+                Assert.False(FlyAngryConfigurationStore.InstanceExists);
+                Assert.False(ABDispatcher.Instance.IsStoreRegistered(config.FluxStoreID));
+                PeldaNor.MKInterfaceTester.Instance.Initialize();
             });
         }
 
@@ -143,11 +200,11 @@ namespace Tests
                 Assert.Contains(seen.Seen, e => e is BirdUnlockedEvent && ((BirdUnlockedEvent)e).FlierType == FlierType.Red);
                 Assert.Equal(20, config.PersistentData.GetFlierUnlockCost());
 
-                host.UseStars(host.GetStars() - 5, "test");
+                host.UseStars(stars - cost - 5, "test");
                 ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Blue, Cost = 20 } });
                 Assert.Null(config.PersistentData.GetFlierData(FlierType.Blue));
                 Assert.Equal(5, host.GetStars());
-                host.AddStars(495, "test");
+                host.AddStars(stars - 5, "test");
             });
         }
 
@@ -282,7 +339,7 @@ namespace Tests
         /// A level whose chunk catalogue holds one start chunk and pathways of three lengths, each
         /// pathway with two spawn points for pig fighters from the prefab listing.
         /// </summary>
-        static ChunkManager BuildLevel(int levelId, int viewLength)
+        static ChunkManager BuildLevel(int levelId, int viewLength, int length = 0, int checkpoints = 0)
         {
             Open();
             var chunks = ScriptableObject.CreateInstance<ChunkList>();
@@ -321,7 +378,12 @@ namespace Tests
                     }
                 }
 
+            Add<CheckpointChunk>(ChunkType.Checkpoint, LengthType.Double, "Checkpoint");
+            Add<EndChunk>(ChunkType.End, LengthType.Double, "End");
+
             var lp = Level(levelId);
+            lp.LevelLength = length;
+            lp.CheckPointCount = checkpoints;
             lp.ChunkList = chunks;
             lp.SpawnParameters = ScriptableObject.CreateInstance<LevelSpawnParameters>();
             ABDispatcher.Instance.Dispatch(new StartGame { Parameters = lp });
@@ -361,6 +423,36 @@ namespace Tests
                 Assert.True(first.Count > 5);
                 Assert.Equal(first, again);
                 Assert.NotEqual(first, other);
+            });
+        }
+
+        [Fact]
+        public void ALevelRunsThroughItsCheckpointsToItsEnd()
+        {
+            UnityMain.Run(() =>
+            {
+                var manager = BuildLevel(3, 1500, 6000, 2);
+                var store = FlyAngryStore.Instance;
+                var red = Bird<RedBird>();
+                store.TeamArea.SlingSpawnList[0].SetFlier(red);
+                ABDispatcher.Instance.Dispatch(new TeamSelected());
+                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+
+                var types = new SortedDictionary<float, ChunkType>();
+                for (int z = 0; z <= 7000; z += 250)
+                {
+                    red.transform.position = new Vector3(0, 0, z);
+                    EngineHost.Run(3);
+                    foreach (var chunk in manager.GetComponentsInChildren<BaseChunk>())
+                        types[chunk.transform.localPosition.z] = chunk.ChunkType;
+                }
+
+                Assert.Equal(ChunkType.Start, types[0]);
+                Assert.Equal(ChunkType.Checkpoint, types[2000]);
+                Assert.Equal(ChunkType.Checkpoint, types[4000]);
+                Assert.Equal(ChunkType.End, types[6000]);
+                Assert.Equal(6000, System.Linq.Enumerable.Last(types.Keys));
+                Assert.Equal(2, System.Linq.Enumerable.Count(types.Values, t => t == ChunkType.Checkpoint));
             });
         }
 

@@ -7,8 +7,11 @@ using PeldaNor;
 using PeldaNor.NewContent;
 using PeldaNor.Services.Video;
 using PeldaNorPlayer;
+using PeldaNorServer;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -16,6 +19,7 @@ namespace Tests
     public class HubTests
     {
         readonly List<string> opened = new List<string>();
+        string baseUrl;
 
         /// <summary>
         /// Starts the app through Bootstrap to the hub with the given content bundles installed,
@@ -27,7 +31,8 @@ namespace Tests
             string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
             Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), Path.Combine(streaming, "ServerLinks.txt"));
+            File.WriteAllLines(Path.Combine(streaming, "ServerLinks.txt"), File.ReadAllLines(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"))
+                .Select(l => baseUrl != null && l.StartsWith("BASE_URL ") ? "BASE_URL " + baseUrl : l));
             foreach (var bundle in bundles)
                 ZipFile.Open(Path.Combine(folder, bundle), ZipArchiveMode.Create).Dispose();
             Application.streamingAssetsPath = streaming;
@@ -91,8 +96,9 @@ namespace Tests
                 Assert.Equal(HubScreenState.Catalog, hub.CurrentHubScreenState);
                 Assert.Same(cartoons.Item, HubNavigatorStore.CurrentBreadcrumb.Peek());
                 Assert.True(level2.activeSelf);
+                Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<HubUICatalogItemRenderer>().Count(c => c.gameObject.activeInHierarchy) == 2, 200));
 
-                Dispatch(new MkHubCloseIslandContainer());
+                level2.transform.Find("Close").GetComponent<Button>().onClick.Invoke();
                 Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
                 Assert.Empty(HubNavigatorStore.CurrentBreadcrumb);
                 Assert.False(level2.activeSelf);
@@ -100,6 +106,33 @@ namespace Tests
                 // At the first level there is nothing to close.
                 Dispatch(new MkHubCloseIslandContainer());
                 Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
+            });
+        }
+
+        [Fact]
+        public void ASwipeOverTheIslandsSnapsToAnIslandAndFocusesIt()
+        {
+            UnityMain.Run(() =>
+            {
+                var hub = StartHub();
+                var first = hub.FocusedIsland;
+                var scroller = GameObject.Find("Hub Canvas").transform.Find("Islands Scroller").gameObject;
+                var e = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(1500, 500) };
+                foreach (var h in scroller.GetComponents<IInitializePotentialDragHandler>()) h.OnInitializePotentialDrag(e);
+                foreach (var h in scroller.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(e);
+                for (int i = 0; i < 10; i++)
+                {
+                    e.position += new Vector2(-60, 0);
+                    foreach (var h in scroller.GetComponents<IDragHandler>()) h.OnDrag(e);
+                    EngineHost.Step();
+                }
+                foreach (var h in scroller.GetComponents<IEndDragHandler>()) h.OnEndDrag(e);
+
+                var rect = scroller.GetComponent<ScrollRect>();
+                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland != first && rect.velocity == Vector2.zero, 600));
+                Assert.Equal(hub.FocusedIsland.ScrollPos, rect.horizontalNormalizedPosition, 3);
+                // The first swipe completes that onboarding step.
+                Assert.True(OnBoardingStore.Instance.HasSwipedIslands);
             });
         }
 
@@ -129,7 +162,9 @@ namespace Tests
                 var hub = StartHub();
                 var cartoons = (CatalogContainer)Island(hub, "Cartoons").Item;
                 Dispatch(new MKHubOpenContent { Item = cartoons });
-                Dispatch(new MKHubOpenContent { Item = cartoons.CatalogItems.Last() });
+                HubUICatalogItemRenderer animals = null;
+                Assert.True(EngineHost.RunUntil(() => (animals = Object.FindObjectsOfType<HubUICatalogItemRenderer>().FirstOrDefault(c => c.gameObject.activeInHierarchy && c.Item.EnglishTitle == "Animals")) != null, 200));
+                animals.GetComponent<Button>().onClick.Invoke();
 
                 var service = AppNavigationStore.Instance.ActiveService;
                 Assert.Equal("VideoService", service.SceneName);
@@ -137,7 +172,7 @@ namespace Tests
                 Assert.Equal("Cartoons", playlist.PlayListName);
                 // The chosen video plays first, then the rest of the container.
                 Assert.Equal(new[] { "Animals", "Songs" }, playlist.Videos.Select(v => v.VideoName));
-                Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService"), 600));
+                Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService") && !AppNavigationStore.Instance.IsTransitioning, 600));
             });
         }
 
@@ -161,12 +196,79 @@ namespace Tests
                 saved.LoadFromDisk();
                 Assert.Contains(bubbles.ID, saved.ViewedItems);
 
-                // The new-content panel opens over the hub and its close button closes it.
+                // The new-content panel lists the one new item left; a tap on it opens it.
+                StartScenes.PressOk(StartScenes.ShownMessageBox());
                 Dispatch(new MKHubOpenPanel { NewState = HubScreenState.NewContent });
                 Assert.Equal(HubScreenState.NewContent, hub.CurrentHubScreenState);
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.None });
+                HubUINewContentItemRenderer songs = null;
+                Assert.True(EngineHost.RunUntil(() => (songs = Object.FindObjectsOfType<HubUINewContentItemRenderer>().FirstOrDefault(i => i.gameObject.activeInHierarchy)) != null, 100));
+                songs.GetComponent<Button>().onClick.Invoke();
                 Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+                Assert.Equal("Songs", AppNavigationStore.Instance.ActiveService.ServiceContext is VideoServiceContext v ? v.VideoList.Videos[0].VideoName : null);
+                Assert.False(CatalogStore.Instance.HasNewData);
+                Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService") && !AppNavigationStore.Instance.IsTransitioning, 600));
             });
+        }
+
+        [Fact]
+        public void AStarPricedAvatarIsUnlockedOnlyWithEnoughStars()
+        {
+            UnityMain.Run(() =>
+            {
+                // The app starts offline; the server comes up once the hub is open.
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                baseUrl = "http://127.0.0.1:" + port;
+                var hub = StartHub();
+                var server = new LoopbackServer(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+                server.Start(port);
+                try
+                {
+                    var progress = UserManagerStore.Instance.CurrentChild.CurrentProgress;
+                    // The avatars are fetched when the picker is asked for, even for a guest.
+                    Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarPicker });
+                    Assert.True(RunUntil(() => UserManagerStore.Instance.AvatarList != null));
+                    Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarEdit });
+                    var panel = Object.FindObjectOfType<HubUIAvatarEditPanel>();
+                    var scroller = Object.FindObjectOfType<ChildAvatarScroller>();
+                    Assert.True(RunUntil(() => scroller.SelectedAvatarInfo != null));
+
+                    var priced = UserManagerStore.Instance.AvatarList.First(a => !progress.IsAvatarUnlocked(a));
+                    scroller.SelectCell(UserManagerStore.Instance.AvatarList.IndexOf(priced));
+                    var unlock = panel.transform.Find("Lock").GetComponent<Button>();
+                    unlock.onClick.Invoke();
+                    EngineHost.Step();
+                    Assert.False(progress.IsAvatarUnlocked(priced));
+
+                    progress.AddStars(9, "test");
+                    unlock.onClick.Invoke();
+                    EngineHost.Step();
+                    Assert.True(progress.IsAvatarUnlocked(priced));
+                    // The nine stars fly from the counter of the avatar frame.
+                    var frame = AssetSingleton<AvatarFrameRenderer>.Instance;
+                    Assert.True(RunUntil(() => frame.TextStarCount.text == "0"));
+                }
+                finally
+                {
+                    server.Stop();
+                }
+            });
+        }
+
+        /// <summary>Steps frames until done; the server's answers take wall-clock time.</summary>
+        static bool RunUntil(System.Func<bool> done, int seconds = 10)
+        {
+            var until = System.DateTime.Now.AddSeconds(seconds);
+            while (!done())
+            {
+                if (System.DateTime.Now > until)
+                    return false;
+                EngineHost.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+            return true;
         }
 
         [Fact]
@@ -256,8 +358,10 @@ namespace Tests
                 var hub = StartHub();
                 int stars = 0;
                 Object.FindObjectOfType<HubWakaBubbleRenderer>().OnStarEarnedEvent.AddListener(() => stars++);
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.Waka });
-                Assert.True(EngineHost.RunUntil(() => WakaBubbleStore.InstanceExists && WakaBubbleStore.Instance.GameState == WakaGameState.Playing, 100));
+                // A tap on the mascot opens the game.
+                Object.FindObjectOfType<HubMascotRenderer>().OnMascotClicked();
+                Assert.Equal(HubScreenState.Waka, hub.CurrentHubScreenState);
+                Assert.True(EngineHost.RunUntil(() => WakaBubbleStore.Instance.GameState == WakaGameState.Playing, 100));
                 var game = WakaBubbleStore.Instance;
                 EngineHost.Step();
 
@@ -304,6 +408,8 @@ namespace Tests
                 Assert.Equal(ContentType.Bubblezor, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.True(EngineHost.RunUntil(() => opened.Contains("Bubblezor"), 600));
                 Assert.Equal("", receiver.RetrieveCode());
+                // The scan is counted by the analytics tracker.
+                Assert.Contains(AnalyticsStore.Instance.googleAnalytics.LoggedEvents, h => h.EventCategory == "QR Code scan completed" && h.EventAction == "Code -> BUBBLES");
                 BackToTheHub();
             });
         }
