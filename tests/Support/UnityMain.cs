@@ -45,6 +45,16 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The app's navigation store lives for the whole run: a scene change that an earlier test
+        /// left open would block every later start, so a fresh app begins with none.
+        /// </summary>
+        static void EndPendingTransition()
+        {
+            if (PeldaNor.MKDispatcher.Instance.GetStore(1) is PeldaNor.AppNavigationStore navigation && navigation.IsTransitioning)
+                typeof(PeldaNor.AppNavigationStore).GetProperty("IsTransitioning").SetValue(navigation, false);
+        }
+
         /// <summary>Runs the body on the main thread after a fresh engine and data folder.</summary>
         public static void Run(Action body, bool fresh = true)
         {
@@ -59,6 +69,7 @@ namespace Tests
                         {
                             EngineHost.Reset();
                             ClearDispatchers();
+                            EndPendingTransition();
                             Application.streamingAssetsPath = null;
                             Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PeldaNorTests", Guid.NewGuid().ToString("N"));
                         }
