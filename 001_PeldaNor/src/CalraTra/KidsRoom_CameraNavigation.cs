@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using TaltaZo;
 using FluxUnity;
-using MKEssentialsInterface;
 using TMPro;
 using MKExternal;
 

@@ -1,4 +1,3 @@
-using MKEssentialsInterface;
 using MKExternal;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,4 @@
 using System;
-using Boomlagoon.JSON;
-using MKUtilities;
 using UnityEngine;
 
 namespace MeldeRia
