@@ -425,7 +425,7 @@ namespace MeldeRia
             
             _PaintRecorder.Save();
             
-            MKExternalInterface.Instance.SaveDrawing(DrawingCategory.PhotoPaint, savePath);
+            MKExternalInterface.Instance.SaveDrawing(DrawingCategory.PhotoPaint, savePath, "#312!$%tk_");
             MKExternalInterface.Instance.TrackAnalyticsEvent(AnalyticsCategory, "Saved Drawing");
         }
 

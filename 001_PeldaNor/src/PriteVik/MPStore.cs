@@ -566,7 +566,7 @@ namespace PriteVik
             // the .jpg.
             _PaintRecorder.Save();
             
-            MKExternalInterface.Instance.SaveDrawing(DrawingCategory.Library, filePath, "PASSPHRASE_PLACEHOLDER");
+            MKExternalInterface.Instance.SaveDrawing(DrawingCategory.Library, filePath, "#312!$%tk_");
             MKExternalInterface.Instance.TrackAnalyticsEvent(AnalyticsCategory, "Saved Drawing", CurrentDrawing.Name, null);
         }
 

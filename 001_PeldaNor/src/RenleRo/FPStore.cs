@@ -340,7 +340,7 @@ namespace RenleRo
 
             _PaintRecorder.Save();
 
-            MKExternalInterface.Instance.SaveDrawing(DrawingCategory.FreePaint, filePath, "YOUR_DRAWING_KEY");
+            MKExternalInterface.Instance.SaveDrawing(DrawingCategory.FreePaint, filePath, "#312!$%tk_");
             MKExternalInterface.Instance.TrackAnalyticsEvent(AnalyticsCategory, "Saved Drawing", "", null);
         }
         private int _CurrentStartingStepIdx = -1;

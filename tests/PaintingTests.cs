@@ -1,0 +1,395 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using CalraTra;
+using FluxUnity;
+using MeldeRia;
+using MKExternal;
+using PeldaNor;
+using PriteVik;
+using RenleRo;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests
+{
+    public class PaintingTests
+    {
+        /// <summary>
+        /// The host's side: the tester bridge's child, with the host's drawing list (a child's
+        /// ChildProgress behind the token the host's ContentManager checks) and its open calls.
+        /// </summary>
+        class Host
+        {
+            static readonly string Token = (string)typeof(ContentManager).GetField("ChildDrawingToken", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+            public readonly ChildProgress Progress;
+            public readonly List<string> Opened = new List<string>();
+            public readonly MKAppContextData Context;
+            public int Closed;
+
+            public Host(int child = 1, object payload = null, ChildProgress progress = null)
+            {
+                MKInterfaceTester.Instance.Initialize();
+                var i = MKExternalInterface.Instance;
+                Context = i.GetAppContext();
+                Context.ChildID = child;
+                Context.Payload = payload;
+                Progress = progress ?? ChildProgress.FromJSON("{}");
+                i.GetAppContext = () => Context;
+                i.TrackAnalyticsEvent = (category, action, label, value) => { };
+                i.CloseExternalApp = () => Closed++;
+                i.SaveDrawing = (category, path, token) => { if (token == Token) Progress.SaveChildDrawing(category, path); };
+                i.GetDrawings = category => Progress.GetChildDrawings(category);
+                i.OpenDrawingMode = (category, path) => Opened.Add(category + ":" + path);
+                i.LoadResource = name => null;
+            }
+        }
+
+        /// <summary>Creates the store as the scene holds it: fields set before it wakes, then its Start frame.</summary>
+        static T Store<T>(Action<T> setUp) where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            var store = go.AddComponent<T>();
+            setUp(store);
+            go.SetActive(true);
+            EngineHost.Run(2);
+            return store;
+        }
+
+        static Texture2D Blank(int w, int h, Color c)
+        {
+            var t = new Texture2D(w, h);
+            var px = new Color[w * h];
+            for (int k = 0; k < px.Length; k++) px[k] = c;
+            t.SetPixels(px);
+            t.Apply();
+            return t;
+        }
+
+        static MPSettings Settings()
+        {
+            var s = ScriptableObject.CreateInstance<MPSettings>();
+            s.LineMaterial = new Material(Shader.Find("MK/Brush"));
+            s.BucketFill = new Material(Shader.Find("MK/Bucket"));
+            s.BrushTexture = Blank(8, 8, Color.white);
+            s.PaintCanvasSize = new Vector2(256, 256);
+            s.StartColor = Color.red;
+            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_cat" });
+            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_dog" });
+            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_owl", StarsCost = 5 });
+            s.Gallery.OnAfterDeserialize();
+            return s;
+        }
+
+        /// <summary>The page object: a unit quad the pointer hits, its material and the painter on it.</summary>
+        static MPPaintingRenderer Page(MPStore store)
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var go = new GameObject("Page");
+            var mesh = new Mesh { vertices = new[] { new Vector3(-0.5f, -0.5f), new Vector3(0.5f, -0.5f), new Vector3(0.5f, 0.5f), new Vector3(-0.5f, 0.5f) } };
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Page"));
+            var painter = go.AddComponent<MPPaintingRenderer>();
+            var audio = go.AddComponent<AudioSource>();
+            painter.SetAudioSources(audio, audio);
+            painter.LoadDrawing(store.CurrentDrawing, store.Settings);
+            return painter;
+        }
+
+        static PointerEventData At(GameObject go, float x, float y)
+        {
+            return new PointerEventData(EventSystem.current) { pointerId = 0, pointerCurrentRaycast = new RaycastResult { gameObject = go, worldPosition = new Vector3(x, y, 0) } };
+        }
+
+        static void Stroke(MPPaintingRenderer p, float y)
+        {
+            p.OnPointerDown(At(p.gameObject, -0.2f, y));
+            p.OnDrag(At(p.gameObject, 0.2f, y));
+            p.OnPointerUp(At(p.gameObject, 0.2f, y));
+        }
+
+        static Color Canvas(MPPaintingRenderer p, int x, int y)
+        {
+            var rt = (RenderTexture)p.GetComponent<Renderer>().material.mainTexture;
+            var t = new Texture2D(rt.width, rt.height);
+            RenderTexture.active = rt;
+            t.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
+            RenderTexture.active = null;
+            return t.GetPixel(x, y);
+        }
+
+        [Fact]
+        public void MagicPaintingsPaintUndoRedoReplayAndSave()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                var store = Store<MPStore>(s => s.Settings = Settings());
+                Assert.Equal(MPUIState.Main, store.CurrentUIState);
+                MPDispatcher.Instance.Dispatch(new MPLoadDrawing { DrawingIndex = 0 });
+                var page = Page(store);
+
+                Stroke(page, 0f);
+                Assert.Equal(Color.red, Canvas(page, 128, 128));
+                var pencil = new GameObject("Pencil").AddComponent<MPPencil>();
+                pencil.SetColor(Color.blue);
+                pencil.OnPointerClick(null);
+                Stroke(page, 0.3f);
+                Assert.Equal(Color.blue, Canvas(page, 128, 205));
+                Assert.Equal(new List<int> { 0, 3 }, store.PaintRecorder.StartingSteps);
+                Assert.Equal(PaintEvent.PointerDragged, store.PaintRecorder.Steps[1].Event);
+
+                MPDispatcher.Instance.Dispatch(new MPPreviousReplayStep());
+                Assert.True(store.CanRedoStep);
+                page.ReplayDrawing(true, false);
+                EngineHost.Run(2);
+                Assert.Equal(Color.red, Canvas(page, 128, 128));
+                Assert.Equal(Color.white, Canvas(page, 128, 205));
+                MPDispatcher.Instance.Dispatch(new MPNextReplayStep());
+                Assert.False(store.CanRedoStep);
+                MPDispatcher.Instance.Dispatch(new MPReplayDrawing());
+                Assert.Equal(3, store.TargetStepIdx);
+
+                page.SavePaint();
+                string jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
+                Assert.True(File.Exists(jpg));
+                Assert.Equal(6, MPRecordingData.Create("1", store.AppContextData.ContentSavePath, store.CurrentDrawingName).Steps.Count);
+                Assert.Equal(new List<string> { jpg }, host.Progress.GetChildDrawings(DrawingCategory.Library));
+            });
+        }
+
+        [Fact]
+        public void MagicPaintingsGalleryBucketUnlockAnd3DModel()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                var store = Store<MPStore>(s => s.Settings = Settings());
+                var d = MPDispatcher.Instance;
+                d.Dispatch(new MPLoadDrawing { DrawingIndex = 0 });
+                d.Dispatch(new MPGallerySelectPrevDrawing());
+                Assert.Equal(2, store.CurrentDrawing.Index);
+                Assert.True(store.CurrentDrawing.IsLocked());
+                d.Dispatch(new MPUnlockDrawing { Drawing = store.CurrentDrawing });
+                Assert.False(store.CurrentDrawing.IsLocked());
+                Assert.True(MPPersistentData.Create("1", store.AppContextData.ContentSavePath).IsDrawingUnlocked("page_owl"));
+                d.Dispatch(new MPGallerySelectNextDrawing());
+                Assert.Equal(0, store.CurrentDrawing.Index);
+
+                var page = Page(store);
+                page.AreasTexture = Blank(16, 16, Color.white);
+                d.Dispatch(new MPSelectTool { Tool = MPTool.Bucket });
+                page.OnPointerDown(At(page.gameObject, 0f, 0f));
+                page.OnPointerClick(At(page.gameObject, 0f, 0f));
+                Assert.Single(store.PaintRecorder.Steps);
+                Assert.Equal(PaintEvent.PointerClick, store.PaintRecorder.Steps[0].Event);
+
+                d.Dispatch(new MPLoad3DModel());
+                Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
+                d.Dispatch(new MPClose3DModel());
+                Assert.Equal(MPUIState.Main, store.CurrentUIState);
+            });
+        }
+
+        static PPRecordedStep PP(PaintEvent e, float x = 0) { return new PPRecordedStep { Event = e, StartPoint = new Vector3(x, 0), Color = Color.green }; }
+
+        [Fact]
+        public void PhotoPaintTakesAPhotoPaintsSavesAndReopens()
+        {
+            string jpg = null;
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                var store = Store<PPStore>(s => s.Settings = new PPSettings());
+                var d = PPDispatcher.Instance;
+                d.Dispatch(new PPCameraAnimFinished());
+                Assert.Equal(PPUIState.CameraFeed, store.CurrentUIState);
+                d.Dispatch(new PPSaveCameraSettings { HorizontalFlip = true });
+                d.Dispatch(new PPCameraIconClicked());
+                EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
+                Assert.Matches(@"^PP_[0-9.]+_HFLIP$", store.CurrentDrawingName);
+
+                foreach (var x in new[] { 0f, 1f })
+                {
+                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerDown, x) });
+                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.Drag, x) });
+                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerUp, x) });
+                }
+                d.Dispatch(new PPPreviousReplayStep());
+                Assert.Equal(2, store.CurrentStepLastIdx());
+                d.Dispatch(new PPNextReplayStep());
+                Assert.False(store.CanRedoStep);
+
+                store.SaveDrawing(Blank(640, 360, Color.green).EncodeToJPG(90), Blank(64, 36, Color.gray).EncodeToJPG());
+                jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
+                Assert.Equal(new List<string> { jpg }, host.Progress.GetChildDrawings(DrawingCategory.Camera));
+                Assert.True(File.Exists(jpg.Replace("jpg", "data")));
+
+                EngineHost.Reset();
+                new Host(1, jpg);
+                var reopened = Store<PPStore>(s => s.Settings = new PPSettings());
+                PPDispatcher.Instance.Dispatch(new PPCameraAnimFinished());
+                EngineHost.Run(2);
+                Assert.Equal(6, reopened.PaintRecorder.Steps.Count);
+                Assert.True(reopened.CameraHFlip);
+                Assert.Equal(64, reopened.PayloadTexture.width);
+                Assert.False(reopened.CanRedoStep);
+                Assert.True(reopened.CanUndoStep);
+            });
+        }
+
+        static FPRecordedStep FP(PaintEvent e) { return new FPRecordedStep { Event = e, Color = Color.blue }; }
+
+        [Fact]
+        public void FreePaintNewSheetPaintSaveAndReopen()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                var store = Store<FPStore>(s => s.Settings = new FPSettings());
+                var d = FPDispatcher.Instance;
+                d.Dispatch(new FPCameraAnimFinished());
+                d.Dispatch(new FPNewSheet());
+                Assert.StartsWith("FP_", store.CurrentDrawingName);
+                d.Dispatch(new FPTexturePaint { RecordedStep = FP(PaintEvent.PointerDown) });
+                d.Dispatch(new FPTexturePaint { RecordedStep = FP(PaintEvent.PointerUp) });
+                d.Dispatch(new FPPreviousReplayStep());
+                Assert.True(store.CanRedoStep);
+                d.Dispatch(new FPNextReplayStep());
+                Assert.False(store.CanRedoStep);
+
+                store.SaveDrawing(Blank(640, 360, Color.blue).EncodeToJPG(90));
+                var jpg = host.Progress.GetChildDrawings(DrawingCategory.Free)[0];
+                Assert.EndsWith("/1/" + store.CurrentDrawingName + ".jpg", jpg);
+
+                EngineHost.Reset();
+                new Host(1, jpg);
+                var reopened = Store<FPStore>(s => s.Settings = new FPSettings());
+                Assert.Equal(2, reopened.PaintRecorder.Steps.Count);
+                Assert.Equal(Path.GetFileNameWithoutExtension(jpg), reopened.CurrentDrawingName);
+            });
+        }
+
+        [Fact]
+        public void KidsRoomShowsTheSavedDrawingsAndRemembersTheSpotPerChild()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                var fp = Store<FPStore>(s => s.Settings = new FPSettings());
+                fp.SaveDrawing(Blank(640, 360, Color.blue).EncodeToJPG(90));
+                var saved = host.Progress.GetChildDrawings(DrawingCategory.FreeDraw)[0];
+
+                var room = Store<KidsRoom_Store>(s => { });
+                var wall = new GameObject("Wall");
+                wall.SetActive(false);
+                var slot = new GameObject("Slot");
+                slot.SetActive(false);
+                var drawing = slot.AddComponent<KidsRoom_Drawing>();
+                drawing.Renderer = slot.AddComponent<MeshRenderer>();
+                var loader = wall.AddComponent<KidsRoom_DrawingsLoader>();
+                loader.FreeDrawings = new List<KidsRoom_Drawing> { drawing };
+                loader.PhotoDrawings = new List<KidsRoom_Drawing>();
+                loader.DrawingMaterial = new Material(Shader.Find("MK/Wall"));
+                wall.SetActive(true);
+                EngineHost.Run(1);
+
+                Assert.True(slot.activeSelf);
+                Assert.Equal(640, drawing.Renderer.material.mainTexture.width);
+                drawing.Open();
+                Assert.Equal(new List<string> { "Free:" + saved }, host.Opened);
+
+                KidsRoom_Dispatcher.Instance.Dispatch(new KidsRoom_ObjectSelected { Area = KidsRoom_Area.FreeDraw, NavigationIndex = 3 });
+                Assert.Equal(3, room.PersistentData.LastNavigationIndex);
+                Assert.True(room.PersistentData.ExistsInDisk);
+
+                EngineHost.Reset();
+                new Host(2);
+                Assert.Equal(0, Store<KidsRoom_Store>(s => { }).PersistentData.LastNavigationIndex);
+                EngineHost.Reset();
+                new Host(1);
+                Assert.Equal(3, Store<KidsRoom_Store>(s => { }).PersistentData.LastNavigationIndex);
+            });
+        }
+
+        [Fact]
+        public void HostKeepsOnlyDrawingsWithItsTokenAndTheLatestThree()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                MKExternalInterface.Instance.SaveDrawing(DrawingCategory.Free, "/x/a.jpg", "YOUR_DRAWING_KEY");
+                MKExternalInterface.Instance.SaveDrawing(DrawingCategory.Free, "/x/b.jpg");
+                Assert.Empty(host.Progress.GetChildDrawings(DrawingCategory.FreeDraw));
+
+                var fp = Store<FPStore>(s => s.Settings = new FPSettings());
+                var names = new List<string>();
+                for (int k = 0; k < 4; k++)
+                {
+                    FPDispatcher.Instance.Dispatch(new FPNewSheet());
+                    fp.SaveDrawing(new byte[] { 1 });
+                    names.Add(host.Progress.GetChildDrawings(DrawingCategory.FreePaint)[0]);
+                    System.Threading.Thread.Sleep(5);
+                }
+                Assert.Equal(3, host.Progress.GetChildDrawings(DrawingCategory.Free).Count);
+                Assert.False(File.Exists(names[0]));
+                Assert.True(File.Exists(names[3]));
+            });
+        }
+
+        [Fact]
+        public void MagicPaintingsRulesOutOfRangeLoadsAndNavigationLock()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var store = Store<MPStore>(s => s.Settings = Settings());
+                var d = MPDispatcher.Instance;
+                d.Dispatch(new MPLoadDrawing { DrawingIndex = 7 });
+                Assert.Null(store.CurrentDrawing);
+                d.Dispatch(new MPLoadDrawing { DrawingIndex = 1 });
+                d.Dispatch(new MPPreventChangeDrawing());
+                d.Dispatch(new MPGallerySelectNextDrawing());
+                Assert.Equal(1, store.CurrentDrawing.Index);
+                d.Dispatch(new MPAllowChangeDrawing());
+                d.Dispatch(new MPGallerySelectNextDrawing());
+                Assert.Equal(2, store.CurrentDrawing.Index);
+                Assert.False(store.CanPlay);
+                d.Dispatch(new MPPreviousReplayStep());
+                Assert.False(store.CanUndoStep);
+            });
+        }
+
+        [Fact]
+        public void PhotoPaintNewStrokeAfterUndoDropsTheRedoTail()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var store = Store<PPStore>(s => s.Settings = new PPSettings());
+                var d = PPDispatcher.Instance;
+                d.Dispatch(new PPCameraIconClicked());
+                EngineHost.Run(100);
+                Assert.Null(store.PaintRecorder);
+                d.Dispatch(new PPCameraAnimFinished());
+                d.Dispatch(new PPCameraIconClicked());
+                EngineHost.RunUntil(() => store.PaintRecorder != null, 200);
+                for (int k = 0; k < 2; k++)
+                {
+                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerDown) });
+                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerUp) });
+                }
+                d.Dispatch(new PPPreviousReplayStep());
+                d.Dispatch(new PPPreviousReplayStep());
+                Assert.False(store.CanUndoStep);
+                d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerDown) });
+                Assert.Single(store.PaintRecorder.Steps);
+                Assert.Equal(new List<int> { 0 }, store.PaintRecorder.StartingSteps);
+            });
+        }
+    }
+}
