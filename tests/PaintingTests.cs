@@ -197,48 +197,98 @@ namespace Tests
 
         static PPRecordedStep PP(PaintEvent e, float x = 0) { return new PPRecordedStep { Event = e, StartPoint = new Vector3(x, 0), Color = Color.green }; }
 
+        static void Set(object o, string field, object value)
+        {
+            o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+        }
+
+        /// <summary>The photo scene: store, camera screen, the painting canvas and the photography renderer joining them.</summary>
+        static PPPaintingRenderer PhotoScene()
+        {
+            WebCamTexture.devices = new[] { new WebCamDevice { name = "Back" } };
+            var store = Store<PPStore>(s => s.Settings = new PPSettings { BrushTexture = Blank(8, 8, Color.white), PaintCanvasSize = new Vector2(256, 256), StartColor = Color.green });
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var screen = new GameObject("CameraScreen").AddComponent<MeshRenderer>();
+            screen.sharedMaterial = new Material(Shader.Find("MK/Camera"));
+            var canvas = new GameObject("Canvas");
+            canvas.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Canvas"));
+            var painter = canvas.AddComponent<PPPaintingRenderer>();
+            Set(painter, "_PenMaterial", new Material(Shader.Find("MK/Pen")));
+            Set(painter, "_RenderTextureMergeMat", new Material(Shader.Find("MK/Merge")));
+            Set(painter, "_RenderTexture", new RenderTexture(256, 256, 0));
+            var go = new GameObject("Photography");
+            go.SetActive(false);
+            var photo = go.AddComponent<PPPhotographyRenderer>();
+            Set(photo, "_CameraScreen", screen);
+            Set(photo, "_PaintingRenderer", painter);
+            Set(photo, "_BrushPaintAudio", go.AddComponent<AudioSource>());
+            Set(photo, "_DrawingContainer", canvas);
+            Set(photo, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
+            go.SetActive(true);
+            EngineHost.Run(1);
+            PPDispatcher.Instance.Dispatch(new PPCameraAnimFinished());
+            EngineHost.Run(2);
+            return painter;
+        }
+
+        static Color Pixel(RenderTexture rt, int x, int y)
+        {
+            var t = new Texture2D(rt.width, rt.height);
+            RenderTexture.active = rt;
+            t.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
+            RenderTexture.active = null;
+            return t.GetPixel(x, y);
+        }
+
+        static void Stroke(PPPaintingRenderer p, float y)
+        {
+            p.OnPointerDown(At(p.gameObject, -0.2f, y));
+            p.OnDrag(At(p.gameObject, 0.2f, y));
+            p.OnPointerUp(At(p.gameObject, 0.2f, y));
+        }
+
         [Fact]
         public void PhotoPaintTakesAPhotoPaintsSavesAndReopens()
         {
-            string jpg = null;
             UnityMain.Run(() =>
             {
                 var host = new Host();
-                var store = Store<PPStore>(s => s.Settings = new PPSettings());
-                var d = PPDispatcher.Instance;
-                d.Dispatch(new PPCameraAnimFinished());
+                var painter = PhotoScene();
+                var store = PPStore.Instance;
+                var canvas = (RenderTexture)typeof(PPPaintingRenderer).GetField("_RenderTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(painter);
                 Assert.Equal(PPUIState.CameraFeed, store.CurrentUIState);
-                d.Dispatch(new PPSaveCameraSettings { HorizontalFlip = true });
-                d.Dispatch(new PPCameraIconClicked());
+                PPDispatcher.Instance.Dispatch(new PPCameraIconClicked());
                 EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
-                Assert.Matches(@"^PP_[0-9.]+_HFLIP$", store.CurrentDrawingName);
+                Assert.Matches(@"^PP_[0-9.]+$", store.CurrentDrawingName);
 
-                foreach (var x in new[] { 0f, 1f })
-                {
-                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerDown, x) });
-                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.Drag, x) });
-                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerUp, x) });
-                }
-                d.Dispatch(new PPPreviousReplayStep());
-                Assert.Equal(2, store.CurrentStepLastIdx());
-                d.Dispatch(new PPNextReplayStep());
-                Assert.False(store.CanRedoStep);
+                Stroke(painter, 0f);
+                Stroke(painter, 0.3f);
+                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                PPDispatcher.Instance.Dispatch(new PPPreviousReplayStep());
+                EngineHost.Run(3);
+                Assert.Equal(Color.green, Pixel(canvas, 128, 128));
+                Assert.Equal(0f, Pixel(canvas, 128, 205).a);
+                PPDispatcher.Instance.Dispatch(new PPNextReplayStep());
+                EngineHost.Run(3);
+                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
 
-                store.SaveDrawing(Blank(640, 360, Color.green).EncodeToJPG(90), Blank(64, 36, Color.gray).EncodeToJPG());
-                jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
+                store.Dispose();
+                var jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
                 Assert.Equal(new List<string> { jpg }, host.Progress.GetChildDrawings(DrawingCategory.Camera));
+                var saved = new Texture2D(1, 1);
+                saved.LoadImage(File.ReadAllBytes(jpg));
+                Assert.Equal(640, saved.width);
                 Assert.True(File.Exists(jpg.Replace("jpg", "data")));
 
                 EngineHost.Reset();
                 new Host(1, jpg);
-                var reopened = Store<PPStore>(s => s.Settings = new PPSettings());
-                PPDispatcher.Instance.Dispatch(new PPCameraAnimFinished());
-                EngineHost.Run(2);
-                Assert.Equal(6, reopened.PaintRecorder.Steps.Count);
-                Assert.True(reopened.CameraHFlip);
-                Assert.Equal(64, reopened.PayloadTexture.width);
-                Assert.False(reopened.CanRedoStep);
-                Assert.True(reopened.CanUndoStep);
+                painter = PhotoScene();
+                canvas = (RenderTexture)typeof(PPPaintingRenderer).GetField("_RenderTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(painter);
+                EngineHost.Run(3);
+                Assert.Equal(6, PPStore.Instance.PaintRecorder.Steps.Count);
+                Assert.Equal(16, PPStore.Instance.PayloadTexture.width);
+                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                Assert.True(PPStore.Instance.CanUndoStep);
             });
         }
 
