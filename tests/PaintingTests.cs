@@ -294,33 +294,67 @@ namespace Tests
 
         static FPRecordedStep FP(PaintEvent e) { return new FPRecordedStep { Event = e, Color = Color.blue }; }
 
+        /// <summary>The free paint scene: store and the sheet's painting renderer, after the intro.</summary>
+        static FPPaintingRenderer FreeScene()
+        {
+            var store = Store<FPStore>(s => s.Settings = new FPSettings { StartColor = Color.blue });
+            var go = new GameObject("Sheet");
+            go.SetActive(false);
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Sheet"));
+            var sheet = go.AddComponent<FPPaintingRenderer>();
+            Set(sheet, "_PenMaterial", new Material(Shader.Find("MK/Pen")));
+            Set(sheet, "_BrushTexture", Blank(8, 8, Color.white));
+            Set(sheet, "_RenderTexture", new RenderTexture(256, 256, 0));
+            Set(sheet, "_PaintCanvasSize", new Vector2(256, 256));
+            go.SetActive(true);
+            EngineHost.Run(1);
+            FPDispatcher.Instance.Dispatch(new FPCameraAnimFinished());
+            EngineHost.Run(3);
+            return sheet;
+        }
+
+        static void Stroke(FPPaintingRenderer p, float y)
+        {
+            p.OnPointerDown(At(p.gameObject, -0.2f, y));
+            p.OnDrag(At(p.gameObject, 0.2f, y));
+            p.OnPointerUp(At(p.gameObject, 0.2f, y));
+        }
+
         [Fact]
         public void FreePaintNewSheetPaintSaveAndReopen()
         {
             UnityMain.Run(() =>
             {
                 var host = new Host();
-                var store = Store<FPStore>(s => s.Settings = new FPSettings());
-                var d = FPDispatcher.Instance;
-                d.Dispatch(new FPCameraAnimFinished());
-                d.Dispatch(new FPNewSheet());
-                Assert.StartsWith("FP_", store.CurrentDrawingName);
-                d.Dispatch(new FPTexturePaint { RecordedStep = FP(PaintEvent.PointerDown) });
-                d.Dispatch(new FPTexturePaint { RecordedStep = FP(PaintEvent.PointerUp) });
-                d.Dispatch(new FPPreviousReplayStep());
-                Assert.True(store.CanRedoStep);
-                d.Dispatch(new FPNextReplayStep());
-                Assert.False(store.CanRedoStep);
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                var sheet = FreeScene();
+                var store = FPStore.Instance;
+                Stroke(sheet, 0f);
+                FPDispatcher.Instance.Dispatch(new FPNewSheet());
+                Assert.Equal(Color.white, Pixel(sheet.Canvas, 128, 128));
+                Assert.False(store.CanPlay);
+                Stroke(sheet, 0f);
+                Stroke(sheet, 0.3f);
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
+                FPDispatcher.Instance.Dispatch(new FPPreviousReplayStep());
+                EngineHost.Run(2);
+                Assert.Equal(Color.white, Pixel(sheet.Canvas, 128, 205));
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 128));
+                FPDispatcher.Instance.Dispatch(new FPNextReplayStep());
+                EngineHost.Run(2);
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
 
-                store.SaveDrawing(Blank(640, 360, Color.blue).EncodeToJPG(90));
+                store.Dispose();
                 var jpg = host.Progress.GetChildDrawings(DrawingCategory.Free)[0];
                 Assert.EndsWith("/1/" + store.CurrentDrawingName + ".jpg", jpg);
 
                 EngineHost.Reset();
                 new Host(1, jpg);
-                var reopened = Store<FPStore>(s => s.Settings = new FPSettings());
-                Assert.Equal(2, reopened.PaintRecorder.Steps.Count);
-                Assert.Equal(Path.GetFileNameWithoutExtension(jpg), reopened.CurrentDrawingName);
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                sheet = FreeScene();
+                Assert.Equal(6, FPStore.Instance.PaintRecorder.Steps.Count);
+                Assert.Equal(Path.GetFileNameWithoutExtension(jpg), FPStore.Instance.CurrentDrawingName);
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
             });
         }
 
