@@ -400,6 +400,68 @@ namespace Tests
             });
         }
 
+        /// <summary>The room: a camera and three spots in Index order, each with its camera view ten units apart.</summary>
+        static Camera Room()
+        {
+            Store<KidsRoom_Store>(s => { });
+            var camera = new GameObject("Camera").AddComponent<Camera>();
+            var go = new GameObject("Navigation");
+            go.SetActive(false);
+            var nav = go.AddComponent<KidsRoom_CameraNavigation>();
+            nav.NavMethod = KidsRoom_CameraNavigation.NavigationMethod.Swipe;
+            nav.CameraGO = camera.gameObject;
+            nav.Curve = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
+            nav.AudioSource = go.AddComponent<AudioSource>();
+            nav.Objects = new List<KidsRoom_Object>();
+            var areas = new[] { KidsRoom_Area.CameraDraw, KidsRoom_Area.MagicPaint, KidsRoom_Area.FreeDraw };
+            for (int k = 0; k < 3; k++)
+            {
+                var spot = new GameObject("Spot" + k).AddComponent<KidsRoom_Object>();
+                spot.KidsRoomArea = areas[k];
+                spot.Index = k;
+                spot.CameraView = new GameObject("View" + k);
+                spot.CameraView.transform.position = new Vector3(10 * k, 0, 0);
+                nav.Objects.Add(spot);
+            }
+            go.SetActive(true);
+            EngineHost.Run(1);
+            return camera;
+        }
+
+        static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineHost.Step();
+            Input.SetKey(key, false);
+            EngineHost.Step();
+        }
+
+        [Fact]
+        public void KidsRoomNavigatesBetweenSpotsAndRemembersTheChosenOnePerChild()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host(1);
+                var camera = Room();
+                Assert.Equal(new Vector3(10, 0, 0), camera.transform.position);
+                Assert.Equal(1, KidsRoom_Store.Instance.PersistentData.LastNavigationIndex);
+                Press(KeyCode.RightArrow);
+                Assert.True(EngineHost.RunUntil(() => camera.fieldOfView == 50, 500));
+                Assert.InRange(camera.transform.position.x, 19.5f, 20f);
+                Press(KeyCode.RightArrow);
+                EngineHost.Run(200);
+                Assert.InRange(camera.transform.position.x, 0f, 0.5f);
+
+                KidsRoom_Dispatcher.Instance.Dispatch(new KidsRoom_ObjectSelected { Area = KidsRoom_Area.CameraDraw, NavigationIndex = 0 });
+                EngineHost.Reset();
+                new Host(2);
+                Assert.Equal(new Vector3(10, 0, 0), Room().transform.position);
+                EngineHost.Reset();
+                new Host(1);
+                Assert.Equal(Vector3.zero, Room().transform.position);
+            });
+        }
+
         [Fact]
         public void HostKeepsOnlyDrawingsWithItsTokenAndTheLatestThree()
         {
