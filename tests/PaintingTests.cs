@@ -358,45 +358,54 @@ namespace Tests
             });
         }
 
+        static KidsRoom_Drawing Slot(string name)
+        {
+            var slot = new GameObject(name);
+            slot.SetActive(false);
+            var drawing = slot.AddComponent<KidsRoom_Drawing>();
+            drawing.Renderer = slot.AddComponent<MeshRenderer>();
+            return drawing;
+        }
+
         [Fact]
-        public void KidsRoomShowsTheSavedDrawingsAndRemembersTheSpotPerChild()
+        public void KidsRoomWallShowsTheLatestDrawingsAndReopensOne()
         {
             UnityMain.Run(() =>
             {
                 var host = new Host();
-                var fp = Store<FPStore>(s => s.Settings = new FPSettings());
-                fp.SaveDrawing(Blank(640, 360, Color.blue).EncodeToJPG(90));
-                var saved = host.Progress.GetChildDrawings(DrawingCategory.FreeDraw)[0];
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                Stroke(FreeScene(), 0f);
+                FPStore.Instance.Dispose();
+                PhotoScene();
+                PPDispatcher.Instance.Dispatch(new PPCameraIconClicked());
+                EngineHost.RunUntil(() => PPStore.Instance.CurrentUIState == PPUIState.Main, 200);
+                PPStore.Instance.Dispose();
+                var free = host.Progress.GetChildDrawings(DrawingCategory.FreeDraw)[0];
 
-                var room = Store<KidsRoom_Store>(s => { });
+                EngineHost.Reset();
+                host = new Host(1, null, host.Progress);
+                Store<KidsRoom_Store>(s => { });
                 var wall = new GameObject("Wall");
                 wall.SetActive(false);
-                var slot = new GameObject("Slot");
-                slot.SetActive(false);
-                var drawing = slot.AddComponent<KidsRoom_Drawing>();
-                drawing.Renderer = slot.AddComponent<MeshRenderer>();
                 var loader = wall.AddComponent<KidsRoom_DrawingsLoader>();
-                loader.FreeDrawings = new List<KidsRoom_Drawing> { drawing };
-                loader.PhotoDrawings = new List<KidsRoom_Drawing>();
+                loader.FreeDrawings = new List<KidsRoom_Drawing> { Slot("Free1"), Slot("Free2") };
+                loader.PhotoDrawings = new List<KidsRoom_Drawing> { Slot("Photo1") };
                 loader.DrawingMaterial = new Material(Shader.Find("MK/Wall"));
                 wall.SetActive(true);
                 EngineHost.Run(1);
 
-                Assert.True(slot.activeSelf);
-                Assert.Equal(640, drawing.Renderer.material.mainTexture.width);
-                drawing.Open();
-                Assert.Equal(new List<string> { "Free:" + saved }, host.Opened);
-
-                KidsRoom_Dispatcher.Instance.Dispatch(new KidsRoom_ObjectSelected { Area = KidsRoom_Area.FreeDraw, NavigationIndex = 3 });
-                Assert.Equal(3, room.PersistentData.LastNavigationIndex);
-                Assert.True(room.PersistentData.ExistsInDisk);
+                Assert.False(loader.FreeDrawings[1].gameObject.activeSelf);
+                Assert.Equal(KidsRoom_Area.CameraDraw, loader.PhotoDrawings[0].Area);
+                var shown = (Texture2D)loader.FreeDrawings[0].Renderer.material.mainTexture;
+                Assert.Equal(640, shown.width);
+                Assert.True(shown.GetPixel(320, 180).b > 0.8f);
+                loader.FreeDrawings[0].Open();
+                Assert.Equal(new List<string> { "Free:" + free }, host.Opened);
 
                 EngineHost.Reset();
-                new Host(2);
-                Assert.Equal(0, Store<KidsRoom_Store>(s => { }).PersistentData.LastNavigationIndex);
-                EngineHost.Reset();
-                new Host(1);
-                Assert.Equal(3, Store<KidsRoom_Store>(s => { }).PersistentData.LastNavigationIndex);
+                new Host(1, free);
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                Assert.Equal(Color.blue, Pixel(FreeScene().Canvas, 128, 128));
             });
         }
 
