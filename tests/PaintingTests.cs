@@ -85,19 +85,66 @@ namespace Tests
             return s;
         }
 
-        /// <summary>The page object: a unit quad the pointer hits, its material and the painter on it.</summary>
-        static MPPaintingRenderer Page(MPStore store)
+        /// <summary>A page prefab as the host's bundle holds it: a unit quad the pointer hits, its material and the painter.</summary>
+        static GameObject PagePrefab()
         {
-            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var bundle = new GameObject("Bundle");
+            bundle.SetActive(false);
             var go = new GameObject("Page");
+            go.transform.SetParent(bundle.transform);
             var mesh = new Mesh { vertices = new[] { new Vector3(-0.5f, -0.5f), new Vector3(0.5f, -0.5f), new Vector3(0.5f, 0.5f), new Vector3(-0.5f, 0.5f) } };
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
             go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Page"));
-            var painter = go.AddComponent<MPPaintingRenderer>();
+            go.AddComponent<MPPaintingRenderer>().AreasTexture = Blank(16, 16, Color.white);
+            return go;
+        }
+
+        static MPPaperSheetRenderer Sheet(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var sheet = go.AddComponent<MPPaperSheetRenderer>();
+            Set(sheet, "_Animator", go.AddComponent<Animator>());
+            Set(sheet, "_SpriteDeformer", go.AddComponent<Medvedya.SpriteDeformerTools.SpriteDeformerWithMaterialPropertyBlock>());
+            Set(sheet, "_MeshRenderer", go.AddComponent<MeshRenderer>());
+            return sheet;
+        }
+
+        /// <summary>
+        /// The magic paintings scene: the store and the page renderer that loads the first page
+        /// from the host's resources once the store is ready. Returns the drawing container.
+        /// </summary>
+        static Transform MagicScene()
+        {
+            var prefab = PagePrefab();
+            MKExternalInterface.Instance.LoadResource = name => name.StartsWith("page_") ? prefab : null;
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var storeGO = new GameObject("MPStore");
+            storeGO.SetActive(false);
+            storeGO.AddComponent<MPStore>().Settings = Settings();
+            var go = new GameObject("DrawingPage");
+            go.SetActive(false);
+            var page = go.AddComponent<MPDrawingPageRenderer>();
+            var container = new GameObject("Container");
             var audio = go.AddComponent<AudioSource>();
-            painter.SetAudioSources(audio, audio);
-            painter.LoadDrawing(store.CurrentDrawing, store.Settings);
-            return painter;
+            foreach (var f in new[] { "_BrushPaintAudio", "_BucketPaintAudio", "_AudioSource" }) Set(page, f, audio);
+            Set(page, "_DrawingContainer", container);
+            Set(page, "_Environment", new GameObject("Environment"));
+            Set(page, "_SheetRendererA", Sheet("SheetA"));
+            Set(page, "_SheetRendererB", Sheet("SheetB"));
+            Set(page, "_CameraParentAnimator", go.AddComponent<Animator>());
+            Set(page, "_CameraAnimator", new GameObject("Camera").AddComponent<Animator>());
+            Set(page, "_ObjectsToHideDuringTransition", new GameObject[0]);
+            Set(page, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
+            storeGO.SetActive(true);
+            go.SetActive(true);
+            EngineHost.Run(3);
+            return container.transform;
+        }
+
+        static MPPaintingRenderer Painter(Transform container)
+        {
+            return container.GetChild(container.childCount - 1).GetComponent<MPPaintingRenderer>();
         }
 
         static PointerEventData At(GameObject go, float x, float y)
@@ -128,10 +175,10 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var host = new Host();
-                var store = Store<MPStore>(s => s.Settings = Settings());
-                Assert.Equal(MPUIState.Main, store.CurrentUIState);
-                MPDispatcher.Instance.Dispatch(new MPLoadDrawing { DrawingIndex = 0 });
-                var page = Page(store);
+                var container = MagicScene();
+                var store = MPStore.Instance;
+                Assert.Equal("page_cat", store.CurrentDrawing.Name);
+                var page = Painter(container);
 
                 Stroke(page, 0f);
                 Assert.Equal(Color.red, Canvas(page, 128, 128));
@@ -144,21 +191,23 @@ namespace Tests
                 Assert.Equal(PaintEvent.PointerDragged, store.PaintRecorder.Steps[1].Event);
 
                 MPDispatcher.Instance.Dispatch(new MPPreviousReplayStep());
-                Assert.True(store.CanRedoStep);
-                page.ReplayDrawing(true, false);
                 EngineHost.Run(2);
+                Assert.True(store.CanRedoStep);
                 Assert.Equal(Color.red, Canvas(page, 128, 128));
                 Assert.Equal(Color.white, Canvas(page, 128, 205));
                 MPDispatcher.Instance.Dispatch(new MPNextReplayStep());
-                Assert.False(store.CanRedoStep);
+                EngineHost.Run(2);
+                Assert.Equal(Color.blue, Canvas(page, 128, 205));
                 MPDispatcher.Instance.Dispatch(new MPReplayDrawing());
-                Assert.Equal(3, store.TargetStepIdx);
+                Assert.True(EngineHost.RunUntil(() => !store.IsReplaying, 300));
+                Assert.Equal(Color.blue, Canvas(page, 128, 205));
 
-                page.SavePaint();
+                MPDispatcher.Instance.Dispatch(new MPCloseContent());
                 string jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
                 Assert.True(File.Exists(jpg));
                 Assert.Equal(6, MPRecordingData.Create("1", store.AppContextData.ContentSavePath, store.CurrentDrawingName).Steps.Count);
                 Assert.Equal(new List<string> { jpg }, host.Progress.GetChildDrawings(DrawingCategory.Library));
+                Assert.Equal(1, host.Closed);
             });
         }
 
@@ -167,21 +216,23 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var host = new Host();
-                var store = Store<MPStore>(s => s.Settings = Settings());
+                new Host();
+                var container = MagicScene();
+                var store = MPStore.Instance;
                 var d = MPDispatcher.Instance;
-                d.Dispatch(new MPLoadDrawing { DrawingIndex = 0 });
                 d.Dispatch(new MPGallerySelectPrevDrawing());
                 Assert.Equal(2, store.CurrentDrawing.Index);
+                d.Dispatch(new MPGallerySelectNextDrawing());
+                Assert.Equal(2, store.CurrentDrawing.Index);
+                Assert.True(EngineHost.RunUntil(() => store.CanExecuteActions, 300));
+                EngineHost.Run(1);
+                Assert.Equal(1, container.childCount);
                 Assert.True(store.CurrentDrawing.IsLocked());
                 d.Dispatch(new MPUnlockDrawing { Drawing = store.CurrentDrawing });
                 Assert.False(store.CurrentDrawing.IsLocked());
                 Assert.True(MPPersistentData.Create("1", store.AppContextData.ContentSavePath).IsDrawingUnlocked("page_owl"));
-                d.Dispatch(new MPGallerySelectNextDrawing());
-                Assert.Equal(0, store.CurrentDrawing.Index);
 
-                var page = Page(store);
-                page.AreasTexture = Blank(16, 16, Color.white);
+                var page = Painter(container);
                 d.Dispatch(new MPSelectTool { Tool = MPTool.Bucket });
                 page.OnPointerDown(At(page.gameObject, 0f, 0f));
                 page.OnPointerClick(At(page.gameObject, 0f, 0f));
@@ -190,12 +241,15 @@ namespace Tests
 
                 d.Dispatch(new MPLoad3DModel());
                 Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
+                Assert.Same(page.DrawingTexture, store.CurrentModel3DTexture);
+                EngineHost.Run(3);
+                Assert.False(page.gameObject.activeSelf);
                 d.Dispatch(new MPClose3DModel());
                 Assert.Equal(MPUIState.Main, store.CurrentUIState);
             });
         }
 
-        static PPRecordedStep PP(PaintEvent e, float x = 0) { return new PPRecordedStep { Event = e, StartPoint = new Vector3(x, 0), Color = Color.green }; }
+        static PPRecordedStep PP(PaintEvent e) { return new PPRecordedStep { Event = e, Color = Color.green }; }
 
         static void Set(object o, string field, object value)
         {
