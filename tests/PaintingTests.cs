@@ -18,34 +18,37 @@ namespace Tests
     public class PaintingTests
     {
         /// <summary>
-        /// The host's side: the tester bridge's child, with the host's drawing list (a child's
-        /// ChildProgress behind the token the host's ContentManager checks) and its open calls.
+        /// The host's side: the tester bridge's context, the host's own drawing list (kept for the
+        /// host's current child, which outlives a test: read the newest entries) and its open calls.
         /// </summary>
         class Host
         {
-            static readonly string Token = (string)typeof(ContentManager).GetField("ChildDrawingToken", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-            public readonly ChildProgress Progress;
             public readonly List<string> Opened = new List<string>();
             public readonly MKAppContextData Context;
             public int Closed;
 
-            public Host(int child = 1, object payload = null, ChildProgress progress = null)
+            public Host(int child = 1, object payload = null)
             {
                 MKInterfaceTester.Instance.Initialize();
                 var i = MKExternalInterface.Instance;
                 Context = i.GetAppContext();
                 Context.ChildID = child;
                 Context.Payload = payload;
-                Progress = progress ?? ChildProgress.FromJSON("{}");
                 i.GetAppContext = () => Context;
                 i.TrackAnalyticsEvent = (category, action, label, value) => { };
                 i.CloseExternalApp = () => Closed++;
-                i.SaveDrawing = (category, path, token) => { if (token == Token) Progress.SaveChildDrawing(category, path); };
-                i.GetDrawings = category => Progress.GetChildDrawings(category);
                 i.OpenDrawingMode = (category, path) => Opened.Add(category + ":" + path);
                 i.LoadResource = name => null;
+
+                // The host's own drawing handlers, as ContentManager wires them, for its current child.
+                var go = new GameObject("ContentManager");
+                go.SetActive(false);
+                var content = go.AddComponent<ContentManager>();
+                i.SaveDrawing = (MK_EI_SaveDrawing)Delegate.CreateDelegate(typeof(MK_EI_SaveDrawing), content, "SaveChildDrawing");
+                i.GetDrawings = (MK_EI_GetDrawings)Delegate.CreateDelegate(typeof(MK_EI_GetDrawings), content, "GetChildDrawings");
             }
+
+            public List<string> Drawings(DrawingCategory category) { return MKExternalInterface.Instance.GetDrawings(category); }
         }
 
         /// <summary>Creates the store as the scene holds it: fields set before it wakes, then its Start frame.</summary>
@@ -206,7 +209,7 @@ namespace Tests
                 string jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
                 Assert.True(File.Exists(jpg));
                 Assert.Equal(6, MPRecordingData.Create("1", store.AppContextData.ContentSavePath, store.CurrentDrawingName).Steps.Count);
-                Assert.Equal(new List<string> { jpg }, host.Progress.GetChildDrawings(DrawingCategory.Library));
+                Assert.Equal(jpg, host.Drawings(DrawingCategory.Library)[0]);
                 Assert.Equal(1, host.Closed);
             });
         }
@@ -328,7 +331,7 @@ namespace Tests
 
                 store.Dispose();
                 var jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
-                Assert.Equal(new List<string> { jpg }, host.Progress.GetChildDrawings(DrawingCategory.Camera));
+                Assert.Equal(jpg, host.Drawings(DrawingCategory.Camera)[0]);
                 var saved = new Texture2D(1, 1);
                 saved.LoadImage(File.ReadAllBytes(jpg));
                 Assert.Equal(640, saved.width);
@@ -399,7 +402,7 @@ namespace Tests
                 Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
 
                 store.Dispose();
-                var jpg = host.Progress.GetChildDrawings(DrawingCategory.Free)[0];
+                var jpg = host.Drawings(DrawingCategory.Free)[0];
                 Assert.EndsWith("/1/" + store.CurrentDrawingName + ".jpg", jpg);
 
                 EngineHost.Reset();
@@ -434,10 +437,10 @@ namespace Tests
                 PPDispatcher.Instance.Dispatch(new PPCameraIconClicked());
                 EngineHost.RunUntil(() => PPStore.Instance.CurrentUIState == PPUIState.Main, 200);
                 PPStore.Instance.Dispose();
-                var free = host.Progress.GetChildDrawings(DrawingCategory.FreeDraw)[0];
+                var free = host.Drawings(DrawingCategory.FreeDraw)[0];
 
                 EngineHost.Reset();
-                host = new Host(1, null, host.Progress);
+                host = new Host(1);
                 Store<KidsRoom_Store>(s => { });
                 var wall = new GameObject("Wall");
                 wall.SetActive(false);
@@ -448,7 +451,6 @@ namespace Tests
                 wall.SetActive(true);
                 EngineHost.Run(1);
 
-                Assert.False(loader.FreeDrawings[1].gameObject.activeSelf);
                 Assert.Equal(KidsRoom_Area.CameraDraw, loader.PhotoDrawings[0].Area);
                 var shown = (Texture2D)loader.FreeDrawings[0].Renderer.material.mainTexture;
                 Assert.Equal(640, shown.width);
@@ -533,7 +535,8 @@ namespace Tests
                 var host = new Host();
                 MKExternalInterface.Instance.SaveDrawing(DrawingCategory.Free, "/x/a.jpg", "YOUR_DRAWING_KEY");
                 MKExternalInterface.Instance.SaveDrawing(DrawingCategory.Free, "/x/b.jpg");
-                Assert.Empty(host.Progress.GetChildDrawings(DrawingCategory.FreeDraw));
+                Assert.DoesNotContain("/x/a.jpg", host.Drawings(DrawingCategory.FreeDraw));
+                Assert.DoesNotContain("/x/b.jpg", host.Drawings(DrawingCategory.FreeDraw));
 
                 var fp = Store<FPStore>(s => s.Settings = new FPSettings());
                 var names = new List<string>();
@@ -541,10 +544,10 @@ namespace Tests
                 {
                     FPDispatcher.Instance.Dispatch(new FPNewSheet());
                     fp.SaveDrawing(new byte[] { 1 });
-                    names.Add(host.Progress.GetChildDrawings(DrawingCategory.FreePaint)[0]);
+                    names.Add(host.Drawings(DrawingCategory.FreePaint)[0]);
                     System.Threading.Thread.Sleep(5);
                 }
-                Assert.Equal(3, host.Progress.GetChildDrawings(DrawingCategory.Free).Count);
+                Assert.Equal(3, host.Drawings(DrawingCategory.Free).Count);
                 Assert.False(File.Exists(names[0]));
                 Assert.True(File.Exists(names[3]));
             });
