@@ -64,7 +64,10 @@ namespace PeldaNorPlayer
             {
                 foreach (var island in HubNavigatorStore.Instance.Islands)
                     Console.WriteLine("[Player] island " + island.RenderIndex + ": " + island.Item.EnglishTitle + " (" + island.Item.ItemType + ")");
-                Console.WriteLine("[Player] focused island: " + HubNavigatorStore.Instance.FocusedIsland.Item.EnglishTitle);
+                StartScenes.FinishCameraIntro();
+                EngineHost.RunUntil(() => HubNavigatorStore.IntroAlreadySeen, 600);
+                EngineHost.Run(10);
+                Console.WriteLine("[Player] intro finished; focused island: " + HubNavigatorStore.Instance.FocusedIsland.Item.EnglishTitle);
             }
             else
             {

@@ -101,6 +101,24 @@ namespace PeldaNorPlayer
             Set(backLayer, "_AvatarEditButtonAnimator", back.AddComponent<Animator>());
             back.SetActive(true);
 
+            var middle = Child(level1.transform, "Middle Layer");
+            middle.SetActive(false);
+            var middleLayer = middle.AddComponent<HubUILevel1_MiddleLayerRenderer>();
+            Set(middleLayer, "_CycleLeftBtn", Child(middle.transform, "Previous").AddComponent<Button>());
+            Set(middleLayer, "_CycleRightBtn", Child(middle.transform, "Next").AddComponent<Button>());
+            Set(middleLayer, "_ScrollbarAnimator", middle.AddComponent<Animator>());
+            Set(middleLayer, "_IslandScroller", scroller);
+            var name = Child(middle.transform, "Island Name");
+            name.SetActive(false);
+            var nameRenderer = name.AddComponent<HubUIIslandNameRenderer>();
+            Set(nameRenderer, "_Text", name.AddComponent<Text>());
+            Set(nameRenderer, "_Animator", name.AddComponent<Animator>());
+            name.SetActive(true);
+            Set(middleLayer, "_NameRenderer", nameRenderer);
+            Set(middleLayer, "_NewStampAnimator", Child(middle.transform, "New Stamp").AddComponent<Animator>());
+            Set(middleLayer, "_IslandsDatabase", database);
+            middle.SetActive(true);
+
             var front = Child(level1.transform, "Front Layer");
             front.SetActive(false);
             var frontLayer = front.AddComponent<HubUILevel1_FrontLayerRenderer>();

@@ -83,6 +83,15 @@ namespace Tests
                 // The Games container gets no island.
                 Assert.Equal(new[] { "Surprises", "Draw and Paint", "Stories", "Bubbles", "Cartoons" }, hub.Islands.Select(i => i.Item.EnglishTitle));
 
+                // The arrows step from island to island; the focused island's name shows.
+                var middle = GameObject.Find("Middle Layer").transform;
+                Dispatch(new MKHubFocusInIsland { FocusedIsland = hub.Islands[1] });
+                middle.Find("Next").GetComponent<Button>().onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[2], 300));
+                Assert.Equal("Stories", middle.Find("Island Name").GetComponent<Text>().text);
+                middle.Find("Previous").GetComponent<Button>().onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[1], 300));
+
                 // A tap on another island scrolls to it; the camera's tween then focuses it.
                 var cartoons = Island(hub, "Cartoons");
                 cartoons.OnIslandClicked();
