@@ -357,6 +357,18 @@ namespace PeldaNorPlayer
             var loader = go.AddComponent<WakaLoader>();
             loader.Root = Child(go.transform, "Root");
             loader.GameCanvas = loader.Root.AddComponent<Canvas>();
+            var area = Child(loader.Root.transform, "Bubbles");
+            area.AddComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+            area.AddComponent<Recycler>().RecycleBin = Hidden(area.transform, "Recycle Bin").transform;
+            var spawner = area.AddComponent<WakaBubleRenderer>();
+            spawner.BubblePrefab = Bubble<WakaBubble>(holder, "Bubble");
+            spawner.BubblePrefab.SurpriseImage = Child(spawner.BubblePrefab.transform, "Surprise").AddComponent<Image>();
+            spawner.BubblePrefab.SpriteList = new System.Collections.Generic.List<Sprite> { Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero) };
+            spawner.AirBubblePrefab = Bubble<WakaAirBubble>(holder, "Air Bubble");
+            spawner.AirBubblePrefab.OnEffectActivated = new UnityEvent();
+            spawner.VortexBubblePrefab = Bubble<WakaVortexBubble>(holder, "Vortex Bubble");
+            spawner.VortexBubblePrefab.OnEffectActivated = new UnityEvent();
+            spawner.StarBubblePrefab = Bubble<WakaStarBubble>(holder, "Star Bubble");
             return go;
         }
 
@@ -370,6 +382,18 @@ namespace PeldaNorPlayer
             rater.noButton = Child(rater.root.transform, "No").AddComponent<Button>();
             rater.remindMeLaterButton = Child(rater.root.transform, "Later").AddComponent<Button>();
             return go;
+        }
+
+        /// <summary>A Waka bubble: a button that pops it, with its animator and pop sound.</summary>
+        static T Bubble<T>(Transform holder, string name) where T : BaseWakaBubble
+        {
+            var go = Child(holder, name);
+            go.AddComponent<RectTransform>();
+            go.AddComponent<AudioSource>();
+            var bubble = go.AddComponent<T>();
+            bubble.BubbleAnimator = go.AddComponent<Animator>();
+            Wire(go.AddComponent<Button>(), bubble, "Pop");
+            return bubble;
         }
 
         /// <summary>An asset-bundle prefab holding one panel with its root object.</summary>

@@ -374,7 +374,12 @@ namespace Tests
                 var game = WakaBubbleStore.Instance;
                 EngineHost.Step();
 
-                for (int i = 0; i < game.MaxStarPower - 1; i++)
+                // Bubbles rise from the bottom; a tap on one pops it and adds power.
+                WakaBubble bubble = null;
+                Assert.True(RunUntil(() => (bubble = Object.FindObjectsOfType<WakaBubble>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null));
+                bubble.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(1, game.CurStarPower);
+                for (int i = 1; i < game.MaxStarPower - 1; i++)
                     Dispatch(new MKWakaBubblePopped());
                 Assert.Equal(game.MaxStarPower - 1, game.CurStarPower);
                 Assert.Equal(0, stars);
