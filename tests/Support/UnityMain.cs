@@ -46,7 +46,7 @@ namespace Tests
         }
 
         /// <summary>Runs the body on the main thread after a fresh engine and data folder.</summary>
-        public static void Run(Action body)
+        public static void Run(Action body, bool fresh = true)
         {
             Exception error = null;
             using (var done = new ManualResetEventSlim())
@@ -55,10 +55,13 @@ namespace Tests
                 {
                     try
                     {
-                        EngineHost.Reset();
-                        ClearDispatchers();
-                        Application.streamingAssetsPath = null;
-                        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PeldaNorTests", Guid.NewGuid().ToString("N"));
+                        if (fresh)
+                        {
+                            EngineHost.Reset();
+                            ClearDispatchers();
+                            Application.streamingAssetsPath = null;
+                            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PeldaNorTests", Guid.NewGuid().ToString("N"));
+                        }
                         body();
                     }
                     catch (Exception e) { error = e; }

@@ -1,0 +1,348 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using FluxUnity;
+using MKExternal;
+using PeldaNor;
+using PeldaNor.Services.Video;
+using PeldaNorPlayer;
+using PeldaNorServer;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class VideoTests
+    {
+        /// <summary>The app's server stand-in for one test; disposing it stops it.</summary>
+        class TestServer : LoopbackServer, IDisposable
+        {
+            public TestServer(string links, string data) : base(links, data) { }
+            void IDisposable.Dispose() { Stop(); Application.streamingAssetsPath = null; }
+        }
+
+        /// <summary>
+        /// Starts the app through Bootstrap to the hub with the video scene registered, then the
+        /// app's server (on the port of the app's links file, a copy), so that the app goes online.
+        /// </summary>
+        static IDisposable StartApp()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+            string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            Directory.CreateDirectory(Path.Combine(folder, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName()));
+            File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL http://127.0.0.1:" + port : l));
+            Application.streamingAssetsPath = folder;
+
+            StartScenes.Register();
+            VideoScenes.Register();
+            DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(InHub, 3000));
+
+            var server = new TestServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+            server.Start(port);
+            Assert.True(PlayUntil(() => InternetChecker.Instance.HasInternet, 10000));
+            return server;
+        }
+
+        static bool InHub()
+        {
+            return SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning;
+        }
+
+        static void BackToHub()
+        {
+            MKDispatcher.Instance.Dispatch(new MKOpenHub());
+        }
+
+        /// <summary>Runs frames until the service scene's store has read its context.</summary>
+        static VideoStore WaitForService()
+        {
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == VideoScenes.SceneName && VideoStore.InstanceExists
+                && !AppNavigationStore.Instance.IsTransitioning, 600));
+            EngineHost.Run(3);
+            return VideoStore.Instance;
+        }
+
+        /// <summary>Steps frames while real time passes (the player plays in real time) until the condition holds.</summary>
+        static bool PlayUntil(Func<bool> condition, int maxMs = 15000)
+        {
+            var start = DateTime.Now;
+            while ((DateTime.Now - start).TotalMilliseconds < maxMs)
+            {
+                if (condition()) return true;
+                EngineHost.Step();
+                Thread.Sleep(2);
+            }
+            return condition();
+        }
+
+        class Observer : IFluxStoreObserver
+        {
+            public readonly List<IFluxEvent> Events = new List<IFluxEvent>();
+            public void Refresh(IFluxEvent e) { Events.Add(e); }
+        }
+
+        /// <summary>The events the store emits from now on.</summary>
+        static List<IFluxEvent> Observe(VideoStore store)
+        {
+            var observer = new Observer();
+            store.RegisterObserver(observer);
+            return observer.Events;
+        }
+
+        static void Tap(Button button)
+        {
+            button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        }
+
+        static T Find<T>(string path) where T : Component
+        {
+            return UnityEngine.Object.FindObjectOfType<VideoStore>().transform.Find(path).GetComponent<T>();
+        }
+
+        static MediaPlayerCtrl Player { get { return UnityEngine.Object.FindObjectOfType<MediaPlayerCtrl>(); } }
+
+        static int Stars { get { return UserManagerStore.Instance.CurrentChild.CurrentProgress.CurrentStarCount; } }
+
+        static string Link(string id, int lengthMs)
+        {
+            string link = "videos/" + id + ".m3u8";
+            MediaPlayerCtrl.Media[link] = lengthMs;
+            return link;
+        }
+
+        static List<ExternalVideoItem> Playlist(int lengthMs, params string[] ids)
+        {
+            return ids.Select(id => new ExternalVideoItem(id, "Video " + id, Link(id, lengthMs), false, true, false)).ToList();
+        }
+
+        /// <summary>
+        /// The catalog the hub opens the service with: a video island whose categories hold
+        /// channels of videos. Category 1 holds channels 11 (videos 111-113) and 12 (video 121).
+        /// </summary>
+        static VideoCatalog Catalog(int categories, out CatalogContainer island)
+        {
+            var items = new StringBuilder("{\"id\":1,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Videos\",\"title\":\"Videos\"}");
+            var structure = new StringBuilder("{\"id\":1,\"referenceList\":[");
+            for (int c = 1; c <= categories; c++)
+            {
+                items.Append(",{\"id\":" + c * 1000 + ",\"itemType\":200,\"containerType\":30,\"englishTitle\":\"" + VideoScenes.Categories[(c - 1) % 6] + "\",\"title\":\"\"}");
+                structure.Append((c > 1 ? "," : "") + "{\"id\":" + c * 1000 + ",\"referenceList\":[");
+                if (c == 1)
+                {
+                    structure.Append("{\"id\":11,\"referenceList\":[{\"id\":111},{\"id\":112},{\"id\":113}]},{\"id\":12,\"referenceList\":[{\"id\":121}]}");
+                    items.Append(",{\"id\":11,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Bears\",\"title\":\"Bears\"}");
+                    items.Append(",{\"id\":12,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Trains\",\"title\":\"Trains\"}");
+                    foreach (var id in new[] { "111", "112", "113", "121" })
+                        items.Append(",{\"id\":" + id + ",\"itemType\":300,\"englishTitle\":\"Video " + id + "\",\"title\":\"Video " + id + "\",\"link\":\"" + Link(id, 2000) + "\"}");
+                }
+                structure.Append("]}");
+            }
+            structure.Append("]}");
+            var catalog = new Catalog("{\"result\":{\"timestamp\":1,\"catalogitems\":[" + items + "],\"catalogstructure\":[" + structure + "]}}", null);
+            island = (CatalogContainer)catalog.CatalogItems[0];
+            return new VideoCatalog(catalog);
+        }
+
+        [Fact]
+        public void FinishingAVideoGrantsTheStarAndTheLastOneClosesToTheHub()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                int stars = Stars;
+                AppServiceManager.OpenVideoServiceWithName(Playlist(300, "s1"), "Cartoons", false, BackToHub);
+                var store = WaitForService();
+                Assert.Equal(VideoOpeningContext.SERVICE, store.CurrentContext);
+
+                var events = Observe(store);
+
+                Assert.True(PlayUntil(() => Stars == stars + 1));
+                var finished = events.OfType<VideoFinishedEvent>().Single();
+                Assert.Equal("s1", finished.VideoId);
+                Assert.True(finished.TotalWatched >= 0.8f);
+                Assert.True(PlayUntil(InHub));
+                Assert.Equal("s1", events.OfType<VideoPlayerClosedEvent>().Single().VideoId);
+            });
+        }
+
+        [Fact]
+        public void TheCatalogListsItsCategoriesAndChannelsAndAVideoPlaysFromItsSavedPosition()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                CatalogContainer island;
+                var catalog = Catalog(6, out island);
+                AppServiceManager.OpenVideoService(catalog, island, BackToHub);
+                var store = WaitForService();
+                Assert.Equal(VideoOpeningContext.CATALOG, store.CurrentContext);
+                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("112") { SeekTime = 0.5f } });
+
+                // One cell per category, named as the catalog names them; a tap lists its channels
+                // with their videos.
+                var categories = Find<Transform>("Canvas/Main Menu/Categories");
+                Assert.True(EngineHost.RunUntil(() => categories.childCount == 6, 100));
+                Assert.Equal(VideoScenes.Categories, categories.Cast<Transform>().Select(c => c.name));
+                Tap(categories.GetChild(0).GetComponent<Button>());
+                var rows = Find<Transform>("Canvas/Main Menu/Channels").GetComponentsInChildren<NewVideoChannelCellRenderer>();
+                Assert.Equal(new[] { "Bears", "Trains" }, rows.Select(r => r.Item.EnglishTitle));
+                var tiles = rows[0].Content.GetComponentsInChildren<NewVideoItemCellRenderer>();
+                Assert.Equal(new[] { 111, 112, 113 }, tiles.Select(t => t.Item.ID));
+
+                // Selecting the channel lists its videos in the video carousel.
+                rows[0].SetSelected(true);
+                Assert.Same(rows[0].Item, store.SelectedChannel);
+                Assert.Equal(3, Find<VideoItemsRenderer>("Canvas/Video Carousel").GetNumberOfCells(null));
+
+                // The second video plays from the position saved for it.
+                Tap(tiles[1].GetComponentInParent<Button>());
+                Assert.True(PlayUntil(() => Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar").GetVideoIsReady()));
+                Assert.Equal("videos/112.m3u8", Player.m_strFileName);
+                Assert.InRange(Player.GetSeekBarValue(), 0.5f, 0.6f);
+                Assert.True(Find<VideoRenderer>("Player").IsPlaying);
+            });
+        }
+
+        static VideoContentDatabase SavedProgress()
+        {
+            var database = new VideoContentDatabase(StoragePathProvider.GetStorageDirectoryPath(ContentType.UserManager));
+            database.LoadOrCreateDatabase();
+            return database;
+        }
+
+        [Fact]
+        public void APlaylistStartsAtItsFirstVideoAndClosingKeepsTheProgressAndReturnsToTheHub()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                AppServiceManager.OpenVideoServiceWithName(Playlist(5000, "p1", "p2", "p3"), "Cartoons", false, BackToHub);
+                WaitForService();
+                var seekBar = Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar");
+                Assert.True(PlayUntil(() => seekBar.GetVideoIsReady()));
+                Assert.Equal("videos/p1.m3u8", Player.m_strFileName);
+                Assert.False(Find<Transform>("Canvas/Player UI/Controls/Previous").gameObject.activeSelf);
+                Assert.True(Find<Transform>("Canvas/Player UI/Controls/Next").gameObject.activeSelf);
+
+                Assert.True(PlayUntil(() => Player.GetSeekBarValue() > 0.1f));
+                Tap(Find<Button>("Canvas/Close"));
+                Assert.True(PlayUntil(InHub));
+                var progress = SavedProgress().GetProgress("p1");
+                Assert.InRange(progress.SeekTime, 0.05f, 0.9f);
+                Assert.InRange(progress.WatchedTime, 400, 4500);
+            });
+        }
+
+        [Fact]
+        public void SavedProgressAddsTheWatchedTimeAndKeepsTheLastPosition()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                AppServiceManager.OpenVideoServiceWithName(Playlist(5000, "w1"), "Cartoons", false, BackToHub);
+                WaitForService();
+                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("w1") { SeekTime = 0.3f, WatchedTime = 30 } });
+                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("w1") { SeekTime = 0.6f, WatchedTime = 20 } });
+                var progress = SavedProgress().GetProgress("w1");
+                Assert.Equal(0.6f, progress.SeekTime);
+                Assert.Equal(50, progress.WatchedTime);
+            });
+        }
+
+        [Fact]
+        public void ACatalogWithoutSixCategoriesOrAnEmptyPlaylistGoesBackToTheHub()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                CatalogContainer island;
+                AppServiceManager.OpenVideoService(Catalog(5, out island), island, BackToHub);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == VideoScenes.SceneName, 600));
+                Assert.True(PlayUntil(InHub));
+
+                AppServiceManager.OpenVideoService(new List<ExternalVideoItem>(), false, BackToHub);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == VideoScenes.SceneName, 600));
+                Assert.True(PlayUntil(InHub));
+            });
+        }
+
+        [Fact]
+        public void AVideoThatCannotBeOpenedIsSkippedAndALoneOneClosesTheService()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                var videos = Playlist(5000, "e2");
+                videos.Insert(0, new ExternalVideoItem("e1", "Video e1", "videos/missing.m3u8", false, true, false));
+                AppServiceManager.OpenVideoServiceWithName(videos, "Cartoons", false, BackToHub);
+                WaitForService();
+                Assert.True(PlayUntil(() => Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar").GetVideoIsReady()));
+                Assert.Equal("videos/e2.m3u8", Player.m_strFileName);
+                Tap(Find<Button>("Canvas/Close"));
+                Assert.True(PlayUntil(InHub));
+
+                AppServiceManager.OpenVideoService(new List<ExternalVideoItem> { videos[0] }, false, BackToHub);
+                WaitForService();
+                Assert.True(PlayUntil(InHub));
+            });
+        }
+
+        [Fact]
+        public void AVideoWatchedUnderEightyPercentGivesNoStarAndTheNextOnePlays()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                int stars = Stars;
+                AppServiceManager.OpenVideoServiceWithName(Playlist(3000, "u1", "u2"), "Cartoons", false, BackToHub);
+                var events = Observe(WaitForService());
+                var seekBar = Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar");
+                Assert.True(PlayUntil(() => seekBar.GetVideoIsReady()));
+
+                // The child drags the seek bar near the end.
+                seekBar.OnPointerDown(null);
+                Find<Slider>("Canvas/Player UI/Timeline/Seek Bar").value = 0.9f;
+                seekBar.OnPointerUp(null);
+                Assert.True(PlayUntil(() => Player.m_strFileName == "videos/u2.m3u8" && Player.GetDuration() > 0));
+                Assert.True(events.OfType<VideoFinishedEvent>().Single().TotalWatched < 0.8f);
+                Assert.Empty(events.OfType<VideoRewardedEvent>());
+                Assert.Equal(stars, Stars);
+            });
+        }
+
+        [Fact]
+        public void AFinishedPositionInTheCatalogStartsTheVideoOver()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                CatalogContainer island;
+                var catalog = Catalog(6, out island);
+                AppServiceManager.OpenVideoService(catalog, island, BackToHub);
+                var store = WaitForService();
+                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("111") { SeekTime = 0.97f } });
+                var channel = (CatalogContainer)((CatalogContainer)island.CatalogItems[0]).CatalogItems[0];
+                MKDispatcher.Instance.Dispatch(new OpenSelectedVideoChannelAction { SelectedItem = channel });
+                MKDispatcher.Instance.Dispatch(new OpenSelectedVideoAction { Item = (CatalogVideo)channel.CatalogItems[0] });
+                var events = Observe(store);
+                Assert.True(PlayUntil(() => events.OfType<VideoPlayerReadyEvent>().Any()));
+                Assert.Equal(0f, events.OfType<VideoPlayerReadyEvent>().Single().SeekTime);
+                Assert.True(Player.GetSeekBarValue() < 0.5f);
+            });
+        }
+    }
+}
