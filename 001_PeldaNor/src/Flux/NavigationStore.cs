@@ -39,7 +39,8 @@ namespace Flux
 		About,
 		ChildSettings,
 		CatalogAvatarEdit,
-		None
+		None,
+		Sync = Synch
 	}
 
 	/// <summary>
@@ -54,7 +55,9 @@ namespace Flux
 	public enum SectionStatus {
 		OK,
 		Changed,
-		Confirmation
+		Confirmation,
+		None = OK,
+		Inactive = OK
 	}
 
 	/// <summary>

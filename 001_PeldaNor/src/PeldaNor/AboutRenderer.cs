@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using FluxUnity;
+using UserManagerRenderState = Flux.UserManagerRenderState;
 
 namespace PeldaNor
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using StoryPlayer.EnhancedUI.EnhancedScroller;
 using FluxUnity;
-using Assets.SimpleAndroidNotifications;
 
 namespace PeldaNor
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Text.RegularExpressions;
 using FluxUnity;
+using UserManagerRenderState = Flux.UserManagerRenderState;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,5 @@
 using FluxUnity;
+using UserManagerRenderState = Flux.UserManagerRenderState;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,7 @@
 using System.Collections;
 using FluxUnity;
+using UserManagerRenderState = Flux.UserManagerRenderState;
+using SectionStatus = Flux.SectionStatus;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using FluxUnity;
+using UserManagerRenderState = Flux.UserManagerRenderState;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using FluxUnity;
-using PeldaNor.UserManager;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,6 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using FluxUnity;
+using UserManagerRenderState = Flux.UserManagerRenderState;
+using SectionStatus = Flux.SectionStatus;
 using System.Collections;
 using PeldaNor.Cache;
 using StoryPlayer.EnhancedUI.EnhancedScroller;

@@ -1,5 +1,7 @@
 using UnityEngine;
 using FluxUnity;
+using UserManagerRenderState = Flux.UserManagerRenderState;
+using SyncResult = Flux.SyncResult;
 using System.Collections;
 using PeldaNor.Cache;
 using PeldaNor;

@@ -14,7 +14,7 @@ namespace PeldaNor.Cache
 	/// the files are listed in the database (CachedFile rows) so they survive a restart. Textures
 	/// stay in memory until ClearMemCache.
 	/// </summary>
-	public class CacheManager : UnitySingleton<CacheManager>
+	public partial class CacheManager : UnitySingleton<CacheManager>
 	{
 		private const string CacheFolder = "ResourceCache";
 
