@@ -1,5 +1,4 @@
 using FluxUnity;
-using MK.MyStories;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
