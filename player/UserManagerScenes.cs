@@ -1,0 +1,123 @@
+using System;
+using System.Reflection;
+using PeldaNor;
+using StoryPlayer.EnhancedUI.EnhancedScroller;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace PeldaNorPlayer
+{
+    /// <summary>
+    /// The user-manager content's scene (accounts, children, settings): each screen with the
+    /// objects its prefab holds, and the screen lock the screens load as an asset singleton.
+    /// </summary>
+    public static partial class StartScenes
+    {
+        static Transform s_UserManagerPrefabs;
+
+        static void RegisterUserManager()
+        {
+            EngineHost.RegisterScene(MKConstants.UserManagerScene, UserManagerScene);
+        }
+
+        static void UserManagerScene()
+        {
+            var holder = new GameObject("UserManager Prefabs");
+            holder.SetActive(false);
+            s_UserManagerPrefabs = holder.transform;
+            if (AssetSingleton<ScreenlockHelper>.Prefab == null)
+            {
+                Object.DontDestroyOnLoad(holder);
+                var screenlock = Child(holder.transform, "Screenlock").AddComponent<ScreenlockHelper>();
+                screenlock.Root = Child(screenlock.transform, "Root");
+                AssetSingleton<ScreenlockHelper>.Prefab = screenlock.gameObject;
+            }
+
+            var root = new GameObject("UserManager");
+            root.SetActive(false);
+            if (Camera.main == null)
+            {
+                var camera = Child(root.transform, "Main Camera").AddComponent<Camera>();
+                camera.tag = "MainCamera";
+            }
+
+            Screen<SyncRenderer>(root.transform);
+            Screen<MenubarRenderer>(root.transform);
+            Screen<LoginRenderer>(root.transform);
+            Screen<AvatarListRenderer>(root.transform);
+            Screen<AvatarEditRenderer>(root.transform);
+            Screen<ChildSettingsRenderer>(root.transform);
+            Screen<SettingsRenderer>(root.transform);
+            Screen<AboutRenderer>(root.transform).gameObject.AddComponent<AboutFetcher>().AboutText = Child(root.transform, "AboutText").AddComponent<Text>();
+
+            var register = Screen<RegisterRenderer>(root.transform);
+            foreach (var input in new[] { register.InputPanel.LoginInput, register.InputPanel.PasswordInput, register.InputPanel.ValidationInput })
+            {
+                var validator = input.gameObject.AddComponent<FieldValidator>();
+                validator.ValidationAnimator = input.gameObject.AddComponent<Animator>();
+                validator.OnUpdate = new UnityEngine.Events.UnityEvent();
+            }
+            register.InputPanel.ContinueButton.gameObject.AddComponent<Animator>();
+            register.InputPanel.BirthdayField.transform.parent.gameObject.AddComponent<Animator>();
+            register.TermsPanel.RegisterButton.gameObject.AddComponent<Animator>();
+            register.TermsPanel.TermsScroler.gameObject.AddComponent<ScrollRect>();
+
+            root.SetActive(true);
+        }
+
+        /// <summary>A screen of the content, its references filled as its prefab holds them.</summary>
+        static T Screen<T>(Transform parent) where T : MonoBehaviour
+        {
+            var screen = Child(parent, typeof(T).Name).AddComponent<T>();
+            Fill(screen, 3);
+            return screen;
+        }
+
+        /// <summary>
+        /// Gives every unset serialized reference of the component an object of its own: a child
+        /// holding the referenced component (prefabs under the hidden prefab holder), with the
+        /// project's own components filled in turn.
+        /// </summary>
+        static void Fill(Component component, int depth)
+        {
+            for (var t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || f.GetValue(component) as Object != null)
+                        continue;
+                    var parent = f.Name.Contains("Prefab") ? s_UserManagerPrefabs : component.transform;
+                    if (f.FieldType == typeof(GameObject))
+                    {
+                        f.SetValue(component, Child(parent, f.Name));
+                    }
+                    else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && depth > 0)
+                    {
+                        // Each element sits in a row of its own, as the screens show and hide the rows.
+                        var go = Child(parent == s_UserManagerPrefabs ? parent : Child(parent, f.Name + " Row").transform, f.Name);
+                        if (f.FieldType == typeof(Transform))
+                        {
+                            f.SetValue(component, go.transform);
+                            continue;
+                        }
+                        foreach (RequireComponent require in f.FieldType.GetCustomAttributes(typeof(RequireComponent), true))
+                        {
+                            if (go.GetComponent(require.m_Type0) == null)
+                                go.AddComponent(require.m_Type0);
+                        }
+                        var value = go.GetComponent(f.FieldType) ?? go.AddComponent(f.FieldType);
+                        if (value is EnhancedScroller || go.GetComponent<EnhancedScroller>() != null)
+                        {
+                            go.AddComponent<ScrollRect>();
+                            ((RectTransform)go.transform).sizeDelta = new Vector2(1500f, 1500f);
+                        }
+                        f.SetValue(component, value);
+                        if (value is MonoBehaviour && f.FieldType.Assembly == typeof(UserManagerStore).Assembly)
+                            Fill(value, depth - 1);
+                    }
+                }
+            }
+        }
+    }
+}
