@@ -166,7 +166,8 @@ namespace PeldaNorServer
             public string Endpoint, Method, Token, Body;
             public System.Collections.Specialized.NameValueCollection Query;
             public string Arg(string name) { return Query[name] ?? ""; }
-            public JsonObject Json() { return string.IsNullOrWhiteSpace(Body) ? new JsonObject() : (JsonNode.Parse(Body) as JsonObject ?? new JsonObject()); }
+            // Some requests send no JSON at all (the avatar deletion's body is the text "nil").
+            public JsonObject Json() { return string.IsNullOrWhiteSpace(Body) || !Body.TrimStart().StartsWith("{") ? new JsonObject() : (JsonNode.Parse(Body) as JsonObject ?? new JsonObject()); }
         }
 
         static string Result(JsonNode result) { return new JsonObject { ["result"] = result }.ToJsonString(); }

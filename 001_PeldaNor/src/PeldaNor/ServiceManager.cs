@@ -239,6 +239,10 @@ namespace PeldaNor
                 case TokenType.SESSION:
                     return SessionToken;
                 case TokenType.USER:
+                    // After a restart the account the store restored from the database carries
+                    // the token of its last login.
+                    if (string.IsNullOrEmpty(UserToken) && FluxBaseMonoBehaviourStore<UserManagerStore>.InstanceExists)
+                        return FluxBaseMonoBehaviourStore<UserManagerStore>.Instance.CurrentUser.Token;
                     return UserToken;
                 case TokenType.DEVICE:
                     return DeviceToken;
