@@ -70,7 +70,7 @@ namespace PeldaNorPlayer
         static T Screen<T>(Transform parent) where T : MonoBehaviour
         {
             var screen = Child(parent, typeof(T).Name).AddComponent<T>();
-            Fill(screen, 3);
+            Fill(screen, 5);
             return screen;
         }
 

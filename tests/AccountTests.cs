@@ -191,18 +191,18 @@ namespace Tests
         {
             Run(server =>
             {
-                Register("ana@mail.example", "secret1");
-                Login("ana@mail.example", "secret1");
+                Register("ana@mail.test", "secret1");
+                Login("ana@mail.test", "secret1");
 
-                Assert.Equal("ana@mail.example", Store.CurrentUser.Email);
+                Assert.Equal("ana@mail.test", Store.CurrentUser.Email);
                 Assert.Equal("Leo", Store.CurrentChild.Avatar.Name);
-                Assert.Equal("ana@mail.example", DBManager.Instance.GetSetting("LastUser", ""));
+                Assert.Equal("ana@mail.test", DBManager.Instance.GetSetting("LastUser", ""));
 
                 // The next start: a new store reads what the database kept.
                 MKDispatcher.Instance.UnregisterStore(Store);
                 Object.DestroyImmediate(Store.gameObject);
                 Assert.False(Store.CurrentUser.IsGuest);
-                Assert.Equal("ana@mail.example", Store.CurrentUser.Email);
+                Assert.Equal("ana@mail.test", Store.CurrentUser.Email);
                 Assert.Equal("Leo", Store.CurrentChild.Avatar.Name);
             });
         }
@@ -211,17 +211,18 @@ namespace Tests
         {
             Run(server =>
             {
-                Register("bo@mail.example", "secret1");
+                Register("bo@mail.test", "secret1");
                 var login = OpenUserManager<LoginRenderer>(UserManagerRenderState.Login);
-                login.EmailInput.text = "bo@mail.example";
+                login.EmailInput.text = "bo@mail.test";
                 login.PasswordInput.text = "wrong1";
+                int logins = ActionLog.Dispatched.Count(a => a == "MKUserDoLogin");
                 login.Login();
                 RunUntil(() => server.Received.Any(r => r.StartsWith("LOGIN")));
                 EngineHost.Run(30);
 
                 Assert.True(Store.CurrentUser.IsGuest);
                 Assert.Equal(UserManagerRenderState.Login, Store.RenderState);
-                Assert.DoesNotContain("MKUserDoLogin", ActionLog.Dispatched);
+                Assert.Equal(logins, ActionLog.Dispatched.Count(a => a == "MKUserDoLogin"));
             });
         }
 
@@ -243,9 +244,10 @@ namespace Tests
                 Assert.Equal(Text("REGISTRATION_USER_INFO_EMAIL_FORMALLY_INVALID"), PressOk());
                 Assert.DoesNotContain(server.Received, r => r.StartsWith("EMAILVALIDATION"));
 
-                input.LoginInput.text = "eve@mail.example";
+                input.LoginInput.text = "eve@mail.test";
                 input.Continue();
                 RunUntil(() => register.TermsPanel.isActiveAndEnabled);
+                EngineHost.Run(2);
                 var terms = register.TermsPanel.GetComponentsInChildren<TermsItem>();
                 Assert.NotEmpty(terms);
                 Assert.False(register.TermsPanel.RegisterButton.interactable);
@@ -255,11 +257,11 @@ namespace Tests
 
                 register.TermsPanel.Register();
                 RunUntil(() => register.RegistrationSuccessPanel.isActiveAndEnabled);
-                Assert.Contains(server.Received, r => r.StartsWith("REGISTER ") && r.Contains("\"email\": \"eve@mail.example\""));
+                Assert.Contains(server.Received, r => r.StartsWith("REGISTER ") && r.Contains("\"email\": \"eve@mail.test\""));
 
                 register.RegistrationSuccessPanel.Login();
                 RunUntil(() => !Store.CurrentUser.IsGuest);
-                Assert.Equal("eve@mail.example", Store.CurrentUser.Email);
+                Assert.Equal("eve@mail.test", Store.CurrentUser.Email);
                 // The new account's only child still has the default name: its editor opens, with
                 // no way to cancel.
                 RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarEdit);
@@ -272,7 +274,7 @@ namespace Tests
         {
             Run(server =>
             {
-                var list = LoggedIn("cy@mail.example", "Leo");
+                var list = LoggedIn("cy@mail.test", "Leo");
 
                 list.AddChild();
                 RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarEdit && Store.AvatarList != null);
@@ -307,7 +309,7 @@ namespace Tests
                 // What the cell dispatches once the server confirms the deletion.
                 MKDispatcher.Instance.Dispatch(new MK_USR_DEL_AVATAR { Child = mia });
                 Assert.Equal(new[] { "Leo" }, Store.CurrentUser.Children.Values.Select(c => c.Avatar.Name));
-                Assert.Equal(new[] { "Leo" }, DBManager.Instance.GetUser("cy@mail.example").Children.Values.Select(c => c.Avatar.Name));
+                Assert.Equal(new[] { "Leo" }, DBManager.Instance.GetUser("cy@mail.test").Children.Values.Select(c => c.Avatar.Name));
             });
         }
 
@@ -316,7 +318,7 @@ namespace Tests
         {
             Run(server =>
             {
-                LoggedIn("di@mail.example", "Leo", "Zoe");
+                LoggedIn("di@mail.test", "Leo", "Zoe");
                 var zoe = Store.CurrentUser.Children.Values.Single(c => c.Avatar.Name == "Zoe");
 
                 MKDispatcher.Instance.Dispatch(new MK_USR_SET_ACTIVE_CHILD { ChildID = zoe.ChildID });
@@ -332,7 +334,7 @@ namespace Tests
         {
             Run(server =>
             {
-                LoggedIn("ed@mail.example", "Leo");
+                LoggedIn("ed@mail.test", "Leo");
                 var menubar = Object.FindObjectOfType<MenubarRenderer>();
                 menubar.ShowSettings();
                 Assert.Equal(UserManagerRenderState.Settings, Store.RenderState);
@@ -347,7 +349,7 @@ namespace Tests
 
                 Assert.Equal(SectionStatus.OK, Store.SectionStatus);
                 Assert.Equal("Edna", Store.CurrentUser.FirstName);
-                Assert.Equal("Edna", DBManager.Instance.GetUser("ed@mail.example").FirstName);
+                Assert.Equal("Edna", DBManager.Instance.GetUser("ed@mail.test").FirstName);
                 Assert.Contains(server.Received, r => r.StartsWith("UPDATE_SETTINGS") && r.Contains("\"firstname\": \"Edna\""));
                 Assert.Contains(server.Received, r => r.StartsWith("UPDATE_NOTIFICATIONS"));
 
@@ -363,7 +365,7 @@ namespace Tests
         {
             Run(server =>
             {
-                LoggedIn("fay@mail.example", "Leo");
+                LoggedIn("fay@mail.test", "Leo");
                 var menubar = Object.FindObjectOfType<MenubarRenderer>();
                 menubar.ShowChildSettings();
                 Assert.Equal(UserManagerRenderState.ChildSettings, Store.RenderState);
@@ -376,7 +378,7 @@ namespace Tests
                 RunUntil(() => Store.RenderState == UserManagerRenderState.About);
 
                 Assert.Equal(90, Store.CurrentUser.MaxChildTime);
-                Assert.Equal(90, DBManager.Instance.GetUser("fay@mail.example").MaxChildTime);
+                Assert.Equal(90, DBManager.Instance.GetUser("fay@mail.test").MaxChildTime);
                 Assert.Contains(server.Received, r => r.StartsWith("SET_CHILD_SETTINGS") && r.Contains("\"hours_per_day\":90"));
             });
         }
@@ -386,7 +388,7 @@ namespace Tests
         {
             Run(server =>
             {
-                LoggedIn("gus@mail.example", "Leo");
+                LoggedIn("gus@mail.test", "Leo");
                 int port = new Uri(server.BaseUrl).Port;
 
                 server.Stop();
