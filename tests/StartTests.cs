@@ -16,6 +16,10 @@ namespace Tests
                 try
                 {
                     StartScenes.Register();
+                    // The navigation store lives for the whole test run; made by an earlier test, it is
+                    // registered again as the first start of the app registers it.
+                    if (MKDispatcher.Instance.GetStore(AppNavigationStore.Instance.FluxStoreID) == null)
+                        MKDispatcher.Instance.RegisterStore(AppNavigationStore.Instance);
                     DBManager.Instance.AddSetting("number_of_sessions", 4);
 
                     SceneManager.LoadScene(MKConstants.BootstrapSceneName);

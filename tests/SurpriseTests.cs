@@ -86,8 +86,10 @@ namespace Tests
         static SurpriseryStore StartStore()
         {
             var store = SurpriseryStore.Instance;
-            // Made just now, it has asked for the catalog already: that answer is waited for first.
-            RunUntil(() => store.SIUpToDate);
+            // Nothing is in flight at a start: requests an earlier start of the store sent (made
+            // just now, it asked for the catalog already) end with the objects that carry them.
+            if (CacheManager.HasInstance) UnityEngine.Object.DestroyImmediate(CacheManager.Instance.gameObject);
+            if (CoroutineHelper.HasInstance) UnityEngine.Object.DestroyImmediate(CoroutineHelper.Instance.gameObject);
             for (var t = typeof(SurpriseryStore); t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
                     if (f.FieldType != typeof(Thread)) f.SetValue(store, null);
