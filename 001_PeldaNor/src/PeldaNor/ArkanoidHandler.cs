@@ -13,7 +13,7 @@ namespace PeldaNor
 	/// </summary>
 	public class ArkanoidHandler : BaseMinigameHandler
 	{
-		public ArkanoidGameAsset				GamePrefab;
+		public global::StoryPlayer.Arkanoid.ArkanoidGameAsset				GamePrefab;
 		public List<ArkanoidBlockInfo>			BlockSpriteList;
 		public List<Sprite>						PaddleImages;
 		public List<Sprite>						BallImages;
@@ -53,7 +53,7 @@ namespace PeldaNor
 		public float							TimeBetweenPowerUps = 8f;
 		public Sprite							ProjectileSprite;
 
-		ArkanoidGameAsset						m_Game;
+		global::StoryPlayer.Arkanoid.ArkanoidGameAsset						m_Game;
 		public override SurpriseryMiniGameType	GameType			{ get { return SurpriseryMiniGameType.Arkanoid; }}
 
         public override void Initalize( PlaySurpriseryGameParameters supParams, Sprite surpriseSprite, UnityAction gamefinishCallback, UnityAction meterchangeCallback)
@@ -70,7 +70,7 @@ namespace PeldaNor
 	        // Fully transparent score text colour, so the score label draws nothing visible.
 	        var color			= new Color(0, 0, 0, 0);
 
-			ArkanoidGameParams parameters = new ArkanoidGameParams
+			global::StoryPlayer.Arkanoid.ArkanoidGameParams parameters = new global::StoryPlayer.Arkanoid.ArkanoidGameParams
 			{
 				BlockList						= BlockSpriteList,
 				PaddleSprite					= paddleAnim,

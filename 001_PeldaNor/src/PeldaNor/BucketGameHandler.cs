@@ -14,7 +14,7 @@ namespace PeldaNor
 	public class BucketGameHandler : BaseMinigameHandler
 	{
 		[Header("Game Settings")]
-		[SerializeField]		BucketGameAsset			m_GamePrefab;
+		[SerializeField]		global::StoryPlayer.BucketGame.BucketGameAsset			m_GamePrefab;
 		[SerializeField]		int						m_TargetScore;
 		[SerializeField]		int						m_GoodItemScore;
 		[SerializeField]		int						m_BadItemScore;
@@ -54,7 +54,7 @@ namespace PeldaNor
 		[SerializeField]		List<Sprite>			m_PowerBackSprite;
 		[SerializeField]		float					m_ShieldRadius;
 
-		BucketGameAsset				m_Game;
+		global::StoryPlayer.BucketGame.BucketGameAsset				m_Game;
 		ChildProgress				m_CurrentProgress;
 		MinigameDifficulty			m_CurrentDifficulty;
 		int							m_CurrentLevel;
@@ -120,7 +120,7 @@ namespace PeldaNor
 			var				powerBackSprite			= new AnimatedSprite { SpriteList = m_PowerBackSprite, Delay = m_ItemAnimDelay	};
 				
 
-			BucketGameParams  parameters = new BucketGameParams
+			global::StoryPlayer.BucketGame.BucketGameParams  parameters = new global::StoryPlayer.BucketGame.BucketGameParams
 			{
 				PaddleAnimatedSprite					= paddleAnimatedSprite,
 				PaddleSize								= m_PaddleSize,

@@ -10,7 +10,7 @@ namespace PeldaNor
 {
 	public class MemGameHandler : BaseMinigameHandler
 	{
-		public MemGameAsset GamePrefab;
+		public global::StoryPlayer.MemoryGame.MemGameAsset GamePrefab;
 
 		public List<Sprite> CardImages;
 		public List<Sprite> PowerUpBackSprite;
@@ -36,7 +36,7 @@ namespace PeldaNor
 
 		public int DebugLevel;
 
-		private MemGameAsset m_Game;
+		private global::StoryPlayer.MemoryGame.MemGameAsset m_Game;
 
 		private int m_SuccessPoints;
 		private int m_FailPoints;
@@ -73,7 +73,7 @@ namespace PeldaNor
 				                 , Delay      = 0.1f
 			                   };
 			
-			var memGameParams = new MemGameParams
+			var memGameParams = new global::StoryPlayer.MemoryGame.MemGameParams
 				                    {
 					                    CardFrontLayerSprite        = CardFrontLayerSprite
 					                  , CardBackLayerSprite         = CardBackLayerSprite
