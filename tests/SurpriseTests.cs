@@ -188,10 +188,12 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                using (StartServer())
+                var recorder = new RecordingStore();
+                using (var server = StartServer())
                 {
                     CachePictures();
                     var store = StartStoreWithCatalog();
+                    MKDispatcher.Instance.RegisterStore(recorder);
                     RunUntil(() => store.DailyInfo != null && store.DailyInfo.texture != null);
                     Assert.True(store.IsDailySurpriseAvailable());
                     int daily = int.Parse(store.DailyInfo.id);
@@ -210,6 +212,9 @@ namespace Tests
                     Assert.Contains(daily, DBManager.Instance.GetSurprises(-1));
                     Assert.Equal(DateTime.Now.DayOfYear.ToString(), DBManager.Instance.GetSetting("last_daily_sup_unlock", ""));
                     Assert.False(store.IsDailySurpriseAvailable());
+                    // A guest's surprise is unlocked on the device only; the machine then shows the collection.
+                    Assert.DoesNotContain(server.Received, r => r.StartsWith("UNLOCK_SURPRISE"));
+                    Assert.Equal(MKConstants.SurpriseryScene, recorder.seen.OfType<MKOpenContentScene>().Single().SceneName);
 
                     // The next start on the same day offers none.
                     StartStoreWithCatalog();
