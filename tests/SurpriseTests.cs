@@ -95,8 +95,10 @@ namespace Tests
         static SurpriseryStore StartStore()
         {
             var store = SurpriseryStore.Instance;
-            // Made just now, it has asked for the catalog already: that answer is waited for first.
-            EngineHost.RunUntil(() => store.SIUpToDate, 60);
+            // Nothing is in flight at a start: requests an earlier start of the store sent (made
+            // just now, it asked for the catalog already) end with the objects that carry them.
+            if (CacheManager.HasInstance) UnityEngine.Object.DestroyImmediate(CacheManager.Instance.gameObject);
+            if (CoroutineHelper.HasInstance) UnityEngine.Object.DestroyImmediate(CoroutineHelper.Instance.gameObject);
             bool first = saved == null;
             if (first) saved = new Dictionary<FieldInfo, object>();
             for (var t = typeof(SurpriseryStore); t != typeof(object); t = t.BaseType)
@@ -201,10 +203,12 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                using (StartServer())
+                var recorder = new RecordingStore();
+                using (var server = StartServer())
                 {
                     CachePictures();
                     var store = StartStoreWithCatalog();
+                    MKDispatcher.Instance.RegisterStore(recorder);
                     RunUntil(() => store.DailyInfo != null && store.DailyInfo.texture != null);
                     Assert.True(store.IsDailySurpriseAvailable());
                     int daily = int.Parse(store.DailyInfo.id);
@@ -223,6 +227,9 @@ namespace Tests
                     Assert.Contains(daily, DBManager.Instance.GetSurprises(-1));
                     Assert.Equal(DateTime.Now.DayOfYear.ToString(), DBManager.Instance.GetSetting("last_daily_sup_unlock", ""));
                     Assert.False(store.IsDailySurpriseAvailable());
+                    // A guest's surprise is unlocked on the device only; the machine then shows the collection.
+                    Assert.DoesNotContain(server.Received, r => r.StartsWith("UNLOCK_SURPRISE"));
+                    Assert.Equal(MKConstants.SurpriseryScene, recorder.seen.OfType<MKOpenContentScene>().Single().SceneName);
 
                     // The next start on the same day offers none.
                     StartStoreWithCatalog();
