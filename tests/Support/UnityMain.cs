@@ -24,7 +24,8 @@ namespace Tests
 
         /// <summary>
         /// A fresh app holds no destroyed stores: a persistent store stays registered when its
-        /// object goes, as it does when the app quits, so each test starts without those.
+        /// object goes, as it does when the app quits, so each test starts without those, and
+        /// without the stores the tests themselves registered.
         /// </summary>
         static void ClearDispatchers()
         {
@@ -39,7 +40,7 @@ namespace Tests
                     var stores = t.BaseType.GetField("_StoreList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(instance) as System.Collections.IDictionary;
                     var dead = new System.Collections.Generic.List<int>();
                     foreach (System.Collections.DictionaryEntry e in stores)
-                        if (e.Value is UnityEngine.Object o && o == null) dead.Add((int)e.Key);
+                        if ((e.Value is UnityEngine.Object o && o == null) || e.Value.GetType().Assembly == typeof(UnityMain).Assembly) dead.Add((int)e.Key);
                     foreach (var id in dead) stores.Remove(id);
                 }
             }
