@@ -33,13 +33,13 @@ namespace PeldaNorPlayer
             container.Games = new[]
             {
                 Reference(StoryGameType.Quizz, Game<QuizGameAsset, QuizGameStore>(h, "Quiz Game")),
-                Reference(StoryGameType.Memory, Game<MemGameAsset, MemGameStore>(h, "Memory Game")),
-                Reference(StoryGameType.Bucket, Game<BucketGameAsset, BucketGameStore>(h, "Bucket Game")),
-                Reference(StoryGameType.Arkanoid, Game<ArkanoidGameAsset, ArkanoidStore>(h, "Arkanoid Game")),
-                Reference(StoryGameType.JigsawPuzzle, Game<JigsawPuzzleGameAsset, JigsawPuzzleStore>(h, "Jigsaw Puzzle Game")),
-                Reference(StoryGameType.SlidePuzzle, Game<SlidePuzzleGameAsset, SlidePuzzleStore>(h, "Slide Puzzle Game")),
-                Reference(StoryGameType.DrawingActivity, Game<DAGameAsset, DAStore>(h, "Drawing Activity Game")),
-                Reference(StoryGameType.Whac, Game<WhacGameAsset, WhacGameStore>(h, "Whac Game")),
+                Reference(StoryGameType.Memory, WithOnBoarding<MemoryGameOnBoarding>(Game<MemGameAsset, MemGameStore>(h, "Memory Game"))),
+                Reference(StoryGameType.Bucket, Bucket(Game<BucketGameAsset, BucketGameStore>(h, "Bucket Game"))),
+                Reference(StoryGameType.Arkanoid, Arkanoid(Game<ArkanoidGameAsset, ArkanoidStore>(h, "Arkanoid Game"))),
+                Reference(StoryGameType.JigsawPuzzle, WithOnBoarding<JigsawPuzzleOnBoarding>(Game<JigsawPuzzleGameAsset, JigsawPuzzleStore>(h, "Jigsaw Puzzle Game"))),
+                Reference(StoryGameType.SlidePuzzle, WithOnBoarding<SlidePuzzleOnBoarding>(Game<SlidePuzzleGameAsset, SlidePuzzleStore>(h, "Slide Puzzle Game"))),
+                Reference(StoryGameType.DrawingActivity, DrawingActivity(Game<DAGameAsset, DAStore>(h, "Drawing Activity Game"))),
+                Reference(StoryGameType.Whac, Whac(Game<WhacGameAsset, WhacGameStore>(h, "Whac Game"))),
             };
         }
 
@@ -82,6 +82,77 @@ namespace PeldaNorPlayer
                         f.SetValue(component, root.GetComponent<AudioSource>());
                 }
             }
+        }
+
+        /// <summary>The hint hand (OnBoardingControl) and the game's hint renderer.</summary>
+        static GameObject WithOnBoarding<T>(GameObject root) where T : Component
+        {
+            HintControl(root);
+            Child(root.transform, "Hint").AddComponent<T>();
+            return root;
+        }
+
+        static void HintControl(GameObject root)
+        {
+            var hint = Child(root.transform, "OnBoarding");
+            hint.AddComponent<Canvas>();
+            var control = hint.AddComponent<OnBoardingControl>();
+            control.OnBoardingCanvas = hint.GetComponent<Canvas>();
+            control.RootAnimator = hint.AddComponent<Animator>();
+            control.Root = Child(hint.transform, "Root");
+            control.HandContainer = Child(control.Root.transform, "Hand");
+        }
+
+        /// <summary>The top bar whose size the store sets from the parameters.</summary>
+        static GameObject Arkanoid(GameObject root)
+        {
+            var bar = Child(root.transform, "Top Bar");
+            bar.AddComponent<BoxCollider2D>();
+            root.GetComponent<ArkanoidStore>().TopBarImg = bar.AddComponent<Image>();
+            return WithOnBoarding<ArkanoidOnBoarding>(root);
+        }
+
+        /// <summary>The items panel of the bucket hint, which the store fills with the good and bad items.</summary>
+        static GameObject Bucket(GameObject root)
+        {
+            HintControl(root);
+            var hint = Child(root.transform, "Bucket Hint");
+            var onBoarding = hint.AddComponent<BucketOnBoarding>();
+            StartScenes.Set(onBoarding, "m_ItemsPanel", Child(hint.transform, "Items").GetComponent<RectTransform>());
+            onBoarding.m_GoodGroup = Child(hint.transform, "Good").GetComponent<RectTransform>();
+            onBoarding.m_BadGroup = Child(hint.transform, "Bad").GetComponent<RectTransform>();
+            onBoarding.m_Correct = Child(hint.transform, "Correct").AddComponent<Image>();
+            onBoarding.m_Wrong = Child(hint.transform, "Wrong").AddComponent<Image>();
+            onBoarding.m_Recycler = Child(hint.transform, "Recycler").transform;
+            onBoarding.m_ItemPrefab = Child(hint.transform, "Item").AddComponent<Image>();
+            StartScenes.Set(root.GetComponent<BucketGameStore>(), "m_OnBoarding", onBoarding);
+            return root;
+        }
+
+        /// <summary>The tool bar the store sizes.</summary>
+        static GameObject DrawingActivity(GameObject root)
+        {
+            var store = root.GetComponent<DAStore>();
+            store.ToolsGroup = Child(root.transform, "Tools").AddComponent<HorizontalLayoutGroup>();
+            store.BucketToolElement = Child(store.ToolsGroup.transform, "Bucket").AddComponent<LayoutElement>();
+            store.RubberToolElement = Child(store.ToolsGroup.transform, "Rubber").AddComponent<LayoutElement>();
+            return WithOnBoarding<DrawingActivityOnBoarding>(root);
+        }
+
+        /// <summary>Three holes and the board that pops items out of them.</summary>
+        static GameObject Whac(GameObject root)
+        {
+            var board = Child(root.transform, "Board").AddComponent<WhacBoardRenderer>();
+            for (var i = 0; i < 3; i++)
+            {
+                var hole = Child(board.transform, "Hole " + i).AddComponent<WhacHoleRenderer>();
+                hole.gameObject.AddComponent<Image>();
+                hole.BackLayerImage = Child(hole.transform, "Back").AddComponent<Image>();
+                hole.ItemImage = Child(hole.transform, "Item").AddComponent<Image>();
+                hole.ItemImage.gameObject.SetActive(false);
+                board.Holes.Add(hole);
+            }
+            return WithOnBoarding<WhacGameOnBoarding>(root);
         }
 
         static GameObject Child(Transform parent, string name)

@@ -6,6 +6,15 @@ using FluxUnity;
 using PeldaNor.StoryPlayer;
 using PeldaNorPlayer;
 using StoryPlayer;
+using StoryPlayer.Arkanoid;
+using StoryPlayer.BucketGame;
+using StoryPlayer.DrawingActivity;
+using StoryPlayer.JigsawPuzzle;
+using StoryPlayer.MemoryGame;
+using StoryPlayer.OnBoarding;
+using StoryPlayer.SlidePuzzle;
+using StoryPlayer.WhacGame;
+using UnityEngine.EventSystems;
 using UnityEngine;
 using Xunit;
 
@@ -100,6 +109,185 @@ namespace Tests
                 Dispatch(new QUIZ_NEXT_QUESTION());
                 Assert.Equal(1, store.CurrentQuiz);
                 Dispatch(new QUIZ_NEXT_QUESTION());
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        /// <summary>Shows the game's hint as its board does, then checks that the first move hides it.</summary>
+        static void AssertHintHiddenBy(Action firstMove)
+        {
+            OnBoardingControl.Instance.ShowClickHoverWorldPosition(Vector3.zero);
+            Assert.True(OnBoardingControl.Instance.Showing);
+            firstMove();
+            Assert.False(OnBoardingControl.Instance.Showing);
+        }
+
+        [Fact]
+        public void MemoryPairsFoundScoreAMismatchDoesNotAllPairsWin()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Memory, "MemoryGame", "{\"CardImages\":[" + player.Image("cat") + "," + player.Image("dog") + "],\"CardBackImage\":" + player.Image("back") + ",\"ShowOnBoarding\":true}");
+                var store = MemGameStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Assert.Equal(2, store.NumCards);
+                var results = new System.Collections.Generic.List<bool>();
+                store.OnUnlockSuccess.AddListener(results.Add);
+
+                Dispatch(new MEM_UNLOCK_FAILED());
+                AssertHintHiddenBy(() => { Dispatch(new MEM_CHOOSE_CARD()); Dispatch(new MEM_CHOOSE_CARD()); });
+                Assert.True(OnBoardingStore.Instance.MemorySecondOnBoardCompleted);
+                Dispatch(new MEM_UNLOCKED_CARD());
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Dispatch(new MEM_UNLOCKED_CARD());
+                Assert.Equal(new[] { false, true, true }, results);
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
+        public void BucketGoodCatchesScoreBadOnesCostAShieldProtectsTheTargetWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Bucket, "BucketGame", "{\"PaddleImage\":" + player.Image("paddle") + ",\"ItemsToCatch\":[" + player.Image("apple") + "],\"DangersToPrevent\":[" + player.Image("rock") +
+                    "],\"TargetScore\":3,\"ItemScore\":2,\"DangerScore\":1,\"ShowOnBoarding\":true}");
+                var store = BucketGameStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Assert.Equal(3, store.TargetScore);
+
+                AssertHintHiddenBy(() => Dispatch(new BUCKET_OBJECT_MOVED()));
+                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = false } });
+                Assert.Equal(2, store.CurrentScore);
+                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = true } });
+                Assert.Equal(1, store.CurrentScore);
+                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = true, IsShielded = true } });
+                Assert.Equal(1, store.CurrentScore);
+                Dispatch(new BUCKET_LOST_ITEM { IsBad = false });
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = false } });
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        static string Arkanoid(Player player, int lives)
+        {
+            return "{\"Blocks\":[{\"BlockImageResource\":" + player.Image("block") + ",\"HealthPoints\":1}],\"PaddleImage\":" + player.Image("paddle") +
+                ",\"BallImage\":" + player.Image("ball") + ",\"Lives\":" + lives + ",\"ItemScore\":5,\"ShowOnBoarding\":true}";
+        }
+
+        [Fact]
+        public void ArkanoidBlocksScoreAndClearingThemWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Arkanoid, "ArkanoidGame", Arkanoid(player, 3));
+                var store = ArkanoidStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Assert.Equal(3, store.CurrentLives);
+
+                AssertHintHiddenBy(() => Dispatch(new AK_PADDLE_DRAG()));
+                Dispatch(new AK_GENERATED_BLOCKS { NumBlocks = 2 });
+                Assert.Equal(2, store.GeneratedBlocks);
+                Dispatch(new AK_BLOCK_DESTROYED());
+                Dispatch(new AK_BLOCK_DESTROYED());
+                Assert.Equal(10, store.CurrentScore);
+                Dispatch(new AK_BLOCKS_CLEARED());
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
+        public void ArkanoidLosingEveryBallLosesAndReloadsThePage()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Arkanoid, "ArkanoidGame", Arkanoid(player, 2));
+                var store = ArkanoidStore.Instance;
+                Dispatch(new AK_LOST_BALL());
+                Assert.Equal(1, store.CurrentLives);
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Dispatch(new AK_LOST_BALL());
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                Assert.True(EngineHost.RunUntil(() => player.Nav.CurrentState == StoryNavigationStore.State.Loading, 200));
+                player.WaitForPage(0);
+                Assert.True(EngineHost.RunUntil(() => ArkanoidStore.InstanceExists && ArkanoidStore.Instance != store && ArkanoidStore.Instance.GameState == MiniGameState.Playing, 600));
+                Assert.Equal(2, ArkanoidStore.Instance.CurrentLives);
+            });
+        }
+
+        [Fact]
+        public void JigsawMatchedPiecesCountWrongOnesAreRefusedAllPlacedWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.JigsawPuzzle, "JigsawPuzzleGame", "{\"PuzzleColumns\":2,\"PuzzleRows\":2,\"PuzzleImage\":" + player.Image("puzzle") + ",\"ShowOnBoarding\":true}");
+                var store = JigsawPuzzleStore.Instance;
+                Assert.Equal(4, store.PuzzleTotalScore);
+                var refused = 0;
+                store.OnPiecePlacedFailed.AddListener(() => refused++);
+
+                Dispatch(new JP_WRONG_PIECE());
+                Assert.Equal(1, refused);
+                Assert.Equal(0, store.PuzzleScore);
+                AssertHintHiddenBy(() => Dispatch(new JP_MATCH_PIECE()));
+                for (var i = 0; i < 3; i++)
+                    Dispatch(new JP_MATCH_PIECE());
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
+        public void SlidePuzzleSlidesThenTheSolvedOrderWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.SlidePuzzle, "SlidePuzzleGame", "{\"PuzzleColumns\":3,\"PuzzleRows\":12,\"PuzzleImage\":" + player.Image("slide") + ",\"ShowOnBoarding\":true}");
+                var store = SlidePuzzleStore.Instance;
+                Assert.Equal(3, store.PuzzleColumns);
+                Assert.Equal(10, store.PuzzleRows);
+                AssertHintHiddenBy(() => Dispatch(new SP_SLIDE_PIECE()));
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Dispatch(new SP_COMPLETE_PUZZLE());
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
+        public void WhacItemsPopUpAWhackScoresAMissDoesNotTheTargetWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Whac, "WhacGame", "{\"ItemsToWhac\":[{\"ItemImage\":" + player.Image("mole") + "}],\"TargetScore\":2,\"ItemScorePoints\":1,\"ShowOnBoarding\":true}");
+                var store = WhacGameStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                var holes = UnityEngine.Object.FindObjectsOfType<WhacHoleRenderer>();
+                Assert.Equal(3, holes.Length);
+
+                Assert.True(EngineHost.RunUntil(() => holes.Any(h => h.IsUp), 300));
+                Assert.True(OnBoardingControl.Instance.Showing);
+                var up = holes.First(h => h.IsUp);
+                Assert.Equal(store.Items[0].ItemAnimation.SpriteList[0], up.ItemImage.sprite);
+                holes.First(h => !h.IsUp).OnPointerClick(new PointerEventData(null));
+                Assert.Equal(0, store.Score);
+                up.OnPointerClick(new PointerEventData(null));
+                Assert.Equal(1, store.Score);
+                Assert.False(OnBoardingControl.Instance.Showing);
+
+                Assert.True(EngineHost.RunUntil(() => holes.Any(h => h.IsUp), 300));
+                holes.First(h => h.IsUp).OnPointerClick(new PointerEventData(null));
                 Assert.Equal(MiniGameState.Closed, store.GameState);
                 player.WaitForPage(1);
             });

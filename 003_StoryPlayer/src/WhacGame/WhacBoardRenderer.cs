@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using FluxUnity;
+using StoryPlayer.OnBoarding;
 using UnityEngine;
 
 namespace StoryPlayer.WhacGame
@@ -48,13 +49,18 @@ namespace StoryPlayer.WhacGame
 		{
 			while (m_Store.GameState == MiniGameState.Playing)
 			{
+				yield return new WaitForSeconds(m_Store.ItemUpTime * 0.5f);
+				if (m_Store.GameState != MiniGameState.Playing)
+					break;
 				var freeHoles = Holes.Where(hole => !hole.IsUp).ToList();
 				if (freeHoles.Count > 0 && m_Store.Items.Count > 0)
 				{
 					var hole = freeHoles[Random.Range(0, freeHoles.Count)];
 					hole.PopUp(m_Store.Items[Random.Range(0, m_Store.Items.Count)], m_Store.ItemUpTime);
+					// The hint points at the first item until the first whack completes it.
+					if (m_Store.ShowOnBoarding && !OnBoardingStore.Instance.WhacOnboardingCompleted && OnBoardingControl.Instance != null && !OnBoardingControl.Instance.Showing)
+						OnBoardingControl.Instance.ShowClickHoverUiElement(hole.GetComponent<RectTransform>());
 				}
-				yield return new WaitForSeconds(m_Store.ItemUpTime * 0.5f);
 			}
 			m_Popping = null;
 		}
