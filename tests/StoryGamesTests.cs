@@ -114,6 +114,40 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void DrawingColoursPickedAndMixedFillTheShapeTheLinesClose()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.DrawingActivity, "DrawingActivityGame", "{\"ColorPalette\":[{\"r\":255,\"g\":0,\"b\":0,\"a\":255},{\"r\":0,\"g\":0,\"b\":255,\"a\":255}]," +
+                    "\"RubberIcon\":" + player.Image("rubber") + ",\"BucketIcon\":" + player.Image("bucket") + ",\"BucketToolSize\":{\"Width\":90,\"Height\":90},\"RubberToolSize\":{\"Width\":80,\"Height\":80}}");
+                var store = DAStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Assert.Equal(90, store.BucketToolElement.preferredWidth);
+                Assert.Equal(DAStore.Tool.Bucket, store.SelectedTool);
+
+                Dispatch(new DA_COLOR_SELECTED { Color = new Color32(255, 0, 0, 255) });
+                Dispatch(new DA_COLOR_SELECTED { Color = new Color32(0, 0, 255, 255) });
+                Dispatch(new DA_COLOR_MIX());
+                Color32 mixed = store.CurrentColor;
+                Assert.True(mixed.r > 0 && mixed.b > 0 && mixed.g == 0);
+
+                // a white page split by a black line: the fill stops at the line
+                var page = new Texture2D(8, 8);
+                for (var x = 0; x < 8; x++)
+                    for (var y = 0; y < 8; y++)
+                        page.SetPixel(x, y, x == 4 ? Color.black : Color.white);
+                var drawing = new DrawableTextureContainer(page, new Rect(0, 0, 8, 8), true, false);
+                Assert.True(drawing.UsePaintBucketTool(1, 1, store.CurrentColor));
+                Assert.Equal(mixed, drawing.Pixels[1 * 8 + 2]);
+                Assert.Equal(DrawableTextureContainer.White, drawing.Pixels[1 * 8 + 6]);
+
+                Dispatch(new DA_RUBBER_SELECTED());
+                Assert.Equal(DAStore.Tool.Rubber, store.SelectedTool);
+            });
+        }
+
         /// <summary>Shows the game's hint as its board does, then checks that the first move hides it.</summary>
         static void AssertHintHiddenBy(Action firstMove)
         {
