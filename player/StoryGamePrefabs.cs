@@ -126,6 +126,26 @@ namespace PeldaNorPlayer
             onBoarding.m_Recycler = Child(hint.transform, "Recycler").transform;
             onBoarding.m_ItemPrefab = Child(hint.transform, "Item").AddComponent<Image>();
             StartScenes.Set(root.GetComponent<BucketGameStore>(), "m_OnBoarding", onBoarding);
+
+            var paddle = Child(root.transform, "Paddle");
+            paddle.AddComponent<AudioSource>();
+            paddle.AddComponent<BoxCollider2D>();
+            paddle.AddComponent<BucketGamePaddleRenderer>().PaddleSpriteRenderer = paddle.AddComponent<SpriteRenderer>();
+
+            // the falling item the spawner's pool copies
+            var item = Child(root.transform, "Drop Item");
+            item.SetActive(false);
+            item.AddComponent<SpriteRenderer>();
+            item.AddComponent<BoxCollider2D>();
+            var drop = item.AddComponent<BucketDropItem>();
+            drop.OnItemDestroyed = new UnityEvent();
+            StartScenes.Set(drop, "m_OptionalLayer", Child(item.transform, "Layer").AddComponent<SpriteRenderer>());
+            StartScenes.Set(drop, "m_GoodPS", Child(item.transform, "Good").AddComponent<ParticleSystem>());
+            StartScenes.Set(drop, "m_BadPS", Child(item.transform, "Bad").AddComponent<ParticleSystem>());
+
+            var spawner = Child(root.transform, "Spawner");
+            spawner.AddComponent<AudioSource>();
+            spawner.AddComponent<BucketGameSpawnRenderer>().ItemPrefab = drop;
             return root;
         }
 

@@ -209,6 +209,29 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void BucketItemsFallAfterATapAndThePaddleCatchesThem()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Bucket, "BucketGame", "{\"PaddleImage\":" + player.Image("paddle") + ",\"ItemsToCatch\":[" + player.Image("apple") + "],\"TargetScore\":1}");
+                var store = BucketGameStore.Instance;
+                var paddle = UnityEngine.Object.FindObjectOfType<BucketGamePaddleRenderer>();
+                Assert.Same(store.PaddleAnimatedSprite.SpriteList[0], paddle.PaddleSpriteRenderer.sprite);
+
+                Input.SetMouseButton(0, true);
+                Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<BucketDropItem>().Any(i => i.Initialized), 120));
+                Input.SetMouseButton(0, false);
+                var item = UnityEngine.Object.FindObjectsOfType<BucketDropItem>().First(i => i.Initialized);
+                Assert.False(item.Bad);
+                paddle.SendMessage("OnTriggerEnter2D", item.GetComponent<BoxCollider2D>());
+                Assert.Equal(1, store.CurrentScore);
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
         static string Arkanoid(Player player, int lives)
         {
             return "{\"Blocks\":[{\"BlockImageResource\":" + player.Image("block") + ",\"HealthPoints\":1}],\"PaddleImage\":" + player.Image("paddle") +
