@@ -148,6 +148,77 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void GamePagesMapTheirKindAndValidateTheirSettings()
+        {
+            UnityMain.Run(() =>
+            {
+                var story = JsonUtility.FromJson<Story>("{\"Pages\":[{\"Type\":1,\"GameType\":8,\"WhacGame\":{\"ItemsToWhac\":[],\"TargetScore\":4}}," +
+                    "{\"Type\":1,\"GameType\":2,\"MemoryGame\":{\"CardImages\":[{\"URL\":\"/a.png\"}]}},{\"Type\":1,\"GameType\":4,\"ArkanoidGame\":{\"Blocks\":[{\"BlockImageResource\":{\"URL\":\"/b.png\"},\"IsIndestructible\":true}]}}," +
+                    "{\"Type\":1,\"GameType\":1,\"BucketGame\":{\"ItemsToCatch\":[],\"TargetScore\":0}},{\"Type\":0,\"GameType\":8}]}");
+                Assert.IsType<StoryWhacGame>(story.Pages[0].Game);
+                Assert.IsType<StoryMemoryGame>(story.Pages[1].Game);
+                Assert.IsType<StoryArkanoidGame>(story.Pages[2].Game);
+                Assert.IsType<StoryBucketGame>(story.Pages[3].Game);
+                Assert.Null(story.Pages[4].Game);
+                foreach (var page in story.Pages.Take(4))
+                    Assert.NotEmpty(page.Game.Validate().Errors);
+                Assert.Equal(2, story.Pages[2].Game.Validate().Errors.Count);
+                Assert.Equal(3, story.Pages[3].Game.Validate().Errors.Count);
+
+                var whac = (WhacGameParams)story.Pages[0].Game.GameParams;
+                Assert.Equal(4, whac.TargetScore);
+                Assert.Equal(MinigameDifficulty.Easy, whac.Difficulty);
+                Assert.Same(StoryAction.None, story.Pages[0].Game.OnGameLost);
+                Assert.Same(StoryAction.ReloadPage, story.Pages[2].Game.OnGameLost);
+            });
+        }
+
+        [Fact]
+        public void AGameStartsOnlyOnceLoadedAndIgnoresMovesOnceOver()
+        {
+            UnityMain.Run(() =>
+            {
+                new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+                var store = WhacGameStore.Instance;
+                store.OnGameEnded = new UnityEngine.Events.UnityEvent();
+                store.StartGame();
+                Assert.Equal(MiniGameState.None, store.GameState);
+                Dispatch(new WHAC_ITEM_WHACKED());
+                Assert.Equal(0, store.Score);
+
+                var whacParams = WhacGameParams.GetDefault();
+                whacParams.TargetScore = 1;
+                store.LoadAssets(whacParams);
+                store.StartGame();
+                Dispatch(new WHAC_ITEM_WHACKED());
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                Dispatch(new WHAC_ITEM_WHACKED());
+                Assert.Equal(1, store.Score);
+            });
+        }
+
+        [Fact]
+        public void PoolsHandBackTheirCopiesAndGoWithTheirParent()
+        {
+            UnityMain.Run(() =>
+            {
+                var bin = new GameObject("Recycle Bin");
+                var prefab = new GameObject("Card", typeof(RectTransform));
+                PoolingSystem.PoolManager.CreatePool("Cards", prefab.transform, 2, false, 0, bin.transform);
+                Assert.True(PoolingSystem.PoolManager.ContainsPool("Cards"));
+                var first = PoolingSystem.PoolManager.Pools["Cards"].Spawn(prefab.transform);
+                Assert.True(first.gameObject.activeSelf);
+                PoolingSystem.PoolManager.Pools["Cards"].Despawn(first);
+                Assert.False(first.gameObject.activeSelf);
+                Assert.Same(first, PoolingSystem.PoolManager.Pools["Cards"].Spawn(prefab.transform));
+
+                UnityEngine.Object.Destroy(bin);
+                EngineHost.Step();
+                Assert.False(PoolingSystem.PoolManager.ContainsPool("Cards"));
+            });
+        }
+
         /// <summary>Shows the game's hint as its board does, then checks that the first move hides it.</summary>
         static void AssertHintHiddenBy(Action firstMove)
         {
