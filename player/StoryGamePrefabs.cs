@@ -37,7 +37,7 @@ namespace PeldaNorPlayer
                 Reference(StoryGameType.Bucket, Bucket(Game<BucketGameAsset, BucketGameStore>(h, "Bucket Game"))),
                 Reference(StoryGameType.Arkanoid, Arkanoid(Game<ArkanoidGameAsset, ArkanoidStore>(h, "Arkanoid Game"))),
                 Reference(StoryGameType.JigsawPuzzle, WithOnBoarding<JigsawPuzzleOnBoarding>(Game<JigsawPuzzleGameAsset, JigsawPuzzleStore>(h, "Jigsaw Puzzle Game"))),
-                Reference(StoryGameType.SlidePuzzle, WithOnBoarding<SlidePuzzleOnBoarding>(Game<SlidePuzzleGameAsset, SlidePuzzleStore>(h, "Slide Puzzle Game"))),
+                Reference(StoryGameType.SlidePuzzle, SlidePuzzle(Game<SlidePuzzleGameAsset, SlidePuzzleStore>(h, "Slide Puzzle Game"))),
                 Reference(StoryGameType.DrawingActivity, DrawingActivity(Game<DAGameAsset, DAStore>(h, "Drawing Activity Game"))),
                 Reference(StoryGameType.Whac, Whac(Game<WhacGameAsset, WhacGameStore>(h, "Whac Game"))),
             };
@@ -157,6 +157,20 @@ namespace PeldaNorPlayer
             store.BucketToolElement = Child(store.ToolsGroup.transform, "Bucket").AddComponent<LayoutElement>();
             store.RubberToolElement = Child(store.ToolsGroup.transform, "Rubber").AddComponent<LayoutElement>();
             return WithOnBoarding<DrawingActivityOnBoarding>(root);
+        }
+
+        /// <summary>The board with its piece and the input that reports drags.</summary>
+        static GameObject SlidePuzzle(GameObject root)
+        {
+            var board = Child(root.transform, "Board").AddComponent<SlidePuzzleBoardRenderer>();
+            var piece = Child(root.transform, "Piece");
+            piece.SetActive(false);
+            piece.AddComponent<BoxCollider>();
+            StartScenes.Set(board, "m_PiecePrefab", piece.AddComponent<SlidePuzzlePieceRenderer>());
+            StartScenes.Set(board, "m_Recycler", Child(root.transform, "Recycler").transform);
+            StartScenes.Set(board, "m_Fireworks", new ParticleSystem[0]);
+            Child(root.transform, "Input").AddComponent<SlidePuzzleInputManager>();
+            return WithOnBoarding<SlidePuzzleOnBoarding>(root);
         }
 
         /// <summary>Three holes and the board that pops items out of them.</summary>

@@ -374,19 +374,55 @@ namespace Tests
             });
         }
 
+        /// <summary>Drags piece a onto piece b as the input manager reports it, and waits for the slide.</summary>
+        static void Drag(Component a, Component b)
+        {
+            var camera = Camera.main;
+            SlidePuzzleInputManager.OnBeginDrag(camera.WorldToScreenPoint(a.transform.position));
+            SlidePuzzleInputManager.OnEndDrag(camera.WorldToScreenPoint(b.transform.position));
+            EngineHost.RunUntil(() => false, 40);
+        }
+
         [Fact]
-        public void SlidePuzzleSlidesThenTheSolvedOrderWins()
+        public void SlidePuzzleSwapsOnlyNeighboursAndTheSolvedOrderWins()
         {
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
-                player.PlayGame(StoryGameKind.SlidePuzzle, "SlidePuzzleGame", "{\"PuzzleColumns\":3,\"PuzzleRows\":12,\"PuzzleImage\":" + player.Image("slide") + ",\"ShowOnBoarding\":true}");
+                player.PlayGame(StoryGameKind.SlidePuzzle, "SlidePuzzleGame", "{\"PuzzleColumns\":2,\"PuzzleRows\":2,\"PuzzleImage\":" + player.Image("slide", 200, 200) + ",\"ShowOnBoarding\":true}");
                 var store = SlidePuzzleStore.Instance;
-                Assert.Equal(3, store.PuzzleColumns);
-                Assert.Equal(10, store.PuzzleRows);
-                AssertHintHiddenBy(() => Dispatch(new SP_SLIDE_PIECE()));
-                Assert.Equal(MiniGameState.Playing, store.GameState);
-                Dispatch(new SP_COMPLETE_PUZZLE());
+                Assert.True(EngineHost.RunUntil(() => OnBoardingControl.Instance.Showing, 400), "not scrambled");
+                EngineHost.RunUntil(() => false, 40);
+                var pieces = UnityEngine.Object.FindObjectsOfType<SlidePuzzlePieceRenderer>().Where(p => p.gameObject.activeInHierarchy).ToList();
+                Assert.Equal(4, pieces.Count);
+                var cells = pieces.Select(p => p.transform.position).Distinct().OrderBy(v => v.y).ThenBy(v => v.x).ToList();
+                Func<Vector3, SlidePuzzlePieceRenderer> at = cell => pieces.First(p => Vector3.Distance(p.transform.position, cell) < 0.1f);
+
+                // a diagonal drag moves nothing
+                var corner = at(cells[0]);
+                Drag(corner, at(cells[3]));
+                Assert.Same(corner, at(cells[0]));
+                Assert.False(OnBoardingControl.Instance.Showing);
+
+                // a neighbour drag swaps the two
+                var right = at(cells[1]);
+                Drag(corner, right);
+                Assert.Same(corner, at(cells[1]));
+                Assert.Same(right, at(cells[0]));
+
+                // solve: bring each cell's piece home, moving along x first, then y
+                var home = new System.Collections.Generic.Dictionary<SlidePuzzlePieceRenderer, Vector3>();
+                foreach (var piece in pieces)
+                    home[piece] = cells.First(c => { var saved = piece.transform.position; piece.transform.position = c; var ok = piece.CheckPosition(); piece.transform.position = saved; return ok; });
+                foreach (var cell in cells)
+                {
+                    var piece = home.First(kv => kv.Value == cell).Key;
+                    if (Mathf.Abs(piece.transform.position.x - cell.x) > 0.1f)
+                        Drag(piece, at(new Vector3(cell.x, piece.transform.position.y, cell.z)));
+                    if (Mathf.Abs(piece.transform.position.y - cell.y) > 0.1f)
+                        Drag(piece, at(cell));
+                }
+                Assert.True(pieces.All(p => p.CheckPosition()));
                 Assert.Equal(MiniGameState.Closed, store.GameState);
                 player.WaitForPage(1);
             });
