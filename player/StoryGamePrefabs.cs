@@ -33,7 +33,7 @@ namespace PeldaNorPlayer
             container.Games = new[]
             {
                 Reference(StoryGameType.Quizz, Game<QuizGameAsset, QuizGameStore>(h, "Quiz Game")),
-                Reference(StoryGameType.Memory, WithOnBoarding<MemoryGameOnBoarding>(Game<MemGameAsset, MemGameStore>(h, "Memory Game"))),
+                Reference(StoryGameType.Memory, Memory(Game<MemGameAsset, MemGameStore>(h, "Memory Game"))),
                 Reference(StoryGameType.Bucket, Bucket(Game<BucketGameAsset, BucketGameStore>(h, "Bucket Game"))),
                 Reference(StoryGameType.Arkanoid, Arkanoid(Game<ArkanoidGameAsset, ArkanoidStore>(h, "Arkanoid Game"))),
                 Reference(StoryGameType.JigsawPuzzle, WithOnBoarding<JigsawPuzzleOnBoarding>(Game<JigsawPuzzleGameAsset, JigsawPuzzleStore>(h, "Jigsaw Puzzle Game"))),
@@ -157,6 +157,49 @@ namespace PeldaNorPlayer
             store.BucketToolElement = Child(store.ToolsGroup.transform, "Bucket").AddComponent<LayoutElement>();
             store.RubberToolElement = Child(store.ToolsGroup.transform, "Rubber").AddComponent<LayoutElement>();
             return WithOnBoarding<DrawingActivityOnBoarding>(root);
+        }
+
+        /// <summary>The card board with its card, power-up and effects.</summary>
+        static GameObject Memory(GameObject root)
+        {
+            root.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
+            var board = Child(root.transform, "Board");
+            board.AddComponent<AudioSource>();
+            var renderer = board.AddComponent<MemBoardRenderer>();
+            var grid = Child(board.transform, "Grid");
+            StartScenes.Set(renderer, "m_Root", grid.transform);
+            StartScenes.Set(renderer, "m_Grid", grid.AddComponent<GridLayoutGroup>());
+            StartScenes.Set(renderer, "m_Blocker", Child(board.transform, "Blocker"));
+            StartScenes.Set(renderer, "m_Recycler", Child(board.transform, "Recycler").transform);
+            StartScenes.Set(renderer, "m_RecyclerPowers", Child(board.transform, "Recycler Powers").transform);
+            foreach (var effect in new[] { "m_HintEffect", "m_VictoryEffect", "m_TrailEffect", "m_PairEffect", "m_PowerCollectedEffect" })
+                StartScenes.Set(renderer, effect, Effect(board.transform, effect));
+
+            var card = Child(board.transform, "Card");
+            card.SetActive(false);
+            var memCard = card.AddComponent<MemCard>();
+            foreach (var image in new[] { "m_BackLayerImage", "m_MemImage", "m_BackImage", "m_FrontLayerImage" })
+                StartScenes.Set(memCard, image, Child(card.transform, image).AddComponent<Image>());
+            StartScenes.Set(memCard, "m_WrongEffectPrefab", Effect(card.transform, "Wrong"));
+            StartScenes.Set(memCard, "m_CorrectEffectPrefab", Effect(card.transform, "Correct"));
+            StartScenes.Set(renderer, "m_ItemPrefab", memCard);
+
+            var power = Child(board.transform, "Power Up");
+            power.SetActive(false);
+            var powerUp = power.AddComponent<MemGamePowerUp>();
+            StartScenes.Set(powerUp, "m_MainSpriteRenderer", power.AddComponent<SpriteRenderer>());
+            StartScenes.Set(powerUp, "m_BackSpriteRenderer", Child(power.transform, "Back").AddComponent<SpriteRenderer>());
+            StartScenes.Set(powerUp, "m_BoxCollider", power.AddComponent<BoxCollider2D>());
+            Fill(powerUp, root);
+            StartScenes.Set(renderer, "m_PowerUpPrefab", powerUp);
+            return WithOnBoarding<MemoryGameOnBoarding>(root);
+        }
+
+        static ParticleSystem Effect(Transform parent, string name)
+        {
+            var effect = Child(parent, name);
+            effect.SetActive(false);
+            return effect.AddComponent<ParticleSystem>();
         }
 
         /// <summary>The board with its piece and the input that reports drags.</summary>

@@ -228,8 +228,13 @@ namespace Tests
             Assert.False(OnBoardingControl.Instance.Showing);
         }
 
+        static void Tap(MemCard card)
+        {
+            card.OnPointerClick(new PointerEventData(null));
+        }
+
         [Fact]
-        public void MemoryPairsFoundScoreAMismatchDoesNotAllPairsWin()
+        public void MemoryMatchingCardsStayOpenOthersCloseAllPairsWin()
         {
             UnityMain.Run(() =>
             {
@@ -237,17 +242,31 @@ namespace Tests
                 player.PlayGame(StoryGameKind.Memory, "MemoryGame", "{\"CardImages\":[" + player.Image("cat") + "," + player.Image("dog") + "],\"CardBackImage\":" + player.Image("back") + ",\"ShowOnBoarding\":true}");
                 var store = MemGameStore.Instance;
                 Assert.Equal(MiniGameState.Playing, store.GameState);
-                Assert.Equal(2, store.NumCards);
+                var board = UnityEngine.Object.FindObjectOfType<MemBoardRenderer>();
+                Assert.True(EngineHost.RunUntil(() => board.Ready, 600), "cards not dealt");
+                var cards = UnityEngine.Object.FindObjectsOfType<MemCard>().Where(c => c.gameObject.activeInHierarchy).ToList();
+                Assert.Equal(4, cards.Count);
                 var results = new System.Collections.Generic.List<bool>();
                 store.OnUnlockSuccess.AddListener(results.Add);
 
-                Dispatch(new MEM_UNLOCK_FAILED());
-                AssertHintHiddenBy(() => { Dispatch(new MEM_CHOOSE_CARD()); Dispatch(new MEM_CHOOSE_CARD()); });
+                var first = cards[0];
+                var other = cards.First(c => c.ID != first.ID);
+                Tap(first);
+                Tap(other);
+                Assert.True(EngineHost.RunUntil(() => results.Count == 1, 300));
+                Assert.False(results[0]);
+                Assert.True(EngineHost.RunUntil(() => first.IsFaceDown && other.IsFaceDown, 300));
                 Assert.True(OnBoardingStore.Instance.MemorySecondOnBoardCompleted);
-                Dispatch(new MEM_UNLOCKED_CARD());
-                Assert.Equal(MiniGameState.Playing, store.GameState);
-                Dispatch(new MEM_UNLOCKED_CARD());
-                Assert.Equal(new[] { false, true, true }, results);
+
+                foreach (var id in new[] { first.ID, other.ID })
+                {
+                    var pair = cards.Where(c => c.ID == id).ToList();
+                    EngineHost.RunUntil(() => false, 30);
+                    Tap(pair[0]);
+                    Tap(pair[1]);
+                    Assert.True(EngineHost.RunUntil(() => results.Count(r => r) == (id == first.ID ? 1 : 2), 300));
+                    Assert.False(pair[0].IsFaceDown);
+                }
                 Assert.Equal(MiniGameState.Closed, store.GameState);
                 player.WaitForPage(1);
             });
