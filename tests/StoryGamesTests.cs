@@ -249,6 +249,14 @@ namespace Tests
                 var results = new System.Collections.Generic.List<bool>();
                 store.OnUnlockSuccess.AddListener(results.Add);
 
+                // the reveal-pair power shows one pair for a while
+                Dispatch(new MemPickedPower { Type = MemGamePowerUp.PowerUpType.RevealPair });
+                var shown = cards.Where(c => !c.IsFaceDown).ToList();
+                Assert.Equal(2, shown.Count);
+                Assert.Equal(shown[0].ID, shown[1].ID);
+                Assert.True(EngineHost.RunUntil(() => !board.HasPowerActive && cards.All(c => c.IsFaceDown), 600));
+                EngineHost.RunUntil(() => false, 60);
+
                 var first = cards[0];
                 var other = cards.First(c => c.ID != first.ID);
                 Tap(first);
