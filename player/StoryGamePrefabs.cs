@@ -109,6 +109,25 @@ namespace PeldaNorPlayer
             var bar = Child(root.transform, "Top Bar");
             bar.AddComponent<BoxCollider2D>();
             root.GetComponent<ArkanoidStore>().TopBarImg = bar.AddComponent<Image>();
+
+            var table = Child(root.transform, "Table").AddComponent<ArkanoidTableRenderer>();
+            var block = Child(root.transform, "Block");
+            block.SetActive(false);
+            block.AddComponent<SpriteRenderer>();
+            block.AddComponent<BoxCollider2D>();
+            block.AddComponent<ArkanoidBlock>().FrontLayer = Child(block.transform, "Front").AddComponent<SpriteRenderer>();
+            var power = Child(root.transform, "Power Up");
+            power.SetActive(false);
+            var powerUp = power.AddComponent<ArkanoidPowerUp>();
+            StartScenes.Set(powerUp, "m_FrontLayer", power.AddComponent<SpriteRenderer>());
+            StartScenes.Set(powerUp, "m_BackLayer", Child(power.transform, "Back").AddComponent<SpriteRenderer>());
+            StartScenes.Set(powerUp, "m_Collider", power.AddComponent<BoxCollider2D>());
+            Fill(powerUp, root);
+            StartScenes.Set(table, "m_BlockPrefab", block.GetComponent<ArkanoidBlock>());
+            StartScenes.Set(table, "m_PowerUpPrefab", powerUp);
+            StartScenes.Set(table, "m_RecycleBin", Child(root.transform, "Recycle Bin").transform);
+            StartScenes.Set(table, "m_BlockDestroyedEffect", Effect(root.transform, "Block Destroyed"));
+            StartScenes.Set(table, "m_PowerCollectedEffect", Effect(root.transform, "Power Collected"));
             return WithOnBoarding<ArkanoidOnBoarding>(root);
         }
 

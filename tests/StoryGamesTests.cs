@@ -348,12 +348,16 @@ namespace Tests
                 Assert.Equal(3, store.CurrentLives);
 
                 AssertHintHiddenBy(() => Dispatch(new AK_PADDLE_DRAG()));
-                Dispatch(new AK_GENERATED_BLOCKS { NumBlocks = 2 });
-                Assert.Equal(2, store.GeneratedBlocks);
-                Dispatch(new AK_BLOCK_DESTROYED());
-                Dispatch(new AK_BLOCK_DESTROYED());
-                Assert.Equal(10, store.CurrentScore);
-                Dispatch(new AK_BLOCKS_CLEARED());
+                var blocks = UnityEngine.Object.FindObjectsOfType<ArkanoidBlock>().Where(b => b.gameObject.activeInHierarchy).ToList();
+                Assert.NotEmpty(blocks);
+                Assert.Equal(blocks.Count, store.GeneratedBlocks);
+                // what the ball does when it hits a block
+                blocks[0].DamageBlock();
+                Assert.Equal(5, store.CurrentScore);
+                Assert.False(blocks[0].gameObject.activeSelf);
+                foreach (var block in blocks.Skip(1))
+                    block.DamageBlock();
+                Assert.Equal(5 * blocks.Count, store.CurrentScore);
                 player.WaitForPage(1);
             });
         }
