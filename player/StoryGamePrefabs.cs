@@ -32,7 +32,7 @@ namespace PeldaNorPlayer
             var h = holder.transform;
             container.Games = new[]
             {
-                Reference(StoryGameType.Quizz, Game<QuizGameAsset, QuizGameStore>(h, "Quiz Game")),
+                Reference(StoryGameType.Quizz, Quiz(Game<QuizGameAsset, QuizGameStore>(h, "Quiz Game"))),
                 Reference(StoryGameType.Memory, Memory(Game<MemGameAsset, MemGameStore>(h, "Memory Game"))),
                 Reference(StoryGameType.Bucket, Bucket(Game<BucketGameAsset, BucketGameStore>(h, "Bucket Game"))),
                 Reference(StoryGameType.Arkanoid, Arkanoid(Game<ArkanoidGameAsset, ArkanoidStore>(h, "Arkanoid Game"))),
@@ -176,6 +176,42 @@ namespace PeldaNorPlayer
             store.BucketToolElement = Child(store.ToolsGroup.transform, "Bucket").AddComponent<LayoutElement>();
             store.RubberToolElement = Child(store.ToolsGroup.transform, "Rubber").AddComponent<LayoutElement>();
             return WithOnBoarding<DrawingActivityOnBoarding>(root);
+        }
+
+        /// <summary>The question panel, the answer panel and the answer button the renderer pools.</summary>
+        static GameObject Quiz(GameObject root)
+        {
+            var panel = Child(root.transform, "Panel");
+            panel.AddComponent<AudioSource>();
+            var renderer = panel.AddComponent<QuizGameRenderer>();
+            StartScenes.Set(renderer, "m_BackgroundImage", panel.AddComponent<Image>());
+            var question = Child(panel.transform, "Question");
+            StartScenes.Set(renderer, "m_QuestionElement", question.AddComponent<LayoutElement>());
+            StartScenes.Set(renderer, "m_DescPanelImage", question.AddComponent<Image>());
+            StartScenes.Set(renderer, "m_QuizTitle", Child(question.transform, "Title").AddComponent<StoryPlayerUIText>());
+            StartScenes.Set(renderer, "m_QuizDescription", Child(question.transform, "Description").AddComponent<StoryPlayerUIText>());
+            var answers = Child(panel.transform, "Answers");
+            answers.AddComponent<HorizontalLayoutGroup>();
+            StartScenes.Set(renderer, "m_AnswerElement", answers.AddComponent<LayoutElement>());
+            StartScenes.Set(renderer, "m_AnswerPanel", answers.transform);
+            StartScenes.Set(renderer, "m_BlockPanel", Child(panel.transform, "Blocker"));
+            StartScenes.Set(renderer, "m_Recycler", Child(panel.transform, "Recycler").transform);
+
+            var answer = Child(panel.transform, "Answer");
+            answer.SetActive(false);
+            answer.AddComponent<AudioSource>();
+            answer.AddComponent<LayoutElement>();
+            answer.AddComponent<PopInAnimation>();
+            var control = answer.AddComponent<QuizAnswerControl>();
+            control.BackImage = answer.AddComponent<Image>();
+            control.AnswerText = Child(answer.transform, "Text").AddComponent<StoryPlayerUIText>();
+            var button = answer.AddComponent<Button>();
+            var call = answer.AddComponent<PersistentCall>();
+            call.Button = button;
+            call.Target = control;
+            call.Method = "OnClick";
+            StartScenes.Set(renderer, "m_ItemPrefab", control);
+            return root;
         }
 
         /// <summary>The card board with its card, power-up and effects.</summary>

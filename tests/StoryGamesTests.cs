@@ -15,6 +15,7 @@ using StoryPlayer.OnBoarding;
 using StoryPlayer.SlidePuzzle;
 using StoryPlayer.WhacGame;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using UnityEngine;
 using Xunit;
 
@@ -99,17 +100,20 @@ namespace Tests
 
                 var store = QuizGameStore.Instance;
                 Assert.Equal(MiniGameState.Playing, store.GameState);
-                Assert.Equal("Quiz", store.QuizTitle);
-                Assert.Equal(2, store.Quiz.Count);
                 var wrong = 0;
                 store.OnWrongAnswer.AddListener(() => wrong++);
-                Dispatch(new QUIZ_WRONG_ANSWER());
+                Func<string, Button> answer = text => UnityEngine.Object.FindObjectsOfType<QuizAnswerControl>()
+                    .First(c => c.gameObject.activeInHierarchy && c.AnswerText.text == text).GetComponent<Button>();
+                Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<QuizAnswerControl>().Count(c => c.gameObject.activeInHierarchy) == 2, 300));
+                Assert.Equal("Quiz", UnityEngine.Object.FindObjectOfType<QuizGameRenderer>().GetComponentsInChildren<StoryPlayerUIText>()[0].text);
+
+                answer("no").onClick.Invoke();
                 Assert.Equal(1, wrong);
-                Dispatch(new QUIZ_CORRECT_ANSWER());
-                Dispatch(new QUIZ_NEXT_QUESTION());
-                Assert.Equal(1, store.CurrentQuiz);
-                Dispatch(new QUIZ_NEXT_QUESTION());
-                Assert.Equal(MiniGameState.Closed, store.GameState);
+                answer("yes").onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => store.CurrentQuiz == 1, 300));
+                EngineHost.RunUntil(() => false, 60);
+                answer("yes").onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => store.GameState == MiniGameState.Closed, 300));
                 player.WaitForPage(1);
             });
         }
