@@ -311,26 +311,38 @@ namespace Tests
             });
         }
 
+        static BucketDropItem Falling(bool bad)
+        {
+            BucketDropItem item = null;
+            Assert.True(EngineHost.RunUntil(() => (item = UnityEngine.Object.FindObjectsOfType<BucketDropItem>().FirstOrDefault(i => i.Initialized && i.Bad == bad)) != null, 900));
+            return item;
+        }
+
         [Fact]
-        public void BucketItemsFallAfterATapAndThePaddleCatchesThem()
+        public void BucketItemsFallAfterATapAndThePaddleCatchesThemAShieldProtects()
         {
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
-                player.PlayGame(StoryGameKind.Bucket, "BucketGame", "{\"PaddleImage\":" + player.Image("paddle") + ",\"ItemsToCatch\":[" + player.Image("apple") + "],\"TargetScore\":1}");
+                player.PlayGame(StoryGameKind.Bucket, "BucketGame", "{\"PaddleImage\":" + player.Image("paddle") + ",\"ItemsToCatch\":[" + player.Image("apple") + "],\"DangersToPrevent\":[" + player.Image("rock") +
+                    "],\"TargetScore\":10,\"ItemScore\":2,\"DangerScore\":1}");
                 var store = BucketGameStore.Instance;
                 var paddle = UnityEngine.Object.FindObjectOfType<BucketGamePaddleRenderer>();
                 Assert.Same(store.PaddleAnimatedSprite.SpriteList[0], paddle.PaddleSpriteRenderer.sprite);
 
                 Input.SetMouseButton(0, true);
-                Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<BucketDropItem>().Any(i => i.Initialized), 120));
+                EngineHost.Step();
                 Input.SetMouseButton(0, false);
-                var item = UnityEngine.Object.FindObjectsOfType<BucketDropItem>().First(i => i.Initialized);
-                Assert.False(item.Bad);
-                paddle.SendMessage("OnTriggerEnter2D", item.GetComponent<BoxCollider2D>());
+                paddle.SendMessage("OnTriggerEnter2D", Falling(false).GetComponent<BoxCollider2D>());
+                Assert.Equal(2, store.CurrentScore);
+
+                Dispatch(new BucketPickedPower { Type = BucketPowerItem.PowerUpType.Shield });
+                paddle.SendMessage("OnTriggerEnter2D", Falling(true).GetComponent<BoxCollider2D>());
+                Assert.Equal(2, store.CurrentScore);
+
+                EngineHost.RunUntil(() => false, (int)(paddle.ShieldDuration * 60) + 10);
+                paddle.SendMessage("OnTriggerEnter2D", Falling(true).GetComponent<BoxCollider2D>());
                 Assert.Equal(1, store.CurrentScore);
-                Assert.Equal(MiniGameState.Closed, store.GameState);
-                player.WaitForPage(1);
             });
         }
 
