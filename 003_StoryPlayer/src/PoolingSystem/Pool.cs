@@ -9,7 +9,7 @@ namespace PoolingSystem
 	/// How one prefab is pooled: how many copies are made up front and whether the count is capped.
 	/// </summary>
 	[Serializable]
-	public class PoolOptions
+	public partial class PoolOptions
 	{
 		public GameObject Prefab;
 		public int PreLoad;
