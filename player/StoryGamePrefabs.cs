@@ -32,14 +32,14 @@ namespace PeldaNorPlayer
             var h = holder.transform;
             container.Games = new[]
             {
-                Reference(StoryGameType.Quizz, Game<QuizGameAsset, QuizGameStore>(h, "Quiz Game")),
-                Reference(StoryGameType.Memory, Game<MemGameAsset, MemGameStore>(h, "Memory Game")),
-                Reference(StoryGameType.Bucket, Game<BucketGameAsset, BucketGameStore>(h, "Bucket Game")),
-                Reference(StoryGameType.Arkanoid, Game<ArkanoidGameAsset, ArkanoidStore>(h, "Arkanoid Game")),
-                Reference(StoryGameType.JigsawPuzzle, Game<JigsawPuzzleGameAsset, JigsawPuzzleStore>(h, "Jigsaw Puzzle Game")),
-                Reference(StoryGameType.SlidePuzzle, Game<SlidePuzzleGameAsset, SlidePuzzleStore>(h, "Slide Puzzle Game")),
-                Reference(StoryGameType.DrawingActivity, Game<DAGameAsset, DAStore>(h, "Drawing Activity Game")),
-                Reference(StoryGameType.Whac, Game<WhacGameAsset, WhacGameStore>(h, "Whac Game")),
+                Reference(StoryGameType.Quizz, Quiz(Game<QuizGameAsset, QuizGameStore>(h, "Quiz Game"))),
+                Reference(StoryGameType.Memory, Memory(Game<MemGameAsset, MemGameStore>(h, "Memory Game"))),
+                Reference(StoryGameType.Bucket, Bucket(Game<BucketGameAsset, BucketGameStore>(h, "Bucket Game"))),
+                Reference(StoryGameType.Arkanoid, Arkanoid(Game<ArkanoidGameAsset, ArkanoidStore>(h, "Arkanoid Game"))),
+                Reference(StoryGameType.JigsawPuzzle, WithOnBoarding<JigsawPuzzleOnBoarding>(Game<JigsawPuzzleGameAsset, JigsawPuzzleStore>(h, "Jigsaw Puzzle Game"))),
+                Reference(StoryGameType.SlidePuzzle, SlidePuzzle(Game<SlidePuzzleGameAsset, SlidePuzzleStore>(h, "Slide Puzzle Game"))),
+                Reference(StoryGameType.DrawingActivity, DrawingActivity(Game<DAGameAsset, DAStore>(h, "Drawing Activity Game"))),
+                Reference(StoryGameType.Whac, Whac(Game<WhacGameAsset, WhacGameStore>(h, "Whac Game"))),
             };
         }
 
@@ -82,6 +82,209 @@ namespace PeldaNorPlayer
                         f.SetValue(component, root.GetComponent<AudioSource>());
                 }
             }
+        }
+
+        /// <summary>The hint hand (OnBoardingControl) and the game's hint renderer.</summary>
+        static GameObject WithOnBoarding<T>(GameObject root) where T : Component
+        {
+            HintControl(root);
+            Child(root.transform, "Hint").AddComponent<T>();
+            return root;
+        }
+
+        static void HintControl(GameObject root)
+        {
+            var hint = Child(root.transform, "OnBoarding");
+            hint.AddComponent<Canvas>();
+            var control = hint.AddComponent<OnBoardingControl>();
+            control.OnBoardingCanvas = hint.GetComponent<Canvas>();
+            control.RootAnimator = hint.AddComponent<Animator>();
+            control.Root = Child(hint.transform, "Root");
+            control.HandContainer = Child(control.Root.transform, "Hand");
+        }
+
+        /// <summary>The top bar whose size the store sets from the parameters.</summary>
+        static GameObject Arkanoid(GameObject root)
+        {
+            var bar = Child(root.transform, "Top Bar");
+            bar.AddComponent<BoxCollider2D>();
+            root.GetComponent<ArkanoidStore>().TopBarImg = bar.AddComponent<Image>();
+
+            var table = Child(root.transform, "Table").AddComponent<ArkanoidTableRenderer>();
+            var block = Child(root.transform, "Block");
+            block.SetActive(false);
+            block.AddComponent<SpriteRenderer>();
+            block.AddComponent<BoxCollider2D>();
+            block.AddComponent<ArkanoidBlock>().FrontLayer = Child(block.transform, "Front").AddComponent<SpriteRenderer>();
+            var power = Child(root.transform, "Power Up");
+            power.SetActive(false);
+            var powerUp = power.AddComponent<ArkanoidPowerUp>();
+            StartScenes.Set(powerUp, "m_FrontLayer", power.AddComponent<SpriteRenderer>());
+            StartScenes.Set(powerUp, "m_BackLayer", Child(power.transform, "Back").AddComponent<SpriteRenderer>());
+            StartScenes.Set(powerUp, "m_Collider", power.AddComponent<BoxCollider2D>());
+            Fill(powerUp, root);
+            StartScenes.Set(table, "m_BlockPrefab", block.GetComponent<ArkanoidBlock>());
+            StartScenes.Set(table, "m_PowerUpPrefab", powerUp);
+            StartScenes.Set(table, "m_RecycleBin", Child(root.transform, "Recycle Bin").transform);
+            StartScenes.Set(table, "m_BlockDestroyedEffect", Effect(root.transform, "Block Destroyed"));
+            StartScenes.Set(table, "m_PowerCollectedEffect", Effect(root.transform, "Power Collected"));
+            return WithOnBoarding<ArkanoidOnBoarding>(root);
+        }
+
+        /// <summary>The items panel of the bucket hint, which the store fills with the good and bad items.</summary>
+        static GameObject Bucket(GameObject root)
+        {
+            HintControl(root);
+            var hint = Child(root.transform, "Bucket Hint");
+            var onBoarding = hint.AddComponent<BucketOnBoarding>();
+            StartScenes.Set(onBoarding, "m_ItemsPanel", Child(hint.transform, "Items").GetComponent<RectTransform>());
+            onBoarding.m_GoodGroup = Child(hint.transform, "Good").GetComponent<RectTransform>();
+            onBoarding.m_BadGroup = Child(hint.transform, "Bad").GetComponent<RectTransform>();
+            onBoarding.m_Correct = Child(hint.transform, "Correct").AddComponent<Image>();
+            onBoarding.m_Wrong = Child(hint.transform, "Wrong").AddComponent<Image>();
+            onBoarding.m_Recycler = Child(hint.transform, "Recycler").transform;
+            onBoarding.m_ItemPrefab = Child(hint.transform, "Item").AddComponent<Image>();
+            StartScenes.Set(root.GetComponent<BucketGameStore>(), "m_OnBoarding", onBoarding);
+
+            var paddle = Child(root.transform, "Paddle");
+            paddle.AddComponent<AudioSource>();
+            paddle.AddComponent<BoxCollider2D>();
+            paddle.AddComponent<BucketGamePaddleRenderer>().PaddleSpriteRenderer = paddle.AddComponent<SpriteRenderer>();
+
+            // the falling item the spawner's pool copies
+            var item = Child(root.transform, "Drop Item");
+            item.SetActive(false);
+            item.AddComponent<SpriteRenderer>();
+            item.AddComponent<BoxCollider2D>();
+            var drop = item.AddComponent<BucketDropItem>();
+            drop.OnItemDestroyed = new UnityEvent();
+            StartScenes.Set(drop, "m_OptionalLayer", Child(item.transform, "Layer").AddComponent<SpriteRenderer>());
+            StartScenes.Set(drop, "m_GoodPS", Child(item.transform, "Good").AddComponent<ParticleSystem>());
+            StartScenes.Set(drop, "m_BadPS", Child(item.transform, "Bad").AddComponent<ParticleSystem>());
+
+            var spawner = Child(root.transform, "Spawner");
+            spawner.AddComponent<AudioSource>();
+            spawner.AddComponent<BucketGameSpawnRenderer>().ItemPrefab = drop;
+            return root;
+        }
+
+        /// <summary>The tool bar the store sizes.</summary>
+        static GameObject DrawingActivity(GameObject root)
+        {
+            var store = root.GetComponent<DAStore>();
+            store.ToolsGroup = Child(root.transform, "Tools").AddComponent<HorizontalLayoutGroup>();
+            store.BucketToolElement = Child(store.ToolsGroup.transform, "Bucket").AddComponent<LayoutElement>();
+            store.RubberToolElement = Child(store.ToolsGroup.transform, "Rubber").AddComponent<LayoutElement>();
+            return WithOnBoarding<DrawingActivityOnBoarding>(root);
+        }
+
+        /// <summary>The question panel, the answer panel and the answer button the renderer pools.</summary>
+        static GameObject Quiz(GameObject root)
+        {
+            var panel = Child(root.transform, "Panel");
+            panel.AddComponent<AudioSource>();
+            var renderer = panel.AddComponent<QuizGameRenderer>();
+            StartScenes.Set(renderer, "m_BackgroundImage", panel.AddComponent<Image>());
+            var question = Child(panel.transform, "Question");
+            StartScenes.Set(renderer, "m_QuestionElement", question.AddComponent<LayoutElement>());
+            StartScenes.Set(renderer, "m_DescPanelImage", question.AddComponent<Image>());
+            StartScenes.Set(renderer, "m_QuizTitle", Child(question.transform, "Title").AddComponent<StoryPlayerUIText>());
+            StartScenes.Set(renderer, "m_QuizDescription", Child(question.transform, "Description").AddComponent<StoryPlayerUIText>());
+            var answers = Child(panel.transform, "Answers");
+            answers.AddComponent<HorizontalLayoutGroup>();
+            StartScenes.Set(renderer, "m_AnswerElement", answers.AddComponent<LayoutElement>());
+            StartScenes.Set(renderer, "m_AnswerPanel", answers.transform);
+            StartScenes.Set(renderer, "m_BlockPanel", Child(panel.transform, "Blocker"));
+            StartScenes.Set(renderer, "m_Recycler", Child(panel.transform, "Recycler").transform);
+
+            var answer = Child(panel.transform, "Answer");
+            answer.SetActive(false);
+            answer.AddComponent<AudioSource>();
+            answer.AddComponent<LayoutElement>();
+            answer.AddComponent<PopInAnimation>();
+            var control = answer.AddComponent<QuizAnswerControl>();
+            control.BackImage = answer.AddComponent<Image>();
+            control.AnswerText = Child(answer.transform, "Text").AddComponent<StoryPlayerUIText>();
+            var button = answer.AddComponent<Button>();
+            var call = answer.AddComponent<PersistentCall>();
+            call.Button = button;
+            call.Target = control;
+            call.Method = "OnClick";
+            StartScenes.Set(renderer, "m_ItemPrefab", control);
+            return root;
+        }
+
+        /// <summary>The card board with its card, power-up and effects.</summary>
+        static GameObject Memory(GameObject root)
+        {
+            root.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
+            var board = Child(root.transform, "Board");
+            board.AddComponent<AudioSource>();
+            var renderer = board.AddComponent<MemBoardRenderer>();
+            var grid = Child(board.transform, "Grid");
+            StartScenes.Set(renderer, "m_Root", grid.transform);
+            StartScenes.Set(renderer, "m_Grid", grid.AddComponent<GridLayoutGroup>());
+            StartScenes.Set(renderer, "m_Blocker", Child(board.transform, "Blocker"));
+            StartScenes.Set(renderer, "m_Recycler", Child(board.transform, "Recycler").transform);
+            StartScenes.Set(renderer, "m_RecyclerPowers", Child(board.transform, "Recycler Powers").transform);
+            foreach (var effect in new[] { "m_HintEffect", "m_VictoryEffect", "m_TrailEffect", "m_PairEffect", "m_PowerCollectedEffect" })
+                StartScenes.Set(renderer, effect, Effect(board.transform, effect));
+
+            var card = Child(board.transform, "Card");
+            card.SetActive(false);
+            var memCard = card.AddComponent<MemCard>();
+            foreach (var image in new[] { "m_BackLayerImage", "m_MemImage", "m_BackImage", "m_FrontLayerImage" })
+                StartScenes.Set(memCard, image, Child(card.transform, image).AddComponent<Image>());
+            StartScenes.Set(memCard, "m_WrongEffectPrefab", Effect(card.transform, "Wrong"));
+            StartScenes.Set(memCard, "m_CorrectEffectPrefab", Effect(card.transform, "Correct"));
+            StartScenes.Set(renderer, "m_ItemPrefab", memCard);
+
+            var power = Child(board.transform, "Power Up");
+            power.SetActive(false);
+            var powerUp = power.AddComponent<MemGamePowerUp>();
+            StartScenes.Set(powerUp, "m_MainSpriteRenderer", power.AddComponent<SpriteRenderer>());
+            StartScenes.Set(powerUp, "m_BackSpriteRenderer", Child(power.transform, "Back").AddComponent<SpriteRenderer>());
+            StartScenes.Set(powerUp, "m_BoxCollider", power.AddComponent<BoxCollider2D>());
+            Fill(powerUp, root);
+            StartScenes.Set(renderer, "m_PowerUpPrefab", powerUp);
+            return WithOnBoarding<MemoryGameOnBoarding>(root);
+        }
+
+        static ParticleSystem Effect(Transform parent, string name)
+        {
+            var effect = Child(parent, name);
+            effect.SetActive(false);
+            return effect.AddComponent<ParticleSystem>();
+        }
+
+        /// <summary>The board with its piece and the input that reports drags.</summary>
+        static GameObject SlidePuzzle(GameObject root)
+        {
+            var board = Child(root.transform, "Board").AddComponent<SlidePuzzleBoardRenderer>();
+            var piece = Child(root.transform, "Piece");
+            piece.SetActive(false);
+            piece.AddComponent<BoxCollider>();
+            StartScenes.Set(board, "m_PiecePrefab", piece.AddComponent<SlidePuzzlePieceRenderer>());
+            StartScenes.Set(board, "m_Recycler", Child(root.transform, "Recycler").transform);
+            StartScenes.Set(board, "m_Fireworks", new ParticleSystem[0]);
+            Child(root.transform, "Input").AddComponent<SlidePuzzleInputManager>();
+            return WithOnBoarding<SlidePuzzleOnBoarding>(root);
+        }
+
+        /// <summary>Three holes and the board that pops items out of them.</summary>
+        static GameObject Whac(GameObject root)
+        {
+            var board = Child(root.transform, "Board").AddComponent<WhacBoardRenderer>();
+            for (var i = 0; i < 3; i++)
+            {
+                var hole = Child(board.transform, "Hole " + i).AddComponent<WhacHoleRenderer>();
+                hole.gameObject.AddComponent<Image>();
+                hole.BackLayerImage = Child(hole.transform, "Back").AddComponent<Image>();
+                hole.ItemImage = Child(hole.transform, "Item").AddComponent<Image>();
+                hole.ItemImage.gameObject.SetActive(false);
+                board.Holes.Add(hole);
+            }
+            return WithOnBoarding<WhacGameOnBoarding>(root);
         }
 
         static GameObject Child(Transform parent, string name)
