@@ -11,6 +11,7 @@ using PriteVik;
 using RenleRo;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -241,13 +242,63 @@ namespace Tests
                 page.OnPointerClick(At(page.gameObject, 0f, 0f));
                 Assert.Single(store.PaintRecorder.Steps);
                 Assert.Equal(PaintEvent.PointerClick, store.PaintRecorder.Steps[0].Event);
+            });
+        }
 
-                d.Dispatch(new MPLoad3DModel());
+        /// <summary>The 3D view: its container, the pivot the animal stands on, its buttons and animators.</summary>
+        static Button Magic3DView(out GameObject pivot)
+        {
+            var go = new GameObject("Magic3D");
+            go.SetActive(false);
+            var view = go.AddComponent<MPMagicDrawingModeRenderer>();
+            pivot = new GameObject("Pivot");
+            Set(view, "_Container3D", new GameObject("Container3D"));
+            Set(view, "_ModelSpawnPivot", pivot);
+            var back = new GameObject("Back").AddComponent<Button>();
+            Set(view, "_BackButton", back);
+            foreach (var f in new[] { "_TalkButton", "_RunButton", "_JumpButton" }) Set(view, f, new GameObject(f).AddComponent<Button>());
+            foreach (var f in new[] { "_CameraAnimator", "_ActionButtonsAnimator", "_ListeningPopupAnimator", "_Close3DAnimalViewButtonAnimator" }) Set(view, f, new GameObject(f).AddComponent<Animator>());
+            Set(view, "_BGAudioSource", go.AddComponent<AudioSource>());
+            go.SetActive(true);
+            return back;
+        }
+
+        [Fact]
+        public void MagicPaintings3DViewShowsTheAnimalWithThePaintingAndClosesBack()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var bundle = new GameObject("Models");
+                bundle.SetActive(false);
+                var model = new GameObject("Cat");
+                model.transform.SetParent(bundle.transform);
+                var animal = model.AddComponent<MPModel3DRenderer>();
+                animal.Animator = model.AddComponent<Animator>();
+                animal.CreatorScale = 2;
+                Set(animal, "_ModelRenderers", new Renderer[0]);
+                Set(animal, "_ModelName", "Cat3D");
+                var container = MagicScene();
+                var store = MPStore.Instance;
+                store.CurrentDrawing.ModelInfo3D = ScriptableObject.CreateInstance<MPModelInfo3D>();
+                store.CurrentDrawing.ModelInfo3D.PrefabName = "model_cat";
+                var pages = MKExternalInterface.Instance.LoadResource;
+                MKExternalInterface.Instance.LoadResource = name => name == "model_cat" ? model : pages(name);
+                var back = Magic3DView(out var pivot);
+                EngineHost.Run(1);
+                var page = Painter(container);
+                Stroke(page, 0f);
+
+                MPDispatcher.Instance.Dispatch(new MPLoad3DModel());
                 Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
-                Assert.Same(page.DrawingTexture, store.CurrentModel3DTexture);
-                EngineHost.Run(3);
+                Assert.True(EngineHost.RunUntil(() => pivot.transform.childCount == 1, 300));
+                var shown = pivot.transform.GetChild(0);
+                Assert.Equal("Cat3D", shown.name);
+                Assert.Equal(2f, shown.localScale.x);
+                Assert.Equal(Color.red, Pixel((RenderTexture)store.CurrentModel3DTexture, 128, 128));
                 Assert.False(page.gameObject.activeSelf);
-                d.Dispatch(new MPClose3DModel());
+
+                back.onClick.Invoke();
                 Assert.Equal(MPUIState.Main, store.CurrentUIState);
             });
         }
