@@ -15,8 +15,17 @@ using Xunit;
 
 namespace Tests
 {
-    public class SurpriseTests
+    public class SurpriseTests : IDisposable
     {
+        /// <summary>The singleton's fields as the tests before these left them, put back after each test.</summary>
+        static Dictionary<FieldInfo, object> saved;
+
+        public void Dispose()
+        {
+            if (saved == null) return;
+            UnityMain.Run(() => { foreach (var f in saved) f.Key.SetValue(SurpriseryStore.Instance, f.Value); }, fresh: false);
+        }
+
         class RecordingStore : IFluxStore
         {
             public readonly List<IFluxAction> seen = new List<IFluxAction>();
@@ -87,10 +96,16 @@ namespace Tests
         {
             var store = SurpriseryStore.Instance;
             // Made just now, it has asked for the catalog already: that answer is waited for first.
-            RunUntil(() => store.SIUpToDate);
+            EngineHost.RunUntil(() => store.SIUpToDate, 60);
+            bool first = saved == null;
+            if (first) saved = new Dictionary<FieldInfo, object>();
             for (var t = typeof(SurpriseryStore); t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                    if (f.FieldType != typeof(Thread)) f.SetValue(store, null);
+                    if (f.FieldType != typeof(Thread))
+                    {
+                        if (first) saved[f] = f.GetValue(store);
+                        f.SetValue(store, null);
+                    }
             if (MKDispatcher.Instance.GetStore(store.FluxStoreID) != store) MKDispatcher.Instance.RegisterStore(store);
             store.Initialize();
             return store;
