@@ -311,9 +311,9 @@ namespace Tests
         }
 
         /// <summary>The photo scene: store, camera screen, the painting canvas and the photography renderer joining them.</summary>
-        static PPPaintingRenderer PhotoScene()
+        static PPPaintingRenderer PhotoScene(bool frontCamera = false)
         {
-            WebCamTexture.devices = new[] { new WebCamDevice { name = "Back" } };
+            WebCamTexture.devices = new[] { new WebCamDevice { name = "Camera", isFrontFacing = frontCamera } };
             var store = Store<PPStore>(s => s.Settings = new PPSettings { BrushTexture = Blank(8, 8, Color.white), PaintCanvasSize = new Vector2(256, 256), StartColor = Color.green });
             new GameObject("EventSystem").AddComponent<EventSystem>();
             var screen = new GameObject("CameraScreen").AddComponent<MeshRenderer>();
@@ -361,13 +361,13 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var host = new Host();
-                var painter = PhotoScene();
+                var painter = PhotoScene(true);
                 var store = PPStore.Instance;
                 var canvas = (RenderTexture)typeof(PPPaintingRenderer).GetField("_RenderTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(painter);
                 Assert.Equal(PPUIState.CameraFeed, store.CurrentUIState);
                 PPDispatcher.Instance.Dispatch(new PPCameraIconClicked());
                 EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
-                Assert.Matches(@"^PP_[0-9.]+$", store.CurrentDrawingName);
+                Assert.Matches(@"^PP_[0-9.]+_HFLIP$", store.CurrentDrawingName);
 
                 Stroke(painter, 0f);
                 Stroke(painter, 0.3f);
@@ -395,6 +395,7 @@ namespace Tests
                 EngineHost.Run(3);
                 Assert.Equal(6, PPStore.Instance.PaintRecorder.Steps.Count);
                 Assert.Equal(16, PPStore.Instance.PayloadTexture.width);
+                Assert.True(PPStore.Instance.CameraHFlip);
                 Assert.Equal(Color.green, Pixel(canvas, 128, 205));
                 Assert.True(PPStore.Instance.CanUndoStep);
             });
