@@ -216,7 +216,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MagicPaintingsGalleryBucketUnlockAnd3DModel()
+        public void MagicPaintingsGalleryPageTurnsBucketFillAndUnlock()
         {
             UnityMain.Run(() =>
             {
@@ -400,8 +400,6 @@ namespace Tests
                 Assert.True(PPStore.Instance.CanUndoStep);
             });
         }
-
-        static FPRecordedStep FP(PaintEvent e) { return new FPRecordedStep { Event = e, Color = Color.blue }; }
 
         /// <summary>The free paint scene: store and the sheet's painting renderer, after the intro.</summary>
         static FPPaintingRenderer FreeScene()
