@@ -434,9 +434,26 @@ namespace Tests
             {
                 var host = new Host();
                 new GameObject("EventSystem").AddComponent<EventSystem>();
+                var box = new GameObject("PencilBox");
+                box.SetActive(false);
+                var pencils = box.AddComponent<FPPencilSetRenderer>();
+                var pencilPrefab = new GameObject("Pencil").AddComponent<FPPencil>();
+                var holder = new GameObject("Pencils").AddComponent<RectTransform>();
+                Set(pencils, "_Container", new GameObject("Box"));
+                Set(pencils, "_PencilPrefab", pencilPrefab);
+                Set(pencils, "_ColorSet", new List<Color> { Color.red, Color.blue });
+                Set(pencils, "_PencilContainer", holder);
+                Set(pencils, "_CloseButton", new GameObject("Close").AddComponent<Button>());
+                box.SetActive(true);
                 var sheet = FreeScene();
                 var store = FPStore.Instance;
+                FPDispatcher.Instance.Dispatch(new FPShowPencilSet());
+                Assert.True(((GameObject)typeof(FPPencilSetRenderer).GetField("_Container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pencils)).activeSelf);
+                holder.GetChild(0).GetComponent<FPPencil>().OnPointerClick(null);
+                Assert.Equal(FPUIState.Main, store.CurrentUIState);
                 Stroke(sheet, 0f);
+                Assert.Equal(Color.red, Pixel(sheet.Canvas, 128, 128));
+                holder.GetChild(1).GetComponent<FPPencil>().OnPointerClick(null);
                 FPDispatcher.Instance.Dispatch(new FPNewSheet());
                 Assert.Equal(Color.white, Pixel(sheet.Canvas, 128, 128));
                 Assert.False(store.CanPlay);
