@@ -104,7 +104,7 @@ namespace UnityEngine
 
     public sealed partial class MeshFilter : Component
     {
-        Mesh m_SharedMesh;
+        [SerializeField] Mesh m_SharedMesh;
         bool m_Instanced;
 
         public Mesh sharedMesh { get { return m_SharedMesh; } set { m_SharedMesh = value; m_Instanced = false; } }

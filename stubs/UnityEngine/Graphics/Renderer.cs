@@ -7,7 +7,7 @@ namespace UnityEngine
 
     public partial class Renderer : Component
     {
-        Material[] m_SharedMaterials = new Material[0];
+        [SerializeField] Material[] m_SharedMaterials = new Material[0];
         bool m_Instanced;
         MaterialPropertyBlock m_Block;
         bool m_Enabled = true;
