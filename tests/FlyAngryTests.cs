@@ -224,6 +224,50 @@ namespace Tests
         }
 
         [Fact]
+        public void TheScanScreenUnlocksAListedBirdOncePerDay()
+        {
+            UnityMain.Run(() =>
+            {
+                var config = Open();
+                config.QRList = new BirdQRCodeDictionary { { "AB-YELLOW", FlierType.Yellow }, { "AB-BLUE", FlierType.Blue } };
+                EngineHost.RegisterScene("FlyAngry_FlierUnlockScene", () => { });
+                ABDispatcher.Instance.Dispatch(new OpenQR());
+
+                var go = new GameObject("QR");
+                go.SetActive(false);
+                var screen = go.AddComponent<QRCodeRenderer>();
+                screen.Root = Child(go, "Root");
+                screen.QRCanvas = Child(go, "Canvas").AddComponent<Canvas>();
+                screen.ScreenspaceCamera = Child(go, "Camera").AddComponent<Camera>();
+                screen.LiveScanner = Child(go, "Scanner").AddComponent<MobileQRScanner>();
+                screen.CrossairAnimator = Child(go, "Crosshair").AddComponent<Animator>();
+                screen.ErrorBox = Child(go, "Error");
+                screen.ErrorBoxText = Child(screen.ErrorBox, "Text").AddComponent<UnityEngine.UI.Text>();
+                screen.BlockPanel = Child(go, "Block");
+                screen.QRList = config.QRList;
+                go.SetActive(true);
+                EngineHost.Step();
+
+                // The camera's decoder reports what it read; an unlisted code is skipped.
+                screen.LiveScanner.OnCodeScanned("AB-NONE");
+                screen.LiveScanner.OnCodeScanned("AB-YELLOW");
+                Assert.Equal(1, config.PersistentData.GetFlierData(FlierType.Yellow).UnlockedCount);
+                Assert.True(EngineHost.RunUntil(() => GameNavigationStore.Instance.CurrentNavigationState == GameNavigationStore.GameNavigationState.FlierUnlock, 100));
+
+                // A code already used today shows the error instead.
+                config.PersistentData.RegisterQR("AB-BLUE", "" + System.DateTime.Now.Year + System.DateTime.Now.Month + System.DateTime.Now.Day);
+                screen.CloseErrorBox();
+                screen.LiveScanner.OnCodeScanned("AB-BLUE");
+                Assert.True(screen.ErrorBox.activeSelf);
+                Assert.Null(config.PersistentData.GetFlierData(FlierType.Blue));
+
+                // Leaving the screen lets it sign off from the store while the store is still there.
+                Object.Destroy(go);
+                EngineHost.Step();
+            });
+        }
+
+        [Fact]
         public void NavigationOpensTheSceneOfEachScreen()
         {
             UnityMain.Run(() =>
