@@ -15,8 +15,17 @@ using Xunit;
 
 namespace Tests
 {
-    public class SurpriseTests
+    public class SurpriseTests : IDisposable
     {
+        /// <summary>The singleton's fields as the tests before these left them, put back after each test.</summary>
+        static Dictionary<FieldInfo, object> saved;
+
+        public void Dispose()
+        {
+            if (saved == null) return;
+            UnityMain.Run(() => { foreach (var f in saved) f.Key.SetValue(SurpriseryStore.Instance, f.Value); }, fresh: false);
+        }
+
         class RecordingStore : IFluxStore
         {
             public readonly List<IFluxAction> seen = new List<IFluxAction>();
@@ -86,11 +95,19 @@ namespace Tests
         static SurpriseryStore StartStore()
         {
             var store = SurpriseryStore.Instance;
-            // Made just now, it has asked for the catalog already: that answer is waited for first.
-            RunUntil(() => store.SIUpToDate);
+            // Nothing is in flight at a start: requests an earlier start of the store sent (made
+            // just now, it asked for the catalog already) end with the objects that carry them.
+            if (CacheManager.HasInstance) UnityEngine.Object.DestroyImmediate(CacheManager.Instance.gameObject);
+            if (CoroutineHelper.HasInstance) UnityEngine.Object.DestroyImmediate(CoroutineHelper.Instance.gameObject);
+            bool first = saved == null;
+            if (first) saved = new Dictionary<FieldInfo, object>();
             for (var t = typeof(SurpriseryStore); t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                    if (f.FieldType != typeof(Thread)) f.SetValue(store, null);
+                    if (f.FieldType != typeof(Thread))
+                    {
+                        if (first) saved[f] = f.GetValue(store);
+                        f.SetValue(store, null);
+                    }
             if (MKDispatcher.Instance.GetStore(store.FluxStoreID) != store) MKDispatcher.Instance.RegisterStore(store);
             store.Initialize();
             return store;
@@ -186,10 +203,12 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                using (StartServer())
+                var recorder = new RecordingStore();
+                using (var server = StartServer())
                 {
                     CachePictures();
                     var store = StartStoreWithCatalog();
+                    MKDispatcher.Instance.RegisterStore(recorder);
                     RunUntil(() => store.DailyInfo != null && store.DailyInfo.texture != null);
                     Assert.True(store.IsDailySurpriseAvailable());
                     int daily = int.Parse(store.DailyInfo.id);
@@ -208,6 +227,9 @@ namespace Tests
                     Assert.Contains(daily, DBManager.Instance.GetSurprises(-1));
                     Assert.Equal(DateTime.Now.DayOfYear.ToString(), DBManager.Instance.GetSetting("last_daily_sup_unlock", ""));
                     Assert.False(store.IsDailySurpriseAvailable());
+                    // A guest's surprise is unlocked on the device only; the machine then shows the collection.
+                    Assert.DoesNotContain(server.Received, r => r.StartsWith("UNLOCK_SURPRISE"));
+                    Assert.Equal(MKConstants.SurpriseryScene, recorder.seen.OfType<MKOpenContentScene>().Single().SceneName);
 
                     // The next start on the same day offers none.
                     StartStoreWithCatalog();

@@ -1,0 +1,607 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using CalraTra;
+using FluxUnity;
+using MeldeRia;
+using MKExternal;
+using PeldaNor;
+using PriteVik;
+using RenleRo;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests
+{
+    public class PaintingTests
+    {
+        /// <summary>
+        /// The host's side: the tester bridge's context, the host's own drawing list (kept for the
+        /// host's current child, which outlives a test: read the newest entries) and its open calls.
+        /// </summary>
+        class Host
+        {
+            public readonly List<string> Opened = new List<string>();
+            public readonly MKAppContextData Context;
+            public int Closed;
+
+            public Host(int child = 1, object payload = null)
+            {
+                MKInterfaceTester.Instance.Initialize();
+                var i = MKExternalInterface.Instance;
+                Context = i.GetAppContext();
+                Context.ChildID = child;
+                Context.Payload = payload;
+                i.GetAppContext = () => Context;
+                i.TrackAnalyticsEvent = (category, action, label, value) => { };
+                i.CloseExternalApp = () => Closed++;
+                i.OpenDrawingMode = (category, path) => Opened.Add(category + ":" + path);
+                i.LoadResource = name => null;
+
+                // The host's own drawing handlers, as ContentManager wires them, for its current child.
+                var go = new GameObject("ContentManager");
+                go.SetActive(false);
+                var content = go.AddComponent<ContentManager>();
+                i.SaveDrawing = (MK_EI_SaveDrawing)Delegate.CreateDelegate(typeof(MK_EI_SaveDrawing), content, "SaveChildDrawing");
+                i.GetDrawings = (MK_EI_GetDrawings)Delegate.CreateDelegate(typeof(MK_EI_GetDrawings), content, "GetChildDrawings");
+            }
+
+            public List<string> Drawings(DrawingCategory category) { return MKExternalInterface.Instance.GetDrawings(category); }
+        }
+
+        /// <summary>Creates the store as the scene holds it: fields set before it wakes, then its Start frame.</summary>
+        static T Store<T>(Action<T> setUp) where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            var store = go.AddComponent<T>();
+            setUp(store);
+            go.SetActive(true);
+            EngineHost.Run(2);
+            return store;
+        }
+
+        static Texture2D Blank(int w, int h, Color c)
+        {
+            var t = new Texture2D(w, h);
+            var px = new Color[w * h];
+            for (int k = 0; k < px.Length; k++) px[k] = c;
+            t.SetPixels(px);
+            t.Apply();
+            return t;
+        }
+
+        static MPSettings Settings()
+        {
+            var s = ScriptableObject.CreateInstance<MPSettings>();
+            s.LineMaterial = new Material(Shader.Find("MK/Brush"));
+            s.BucketFill = new Material(Shader.Find("MK/Bucket"));
+            s.BrushTexture = Blank(8, 8, Color.white);
+            s.PaintCanvasSize = new Vector2(256, 256);
+            s.StartColor = Color.red;
+            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_cat" });
+            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_dog" });
+            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_owl", StarsCost = 5 });
+            s.Gallery.OnAfterDeserialize();
+            return s;
+        }
+
+        /// <summary>A page prefab as the host's bundle holds it: a unit quad the pointer hits, its material and the painter.</summary>
+        static GameObject PagePrefab()
+        {
+            var bundle = new GameObject("Bundle");
+            bundle.SetActive(false);
+            var go = new GameObject("Page");
+            go.transform.SetParent(bundle.transform);
+            var mesh = new Mesh { vertices = new[] { new Vector3(-0.5f, -0.5f), new Vector3(0.5f, -0.5f), new Vector3(0.5f, 0.5f), new Vector3(-0.5f, 0.5f) } };
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Page"));
+            go.AddComponent<MPPaintingRenderer>().AreasTexture = Blank(16, 16, Color.white);
+            return go;
+        }
+
+        static MPPaperSheetRenderer Sheet(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var sheet = go.AddComponent<MPPaperSheetRenderer>();
+            Set(sheet, "_Animator", go.AddComponent<Animator>());
+            Set(sheet, "_SpriteDeformer", go.AddComponent<Medvedya.SpriteDeformerTools.SpriteDeformerWithMaterialPropertyBlock>());
+            Set(sheet, "_MeshRenderer", go.AddComponent<MeshRenderer>());
+            return sheet;
+        }
+
+        /// <summary>
+        /// The magic paintings scene: the store and the page renderer that loads the first page
+        /// from the host's resources once the store is ready. Returns the drawing container.
+        /// </summary>
+        static Transform MagicScene()
+        {
+            var prefab = PagePrefab();
+            MKExternalInterface.Instance.LoadResource = name => name.StartsWith("page_") ? prefab : null;
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var storeGO = new GameObject("MPStore");
+            storeGO.SetActive(false);
+            storeGO.AddComponent<MPStore>().Settings = Settings();
+            var go = new GameObject("DrawingPage");
+            go.SetActive(false);
+            var page = go.AddComponent<MPDrawingPageRenderer>();
+            var container = new GameObject("Container");
+            var audio = go.AddComponent<AudioSource>();
+            foreach (var f in new[] { "_BrushPaintAudio", "_BucketPaintAudio", "_AudioSource" }) Set(page, f, audio);
+            Set(page, "_DrawingContainer", container);
+            Set(page, "_Environment", new GameObject("Environment"));
+            Set(page, "_SheetRendererA", Sheet("SheetA"));
+            Set(page, "_SheetRendererB", Sheet("SheetB"));
+            Set(page, "_CameraParentAnimator", go.AddComponent<Animator>());
+            Set(page, "_CameraAnimator", new GameObject("Camera").AddComponent<Animator>());
+            Set(page, "_ObjectsToHideDuringTransition", new GameObject[0]);
+            Set(page, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
+            storeGO.SetActive(true);
+            go.SetActive(true);
+            EngineHost.Run(3);
+            return container.transform;
+        }
+
+        static MPPaintingRenderer Painter(Transform container)
+        {
+            return container.GetChild(container.childCount - 1).GetComponent<MPPaintingRenderer>();
+        }
+
+        static PointerEventData At(GameObject go, float x, float y)
+        {
+            return new PointerEventData(EventSystem.current) { pointerId = 0, pointerCurrentRaycast = new RaycastResult { gameObject = go, worldPosition = new Vector3(x, y, 0) } };
+        }
+
+        static void Stroke(MPPaintingRenderer p, float y)
+        {
+            p.OnPointerDown(At(p.gameObject, -0.2f, y));
+            p.OnDrag(At(p.gameObject, 0.2f, y));
+            p.OnPointerUp(At(p.gameObject, 0.2f, y));
+        }
+
+        static Color Canvas(MPPaintingRenderer p, int x, int y)
+        {
+            var rt = (RenderTexture)p.GetComponent<Renderer>().material.mainTexture;
+            var t = new Texture2D(rt.width, rt.height);
+            RenderTexture.active = rt;
+            t.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
+            RenderTexture.active = null;
+            return t.GetPixel(x, y);
+        }
+
+        [Fact]
+        public void MagicPaintingsPaintUndoRedoReplayAndSave()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                var container = MagicScene();
+                var store = MPStore.Instance;
+                Assert.Equal("page_cat", store.CurrentDrawing.Name);
+                var page = Painter(container);
+
+                Stroke(page, 0f);
+                Assert.Equal(Color.red, Canvas(page, 128, 128));
+                var pencil = new GameObject("Pencil").AddComponent<MPPencil>();
+                pencil.SetColor(Color.blue);
+                pencil.OnPointerClick(null);
+                Stroke(page, 0.3f);
+                Assert.Equal(Color.blue, Canvas(page, 128, 205));
+                Assert.Equal(new List<int> { 0, 3 }, store.PaintRecorder.StartingSteps);
+                Assert.Equal(PaintEvent.PointerDragged, store.PaintRecorder.Steps[1].Event);
+
+                MPDispatcher.Instance.Dispatch(new MPPreviousReplayStep());
+                EngineHost.Run(2);
+                Assert.True(store.CanRedoStep);
+                Assert.Equal(Color.red, Canvas(page, 128, 128));
+                Assert.Equal(Color.white, Canvas(page, 128, 205));
+                MPDispatcher.Instance.Dispatch(new MPNextReplayStep());
+                EngineHost.Run(2);
+                Assert.Equal(Color.blue, Canvas(page, 128, 205));
+                MPDispatcher.Instance.Dispatch(new MPReplayDrawing());
+                Assert.True(EngineHost.RunUntil(() => !store.IsReplaying, 300));
+                Assert.Equal(Color.blue, Canvas(page, 128, 205));
+
+                MPDispatcher.Instance.Dispatch(new MPCloseContent());
+                string jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
+                Assert.True(File.Exists(jpg));
+                Assert.Equal(6, MPRecordingData.Create("1", store.AppContextData.ContentSavePath, store.CurrentDrawingName).Steps.Count);
+                Assert.Equal(jpg, host.Drawings(DrawingCategory.Library)[0]);
+                Assert.Equal(1, host.Closed);
+            });
+        }
+
+        [Fact]
+        public void MagicPaintingsGalleryBucketUnlockAnd3DModel()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var container = MagicScene();
+                var store = MPStore.Instance;
+                var d = MPDispatcher.Instance;
+                d.Dispatch(new MPGallerySelectPrevDrawing());
+                Assert.Equal(2, store.CurrentDrawing.Index);
+                d.Dispatch(new MPGallerySelectNextDrawing());
+                Assert.Equal(2, store.CurrentDrawing.Index);
+                Assert.True(EngineHost.RunUntil(() => store.CanExecuteActions, 300));
+                EngineHost.Run(1);
+                Assert.Equal(1, container.childCount);
+                Assert.True(store.CurrentDrawing.IsLocked());
+                d.Dispatch(new MPUnlockDrawing { Drawing = store.CurrentDrawing });
+                Assert.False(store.CurrentDrawing.IsLocked());
+                Assert.True(MPPersistentData.Create("1", store.AppContextData.ContentSavePath).IsDrawingUnlocked("page_owl"));
+
+                var page = Painter(container);
+                d.Dispatch(new MPSelectTool { Tool = MPTool.Bucket });
+                page.OnPointerDown(At(page.gameObject, 0f, 0f));
+                page.OnPointerClick(At(page.gameObject, 0f, 0f));
+                Assert.Single(store.PaintRecorder.Steps);
+                Assert.Equal(PaintEvent.PointerClick, store.PaintRecorder.Steps[0].Event);
+
+                d.Dispatch(new MPLoad3DModel());
+                Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
+                Assert.Same(page.DrawingTexture, store.CurrentModel3DTexture);
+                EngineHost.Run(3);
+                Assert.False(page.gameObject.activeSelf);
+                d.Dispatch(new MPClose3DModel());
+                Assert.Equal(MPUIState.Main, store.CurrentUIState);
+            });
+        }
+
+        static PPRecordedStep PP(PaintEvent e) { return new PPRecordedStep { Event = e, Color = Color.green }; }
+
+        static void Set(object o, string field, object value)
+        {
+            o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+        }
+
+        /// <summary>The photo scene: store, camera screen, the painting canvas and the photography renderer joining them.</summary>
+        static PPPaintingRenderer PhotoScene()
+        {
+            WebCamTexture.devices = new[] { new WebCamDevice { name = "Back" } };
+            var store = Store<PPStore>(s => s.Settings = new PPSettings { BrushTexture = Blank(8, 8, Color.white), PaintCanvasSize = new Vector2(256, 256), StartColor = Color.green });
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var screen = new GameObject("CameraScreen").AddComponent<MeshRenderer>();
+            screen.sharedMaterial = new Material(Shader.Find("MK/Camera"));
+            var canvas = new GameObject("Canvas");
+            canvas.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Canvas"));
+            var painter = canvas.AddComponent<PPPaintingRenderer>();
+            Set(painter, "_PenMaterial", new Material(Shader.Find("MK/Pen")));
+            Set(painter, "_RenderTextureMergeMat", new Material(Shader.Find("MK/Merge")));
+            Set(painter, "_RenderTexture", new RenderTexture(256, 256, 0));
+            var go = new GameObject("Photography");
+            go.SetActive(false);
+            var photo = go.AddComponent<PPPhotographyRenderer>();
+            Set(photo, "_CameraScreen", screen);
+            Set(photo, "_PaintingRenderer", painter);
+            Set(photo, "_BrushPaintAudio", go.AddComponent<AudioSource>());
+            Set(photo, "_DrawingContainer", canvas);
+            Set(photo, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
+            go.SetActive(true);
+            EngineHost.Run(1);
+            PPDispatcher.Instance.Dispatch(new PPCameraAnimFinished());
+            EngineHost.Run(2);
+            return painter;
+        }
+
+        static Color Pixel(RenderTexture rt, int x, int y)
+        {
+            var t = new Texture2D(rt.width, rt.height);
+            RenderTexture.active = rt;
+            t.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
+            RenderTexture.active = null;
+            return t.GetPixel(x, y);
+        }
+
+        static void Stroke(PPPaintingRenderer p, float y)
+        {
+            p.OnPointerDown(At(p.gameObject, -0.2f, y));
+            p.OnDrag(At(p.gameObject, 0.2f, y));
+            p.OnPointerUp(At(p.gameObject, 0.2f, y));
+        }
+
+        [Fact]
+        public void PhotoPaintTakesAPhotoPaintsSavesAndReopens()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                var painter = PhotoScene();
+                var store = PPStore.Instance;
+                var canvas = (RenderTexture)typeof(PPPaintingRenderer).GetField("_RenderTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(painter);
+                Assert.Equal(PPUIState.CameraFeed, store.CurrentUIState);
+                PPDispatcher.Instance.Dispatch(new PPCameraIconClicked());
+                EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
+                Assert.Matches(@"^PP_[0-9.]+$", store.CurrentDrawingName);
+
+                Stroke(painter, 0f);
+                Stroke(painter, 0.3f);
+                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                PPDispatcher.Instance.Dispatch(new PPPreviousReplayStep());
+                EngineHost.Run(3);
+                Assert.Equal(Color.green, Pixel(canvas, 128, 128));
+                Assert.Equal(0f, Pixel(canvas, 128, 205).a);
+                PPDispatcher.Instance.Dispatch(new PPNextReplayStep());
+                EngineHost.Run(3);
+                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+
+                store.Dispose();
+                var jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
+                Assert.Equal(jpg, host.Drawings(DrawingCategory.Camera)[0]);
+                var saved = new Texture2D(1, 1);
+                saved.LoadImage(File.ReadAllBytes(jpg));
+                Assert.Equal(640, saved.width);
+                Assert.True(File.Exists(jpg.Replace("jpg", "data")));
+
+                EngineHost.Reset();
+                new Host(1, jpg);
+                painter = PhotoScene();
+                canvas = (RenderTexture)typeof(PPPaintingRenderer).GetField("_RenderTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(painter);
+                EngineHost.Run(3);
+                Assert.Equal(6, PPStore.Instance.PaintRecorder.Steps.Count);
+                Assert.Equal(16, PPStore.Instance.PayloadTexture.width);
+                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                Assert.True(PPStore.Instance.CanUndoStep);
+            });
+        }
+
+        static FPRecordedStep FP(PaintEvent e) { return new FPRecordedStep { Event = e, Color = Color.blue }; }
+
+        /// <summary>The free paint scene: store and the sheet's painting renderer, after the intro.</summary>
+        static FPPaintingRenderer FreeScene()
+        {
+            var store = Store<FPStore>(s => s.Settings = new FPSettings { StartColor = Color.blue });
+            var go = new GameObject("Sheet");
+            go.SetActive(false);
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Sheet"));
+            var sheet = go.AddComponent<FPPaintingRenderer>();
+            Set(sheet, "_PenMaterial", new Material(Shader.Find("MK/Pen")));
+            Set(sheet, "_BrushTexture", Blank(8, 8, Color.white));
+            Set(sheet, "_RenderTexture", new RenderTexture(256, 256, 0));
+            Set(sheet, "_PaintCanvasSize", new Vector2(256, 256));
+            go.SetActive(true);
+            EngineHost.Run(1);
+            FPDispatcher.Instance.Dispatch(new FPCameraAnimFinished());
+            EngineHost.Run(3);
+            return sheet;
+        }
+
+        static void Stroke(FPPaintingRenderer p, float y)
+        {
+            p.OnPointerDown(At(p.gameObject, -0.2f, y));
+            p.OnDrag(At(p.gameObject, 0.2f, y));
+            p.OnPointerUp(At(p.gameObject, 0.2f, y));
+        }
+
+        [Fact]
+        public void FreePaintNewSheetPaintSaveAndReopen()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                var sheet = FreeScene();
+                var store = FPStore.Instance;
+                Stroke(sheet, 0f);
+                FPDispatcher.Instance.Dispatch(new FPNewSheet());
+                Assert.Equal(Color.white, Pixel(sheet.Canvas, 128, 128));
+                Assert.False(store.CanPlay);
+                Stroke(sheet, 0f);
+                Stroke(sheet, 0.3f);
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
+                FPDispatcher.Instance.Dispatch(new FPPreviousReplayStep());
+                EngineHost.Run(2);
+                Assert.Equal(Color.white, Pixel(sheet.Canvas, 128, 205));
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 128));
+                FPDispatcher.Instance.Dispatch(new FPNextReplayStep());
+                EngineHost.Run(2);
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
+
+                store.Dispose();
+                var jpg = host.Drawings(DrawingCategory.Free)[0];
+                Assert.EndsWith("/1/" + store.CurrentDrawingName + ".jpg", jpg);
+
+                EngineHost.Reset();
+                new Host(1, jpg);
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                sheet = FreeScene();
+                Assert.Equal(6, FPStore.Instance.PaintRecorder.Steps.Count);
+                Assert.Equal(Path.GetFileNameWithoutExtension(jpg), FPStore.Instance.CurrentDrawingName);
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
+            });
+        }
+
+        static KidsRoom_Drawing Slot(string name)
+        {
+            var slot = new GameObject(name);
+            slot.SetActive(false);
+            var drawing = slot.AddComponent<KidsRoom_Drawing>();
+            drawing.Renderer = slot.AddComponent<MeshRenderer>();
+            return drawing;
+        }
+
+        [Fact]
+        public void KidsRoomWallShowsTheLatestDrawingsAndReopensOne()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                Stroke(FreeScene(), 0f);
+                FPStore.Instance.Dispose();
+                PhotoScene();
+                PPDispatcher.Instance.Dispatch(new PPCameraIconClicked());
+                EngineHost.RunUntil(() => PPStore.Instance.CurrentUIState == PPUIState.Main, 200);
+                PPStore.Instance.Dispose();
+                var free = host.Drawings(DrawingCategory.FreeDraw)[0];
+
+                EngineHost.Reset();
+                host = new Host(1);
+                Store<KidsRoom_Store>(s => { });
+                var wall = new GameObject("Wall");
+                wall.SetActive(false);
+                var loader = wall.AddComponent<KidsRoom_DrawingsLoader>();
+                loader.FreeDrawings = new List<KidsRoom_Drawing> { Slot("Free1"), Slot("Free2") };
+                loader.PhotoDrawings = new List<KidsRoom_Drawing> { Slot("Photo1") };
+                loader.DrawingMaterial = new Material(Shader.Find("MK/Wall"));
+                wall.SetActive(true);
+                EngineHost.Run(1);
+
+                Assert.Equal(KidsRoom_Area.CameraDraw, loader.PhotoDrawings[0].Area);
+                var shown = (Texture2D)loader.FreeDrawings[0].Renderer.material.mainTexture;
+                Assert.Equal(640, shown.width);
+                Assert.True(shown.GetPixel(320, 180).b > 0.8f);
+                loader.FreeDrawings[0].Open();
+                Assert.Equal(new List<string> { "Free:" + free }, host.Opened);
+
+                EngineHost.Reset();
+                new Host(1, free);
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                Assert.Equal(Color.blue, Pixel(FreeScene().Canvas, 128, 128));
+            });
+        }
+
+        /// <summary>The room: a camera and three spots in Index order, each with its camera view ten units apart.</summary>
+        static Camera Room()
+        {
+            Store<KidsRoom_Store>(s => { });
+            var camera = new GameObject("Camera").AddComponent<Camera>();
+            var go = new GameObject("Navigation");
+            go.SetActive(false);
+            var nav = go.AddComponent<KidsRoom_CameraNavigation>();
+            nav.NavMethod = KidsRoom_CameraNavigation.NavigationMethod.Swipe;
+            nav.CameraGO = camera.gameObject;
+            nav.Curve = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
+            nav.AudioSource = go.AddComponent<AudioSource>();
+            nav.Objects = new List<KidsRoom_Object>();
+            var areas = new[] { KidsRoom_Area.CameraDraw, KidsRoom_Area.MagicPaint, KidsRoom_Area.FreeDraw };
+            for (int k = 0; k < 3; k++)
+            {
+                var spot = new GameObject("Spot" + k).AddComponent<KidsRoom_Object>();
+                spot.KidsRoomArea = areas[k];
+                spot.Index = k;
+                spot.CameraView = new GameObject("View" + k);
+                spot.CameraView.transform.position = new Vector3(10 * k, 0, 0);
+                nav.Objects.Add(spot);
+            }
+            go.SetActive(true);
+            EngineHost.Run(1);
+            return camera;
+        }
+
+        static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineHost.Step();
+            Input.SetKey(key, false);
+            EngineHost.Step();
+        }
+
+        [Fact]
+        public void KidsRoomNavigatesBetweenSpotsAndRemembersTheChosenOnePerChild()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host(1);
+                var camera = Room();
+                Assert.Equal(new Vector3(10, 0, 0), camera.transform.position);
+                Assert.Equal(1, KidsRoom_Store.Instance.PersistentData.LastNavigationIndex);
+                Press(KeyCode.RightArrow);
+                Assert.True(EngineHost.RunUntil(() => camera.fieldOfView == 50, 500));
+                Assert.InRange(camera.transform.position.x, 19.5f, 20f);
+                Press(KeyCode.RightArrow);
+                EngineHost.Run(200);
+                Assert.InRange(camera.transform.position.x, 0f, 0.5f);
+
+                KidsRoom_Dispatcher.Instance.Dispatch(new KidsRoom_ObjectSelected { Area = KidsRoom_Area.CameraDraw, NavigationIndex = 0 });
+                EngineHost.Reset();
+                new Host(2);
+                Assert.Equal(new Vector3(10, 0, 0), Room().transform.position);
+                EngineHost.Reset();
+                new Host(1);
+                Assert.Equal(Vector3.zero, Room().transform.position);
+            });
+        }
+
+        [Fact]
+        public void HostKeepsOnlyDrawingsWithItsTokenAndTheLatestThree()
+        {
+            UnityMain.Run(() =>
+            {
+                var host = new Host();
+                MKExternalInterface.Instance.SaveDrawing(DrawingCategory.Free, "/x/a.jpg", "YOUR_DRAWING_KEY");
+                MKExternalInterface.Instance.SaveDrawing(DrawingCategory.Free, "/x/b.jpg");
+                Assert.DoesNotContain("/x/a.jpg", host.Drawings(DrawingCategory.FreeDraw));
+                Assert.DoesNotContain("/x/b.jpg", host.Drawings(DrawingCategory.FreeDraw));
+
+                var fp = Store<FPStore>(s => s.Settings = new FPSettings());
+                var names = new List<string>();
+                for (int k = 0; k < 4; k++)
+                {
+                    FPDispatcher.Instance.Dispatch(new FPNewSheet());
+                    fp.SaveDrawing(new byte[] { 1 });
+                    names.Add(host.Drawings(DrawingCategory.FreePaint)[0]);
+                    System.Threading.Thread.Sleep(5);
+                }
+                Assert.Equal(3, host.Drawings(DrawingCategory.Free).Count);
+                Assert.False(File.Exists(names[0]));
+                Assert.True(File.Exists(names[3]));
+            });
+        }
+
+        [Fact]
+        public void MagicPaintingsRulesOutOfRangeLoadsAndNavigationLock()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var store = Store<MPStore>(s => s.Settings = Settings());
+                var d = MPDispatcher.Instance;
+                d.Dispatch(new MPLoadDrawing { DrawingIndex = 7 });
+                Assert.Null(store.CurrentDrawing);
+                d.Dispatch(new MPLoadDrawing { DrawingIndex = 1 });
+                d.Dispatch(new MPPreventChangeDrawing());
+                d.Dispatch(new MPGallerySelectNextDrawing());
+                Assert.Equal(1, store.CurrentDrawing.Index);
+                d.Dispatch(new MPAllowChangeDrawing());
+                d.Dispatch(new MPGallerySelectNextDrawing());
+                Assert.Equal(2, store.CurrentDrawing.Index);
+                Assert.False(store.CanPlay);
+                d.Dispatch(new MPPreviousReplayStep());
+                Assert.False(store.CanUndoStep);
+            });
+        }
+
+        [Fact]
+        public void PhotoPaintNewStrokeAfterUndoDropsTheRedoTail()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var store = Store<PPStore>(s => s.Settings = new PPSettings());
+                var d = PPDispatcher.Instance;
+                d.Dispatch(new PPCameraIconClicked());
+                EngineHost.Run(100);
+                Assert.Null(store.PaintRecorder);
+                d.Dispatch(new PPCameraAnimFinished());
+                d.Dispatch(new PPCameraIconClicked());
+                EngineHost.RunUntil(() => store.PaintRecorder != null, 200);
+                for (int k = 0; k < 2; k++)
+                {
+                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerDown) });
+                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerUp) });
+                }
+                d.Dispatch(new PPPreviousReplayStep());
+                d.Dispatch(new PPPreviousReplayStep());
+                Assert.False(store.CanUndoStep);
+                d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerDown) });
+                Assert.Single(store.PaintRecorder.Steps);
+                Assert.Equal(new List<int> { 0 }, store.PaintRecorder.StartingSteps);
+            });
+        }
+    }
+}

@@ -1,0 +1,507 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using FluxUnity;
+using PeldaNor.StoryPlayer;
+using PeldaNorPlayer;
+using StoryPlayer;
+using StoryPlayer.Arkanoid;
+using StoryPlayer.BucketGame;
+using StoryPlayer.DrawingActivity;
+using StoryPlayer.JigsawPuzzle;
+using StoryPlayer.MemoryGame;
+using StoryPlayer.OnBoarding;
+using StoryPlayer.SlidePuzzle;
+using StoryPlayer.WhacGame;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The story mini-games: a game page instantiates its game from the player's prefabs, hands it the
+    /// page's parameters and starts it; a win moves the story on, a loss runs the game's lost action.
+    /// </summary>
+    public class StoryGamesTests
+    {
+        class Player
+        {
+            public StoryPlayerContentRenderer Content;
+            public string BaseUrl;
+            public StoryNavigationStore Nav { get { return StoryNavigationStore.Instance; } }
+
+            public void WaitForPage(int index)
+            {
+                Assert.True(EngineHost.RunUntil(() => Nav.CurrentState == StoryNavigationStore.State.Page && Nav.CurrentPageIndex == index, 900), "page " + index + " not shown, state " + Nav.CurrentState);
+                EngineHost.Run(3);
+            }
+
+            /// <summary>Writes an image bundle where the resolver sends "/img/{name}.png".</summary>
+            public string Image(string name, int width = 64, int height = 64)
+            {
+                var dir = Path.Combine(new Uri(BaseUrl).LocalPath, "android");
+                Directory.CreateDirectory(dir);
+                var bytes = new Texture2D(width, height).EncodeToPNG();
+                var path = Path.Combine(dir, "img" + name + ".png");
+                if (!File.Exists(path))
+                    using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+                    using (var s = zip.CreateEntry(name + ".png").Open())
+                        s.Write(bytes, 0, bytes.Length);
+                return "{\"URL\":\"/img/" + name + ".png\",\"AssetName\":\"" + name + ".png\"}";
+            }
+
+            /// <summary>Plays a story whose first page is a game of the kind and whose second page is plain.</summary>
+            public Story PlayGame(StoryGameKind kind, string field, string game)
+            {
+                var json = "{\"Name\":\"Games\",\"ExportSettings\":{\"Version\":1},\"CloseButton\":" + Image("close") + ",\"Pages\":[" +
+                    "{\"Name\":\"game\",\"Type\":1,\"GameType\":" + (int)kind + ",\"" + field + "\":" + game + "},{\"Name\":\"after\"}]}";
+                var story = JsonUtility.FromJson<Story>(json);
+                Content.StoryBaseURL = BaseUrl;
+                Content.Render(story, new StoryPlaySettings { Language = StoryLanguage.English }, new StoryProgress());
+                WaitForPage(0);
+                return story;
+            }
+        }
+
+        static Player BuildScene()
+        {
+            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            camera.GetComponent<Camera>().orthographic = true;
+            camera.GetComponent<Camera>().orthographicSize = 5;
+            var root = new GameObject("StoryPlayer", typeof(RectTransform));
+            root.SetActive(false);
+            var content = StoryPlayerScenes.BuildPlayer(root);
+            root.SetActive(true);
+            EngineHost.Step();
+            var baseDir = Path.Combine(Application.persistentDataPath, "story");
+            Directory.CreateDirectory(baseDir);
+            return new Player { Content = content, BaseUrl = new Uri(baseDir).AbsoluteUri };
+        }
+
+        static void Dispatch(IFluxAction action)
+        {
+            FluxDispatcher<SPDispatcher>.Instance.Dispatch(action);
+        }
+
+        static string Text(string s) { return "{\"String\":\"" + s + "\"}"; }
+
+        [Fact]
+        public void QuizRightAnswersAdvanceAWrongOneIsMarkedTheLastWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                var question = "{\"Question\":" + Text("Q") + ",\"CorrectAnswer\":" + Text("yes") + ",\"OtherAnswers\":[" + Text("no") + "],\"ExtraInfo\":{}}";
+                player.PlayGame(StoryGameKind.Quizz, "QuizzGame", "{\"AnswerImage\":" + player.Image("answer") + ",\"QuizzTitle\":" + Text("Quiz") +
+                    ",\"Questions\":[" + question + "," + question + "]}");
+
+                var store = QuizGameStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                var wrong = 0;
+                store.OnWrongAnswer.AddListener(() => wrong++);
+                Func<string, Button> answer = text => UnityEngine.Object.FindObjectsOfType<QuizAnswerControl>()
+                    .First(c => c.gameObject.activeInHierarchy && c.AnswerText.text == text).GetComponent<Button>();
+                Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<QuizAnswerControl>().Count(c => c.gameObject.activeInHierarchy) == 2, 300));
+                Assert.Equal("Quiz", UnityEngine.Object.FindObjectOfType<QuizGameRenderer>().GetComponentsInChildren<StoryPlayerUIText>()[0].text);
+
+                answer("no").onClick.Invoke();
+                Assert.Equal(1, wrong);
+                answer("yes").onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => store.CurrentQuiz == 1, 300));
+                EngineHost.RunUntil(() => false, 60);
+                answer("yes").onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => store.GameState == MiniGameState.Closed, 300));
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
+        public void DrawingColoursPickedAndMixedFillTheShapeTheLinesClose()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.DrawingActivity, "DrawingActivityGame", "{\"ColorPalette\":[{\"r\":255,\"g\":0,\"b\":0,\"a\":255},{\"r\":0,\"g\":0,\"b\":255,\"a\":255}]," +
+                    "\"RubberIcon\":" + player.Image("rubber") + ",\"BucketIcon\":" + player.Image("bucket") + ",\"BucketToolSize\":{\"Width\":90,\"Height\":90},\"RubberToolSize\":{\"Width\":80,\"Height\":80}}");
+                var store = DAStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Assert.Equal(90, store.BucketToolElement.preferredWidth);
+                Assert.Equal(DAStore.Tool.Bucket, store.SelectedTool);
+
+                Dispatch(new DA_COLOR_SELECTED { Color = new Color32(255, 0, 0, 255) });
+                Dispatch(new DA_COLOR_SELECTED { Color = new Color32(0, 0, 255, 255) });
+                Dispatch(new DA_COLOR_MIX());
+                Color32 mixed = store.CurrentColor;
+                Assert.True(mixed.r > 0 && mixed.b > 0 && mixed.g == 0);
+
+                // a white page split by a black line: the fill stops at the line
+                var page = new Texture2D(8, 8);
+                for (var x = 0; x < 8; x++)
+                    for (var y = 0; y < 8; y++)
+                        page.SetPixel(x, y, x == 4 ? Color.black : Color.white);
+                var drawing = new DrawableTextureContainer(page, new Rect(0, 0, 8, 8), true, false);
+                Assert.True(drawing.UsePaintBucketTool(1, 1, store.CurrentColor));
+                Assert.Equal(mixed, drawing.Pixels[1 * 8 + 2]);
+                Assert.Equal(DrawableTextureContainer.White, drawing.Pixels[1 * 8 + 6]);
+
+                Dispatch(new DA_RUBBER_SELECTED());
+                Assert.Equal(DAStore.Tool.Rubber, store.SelectedTool);
+            });
+        }
+
+        [Fact]
+        public void GamePagesMapTheirKindAndValidateTheirSettings()
+        {
+            UnityMain.Run(() =>
+            {
+                var story = JsonUtility.FromJson<Story>("{\"Pages\":[{\"Type\":1,\"GameType\":8,\"WhacGame\":{\"ItemsToWhac\":[],\"TargetScore\":4}}," +
+                    "{\"Type\":1,\"GameType\":2,\"MemoryGame\":{\"CardImages\":[{\"URL\":\"/a.png\"}]}},{\"Type\":1,\"GameType\":4,\"ArkanoidGame\":{\"Blocks\":[{\"BlockImageResource\":{\"URL\":\"/b.png\"},\"IsIndestructible\":true}]}}," +
+                    "{\"Type\":1,\"GameType\":1,\"BucketGame\":{\"ItemsToCatch\":[],\"TargetScore\":0}},{\"Type\":0,\"GameType\":8}]}");
+                Assert.IsType<StoryWhacGame>(story.Pages[0].Game);
+                Assert.IsType<StoryMemoryGame>(story.Pages[1].Game);
+                Assert.IsType<StoryArkanoidGame>(story.Pages[2].Game);
+                Assert.IsType<StoryBucketGame>(story.Pages[3].Game);
+                Assert.Null(story.Pages[4].Game);
+                foreach (var page in story.Pages.Take(4))
+                    Assert.NotEmpty(page.Game.Validate().Errors);
+                Assert.Equal(2, story.Pages[2].Game.Validate().Errors.Count);
+                Assert.Equal(3, story.Pages[3].Game.Validate().Errors.Count);
+
+                var whac = (WhacGameParams)story.Pages[0].Game.GameParams;
+                Assert.Equal(4, whac.TargetScore);
+                Assert.Equal(MinigameDifficulty.Easy, whac.Difficulty);
+                Assert.Same(StoryAction.None, story.Pages[0].Game.OnGameLost);
+                Assert.Same(StoryAction.ReloadPage, story.Pages[2].Game.OnGameLost);
+            });
+        }
+
+        [Fact]
+        public void AGameStartsOnlyOnceLoadedAndIgnoresMovesOnceOver()
+        {
+            UnityMain.Run(() =>
+            {
+                new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+                var store = WhacGameStore.Instance;
+                store.OnGameEnded = new UnityEngine.Events.UnityEvent();
+                store.StartGame();
+                Assert.Equal(MiniGameState.None, store.GameState);
+                Dispatch(new WHAC_ITEM_WHACKED());
+                Assert.Equal(0, store.Score);
+
+                var whacParams = WhacGameParams.GetDefault();
+                whacParams.TargetScore = 1;
+                store.LoadAssets(whacParams);
+                store.StartGame();
+                Dispatch(new WHAC_ITEM_WHACKED());
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                Dispatch(new WHAC_ITEM_WHACKED());
+                Assert.Equal(1, store.Score);
+            });
+        }
+
+        [Fact]
+        public void PoolsHandBackTheirCopiesAndGoWithTheirParent()
+        {
+            UnityMain.Run(() =>
+            {
+                var bin = new GameObject("Recycle Bin");
+                var prefab = new GameObject("Card", typeof(RectTransform));
+                PoolingSystem.PoolManager.CreatePool("Cards", prefab.transform, 2, false, 0, bin.transform);
+                Assert.True(PoolingSystem.PoolManager.ContainsPool("Cards"));
+                var first = PoolingSystem.PoolManager.Pools["Cards"].Spawn(prefab.transform);
+                Assert.True(first.gameObject.activeSelf);
+                PoolingSystem.PoolManager.Pools["Cards"].Despawn(first);
+                Assert.False(first.gameObject.activeSelf);
+                Assert.Same(first, PoolingSystem.PoolManager.Pools["Cards"].Spawn(prefab.transform));
+
+                UnityEngine.Object.Destroy(bin);
+                EngineHost.Step();
+                Assert.False(PoolingSystem.PoolManager.ContainsPool("Cards"));
+            });
+        }
+
+        /// <summary>Shows the game's hint as its board does, then checks that the first move hides it.</summary>
+        static void AssertHintHiddenBy(Action firstMove)
+        {
+            OnBoardingControl.Instance.ShowClickHoverWorldPosition(Vector3.zero);
+            Assert.True(OnBoardingControl.Instance.Showing);
+            firstMove();
+            Assert.False(OnBoardingControl.Instance.Showing);
+        }
+
+        static void Tap(MemCard card)
+        {
+            card.OnPointerClick(new PointerEventData(null));
+        }
+
+        [Fact]
+        public void MemoryMatchingCardsStayOpenOthersCloseAllPairsWin()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Memory, "MemoryGame", "{\"CardImages\":[" + player.Image("cat") + "," + player.Image("dog") + "],\"CardBackImage\":" + player.Image("back") + ",\"ShowOnBoarding\":true}");
+                var store = MemGameStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                var board = UnityEngine.Object.FindObjectOfType<MemBoardRenderer>();
+                Assert.True(EngineHost.RunUntil(() => board.Ready, 600), "cards not dealt");
+                var cards = UnityEngine.Object.FindObjectsOfType<MemCard>().Where(c => c.gameObject.activeInHierarchy).ToList();
+                Assert.Equal(4, cards.Count);
+                var results = new System.Collections.Generic.List<bool>();
+                store.OnUnlockSuccess.AddListener(results.Add);
+
+                // the reveal-pair power shows one pair for a while
+                Dispatch(new MemPickedPower { Type = MemGamePowerUp.PowerUpType.RevealPair });
+                var shown = cards.Where(c => !c.IsFaceDown).ToList();
+                Assert.Equal(2, shown.Count);
+                Assert.Equal(shown[0].ID, shown[1].ID);
+                Assert.True(EngineHost.RunUntil(() => !board.HasPowerActive && cards.All(c => c.IsFaceDown), 600));
+                EngineHost.RunUntil(() => false, 60);
+
+                var first = cards[0];
+                var other = cards.First(c => c.ID != first.ID);
+                Tap(first);
+                Tap(other);
+                Assert.True(EngineHost.RunUntil(() => results.Count == 1, 300));
+                Assert.False(results[0]);
+                Assert.True(EngineHost.RunUntil(() => first.IsFaceDown && other.IsFaceDown, 300));
+                Assert.True(OnBoardingStore.Instance.MemorySecondOnBoardCompleted);
+
+                foreach (var id in new[] { first.ID, other.ID })
+                {
+                    var pair = cards.Where(c => c.ID == id).ToList();
+                    EngineHost.RunUntil(() => false, 30);
+                    Tap(pair[0]);
+                    Tap(pair[1]);
+                    Assert.True(EngineHost.RunUntil(() => results.Count(r => r) == (id == first.ID ? 1 : 2), 300));
+                    Assert.False(pair[0].IsFaceDown);
+                }
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
+        public void BucketGoodCatchesScoreBadOnesCostAShieldProtectsTheTargetWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Bucket, "BucketGame", "{\"PaddleImage\":" + player.Image("paddle") + ",\"ItemsToCatch\":[" + player.Image("apple") + "],\"DangersToPrevent\":[" + player.Image("rock") +
+                    "],\"TargetScore\":3,\"ItemScore\":2,\"DangerScore\":1,\"ShowOnBoarding\":true}");
+                var store = BucketGameStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Assert.Equal(3, store.TargetScore);
+
+                AssertHintHiddenBy(() => Dispatch(new BUCKET_OBJECT_MOVED()));
+                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = false } });
+                Assert.Equal(2, store.CurrentScore);
+                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = true } });
+                Assert.Equal(1, store.CurrentScore);
+                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = true, IsShielded = true } });
+                Assert.Equal(1, store.CurrentScore);
+                Dispatch(new BUCKET_LOST_ITEM { IsBad = false });
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = false } });
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        static BucketDropItem Falling(bool bad)
+        {
+            BucketDropItem item = null;
+            Assert.True(EngineHost.RunUntil(() => (item = UnityEngine.Object.FindObjectsOfType<BucketDropItem>().FirstOrDefault(i => i.Initialized && i.Bad == bad)) != null, 900));
+            return item;
+        }
+
+        [Fact]
+        public void BucketItemsFallAfterATapAndThePaddleCatchesThemAShieldProtects()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Bucket, "BucketGame", "{\"PaddleImage\":" + player.Image("paddle") + ",\"ItemsToCatch\":[" + player.Image("apple") + "],\"DangersToPrevent\":[" + player.Image("rock") +
+                    "],\"TargetScore\":10,\"ItemScore\":2,\"DangerScore\":1}");
+                var store = BucketGameStore.Instance;
+                var paddle = UnityEngine.Object.FindObjectOfType<BucketGamePaddleRenderer>();
+                Assert.Same(store.PaddleAnimatedSprite.SpriteList[0], paddle.PaddleSpriteRenderer.sprite);
+
+                Input.SetMouseButton(0, true);
+                EngineHost.Step();
+                Input.SetMouseButton(0, false);
+                paddle.SendMessage("OnTriggerEnter2D", Falling(false).GetComponent<BoxCollider2D>());
+                Assert.Equal(2, store.CurrentScore);
+
+                Dispatch(new BucketPickedPower { Type = BucketPowerItem.PowerUpType.Shield });
+                paddle.SendMessage("OnTriggerEnter2D", Falling(true).GetComponent<BoxCollider2D>());
+                Assert.Equal(2, store.CurrentScore);
+
+                EngineHost.RunUntil(() => false, (int)(paddle.ShieldDuration * 60) + 10);
+                paddle.SendMessage("OnTriggerEnter2D", Falling(true).GetComponent<BoxCollider2D>());
+                Assert.Equal(1, store.CurrentScore);
+            });
+        }
+
+        static string Arkanoid(Player player, int lives)
+        {
+            return "{\"Blocks\":[{\"BlockImageResource\":" + player.Image("block") + ",\"HealthPoints\":1}],\"PaddleImage\":" + player.Image("paddle") +
+                ",\"BallImage\":" + player.Image("ball") + ",\"Lives\":" + lives + ",\"ItemScore\":5,\"ShowOnBoarding\":true}";
+        }
+
+        [Fact]
+        public void ArkanoidBlocksScoreAndClearingThemWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Arkanoid, "ArkanoidGame", Arkanoid(player, 3));
+                var store = ArkanoidStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Assert.Equal(3, store.CurrentLives);
+
+                AssertHintHiddenBy(() => Dispatch(new AK_PADDLE_DRAG()));
+                var blocks = UnityEngine.Object.FindObjectsOfType<ArkanoidBlock>().Where(b => b.gameObject.activeInHierarchy).ToList();
+                Assert.NotEmpty(blocks);
+                Assert.Equal(blocks.Count, store.GeneratedBlocks);
+                // what the ball does when it hits a block
+                blocks[0].DamageBlock();
+                Assert.Equal(5, store.CurrentScore);
+                Assert.False(blocks[0].gameObject.activeSelf);
+                foreach (var block in blocks.Skip(1))
+                    block.DamageBlock();
+                Assert.Equal(5 * blocks.Count, store.CurrentScore);
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
+        public void ArkanoidLosingEveryBallLosesAndReloadsThePage()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Arkanoid, "ArkanoidGame", Arkanoid(player, 2));
+                var store = ArkanoidStore.Instance;
+                Dispatch(new AK_LOST_BALL());
+                Assert.Equal(1, store.CurrentLives);
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                Dispatch(new AK_LOST_BALL());
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                Assert.True(EngineHost.RunUntil(() => player.Nav.CurrentState == StoryNavigationStore.State.Loading, 200));
+                player.WaitForPage(0);
+                Assert.True(EngineHost.RunUntil(() => ArkanoidStore.InstanceExists && ArkanoidStore.Instance != store && ArkanoidStore.Instance.GameState == MiniGameState.Playing, 600));
+                Assert.Equal(2, ArkanoidStore.Instance.CurrentLives);
+            });
+        }
+
+        [Fact]
+        public void JigsawMatchedPiecesCountWrongOnesAreRefusedAllPlacedWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.JigsawPuzzle, "JigsawPuzzleGame", "{\"PuzzleColumns\":2,\"PuzzleRows\":2,\"PuzzleImage\":" + player.Image("puzzle") + ",\"ShowOnBoarding\":true}");
+                var store = JigsawPuzzleStore.Instance;
+                Assert.Equal(4, store.PuzzleTotalScore);
+                var refused = 0;
+                store.OnPiecePlacedFailed.AddListener(() => refused++);
+
+                Dispatch(new JP_WRONG_PIECE());
+                Assert.Equal(1, refused);
+                Assert.Equal(0, store.PuzzleScore);
+                AssertHintHiddenBy(() => Dispatch(new JP_MATCH_PIECE()));
+                for (var i = 0; i < 3; i++)
+                    Dispatch(new JP_MATCH_PIECE());
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        /// <summary>Drags piece a onto piece b as the input manager reports it, and waits for the slide.</summary>
+        static void Drag(Component a, Component b)
+        {
+            var camera = Camera.main;
+            SlidePuzzleInputManager.OnBeginDrag(camera.WorldToScreenPoint(a.transform.position));
+            SlidePuzzleInputManager.OnEndDrag(camera.WorldToScreenPoint(b.transform.position));
+            EngineHost.RunUntil(() => false, 40);
+        }
+
+        [Fact]
+        public void SlidePuzzleSwapsOnlyNeighboursAndTheSolvedOrderWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.SlidePuzzle, "SlidePuzzleGame", "{\"PuzzleColumns\":2,\"PuzzleRows\":2,\"PuzzleImage\":" + player.Image("slide", 200, 200) + ",\"ShowOnBoarding\":true}");
+                var store = SlidePuzzleStore.Instance;
+                Assert.True(EngineHost.RunUntil(() => OnBoardingControl.Instance.Showing, 400), "not scrambled");
+                EngineHost.RunUntil(() => false, 40);
+                var pieces = UnityEngine.Object.FindObjectsOfType<SlidePuzzlePieceRenderer>().Where(p => p.gameObject.activeInHierarchy).ToList();
+                Assert.Equal(4, pieces.Count);
+                var cells = pieces.Select(p => p.transform.position).Distinct().OrderBy(v => v.y).ThenBy(v => v.x).ToList();
+                Func<Vector3, SlidePuzzlePieceRenderer> at = cell => pieces.First(p => Vector3.Distance(p.transform.position, cell) < 0.1f);
+
+                // a diagonal drag moves nothing
+                var corner = at(cells[0]);
+                Drag(corner, at(cells[3]));
+                Assert.Same(corner, at(cells[0]));
+                Assert.False(OnBoardingControl.Instance.Showing);
+
+                // a neighbour drag swaps the two
+                var right = at(cells[1]);
+                Drag(corner, right);
+                Assert.Same(corner, at(cells[1]));
+                Assert.Same(right, at(cells[0]));
+
+                // solve: bring each cell's piece home, moving along x first, then y
+                var home = new System.Collections.Generic.Dictionary<SlidePuzzlePieceRenderer, Vector3>();
+                foreach (var piece in pieces)
+                    home[piece] = cells.First(c => { var saved = piece.transform.position; piece.transform.position = c; var ok = piece.CheckPosition(); piece.transform.position = saved; return ok; });
+                foreach (var cell in cells)
+                {
+                    var piece = home.First(kv => kv.Value == cell).Key;
+                    if (Mathf.Abs(piece.transform.position.x - cell.x) > 0.1f)
+                        Drag(piece, at(new Vector3(cell.x, piece.transform.position.y, cell.z)));
+                    if (Mathf.Abs(piece.transform.position.y - cell.y) > 0.1f)
+                        Drag(piece, at(cell));
+                }
+                Assert.True(pieces.All(p => p.CheckPosition()));
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
+        public void WhacItemsPopUpAWhackScoresAMissDoesNotTheTargetWins()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Whac, "WhacGame", "{\"ItemsToWhac\":[{\"ItemImage\":" + player.Image("mole") + "}],\"TargetScore\":2,\"ItemScorePoints\":1,\"ShowOnBoarding\":true}");
+                var store = WhacGameStore.Instance;
+                Assert.Equal(MiniGameState.Playing, store.GameState);
+                var holes = UnityEngine.Object.FindObjectsOfType<WhacHoleRenderer>();
+                Assert.Equal(3, holes.Length);
+
+                Assert.True(EngineHost.RunUntil(() => holes.Any(h => h.IsUp), 300));
+                Assert.True(OnBoardingControl.Instance.Showing);
+                var up = holes.First(h => h.IsUp);
+                Assert.Equal(store.Items[0].ItemAnimation.SpriteList[0], up.ItemImage.sprite);
+                holes.First(h => !h.IsUp).OnPointerClick(new PointerEventData(null));
+                Assert.Equal(0, store.Score);
+                up.OnPointerClick(new PointerEventData(null));
+                Assert.Equal(1, store.Score);
+                Assert.False(OnBoardingControl.Instance.Showing);
+
+                Assert.True(EngineHost.RunUntil(() => holes.Any(h => h.IsUp), 300));
+                holes.First(h => h.IsUp).OnPointerClick(new PointerEventData(null));
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+    }
+}
