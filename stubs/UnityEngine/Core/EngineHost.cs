@@ -84,7 +84,9 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears scenes, timers and the clock: tests call it first.</summary>
         public static void Reset()
         {
-            foreach (var go in gameObjects.ToList()) if (!go.destroyed && go.transform.parent == null) go.DestroyNow();
+            // an OnDestroy may make new objects: destroy until none is left
+            for (int pass = 0; pass < 5 && gameObjects.Any(g => !g.destroyed); pass++)
+                foreach (var go in gameObjects.ToList()) if (!go.destroyed && go.transform.parent == null) go.DestroyNow();
             gameObjects.Clear(); behaviours.Clear(); coroutines.Clear(); pendingDestroy.Clear(); timers.Clear();
             scriptableObjects.Clear();
             BeforeUpdate = null;

@@ -100,14 +100,30 @@ namespace UnityEngine
 
     public static partial class Random
     {
-        static System.Random rng = new System.Random();
-        [Obsolete] public static int seed { get; set; }
-        public static void InitState(int seed) { rng = new System.Random(seed); }
-        public struct State { internal int value; }
-        public static State state { get { return new State(); } set { } }
-        public static float value { get { return (float)rng.NextDouble(); } }
-        public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
-        public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
+        // xorshift128, with a state the code can save and restore
+        [Serializable]
+        public struct State { [SerializeField] internal uint s0, s1, s2, s3; }
+        static State current = Seeded(Environment.TickCount);
+
+        static State Seeded(int seed)
+        {
+            var st = new State { s0 = (uint)seed };
+            st.s1 = st.s0 * 1812433253u + 1u; st.s2 = st.s1 * 1812433253u + 1u; st.s3 = st.s2 * 1812433253u + 1u;
+            return st;
+        }
+        static uint Next()
+        {
+            uint t = current.s0 ^ (current.s0 << 11);
+            current.s0 = current.s1; current.s1 = current.s2; current.s2 = current.s3;
+            current.s3 = current.s3 ^ (current.s3 >> 19) ^ t ^ (t >> 8);
+            return current.s3;
+        }
+        [Obsolete] public static int seed { get { return (int)current.s0; } set { InitState(value); } }
+        public static void InitState(int seed) { current = Seeded(seed); }
+        public static State state { get { return current; } set { current = value; } }
+        public static float value { get { return (Next() & 0x7FFFFFu) / 8388607f; } }
+        public static float Range(float min, float max) { return min + value * (max - min); }
+        public static int Range(int min, int max) { return max <= min ? min : min + (int)(Next() % (uint)(max - min)); }
         public static Vector2 insideUnitCircle { get { float a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
         public static Vector3 onUnitSphere { get { float z = Range(-1f, 1f), a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(1f - z * z); return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z); } }
         public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
