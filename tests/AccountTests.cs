@@ -58,27 +58,12 @@ namespace Tests
         {
             int port = new Uri(server.BaseUrl).Port;
             server.Stop();
-            RegisterPureStores(AppNavigationStore.Instance);
             StartScenes.Register();
             DBManager.Instance.AddSetting("AcceptedARWarning", true);
             DBManager.Instance.AddSetting("number_of_sessions", 1);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
             RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
-            RegisterPureStores(LanguageStore.Instance, SurpriseryStore.Instance, AppConfigStore.Instance);
             server.Start(port);
-        }
-
-        /// <summary>
-        /// The plain stores register with their dispatcher once, when first made; a fresh app has
-        /// them registered again after an earlier test's app cleared the dispatchers.
-        /// </summary>
-        static void RegisterPureStores(params IFluxStore[] stores)
-        {
-            foreach (IFluxStore store in stores)
-            {
-                if (!MKDispatcher.Instance.IsStoreRegistered(store.FluxStoreID))
-                    MKDispatcher.Instance.RegisterStore(store);
-            }
         }
 
         /// <summary>Opens the user manager from the hub and waits for the screen the sync leads to.</summary>
@@ -304,10 +289,9 @@ namespace Tests
                 Assert.Equal(Text("SETTINGS_PERSONAL_ACCOUNT_MESSAGE_WRONG_PASSWORD"), box.ConfirmationErrorText.text);
                 Assert.True(box.Active);
                 Assert.DoesNotContain(server.Received, r => r.StartsWith("DELETE_AVATAR"));
-                MessageBox.Instance.Cancel();
-
-                // What the cell dispatches once the server confirms the deletion.
-                MKDispatcher.Instance.Dispatch(new MK_USR_DEL_AVATAR { Child = mia });
+                box.PasswordField.text = "secret1";
+                StartScenes.PressOk(box);
+                Assert.Equal(Text("SETTINGS_CONTACTS_MESSAGE_AVATAR_DELETED"), PressOk());
                 Assert.Equal(new[] { "Leo" }, Store.CurrentUser.Children.Values.Select(c => c.Avatar.Name));
                 Assert.Equal(new[] { "Leo" }, DBManager.Instance.GetUser("cy@mail.test").Children.Values.Select(c => c.Avatar.Name));
             });

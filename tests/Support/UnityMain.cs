@@ -35,9 +35,26 @@ namespace Tests
                     if (t.IsAbstract || t.IsGenericTypeDefinition || t.BaseType == null || !t.BaseType.IsGenericType) continue;
                     if (t.BaseType.GetGenericTypeDefinition() != typeof(FluxUnity.FluxDispatcher<>)) continue;
                     var instance = t.BaseType.GetProperty("Instance").GetValue(null) as FluxUnity.IFluxDispatcher;
-                    instance?.Clear();
+                    if (instance == null) continue;
+                    // Plain stores register once, when first made, and live on: a fresh app has them.
+                    var plain = new System.Collections.Generic.List<FluxUnity.IFluxStore>();
+                    for (int id = 0; id < 100; id++)
+                    {
+                        var store = instance.GetStore(id);
+                        if (store != null && !(store is UnityEngine.Object) && IsPlainStore(store.GetType()))
+                            plain.Add(store);
+                    }
+                    instance.Clear();
+                    plain.ForEach(instance.RegisterStore);
                 }
             }
+        }
+
+        static bool IsPlainStore(Type t)
+        {
+            for (; t != null; t = t.BaseType)
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(FluxUnity.FluxBaseStore<>)) return true;
+            return false;
         }
 
         /// <summary>Runs the body on the main thread after a fresh engine and data folder.</summary>
