@@ -172,7 +172,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LoginRemembersTheUserAndChildForTheNextStart()
+        public void LoginAndLogoutAreRememberedForTheNextStart()
         {
             Run(server =>
             {
@@ -189,6 +189,16 @@ namespace Tests
                 Assert.False(Store.CurrentUser.IsGuest);
                 Assert.Equal("ana@mail.test", Store.CurrentUser.Email);
                 Assert.Equal("Leo", Store.CurrentChild.Avatar.Name);
+
+                // Logging out from the menu bar: the guest is back, and stays after the next start.
+                RunUntil(() => !AppNavigationStore.Instance.IsTransitioning);
+                OpenUserManager<MenubarRenderer>(UserManagerRenderState.AvatarList).Logout();
+                PressOk();
+                RunUntil(() => Store.CurrentUser.IsGuest && SceneManager.GetActiveScene().name == StartScenes.HubScene);
+                Assert.Contains(server.Received, r => r.StartsWith("LOGOUT"));
+                MKDispatcher.Instance.UnregisterStore(Store);
+                Object.DestroyImmediate(Store.gameObject);
+                Assert.True(Store.CurrentUser.IsGuest);
             });
         }
         [Fact]
