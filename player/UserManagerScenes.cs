@@ -34,6 +34,14 @@ namespace PeldaNorPlayer
                 AssetSingleton<ScreenlockHelper>.Prefab = screenlock.gameObject;
             }
 
+            // The message box's slider and gender pickers, as its prefab holds them.
+            foreach (var box in new[] { MessageBox.HasInstance ? MessageBox.Instance : null, Resources.Load<GameObject>("Prefabs/MessageBox")?.GetComponent<MessageBox>() })
+            {
+                if (box == null) continue;
+                Fill(box.SliderControl, 1);
+                Fill(box.GenderControl, 1);
+            }
+
             var root = new GameObject("UserManager");
             root.SetActive(false);
             if (Camera.main == null)

@@ -335,6 +335,13 @@ namespace Tests
                 var settings = Object.FindObjectOfType<SettingsRenderer>();
                 settings.NameField.text = "Edna";
                 Assert.Equal(SectionStatus.Changed, Store.SectionStatus);
+                settings.SetGender();
+                MessageBox.Instance.GenderControl.MaleButton.isOn = true;
+                PressOk();
+                settings.SetStorage();
+                MessageBox.Instance.SliderControl.Slider.value = 300;
+                PressOk();
+                Assert.Equal("300MB", settings.StorageField.text);
 
                 menubar.ShowAvatarList();
                 Assert.Equal(SectionStatus.Confirmation, Store.SectionStatus);
@@ -344,7 +351,9 @@ namespace Tests
                 Assert.Equal(SectionStatus.OK, Store.SectionStatus);
                 Assert.Equal("Edna", Store.CurrentUser.FirstName);
                 Assert.Equal("Edna", DBManager.Instance.GetUser("ed@mail.test").FirstName);
-                Assert.Contains(server.Received, r => r.StartsWith("UPDATE_SETTINGS") && r.Contains("\"firstname\": \"Edna\""));
+                Assert.Contains(server.Received, r => r.StartsWith("UPDATE_SETTINGS") && r.Contains("\"firstname\": \"Edna\"") && r.Contains("\"gender\": \"M\""));
+                Assert.Equal("M", Store.CurrentUser.Gender);
+                Assert.Equal(300, PeldaNor.Cache.CacheManager.Instance.GetStorage());
                 Assert.Contains(server.Received, r => r.StartsWith("UPDATE_NOTIFICATIONS"));
 
                 // The locale changes the language of the screens.
