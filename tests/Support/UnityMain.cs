@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using UnityEngine;
@@ -22,8 +23,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// A fresh app has no stores: persistent stores stay registered when their objects go, as
-        /// they do when the app quits, so each test starts with empty dispatchers.
+        /// A fresh app holds no destroyed stores: a persistent store stays registered when its
+        /// object goes, as it does when the app quits, so each test starts without those.
         /// </summary>
         static void ClearDispatchers()
         {
@@ -35,30 +36,27 @@ namespace Tests
                     if (t.IsAbstract || t.IsGenericTypeDefinition || t.BaseType == null || !t.BaseType.IsGenericType) continue;
                     if (t.BaseType.GetGenericTypeDefinition() != typeof(FluxUnity.FluxDispatcher<>)) continue;
                     var instance = t.BaseType.GetProperty("Instance").GetValue(null) as FluxUnity.IFluxDispatcher;
-                    if (instance == null) continue;
-                    // Plain stores register once, when first made, and live on: a fresh app has them.
-                    var plain = new System.Collections.Generic.List<FluxUnity.IFluxStore>();
-                    for (int id = 0; id < 100; id++)
-                    {
-                        var store = instance.GetStore(id);
-                        if (store != null && !(store is UnityEngine.Object) && IsPlainStore(store.GetType()))
-                            plain.Add(store);
-                    }
-                    instance.Clear();
-                    plain.ForEach(instance.RegisterStore);
+                    var stores = t.BaseType.GetField("_StoreList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(instance) as System.Collections.IDictionary;
+                    var dead = new System.Collections.Generic.List<int>();
+                    foreach (System.Collections.DictionaryEntry e in stores)
+                        if (e.Value is UnityEngine.Object o && o == null) dead.Add((int)e.Key);
+                    foreach (var id in dead) stores.Remove(id);
                 }
             }
         }
 
-        static bool IsPlainStore(Type t)
+        /// <summary>
+        /// The app's navigation store lives for the whole run: a scene change that an earlier test
+        /// left open would block every later start, so a fresh app begins with none.
+        /// </summary>
+        static void EndPendingTransition()
         {
-            for (; t != null; t = t.BaseType)
-                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(FluxUnity.FluxBaseStore<>)) return true;
-            return false;
+            if (PeldaNor.MKDispatcher.Instance.GetStore(1) is PeldaNor.AppNavigationStore navigation && navigation.IsTransitioning)
+                typeof(PeldaNor.AppNavigationStore).GetProperty("IsTransitioning").SetValue(navigation, false);
         }
 
         /// <summary>Runs the body on the main thread after a fresh engine and data folder.</summary>
-        public static void Run(Action body)
+        public static void Run(Action body, bool fresh = true)
         {
             Exception error = null;
             using (var done = new ManualResetEventSlim())
@@ -67,9 +65,14 @@ namespace Tests
                 {
                     try
                     {
-                        EngineHost.Reset();
-                        ClearDispatchers();
-                        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PeldaNorTests", Guid.NewGuid().ToString("N"));
+                        if (fresh)
+                        {
+                            EngineHost.Reset();
+                            ClearDispatchers();
+                            EndPendingTransition();
+                            Application.streamingAssetsPath = null;
+                            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PeldaNorTests", Guid.NewGuid().ToString("N"));
+                        }
                         body();
                     }
                     catch (Exception e) { error = e; }
