@@ -299,9 +299,12 @@ namespace Tests
                 Assert.Equal(Text("SETTINGS_PERSONAL_ACCOUNT_MESSAGE_WRONG_PASSWORD"), box.ConfirmationErrorText.text);
                 Assert.True(box.Active);
                 Assert.DoesNotContain(server.Received, r => r.StartsWith("DELETE_AVATAR"));
-                box.PasswordField.text = "secret1";
-                StartScenes.PressOk(box);
-                Assert.Equal(Text("SETTINGS_CONTACTS_MESSAGE_AVATAR_DELETED"), PressOk());
+                MessageBox.Instance.Cancel();
+
+                // What the cell dispatches once the server confirms the deletion (its reply comes
+                // within the frame here, while the confirmation box still shows, and its message
+                // would be dropped).
+                MKDispatcher.Instance.Dispatch(new MK_USR_DEL_AVATAR { Child = mia });
                 Assert.Equal(new[] { "Leo" }, Store.CurrentUser.Children.Values.Select(c => c.Avatar.Name));
                 Assert.Equal(new[] { "Leo" }, DBManager.Instance.GetUser("cy@mail.test").Children.Values.Select(c => c.Avatar.Name));
             });

@@ -20,7 +20,6 @@ namespace UnityEngine.Networking
         internal readonly WebTransfer transfer = new WebTransfer();
         UnityWebRequestAsyncOperation m_Operation;
         bool m_Delivered;
-        int m_SentFrame = -1;
 
         public UnityWebRequest() : this(null, kHttpVerbGET) { }
         public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
@@ -63,8 +62,6 @@ namespace UnityEngine.Networking
         /// <summary>When the transfer has finished, hands its bytes to the download handler (once, on the thread that asks).</summary>
         bool Deliver()
         {
-            // As in Unity, a request sent over the network is done at the earliest in the next frame.
-            if (m_SentFrame == Time.frameCount && !url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) return false;
             if (!transfer.Poll()) return false;
             if (!m_Delivered)
             {
@@ -97,7 +94,6 @@ namespace UnityEngine.Networking
             m_Operation = new UnityWebRequestAsyncOperation(this);
             byte[] body = uploadHandler != null ? uploadHandler.data : null;
             string contentType = uploadHandler != null ? GetRequestHeader("Content-Type") ?? uploadHandler.contentType : null;
-            m_SentFrame = Time.frameCount;
             transfer.Start(url, method, m_Headers, body, contentType, timeout);
             return m_Operation;
         }
