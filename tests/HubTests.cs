@@ -43,10 +43,6 @@ namespace Tests
                 EngineHost.RegisterScene(name, () => opened.Add(name));
             }
             HubNavigatorStore.CurrentBreadcrumb.Clear();
-            // The app's navigation store lives for the whole test run; a fresh app has no scene
-            // change in flight from an earlier test.
-            if (AppNavigationStore.Instance.IsTransitioning)
-                Dispatch(new MKFinishedOpeningScene());
             DBManager.Instance.AddSetting("AcceptedARWarning", true);
 
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
