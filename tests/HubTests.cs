@@ -255,9 +255,10 @@ namespace Tests
                     unlock.onClick.Invoke();
                     EngineHost.Step();
                     Assert.True(progress.IsAvatarUnlocked(priced));
-                    // The nine stars fly from the counter of the avatar frame.
+                    // The nine stars fly from the counter of the avatar frame, which then spends them.
                     var frame = AssetSingleton<AvatarFrameRenderer>.Instance;
-                    Assert.True(RunUntil(() => frame.TextStarCount.text == "0"));
+                    Assert.True(RunUntil(() => progress.CurrentStarCount == 0));
+                    Assert.Equal("0", frame.TextStarCount.text);
                 }
                 finally
                 {
