@@ -69,6 +69,9 @@ namespace PeldaNorPlayer
                 EngineHost.RunUntil(() => HubNavigatorStore.IntroAlreadySeen, 600);
                 EngineHost.Run(10);
                 Console.WriteLine("[Player] intro finished; focused island: " + HubNavigatorStore.Instance.FocusedIsland.Item.EnglishTitle);
+                var portrait = UnityEngine.Object.FindObjectOfType<HubUIAvatarPortraitRenderer>();
+                Console.WriteLine("[Player] portrait: " + portrait.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text
+                    + ", stars: " + portrait.transform.Find("Stars/Count").GetComponent<UnityEngine.UI.Text>().text);
             }
             else
             {

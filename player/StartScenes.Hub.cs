@@ -99,6 +99,16 @@ namespace PeldaNorPlayer
                 "_PlanetButton", "_DailySurpriseButton", "_SurpriseryButton", "_PrivacyPolicyButton", "_ParentGateButton", "_CloseWakkaButton" })
                 Set(backLayer, button, Hidden(back.transform, button.Substring(1)).AddComponent<Button>());
             Set(backLayer, "_AvatarEditButtonAnimator", back.AddComponent<Animator>());
+            var portrait = Child(back.transform.Find("AvatarPortaitButton"), "Portrait");
+            portrait.SetActive(false);
+            var portraitRenderer = portrait.AddComponent<HubUIAvatarPortraitRenderer>();
+            Set(portraitRenderer, "_ImgPortrait", portrait.AddComponent<Image>());
+            Set(portraitRenderer, "_TextName", Child(portrait.transform, "Name").AddComponent<Text>());
+            var stars = Child(portrait.transform, "Stars");
+            stars.AddComponent<Image>();
+            Set(portraitRenderer, "_StarCountView", stars);
+            Set(portraitRenderer, "_StarCountText", Child(stars.transform, "Count").AddComponent<Text>());
+            portrait.SetActive(true);
             back.SetActive(true);
 
             var middle = Child(level1.transform, "Middle Layer");
