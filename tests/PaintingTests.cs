@@ -11,6 +11,7 @@ using PriteVik;
 using RenleRo;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -215,7 +216,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MagicPaintingsGalleryBucketUnlockAnd3DModel()
+        public void MagicPaintingsGalleryPageTurnsBucketFillAndUnlock()
         {
             UnityMain.Run(() =>
             {
@@ -241,13 +242,63 @@ namespace Tests
                 page.OnPointerClick(At(page.gameObject, 0f, 0f));
                 Assert.Single(store.PaintRecorder.Steps);
                 Assert.Equal(PaintEvent.PointerClick, store.PaintRecorder.Steps[0].Event);
+            });
+        }
 
-                d.Dispatch(new MPLoad3DModel());
+        /// <summary>The 3D view: its container, the pivot the animal stands on, its buttons and animators.</summary>
+        static Button Magic3DView(out GameObject pivot)
+        {
+            var go = new GameObject("Magic3D");
+            go.SetActive(false);
+            var view = go.AddComponent<MPMagicDrawingModeRenderer>();
+            pivot = new GameObject("Pivot");
+            Set(view, "_Container3D", new GameObject("Container3D"));
+            Set(view, "_ModelSpawnPivot", pivot);
+            var back = new GameObject("Back").AddComponent<Button>();
+            Set(view, "_BackButton", back);
+            foreach (var f in new[] { "_TalkButton", "_RunButton", "_JumpButton" }) Set(view, f, new GameObject(f).AddComponent<Button>());
+            foreach (var f in new[] { "_CameraAnimator", "_ActionButtonsAnimator", "_ListeningPopupAnimator", "_Close3DAnimalViewButtonAnimator" }) Set(view, f, new GameObject(f).AddComponent<Animator>());
+            Set(view, "_BGAudioSource", go.AddComponent<AudioSource>());
+            go.SetActive(true);
+            return back;
+        }
+
+        [Fact]
+        public void MagicPaintings3DViewShowsTheAnimalWithThePaintingAndClosesBack()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var bundle = new GameObject("Models");
+                bundle.SetActive(false);
+                var model = new GameObject("Cat");
+                model.transform.SetParent(bundle.transform);
+                var animal = model.AddComponent<MPModel3DRenderer>();
+                animal.Animator = model.AddComponent<Animator>();
+                animal.CreatorScale = 2;
+                Set(animal, "_ModelRenderers", new Renderer[0]);
+                Set(animal, "_ModelName", "Cat3D");
+                var container = MagicScene();
+                var store = MPStore.Instance;
+                store.CurrentDrawing.ModelInfo3D = ScriptableObject.CreateInstance<MPModelInfo3D>();
+                store.CurrentDrawing.ModelInfo3D.PrefabName = "model_cat";
+                var pages = MKExternalInterface.Instance.LoadResource;
+                MKExternalInterface.Instance.LoadResource = name => name == "model_cat" ? model : pages(name);
+                var back = Magic3DView(out var pivot);
+                EngineHost.Run(1);
+                var page = Painter(container);
+                Stroke(page, 0f);
+
+                MPDispatcher.Instance.Dispatch(new MPLoad3DModel());
                 Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
-                Assert.Same(page.DrawingTexture, store.CurrentModel3DTexture);
-                EngineHost.Run(3);
+                Assert.True(EngineHost.RunUntil(() => pivot.transform.childCount == 1, 300));
+                var shown = pivot.transform.GetChild(0);
+                Assert.Equal("Cat3D", shown.name);
+                Assert.Equal(2f, shown.localScale.x);
+                Assert.Equal(Color.red, Pixel((RenderTexture)store.CurrentModel3DTexture, 128, 128));
                 Assert.False(page.gameObject.activeSelf);
-                d.Dispatch(new MPClose3DModel());
+
+                back.onClick.Invoke();
                 Assert.Equal(MPUIState.Main, store.CurrentUIState);
             });
         }
@@ -260,9 +311,9 @@ namespace Tests
         }
 
         /// <summary>The photo scene: store, camera screen, the painting canvas and the photography renderer joining them.</summary>
-        static PPPaintingRenderer PhotoScene()
+        static PPPaintingRenderer PhotoScene(bool frontCamera = false)
         {
-            WebCamTexture.devices = new[] { new WebCamDevice { name = "Back" } };
+            WebCamTexture.devices = new[] { new WebCamDevice { name = "Camera", isFrontFacing = frontCamera } };
             var store = Store<PPStore>(s => s.Settings = new PPSettings { BrushTexture = Blank(8, 8, Color.white), PaintCanvasSize = new Vector2(256, 256), StartColor = Color.green });
             new GameObject("EventSystem").AddComponent<EventSystem>();
             var screen = new GameObject("CameraScreen").AddComponent<MeshRenderer>();
@@ -310,13 +361,13 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var host = new Host();
-                var painter = PhotoScene();
+                var painter = PhotoScene(true);
                 var store = PPStore.Instance;
                 var canvas = (RenderTexture)typeof(PPPaintingRenderer).GetField("_RenderTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(painter);
                 Assert.Equal(PPUIState.CameraFeed, store.CurrentUIState);
                 PPDispatcher.Instance.Dispatch(new PPCameraIconClicked());
                 EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
-                Assert.Matches(@"^PP_[0-9.]+$", store.CurrentDrawingName);
+                Assert.Matches(@"^PP_[0-9.]+_HFLIP$", store.CurrentDrawingName);
 
                 Stroke(painter, 0f);
                 Stroke(painter, 0.3f);
@@ -344,12 +395,11 @@ namespace Tests
                 EngineHost.Run(3);
                 Assert.Equal(6, PPStore.Instance.PaintRecorder.Steps.Count);
                 Assert.Equal(16, PPStore.Instance.PayloadTexture.width);
+                Assert.True(PPStore.Instance.CameraHFlip);
                 Assert.Equal(Color.green, Pixel(canvas, 128, 205));
                 Assert.True(PPStore.Instance.CanUndoStep);
             });
         }
-
-        static FPRecordedStep FP(PaintEvent e) { return new FPRecordedStep { Event = e, Color = Color.blue }; }
 
         /// <summary>The free paint scene: store and the sheet's painting renderer, after the intro.</summary>
         static FPPaintingRenderer FreeScene()
@@ -384,9 +434,26 @@ namespace Tests
             {
                 var host = new Host();
                 new GameObject("EventSystem").AddComponent<EventSystem>();
+                var box = new GameObject("PencilBox");
+                box.SetActive(false);
+                var pencils = box.AddComponent<FPPencilSetRenderer>();
+                var pencilPrefab = new GameObject("Pencil").AddComponent<FPPencil>();
+                var holder = new GameObject("Pencils").AddComponent<RectTransform>();
+                Set(pencils, "_Container", new GameObject("Box"));
+                Set(pencils, "_PencilPrefab", pencilPrefab);
+                Set(pencils, "_ColorSet", new List<Color> { Color.red, Color.blue });
+                Set(pencils, "_PencilContainer", holder);
+                Set(pencils, "_CloseButton", new GameObject("Close").AddComponent<Button>());
+                box.SetActive(true);
                 var sheet = FreeScene();
                 var store = FPStore.Instance;
+                FPDispatcher.Instance.Dispatch(new FPShowPencilSet());
+                Assert.True(((GameObject)typeof(FPPencilSetRenderer).GetField("_Container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pencils)).activeSelf);
+                holder.GetChild(0).GetComponent<FPPencil>().OnPointerClick(null);
+                Assert.Equal(FPUIState.Main, store.CurrentUIState);
                 Stroke(sheet, 0f);
+                Assert.Equal(Color.red, Pixel(sheet.Canvas, 128, 128));
+                holder.GetChild(1).GetComponent<FPPencil>().OnPointerClick(null);
                 FPDispatcher.Instance.Dispatch(new FPNewSheet());
                 Assert.Equal(Color.white, Pixel(sheet.Canvas, 128, 128));
                 Assert.False(store.CanPlay);
