@@ -36,7 +36,7 @@ namespace PeldaNorPlayer
                 Reference(StoryGameType.Memory, Memory(Game<MemGameAsset, MemGameStore>(h, "Memory Game"))),
                 Reference(StoryGameType.Bucket, Bucket(Game<BucketGameAsset, BucketGameStore>(h, "Bucket Game"))),
                 Reference(StoryGameType.Arkanoid, Arkanoid(Game<ArkanoidGameAsset, ArkanoidStore>(h, "Arkanoid Game"))),
-                Reference(StoryGameType.JigsawPuzzle, WithOnBoarding<JigsawPuzzleOnBoarding>(Game<JigsawPuzzleGameAsset, JigsawPuzzleStore>(h, "Jigsaw Puzzle Game"))),
+                Reference(StoryGameType.JigsawPuzzle, Jigsaw(Game<JigsawPuzzleGameAsset, JigsawPuzzleStore>(h, "Jigsaw Puzzle Game"))),
                 Reference(StoryGameType.SlidePuzzle, SlidePuzzle(Game<SlidePuzzleGameAsset, SlidePuzzleStore>(h, "Slide Puzzle Game"))),
                 Reference(StoryGameType.DrawingActivity, DrawingActivity(Game<DAGameAsset, DAStore>(h, "Drawing Activity Game"))),
                 Reference(StoryGameType.Whac, Whac(Game<WhacGameAsset, WhacGameStore>(h, "Whac Game"))),
@@ -255,6 +255,41 @@ namespace PeldaNorPlayer
             var effect = Child(parent, name);
             effect.SetActive(false);
             return effect.AddComponent<ParticleSystem>();
+        }
+
+        /// <summary>The board with its piece (a quad mesh the board cuts out with the connector masks) and background.</summary>
+        static GameObject Jigsaw(GameObject root)
+        {
+            var board = Child(root.transform, "Board");
+            var renderer = board.AddComponent<JigsawPuzzleBoardRenderer>();
+            StartScenes.Set(renderer, "m_AudioSource", board.AddComponent<AudioSource>());
+            var piece = Quad(root.transform, "Piece");
+            var pieceRenderer = piece.AddComponent<JigsawPuzzlePieceRenderer>();
+            pieceRenderer.PieceRenderer = piece.GetComponent<MeshRenderer>();
+            pieceRenderer.PieceMeshFilter = piece.GetComponent<MeshFilter>();
+            pieceRenderer.PieceCollider = piece.AddComponent<BoxCollider>();
+            StartScenes.Set(renderer, "m_PiecePrefab", pieceRenderer);
+            StartScenes.Set(renderer, "m_BackgroundPrefab", Quad(root.transform, "Background"));
+            StartScenes.Set(renderer, "m_Recycler", Child(root.transform, "Recycler").transform);
+            StartScenes.Set(renderer, "m_PieceMaterial", new Material(Shader.Find("Puzzle/Piece")));
+            foreach (var mask in new[] { "m_Connector", "m_InvertedConnector", "m_Mask" })
+                StartScenes.Set(renderer, mask, new Texture2D(4, 4));
+            foreach (var effect in new[] { "m_PlacePieceParticleSystem", "m_SmokeParticleSystem", "m_PickPieceParticleSystem" })
+                StartScenes.Set(renderer, effect, Effect(board.transform, effect));
+            return WithOnBoarding<JigsawPuzzleOnBoarding>(root);
+        }
+
+        static GameObject Quad(Transform parent, string name)
+        {
+            var quad = Child(parent, name);
+            quad.SetActive(false);
+            var mesh = new Mesh();
+            mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) };
+            mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 1) };
+            mesh.triangles = new[] { 0, 1, 2, 1, 0, 3 };
+            quad.AddComponent<MeshFilter>().sharedMesh = mesh;
+            quad.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent"));
+            return quad;
         }
 
         /// <summary>The board with its piece and the input that reports drags.</summary>

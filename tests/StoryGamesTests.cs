@@ -398,6 +398,21 @@ namespace Tests
             });
         }
 
+        /// <summary>Picks a piece, drags it so that it lies on target and lets it go, as the pointer events do.</summary>
+        static void DragPiece(JigsawPuzzlePieceRenderer piece, Vector3 target)
+        {
+            var data = new PointerEventData(null);
+            piece.OnPointerDown(data);
+            // the piece hangs above the finger by its pick offset
+            var lifted = piece.transform.position - Camera.main.ScreenToWorldPoint(Input.mousePosition);
+            var screen = Camera.main.WorldToScreenPoint(target - new Vector3(lifted.x, lifted.y, 0));
+            Input.mousePosition = new Vector3(screen.x, screen.y, 0);
+            piece.OnDrag(data);
+            piece.OnEndDrag(data);
+            piece.OnPointerUp(data);
+            EngineHost.RunUntil(() => false, 30);
+        }
+
         [Fact]
         public void JigsawMatchedPiecesCountWrongOnesAreRefusedAllPlacedWins()
         {
@@ -409,13 +424,20 @@ namespace Tests
                 Assert.Equal(4, store.PuzzleTotalScore);
                 var refused = 0;
                 store.OnPiecePlacedFailed.AddListener(() => refused++);
+                Assert.True(EngineHost.RunUntil(() => OnBoardingControl.Instance.Showing, 400), "not scrambled");
+                EngineHost.RunUntil(() => false, 40);
+                var pieces = UnityEngine.Object.FindObjectsOfType<JigsawPuzzlePieceRenderer>().Where(p => p.Initialized).ToList();
+                Assert.Equal(4, pieces.Count);
 
-                Dispatch(new JP_WRONG_PIECE());
+                // dropped on the board but on another piece's place: refused, back where it lay
+                DragPiece(pieces[0], pieces[1].PuzzlePosition);
                 Assert.Equal(1, refused);
                 Assert.Equal(0, store.PuzzleScore);
-                AssertHintHiddenBy(() => Dispatch(new JP_MATCH_PIECE()));
-                for (var i = 0; i < 3; i++)
-                    Dispatch(new JP_MATCH_PIECE());
+                Assert.True(OnBoardingControl.Instance.Showing);
+                foreach (var piece in pieces)
+                    DragPiece(piece, piece.PuzzlePosition);
+                Assert.Equal(4, store.PuzzleScore);
+                Assert.False(OnBoardingControl.Instance.Showing);
                 Assert.Equal(MiniGameState.Closed, store.GameState);
                 player.WaitForPage(1);
             });
