@@ -342,7 +342,7 @@ namespace Tests
             });
         }
 
-        [Fact(Skip = "passes alone; a second run of the start in one test process does not reach the hub (the FluxBaseStore singletons the cleared dispatchers drop, Bootstrap's static flags), so it waits for UnityMain to support it")]
+        [Fact]
         public void HostOpensAStoryFromContentManagerAndSavesItsProgressOnExit()
         {
             UnityMain.Run(() =>

@@ -15,8 +15,24 @@ using Xunit;
 
 namespace Tests
 {
-    public class SurpriseTests
+    public class SurpriseTests : IDisposable
     {
+        /// <summary>The singleton's fields as the tests before these left them, put back after each test.</summary>
+        static Dictionary<FieldInfo, object> saved;
+
+        public void Dispose()
+        {
+            UnityMain.Run(() =>
+            {
+                // A test's recording store listens no longer than its test.
+                var recorder = MKDispatcher.Instance.GetStore(902);
+                if (recorder != null) MKDispatcher.Instance.UnregisterStore(recorder);
+                if (saved != null) foreach (var f in saved) f.Key.SetValue(SurpriseryStore.Instance, f.Value);
+                // The scene or service a test opened has come up, as the navigator reports it.
+                MKDispatcher.Instance.Dispatch(new MKFinishedOpeningScene());
+            }, fresh: false);
+        }
+
         class RecordingStore : IFluxStore
         {
             public readonly List<IFluxAction> seen = new List<IFluxAction>();
@@ -90,9 +106,15 @@ namespace Tests
             // just now, it asked for the catalog already) end with the objects that carry them.
             if (CacheManager.HasInstance) UnityEngine.Object.DestroyImmediate(CacheManager.Instance.gameObject);
             if (CoroutineHelper.HasInstance) UnityEngine.Object.DestroyImmediate(CoroutineHelper.Instance.gameObject);
+            bool first = saved == null;
+            if (first) saved = new Dictionary<FieldInfo, object>();
             for (var t = typeof(SurpriseryStore); t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                    if (f.FieldType != typeof(Thread)) f.SetValue(store, null);
+                    if (f.FieldType != typeof(Thread))
+                    {
+                        if (first) saved[f] = f.GetValue(store);
+                        f.SetValue(store, null);
+                    }
             if (MKDispatcher.Instance.GetStore(store.FluxStoreID) != store) MKDispatcher.Instance.RegisterStore(store);
             store.Initialize();
             return store;

@@ -3,21 +3,20 @@ using UnityEngine;
 namespace PeldaNor
 {
     /// <summary>
-    /// A full-screen lock shown over a screen while it waits (a scan being checked, a request
-    /// being sent), so that no touch gets through; Toggle shows or hides it.
+    /// A full-screen lock with a spinner that blocks input while something loads.
     /// </summary>
-    [PrefabSettings("screenlock", false)]
+    [PrefabSettings("screenlock", true)]
     public class ScreenlockHelper : AssetSingleton<ScreenlockHelper>
     {
         public GameObject Root;
 
         public bool Active { get; private set; }
 
-        public void Toggle(bool isON)
+        public void Toggle(bool isOn)
         {
-            Active = isON;
+            Active = isOn;
             if (Root != null)
-                Root.SetActive(isON);
+                Root.SetActive(isOn);
         }
     }
 }
