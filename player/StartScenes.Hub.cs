@@ -101,6 +101,24 @@ namespace PeldaNorPlayer
             Set(backLayer, "_AvatarEditButtonAnimator", back.AddComponent<Animator>());
             back.SetActive(true);
 
+            var middle = Child(level1.transform, "Middle Layer");
+            middle.SetActive(false);
+            var middleLayer = middle.AddComponent<HubUILevel1_MiddleLayerRenderer>();
+            Set(middleLayer, "_CycleLeftBtn", Child(middle.transform, "Previous").AddComponent<Button>());
+            Set(middleLayer, "_CycleRightBtn", Child(middle.transform, "Next").AddComponent<Button>());
+            Set(middleLayer, "_ScrollbarAnimator", middle.AddComponent<Animator>());
+            Set(middleLayer, "_IslandScroller", scroller);
+            var name = Child(middle.transform, "Island Name");
+            name.SetActive(false);
+            var nameRenderer = name.AddComponent<HubUIIslandNameRenderer>();
+            Set(nameRenderer, "_Text", name.AddComponent<Text>());
+            Set(nameRenderer, "_Animator", name.AddComponent<Animator>());
+            name.SetActive(true);
+            Set(middleLayer, "_NameRenderer", nameRenderer);
+            Set(middleLayer, "_NewStampAnimator", Child(middle.transform, "New Stamp").AddComponent<Animator>());
+            Set(middleLayer, "_IslandsDatabase", database);
+            middle.SetActive(true);
+
             var front = Child(level1.transform, "Front Layer");
             front.SetActive(false);
             var frontLayer = front.AddComponent<HubUILevel1_FrontLayerRenderer>();
@@ -339,6 +357,18 @@ namespace PeldaNorPlayer
             var loader = go.AddComponent<WakaLoader>();
             loader.Root = Child(go.transform, "Root");
             loader.GameCanvas = loader.Root.AddComponent<Canvas>();
+            var area = Child(loader.Root.transform, "Bubbles");
+            area.AddComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+            area.AddComponent<Recycler>().RecycleBin = Hidden(area.transform, "Recycle Bin").transform;
+            var spawner = area.AddComponent<WakaBubleRenderer>();
+            spawner.BubblePrefab = Bubble<WakaBubble>(holder, "Bubble");
+            spawner.BubblePrefab.SurpriseImage = Child(spawner.BubblePrefab.transform, "Surprise").AddComponent<Image>();
+            spawner.BubblePrefab.SpriteList = new System.Collections.Generic.List<Sprite> { Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero) };
+            spawner.AirBubblePrefab = Bubble<WakaAirBubble>(holder, "Air Bubble");
+            spawner.AirBubblePrefab.OnEffectActivated = new UnityEvent();
+            spawner.VortexBubblePrefab = Bubble<WakaVortexBubble>(holder, "Vortex Bubble");
+            spawner.VortexBubblePrefab.OnEffectActivated = new UnityEvent();
+            spawner.StarBubblePrefab = Bubble<WakaStarBubble>(holder, "Star Bubble");
             return go;
         }
 
@@ -352,6 +382,18 @@ namespace PeldaNorPlayer
             rater.noButton = Child(rater.root.transform, "No").AddComponent<Button>();
             rater.remindMeLaterButton = Child(rater.root.transform, "Later").AddComponent<Button>();
             return go;
+        }
+
+        /// <summary>A Waka bubble: a button that pops it, with its animator and pop sound.</summary>
+        static T Bubble<T>(Transform holder, string name) where T : BaseWakaBubble
+        {
+            var go = Child(holder, name);
+            go.AddComponent<RectTransform>();
+            go.AddComponent<AudioSource>();
+            var bubble = go.AddComponent<T>();
+            bubble.BubbleAnimator = go.AddComponent<Animator>();
+            Wire(go.AddComponent<Button>(), bubble, "Pop");
+            return bubble;
         }
 
         /// <summary>An asset-bundle prefab holding one panel with its root object.</summary>

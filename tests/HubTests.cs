@@ -43,6 +43,10 @@ namespace Tests
                 EngineHost.RegisterScene(name, () => opened.Add(name));
             }
             HubNavigatorStore.CurrentBreadcrumb.Clear();
+            // The app's navigation store lives for the whole test run; a fresh app has no scene
+            // change in flight from an earlier test.
+            if (AppNavigationStore.Instance.IsTransitioning)
+                Dispatch(new MKFinishedOpeningScene());
             DBManager.Instance.AddSetting("AcceptedARWarning", true);
 
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
@@ -82,6 +86,15 @@ namespace Tests
                 var hub = StartHub();
                 // The Games container gets no island.
                 Assert.Equal(new[] { "Surprises", "Draw and Paint", "Stories", "Bubbles", "Cartoons" }, hub.Islands.Select(i => i.Item.EnglishTitle));
+
+                // The arrows step from island to island; the focused island's name shows.
+                var middle = GameObject.Find("Middle Layer").transform;
+                Dispatch(new MKHubFocusInIsland { FocusedIsland = hub.Islands[1] });
+                middle.Find("Next").GetComponent<Button>().onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[2], 300));
+                Assert.Equal("Stories", middle.Find("Island Name").GetComponent<Text>().text);
+                middle.Find("Previous").GetComponent<Button>().onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[1], 300));
 
                 // A tap on another island scrolls to it; the camera's tween then focuses it.
                 var cartoons = Island(hub, "Cartoons");
@@ -365,7 +378,12 @@ namespace Tests
                 var game = WakaBubbleStore.Instance;
                 EngineHost.Step();
 
-                for (int i = 0; i < game.MaxStarPower - 1; i++)
+                // Bubbles rise from the bottom; a tap on one pops it and adds power.
+                WakaBubble bubble = null;
+                Assert.True(RunUntil(() => (bubble = Object.FindObjectsOfType<WakaBubble>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null));
+                bubble.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(1, game.CurStarPower);
+                for (int i = 1; i < game.MaxStarPower - 1; i++)
                     Dispatch(new MKWakaBubblePopped());
                 Assert.Equal(game.MaxStarPower - 1, game.CurStarPower);
                 Assert.Equal(0, stars);

@@ -24,7 +24,8 @@ namespace Tests
 
         /// <summary>
         /// A fresh app holds no destroyed stores: a persistent store stays registered when its
-        /// object goes, as it does when the app quits, so each test starts without those.
+        /// object goes, as it does when the app quits, so each test starts without those, and
+        /// without the stores the tests themselves registered.
         /// </summary>
         static void ClearDispatchers()
         {
@@ -39,10 +40,20 @@ namespace Tests
                     var stores = t.BaseType.GetField("_StoreList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(instance) as System.Collections.IDictionary;
                     var dead = new System.Collections.Generic.List<int>();
                     foreach (System.Collections.DictionaryEntry e in stores)
-                        if (e.Value is UnityEngine.Object o && o == null) dead.Add((int)e.Key);
+                        if ((e.Value is UnityEngine.Object o && o == null) || e.Value.GetType().Assembly == typeof(UnityMain).Assembly) dead.Add((int)e.Key);
                     foreach (var id in dead) stores.Remove(id);
                 }
             }
+        }
+
+        /// <summary>
+        /// The app's navigation store lives for the whole run: a scene change that an earlier test
+        /// left open would block every later start, so a fresh app begins with none.
+        /// </summary>
+        static void EndPendingTransition()
+        {
+            if (PeldaNor.MKDispatcher.Instance.GetStore(1) is PeldaNor.AppNavigationStore navigation && navigation.IsTransitioning)
+                typeof(PeldaNor.AppNavigationStore).GetProperty("IsTransitioning").SetValue(navigation, false);
         }
 
         /// <summary>Runs the body on the main thread after a fresh engine and data folder.</summary>
@@ -59,6 +70,7 @@ namespace Tests
                         {
                             EngineHost.Reset();
                             ClearDispatchers();
+                            EndPendingTransition();
                             Application.streamingAssetsPath = null;
                             Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PeldaNorTests", Guid.NewGuid().ToString("N"));
                         }
