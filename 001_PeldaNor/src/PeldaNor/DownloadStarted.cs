@@ -1,3 +1,4 @@
+using Flux;
 namespace PeldaNor
 {
 	/// <summary>

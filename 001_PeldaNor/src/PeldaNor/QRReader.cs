@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
 using ZXing;
-using TalreNo.Unity.API;
 
 namespace PeldaNor {
 	/// <summary>
