@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
 using ZXing;
+using TalreNo.Unity.API;
 
 namespace PeldaNor {
 	/// <summary>
