@@ -2,7 +2,6 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
 using Flux;
-using PeldaNor.Flux;
 using UnityEngine.EventSystems;
 
 namespace PeldaNor
@@ -34,7 +33,7 @@ namespace PeldaNor
 
 		public override void Refresh(IFluxEvent refreshEvent)
 		{
-			if (refreshEvent is InternetAvailabilityChanged )
+			if (refreshEvent is MKInternetAvailabilityChanged )
 			{
 				Invalidate();
 			}
