@@ -1,5 +1,5 @@
 using UnityEngine;
-using Flux;
+using PeldaNor;
 using FluxUnity;
 
 /// <summary>

@@ -8,6 +8,7 @@ using Vuforia;
 using ZXing;
 using ZXing.QrCode;
 using System.Collections.Generic;
+using System.Linq;
 using PeldaNor;
 
 #pragma warning disable 618

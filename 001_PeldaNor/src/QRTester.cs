@@ -1,6 +1,5 @@
 using UnityEngine;
 using FlyAngry;
-using Flux;
 using FluxUnity;
 using ZXing;
 

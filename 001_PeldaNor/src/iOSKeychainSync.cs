@@ -1,5 +1,4 @@
 using UnityEngine;
-using Flux;
 using FluxUnity;
 
 public class iOSKeychainSync : MonoBehaviour, IFluxStoreObserver
