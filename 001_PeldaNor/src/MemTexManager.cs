@@ -2,6 +2,8 @@ using PeldaNor.Cache;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using PeldaNor.Cache.DataStructures;
+using PeldaNor.Cache.Exceptions;
 using UnityEngine.UI;
 
 
