@@ -178,7 +178,7 @@ public class DrawingLockRenderer : FluxBaseMonoBehaviourRenderer
         }
     }
 
-    private void UpdateStar(Drawing drawing, AvatarProgress progress)
+    private void UpdateStar(Drawing drawing, ChildProgress progress)
     {
         // 그림에 필요한 콩만큼 콩을 보여준다.
         for (int i = 0; i < this.StarList.Count; i++)

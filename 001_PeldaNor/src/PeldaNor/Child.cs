@@ -22,6 +22,8 @@ namespace PeldaNor
         public Avatar Avatar { get; private set; }
 
         public ChildProgress CurrentProgress { get; private set; }
+
+        public ChildProgress AProgress { get { return CurrentProgress; } }
         
         public bool UseDefaultSettings { get; private set; }
 

@@ -15,7 +15,7 @@ namespace PeldaNor
 
         private Coroutine _Hide;
 
-        public void Show(float seconds)
+        public void Show(float seconds = 5f)
         {
             Active = true;
             if (Root != null)

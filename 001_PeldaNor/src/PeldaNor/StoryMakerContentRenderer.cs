@@ -4,6 +4,8 @@ using StoryPlayer;
 using UnityEngine;
 using PeldaNor.Cache;
 using StoryPlayer.CreateYourOwnStory;
+using PeldaNor.StoryPlayer;
+using ResourceType = MKExternal.ResourceType;
 
 namespace PeldaNor
 {

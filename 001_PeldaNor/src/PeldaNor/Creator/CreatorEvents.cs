@@ -1,5 +1,5 @@
 using PeldaNor;
-using Zenject;
+using Flux;
 
 namespace PeldaNor.Creator
 {

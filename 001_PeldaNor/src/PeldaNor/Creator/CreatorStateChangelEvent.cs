@@ -1,3 +1,5 @@
+using Flux;
+
 namespace PeldaNor.Creator
 {
     /// <summary>

@@ -31,7 +31,7 @@ namespace  PeldaNor.Creator {
 				if (ExistsCurrentDrawing) {
 					// A drawing already shown means a paper-sheet transition; the very first load
 					// is instant.
-					StartCoroutine(SwitchDrawings((transition as DrawingLoaded).Navigation));
+					StartCoroutine(SwitchDrawings(((DrawingLoaded)transition).Navigation));
 				} else {
 					LoadCurrentDrawing();
 				}

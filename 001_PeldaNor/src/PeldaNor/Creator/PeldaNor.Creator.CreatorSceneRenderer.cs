@@ -2,6 +2,7 @@ using Flux;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using AssetBundles;
 
 namespace PeldaNor.Creator {
