@@ -52,6 +52,15 @@ namespace PeldaNor.Creator {
 				yield return null;
 			}
 			Prefab = req.GetAsset<GameObject> ();
+			// One part per numbered DrawingPartRenderer of the prefab, made once, so the colours
+			// stay with the drawing when it is loaded again.
+			if (Parts.Count == 0 && Prefab != null) {
+				foreach (var partRenderer in Prefab.GetComponentsInChildren<DrawingPartRenderer> (true)) {
+					while (Parts.Count <= partRenderer.DrawingPartIndex) {
+						Parts.Add (new DrawingPart { Index = Parts.Count });
+					}
+				}
+			}
 			Loaded = true;
 		}
 
