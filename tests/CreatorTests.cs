@@ -1,12 +1,19 @@
+using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using AssetBundles;
 using FluxUnity;
 using PeldaNor;
 using PeldaNor.Creator;
+using PeldaNor.StoryPlayer;
+using PeldaNorPlayer;
+using StoryPlayer;
 using StoryPlayer.CreateYourOwnStory;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests
 {
@@ -257,6 +264,193 @@ namespace Tests
                 Assert.Null(library.CurrentAvatar);
                 MKDispatcher.Instance.Dispatch(new RemoveStory { Story = new StoryMakersCreatedStory() });
                 Assert.Empty(library.Database.Stories);
+            });
+        }
+
+        // ---------------- Create-your-own-story ----------------
+
+        /// <summary>The customizable story root as the player scene holds it: the player, the customization store and the CYOS delegate with its choice screens.</summary>
+        class Cyos
+        {
+            public StoryPlayerContentRenderer Content;
+            public CreateYourOwnStoryDelegate Delegate;
+            public StoryImageChoiceRenderer ImageChoice;
+            public StoryPathBranchChoiceRenderer PathChoice;
+            public StoryTextChoiceRenderer TextChoice;
+            public string BaseUrl;
+
+            public StoryNavigationStore Nav { get { return StoryNavigationStore.Instance; } }
+            public StoryCustomizationStore Store { get { return StoryCustomizationStore.Instance; } }
+
+            public StoryPageRenderer Page
+            {
+                get { return Object.FindObjectsOfType<StoryPageRenderer>().FirstOrDefault(p => p != null && p.Page != null && p.Page.Index == Nav.CurrentPageIndex); }
+            }
+
+            public void Start(Story story, string avatarName = "Mia")
+            {
+                Content.StoryBaseURL = BaseUrl;
+                Content.Render(story, new StoryPlaySettings
+                {
+                    Language = StoryLanguage.English,
+                    MyOwnStorySettings = new MyOwnStorySettings
+                    {
+                        Perspective = MyOwnStoryPerspective.Creating,
+                        MyAvatar = new MyOwnStoryAvatar { Name = avatarName, Image = new StoryImageResource() },
+                        MySurprise = new MyOwnStorySurprise { Name = "Robot", Image = new StoryImageResource() },
+                    }
+                }, new StoryProgress());
+            }
+
+            public void WaitForPage(int index)
+            {
+                Assert.True(EngineHost.RunUntil(() => Nav.CurrentState == StoryNavigationStore.State.Page && Nav.CurrentPageIndex == index && Page != null && Page.transform.Find("Background") != null, 600), "page " + index + " not shown, state " + Nav.CurrentState + " at " + Nav.CurrentPageIndex);
+                EngineHost.Run(5);
+            }
+
+            public string Text(int element)
+            {
+                return Page.GetElementRenderer(element).GetComponentInChildren<StoryPlayerUIText>().BaseText;
+            }
+
+            public Sprite Background
+            {
+                get { return Page.transform.Find("Background").GetComponent<Image>().sprite; }
+            }
+
+            public void Image(string name, Color colour)
+            {
+                var texture = new Texture2D(4, 4);
+                texture.SetPixels(Enumerable.Repeat(colour, 16).ToArray());
+                var dir = Path.Combine(new Uri(BaseUrl).LocalPath, "android");
+                Directory.CreateDirectory(dir);
+                using (var zip = ZipFile.Open(Path.Combine(dir, "img" + name + ".png"), ZipArchiveMode.Create))
+                using (var s = zip.CreateEntry(name + ".png").Open())
+                {
+                    var bytes = texture.EncodeToPNG();
+                    s.Write(bytes, 0, bytes.Length);
+                }
+            }
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        static T Add<T>(GameObject parent, string name) where T : Component
+        {
+            return Child(parent, name).AddComponent<T>();
+        }
+
+        static Cyos BuildCyos(params string[] profanity)
+        {
+            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            camera.GetComponent<Camera>().orthographicSize = 5;
+            var root = new GameObject("Customizable Story", typeof(RectTransform));
+            root.SetActive(false);
+            var content = StoryPlayerScenes.BuildPlayer(root);
+            root.AddComponent<StoryCustomizationStore>();
+
+            var canvas = Add<Canvas>(root, "Customization");
+            var imageChoice = Add<StoryImageChoiceRenderer>(canvas.gameObject, "Image choice");
+            imageChoice.NextImageButton = Add<Button>(imageChoice.gameObject, "Next");
+            imageChoice.PreviousImageButton = Add<Button>(imageChoice.gameObject, "Previous");
+            imageChoice.SelectImageButton = Add<Button>(imageChoice.gameObject, "Select");
+            imageChoice.CurrentImage = Add<Image>(imageChoice.gameObject, "Image");
+            imageChoice.Title = Add<Text>(imageChoice.gameObject, "Title");
+            imageChoice.Root = imageChoice.GetComponent<RectTransform>();
+
+            var pathChoice = Add<StoryPathBranchChoiceRenderer>(canvas.gameObject, "Path choice");
+            pathChoice.TitleRenderer = Add<Text>(pathChoice.gameObject, "Title");
+            pathChoice.Root = pathChoice.GetComponent<RectTransform>();
+            pathChoice.Option1Renderer = Add<StoryPathBranchChoiceOptionRenderer>(pathChoice.gameObject, "Option 1");
+            pathChoice.Option2Renderer = Add<StoryPathBranchChoiceOptionRenderer>(pathChoice.gameObject, "Option 2");
+            foreach (var option in new[] { pathChoice.Option1Renderer, pathChoice.Option2Renderer })
+            {
+                option.TitleRenderer = Add<Text>(option.gameObject, "Title");
+                option.OptionImageRenderer = Add<Image>(option.gameObject, "Image");
+            }
+
+            var textChoice = Add<StoryTextChoiceRenderer>(canvas.gameObject, "Text choice");
+            textChoice.Container = textChoice.GetComponent<RectTransform>();
+            textChoice.OptionIconSprites = new Sprite[3];
+            textChoice.OptionIconTexts = new[] { "A", "B", "C" };
+            textChoice.ProfanityFilterStrings = profanity;
+            textChoice.DoneButton = Add<Button>(textChoice.gameObject, "Done");
+            textChoice.DoneButton.targetGraphic = textChoice.DoneButton.gameObject.AddComponent<Image>();
+            Add<Text>(textChoice.DoneButton.gameObject, "Label");
+            var option0 = Add<StoryTextChoiceOptionRenderer>(Child(textChoice.gameObject, "Options"), "Option");
+            option0.OptionDisplayTextRenderer = Add<Text>(option0.gameObject, "Text");
+            option0.CustomTextInputField = Add<InputField>(option0.gameObject, "Input");
+            option0.CustomTextInputField.placeholder = Add<Text>(option0.CustomTextInputField.gameObject, "Placeholder");
+            option0.CustomTextInputField.textComponent = Add<Text>(option0.CustomTextInputField.gameObject, "Typed");
+            option0.OptionIconImageRenderer = Add<Image>(option0.gameObject, "Icon");
+            option0.OptionIconTextRenderer = Add<Text>(option0.gameObject, "Icon text");
+            option0.InputFieldLimitReminder = Add<Text>(option0.gameObject, "Limit");
+            option0.InputFieldLimitStringFormat = "{0}/12";
+            option0.ProfanityFilterRemainder = Child(option0.gameObject, "Not that word");
+            textChoice.BaseOptionRendererer = option0;
+
+            var cyos = root.AddComponent<CreateYourOwnStoryDelegate>();
+            cyos.StoryRenderer = root.GetComponent<StoryRenderer>();
+            cyos.StoryCustomizationRootCanvas = canvas;
+            cyos.StoryImageChoiceRenderer = imageChoice;
+            cyos.StoryPathBranchChoiceRenderer = pathChoice;
+            cyos.StoryTextChoiceRenderer = textChoice;
+            content.CreateYourOwnStoryDelegate = cyos;
+            root.SetActive(true);
+            EngineHost.Step();
+
+            var baseDir = Path.Combine(Application.persistentDataPath, "story");
+            Directory.CreateDirectory(baseDir);
+            return new Cyos { Content = content, Delegate = cyos, ImageChoice = imageChoice, PathChoice = pathChoice, TextChoice = textChoice, BaseUrl = new Uri(baseDir).AbsoluteUri };
+        }
+
+        static string Img(string name) { return "{\"URL\":\"/img/" + name + ".png\",\"AssetName\":\"" + name + ".png\",\"UniqueIdentifier\":\"" + name + "\"}"; }
+
+        static string Text(string text, bool charByChar = false)
+        {
+            return "{\"Text\":{\"String\":\"" + text + "\"}" + (charByChar ? ",\"OnEnterAnimation\":{\"Type\":8,\"Duration\":100}" : "") + "}";
+        }
+
+        /// <summary>A create-your-own story: its customization JSON and one entry per page (background, then element JSON).</summary>
+        static Story CyosStory(string customization, params string[] pages)
+        {
+            var pageJson = pages.Select((page, i) => "{\"Name\":\"p" + i + "\",\"Id\":\"id" + i + "\"" + (page.Length > 0 ? "," + page : "") + "}");
+            var json = "{\"Name\":\"Forest\",\"Type\":1,\"ExportSettings\":{\"Version\":1},\"CloseButton\":" + Img("close") +
+                ",\"Customization\":{" + customization + "},\"Pages\":[" + string.Join(",", pageJson) + "]}";
+            return JsonUtility.FromJson<Story>(json);
+        }
+
+        [Fact]
+        public void CyosChosenImageReplacesItOnLaterPages()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                foreach (var name in new[] { "close", "hero", "red", "blue", "redpick", "bluepick" })
+                    player.Image(name, Color.gray);
+                var story = CyosStory("\"ImageChoices\":[{\"ImageToReplace\":" + Img("hero") + ",\"DirectChoiceByUser\":true,\"ChoiceOptions\":[{\"FullImage\":" + Img("red") + ",\"SelectionImage\":" + Img("redpick") + "},{\"FullImage\":" + Img("blue") + ",\"SelectionImage\":" + Img("bluepick") + "}]}]",
+                    "\"BackgroundImage\":" + Img("hero"), "\"BackgroundImage\":" + Img("hero"));
+
+                player.Start(story);
+                // The page waits behind the picker until an image is chosen.
+                Assert.True(EngineHost.RunUntil(() => player.ImageChoice.gameObject.activeInHierarchy, 600), "state " + player.Nav.CurrentState + " " + player.Nav.CurrentPageIndex);
+                Assert.Same(story.Customization.ImageChoices[0].ChoiceOptions[0].SelectionImage.MainSprite, player.ImageChoice.CurrentImage.sprite);
+                player.ImageChoice.GoToNextImage();
+                Assert.False(player.ImageChoice.NextImageButton.gameObject.activeSelf);
+                player.ImageChoice.ChooseCurrentImage();
+
+                player.WaitForPage(0);
+                var blue = story.Customization.ImageChoices[0].ChoiceOptions[1].FullImage;
+                Assert.Same(blue.MainSprite, player.Background);
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(1);
+                Assert.Same(blue.MainSprite, player.Background);
+                Assert.Equal(1, player.Store.ChoicesResults.ImageChoiceResults.Single().SelectedOptionIndex);
             });
         }
     }
