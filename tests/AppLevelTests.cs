@@ -227,6 +227,69 @@ namespace Tests
             });
         }
 
+        /// <summary>Sends a request to the inspector on loopback while the frame loop runs, as the app's main thread would.</summary>
+        static System.Net.Http.HttpResponseMessage Ask(System.Net.Http.HttpClient client, string command, string body = null)
+        {
+            var task = body == null ? client.GetAsync(command) : client.PostAsync(command, new System.Net.Http.StringContent(body));
+            StepUntil(() => task.IsCompleted);
+            return task.Result;
+        }
+
+        [Fact]
+        public void TheRemoteInspectorListsTheSceneAndSwitchesObjectsOffAndOn()
+        {
+            UnityMain.Run(() =>
+            {
+                var root = new GameObject("Root");
+                var lamp = new GameObject("Lamp");
+                lamp.transform.SetParent(root.transform);
+
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                var serverObject = new GameObject("Remote Inspector");
+                serverObject.SetActive(false);
+                var server = serverObject.AddComponent<RemoteInspector.RemoteInspectorServer>();
+                server.DevelopmentBuildsOnly = false;
+                server.port = port;
+                serverObject.SetActive(true);
+
+                using (var client = new System.Net.Http.HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port) })
+                {
+                    var hierarchy = JsonUtility.FromJson<RemoteInspector.SceneHierarchy>(Ask(client, "/GetSceneHierarchy").Content.ReadAsStringAsync().Result);
+                    var rootEntry = hierarchy.SceneGameObjects.Find(o => o.Name == "Root");
+                    Assert.True(rootEntry.IsRoot);
+                    var lampEntry = Assert.Single(hierarchy.GetGameObjectChildren(rootEntry));
+                    Assert.Equal(lamp.GetInstanceID(), lampEntry.InstanceID);
+                    Assert.True(lampEntry.IsActive);
+                    Assert.DoesNotContain(hierarchy.SceneGameObjects, o => o.Name == "Remote Inspector");
+
+                    string id = "{\"InstanceID\":" + lamp.GetInstanceID() + "}";
+                    Assert.Equal("true", Ask(client, "/DeactivateGameObject", id).Content.ReadAsStringAsync().Result);
+                    Assert.False(lamp.activeSelf);
+                    Assert.Equal("true", Ask(client, "/ActivateGameObject", id).Content.ReadAsStringAsync().Result);
+                    Assert.True(lamp.activeSelf);
+
+                    // An object that is not in the scene, and a command the inspector does not know.
+                    Assert.Equal("false", Ask(client, "/ActivateGameObject", "{\"InstanceID\":-999999}").Content.ReadAsStringAsync().Result);
+                    Assert.Equal(System.Net.HttpStatusCode.NotFound, Ask(client, "/Quit").StatusCode);
+                }
+            });
+        }
+
+        [Fact]
+        public void TheRemoteInspectorStaysOffInReleaseBuilds()
+        {
+            UnityMain.Run(() =>
+            {
+                var serverObject = new GameObject("Remote Inspector");
+                serverObject.AddComponent<RemoteInspector.RemoteInspectorServer>();
+                EngineHost.Step();
+                Assert.True(serverObject == null);
+            });
+        }
+
         [Fact]
         public void TextHelperUnescapesEightDigitCodePointsAndRefusesShortOnes()
         {
