@@ -1,3 +1,4 @@
+using System.Linq;
 using FluxUnity;
 using UnityEngine;
 using UnityEngine.UI;

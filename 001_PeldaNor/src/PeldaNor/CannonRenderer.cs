@@ -1,3 +1,4 @@
+using System.Linq;
 using DG.Tweening;
 using FluxUnity;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using FluxUnity;
-using PeldaNor.Widget;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
