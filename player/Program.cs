@@ -20,6 +20,7 @@ namespace PeldaNorPlayer
             StartScenes.Register();
             StoryPlayerScenes.Register();
             VideoScenes.Register();
+            BubblezorScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

@@ -391,6 +391,8 @@ namespace PeldaNor
         private int DropDisconnected()
         {
             var fallen = 0;
+            // A shot may have opened a new last column.
+            Map.RefreshSegment();
             foreach (var hex in Map.GetDisconnected())
             {
                 var item = hex.Item;
