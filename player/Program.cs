@@ -21,6 +21,7 @@ namespace PeldaNorPlayer
             StoryPlayerScenes.Register();
             VideoScenes.Register();
             BubblezorScenes.Register();
+            SurpriseryScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;
@@ -66,7 +67,13 @@ namespace PeldaNorPlayer
             {
                 foreach (var island in HubNavigatorStore.Instance.Islands)
                     Console.WriteLine("[Player] island " + island.RenderIndex + ": " + island.Item.EnglishTitle + " (" + island.Item.ItemType + ")");
-                Console.WriteLine("[Player] focused island: " + HubNavigatorStore.Instance.FocusedIsland.Item.EnglishTitle);
+                StartScenes.FinishCameraIntro();
+                EngineHost.RunUntil(() => HubNavigatorStore.IntroAlreadySeen, 600);
+                EngineHost.Run(10);
+                Console.WriteLine("[Player] intro finished; focused island: " + HubNavigatorStore.Instance.FocusedIsland.Item.EnglishTitle);
+                var portrait = UnityEngine.Object.FindObjectOfType<HubUIAvatarPortraitRenderer>();
+                Console.WriteLine("[Player] portrait: " + portrait.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text
+                    + ", stars: " + portrait.transform.Find("Stars/Count").GetComponent<UnityEngine.UI.Text>().text);
             }
             else
             {

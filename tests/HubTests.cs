@@ -83,6 +83,15 @@ namespace Tests
                 // The Games container gets no island.
                 Assert.Equal(new[] { "Surprises", "Draw and Paint", "Stories", "Bubbles", "Cartoons" }, hub.Islands.Select(i => i.Item.EnglishTitle));
 
+                // The arrows step from island to island; the focused island's name shows.
+                var middle = GameObject.Find("Middle Layer").transform;
+                Dispatch(new MKHubFocusInIsland { FocusedIsland = hub.Islands[1] });
+                middle.Find("Next").GetComponent<Button>().onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[2], 300));
+                Assert.Equal("Stories", middle.Find("Island Name").GetComponent<Text>().text);
+                middle.Find("Previous").GetComponent<Button>().onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[1], 300));
+
                 // A tap on another island scrolls to it; the camera's tween then focuses it.
                 var cartoons = Island(hub, "Cartoons");
                 cartoons.OnIslandClicked();
@@ -246,9 +255,10 @@ namespace Tests
                     unlock.onClick.Invoke();
                     EngineHost.Step();
                     Assert.True(progress.IsAvatarUnlocked(priced));
-                    // The nine stars fly from the counter of the avatar frame.
+                    // The nine stars fly from the counter of the avatar frame, which then spends them.
                     var frame = AssetSingleton<AvatarFrameRenderer>.Instance;
-                    Assert.True(RunUntil(() => frame.TextStarCount.text == "0"));
+                    Assert.True(RunUntil(() => progress.CurrentStarCount == 0));
+                    Assert.Equal("0", frame.TextStarCount.text);
                 }
                 finally
                 {
@@ -365,7 +375,12 @@ namespace Tests
                 var game = WakaBubbleStore.Instance;
                 EngineHost.Step();
 
-                for (int i = 0; i < game.MaxStarPower - 1; i++)
+                // Bubbles rise from the bottom; a tap on one pops it and adds power.
+                WakaBubble bubble = null;
+                Assert.True(RunUntil(() => (bubble = Object.FindObjectsOfType<WakaBubble>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null));
+                bubble.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(1, game.CurStarPower);
+                for (int i = 1; i < game.MaxStarPower - 1; i++)
                     Dispatch(new MKWakaBubblePopped());
                 Assert.Equal(game.MaxStarPower - 1, game.CurStarPower);
                 Assert.Equal(0, stars);

@@ -22,8 +22,15 @@ namespace Tests
 
         public void Dispose()
         {
-            if (saved == null) return;
-            UnityMain.Run(() => { foreach (var f in saved) f.Key.SetValue(SurpriseryStore.Instance, f.Value); }, fresh: false);
+            UnityMain.Run(() =>
+            {
+                // A test's recording store listens no longer than its test.
+                var recorder = MKDispatcher.Instance.GetStore(902);
+                if (recorder != null) MKDispatcher.Instance.UnregisterStore(recorder);
+                if (saved != null) foreach (var f in saved) f.Key.SetValue(SurpriseryStore.Instance, f.Value);
+                // The scene or service a test opened has come up, as the navigator reports it.
+                MKDispatcher.Instance.Dispatch(new MKFinishedOpeningScene());
+            }, fresh: false);
         }
 
         class RecordingStore : IFluxStore
@@ -95,8 +102,10 @@ namespace Tests
         static SurpriseryStore StartStore()
         {
             var store = SurpriseryStore.Instance;
-            // Made just now, it has asked for the catalog already: that answer is waited for first.
-            EngineHost.RunUntil(() => store.SIUpToDate, 60);
+            // Nothing is in flight at a start: requests an earlier start of the store sent (made
+            // just now, it asked for the catalog already) end with the objects that carry them.
+            if (CacheManager.HasInstance) UnityEngine.Object.DestroyImmediate(CacheManager.Instance.gameObject);
+            if (CoroutineHelper.HasInstance) UnityEngine.Object.DestroyImmediate(CoroutineHelper.Instance.gameObject);
             bool first = saved == null;
             if (first) saved = new Dictionary<FieldInfo, object>();
             for (var t = typeof(SurpriseryStore); t != typeof(object); t = t.BaseType)
@@ -122,16 +131,7 @@ namespace Tests
 
         static MachineRenderer Machine()
         {
-            var root = new GameObject("MachineScene");
-            root.SetActive(false);
-            var machine = root.AddComponent<MachineRenderer>();
-            machine.MachineView = new GameObject("MachineView");
-            machine.Machine = new GameObject("Machine");
-            machine.SupSprite = new GameObject("Surprise").AddComponent<SpriteRenderer>();
-            machine.ButtonAnim = new GameObject("Button").AddComponent<Animator>();
-            machine.MachineAnim = machine.Machine.AddComponent<Animator>();
-            machine.MachineView.SetActive(false);
-            root.SetActive(true);
+            var machine = PeldaNorPlayer.SurpriseryScenes.Machine();
             EngineHost.Step();
             return machine;
         }
@@ -201,10 +201,12 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                using (StartServer())
+                var recorder = new RecordingStore();
+                using (var server = StartServer())
                 {
                     CachePictures();
                     var store = StartStoreWithCatalog();
+                    MKDispatcher.Instance.RegisterStore(recorder);
                     RunUntil(() => store.DailyInfo != null && store.DailyInfo.texture != null);
                     Assert.True(store.IsDailySurpriseAvailable());
                     int daily = int.Parse(store.DailyInfo.id);
@@ -223,6 +225,9 @@ namespace Tests
                     Assert.Contains(daily, DBManager.Instance.GetSurprises(-1));
                     Assert.Equal(DateTime.Now.DayOfYear.ToString(), DBManager.Instance.GetSetting("last_daily_sup_unlock", ""));
                     Assert.False(store.IsDailySurpriseAvailable());
+                    // A guest's surprise is unlocked on the device only; the machine then shows the collection.
+                    Assert.DoesNotContain(server.Received, r => r.StartsWith("UNLOCK_SURPRISE"));
+                    Assert.Equal(MKConstants.SurpriseryScene, recorder.seen.OfType<MKOpenContentScene>().Single().SceneName);
 
                     // The next start on the same day offers none.
                     StartStoreWithCatalog();
@@ -524,80 +529,12 @@ namespace Tests
             });
         }
 
-        static GameObject Node(string name, Transform parent = null)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go;
-        }
-
-        static SurpriseCellItem CellItem(Transform cell, string name)
-        {
-            var go = Node(name, cell);
-            go.AddComponent<Button>();
-            var item = go.AddComponent<SurpriseCellItem>();
-            item.SurpriseImage = Node("Picture", go.transform).AddComponent<Image>();
-            item.LockedImage = Node("Lock", go.transform).AddComponent<Image>();
-            item.Animator = go.AddComponent<Animator>();
-            item.StarList = new List<Image>();
-            return item;
-        }
-
-        /// <summary>
-        /// The collection scene: the family tabs (a tab button prefab), the scroller of two-item
-        /// cells, the item view and the renderer over them.
-        /// </summary>
+        /// <summary>The collection scene as the surprise content loads it.</summary>
         static CollectionRenderer Collection()
         {
-            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            var prefabs = Node("Prefabs");
-            prefabs.SetActive(false);
-            var tab = Node("Tab", prefabs.transform);
-            var button = tab.AddComponent<TabButton>();
-            button.CollectionImage = Node("Logo", tab.transform).AddComponent<RawImage>();
-            button.ColorCircle = Node("Circle", tab.transform).AddComponent<Image>();
-            button.Animator = tab.AddComponent<Animator>();
-            var cell = Node("Cell", prefabs.transform).AddComponent<SurpriseCell>();
-            cell.Top = CellItem(cell.transform, "Top");
-            cell.Bottom = CellItem(cell.transform, "Bottom");
-
-            var root = Node("Collection");
-            root.GetComponent<RectTransform>().sizeDelta = new Vector2(1200, 800);
-            root.SetActive(false);
-            var renderer = root.AddComponent<CollectionRenderer>();
-            var tabs = Node("Tabs", root.transform);
-            Node("Container", tabs.transform).AddComponent<LayoutElement>();
-            renderer.TabManager = tabs.AddComponent<TabManager>();
-            renderer.TabManager.ButtonPrefab = tab;
-            renderer.TabManager.Container = tabs.transform.GetChild(0);
-            var scroller = Node("Scroller", root.transform);
-            scroller.GetComponent<RectTransform>().sizeDelta = new Vector2(1200, 600);
-            scroller.AddComponent<ScrollRect>();
-            scroller.AddComponent<EnhancedScroller>();
-            renderer.Scroller = scroller.AddComponent<SurpriseScroller>();
-            renderer.Scroller.CanvasRect = root.GetComponent<RectTransform>();
-            renderer.Scroller.CellPrefab = cell;
-
-            var view = Node("ItemView", root.transform).AddComponent<SurpriseItemView>();
-            view.RTransform = view.GetComponent<RectTransform>();
-            view.BoxAnimator = view.gameObject.AddComponent<Animator>();
-            view.SupriseAnimator = Node("Toy", view.transform).AddComponent<Animator>();
-            view.SupriseImage = view.SupriseAnimator.gameObject.AddComponent<Image>();
-            view.PlayButtons = new[] { Node("Play", view.transform).AddComponent<Button>() };
-            view.PlayContentButton = Node("PlayContent", view.transform).AddComponent<Button>();
-            view.PlayContentContainer = Node("ContentButtons", view.transform);
-            view.PlayButtonsContainer = Node("GameButtons", view.transform);
-            view.BlockPanel = Node("Block", view.transform);
-            view.StarList = Enumerable.Range(0, 3).Select(i => Node("Star" + i, view.transform).AddComponent<Animator>()).ToList();
-            renderer.SurpriseItemView = view;
-
-            renderer.CollectionView = Node("View", root.transform);
-            renderer.CameraObject = Node("CollectionCamera", root.transform);
-            renderer.Title = Node("Title", root.transform).AddComponent<Text>();
-            renderer.BackgroundList = new List<GameObject>();
-            root.SetActive(true);
+            var collection = PeldaNorPlayer.SurpriseryScenes.Collection();
             EngineHost.Step();
-            return renderer;
+            return collection;
         }
 
         static SurpriseCellItem Shown(CollectionRenderer collection, int id)
@@ -646,6 +583,51 @@ namespace Tests
 
                     Dispatch(new MK_SUP_CLOSE_ITEM());
                     Assert.Null(store.CurrentItem);
+                }
+            });
+        }
+
+        [Fact]
+        public void TheAppOpensTheCollectionAndTheMachineThroughTheContentManager()
+        {
+            UnityMain.Run(() =>
+            {
+                // The app starts to the hub, then its server answers (on the port of its links file, a copy).
+                int port;
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+                string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+                string bundles = Path.Combine(folder, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+                Directory.CreateDirectory(bundles);
+                File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", "surprisery"), Path.Combine(bundles, "surprisery"));
+                File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL http://127.0.0.1:" + port : l));
+                Application.streamingAssetsPath = folder;
+                PeldaNorPlayer.StartScenes.Register();
+                PeldaNorPlayer.SurpriseryScenes.Register();
+                DBManager.Instance.AddSetting("AcceptedARWarning", true);
+                UnityEngine.SceneManagement.SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+                Func<string, bool> shown = scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene && !AppNavigationStore.Instance.IsTransitioning;
+                Assert.True(EngineHost.RunUntil(() => shown(PeldaNorPlayer.StartScenes.HubScene), 3000));
+                using (var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot)))
+                {
+                    server.Start(port);
+                    RunUntil(() => InternetChecker.Instance.HasInternet);
+                    CachePictures();
+
+                    ContentManager.OpenSurprisery();
+                    RunUntil(() => shown(MKConstants.SurpriseryScene) && SurpriseryStore.Instance.SIUpToDate);
+                    var collection = UnityEngine.Object.FindObjectOfType<CollectionRenderer>();
+                    EngineHost.Step();
+                    Assert.Equal(2, collection.TabManager.Container.GetComponentsInChildren<TabButton>().Length);
+                    Assert.Contains(server.Received, r => r.StartsWith("GET_SURPRISERYCATALOG"));
+
+                    ContentManager.OpenMachine();
+                    RunUntil(() => shown(MKConstants.MachineScene));
+                    Assert.Equal(Flux.SurpriseryRenderState.MACHINE, SurpriseryStore.Instance.RenderState);
+                    Assert.NotNull(UnityEngine.Object.FindObjectOfType<MachineRenderer>());
                 }
             });
         }
