@@ -1,8 +1,6 @@
 using UnityEngine;
 using Flux;
-using Newtonsoft.Json;
 using PeldaNor;
-using Zenject;
 
 namespace PeldaNor
 {
