@@ -66,7 +66,6 @@ namespace PeldaNorPlayer
             var board = boardGo.AddComponent<BoardManager>();
             board.SegmentData = LevelData();
             board.BoardRoot = boardGo.transform;
-            boardGo.AddComponent<BoardRenderer>().Board = board;
 
             // The rig the view pans with: camera, cannon, walls.
             var rig = Child(root.transform, "Camera Rig");
@@ -112,6 +111,9 @@ namespace PeldaNorPlayer
             laser.SegmentTwo = Line(laserGo.transform, "Segment Two");
             laser.ScrollSpeed = 2f;
             cannon.CannonLaser = laser;
+
+            // The board is built once the view can follow its first pan.
+            boardGo.AddComponent<BoardRenderer>().Board = board;
 
             // The UI.
             var canvas = Child(root.transform, "Canvas");

@@ -204,6 +204,8 @@ namespace Tests
                 Assert.Equal(2 * width - 1, store.InitialSegmentLength);
                 Assert.Equal(4, board.SegmentColorList.Count);
                 Assert.NotNull(Cannon.PivotOne.GetComponentInChildren<ColoredBubble>());
+                // A board this long shows its progression bar.
+                Assert.True(GameObject.Find("Progression").GetComponent<ProgressionRenderer>().Root.activeSelf);
             });
         }
 

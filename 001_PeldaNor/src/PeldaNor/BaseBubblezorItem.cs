@@ -50,10 +50,7 @@ namespace PeldaNor
                 m_Collider = GetComponent<Collider2D>();
 
             if (m_Animator != null)
-            {
-                m_Animator.enabled = true;
                 m_Animator.SetTrigger(TriggerName);
-            }
         }
 
         public void SetState(BubbleState state)

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using FluxUnity;
 using UnityEngine;
@@ -79,13 +78,6 @@ namespace PeldaNor
 
             Map.RefreshSegment();
             RefreshColors();
-            // A frame later every renderer of the scene has registered for the first pan.
-            StartCoroutine(FirstPan());
-        }
-
-        private IEnumerator FirstPan()
-        {
-            yield return null;
             Pan();
         }
 
