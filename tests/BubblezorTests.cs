@@ -344,6 +344,27 @@ namespace Tests
 
         // ---------------- rules ----------------
 
+        [Fact]
+        public void AMulticolourBubbleJoinsAGroupOfAnyColour()
+        {
+            var level = Level((0, 0, BubbleItemType.COLORED, 1), (1, 0, BubbleItemType.GOAL, 0), (2, -1, BubbleItemType.COLORED, 2),
+                (3, -1, BubbleItemType.MULTICOLOR, 0));
+            Play(level, () =>
+            {
+                var observer = new Observer();
+                Open(new SurpriseProgress(0), observer);
+                // Alone with one bubble of colour 2 it makes no group.
+                Assert.Empty(Board.MatchGroup(Board.Map.Get(3, -1)));
+
+                Fire(WorldOf(3, -1), C(2), observer);
+
+                // Two of colour 2 with the multicolour one make three: they pop, beside the goal.
+                Assert.Equal(3, observer.Last<BubbleAddResultEvent>().PopNum);
+                Assert.True(Board.GoalFreed);
+                Assert.NotNull(At(0, 0));
+            });
+        }
+
         class Item : IBubblezorItem
         {
             public BubbleItemType Type { get { return BubbleItemType.COLORED; } }
