@@ -20,6 +20,8 @@ namespace PeldaNorPlayer
             StartScenes.Register();
             StoryPlayerScenes.Register();
             VideoScenes.Register();
+            BubblezorScenes.Register();
+            SurpriseryScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;
@@ -69,6 +71,9 @@ namespace PeldaNorPlayer
                 EngineHost.RunUntil(() => HubNavigatorStore.IntroAlreadySeen, 600);
                 EngineHost.Run(10);
                 Console.WriteLine("[Player] intro finished; focused island: " + HubNavigatorStore.Instance.FocusedIsland.Item.EnglishTitle);
+                var portrait = UnityEngine.Object.FindObjectOfType<HubUIAvatarPortraitRenderer>();
+                Console.WriteLine("[Player] portrait: " + portrait.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text
+                    + ", stars: " + portrait.transform.Find("Stars/Count").GetComponent<UnityEngine.UI.Text>().text);
             }
             else
             {

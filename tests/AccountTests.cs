@@ -58,27 +58,12 @@ namespace Tests
         {
             int port = new Uri(server.BaseUrl).Port;
             server.Stop();
-            RegisterPureStores(AppNavigationStore.Instance);
             StartScenes.Register();
             DBManager.Instance.AddSetting("AcceptedARWarning", true);
             DBManager.Instance.AddSetting("number_of_sessions", 1);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
             RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
-            RegisterPureStores(LanguageStore.Instance, SurpriseryStore.Instance, AppConfigStore.Instance);
             server.Start(port);
-        }
-
-        /// <summary>
-        /// The plain stores register with their dispatcher once, when first made; a fresh app has
-        /// them registered again after an earlier test's app cleared the dispatchers.
-        /// </summary>
-        static void RegisterPureStores(params IFluxStore[] stores)
-        {
-            foreach (IFluxStore store in stores)
-            {
-                if (!MKDispatcher.Instance.IsStoreRegistered(store.FluxStoreID))
-                    MKDispatcher.Instance.RegisterStore(store);
-            }
         }
 
         /// <summary>Opens the user manager from the hub and waits for the screen the sync leads to.</summary>
@@ -187,7 +172,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LoginRemembersTheUserAndChildForTheNextStart()
+        public void LoginAndLogoutAreRememberedForTheNextStart()
         {
             Run(server =>
             {
@@ -204,6 +189,16 @@ namespace Tests
                 Assert.False(Store.CurrentUser.IsGuest);
                 Assert.Equal("ana@mail.test", Store.CurrentUser.Email);
                 Assert.Equal("Leo", Store.CurrentChild.Avatar.Name);
+
+                // Logging out from the menu bar: the guest is back, and stays after the next start.
+                RunUntil(() => !AppNavigationStore.Instance.IsTransitioning);
+                OpenUserManager<MenubarRenderer>(UserManagerRenderState.AvatarList).Logout();
+                PressOk();
+                RunUntil(() => Store.CurrentUser.IsGuest && SceneManager.GetActiveScene().name == StartScenes.HubScene);
+                Assert.Contains(server.Received, r => r.StartsWith("LOGOUT"));
+                MKDispatcher.Instance.UnregisterStore(Store);
+                Object.DestroyImmediate(Store.gameObject);
+                Assert.True(Store.CurrentUser.IsGuest);
             });
         }
         [Fact]
@@ -306,7 +301,9 @@ namespace Tests
                 Assert.DoesNotContain(server.Received, r => r.StartsWith("DELETE_AVATAR"));
                 MessageBox.Instance.Cancel();
 
-                // What the cell dispatches once the server confirms the deletion.
+                // What the cell dispatches once the server confirms the deletion (its reply comes
+                // within the frame here, while the confirmation box still shows, and its message
+                // would be dropped).
                 MKDispatcher.Instance.Dispatch(new MK_USR_DEL_AVATAR { Child = mia });
                 Assert.Equal(new[] { "Leo" }, Store.CurrentUser.Children.Values.Select(c => c.Avatar.Name));
                 Assert.Equal(new[] { "Leo" }, DBManager.Instance.GetUser("cy@mail.test").Children.Values.Select(c => c.Avatar.Name));
@@ -341,6 +338,13 @@ namespace Tests
                 var settings = Object.FindObjectOfType<SettingsRenderer>();
                 settings.NameField.text = "Edna";
                 Assert.Equal(SectionStatus.Changed, Store.SectionStatus);
+                settings.SetGender();
+                MessageBox.Instance.GenderControl.MaleButton.isOn = true;
+                PressOk();
+                settings.SetStorage();
+                MessageBox.Instance.SliderControl.Slider.value = 300;
+                PressOk();
+                Assert.Equal("300MB", settings.StorageField.text);
 
                 menubar.ShowAvatarList();
                 Assert.Equal(SectionStatus.Confirmation, Store.SectionStatus);
@@ -350,7 +354,9 @@ namespace Tests
                 Assert.Equal(SectionStatus.OK, Store.SectionStatus);
                 Assert.Equal("Edna", Store.CurrentUser.FirstName);
                 Assert.Equal("Edna", DBManager.Instance.GetUser("ed@mail.test").FirstName);
-                Assert.Contains(server.Received, r => r.StartsWith("UPDATE_SETTINGS") && r.Contains("\"firstname\": \"Edna\""));
+                Assert.Contains(server.Received, r => r.StartsWith("UPDATE_SETTINGS") && r.Contains("\"firstname\": \"Edna\"") && r.Contains("\"gender\": \"M\""));
+                Assert.Equal("M", Store.CurrentUser.Gender);
+                Assert.Equal(300, PeldaNor.Cache.CacheManager.Instance.GetStorage());
                 Assert.Contains(server.Received, r => r.StartsWith("UPDATE_NOTIFICATIONS"));
 
                 // The locale changes the language of the screens.
