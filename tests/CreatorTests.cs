@@ -453,5 +453,108 @@ namespace Tests
                 Assert.Equal(1, player.Store.ChoicesResults.ImageChoiceResults.Single().SelectedOptionIndex);
             });
         }
+
+        [Fact]
+        public void CyosPathBranchLeadsToItsPageAndOnceEveryBranchIsReadToTheEnd()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                foreach (var name in new[] { "close", "a", "b", "c" })
+                    player.Image(name, Color.gray);
+                var branches = string.Join(",", new[] { "a", "b", "c" }.Select(n => "{\"DisplayTitle\":{\"String\":\"Path " + n + "\"},\"BackgroundImage\":" + Img(n) + "}"));
+                var story = CyosStory("\"StoryPath\":{\"ChooseBranchWhenLeavingPages\":[0,1,2],\"BranchPages\":[" + branches + "],\"CanGoToPages\":[1,2],\"EndStory\":3}", "", "", "", "");
+
+                player.Start(story);
+                player.WaitForPage(0);
+                StoryAction.GoToNextPage.Perform();
+                // Leaving the page asks for a branch first: two not yet chosen branches are offered.
+                Assert.True(EngineHost.RunUntil(() => player.PathChoice.gameObject.activeInHierarchy, 60));
+                Assert.Equal(StoryNavigationStore.State.Page, player.Nav.CurrentState);
+                Assert.Equal("Path a", player.PathChoice.Option1Renderer.TitleRenderer.text);
+                Assert.Equal("Path b", player.PathChoice.Option2Renderer.TitleRenderer.text);
+                player.PathChoice.Option1Renderer.SelectOption();
+
+                int first = player.Store.ChoicesResults.PathBranchResults.Single().WentTo;
+                Assert.Contains(first, new[] { 1, 2 });
+                player.WaitForPage(first);
+
+                // From the first branch page the remaining branch is offered (a was chosen).
+                StoryAction.GoToNextPage.Perform();
+                Assert.True(EngineHost.RunUntil(() => player.PathChoice.gameObject.activeInHierarchy, 60));
+                Assert.Equal("Path b", player.PathChoice.Option1Renderer.TitleRenderer.text);
+                player.PathChoice.Option1Renderer.SelectOption();
+                player.WaitForPage(3 - first);
+
+                // Every branch page read: leaving goes to the end page.
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(3);
+            });
+        }
+
+        [Fact]
+        public void CyosTypedWordFillsTheCodeTextAndAProfaneWordIsRefused()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos("ugly", "stinky");
+                player.Image("close", Color.gray);
+                var story = CyosStory("\"TextChoices\":[{\"Code\":\"PET\",\"Options\":[{\"Text\":{\"String\":\"dragon\"}},{\"Text\":{\"String\":\"{text_input}\"}}]}]," +
+                    "\"AvatarName\":{\"CodeToReplace\":\"ME\"}", "\"Elements\":[" + Text("{ME} has a {PET}", true) + "]");
+
+                player.Start(story, "Mia");
+                // The page's text holds an unanswered choice: the animation waits behind the picker.
+                Assert.True(EngineHost.RunUntil(() => player.TextChoice.gameObject.activeInHierarchy, 600));
+                var options = player.TextChoice.GetComponentsInChildren<StoryTextChoiceOptionRenderer>();
+                Assert.Equal(2, options.Length);
+                Assert.Equal("dragon", options[0].OptionDisplayTextRenderer.text);
+                Assert.True(options[1].CustomTextInputField.gameObject.activeSelf);
+
+                options[1].CustomTextInputField.text = "Ugly";
+                options[1].UserFinishedInputEdit();
+                Assert.True(options[1].ProfanityFilterRemainder.activeSelf);
+                Assert.False(player.TextChoice.DoneButton.enabled);
+                EngineHost.RunUntil(() => options[1].CustomTextInputField.gameObject.activeSelf, 600);
+
+                options[1].CustomTextInputField.text = "Rex";
+                options[1].UserFinishedInputEdit();
+                Assert.True(player.TextChoice.DoneButton.enabled);
+                player.TextChoice.DoneButton.onClick.Invoke();
+
+                Assert.Equal("Rex", player.Store.ChoicesResults.TextChoiceResults.Single().ChoiceResult);
+                Assert.False(player.TextChoice.gameObject.activeSelf);
+                Assert.Equal("Mia has a Rex", player.Text(0));
+            });
+        }
+
+        [Fact]
+        public void CyosReachingAGoalChangesTheArtAndTextThatDependOnIt()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                foreach (var name in new[] { "close", "face", "sad", "glad" })
+                    player.Image(name, Color.gray);
+                var story = CyosStory("\"StoryGoals\":[{\"ReachPage\":2}]," +
+                    "\"GoalTexts\":[{\"TextCodeToReplace\":\"MOOD\",\"TextWithoutAnyGoal\":\"sad\",\"TextAfterOneGoal\":\"happy\"}]," +
+                    "\"GoalImages\":[{\"ImageToReplace\":" + Img("face") + ",\"ImageBeforeGoalsReached\":" + Img("sad") + ",\"ImageAfterOneGoalReached\":" + Img("glad") + "}]",
+                    "\"BackgroundImage\":" + Img("face") + ",\"Elements\":[" + Text("I am {MOOD}") + "]", "", "\"BackgroundImage\":" + Img("face") + ",\"Elements\":[" + Text("I am {MOOD}") + "]");
+
+                player.Start(story);
+                player.WaitForPage(0);
+                Assert.Equal("I am sad", player.Text(0));
+                var goalImage = story.Customization.GoalImages[0];
+                Assert.Same(goalImage.ImageBeforeGoalsReached.MainSprite, player.Background);
+
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(1);
+                Assert.Equal(0, player.Store.NumGoalsReached);
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(2);
+                Assert.Equal(1, player.Store.NumGoalsReached);
+                Assert.Equal("I am happy", player.Text(0));
+                Assert.Same(goalImage.ImageAfterOneGoalReached.MainSprite, player.Background);
+            });
+        }
     }
 }
