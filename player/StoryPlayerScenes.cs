@@ -41,6 +41,7 @@ namespace PeldaNorPlayer
 
             var customizableRoot = new GameObject("Customizable Story", typeof(RectTransform));
             customizableRoot.transform.SetParent(scene.transform, false);
+            CustomizableStoryScenes.BuildStoryMakerHost(customizableRoot);
 
             sceneComponent.NonCustomizableStoryRoot = storyRoot;
             sceneComponent.CustomizableStoryRoot = customizableRoot;

@@ -333,18 +333,6 @@ namespace Tests
             }
         }
 
-        static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        static T Add<T>(GameObject parent, string name) where T : Component
-        {
-            return Child(parent, name).AddComponent<T>();
-        }
-
         static Cyos BuildCyos(params string[] profanity)
         {
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
@@ -352,61 +340,13 @@ namespace Tests
             var root = new GameObject("Customizable Story", typeof(RectTransform));
             root.SetActive(false);
             var content = StoryPlayerScenes.BuildPlayer(root);
-            root.AddComponent<StoryCustomizationStore>();
-
-            var canvas = Add<Canvas>(root, "Customization");
-            var imageChoice = Add<StoryImageChoiceRenderer>(canvas.gameObject, "Image choice");
-            imageChoice.NextImageButton = Add<Button>(imageChoice.gameObject, "Next");
-            imageChoice.PreviousImageButton = Add<Button>(imageChoice.gameObject, "Previous");
-            imageChoice.SelectImageButton = Add<Button>(imageChoice.gameObject, "Select");
-            imageChoice.CurrentImage = Add<Image>(imageChoice.gameObject, "Image");
-            imageChoice.Title = Add<Text>(imageChoice.gameObject, "Title");
-            imageChoice.Root = imageChoice.GetComponent<RectTransform>();
-
-            var pathChoice = Add<StoryPathBranchChoiceRenderer>(canvas.gameObject, "Path choice");
-            pathChoice.TitleRenderer = Add<Text>(pathChoice.gameObject, "Title");
-            pathChoice.Root = pathChoice.GetComponent<RectTransform>();
-            pathChoice.Option1Renderer = Add<StoryPathBranchChoiceOptionRenderer>(pathChoice.gameObject, "Option 1");
-            pathChoice.Option2Renderer = Add<StoryPathBranchChoiceOptionRenderer>(pathChoice.gameObject, "Option 2");
-            foreach (var option in new[] { pathChoice.Option1Renderer, pathChoice.Option2Renderer })
-            {
-                option.TitleRenderer = Add<Text>(option.gameObject, "Title");
-                option.OptionImageRenderer = Add<Image>(option.gameObject, "Image");
-            }
-
-            var textChoice = Add<StoryTextChoiceRenderer>(canvas.gameObject, "Text choice");
-            textChoice.Container = textChoice.GetComponent<RectTransform>();
-            textChoice.OptionIconSprites = new Sprite[3];
-            textChoice.OptionIconTexts = new[] { "A", "B", "C" };
-            textChoice.ProfanityFilterStrings = profanity;
-            textChoice.DoneButton = Add<Button>(textChoice.gameObject, "Done");
-            textChoice.DoneButton.targetGraphic = textChoice.DoneButton.gameObject.AddComponent<Image>();
-            Add<Text>(textChoice.DoneButton.gameObject, "Label");
-            var option0 = Add<StoryTextChoiceOptionRenderer>(Child(textChoice.gameObject, "Options"), "Option");
-            option0.OptionDisplayTextRenderer = Add<Text>(option0.gameObject, "Text");
-            option0.CustomTextInputField = Add<InputField>(option0.gameObject, "Input");
-            option0.CustomTextInputField.placeholder = Add<Text>(option0.CustomTextInputField.gameObject, "Placeholder");
-            option0.CustomTextInputField.textComponent = Add<Text>(option0.CustomTextInputField.gameObject, "Typed");
-            option0.OptionIconImageRenderer = Add<Image>(option0.gameObject, "Icon");
-            option0.OptionIconTextRenderer = Add<Text>(option0.gameObject, "Icon text");
-            option0.InputFieldLimitReminder = Add<Text>(option0.gameObject, "Limit");
-            option0.InputFieldLimitStringFormat = "{0}/12";
-            option0.ProfanityFilterRemainder = Child(option0.gameObject, "Not that word");
-            textChoice.BaseOptionRendererer = option0;
-
-            var cyos = root.AddComponent<CreateYourOwnStoryDelegate>();
-            cyos.StoryRenderer = root.GetComponent<StoryRenderer>();
-            cyos.StoryCustomizationRootCanvas = canvas;
-            cyos.StoryImageChoiceRenderer = imageChoice;
-            cyos.StoryPathBranchChoiceRenderer = pathChoice;
-            cyos.StoryTextChoiceRenderer = textChoice;
-            content.CreateYourOwnStoryDelegate = cyos;
+            var cyos = CustomizableStoryScenes.AddCustomization(root, content, profanity);
             root.SetActive(true);
             EngineHost.Step();
 
             var baseDir = Path.Combine(Application.persistentDataPath, "story");
             Directory.CreateDirectory(baseDir);
-            return new Cyos { Content = content, Delegate = cyos, ImageChoice = imageChoice, PathChoice = pathChoice, TextChoice = textChoice, BaseUrl = new Uri(baseDir).AbsoluteUri };
+            return new Cyos { Content = content, Delegate = cyos, ImageChoice = cyos.StoryImageChoiceRenderer, PathChoice = cyos.StoryPathBranchChoiceRenderer, TextChoice = cyos.StoryTextChoiceRenderer, BaseUrl = new Uri(baseDir).AbsoluteUri };
         }
 
         static string Img(string name) { return "{\"URL\":\"/img/" + name + ".png\",\"AssetName\":\"" + name + ".png\",\"UniqueIdentifier\":\"" + name + "\"}"; }
