@@ -25,6 +25,8 @@ namespace PeldaNorPlayer
             host.CreateYourOwnStoryDelegate = AddCustomization(root, content, ProfanityFilterStrings);
             host.AvatarDatabase = AvatarDatabase();
             host.LocalSurpriseDatabase = ScriptableObject.CreateInstance<StoryMakersLocalSurpriseDatabase>();
+            // The library is in the scene too, so that a story finished here is saved to the shelf.
+            root.AddComponent<StoryMakersLibraryStore>().AvatarDatabase = host.AvatarDatabase;
             return host;
         }
 

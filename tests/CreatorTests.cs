@@ -11,6 +11,7 @@ using PeldaNorPlayer;
 using StoryPlayer;
 using StoryPlayer.CreateYourOwnStory;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -494,6 +495,76 @@ namespace Tests
                 Assert.Equal(1, player.Store.NumGoalsReached);
                 Assert.Equal("I am happy", player.Text(0));
                 Assert.Same(goalImage.ImageAfterOneGoalReached.MainSprite, player.Background);
+            });
+        }
+
+        [Fact]
+        public void StoryMakersStoryMadeWithAvatarAndSurpriseIsSavedAndReadBackInThePlayer()
+        {
+            UnityMain.Run(() =>
+            {
+                try
+                {
+                    Application.streamingAssetsPath = null;
+                    if (MKDispatcher.Instance.GetStore(AppNavigationStore.Instance.FluxStoreID) == null)
+                        MKDispatcher.Instance.RegisterStore(AppNavigationStore.Instance);
+                    StartScenes.Register();
+                    StoryPlayerScenes.Register();
+                    SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+                    Assert.True(EngineHost.RunUntil(() =>
+                    {
+                        var box = StartScenes.ShownMessageBox();
+                        if (box != null) StartScenes.PressOk(box);
+                        return SceneManager.GetActiveScene().name == StartScenes.HubScene;
+                    }, 2000));
+
+                    var files = new Cyos { BaseUrl = new Uri(Path.Combine(Application.persistentDataPath, "made")).AbsoluteUri };
+                    files.Image("close", Color.gray);
+                    var dir = new Uri(files.BaseUrl).LocalPath;
+                    File.WriteAllBytes(Path.Combine(dir, "robot.png"), new Texture2D(4, 4).EncodeToPNG());
+                    File.WriteAllText(Path.Combine(dir, "story.json"), "{\"Name\":\"Forest\",\"Type\":1,\"CloseButton\":" + Img("close") +
+                        ",\"Customization\":{\"AvatarName\":{\"CodeToReplace\":\"ME\"},\"SurpriseName\":{\"CodeToReplace\":\"IT\"}}" +
+                        ",\"Pages\":[{\"Name\":\"p0\",\"Elements\":[" + Text("{ME} meets {IT}") + "]},{\"Name\":\"p1\"}]}");
+                    var avatar = new StoryMakersAvatar { Name = "Mia", ImageDatabaseIndex = 2 };
+                    var surprise = new StoryMakersSurprise { Name = "Robot", ImageURL = new Uri(Path.Combine(dir, "robot.png")).AbsoluteUri };
+                    string storyUrl = new Uri(Path.Combine(dir, "story.json")).AbsoluteUri;
+
+                    ContentManager.OpenStoryPlayer(new CreateStory { Avatar = avatar, Surprise = surprise, StoryURL = storyUrl });
+                    var player = new Cyos();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryPlayerScenes.SceneName && StoryNavigationStore.InstanceExists
+                        && player.Nav.CurrentState == StoryNavigationStore.State.Page && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
+                    EngineHost.Run(5);
+                    Assert.Equal("Mia meets Robot", player.Text(0));
+
+                    StoryAction.GoToNextPage.Perform();
+                    player.WaitForPage(1);
+                    StoryAction.ExitStory.Perform();
+                    var library = StoryMakersLibraryStore.Instance;
+                    Assert.True(EngineHost.RunUntil(() => library.Database.Stories.Count == 1, 600));
+                    var saved = library.Database.Stories[0];
+                    Assert.Equal("Forest", saved.StoryName);
+                    Assert.Equal("Mia", saved.AvatarUsed.Name);
+
+                    // The Story Makers content is not installed here, so the child goes back home;
+                    // read back from the shelf, the player opens it with the same avatar and surprise.
+                    ContentManager.CloseExternalContent();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
+                    ContentManager.OpenStoryPlayer(new ReadCreatedStory { Avatar = saved.AvatarUsed, Surprise = saved.SurpriseUsed, StoryURL = saved.StoryURL, ChoicesMade = saved.ChoicesMade });
+                    Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryPlayContext.Current != null
+                        && StoryPlayContext.Current.IsReadingCreatedStory() && player.Nav.CurrentState == StoryNavigationStore.State.Page
+                        && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
+                    EngineHost.Run(5);
+                    Assert.Equal("Mia meets Robot", player.Text(0));
+                }
+                finally
+                {
+                    for (int id = 0; id <= ActionLog.StoreID; id++)
+                    {
+                        var store = MKDispatcher.Instance.GetStore(id);
+                        if (store is MonoBehaviour || store is ActionLog)
+                            MKDispatcher.Instance.UnregisterStore(store);
+                    }
+                }
             });
         }
     }

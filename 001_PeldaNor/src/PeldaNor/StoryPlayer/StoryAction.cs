@@ -61,16 +61,16 @@ namespace PeldaNor.StoryPlayer {
 		/// </summary>
 		public void Perform()
 		{
-			Perform(true);
+			Perform(false);
 		}
 
 		/// <summary>
-		/// The navigation delegate may stop the action first, unless askNavigationDelegate is false
-		/// (a delegate performing its own choice).
+		/// The navigation delegate may stop the action first, unless force is true (the exit
+		/// handler confirming its own exit, which must not be asked again).
 		/// </summary>
-		public void Perform(bool askNavigationDelegate)
+		public void Perform(bool force)
 		{
-			if (askNavigationDelegate && StoryPlayContext.Current.NavigationDelegate.WillPerformAction(this) == StoryNavigationDelegateResponse.Stop)
+			if (!force && StoryPlayContext.Current.NavigationDelegate.WillPerformAction(this) == StoryNavigationDelegateResponse.Stop)
 			{
 				return;
 			}
