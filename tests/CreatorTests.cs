@@ -555,6 +555,8 @@ namespace Tests
                         && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
                     EngineHost.Run(5);
                     Assert.Equal("Mia meets Robot", player.Text(0));
+                    ContentManager.CloseExternalContent();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
                 }
                 finally
                 {
