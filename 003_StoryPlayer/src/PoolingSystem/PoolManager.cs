@@ -81,43 +81,4 @@ namespace PoolingSystem
 		}
 	}
 
-	/// <summary>
-	/// The component forms of a pool's spawn and despawn.
-	/// </summary>
-	public static class PoolComponentExtensions
-	{
-		public static T Spawn<T>(this Pool pool, T prefab) where T : Component
-		{
-			GameObject go = pool.Spawn(prefab.gameObject);
-			return go != null ? go.GetComponent<T>() : null;
-		}
-
-		/// <summary>
-		/// Spawns a copy that goes back to the pool after duration seconds (an effect that plays out).
-		/// </summary>
-		public static T SpawnForDuration<T>(this Pool pool, T prefab, float duration) where T : Component
-		{
-			return SpawnForDuration(pool, prefab, prefab.transform.position, prefab.transform.rotation, duration);
-		}
-
-		public static T SpawnForDuration<T>(this Pool pool, T prefab, Vector3 position, Quaternion rotation, float duration) where T : Component
-		{
-			GameObject go = pool.Spawn(prefab.gameObject, position, rotation);
-			if (go == null)
-				return null;
-			pool.Despawn(go, duration);
-			return go.GetComponent<T>();
-		}
-
-		public static void Despawn(this Pool pool, Component item)
-		{
-			Despawn(pool, item, 0f);
-		}
-
-		public static void Despawn(this Pool pool, Component item, float delay)
-		{
-			if (item != null)
-				pool.Despawn(item.gameObject, delay);
-		}
-	}
 }
