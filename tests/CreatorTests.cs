@@ -1,0 +1,573 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using AssetBundles;
+using FluxUnity;
+using PeldaNor;
+using PeldaNor.Creator;
+using PeldaNor.StoryPlayer;
+using PeldaNorPlayer;
+using StoryPlayer;
+using StoryPlayer.CreateYourOwnStory;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>
+    /// The story-maker jobs: the Creator colouring book (gen-1 CreatorStore driven by CREATOR_*
+    /// actions), the Story Makers library, and create-your-own-story through the player.
+    /// </summary>
+    public class CreatorTests
+    {
+        // ---------------- Creator ----------------
+
+        /// <summary>
+        /// A drawing prefab as its bundle holds it: numbered parts, each a sprite with its part
+        /// renderer; the host answers it for the "creator_drawings" bundle.
+        /// </summary>
+        static GameObject DrawingPrefab(string name, int parts)
+        {
+            var prefab = new GameObject(name);
+            prefab.SetActive(false);
+            for (int i = 0; i < parts; i++)
+            {
+                var part = new GameObject("part" + i, typeof(SpriteRenderer));
+                part.transform.SetParent(prefab.transform, false);
+                var partRenderer = part.AddComponent<DrawingPartRenderer>();
+                partRenderer.DrawingPartIndex = i;
+            }
+            AssetBundleManager.Register("creator_drawings", name, prefab);
+            return prefab;
+        }
+
+        /// <summary>The Creator scene: the store with its gallery, and the scene renderer that loads the first drawing.</summary>
+        static CreatorStore BuildCreator(params Drawing[] drawings)
+        {
+            var bundles = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            Directory.CreateDirectory(Path.Combine(bundles, "asset_bundles"));
+            Application.streamingAssetsPath = bundles;
+
+            var scene = new GameObject("Creator");
+            scene.SetActive(false);
+            var store = scene.AddComponent<CreatorStore>();
+            store.Gallery = new Gallery { Drawings = drawings.ToList() };
+            ((ISerializationCallbackReceiver)store.Gallery).OnAfterDeserialize();
+            var sceneRenderer = scene.AddComponent<CreatorSceneRenderer>();
+            sceneRenderer.AnimatorList = new System.Collections.Generic.List<Animator>();
+            scene.SetActive(true);
+            return store;
+        }
+
+        static void WaitForDrawing(CreatorStore store, int index)
+        {
+            Assert.True(EngineHost.RunUntil(() => store.CurrentDrawing != null && store.CurrentDrawing.Loaded && store.CurrentDrawingIndex == index && store.CanSwitchDrawings, 60));
+        }
+
+        static void Dispatch(Flux.FluxActionType type, object payload = null)
+        {
+            Flux.FluxDispatcher.Instance.Dispatch(new Flux.FluxAction(type, payload));
+        }
+
+        [Fact]
+        public void CreatorFillingAPartRecordsItsColourAndTheDrawingKeepsIt()
+        {
+            UnityMain.Run(() =>
+            {
+                var cat = DrawingPrefab("cat", 2);
+                DrawingPrefab("dog", 1);
+                var store = BuildCreator(new Drawing { PrefabName = "cat" }, new Drawing { PrefabName = "dog" });
+                WaitForDrawing(store, 0);
+                Assert.Equal(2, store.CurrentDrawing.Parts.Count);
+
+                // The page shows the loaded drawing; a tap on part 1 fills it with the picked colour.
+                var shown = Object.Instantiate(store.CurrentDrawing.Prefab);
+                shown.SetActive(true);
+                Dispatch(Flux.FluxActionType.CREATOR_SELECT_COLOR, Color.red);
+                var part1 = shown.transform.GetChild(1).GetComponent<DrawingPartRenderer>();
+                part1.OnPointerClick(null);
+
+                Assert.Equal(Color.red, store.GetPartColor(1));
+                Assert.Equal(Color.white, store.GetPartColor(0));
+                Assert.Equal(Color.red, part1.GetComponent<SpriteRenderer>().color);
+
+                // Going to the next drawing and back finds the colouring kept with the drawing.
+                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_NEXT_DRAWING);
+                WaitForDrawing(store, 1);
+                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_PREV_DRAWING);
+                WaitForDrawing(store, 0);
+                Assert.Equal(Color.red, store.GetPartColor(1));
+            });
+        }
+
+        [Fact]
+        public void CreatorMixingTwoColoursAndTheRubber()
+        {
+            UnityMain.Run(() =>
+            {
+                DrawingPrefab("cat", 1);
+                var store = BuildCreator(new Drawing { PrefabName = "cat" });
+                WaitForDrawing(store, 0);
+
+                Dispatch(Flux.FluxActionType.CREATOR_SELECT_COLOR, Color.red);
+                Dispatch(Flux.FluxActionType.CREATOR_SELECT_COLOR, Color.blue);
+                Dispatch(Flux.FluxActionType.CREATOR_MIX_COLORS);
+                Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.CurrentColor);
+
+                // The rubber paints white and leaves the mixer as it was.
+                Dispatch(Flux.FluxActionType.CREATOR_SELECT_ERASER);
+                Assert.Equal(Color.white, store.CurrentColor);
+                Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.ColorMixerLeftColor);
+            });
+        }
+
+        [Fact]
+        public void CreatorDrawingWithAStarCostStaysLockedUntilTheChildUnlocksIt()
+        {
+            UnityMain.Run(() =>
+            {
+                var free = new Drawing { PrefabName = "cat" };
+                var priced = new Drawing { PrefabName = "lion", StarsCost = 5 };
+                var child = new Child(41);
+
+                Assert.False(free.IsLocked(child));
+                Assert.True(priced.IsLocked(child));
+
+                child.AProgress.UnlockDrawing(priced.Name);
+                child.AProgress.Save();
+                Assert.False(priced.IsLocked(child));
+                // The unlock is kept in the child's saved progress.
+                Assert.False(priced.IsLocked(new Child(41)));
+                Assert.True(priced.IsLocked(new Child(42)));
+            });
+        }
+
+        [Fact]
+        public void CreatorGalleryListsTheDrawingsAndOpensTheTappedOne()
+        {
+            UnityMain.Run(() =>
+            {
+                DrawingPrefab("cat", 1);
+                DrawingPrefab("dog", 1);
+                var store = BuildCreator(new Drawing { PrefabName = "cat" }, new Drawing { PrefabName = "dog", StarsCost = 3 });
+                // Each drawing's thumbnail is the "thumbnail" asset of the bundle named after it.
+                foreach (var name in new[] { "cat", "dog" })
+                {
+                    var folder = Path.Combine(Application.streamingAssetsPath, "asset_bundles", name);
+                    Directory.CreateDirectory(folder);
+                    File.WriteAllBytes(Path.Combine(folder, "thumbnail.png"), new Texture2D(4, 4).EncodeToPNG());
+                }
+                WaitForDrawing(store, 0);
+
+                Dispatch(Flux.FluxActionType.CREATOR_OPEN_GALLERY);
+                Assert.Equal(CreatorStore.NavigationState.Gallery, store.CurrentNavState);
+
+                var cells = store.Gallery.Drawings.Select(drawing =>
+                {
+                    var cell = new GameObject("Item " + drawing.Index, typeof(RectTransform)).AddComponent<GalleryDrawingRenderer>();
+                    cell.ThumbnailRenderer = new GameObject("Thumbnail", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+                    cell.StarsRootTransform = new GameObject("Stars").transform;
+                    cell.StarsRequiredText = new GameObject("Stars text", typeof(RectTransform)).AddComponent<UnityEngine.UI.Text>();
+                    cell.Drawing = drawing;
+                    return cell;
+                }).ToList();
+                Assert.True(EngineHost.RunUntil(() => cells.All(c => c.ThumbnailRenderer.overrideSprite != null), 60));
+                Assert.False(cells[0].StarsRootTransform.gameObject.activeSelf);
+                Assert.Equal("3", cells[1].StarsRequiredText.text);
+
+                cells[1].OnPointerClick(null);
+                WaitForDrawing(store, 1);
+                Assert.Equal(CreatorStore.NavigationState.Drawing, store.CurrentNavState);
+            });
+        }
+
+        [Fact]
+        public void CreatorDrawingSwitchesAreRefusedWhileOneIsLoading()
+        {
+            UnityMain.Run(() =>
+            {
+                DrawingPrefab("cat", 1);
+                DrawingPrefab("dog", 1);
+                var store = BuildCreator(new Drawing { PrefabName = "cat" }, new Drawing { PrefabName = "dog" });
+                WaitForDrawing(store, 0);
+
+                Dispatch(Flux.FluxActionType.CREATOR_PREVENT_SWITCH_DRAWINGS);
+                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_NEXT_DRAWING);
+                EngineHost.Run(5);
+                Assert.Equal(0, store.CurrentDrawingIndex);
+
+                // Previous from the first drawing wraps round to the last one.
+                Dispatch(Flux.FluxActionType.CREATOR_ALLOW_SWITCH_DRAWINGS);
+                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_PREV_DRAWING);
+                WaitForDrawing(store, 1);
+            });
+        }
+
+        // ---------------- Story Makers ----------------
+
+        static StoryMakersLibraryStore BuildLibrary()
+        {
+            var go = new GameObject("StoryMakersLibrary");
+            go.SetActive(false);
+            var library = go.AddComponent<StoryMakersLibraryStore>();
+            library.AvatarDatabase = ScriptableObject.CreateInstance<StoryMakersAvatarDatabase>();
+            library.AvatarDatabase.Images = new System.Collections.Generic.List<StoryMakerAvatarImage> { new StoryMakerAvatarImage(), new StoryMakerAvatarImage() };
+            ((ISerializationCallbackReceiver)library.AvatarDatabase).OnAfterDeserialize();
+            go.SetActive(true);
+            return library;
+        }
+
+        [Fact]
+        public void StoryMakersSavedStoryIsKeptInTheChildsDatabaseAndRemovingTakesItOffTheShelf()
+        {
+            UnityMain.Run(() =>
+            {
+                var library = BuildLibrary();
+                var avatar = new StoryMakersAvatar { Name = "Mia", ImageDatabaseIndex = 1 };
+                MKDispatcher.Instance.Dispatch(new UpdateAvatar { Avatar = avatar });
+                var choices = new StoryChoicesResults();
+                choices.TextChoiceResults.Add(new StoryTextChoiceResult { ChoiceCode = "PET", ChoiceResult = "dragon" });
+                MKDispatcher.Instance.Dispatch(new SaveCreatedStory
+                {
+                    Avatar = avatar,
+                    Surprise = new StoryMakersSurprise { Name = "Robot", ImageURL = "file:///robot.png" },
+                    ChoicesMade = choices,
+                    StoryURL = "file:///story.json",
+                    StoryName = "Forest"
+                });
+                Assert.Single(library.Database.Stories);
+
+                // The next start of the app reads the same shelf and avatar back from disk.
+                var dir = Path.Combine(DeviceUtils.PersistentInternalDataPath, "story_makers", Mathf.Abs(UserManagerStore.Instance.CurrentChild.ChildID).ToString());
+                var reread = new StoryMakersDatabase(dir);
+                var saved = reread.Stories.Single();
+                Assert.Equal("Forest", saved.StoryName);
+                Assert.Equal("Robot", saved.SurpriseUsed.Name);
+                Assert.Equal("dragon", saved.ChoicesMade.TextChoiceResults.Single().ChoiceResult);
+                Assert.Equal("Mia", reread.CurrentAvatar.Name);
+
+                MKDispatcher.Instance.Dispatch(new RemoveStory { Story = library.Database.Stories[0] });
+                Assert.Empty(library.Database.Stories);
+                Assert.Empty(new StoryMakersDatabase(dir).Stories);
+            });
+        }
+
+        [Fact]
+        public void StoryMakersDatabaseWithoutAvatarHasNoCurrentAvatarAndIgnoresUnknownStories()
+        {
+            UnityMain.Run(() =>
+            {
+                var library = BuildLibrary();
+                Assert.Null(library.CurrentAvatar);
+                MKDispatcher.Instance.Dispatch(new RemoveStory { Story = new StoryMakersCreatedStory() });
+                Assert.Empty(library.Database.Stories);
+            });
+        }
+
+        // ---------------- Create-your-own-story ----------------
+
+        /// <summary>The customizable story root as the player scene holds it: the player, the customization store and the CYOS delegate with its choice screens.</summary>
+        class Cyos
+        {
+            public StoryPlayerContentRenderer Content;
+            public CreateYourOwnStoryDelegate Delegate;
+            public StoryImageChoiceRenderer ImageChoice;
+            public StoryPathBranchChoiceRenderer PathChoice;
+            public StoryTextChoiceRenderer TextChoice;
+            public string BaseUrl;
+
+            public StoryNavigationStore Nav { get { return StoryNavigationStore.Instance; } }
+            public StoryCustomizationStore Store { get { return StoryCustomizationStore.Instance; } }
+
+            public StoryPageRenderer Page
+            {
+                get { return Object.FindObjectsOfType<StoryPageRenderer>().FirstOrDefault(p => p != null && p.Page != null && p.Page.Index == Nav.CurrentPageIndex); }
+            }
+
+            public void Start(Story story, string avatarName = "Mia")
+            {
+                Content.StoryBaseURL = BaseUrl;
+                Content.Render(story, new StoryPlaySettings
+                {
+                    Language = StoryLanguage.English,
+                    MyOwnStorySettings = new MyOwnStorySettings
+                    {
+                        Perspective = MyOwnStoryPerspective.Creating,
+                        MyAvatar = new MyOwnStoryAvatar { Name = avatarName, Image = new StoryImageResource() },
+                        MySurprise = new MyOwnStorySurprise { Name = "Robot", Image = new StoryImageResource() },
+                    }
+                }, new StoryProgress());
+            }
+
+            public void WaitForPage(int index)
+            {
+                Assert.True(EngineHost.RunUntil(() => Nav.CurrentState == StoryNavigationStore.State.Page && Nav.CurrentPageIndex == index && Page != null && Page.transform.Find("Background") != null, 600), "page " + index + " not shown, state " + Nav.CurrentState + " at " + Nav.CurrentPageIndex);
+                EngineHost.Run(5);
+            }
+
+            public string Text(int element)
+            {
+                return Page.GetElementRenderer(element).GetComponentInChildren<StoryPlayerUIText>().BaseText;
+            }
+
+            public Sprite Background
+            {
+                get { return Page.transform.Find("Background").GetComponent<Image>().sprite; }
+            }
+
+            public void Image(string name, Color colour)
+            {
+                var texture = new Texture2D(4, 4);
+                texture.SetPixels(Enumerable.Repeat(colour, 16).ToArray());
+                var dir = Path.Combine(new Uri(BaseUrl).LocalPath, "android");
+                Directory.CreateDirectory(dir);
+                using (var zip = ZipFile.Open(Path.Combine(dir, "img" + name + ".png"), ZipArchiveMode.Create))
+                using (var s = zip.CreateEntry(name + ".png").Open())
+                {
+                    var bytes = texture.EncodeToPNG();
+                    s.Write(bytes, 0, bytes.Length);
+                }
+            }
+        }
+
+        static Cyos BuildCyos(params string[] profanity)
+        {
+            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            camera.GetComponent<Camera>().orthographicSize = 5;
+            var root = new GameObject("Customizable Story", typeof(RectTransform));
+            root.SetActive(false);
+            var content = StoryPlayerScenes.BuildPlayer(root);
+            var cyos = CustomizableStoryScenes.AddCustomization(root, content, profanity);
+            root.SetActive(true);
+            EngineHost.Step();
+
+            var baseDir = Path.Combine(Application.persistentDataPath, "story");
+            Directory.CreateDirectory(baseDir);
+            return new Cyos { Content = content, Delegate = cyos, ImageChoice = cyos.StoryImageChoiceRenderer, PathChoice = cyos.StoryPathBranchChoiceRenderer, TextChoice = cyos.StoryTextChoiceRenderer, BaseUrl = new Uri(baseDir).AbsoluteUri };
+        }
+
+        static string Img(string name) { return "{\"URL\":\"/img/" + name + ".png\",\"AssetName\":\"" + name + ".png\",\"UniqueIdentifier\":\"" + name + "\"}"; }
+
+        static string Text(string text, bool charByChar = false)
+        {
+            return "{\"Text\":{\"String\":\"" + text + "\"}" + (charByChar ? ",\"OnEnterAnimation\":{\"Type\":8,\"Duration\":100}" : "") + "}";
+        }
+
+        /// <summary>A create-your-own story: its customization JSON and one entry per page (background, then element JSON).</summary>
+        static Story CyosStory(string customization, params string[] pages)
+        {
+            var pageJson = pages.Select((page, i) => "{\"Name\":\"p" + i + "\",\"Id\":\"id" + i + "\"" + (page.Length > 0 ? "," + page : "") + "}");
+            var json = "{\"Name\":\"Forest\",\"Type\":1,\"ExportSettings\":{\"Version\":1},\"CloseButton\":" + Img("close") +
+                ",\"Customization\":{" + customization + "},\"Pages\":[" + string.Join(",", pageJson) + "]}";
+            return JsonUtility.FromJson<Story>(json);
+        }
+
+        [Fact]
+        public void CyosChosenImageReplacesItOnLaterPages()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                foreach (var name in new[] { "close", "hero", "red", "blue", "redpick", "bluepick" })
+                    player.Image(name, Color.gray);
+                var story = CyosStory("\"ImageChoices\":[{\"ImageToReplace\":" + Img("hero") + ",\"DirectChoiceByUser\":true,\"ChoiceOptions\":[{\"FullImage\":" + Img("red") + ",\"SelectionImage\":" + Img("redpick") + "},{\"FullImage\":" + Img("blue") + ",\"SelectionImage\":" + Img("bluepick") + "}]}]",
+                    "\"BackgroundImage\":" + Img("hero"), "\"BackgroundImage\":" + Img("hero"));
+
+                player.Start(story);
+                // The page waits behind the picker until an image is chosen.
+                Assert.True(EngineHost.RunUntil(() => player.ImageChoice.gameObject.activeInHierarchy, 600), "state " + player.Nav.CurrentState + " " + player.Nav.CurrentPageIndex);
+                Assert.Same(story.Customization.ImageChoices[0].ChoiceOptions[0].SelectionImage.MainSprite, player.ImageChoice.CurrentImage.sprite);
+                player.ImageChoice.GoToNextImage();
+                Assert.False(player.ImageChoice.NextImageButton.gameObject.activeSelf);
+                player.ImageChoice.ChooseCurrentImage();
+
+                player.WaitForPage(0);
+                var blue = story.Customization.ImageChoices[0].ChoiceOptions[1].FullImage;
+                Assert.Same(blue.MainSprite, player.Background);
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(1);
+                Assert.Same(blue.MainSprite, player.Background);
+                Assert.Equal(1, player.Store.ChoicesResults.ImageChoiceResults.Single().SelectedOptionIndex);
+            });
+        }
+
+        [Fact]
+        public void CyosPathBranchLeadsToItsPageAndOnceEveryBranchIsReadToTheEnd()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                foreach (var name in new[] { "close", "a", "b", "c" })
+                    player.Image(name, Color.gray);
+                var branches = string.Join(",", new[] { "a", "b", "c" }.Select(n => "{\"DisplayTitle\":{\"String\":\"Path " + n + "\"},\"BackgroundImage\":" + Img(n) + "}"));
+                var story = CyosStory("\"StoryPath\":{\"ChooseBranchWhenLeavingPages\":[0,1,2],\"BranchPages\":[" + branches + "],\"CanGoToPages\":[1,2],\"EndStory\":3}", "", "", "", "");
+
+                player.Start(story);
+                player.WaitForPage(0);
+                StoryAction.GoToNextPage.Perform();
+                // Leaving the page asks for a branch first: two not yet chosen branches are offered.
+                Assert.True(EngineHost.RunUntil(() => player.PathChoice.gameObject.activeInHierarchy, 60));
+                Assert.Equal(StoryNavigationStore.State.Page, player.Nav.CurrentState);
+                Assert.Equal("Path a", player.PathChoice.Option1Renderer.TitleRenderer.text);
+                Assert.Equal("Path b", player.PathChoice.Option2Renderer.TitleRenderer.text);
+                player.PathChoice.Option1Renderer.SelectOption();
+
+                int first = player.Store.ChoicesResults.PathBranchResults.Single().WentTo;
+                Assert.Contains(first, new[] { 1, 2 });
+                player.WaitForPage(first);
+
+                // From the first branch page the remaining branch is offered (a was chosen).
+                StoryAction.GoToNextPage.Perform();
+                Assert.True(EngineHost.RunUntil(() => player.PathChoice.gameObject.activeInHierarchy, 60));
+                Assert.Equal("Path b", player.PathChoice.Option1Renderer.TitleRenderer.text);
+                player.PathChoice.Option1Renderer.SelectOption();
+                player.WaitForPage(3 - first);
+
+                // Every branch page read: leaving goes to the end page.
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(3);
+            });
+        }
+
+        [Fact]
+        public void CyosTypedWordFillsTheCodeTextAndAProfaneWordIsRefused()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos("ugly", "stinky");
+                player.Image("close", Color.gray);
+                var story = CyosStory("\"TextChoices\":[{\"Code\":\"PET\",\"Options\":[{\"Text\":{\"String\":\"dragon\"}},{\"Text\":{\"String\":\"{text_input}\"}}]}]," +
+                    "\"AvatarName\":{\"CodeToReplace\":\"ME\"}", "\"Elements\":[" + Text("{ME} has a {PET}", true) + "]");
+
+                player.Start(story, "Mia");
+                // The page's text holds an unanswered choice: the animation waits behind the picker.
+                Assert.True(EngineHost.RunUntil(() => player.TextChoice.gameObject.activeInHierarchy, 600));
+                var options = player.TextChoice.GetComponentsInChildren<StoryTextChoiceOptionRenderer>();
+                Assert.Equal(2, options.Length);
+                Assert.Equal("dragon", options[0].OptionDisplayTextRenderer.text);
+                Assert.True(options[1].CustomTextInputField.gameObject.activeSelf);
+
+                options[1].CustomTextInputField.text = "Ugly";
+                options[1].UserFinishedInputEdit();
+                Assert.True(options[1].ProfanityFilterRemainder.activeSelf);
+                Assert.False(player.TextChoice.DoneButton.enabled);
+                EngineHost.RunUntil(() => options[1].CustomTextInputField.gameObject.activeSelf, 600);
+
+                options[1].CustomTextInputField.text = "Rex";
+                options[1].UserFinishedInputEdit();
+                Assert.True(player.TextChoice.DoneButton.enabled);
+                player.TextChoice.DoneButton.onClick.Invoke();
+
+                Assert.Equal("Rex", player.Store.ChoicesResults.TextChoiceResults.Single().ChoiceResult);
+                Assert.False(player.TextChoice.gameObject.activeSelf);
+                Assert.Equal("Mia has a Rex", player.Text(0));
+            });
+        }
+
+        [Fact]
+        public void CyosReachingAGoalChangesTheArtAndTextThatDependOnIt()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                foreach (var name in new[] { "close", "face", "sad", "glad" })
+                    player.Image(name, Color.gray);
+                var story = CyosStory("\"StoryGoals\":[{\"ReachPage\":2}]," +
+                    "\"GoalTexts\":[{\"TextCodeToReplace\":\"MOOD\",\"TextWithoutAnyGoal\":\"sad\",\"TextAfterOneGoal\":\"happy\"}]," +
+                    "\"GoalImages\":[{\"ImageToReplace\":" + Img("face") + ",\"ImageBeforeGoalsReached\":" + Img("sad") + ",\"ImageAfterOneGoalReached\":" + Img("glad") + "}]",
+                    "\"BackgroundImage\":" + Img("face") + ",\"Elements\":[" + Text("I am {MOOD}") + "]", "", "\"BackgroundImage\":" + Img("face") + ",\"Elements\":[" + Text("I am {MOOD}") + "]");
+
+                player.Start(story);
+                player.WaitForPage(0);
+                Assert.Equal("I am sad", player.Text(0));
+                var goalImage = story.Customization.GoalImages[0];
+                Assert.Same(goalImage.ImageBeforeGoalsReached.MainSprite, player.Background);
+
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(1);
+                Assert.Equal(0, player.Store.NumGoalsReached);
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(2);
+                Assert.Equal(1, player.Store.NumGoalsReached);
+                Assert.Equal("I am happy", player.Text(0));
+                Assert.Same(goalImage.ImageAfterOneGoalReached.MainSprite, player.Background);
+            });
+        }
+
+        [Fact]
+        public void StoryMakersStoryMadeWithAvatarAndSurpriseIsSavedAndReadBackInThePlayer()
+        {
+            UnityMain.Run(() =>
+            {
+                try
+                {
+                    Application.streamingAssetsPath = null;
+                    if (MKDispatcher.Instance.GetStore(AppNavigationStore.Instance.FluxStoreID) == null)
+                        MKDispatcher.Instance.RegisterStore(AppNavigationStore.Instance);
+                    StartScenes.Register();
+                    StoryPlayerScenes.Register();
+                    SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+                    Assert.True(EngineHost.RunUntil(() =>
+                    {
+                        var box = StartScenes.ShownMessageBox();
+                        if (box != null) StartScenes.PressOk(box);
+                        return SceneManager.GetActiveScene().name == StartScenes.HubScene;
+                    }, 2000));
+
+                    var files = new Cyos { BaseUrl = new Uri(Path.Combine(Application.persistentDataPath, "made")).AbsoluteUri };
+                    files.Image("close", Color.gray);
+                    var dir = new Uri(files.BaseUrl).LocalPath;
+                    File.WriteAllBytes(Path.Combine(dir, "robot.png"), new Texture2D(4, 4).EncodeToPNG());
+                    File.WriteAllText(Path.Combine(dir, "story.json"), "{\"Name\":\"Forest\",\"Type\":1,\"CloseButton\":" + Img("close") +
+                        ",\"Customization\":{\"AvatarName\":{\"CodeToReplace\":\"ME\"},\"SurpriseName\":{\"CodeToReplace\":\"IT\"}}" +
+                        ",\"Pages\":[{\"Name\":\"p0\",\"Elements\":[" + Text("{ME} meets {IT}") + "]},{\"Name\":\"p1\"}]}");
+                    var avatar = new StoryMakersAvatar { Name = "Mia", ImageDatabaseIndex = 2 };
+                    var surprise = new StoryMakersSurprise { Name = "Robot", ImageURL = new Uri(Path.Combine(dir, "robot.png")).AbsoluteUri };
+                    string storyUrl = new Uri(Path.Combine(dir, "story.json")).AbsoluteUri;
+
+                    ContentManager.OpenStoryPlayer(new CreateStory { Avatar = avatar, Surprise = surprise, StoryURL = storyUrl });
+                    var player = new Cyos();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryPlayerScenes.SceneName && StoryNavigationStore.InstanceExists
+                        && player.Nav.CurrentState == StoryNavigationStore.State.Page && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
+                    EngineHost.Run(5);
+                    Assert.Equal("Mia meets Robot", player.Text(0));
+
+                    StoryAction.GoToNextPage.Perform();
+                    player.WaitForPage(1);
+                    StoryAction.ExitStory.Perform();
+                    var library = StoryMakersLibraryStore.Instance;
+                    Assert.True(EngineHost.RunUntil(() => library.Database.Stories.Count == 1, 600));
+                    var saved = library.Database.Stories[0];
+                    Assert.Equal("Forest", saved.StoryName);
+                    Assert.Equal("Mia", saved.AvatarUsed.Name);
+
+                    // The Story Makers content is not installed here, so the child goes back home;
+                    // read back from the shelf, the player opens it with the same avatar and surprise.
+                    ContentManager.CloseExternalContent();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
+                    ContentManager.OpenStoryPlayer(new ReadCreatedStory { Avatar = saved.AvatarUsed, Surprise = saved.SurpriseUsed, StoryURL = saved.StoryURL, ChoicesMade = saved.ChoicesMade });
+                    Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryPlayContext.Current != null
+                        && StoryPlayContext.Current.IsReadingCreatedStory() && player.Nav.CurrentState == StoryNavigationStore.State.Page
+                        && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
+                    EngineHost.Run(5);
+                    Assert.Equal("Mia meets Robot", player.Text(0));
+                    ContentManager.CloseExternalContent();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
+                }
+                finally
+                {
+                    for (int id = 0; id <= ActionLog.StoreID; id++)
+                    {
+                        var store = MKDispatcher.Instance.GetStore(id);
+                        if (store is MonoBehaviour || store is ActionLog)
+                            MKDispatcher.Instance.UnregisterStore(store);
+                    }
+                }
+            });
+        }
+    }
+}
