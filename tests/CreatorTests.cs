@@ -11,6 +11,7 @@ using PeldaNorPlayer;
 using StoryPlayer;
 using StoryPlayer.CreateYourOwnStory;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -333,18 +334,6 @@ namespace Tests
             }
         }
 
-        static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        static T Add<T>(GameObject parent, string name) where T : Component
-        {
-            return Child(parent, name).AddComponent<T>();
-        }
-
         static Cyos BuildCyos(params string[] profanity)
         {
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
@@ -352,61 +341,13 @@ namespace Tests
             var root = new GameObject("Customizable Story", typeof(RectTransform));
             root.SetActive(false);
             var content = StoryPlayerScenes.BuildPlayer(root);
-            root.AddComponent<StoryCustomizationStore>();
-
-            var canvas = Add<Canvas>(root, "Customization");
-            var imageChoice = Add<StoryImageChoiceRenderer>(canvas.gameObject, "Image choice");
-            imageChoice.NextImageButton = Add<Button>(imageChoice.gameObject, "Next");
-            imageChoice.PreviousImageButton = Add<Button>(imageChoice.gameObject, "Previous");
-            imageChoice.SelectImageButton = Add<Button>(imageChoice.gameObject, "Select");
-            imageChoice.CurrentImage = Add<Image>(imageChoice.gameObject, "Image");
-            imageChoice.Title = Add<Text>(imageChoice.gameObject, "Title");
-            imageChoice.Root = imageChoice.GetComponent<RectTransform>();
-
-            var pathChoice = Add<StoryPathBranchChoiceRenderer>(canvas.gameObject, "Path choice");
-            pathChoice.TitleRenderer = Add<Text>(pathChoice.gameObject, "Title");
-            pathChoice.Root = pathChoice.GetComponent<RectTransform>();
-            pathChoice.Option1Renderer = Add<StoryPathBranchChoiceOptionRenderer>(pathChoice.gameObject, "Option 1");
-            pathChoice.Option2Renderer = Add<StoryPathBranchChoiceOptionRenderer>(pathChoice.gameObject, "Option 2");
-            foreach (var option in new[] { pathChoice.Option1Renderer, pathChoice.Option2Renderer })
-            {
-                option.TitleRenderer = Add<Text>(option.gameObject, "Title");
-                option.OptionImageRenderer = Add<Image>(option.gameObject, "Image");
-            }
-
-            var textChoice = Add<StoryTextChoiceRenderer>(canvas.gameObject, "Text choice");
-            textChoice.Container = textChoice.GetComponent<RectTransform>();
-            textChoice.OptionIconSprites = new Sprite[3];
-            textChoice.OptionIconTexts = new[] { "A", "B", "C" };
-            textChoice.ProfanityFilterStrings = profanity;
-            textChoice.DoneButton = Add<Button>(textChoice.gameObject, "Done");
-            textChoice.DoneButton.targetGraphic = textChoice.DoneButton.gameObject.AddComponent<Image>();
-            Add<Text>(textChoice.DoneButton.gameObject, "Label");
-            var option0 = Add<StoryTextChoiceOptionRenderer>(Child(textChoice.gameObject, "Options"), "Option");
-            option0.OptionDisplayTextRenderer = Add<Text>(option0.gameObject, "Text");
-            option0.CustomTextInputField = Add<InputField>(option0.gameObject, "Input");
-            option0.CustomTextInputField.placeholder = Add<Text>(option0.CustomTextInputField.gameObject, "Placeholder");
-            option0.CustomTextInputField.textComponent = Add<Text>(option0.CustomTextInputField.gameObject, "Typed");
-            option0.OptionIconImageRenderer = Add<Image>(option0.gameObject, "Icon");
-            option0.OptionIconTextRenderer = Add<Text>(option0.gameObject, "Icon text");
-            option0.InputFieldLimitReminder = Add<Text>(option0.gameObject, "Limit");
-            option0.InputFieldLimitStringFormat = "{0}/12";
-            option0.ProfanityFilterRemainder = Child(option0.gameObject, "Not that word");
-            textChoice.BaseOptionRendererer = option0;
-
-            var cyos = root.AddComponent<CreateYourOwnStoryDelegate>();
-            cyos.StoryRenderer = root.GetComponent<StoryRenderer>();
-            cyos.StoryCustomizationRootCanvas = canvas;
-            cyos.StoryImageChoiceRenderer = imageChoice;
-            cyos.StoryPathBranchChoiceRenderer = pathChoice;
-            cyos.StoryTextChoiceRenderer = textChoice;
-            content.CreateYourOwnStoryDelegate = cyos;
+            var cyos = CustomizableStoryScenes.AddCustomization(root, content, profanity);
             root.SetActive(true);
             EngineHost.Step();
 
             var baseDir = Path.Combine(Application.persistentDataPath, "story");
             Directory.CreateDirectory(baseDir);
-            return new Cyos { Content = content, Delegate = cyos, ImageChoice = imageChoice, PathChoice = pathChoice, TextChoice = textChoice, BaseUrl = new Uri(baseDir).AbsoluteUri };
+            return new Cyos { Content = content, Delegate = cyos, ImageChoice = cyos.StoryImageChoiceRenderer, PathChoice = cyos.StoryPathBranchChoiceRenderer, TextChoice = cyos.StoryTextChoiceRenderer, BaseUrl = new Uri(baseDir).AbsoluteUri };
         }
 
         static string Img(string name) { return "{\"URL\":\"/img/" + name + ".png\",\"AssetName\":\"" + name + ".png\",\"UniqueIdentifier\":\"" + name + "\"}"; }
@@ -451,6 +392,181 @@ namespace Tests
                 player.WaitForPage(1);
                 Assert.Same(blue.MainSprite, player.Background);
                 Assert.Equal(1, player.Store.ChoicesResults.ImageChoiceResults.Single().SelectedOptionIndex);
+            });
+        }
+
+        [Fact]
+        public void CyosPathBranchLeadsToItsPageAndOnceEveryBranchIsReadToTheEnd()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                foreach (var name in new[] { "close", "a", "b", "c" })
+                    player.Image(name, Color.gray);
+                var branches = string.Join(",", new[] { "a", "b", "c" }.Select(n => "{\"DisplayTitle\":{\"String\":\"Path " + n + "\"},\"BackgroundImage\":" + Img(n) + "}"));
+                var story = CyosStory("\"StoryPath\":{\"ChooseBranchWhenLeavingPages\":[0,1,2],\"BranchPages\":[" + branches + "],\"CanGoToPages\":[1,2],\"EndStory\":3}", "", "", "", "");
+
+                player.Start(story);
+                player.WaitForPage(0);
+                StoryAction.GoToNextPage.Perform();
+                // Leaving the page asks for a branch first: two not yet chosen branches are offered.
+                Assert.True(EngineHost.RunUntil(() => player.PathChoice.gameObject.activeInHierarchy, 60));
+                Assert.Equal(StoryNavigationStore.State.Page, player.Nav.CurrentState);
+                Assert.Equal("Path a", player.PathChoice.Option1Renderer.TitleRenderer.text);
+                Assert.Equal("Path b", player.PathChoice.Option2Renderer.TitleRenderer.text);
+                player.PathChoice.Option1Renderer.SelectOption();
+
+                int first = player.Store.ChoicesResults.PathBranchResults.Single().WentTo;
+                Assert.Contains(first, new[] { 1, 2 });
+                player.WaitForPage(first);
+
+                // From the first branch page the remaining branch is offered (a was chosen).
+                StoryAction.GoToNextPage.Perform();
+                Assert.True(EngineHost.RunUntil(() => player.PathChoice.gameObject.activeInHierarchy, 60));
+                Assert.Equal("Path b", player.PathChoice.Option1Renderer.TitleRenderer.text);
+                player.PathChoice.Option1Renderer.SelectOption();
+                player.WaitForPage(3 - first);
+
+                // Every branch page read: leaving goes to the end page.
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(3);
+            });
+        }
+
+        [Fact]
+        public void CyosTypedWordFillsTheCodeTextAndAProfaneWordIsRefused()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos("ugly", "stinky");
+                player.Image("close", Color.gray);
+                var story = CyosStory("\"TextChoices\":[{\"Code\":\"PET\",\"Options\":[{\"Text\":{\"String\":\"dragon\"}},{\"Text\":{\"String\":\"{text_input}\"}}]}]," +
+                    "\"AvatarName\":{\"CodeToReplace\":\"ME\"}", "\"Elements\":[" + Text("{ME} has a {PET}", true) + "]");
+
+                player.Start(story, "Mia");
+                // The page's text holds an unanswered choice: the animation waits behind the picker.
+                Assert.True(EngineHost.RunUntil(() => player.TextChoice.gameObject.activeInHierarchy, 600));
+                var options = player.TextChoice.GetComponentsInChildren<StoryTextChoiceOptionRenderer>();
+                Assert.Equal(2, options.Length);
+                Assert.Equal("dragon", options[0].OptionDisplayTextRenderer.text);
+                Assert.True(options[1].CustomTextInputField.gameObject.activeSelf);
+
+                options[1].CustomTextInputField.text = "Ugly";
+                options[1].UserFinishedInputEdit();
+                Assert.True(options[1].ProfanityFilterRemainder.activeSelf);
+                Assert.False(player.TextChoice.DoneButton.enabled);
+                EngineHost.RunUntil(() => options[1].CustomTextInputField.gameObject.activeSelf, 600);
+
+                options[1].CustomTextInputField.text = "Rex";
+                options[1].UserFinishedInputEdit();
+                Assert.True(player.TextChoice.DoneButton.enabled);
+                player.TextChoice.DoneButton.onClick.Invoke();
+
+                Assert.Equal("Rex", player.Store.ChoicesResults.TextChoiceResults.Single().ChoiceResult);
+                Assert.False(player.TextChoice.gameObject.activeSelf);
+                Assert.Equal("Mia has a Rex", player.Text(0));
+            });
+        }
+
+        [Fact]
+        public void CyosReachingAGoalChangesTheArtAndTextThatDependOnIt()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                foreach (var name in new[] { "close", "face", "sad", "glad" })
+                    player.Image(name, Color.gray);
+                var story = CyosStory("\"StoryGoals\":[{\"ReachPage\":2}]," +
+                    "\"GoalTexts\":[{\"TextCodeToReplace\":\"MOOD\",\"TextWithoutAnyGoal\":\"sad\",\"TextAfterOneGoal\":\"happy\"}]," +
+                    "\"GoalImages\":[{\"ImageToReplace\":" + Img("face") + ",\"ImageBeforeGoalsReached\":" + Img("sad") + ",\"ImageAfterOneGoalReached\":" + Img("glad") + "}]",
+                    "\"BackgroundImage\":" + Img("face") + ",\"Elements\":[" + Text("I am {MOOD}") + "]", "", "\"BackgroundImage\":" + Img("face") + ",\"Elements\":[" + Text("I am {MOOD}") + "]");
+
+                player.Start(story);
+                player.WaitForPage(0);
+                Assert.Equal("I am sad", player.Text(0));
+                var goalImage = story.Customization.GoalImages[0];
+                Assert.Same(goalImage.ImageBeforeGoalsReached.MainSprite, player.Background);
+
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(1);
+                Assert.Equal(0, player.Store.NumGoalsReached);
+                StoryAction.GoToNextPage.Perform();
+                player.WaitForPage(2);
+                Assert.Equal(1, player.Store.NumGoalsReached);
+                Assert.Equal("I am happy", player.Text(0));
+                Assert.Same(goalImage.ImageAfterOneGoalReached.MainSprite, player.Background);
+            });
+        }
+
+        [Fact]
+        public void StoryMakersStoryMadeWithAvatarAndSurpriseIsSavedAndReadBackInThePlayer()
+        {
+            UnityMain.Run(() =>
+            {
+                try
+                {
+                    Application.streamingAssetsPath = null;
+                    if (MKDispatcher.Instance.GetStore(AppNavigationStore.Instance.FluxStoreID) == null)
+                        MKDispatcher.Instance.RegisterStore(AppNavigationStore.Instance);
+                    StartScenes.Register();
+                    StoryPlayerScenes.Register();
+                    SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+                    Assert.True(EngineHost.RunUntil(() =>
+                    {
+                        var box = StartScenes.ShownMessageBox();
+                        if (box != null) StartScenes.PressOk(box);
+                        return SceneManager.GetActiveScene().name == StartScenes.HubScene;
+                    }, 2000));
+
+                    var files = new Cyos { BaseUrl = new Uri(Path.Combine(Application.persistentDataPath, "made")).AbsoluteUri };
+                    files.Image("close", Color.gray);
+                    var dir = new Uri(files.BaseUrl).LocalPath;
+                    File.WriteAllBytes(Path.Combine(dir, "robot.png"), new Texture2D(4, 4).EncodeToPNG());
+                    File.WriteAllText(Path.Combine(dir, "story.json"), "{\"Name\":\"Forest\",\"Type\":1,\"CloseButton\":" + Img("close") +
+                        ",\"Customization\":{\"AvatarName\":{\"CodeToReplace\":\"ME\"},\"SurpriseName\":{\"CodeToReplace\":\"IT\"}}" +
+                        ",\"Pages\":[{\"Name\":\"p0\",\"Elements\":[" + Text("{ME} meets {IT}") + "]},{\"Name\":\"p1\"}]}");
+                    var avatar = new StoryMakersAvatar { Name = "Mia", ImageDatabaseIndex = 2 };
+                    var surprise = new StoryMakersSurprise { Name = "Robot", ImageURL = new Uri(Path.Combine(dir, "robot.png")).AbsoluteUri };
+                    string storyUrl = new Uri(Path.Combine(dir, "story.json")).AbsoluteUri;
+
+                    ContentManager.OpenStoryPlayer(new CreateStory { Avatar = avatar, Surprise = surprise, StoryURL = storyUrl });
+                    var player = new Cyos();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryPlayerScenes.SceneName && StoryNavigationStore.InstanceExists
+                        && player.Nav.CurrentState == StoryNavigationStore.State.Page && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
+                    EngineHost.Run(5);
+                    Assert.Equal("Mia meets Robot", player.Text(0));
+
+                    StoryAction.GoToNextPage.Perform();
+                    player.WaitForPage(1);
+                    StoryAction.ExitStory.Perform();
+                    var library = StoryMakersLibraryStore.Instance;
+                    Assert.True(EngineHost.RunUntil(() => library.Database.Stories.Count == 1, 600));
+                    var saved = library.Database.Stories[0];
+                    Assert.Equal("Forest", saved.StoryName);
+                    Assert.Equal("Mia", saved.AvatarUsed.Name);
+
+                    // The Story Makers content is not installed here, so the child goes back home;
+                    // read back from the shelf, the player opens it with the same avatar and surprise.
+                    ContentManager.CloseExternalContent();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
+                    ContentManager.OpenStoryPlayer(new ReadCreatedStory { Avatar = saved.AvatarUsed, Surprise = saved.SurpriseUsed, StoryURL = saved.StoryURL, ChoicesMade = saved.ChoicesMade });
+                    Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryPlayContext.Current != null
+                        && StoryPlayContext.Current.IsReadingCreatedStory() && player.Nav.CurrentState == StoryNavigationStore.State.Page
+                        && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
+                    EngineHost.Run(5);
+                    Assert.Equal("Mia meets Robot", player.Text(0));
+                    ContentManager.CloseExternalContent();
+                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
+                }
+                finally
+                {
+                    for (int id = 0; id <= ActionLog.StoreID; id++)
+                    {
+                        var store = MKDispatcher.Instance.GetStore(id);
+                        if (store is MonoBehaviour || store is ActionLog)
+                            MKDispatcher.Instance.UnregisterStore(store);
+                    }
+                }
             });
         }
     }
