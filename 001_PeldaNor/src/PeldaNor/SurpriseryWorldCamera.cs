@@ -37,7 +37,7 @@ namespace PeldaNor
 		/// The animated flag is not used. The camera jumps straight to the closest zoom and moves
 		/// to the item's X and Y.
 		/// </summary>
-		public void FocusOnSurpriseItemRenderer(SurpriseryWorldIslandItemRenderer itemRenderer, bool animated)
+		public void FocusOnSurpriseItemRenderer(SurpriseryWorldIslandItemRenderer itemRenderer, bool applyDelay)
 		{
 			currentCamera.fieldOfView = MinimumZoomFOV;
 			

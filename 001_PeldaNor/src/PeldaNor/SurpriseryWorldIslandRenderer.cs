@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PeldaNor.Framework;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using FluxUnity;
-using PeldaNor.Framework;
+using SurpriseryColletionState = Flux.SurpriseryColletionState;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
