@@ -10,6 +10,7 @@ namespace UnityEngine
     public partial class AssetBundle : Object
     {
         static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
+        internal static void ForgetLoaded() { s_Loaded.Clear(); }
 
         readonly Dictionary<string, Func<byte[]>> m_Entries = new Dictionary<string, Func<byte[]>>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Object> m_Cache = new Dictionary<string, Object>();
