@@ -150,6 +150,7 @@ namespace Tests
         /// <summary>The store (kept across scene loads) with its database: Happy (free), Robot (10 stars or a code), Alien (50 stars).</summary>
         static EmojiScene OpenEmoji(Host host)
         {
+            new GameObject("UniAndroidPermission").AddComponent<UniAndroidPermission>();
             var db = ScriptableObject.CreateInstance<EmojiDatabase>();
             db.database.Add(Mask<SelfieEffectHappy>("Happy", 10));
             db.database.Add(Mask<SelfieEffectRobot>("Robot", 10, "EMOJI-ROBOT"));
@@ -305,6 +306,7 @@ namespace Tests
                 var host = new Host();
                 var s = OpenEmoji(host);
                 s.Main.TakePhoto();
+                EngineHost.Step();
                 Assert.Equal(EmojiMenuState.PhotoView, s.Store.State);
                 Assert.True(s.Photo.Root.activeSelf);
                 Seconds(0.3f);
@@ -406,6 +408,7 @@ namespace Tests
         /// <summary>The store with its database (Veterinary free, Baker 10 stars or a code, Director 50), localisation and fonts.</summary>
         static RalvovikScene OpenRalvovik(Host host)
         {
+            new GameObject("UniAndroidPermission").AddComponent<UniAndroidPermission>();
             var db = ScriptableObject.CreateInstance<RalvovikDatabase>();
             db.Database[RalvovikProfession.Veterinary] = Career(RalvovikProfession.Veterinary, 10);
             db.Database[RalvovikProfession.Baker] = Career(RalvovikProfession.Baker, 10, "LANRIRIX-BAKER");
@@ -603,6 +606,7 @@ namespace Tests
                 var s = OpenRalvovik(host);
                 s.Click(RalvovikProfession.Veterinary);
                 s.Main.TakePhoto();
+                EngineHost.Step();
                 Assert.Equal(RalvovikMenuState.PhotoView, s.Store.ScreenState);
                 Assert.NotNull(WornCareer(s));
                 Seconds(0.3f);

@@ -1,5 +1,4 @@
 using Flux;
-using Flux.Stores;
 using PeldaNor;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Flux;
 using PeldaNor;
 using PeldaNor.Creator;
 
-using PeldaNor.Gallery;
 
 public class LoadCatalogSceneButton : MonoBehaviour
 {

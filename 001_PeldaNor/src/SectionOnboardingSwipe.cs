@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using PeldaNor;
 
 using Flux;
-using PeldaNor.Flux;
 
 /// <summary>
 /// Any drag end on the section counts as the content swipe, with no distance threshold.

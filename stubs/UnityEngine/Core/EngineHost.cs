@@ -102,6 +102,19 @@ namespace UnityEngine
         /// <summary>The set-up that runs when SceneManager loads the scene of that name (the objects the scene holds).</summary>
         public static void RegisterScene(string name, Action setUp) { SceneManager.registered[name] = setUp; }
 
+        /// <summary>A system dialog (a permission prompt) pauses the app; it resumes on the next frame, as on a device.</summary>
+        public static void ShowSystemDialog()
+        {
+            SendToActive("OnApplicationPause", true);
+            Schedule(0f, () => SendToActive("OnApplicationPause", false));
+        }
+
+        static void SendToActive(string message, object value)
+        {
+            foreach (var b in behaviours.ToList())
+                if (b.isActiveAndEnabled) SendTo(b, message, value);
+        }
+
         internal static void Schedule(float delay, Action action) { timers.Add(new Timer { action = action, due = Time.time + delay, repeat = -1f }); }
 
         static void RunStarts()

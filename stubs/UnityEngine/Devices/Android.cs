@@ -70,6 +70,7 @@ namespace UnityEngine.Android
         public static void RequestUserPermission(string permission)
         {
             if (GrantOnRequest && permission != null) s_Granted.Add(permission);
+            EngineHost.ShowSystemDialog();
         }
 
         internal static void ResetGrants()
