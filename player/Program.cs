@@ -22,6 +22,8 @@ namespace PeldaNorPlayer
             VideoScenes.Register();
             BubblezorScenes.Register();
             SurpriseryScenes.Register();
+            FlyAngryScenes.Register();
+            GarneLiaScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

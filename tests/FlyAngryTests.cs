@@ -5,6 +5,7 @@ using FluxUnity;
 using MKExternal;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using PeldaNorPlayer;
 using Xunit;
 
 namespace Tests
@@ -98,31 +99,48 @@ namespace Tests
         }
 
         /// <summary>
-        /// The start menu scene: main camera, canvas, the collection with two birds, and the
-        /// renderer with its localisation hub.
+        /// Starts the app through Bootstrap to the hub with the content's bundle installed and its
+        /// scenes registered, then opens the content as the hub does, up to its entry scene.
         /// </summary>
-        static StartMenuRenderer MenuScene()
+        static void OpenFromHub(PeldaNor.ContentType type, int contentId, string bundle, string entryScene)
         {
-            var cam = new GameObject("Main Camera");
-            cam.tag = "MainCamera";
-            cam.AddComponent<Camera>();
-            var go = new GameObject("StartMenu");
-            go.SetActive(false);
-            var menu = go.AddComponent<StartMenuRenderer>();
-            menu.Root = Child(go, "Root");
-            menu.GameCanvas = Child(go, "Canvas").AddComponent<Canvas>();
-            menu.BirdContainer = Child(menu.Root, "Birds").transform;
-            foreach (var type in new[] { FlierType.Hatchling, FlierType.Red })
+            string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string folder = Path.Combine(streaming, PeldaNor.MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), Path.Combine(streaming, "ServerLinks.txt"));
+            System.IO.Compression.ZipFile.Open(Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
+            Application.streamingAssetsPath = streaming;
+
+            StartScenes.Register();
+            FlyAngryScenes.Register();
+            PeldaNor.DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            // The app is offline; the content's versions are those the content manager saved last time.
+            PeldaNor.DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
+            SceneManager.LoadScene(PeldaNor.MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 3000));
+            // The country's catalog lists the game (the fallback catalog of an offline start has none).
+            var items = PeldaNor.CatalogStore.Catalog.CatalogItems;
+            items.Add(new PeldaNor.CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
+            PeldaNor.ContentManager.Instance.RefreshContentInfoAvailability(items);
+            Assert.Equal(PeldaNor.ContentState.Ready, PeldaNor.ContentManager.Instance.GetState(type));
+            PeldaNor.ContentManager.OpenContent(type);
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == entryScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 600));
+            Assert.Equal(type, PeldaNor.AppNavigationStore.Instance.ActiveContent.ContentType);
+        }
+
+        [Fact]
+        public void TheHubOpensTheStartMenuWithItsStoreAndTexts()
+        {
+            UnityMain.Run(() =>
             {
-                var bird = Child(menu.BirdContainer.gameObject, type.ToString()).AddComponent<FlierCollectionControl>();
-                bird.FlierType = type;
-                bird.LockedObject = Child(bird.gameObject, "Lock");
-            }
-            menu.LocalizationHub = ScriptableObject.CreateInstance<LocalizationHub>();
-            menu.LocalizationHub.LocalizationData["EN"] = new FlyAngry.LocalizationData { { "PLAY", "Play" } };
-            menu.LocalizationHub.LocalizationData["PT"] = new FlyAngry.LocalizationData { { "PLAY", "Jogar" } };
-            go.SetActive(true);
-            return menu;
+                OpenFromHub(PeldaNor.ContentType.AngryBirds, 100, "angrybirds", FlyAngry.GameScene.MainMenuSceneName);
+                Assert.True(FlyAngryConfigurationStore.InstanceExists);
+                var config = FlyAngryConfigurationStore.Instance;
+                Assert.True(EngineHost.RunUntil(() => config.LanguageInitialized, 60));
+                Assert.Equal(FlyAngryStartMenuState.Logo, config.State);
+                Assert.Equal("Play", config.GetLocalizationText("PLAY"));
+                Assert.Equal(PeldaNor.AppNavigationStore.Instance.ActiveContent.DirPath, config.AppContextData.ContentSavePath);
+            });
         }
 
         [Fact]
@@ -132,7 +150,7 @@ namespace Tests
             {
                 var config = Open();
                 Assert.Equal("PLAY", config.GetLocalizationText("PLAY"));
-                var menu = MenuScene();
+                var menu = FlyAngryScenes.StartMenu();
                 EngineHost.Step();
                 Assert.True(config.LanguageInitialized);
                 Assert.Equal("Play", config.GetLocalizationText("PLAY"));
@@ -168,7 +186,7 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var config = Open();
-                var menu = MenuScene();
+                var menu = FlyAngryScenes.StartMenu();
                 EngineHost.Step();
                 bool closed = false;
                 MKExternalInterface.Instance.CloseExternalApp = () => closed = true;
