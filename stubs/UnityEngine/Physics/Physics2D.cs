@@ -62,6 +62,21 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : default(RaycastHit2D);
         }
 
+        /// <summary>The outward normal at a hit point: the mean direction, around the point, in which the collider is not.</summary>
+        static Vector2 SurfaceNormal(Collider2D c, Vector2 p, Vector2 dir)
+        {
+            const int samples = 16;
+            float eps = 0.01f;
+            Vector2 sum = Vector2.zero;
+            for (int i = 0; i < samples; i++)
+            {
+                float a = i * Mathf.PI * 2f / samples;
+                var d = new Vector2(Mathf.Cos(a), Mathf.Sin(a));
+                if (!c.OverlapPoint(p + d * eps)) sum += d;
+            }
+            return sum.sqrMagnitude > 1e-6f && Vector2.Dot(sum, dir) < 0f ? sum.normalized : -dir;
+        }
+
         /// <summary>Marches along the ray in small steps and reports, per collider, the first point inside it.</summary>
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, float minDepth = -Mathf.Infinity, float maxDepth = Mathf.Infinity)
         {
@@ -72,7 +87,7 @@ namespace UnityEngine
                 float t;
                 if (!c.FirstInside(origin, dir, distance, out t)) continue;
                 var p = origin + dir * t;
-                var n = dir == Vector2.zero ? Vector2.zero : -dir;
+                var n = dir == Vector2.zero ? Vector2.zero : SurfaceNormal(c, p, dir);
                 hits.Add(new RaycastHit2D { point = p, normal = n, distance = t, collider = c });
             }
             hits.Sort((a, b) => a.distance != b.distance ? a.distance.CompareTo(b.distance) : a.collider.transform.position.z.CompareTo(b.collider.transform.position.z));
