@@ -24,6 +24,8 @@ namespace PeldaNorPlayer
             SurpriseryScenes.Register();
             FlyAngryScenes.Register();
             GarneLiaScenes.Register();
+            PlanetScenes.Register();
+            IxraDorScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

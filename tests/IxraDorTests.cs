@@ -6,6 +6,7 @@ using MKExternal;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static PeldaNorPlayer.IxraDorScenes;
 using Tester = PeldaNor.MKInterfaceTester;
 
 namespace Tests
@@ -22,96 +23,7 @@ namespace Tests
         const string CatalogJson = "{\"DefaultLanguage\":\"English\",\"SupportedLanguages\":[\"English\",\"Italian\"],\"Entries\":["
             + "{\"TextKey\":\"CRAB_NAME\",\"Localization\":[{\"Language\":\"English\",\"Value\":\"Crab\"},{\"Language\":\"Italian\",\"Value\":\"Granchio\"}]}]}";
 
-        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, Fields);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        static GameObject Child(GameObject parent, string name, params Type[] components)
-        {
-            var go = new GameObject(name, components);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        /// <summary>
-        /// Fills a component's empty scene references as the scene holds them: a child object per
-        /// component or GameObject field (UI objects with their Animator, the game's own components
-        /// wired in turn), empty arrays, new assets.
-        /// </summary>
-        static T Wire<T>(T c) where T : Component
-        {
-            Type[] kind = c.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0];
-            for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-                foreach (var f in t.GetFields(Fields))
-                {
-                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.GetValue(c) != null) continue;
-                    var ft = f.FieldType;
-                    object value = null;
-                    if (ft == typeof(GameObject)) value = Child(c.gameObject, f.Name, kind);
-                    else if (ft == typeof(Transform)) value = Child(c.gameObject, f.Name, kind).transform;
-                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
-                    {
-                        var go = Child(c.gameObject, f.Name, kind);
-                        if (typeof(UIObject).IsAssignableFrom(ft)) go.AddComponent<Animator>();
-                        if (typeof(AnimalCardUI).IsAssignableFrom(ft)) go.AddComponent<Button>();
-                        var made = go.AddComponent(ft);
-                        value = ft.Namespace.StartsWith("Forge") ? Wire(made) : made;
-                    }
-                    else if (ft.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(ft.GetElementType())) value = Array.CreateInstance(ft.GetElementType(), 0);
-                    else if (ft == typeof(string)) value = "";
-                    else if (ft == typeof(Material)) value = new Material((Shader)null);
-                    else if (typeof(ScriptableObject).IsAssignableFrom(ft)) value = ScriptableObject.CreateInstance(ft);
-                    else if (typeof(RuntimeAnimatorController).IsAssignableFrom(ft)) value = Activator.CreateInstance(ft, true);
-                    if (value != null) f.SetValue(c, value);
-                }
-            return c;
-        }
-
-        static AnimationCurve Flat(float value) { return new AnimationCurve(new Keyframe(0f, value), new Keyframe(10f, value)); }
-
-        static FishesTable.FishData Fish(FishesTable.FishType type, string key)
-        {
-            return new FishesTable.FishData
-            {
-                type = type, size = FishesTable.FishSizeMask.Small, nameLocKey = key, lockableObject = new LockableObject("fish_" + type),
-                maxNumberOfWaypointsRange = new Vector2(3f, 3f), floatTimeRange = new Vector2(30f, 30f),
-                numberOfRightPoseRange = new Vector2(10f, 10f), waitPoseTimeRange = new Vector2(1f, 1f), rightPoseTimeRange = new Vector2(2f, 2f)
-            };
-        }
-
-        /// <summary>The data assets: two story levels (Crab at difficulty 1, then Turtle at 3); curves
-        /// grow with difficulty, one target, no NPC, a compass.</summary>
-        static void Tables(out LevelsTable levels, out FishesTable fishes)
-        {
-            levels = ScriptableObject.CreateInstance<LevelsTable>();
-            foreach (var f in typeof(LevelsTable).GetFields(Fields))
-                if (f.FieldType == typeof(AnimationCurve)) f.SetValue(levels, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(10f, 1f)));
-            Set(levels, "engagementTime", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(10f, 3f)));
-            Set(levels, "fishTargetNumber", Flat(1f));
-            Set(levels, "maxNumberOfNPCs", Flat(0f));
-            Set(levels, "compassOrSonar", Flat(1f));
-            Set(levels, "cameraCooldownTime", Flat(1f));
-            Set(levels, "numberOfRightPoseMultiplier", Flat(0.1f));
-            Set(levels, "starsRevenueMultiplier", Flat(3f));
-            levels.levels = new[]
-            {
-                new LevelsTable.Level { lockableObject = new LockableObject("level_1"), targetType = FishesTable.FishType.Crab, difficultyLevel = 1 },
-                new LevelsTable.Level { lockableObject = new LockableObject("level_2"), targetType = FishesTable.FishType.Turtle, difficultyLevel = 3 }
-            };
-            fishes = ScriptableObject.CreateInstance<FishesTable>();
-            fishes.fishesList = new[] { Fish(FishesTable.FishType.Crab, "CRAB_NAME"), Fish(FishesTable.FishType.Turtle, "TURTLE_NAME") };
-        }
-
-        /// <summary>The root scene: the host bridge (tester, with the Catalog resource) and the
-        /// ApplicationController with its data assets, as the content opens.</summary>
+        /// <summary>The root scene as the content opens, with the host bridge (tester, with the Catalog resource).</summary>
         static ApplicationController Boot(ApplicationController.GameVersionType version = ApplicationController.GameVersionType.Normal)
         {
             Service.DestroyInstance();
@@ -119,18 +31,7 @@ namespace Tests
             Tester.Instance.StarCount = 500;
             MKExternalInterface.Instance.LoadResource = name => name == "Catalog" ? new TextAsset(CatalogJson) : null;
 
-            LevelsTable levels; FishesTable fishes;
-            Tables(out levels, out fishes);
-            var go = new GameObject("ApplicationController", typeof(Animator));
-            go.SetActive(false);
-            var app = go.AddComponent<ApplicationController>();
-            Set(app, "levelsTable", levels);
-            Set(app, "fishesTable", fishes);
-            Wire(app);
-            Set(app, "gameVersionType", version);
-            var flow = typeof(ApplicationController).GetNestedType("PersistentData", BindingFlags.NonPublic);
-            Set(app, "persistentFlowData", Activator.CreateInstance(flow, new object[] { "flow" }));
-            go.SetActive(true);
+            var app = PeldaNorPlayer.IxraDorScenes.Entry(version);
             EngineHost.Step();
             return app;
         }
@@ -243,6 +144,49 @@ namespace Tests
             follow.OnStateEnter(r.Fsm, default(AnimatorStateInfo), 0);
             ScriptableObject.CreateInstance<FSM_TargetPose>().OnStateEnter(r.Target.GetComponent<Animator>(), default(AnimatorStateInfo), 0);
             return follow;
+        }
+
+        /// <summary>
+        /// The app from its bootstrap scene, offline, with this content's (empty) bundle and its
+        /// scenes registered, then opens the content as the hub does, up to its entry scene.
+        /// </summary>
+        static void OpenFromHub(PeldaNor.ContentType type, int contentId, string bundle, string entryScene)
+        {
+            string streaming = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string folder = System.IO.Path.Combine(streaming, PeldaNor.MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.Copy(System.IO.Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), System.IO.Path.Combine(streaming, "ServerLinks.txt"));
+            System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
+            Application.streamingAssetsPath = streaming;
+
+            PeldaNorPlayer.StartScenes.Register();
+            PeldaNorPlayer.IxraDorScenes.Register();
+            PeldaNor.DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            // The app is offline; the content's versions are those the content manager saved last time.
+            PeldaNor.DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
+            UnityEngine.SceneManagement.SceneManager.LoadScene(PeldaNor.MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 3000));
+            // The country's catalog lists the game (the fallback catalog of an offline start has none).
+            var items = PeldaNor.CatalogStore.Catalog.CatalogItems;
+            items.Add(new PeldaNor.CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
+            PeldaNor.ContentManager.Instance.RefreshContentInfoAvailability(items);
+            Assert.Equal(PeldaNor.ContentState.Ready, PeldaNor.ContentManager.Instance.GetState(type));
+            PeldaNor.ContentManager.OpenContent(type);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == entryScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 600));
+            Assert.Equal(type, PeldaNor.AppNavigationStore.Instance.ActiveContent.ContentType);
+        }
+
+        [Fact]
+        public void The_hub_opens_the_entry_scene_with_its_application_controller()
+        {
+            UnityMain.Run(() =>
+            {
+                Service.DestroyInstance();
+                OpenFromHub(PeldaNor.ContentType.IxraDor, 14, "ixrador", PeldaNorPlayer.IxraDorScenes.EntryScene);
+                Assert.NotNull(ApplicationController.GetInstance());
+                Assert.True(Service.IsInstantiated());
+                Assert.True(ApplicationController.GetInstance().IsFirstTime());
+            });
         }
 
         [Fact]

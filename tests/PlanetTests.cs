@@ -10,118 +10,14 @@ using PeldaNor.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using PeldaNorPlayer;
+using static PeldaNorPlayer.PlanetScenes;
 
 namespace Tests
 {
     public class PlanetTests
     {
         const int London = 0, Rome = 1, Nairobi = 3, Rio = 9, MexicoCity = 10, NewYork = 11;
-
-        /// <summary>The Planet scene's objects, each reference set as the scene sets it, then activated.</summary>
-        class PlanetScene
-        {
-            public readonly GameObject Root = new GameObject("Planet");
-            public readonly PlanetRenderer Planet;
-            public readonly CameraController Camera;
-            public readonly VehicleController Vehicle;
-            public readonly QuestionRenderer Question;
-            public readonly AnswerRenderer[] Answers = new AnswerRenderer[3];
-            public readonly QuestionButtonRenderer QuestionButton;
-            public readonly InitialInfoRenderer Intro;
-            public readonly PlanetPlayButtonRenderer Continue;
-            public readonly FinishRestartRenderer Finish;
-            public PlanetStore Store { get { return PlanetStore.Instance; } }
-
-            public PlanetScene()
-            {
-                Root.SetActive(false);
-                var effects = Add<MasterEffectsController>("Effects");
-                effects.Effects = new List<EffectController>();
-                effects.AnimatorController = new List<AnimatorParameterController>();
-                effects.Curve = new AnimationCurve();
-                var globe = Add<MeshFilter>("Globe");
-                globe.sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one * 2) };
-                // Execution order -300: the planet renderer starts and registers first.
-                Planet = Add<PlanetRenderer>("PlanetRenderer");
-                Set(Planet, "m_MasterEffects", effects);
-                Set(Planet, "m_PlanetTransform", globe.transform);
-                Set(Planet, "m_MusicRenderer", Add<PlanetBackgroundMusicRenderer>("Music"));
-                Camera = Add<CameraController>("Camera");
-                Vehicle = Add<VehicleController>("Vehicle");
-                Set(Camera, "m_PlanetRenderer", Planet);
-                Set(Camera, "m_Target", Vehicle.transform);
-                Set(Camera, "m_GlobeSpeedCurve", new AnimationCurve(new Keyframe(0, 360), new Keyframe(1, 360)));
-                Set(Vehicle, "m_CameraController", Camera);
-                Set(Vehicle, "m_PlanetRenderer", Planet);
-                var route = Add<RouteRenderer>("Route");
-                var routeMesh = Add<MeshRenderer>("RouteMesh");
-                routeMesh.sharedMaterial = new Material((Shader)null);
-                Set(route, "_RouteRenderer", routeMesh);
-                Set(Vehicle, "m_RouteRenderer", route);
-                var mascot = Add<PlanetMascotRenderer>("Mascot");
-                Set(mascot, "m_SleepWaitTime", 600f);
-                Question = Add<QuestionRenderer>("Question");
-                for (int i = 0; i < Answers.Length; i++)
-                {
-                    var answer = Answers[i] = Add<AnswerRenderer>("Answer" + i);
-                    var button = answer.gameObject.AddComponent<Button>();
-                    button.interactable = false;
-                    button.onClick.AddListener(answer.PickAnswer);
-                    Set(answer, "m_Animator", answer.gameObject.AddComponent<Animator>());
-                    Set(answer, "m_MascotRenderer", mascot);
-                }
-                Set(Question, "m_Answers", Answers);
-                QuestionButton = Add<QuestionButtonRenderer>("QuestionButton");
-                Intro = Add<InitialInfoRenderer>("Intro");
-                Set(Intro, "m_Effects", effects);
-                Continue = Add<PlanetPlayButtonRenderer>("Continue");
-                Finish = Add<FinishRestartRenderer>("Finish");
-                foreach (var c in Root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Namespace == typeof(PlanetStore).Namespace).ToList())
-                    Wire(c);
-                Get<Button>(QuestionButton, "m_Button").interactable = false;
-                Get<Button>(Continue, "_Root").onClick.AddListener(Continue.ProcessButtonClick);
-                Root.SetActive(true);
-            }
-
-            T Add<T>(string name) where T : Component
-            {
-                var go = new GameObject(name);
-                go.transform.SetParent(Root.transform);
-                return go.AddComponent<T>();
-            }
-
-            /// <summary>Every serialized object reference still empty gets an object of its own.</summary>
-            static void Wire(MonoBehaviour c)
-            {
-                for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) != null) continue;
-                        var type = f.FieldType;
-                        GameObject Child() { var go = new GameObject(f.Name); go.transform.SetParent(c.transform); return go; }
-                        object value = null;
-                        if (type == typeof(GameObject)) value = Child();
-                        else if (type == typeof(Transform)) value = Child().transform;
-                        else if (type == typeof(AudioClip)) value = AudioClip.Create(f.Name, 44100, 1, 44100, false);
-                        else if (typeof(Component).IsAssignableFrom(type)) value = Child().AddComponent(type);
-                        if (value != null) f.SetValue(c, value);
-                    }
-            }
-        }
-
-        static void Set(object target, string field, object value) { Field(target, field).SetValue(target, value); }
-
-        static T Get<T>(object target, string field) { return (T)Field(target, field).GetValue(target); }
-
-        static FieldInfo Field(object target, string name)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (f != null) return f;
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
 
         static void Click(Button button) { button.OnSubmit(null); }
 
@@ -145,6 +41,50 @@ namespace Tests
         {
             Directory.CreateDirectory(context.ContentSavePath);
             File.WriteAllText(SavePath(context), JsonUtility.ToJson(new PlanetDatabase { StartWp = startWp, CurrentWp = currentWp, Finished = finished, TotalAnsweredQuestions = 6 }));
+        }
+
+        /// <summary>
+        /// The app from its bootstrap scene, offline, with this content's (empty) bundle and its
+        /// scenes registered, then opens the content as the hub does, up to its entry scene.
+        /// </summary>
+        static void OpenFromHub(PeldaNor.ContentType type, int contentId, string bundle, string entryScene)
+        {
+            string streaming = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string folder = System.IO.Path.Combine(streaming, PeldaNor.MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.Copy(System.IO.Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), System.IO.Path.Combine(streaming, "ServerLinks.txt"));
+            System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
+            Application.streamingAssetsPath = streaming;
+
+            PeldaNorPlayer.StartScenes.Register();
+            PeldaNorPlayer.PlanetScenes.Register();
+            PeldaNor.DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            // The app is offline; the content's versions are those the content manager saved last time.
+            PeldaNor.DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
+            UnityEngine.SceneManagement.SceneManager.LoadScene(PeldaNor.MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 3000));
+            // The country's catalog lists the game (the fallback catalog of an offline start has none).
+            var items = PeldaNor.CatalogStore.Catalog.CatalogItems;
+            items.Add(new PeldaNor.CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
+            PeldaNor.ContentManager.Instance.RefreshContentInfoAvailability(items);
+            Assert.Equal(PeldaNor.ContentState.Ready, PeldaNor.ContentManager.Instance.GetState(type));
+            PeldaNor.ContentManager.OpenContent(type);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == entryScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 600));
+            Assert.Equal(type, PeldaNor.AppNavigationStore.Instance.ActiveContent.ContentType);
+        }
+
+        [Fact]
+        public void TheHubOpensTheGlobeWithItsStore()
+        {
+            UnityMain.Run(() =>
+            {
+                OpenFromHub(PeldaNor.ContentType.Planet, 5, "planet", PlanetScenes.EntryScene);
+                Assert.True(PlanetStore.InstanceExists);
+                var store = PlanetStore.Instance;
+                Assert.True(EngineHost.RunUntil(() => store.CurrentUiState == PlanetUIState.Finish, 10));
+                Assert.Equal(PlanetGameState.NewGame, store.CurrentGameState);
+                Assert.Equal(PeldaNor.AppNavigationStore.Instance.ActiveContent.DirPath, store.AppContextData.ContentSavePath);
+            });
         }
 
         [Fact]
