@@ -24,6 +24,7 @@ namespace PeldaNorPlayer
             SurpriseryScenes.Register();
             FlyAngryScenes.Register();
             GarneLiaScenes.Register();
+            EmojiScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

@@ -13,6 +13,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using PeldaNorPlayer;
 using Xunit;
 using UScene = UnityEngine.SceneManagement.Scene;
 
@@ -86,12 +87,7 @@ namespace Tests
             return c;
         }
 
-        static Image Img(Transform parent = null) { return Node("Image", parent).AddComponent<Image>(); }
-
         static void Seconds(float s) { for (float t = 0; t < s; t += 0.1f) EngineHost.Step(0.1f); }
-
-        /// <summary>Prefabs are assets: kept out of the scene (inactive) and across scene loads.</summary>
-        static Transform PrefabRoot() { var p = Node("Prefabs", null, false); UnityEngine.Object.DontDestroyOnLoad(p); return p.transform; }
 
         /// <summary>The face tracker the mask scenes hold: the initializer with the Android tracker on the device stand-in.</summary>
         static VisageTrackerInitializer Tracker()
@@ -117,20 +113,61 @@ namespace Tests
             return init;
         }
 
-        // ---------------- Emoji ----------------
-
-        static EmojiScriptable Mask<TMask>(string name, int price, params string[] qr) where TMask : EmojiBaseMask
+        /// <summary>
+        /// Starts the app through Bootstrap to the hub with the content's bundle installed and its
+        /// scenes registered, then opens the content as the hub does, up to its entry scene.
+        /// </summary>
+        static void OpenFromHub(ContentType type, int contentId, string bundle, string entryScene)
         {
-            var e = ScriptableObject.CreateInstance<EmojiScriptable>();
-            e.name = name; e.price = price; e.qrCode.AddRange(qr);
-            e.buttonSprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-            var prefab = Node(name, PrefabRoot());
-            var mask = prefab.AddComponent<TMask>();
-            mask.Bindings = new TextAsset("# action unit; blendshape; min; max\nau_lower_lip_drop; Mouth:0; 0; 1\n");
-            Node("Mouth", prefab.transform).AddComponent<SkinnedMeshRenderer>();
-            e.Prefab = prefab;
-            return e;
+            string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), Path.Combine(streaming, "ServerLinks.txt"));
+            System.IO.Compression.ZipFile.Open(Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
+            Application.streamingAssetsPath = streaming;
+
+            StartScenes.Register();
+            EmojiScenes.Register();
+            DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            // The app is offline; the content's versions are those the content manager saved last time.
+            DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
+            SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
+            // The country's catalog lists the content (the fallback catalog of an offline start has none).
+            var items = CatalogStore.Catalog.CatalogItems;
+            items.Add(new CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
+            ContentManager.Instance.RefreshContentInfoAvailability(items);
+            Assert.Equal(ContentState.Ready, ContentManager.Instance.GetState(type));
+            ContentManager.OpenContent(type);
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == entryScene && !AppNavigationStore.Instance.IsTransitioning, 600));
+            Assert.Equal(type, AppNavigationStore.Instance.ActiveContent.ContentType);
         }
+
+        [Fact]
+        public void EmojiTheHubOpensTheMainSceneWithItsStore()
+        {
+            UnityMain.Run(() =>
+            {
+                OpenFromHub(ContentType.Emoji, 200, "emoji", EmojiScenes.EmojiScene);
+                Assert.True(EmojiStore.InstanceExists);
+                Assert.Equal(EmojiMenuState.MainView, EmojiStore.Instance.State);
+                Assert.Equal(3, EmojiStore.Instance.EmojiDatabase.database.Count);
+            });
+        }
+
+        [Fact]
+        public void RalvovikTheHubOpensTheMainSceneWithItsStore()
+        {
+            UnityMain.Run(() =>
+            {
+                OpenFromHub(ContentType.Ralvovik, 16, "ralvovik", EmojiScenes.RalvovikScene);
+                Assert.True(RalvovikStore.InstanceExists);
+                Assert.Equal(RalvovikMenuState.SelectionView, RalvovikStore.Instance.ScreenState);
+                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, RalvovikStore.Instance.AppContextData.ContentSavePath);
+            });
+        }
+
+        // ---------------- Emoji ----------------
 
         class EmojiScene
         {
@@ -150,50 +187,24 @@ namespace Tests
         /// <summary>The store (kept across scene loads) with its database: Happy (free), Robot (10 stars or a code), Alien (50 stars).</summary>
         static EmojiScene OpenEmoji(Host host)
         {
-            new GameObject("UniAndroidPermission").AddComponent<UniAndroidPermission>();
-            var db = ScriptableObject.CreateInstance<EmojiDatabase>();
-            db.database.Add(Mask<SelfieEffectHappy>("Happy", 10));
-            db.database.Add(Mask<SelfieEffectRobot>("Robot", 10, "EMOJI-ROBOT"));
-            db.database.Add(Mask<SelfieEffectAlien>("Alien", 50));
             var s = new EmojiScene();
-            s.Store = Load<EmojiStore>("EmojiStore", "_EmojiDatabase", db, "_StarSource", Node("Stars").GetComponent<RectTransform>());
+            s.Store = EmojiScenes.EmojiStore();
             s.Store.RegisterObserver(host);
             s.Happy = s.Get("Happy"); s.Robot = s.Get("Robot"); s.Alien = s.Get("Alien");
-            EngineHost.RegisterScene("scn_emoji_main", () => EmojiRenderers(s));
+            EngineHost.RegisterScene(EmojiScenes.EmojiScene, () => EmojiRenderers(s));
             EmojiRenderers(s);
             EngineHost.Step();
             return s;
         }
 
-        /// <summary>The scene's own objects: the tracker, the mask, unlock, celebration and photo views.</summary>
+        /// <summary>The scene's own objects: the tracker and the mask renderer, then the player's views.</summary>
         static void EmojiRenderers(EmojiScene s)
         {
             s.Tracker = Tracker();
             s.Spawn = Node("Spawn").transform;
             Load<EmojiMaskRenderer>("Masks", "_TrackerInitializer", s.Tracker, "_SpawnPoint", s.Spawn);
-            s.Unlock = Load<UnlockRenderer>("Unlock", "Root", Node("UnlockRoot"));
-            var celebration = Node("Celebration");
-            s.Celebration = Load<CelebrationRenderer>("Celebration", "Root", celebration, "_UnlockedImage", Img(celebration.transform),
-                "_FirstAnimation", Node("First", celebration.transform), "_SecondAnimation", Node("Second", celebration.transform));
-            var photo = Node("Photo");
-            var helper = Load<EmojiPhotoHelper>("PhotoHelper", "_ScreenshotManager", Node("Screenshots").AddComponent<AlmostEngine.Screenshot.ScreenshotManager>());
-            s.Photo = Load<PhotoRenderer>("Photo", "Root", photo, "_PhotoHelper", helper, "_PhotoImage", Img(photo.transform),
-                "_SuccessPanel", Node("Success", photo.transform), "_FlashImage", Img(photo.transform), "_FlashCamera", Node("FlashCamera"));
-
-            var cell = Node("Card", PrefabRoot());
-            cell.AddComponent<LayoutElement>();
-            var card = cell.AddComponent<EmojiCard>();
-            Set(card, "_CardImage", Img(cell.transform));
-            Set(card, "_CardButton", Node("Button", cell.transform).AddComponent<Button>());
-            Set(card, "_LockObject", Node("Lock", cell.transform));
-            var scroller = Node("Scroller", null, false);
-            scroller.GetComponent<RectTransform>().sizeDelta = new Vector2(1000, 300);
-            scroller.AddComponent<ScrollRect>();
-            s.Scroller = scroller.AddComponent<EnhancedScroller>();
-            var emojiScroller = scroller.AddComponent<EmojiScroller>();
-            emojiScroller.CellPrefab = card;
-            scroller.SetActive(true);
-            s.Main = Load<MainRenderer>("Main", "Root", Node("MainRoot"), "_EmojiScroller", emojiScroller, "_PhotoHelper", helper);
+            var v = EmojiScenes.EmojiViews();
+            s.Unlock = v.Unlock; s.Celebration = v.Celebration; s.Photo = v.Photo; s.Main = v.Main; s.Scroller = v.Scroller;
         }
 
         static EmojiBaseMask WornMask(EmojiScene s) { return s.Spawn.GetComponentInChildren<EmojiBaseMask>(); }
@@ -392,36 +403,13 @@ namespace Tests
             public void Click(RalvovikProfession p) { Buttons[p].onClick.Invoke(); Seconds(0.3f); }
         }
 
-        static RalvovikScriptable Career(RalvovikProfession profession, int price, params string[] qr)
-        {
-            var r = ScriptableObject.CreateInstance<RalvovikScriptable>();
-            r.Name = profession.ToString(); r.name = r.Name; r.Profession = profession; r.Price = price; r.QrCode.AddRange(qr);
-            r.IsLocked = true;
-            var prefab = Node(r.Name, PrefabRoot());
-            var ui = Node(r.Name + " UI", PrefabRoot());
-            ui.AddComponent<Animator>();
-            Set(prefab.AddComponent<RalvovikBaseMask>(), "_UiPrefab", ui);
-            r.Prefab = prefab;
-            return r;
-        }
-
         /// <summary>The store with its database (Veterinary free, Baker 10 stars or a code, Director 50), localisation and fonts.</summary>
         static RalvovikScene OpenRalvovik(Host host)
         {
-            new GameObject("UniAndroidPermission").AddComponent<UniAndroidPermission>();
-            var db = ScriptableObject.CreateInstance<RalvovikDatabase>();
-            db.Database[RalvovikProfession.Veterinary] = Career(RalvovikProfession.Veterinary, 10);
-            db.Database[RalvovikProfession.Baker] = Career(RalvovikProfession.Baker, 10, "LANRIRIX-BAKER");
-            db.Database[RalvovikProfession.Director] = Career(RalvovikProfession.Director, 50);
-            var hub = ScriptableObject.CreateInstance<LocalizationHub>();
-            hub.LocalizationData["en"] = new Cynero.MK.Ralvovik.LocalizationData { { "LANRIRIX_LOC_YOUCANBE", "You can be" } };
-            hub.LocalizationData["he"] = new Cynero.MK.Ralvovik.LocalizationData { { "LANRIRIX_LOC_YOUCANBE", "אתה יכול להיות" } };
-            var fonts = ScriptableObject.CreateInstance<FontsScriptable>();
-            fonts.FontsAssets = new FontsDict { { "IL", ScriptableObject.CreateInstance<TMP_FontAsset>() } };
             var s = new RalvovikScene();
-            s.Store = Load<RalvovikStore>("RalvovikStore", "m_RalvovikDatabase", db, "_Fonts", fonts, "LocHub", hub);
+            s.Store = EmojiScenes.RalvovikStore();
             s.Store.RegisterObserver(host);
-            EngineHost.RegisterScene("scn_ralvovik_main", () => RalvovikRenderers(s));
+            EngineHost.RegisterScene(EmojiScenes.RalvovikScene, () => RalvovikRenderers(s));
             RalvovikRenderers(s);
             EngineHost.Step();
             return s;
@@ -432,28 +420,10 @@ namespace Tests
             s.Tracker = Tracker();
             s.Spawn = Node("Spawn").transform;
             Load<RalvovikMaskRenderer>("Masks", "_TrackerInitializer", s.Tracker, "m_SpawnPoint", s.Spawn, "_UiTransform", Node("MaskUI").transform);
-            s.Selection = Node("SelectionRoot");
-            Load<RalvovikProfessionSelectionRenderer>("Selection", "Root", s.Selection);
+            var v = EmojiScenes.RalvovikViews();
+            s.Selection = v.Selection; s.Main = v.Main; s.Unlock = v.Unlock; s.Celebration = v.Celebration; s.Photo = v.Photo;
             s.Buttons.Clear();
-            foreach (var p in new[] { RalvovikProfession.Veterinary, RalvovikProfession.Baker, RalvovikProfession.Director })
-            {
-                var button = Node(p + " Button", s.Selection.transform).AddComponent<Button>();
-                Load<RalvovikProfessionBtnRenderer>(p + " Card", "_Profession", p, "_CardButton", button, "_Animator", button.gameObject.AddComponent<Animator>());
-                s.Buttons[p] = button;
-            }
-            var main = Node("MainRoot");
-            var facts = new FactDictionary { { RalvovikProfession.Veterinary, Node("VetFact", PrefabRoot()) } };
-            s.Main = Load<RalvovikMainViewRenderer>("MainView", "Root", main, "TimerGameObject", Node("Timer", main.transform), "_TimerFill", Img(main.transform),
-                "FactList", facts, "FactRoot", Node("Facts", main.transform), "OpenMouthTitle", Node("OpenMouth", main.transform));
-            var unlock = Node("UnlockRoot");
-            s.Unlock = Load<RalvovikUnlockRenderer>("Unlock", "Root", unlock, "_Animator", unlock.AddComponent<Animator>());
-            var celebration = Node("CelebrationRoot");
-            s.Celebration = Load<RalvovikCelebrationRenderer>("Celebration", "Root", celebration, "_UnlockedImage", Img(celebration.transform));
-            var photo = Node("PhotoRoot");
-            var helper = Load<RalvovikPhotoHelper>("PhotoHelper", "_ScreenshotManager", Node("Screenshots").AddComponent<AlmostEngine.Screenshot.ScreenshotManager>());
-            s.Photo = Load<RalvovikPhotoRenderer>("Photo", "Root", photo, "_PhotoHelper", helper, "_PhotoImage", Img(photo.transform),
-                "_SuccessPanel", Node("Success", photo.transform), "_FlashImage", Img(photo.transform), "_FlashCamera", Node("FlashCamera"),
-                "_ObjectsUiToHide", new[] { main }, "_ObjectsUiToShow", new GameObject[0]);
+            foreach (var b in v.Buttons) s.Buttons[b.Key] = b.Value;
         }
 
         static RalvovikBaseMask WornCareer(RalvovikScene s) { return s.Spawn.GetComponentInChildren<RalvovikBaseMask>(); }
