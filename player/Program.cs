@@ -26,6 +26,7 @@ namespace PeldaNorPlayer
             GarneLiaScenes.Register();
             PlanetScenes.Register();
             IxraDorScenes.Register();
+            EmojiScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;
