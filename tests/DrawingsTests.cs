@@ -29,7 +29,6 @@ namespace Tests
             }
         }
 
-        const int PrintLayer = 8;
         static readonly Color Good = Color.green, Near = Color.yellow, Bad = Color.red, Final = Color.black;
 
         #region Pictures
@@ -109,8 +108,6 @@ namespace Tests
             return go;
         }
 
-        static T Add<T>(GameObject parent, string name) where T : Component { return Child(parent, name).AddComponent<T>(); }
-
         /// <summary>Records every event a store emits.</summary>
         class Recorder : IFluxStoreObserver
         {
@@ -136,45 +133,6 @@ namespace Tests
             }
         }
 
-        /// <summary>The cameras both scenes hold: an orthographic main camera and the print camera rendering one layer into a screen-sized texture.</summary>
-        static Camera MainCamera(GameObject root)
-        {
-            Screen.width = 1920;
-            Screen.height = 1080;
-            var main = Add<Camera>(root, "Main Camera");
-            main.tag = "MainCamera";
-            main.orthographic = true;
-            main.transform.position = new Vector3(0, 0, -10);
-            return main;
-        }
-
-        static Camera PrintCamera(GameObject go)
-        {
-            var camera = go.AddComponent<Camera>();
-            camera.cullingMask = 1 << PrintLayer;
-            camera.clearFlags = CameraClearFlags.Nothing;
-            camera.targetTexture = new RenderTexture(Screen.width, Screen.height, 0);
-            return camera;
-        }
-
-        static void Pointer(GameObject root)
-        {
-            var pointer = Child(root, "MousePointer");
-            pointer.AddComponent<TargetJoint2D>();
-            pointer.AddComponent<CircleCollider2D>();
-        }
-
-        /// <summary>The stroke prefab: a line with a body and both kinds of collider, the manager keeping one.</summary>
-        static GameObject StrokePrefab(GameObject prefabs)
-        {
-            var stroke = Child(prefabs, "Path");
-            stroke.AddComponent<LineRenderer>();
-            stroke.AddComponent<Rigidbody2D>();
-            stroke.AddComponent<PolygonCollider2D>();
-            stroke.AddComponent<EdgeCollider2D>();
-            return stroke;
-        }
-
         /// <summary>
         /// Draws a stroke with the pointer, one point a frame. The pointer body follows the finger
         /// (the joint's work) and, before the finger lifts, the print camera's picture of the stroke
@@ -197,78 +155,18 @@ namespace Tests
         #endregion
 
         #region Animated drawings scene
-        class ADScene
+        class ADScene : PeldaNorPlayer.AnimatedDrawingsScene
         {
-            public readonly GameObject Root = new GameObject("AnimatedDrawings");
-            public readonly GameObject Prefabs;
-            public readonly Camera Main, Print;
-            public readonly ADShapeEvaluator Evaluator;
-            public readonly ADDrawingManager Drawing;
-            public readonly ADSheetHolder Holder;
-            public readonly ADTopLayerRenderer TopLayer;
-            public readonly AudioSource Music;
             public readonly Recorder Events = new Recorder();
             public readonly Host Host;
-            public readonly GameObject Stroke, ClassifiedStroke;
-            public ADStore Store { get { return ADStore.Instance; } }
 
             /// <summary>The scene with the named sheet prefabs, which the host hands out as resources.</summary>
             public ADScene(params GameObject[] sheets) : this(s => sheets) { }
 
             public ADScene(Func<ADScene, GameObject[]> sheets)
             {
-                ADFreezeMoving.Freeze = false;
-                Root.SetActive(false);
-                Prefabs = Child(Root, "Prefabs");
-                Prefabs.SetActive(false);
-                Main = MainCamera(Root);
-                Pointer(Root);
-                Stroke = StrokePrefab(Prefabs);
-                ClassifiedStroke = StrokePrefab(Prefabs);
-                var classification = ClassifiedStroke.AddComponent<ADDrawnClassification>();
-                classification.MaximumClosedLineDistance = 0.5f;
-                classification.ParticleSystems = new[] { Child(Prefabs, "Particles") };
-                var explosion = Child(Prefabs, "Explosion");
-                explosion.AddComponent<CircleCollider2D>();
-                explosion.AddComponent<PointEffector2D>();
-
-                var store = Child(Root, "ADStore").AddComponent<ADStore>();
-                Evaluator = Add<ADShapeEvaluator>(Root, "ShapeEvaluator");
-                Configure(Evaluator);
-                Set(Evaluator, "_MainCamera", Main);
-                Drawing = Add<ADDrawingManager>(Root, "DrawingManager");
-                Drawing.camera = Main;
-                Drawing.Path = Stroke;
-                Drawing.Raycaster = Drawing.gameObject.AddComponent<GraphicRaycaster>();
-                var printObject = Child(Root, "PrintCamera");
-                Print = PrintCamera(printObject);
-                var printCamera = printObject.AddComponent<ADPrintCamera>();
-                printCamera.MainCamera = Main;
-                Holder = Add<ADSheetHolder>(Root, "SheetHolder");
-                Holder.DoneButton = Add<Button>(Root, "Done");
-                Holder.DoneButton.onClick.AddListener(Holder.Done);
-                Holder.CenterStepImage = Add<Image>(Root, "StepImage");
-                Holder.CenterGhostImage = Add<Image>(Root, "GhostImage");
-                Holder.LeftSheetCover = Child(Root, "LeftCover");
-                Music = Add<AudioSource>(Root, "Music");
-                TopLayer = Add<ADTopLayerRenderer>(Root, "TopLayer");
-                Set(TopLayer, "_ResetBtn", Add<Button>(Root, "Reset"));
-                Set(TopLayer, "_CloseBtn", Add<Button>(Root, "Close"));
-                Set(TopLayer, "_TapAudioSource", Add<AudioSource>(Root, "Tap"));
-
-                Set(store, "_ShapeEvaluator", Evaluator);
-                Set(store, "_DrawingManager", Drawing);
-                Set(store, "_SheetHolder", Holder);
-                Set(store, "_PrintCamera", printCamera);
-                Set(store, "_ExplosionPrefab", explosion);
-                Set(store, "_BackgroundMusic", Music);
-                Set(store, "_UseStepEvaluation", true);
-
-                var resources = new Dictionary<string, GameObject>();
-                foreach (var sheet in sheets(this)) { sheet.transform.SetParent(Prefabs.transform); resources[sheet.name] = sheet; }
-                Set(Holder, "sheetsNames", resources.Keys.ToArray());
-                Host = new Host(resources);
-                Root.SetActive(true);
+                Host = new Host(AddSheets(sheets(this)));
+                Activate();
                 Store.RegisterObserver(Events);
             }
 
@@ -319,68 +217,14 @@ namespace Tests
         }
 
         #region Physics drawings scene
-        class PDScene
+        class PDScene : PeldaNorPlayer.PhysicsDrawingsScene
         {
-            public readonly GameObject Root = new GameObject("PhysicsDrawings");
-            public readonly Camera Main, Print;
-            public readonly PDDrawingManager Drawing;
-            public readonly PDSheetHolder Holder;
-            public readonly Transform Shapes;
-            public readonly GameObject Explosion;
             public readonly Recorder Events = new Recorder();
             public readonly Host Host = new Host();
-            public PDStore Store { get { return PDStore.Instance; } }
 
             public PDScene()
             {
-                PDFreezeMoving.Freeze = false;
-                Root.SetActive(false);
-                var prefabs = Child(Root, "Prefabs");
-                prefabs.SetActive(false);
-                Main = MainCamera(Root);
-                Pointer(Root);
-                var stroke = StrokePrefab(prefabs);
-                var classification = stroke.AddComponent<PDDrawnClassification>();
-                classification.MaximumClosedLineDistance = 0.5f;
-                classification.ParticleSystems = new[] { Child(prefabs, "Particles") };
-                Explosion = Child(prefabs, "Explosion");
-                Explosion.AddComponent<CircleCollider2D>();
-                Explosion.AddComponent<PointEffector2D>();
-
-                var store = Child(Root, "PDStore").AddComponent<PDStore>();
-                var evaluator = Add<PDShapeEvaluator>(Root, "ShapeEvaluator");
-                Configure(evaluator);
-                Set(evaluator, "_MainCamera", Main);
-                Drawing = Add<PDDrawingManager>(Root, "DrawingManager");
-                Drawing.Camera = Main;
-                Drawing.Path = stroke;
-                Drawing.MousePointer = Root.transform.Find("MousePointer").gameObject;
-                Drawing.MousePointerTargetJoin = Drawing.MousePointer.GetComponent<TargetJoint2D>();
-                Drawing.MousePointerCircleCollider = Drawing.MousePointer.GetComponent<CircleCollider2D>();
-                Shapes = Drawing.ShapesHolder = Child(Root, "Shapes").transform;
-                var printObject = Child(Root, "PrintCamera");
-                Print = PrintCamera(printObject);
-                var printCamera = printObject.AddComponent<PDPrintCamera>();
-                printCamera.MainCamera = Main;
-                var sheet = Add<PDSheet>(Root, "Sheet");
-                sheet.DrawObjectPrefab = stroke;
-                sheet.LineWidth = 0.2f;
-                Holder = Add<PDSheetHolder>(Root, "SheetHolder");
-                Set(Holder, "_PdSheets", new[] { sheet });
-                Set(Holder, "_PdDrawingManager", Drawing);
-                Holder.DoneButton = Add<Button>(Root, "Done");
-                Holder.CenterStepImage = Add<Image>(Root, "StepImage");
-                Holder.CenterGhostImage = Add<Image>(Root, "GhostImage");
-                Holder.LeftSheetCover = Child(Root, "LeftCover");
-                Holder.ImageController = Add<PDStepImageController>(Root, "SideImage");
-                Holder.ImageController.Image = Holder.ImageController.gameObject.AddComponent<Image>();
-                Holder.ImageController.Animator = Holder.ImageController.gameObject.AddComponent<Animator>();
-
-                Set(store, "_ShapeEvaluator", evaluator);
-                Set(store, "_DrawingManager", Drawing);
-                Set(store, "_PrintCamera", printCamera);
-                Set(store, "_ExplosionPrefab", Explosion);
-                Root.SetActive(true);
+                Activate();
                 Store.RegisterObserver(Events);
             }
 
@@ -406,24 +250,60 @@ namespace Tests
         }
         #endregion
 
-        static void Configure(object evaluator)
-        {
-            Set(evaluator, "MaximumApproxPolygonFactor", 3f);
-            Set(evaluator, "SmallMaximumApproxPolygonFactor", 3f);
-            Set(evaluator, "SmallPolygonLength", 0f);
-            Set(evaluator, "BigMaximumApproxPolygonFactor", 3f);
-            Set(evaluator, "BigPolygonLength", 100000f);
-            Set(evaluator, "MaximumRegularPolygonApprox", 80f);
-            Set(evaluator, "MaximumApproxCirclePolygonFactor", 0.7f);
-            Set(evaluator, "MaximumApproxCircleRadiusFactor", 85f);
-            Set(evaluator, "CircleSides", 32);
-        }
-
         static readonly Vector2 Centre = new Vector2(960, 540);
         static Vector2[] StepCircle { get { return Polygon(new Vector2(100, 100), 80, 48); } }
         static Vector2[] StepSquare { get { return Box(new Vector2(100, 100), 150, 150); } }
         static Vector2[] StepTriangle { get { return Polygon(new Vector2(100, 100), 85, 3); } }
         #endregion
+
+        /// <summary>Starts the app offline to the hub, lists the content as downloaded, and opens it through the content manager.</summary>
+        static void OpenFromHub(ContentType type, int contentId, string bundle, string entryScene)
+        {
+            string streaming = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string folder = System.IO.Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.Copy(System.IO.Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), System.IO.Path.Combine(streaming, "ServerLinks.txt"));
+            System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
+            Application.streamingAssetsPath = streaming;
+
+            PeldaNorPlayer.StartScenes.Register();
+            PeldaNorPlayer.DrawingsScenes.Register();
+            DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            // The app is offline; the content's versions are those the content manager saved last time.
+            DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
+            UnityEngine.SceneManagement.SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
+            // The country's catalog lists the content (the fallback catalog of an offline start has none).
+            var items = CatalogStore.Catalog.CatalogItems;
+            items.Add(new CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
+            ContentManager.Instance.RefreshContentInfoAvailability(items);
+            Assert.Equal(ContentState.Ready, ContentManager.Instance.GetState(type));
+            ContentManager.OpenContent(type);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == entryScene && !AppNavigationStore.Instance.IsTransitioning, 600));
+            Assert.Equal(type, AppNavigationStore.Instance.ActiveContent.ContentType);
+        }
+
+        [Fact]
+        public void AnimatedTheHubOpensTheDrawingSceneWithItsStore()
+        {
+            UnityMain.Run(() =>
+            {
+                OpenFromHub(ContentType.DrawingsAnimated, 12, "drawingsanimated", PeldaNorPlayer.DrawingsScenes.AnimatedScene);
+                Assert.True(ADStore.InstanceExists);
+                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, ADStore.Instance.AppContextData.ContentSavePath);
+            });
+        }
+
+        [Fact]
+        public void PhysicsTheHubOpensTheDrawingSceneWithItsStore()
+        {
+            UnityMain.Run(() =>
+            {
+                OpenFromHub(ContentType.DrawingsPhysics, 13, "drawingsphysics", PeldaNorPlayer.DrawingsScenes.PhysicsScene);
+                Assert.True(PDStore.InstanceExists);
+                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, PDStore.Instance.AppContextData.ContentSavePath);
+            });
+        }
 
         [OpenCvFact]
         public void DrawnOutlinesAreRecognisedAsTheirShapes()
