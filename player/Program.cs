@@ -27,6 +27,7 @@ namespace PeldaNorPlayer
             PlanetScenes.Register();
             IxraDorScenes.Register();
             EmojiScenes.Register();
+            PaintingScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

@@ -74,76 +74,12 @@ namespace Tests
             return t;
         }
 
-        static MPSettings Settings()
-        {
-            var s = ScriptableObject.CreateInstance<MPSettings>();
-            s.LineMaterial = new Material(Shader.Find("MK/Brush"));
-            s.BucketFill = new Material(Shader.Find("MK/Bucket"));
-            s.BrushTexture = Blank(8, 8, Color.white);
-            s.PaintCanvasSize = new Vector2(256, 256);
-            s.StartColor = Color.red;
-            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_cat" });
-            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_dog" });
-            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_owl", StarsCost = 5 });
-            s.Gallery.OnAfterDeserialize();
-            return s;
-        }
-
-        /// <summary>A page prefab as the host's bundle holds it: a unit quad the pointer hits, its material and the painter.</summary>
-        static GameObject PagePrefab()
-        {
-            var bundle = new GameObject("Bundle");
-            bundle.SetActive(false);
-            var go = new GameObject("Page");
-            go.transform.SetParent(bundle.transform);
-            var mesh = new Mesh { vertices = new[] { new Vector3(-0.5f, -0.5f), new Vector3(0.5f, -0.5f), new Vector3(0.5f, 0.5f), new Vector3(-0.5f, 0.5f) } };
-            go.AddComponent<MeshFilter>().sharedMesh = mesh;
-            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Page"));
-            go.AddComponent<MPPaintingRenderer>().AreasTexture = Blank(16, 16, Color.white);
-            return go;
-        }
-
-        static MPPaperSheetRenderer Sheet(string name)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            var sheet = go.AddComponent<MPPaperSheetRenderer>();
-            Set(sheet, "_Animator", go.AddComponent<Animator>());
-            Set(sheet, "_SpriteDeformer", go.AddComponent<Medvedya.SpriteDeformerTools.SpriteDeformerWithMaterialPropertyBlock>());
-            Set(sheet, "_MeshRenderer", go.AddComponent<MeshRenderer>());
-            return sheet;
-        }
-
-        /// <summary>
-        /// The magic paintings scene: the store and the page renderer that loads the first page
-        /// from the host's resources once the store is ready. Returns the drawing container.
-        /// </summary>
+        /// <summary>The magic paintings scene, after its first frames. Returns the drawing container.</summary>
         static Transform MagicScene()
         {
-            var prefab = PagePrefab();
-            MKExternalInterface.Instance.LoadResource = name => name.StartsWith("page_") ? prefab : null;
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            var storeGO = new GameObject("MPStore");
-            storeGO.SetActive(false);
-            storeGO.AddComponent<MPStore>().Settings = Settings();
-            var go = new GameObject("DrawingPage");
-            go.SetActive(false);
-            var page = go.AddComponent<MPDrawingPageRenderer>();
-            var container = new GameObject("Container");
-            var audio = go.AddComponent<AudioSource>();
-            foreach (var f in new[] { "_BrushPaintAudio", "_BucketPaintAudio", "_AudioSource" }) Set(page, f, audio);
-            Set(page, "_DrawingContainer", container);
-            Set(page, "_Environment", new GameObject("Environment"));
-            Set(page, "_SheetRendererA", Sheet("SheetA"));
-            Set(page, "_SheetRendererB", Sheet("SheetB"));
-            Set(page, "_CameraParentAnimator", go.AddComponent<Animator>());
-            Set(page, "_CameraAnimator", new GameObject("Camera").AddComponent<Animator>());
-            Set(page, "_ObjectsToHideDuringTransition", new GameObject[0]);
-            Set(page, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
-            storeGO.SetActive(true);
-            go.SetActive(true);
+            var container = PeldaNorPlayer.PaintingScenes.Magic();
             EngineHost.Run(3);
-            return container.transform;
+            return container;
         }
 
         static MPPaintingRenderer Painter(Transform container)
@@ -171,6 +107,49 @@ namespace Tests
             t.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
             RenderTexture.active = null;
             return t.GetPixel(x, y);
+        }
+
+        /// <summary>
+        /// The app from its bootstrap scene, offline, with this content's (empty) bundle and its
+        /// scenes registered, then opens the content as the hub does, up to its entry scene.
+        /// </summary>
+        static void OpenFromHub(PeldaNor.ContentType type, int contentId, string bundle, string entryScene)
+        {
+            string streaming = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string folder = System.IO.Path.Combine(streaming, PeldaNor.MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.Copy(System.IO.Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), System.IO.Path.Combine(streaming, "ServerLinks.txt"));
+            System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
+            Application.streamingAssetsPath = streaming;
+
+            PeldaNorPlayer.StartScenes.Register();
+            PeldaNorPlayer.PaintingScenes.Register();
+            PeldaNor.DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            // The app is offline; the content's versions are those the content manager saved last time.
+            PeldaNor.DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
+            UnityEngine.SceneManagement.SceneManager.LoadScene(PeldaNor.MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 3000));
+            // The country's catalog lists the content (the fallback catalog of an offline start has none).
+            var items = PeldaNor.CatalogStore.Catalog.CatalogItems;
+            items.Add(new PeldaNor.CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
+            PeldaNor.ContentManager.Instance.RefreshContentInfoAvailability(items);
+            Assert.Equal(PeldaNor.ContentState.Ready, PeldaNor.ContentManager.Instance.GetState(type));
+            PeldaNor.ContentManager.OpenContent(type);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == entryScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 600));
+            Assert.Equal(type, PeldaNor.AppNavigationStore.Instance.ActiveContent.ContentType);
+        }
+
+        [Fact]
+        public void MagicPaintingsTheHubOpensThePageWithItsStore()
+        {
+            UnityMain.Run(() =>
+            {
+                OpenFromHub(ContentType.DrawingsMagic, 3, "drawingsmagic", PeldaNorPlayer.PaintingScenes.MagicScene);
+                Assert.True(MPStore.InstanceExists);
+                Assert.True(EngineHost.RunUntil(() => MPStore.Instance.CurrentDrawing != null, 10));
+                Assert.Equal("page_cat", MPStore.Instance.CurrentDrawing.Name);
+                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, MPStore.Instance.AppContextData.ContentSavePath);
+            });
         }
 
         [Fact]
@@ -626,7 +605,7 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 new Host();
-                var store = Store<MPStore>(s => s.Settings = Settings());
+                var store = Store<MPStore>(s => s.Settings = PeldaNorPlayer.PaintingScenes.MagicSettings());
                 var d = MPDispatcher.Instance;
                 d.Dispatch(new MPLoadDrawing { DrawingIndex = 7 });
                 Assert.Null(store.CurrentDrawing);
