@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.Reflection;
+using CalraTra;
+using MeldeRia;
 using PriteVik;
+using RenleRo;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -8,11 +12,25 @@ namespace PeldaNorPlayer
     /// <summary>The painting contents' entry scenes, built as Unity would load them.</summary>
     public static class PaintingScenes
     {
-        public const string MagicScene = "DrawingsMagic";
+        public const string MagicScene = "DrawingsMagic", FreeScene = "DrawingsFree", PhotoScene = "DrawingsPhoto", KidsRoomScene = "KidsRoom";
 
         public static void Register()
         {
             EngineHost.RegisterScene(MagicScene, () => Magic());
+            EngineHost.RegisterScene(FreeScene, () => Free());
+            EngineHost.RegisterScene(PhotoScene, () => Photo());
+            EngineHost.RegisterScene(KidsRoomScene, () => KidsRoom());
+        }
+
+        /// <summary>Creates the store as the scene holds it: fields set before it wakes.</summary>
+        static T Store<T>(System.Action<T> setUp) where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            var store = go.AddComponent<T>();
+            setUp(store);
+            go.SetActive(true);
+            return store;
         }
 
         static Texture2D Blank(int w, int h, Color c)
@@ -95,6 +113,74 @@ namespace PeldaNorPlayer
             storeGO.SetActive(true);
             go.SetActive(true);
             return container.transform;
+        }
+
+        /// <summary>The free paint scene: store and the sheet's painting renderer.</summary>
+        public static FPPaintingRenderer Free()
+        {
+            Store<FPStore>(s => s.Settings = new FPSettings { StartColor = Color.blue });
+            var go = new GameObject("Sheet");
+            go.SetActive(false);
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Sheet"));
+            var sheet = go.AddComponent<FPPaintingRenderer>();
+            Set(sheet, "_PenMaterial", new Material(Shader.Find("MK/Pen")));
+            Set(sheet, "_BrushTexture", Blank(8, 8, Color.white));
+            Set(sheet, "_RenderTexture", new RenderTexture(256, 256, 0));
+            Set(sheet, "_PaintCanvasSize", new Vector2(256, 256));
+            go.SetActive(true);
+            return sheet;
+        }
+
+        /// <summary>The photo scene: store, camera screen, the painting canvas and the photography renderer joining them.</summary>
+        public static PPPaintingRenderer Photo()
+        {
+            Store<PPStore>(s => s.Settings = new PPSettings { BrushTexture = Blank(8, 8, Color.white), PaintCanvasSize = new Vector2(256, 256), StartColor = Color.green });
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var screen = new GameObject("CameraScreen").AddComponent<MeshRenderer>();
+            screen.sharedMaterial = new Material(Shader.Find("MK/Camera"));
+            var canvas = new GameObject("Canvas");
+            canvas.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Canvas"));
+            var painter = canvas.AddComponent<PPPaintingRenderer>();
+            Set(painter, "_PenMaterial", new Material(Shader.Find("MK/Pen")));
+            Set(painter, "_RenderTextureMergeMat", new Material(Shader.Find("MK/Merge")));
+            Set(painter, "_RenderTexture", new RenderTexture(256, 256, 0));
+            var go = new GameObject("Photography");
+            go.SetActive(false);
+            var photo = go.AddComponent<PPPhotographyRenderer>();
+            Set(photo, "_CameraScreen", screen);
+            Set(photo, "_PaintingRenderer", painter);
+            Set(photo, "_BrushPaintAudio", go.AddComponent<AudioSource>());
+            Set(photo, "_DrawingContainer", canvas);
+            Set(photo, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
+            go.SetActive(true);
+            return painter;
+        }
+
+        /// <summary>The room: the store, a camera and three spots in Index order, each with its camera view ten units apart.</summary>
+        public static Camera KidsRoom()
+        {
+            Store<KidsRoom_Store>(s => { });
+            var camera = new GameObject("Camera").AddComponent<Camera>();
+            var go = new GameObject("Navigation");
+            go.SetActive(false);
+            var nav = go.AddComponent<KidsRoom_CameraNavigation>();
+            nav.NavMethod = KidsRoom_CameraNavigation.NavigationMethod.Swipe;
+            nav.CameraGO = camera.gameObject;
+            nav.Curve = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
+            nav.AudioSource = go.AddComponent<AudioSource>();
+            nav.Objects = new List<KidsRoom_Object>();
+            var areas = new[] { KidsRoom_Area.CameraDraw, KidsRoom_Area.MagicPaint, KidsRoom_Area.FreeDraw };
+            for (int k = 0; k < 3; k++)
+            {
+                var spot = new GameObject("Spot" + k).AddComponent<KidsRoom_Object>();
+                spot.KidsRoomArea = areas[k];
+                spot.Index = k;
+                spot.CameraView = new GameObject("View" + k);
+                spot.CameraView.transform.position = new Vector3(10 * k, 0, 0);
+                nav.Objects.Add(spot);
+            }
+            go.SetActive(true);
+            return camera;
         }
 
         public static void Set(object o, string field, object value)

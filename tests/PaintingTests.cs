@@ -153,6 +153,40 @@ namespace Tests
         }
 
         [Fact]
+        public void FreePaintTheHubOpensTheSheetWithItsStore()
+        {
+            UnityMain.Run(() =>
+            {
+                OpenFromHub(ContentType.DrawingsFree, 11, "drawingsfree", PeldaNorPlayer.PaintingScenes.FreeScene);
+                Assert.True(FPStore.InstanceExists);
+                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, FPStore.Instance.AppContextData.ContentSavePath);
+            });
+        }
+
+        [Fact]
+        public void PhotoPaintTheHubOpensTheCameraWithItsStore()
+        {
+            UnityMain.Run(() =>
+            {
+                WebCamTexture.devices = new[] { new WebCamDevice { name = "Camera" } };
+                OpenFromHub(ContentType.DrawingsPhoto, 10, "drawingsphoto", PeldaNorPlayer.PaintingScenes.PhotoScene);
+                Assert.True(PPStore.InstanceExists);
+                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, PPStore.Instance.AppContextData.ContentSavePath);
+            });
+        }
+
+        [Fact]
+        public void KidsRoomTheHubOpensTheRoomWithItsStore()
+        {
+            UnityMain.Run(() =>
+            {
+                OpenFromHub(ContentType.KidsRoom, 15, "kidsroom", PeldaNorPlayer.PaintingScenes.KidsRoomScene);
+                Assert.True(KidsRoom_Store.InstanceExists);
+                Assert.NotNull(KidsRoom_Store.Instance.PersistentData);
+            });
+        }
+
+        [Fact]
         public void MagicPaintingsPaintUndoRedoReplayAndSave()
         {
             UnityMain.Run(() =>
@@ -293,26 +327,8 @@ namespace Tests
         static PPPaintingRenderer PhotoScene(bool frontCamera = false)
         {
             WebCamTexture.devices = new[] { new WebCamDevice { name = "Camera", isFrontFacing = frontCamera } };
-            var store = Store<PPStore>(s => s.Settings = new PPSettings { BrushTexture = Blank(8, 8, Color.white), PaintCanvasSize = new Vector2(256, 256), StartColor = Color.green });
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            var screen = new GameObject("CameraScreen").AddComponent<MeshRenderer>();
-            screen.sharedMaterial = new Material(Shader.Find("MK/Camera"));
-            var canvas = new GameObject("Canvas");
-            canvas.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Canvas"));
-            var painter = canvas.AddComponent<PPPaintingRenderer>();
-            Set(painter, "_PenMaterial", new Material(Shader.Find("MK/Pen")));
-            Set(painter, "_RenderTextureMergeMat", new Material(Shader.Find("MK/Merge")));
-            Set(painter, "_RenderTexture", new RenderTexture(256, 256, 0));
-            var go = new GameObject("Photography");
-            go.SetActive(false);
-            var photo = go.AddComponent<PPPhotographyRenderer>();
-            Set(photo, "_CameraScreen", screen);
-            Set(photo, "_PaintingRenderer", painter);
-            Set(photo, "_BrushPaintAudio", go.AddComponent<AudioSource>());
-            Set(photo, "_DrawingContainer", canvas);
-            Set(photo, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
-            go.SetActive(true);
-            EngineHost.Run(1);
+            var painter = PeldaNorPlayer.PaintingScenes.Photo();
+            EngineHost.Run(3);
             PPDispatcher.Instance.Dispatch(new PPCameraAnimFinished());
             EngineHost.Run(2);
             return painter;
@@ -383,17 +399,8 @@ namespace Tests
         /// <summary>The free paint scene: store and the sheet's painting renderer, after the intro.</summary>
         static FPPaintingRenderer FreeScene()
         {
-            var store = Store<FPStore>(s => s.Settings = new FPSettings { StartColor = Color.blue });
-            var go = new GameObject("Sheet");
-            go.SetActive(false);
-            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Sheet"));
-            var sheet = go.AddComponent<FPPaintingRenderer>();
-            Set(sheet, "_PenMaterial", new Material(Shader.Find("MK/Pen")));
-            Set(sheet, "_BrushTexture", Blank(8, 8, Color.white));
-            Set(sheet, "_RenderTexture", new RenderTexture(256, 256, 0));
-            Set(sheet, "_PaintCanvasSize", new Vector2(256, 256));
-            go.SetActive(true);
-            EngineHost.Run(1);
+            var sheet = PeldaNorPlayer.PaintingScenes.Free();
+            EngineHost.Run(3);
             FPDispatcher.Instance.Dispatch(new FPCameraAnimFinished());
             EngineHost.Run(3);
             return sheet;
@@ -514,28 +521,8 @@ namespace Tests
         /// <summary>The room: a camera and three spots in Index order, each with its camera view ten units apart.</summary>
         static Camera Room()
         {
-            Store<KidsRoom_Store>(s => { });
-            var camera = new GameObject("Camera").AddComponent<Camera>();
-            var go = new GameObject("Navigation");
-            go.SetActive(false);
-            var nav = go.AddComponent<KidsRoom_CameraNavigation>();
-            nav.NavMethod = KidsRoom_CameraNavigation.NavigationMethod.Swipe;
-            nav.CameraGO = camera.gameObject;
-            nav.Curve = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
-            nav.AudioSource = go.AddComponent<AudioSource>();
-            nav.Objects = new List<KidsRoom_Object>();
-            var areas = new[] { KidsRoom_Area.CameraDraw, KidsRoom_Area.MagicPaint, KidsRoom_Area.FreeDraw };
-            for (int k = 0; k < 3; k++)
-            {
-                var spot = new GameObject("Spot" + k).AddComponent<KidsRoom_Object>();
-                spot.KidsRoomArea = areas[k];
-                spot.Index = k;
-                spot.CameraView = new GameObject("View" + k);
-                spot.CameraView.transform.position = new Vector3(10 * k, 0, 0);
-                nav.Objects.Add(spot);
-            }
-            go.SetActive(true);
-            EngineHost.Run(1);
+            var camera = PeldaNorPlayer.PaintingScenes.KidsRoom();
+            EngineHost.Run(3);
             return camera;
         }
 
