@@ -28,6 +28,7 @@ namespace PeldaNorPlayer
             IxraDorScenes.Register();
             EmojiScenes.Register();
             DrawingsScenes.Register();
+            PaintingScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;
