@@ -256,39 +256,12 @@ namespace Tests
         static Vector2[] StepTriangle { get { return Polygon(new Vector2(100, 100), 85, 3); } }
         #endregion
 
-        /// <summary>Starts the app offline to the hub, lists the content as downloaded, and opens it through the content manager.</summary>
-        static void OpenFromHub(ContentType type, int contentId, string bundle, string entryScene)
-        {
-            string streaming = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets");
-            string folder = System.IO.Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
-            System.IO.Directory.CreateDirectory(folder);
-            System.IO.File.Copy(System.IO.Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), System.IO.Path.Combine(streaming, "ServerLinks.txt"));
-            System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
-            Application.streamingAssetsPath = streaming;
-
-            PeldaNorPlayer.StartScenes.Register();
-            PeldaNorPlayer.DrawingsScenes.Register();
-            DBManager.Instance.AddSetting("AcceptedARWarning", true);
-            // The app is offline; the content's versions are those the content manager saved last time.
-            DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
-            UnityEngine.SceneManagement.SceneManager.LoadScene(MKConstants.BootstrapSceneName);
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
-            // The country's catalog lists the content (the fallback catalog of an offline start has none).
-            var items = CatalogStore.Catalog.CatalogItems;
-            items.Add(new CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
-            ContentManager.Instance.RefreshContentInfoAvailability(items);
-            Assert.Equal(ContentState.Ready, ContentManager.Instance.GetState(type));
-            ContentManager.OpenContent(type);
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == entryScene && !AppNavigationStore.Instance.IsTransitioning, 600));
-            Assert.Equal(type, AppNavigationStore.Instance.ActiveContent.ContentType);
-        }
-
         [Fact]
         public void AnimatedTheHubOpensTheDrawingSceneWithItsStore()
         {
             UnityMain.Run(() =>
             {
-                OpenFromHub(ContentType.DrawingsAnimated, 12, "drawingsanimated", PeldaNorPlayer.DrawingsScenes.AnimatedScene);
+                ContentFromHub.Open(ContentType.DrawingsAnimated, 12, "drawingsanimated", PeldaNorPlayer.DrawingsScenes.AnimatedScene, PeldaNorPlayer.DrawingsScenes.Register);
                 Assert.True(ADStore.InstanceExists);
                 Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, ADStore.Instance.AppContextData.ContentSavePath);
             });
@@ -299,7 +272,7 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                OpenFromHub(ContentType.DrawingsPhysics, 13, "drawingsphysics", PeldaNorPlayer.DrawingsScenes.PhysicsScene);
+                ContentFromHub.Open(ContentType.DrawingsPhysics, 13, "drawingsphysics", PeldaNorPlayer.DrawingsScenes.PhysicsScene, PeldaNorPlayer.DrawingsScenes.Register);
                 Assert.True(PDStore.InstanceExists);
                 Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, PDStore.Instance.AppContextData.ContentSavePath);
             });

@@ -113,42 +113,12 @@ namespace Tests
             return init;
         }
 
-        /// <summary>
-        /// Starts the app through Bootstrap to the hub with the content's bundle installed and its
-        /// scenes registered, then opens the content as the hub does, up to its entry scene.
-        /// </summary>
-        static void OpenFromHub(ContentType type, int contentId, string bundle, string entryScene)
-        {
-            string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
-            string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), Path.Combine(streaming, "ServerLinks.txt"));
-            System.IO.Compression.ZipFile.Open(Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
-            Application.streamingAssetsPath = streaming;
-
-            StartScenes.Register();
-            EmojiScenes.Register();
-            DBManager.Instance.AddSetting("AcceptedARWarning", true);
-            // The app is offline; the content's versions are those the content manager saved last time.
-            DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
-            SceneManager.LoadScene(MKConstants.BootstrapSceneName);
-            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
-            // The country's catalog lists the content (the fallback catalog of an offline start has none).
-            var items = CatalogStore.Catalog.CatalogItems;
-            items.Add(new CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
-            ContentManager.Instance.RefreshContentInfoAvailability(items);
-            Assert.Equal(ContentState.Ready, ContentManager.Instance.GetState(type));
-            ContentManager.OpenContent(type);
-            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == entryScene && !AppNavigationStore.Instance.IsTransitioning, 600));
-            Assert.Equal(type, AppNavigationStore.Instance.ActiveContent.ContentType);
-        }
-
         [Fact]
         public void EmojiTheHubOpensTheMainSceneWithItsStore()
         {
             UnityMain.Run(() =>
             {
-                OpenFromHub(ContentType.Emoji, 200, "emoji", EmojiScenes.EmojiScene);
+                ContentFromHub.Open(ContentType.Emoji, 200, "emoji", EmojiScenes.EmojiScene, PeldaNorPlayer.EmojiScenes.Register);
                 Assert.True(EmojiStore.InstanceExists);
                 Assert.Equal(EmojiMenuState.MainView, EmojiStore.Instance.State);
                 Assert.Equal(3, EmojiStore.Instance.EmojiDatabase.database.Count);
@@ -160,7 +130,7 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                OpenFromHub(ContentType.Ralvovik, 16, "ralvovik", EmojiScenes.RalvovikScene);
+                ContentFromHub.Open(ContentType.Ralvovik, 16, "ralvovik", EmojiScenes.RalvovikScene, PeldaNorPlayer.EmojiScenes.Register);
                 Assert.True(RalvovikStore.InstanceExists);
                 Assert.Equal(RalvovikMenuState.SelectionView, RalvovikStore.Instance.ScreenState);
                 Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, RalvovikStore.Instance.AppContextData.ContentSavePath);

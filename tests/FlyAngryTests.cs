@@ -98,42 +98,12 @@ namespace Tests
             return store;
         }
 
-        /// <summary>
-        /// Starts the app through Bootstrap to the hub with the content's bundle installed and its
-        /// scenes registered, then opens the content as the hub does, up to its entry scene.
-        /// </summary>
-        static void OpenFromHub(PeldaNor.ContentType type, int contentId, string bundle, string entryScene)
-        {
-            string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
-            string folder = Path.Combine(streaming, PeldaNor.MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), Path.Combine(streaming, "ServerLinks.txt"));
-            System.IO.Compression.ZipFile.Open(Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
-            Application.streamingAssetsPath = streaming;
-
-            StartScenes.Register();
-            FlyAngryScenes.Register();
-            PeldaNor.DBManager.Instance.AddSetting("AcceptedARWarning", true);
-            // The app is offline; the content's versions are those the content manager saved last time.
-            PeldaNor.DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
-            SceneManager.LoadScene(PeldaNor.MKConstants.BootstrapSceneName);
-            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 3000));
-            // The country's catalog lists the game (the fallback catalog of an offline start has none).
-            var items = PeldaNor.CatalogStore.Catalog.CatalogItems;
-            items.Add(new PeldaNor.CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
-            PeldaNor.ContentManager.Instance.RefreshContentInfoAvailability(items);
-            Assert.Equal(PeldaNor.ContentState.Ready, PeldaNor.ContentManager.Instance.GetState(type));
-            PeldaNor.ContentManager.OpenContent(type);
-            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == entryScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 600));
-            Assert.Equal(type, PeldaNor.AppNavigationStore.Instance.ActiveContent.ContentType);
-        }
-
         [Fact]
         public void TheHubOpensTheStartMenuWithItsStoreAndTexts()
         {
             UnityMain.Run(() =>
             {
-                OpenFromHub(PeldaNor.ContentType.AngryBirds, 100, "angrybirds", FlyAngry.GameScene.MainMenuSceneName);
+                ContentFromHub.Open(PeldaNor.ContentType.AngryBirds, 100, "angrybirds", FlyAngry.GameScene.MainMenuSceneName, PeldaNorPlayer.FlyAngryScenes.Register);
                 Assert.True(FlyAngryConfigurationStore.InstanceExists);
                 var config = FlyAngryConfigurationStore.Instance;
                 Assert.True(EngineHost.RunUntil(() => config.LanguageInitialized, 60));

@@ -146,43 +146,13 @@ namespace Tests
             return follow;
         }
 
-        /// <summary>
-        /// The app from its bootstrap scene, offline, with this content's (empty) bundle and its
-        /// scenes registered, then opens the content as the hub does, up to its entry scene.
-        /// </summary>
-        static void OpenFromHub(PeldaNor.ContentType type, int contentId, string bundle, string entryScene)
-        {
-            string streaming = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets");
-            string folder = System.IO.Path.Combine(streaming, PeldaNor.MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
-            System.IO.Directory.CreateDirectory(folder);
-            System.IO.File.Copy(System.IO.Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), System.IO.Path.Combine(streaming, "ServerLinks.txt"));
-            System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
-            Application.streamingAssetsPath = streaming;
-
-            PeldaNorPlayer.StartScenes.Register();
-            PeldaNorPlayer.IxraDorScenes.Register();
-            PeldaNor.DBManager.Instance.AddSetting("AcceptedARWarning", true);
-            // The app is offline; the content's versions are those the content manager saved last time.
-            PeldaNor.DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
-            UnityEngine.SceneManagement.SceneManager.LoadScene(PeldaNor.MKConstants.BootstrapSceneName);
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 3000));
-            // The country's catalog lists the game (the fallback catalog of an offline start has none).
-            var items = PeldaNor.CatalogStore.Catalog.CatalogItems;
-            items.Add(new PeldaNor.CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
-            PeldaNor.ContentManager.Instance.RefreshContentInfoAvailability(items);
-            Assert.Equal(PeldaNor.ContentState.Ready, PeldaNor.ContentManager.Instance.GetState(type));
-            PeldaNor.ContentManager.OpenContent(type);
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == entryScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 600));
-            Assert.Equal(type, PeldaNor.AppNavigationStore.Instance.ActiveContent.ContentType);
-        }
-
         [Fact]
         public void The_hub_opens_the_entry_scene_with_its_application_controller()
         {
             UnityMain.Run(() =>
             {
                 Service.DestroyInstance();
-                OpenFromHub(PeldaNor.ContentType.IxraDor, 14, "ixrador", PeldaNorPlayer.IxraDorScenes.EntryScene);
+                ContentFromHub.Open(PeldaNor.ContentType.IxraDor, 14, "ixrador", PeldaNorPlayer.IxraDorScenes.EntryScene, PeldaNorPlayer.IxraDorScenes.Register);
                 Assert.NotNull(ApplicationController.GetInstance());
                 Assert.True(Service.IsInstantiated());
                 Assert.True(ApplicationController.GetInstance().IsFirstTime());

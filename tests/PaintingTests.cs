@@ -109,42 +109,12 @@ namespace Tests
             return t.GetPixel(x, y);
         }
 
-        /// <summary>
-        /// The app from its bootstrap scene, offline, with this content's (empty) bundle and its
-        /// scenes registered, then opens the content as the hub does, up to its entry scene.
-        /// </summary>
-        static void OpenFromHub(PeldaNor.ContentType type, int contentId, string bundle, string entryScene)
-        {
-            string streaming = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets");
-            string folder = System.IO.Path.Combine(streaming, PeldaNor.MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
-            System.IO.Directory.CreateDirectory(folder);
-            System.IO.File.Copy(System.IO.Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), System.IO.Path.Combine(streaming, "ServerLinks.txt"));
-            System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
-            Application.streamingAssetsPath = streaming;
-
-            PeldaNorPlayer.StartScenes.Register();
-            PeldaNorPlayer.PaintingScenes.Register();
-            PeldaNor.DBManager.Instance.AddSetting("AcceptedARWarning", true);
-            // The app is offline; the content's versions are those the content manager saved last time.
-            PeldaNor.DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
-            UnityEngine.SceneManagement.SceneManager.LoadScene(PeldaNor.MKConstants.BootstrapSceneName);
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 3000));
-            // The country's catalog lists the content (the fallback catalog of an offline start has none).
-            var items = PeldaNor.CatalogStore.Catalog.CatalogItems;
-            items.Add(new PeldaNor.CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
-            PeldaNor.ContentManager.Instance.RefreshContentInfoAvailability(items);
-            Assert.Equal(PeldaNor.ContentState.Ready, PeldaNor.ContentManager.Instance.GetState(type));
-            PeldaNor.ContentManager.OpenContent(type);
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == entryScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 600));
-            Assert.Equal(type, PeldaNor.AppNavigationStore.Instance.ActiveContent.ContentType);
-        }
-
         [Fact]
         public void MagicPaintingsTheHubOpensThePageWithItsStore()
         {
             UnityMain.Run(() =>
             {
-                OpenFromHub(ContentType.DrawingsMagic, 3, "drawingsmagic", PeldaNorPlayer.PaintingScenes.MagicScene);
+                ContentFromHub.Open(ContentType.DrawingsMagic, 3, "drawingsmagic", PeldaNorPlayer.PaintingScenes.MagicScene, PeldaNorPlayer.PaintingScenes.Register);
                 Assert.True(MPStore.InstanceExists);
                 Assert.True(EngineHost.RunUntil(() => MPStore.Instance.CurrentDrawing != null, 10));
                 Assert.Equal("page_cat", MPStore.Instance.CurrentDrawing.Name);
@@ -157,7 +127,7 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                OpenFromHub(ContentType.DrawingsFree, 11, "drawingsfree", PeldaNorPlayer.PaintingScenes.FreeScene);
+                ContentFromHub.Open(ContentType.DrawingsFree, 11, "drawingsfree", PeldaNorPlayer.PaintingScenes.FreeScene, PeldaNorPlayer.PaintingScenes.Register);
                 Assert.True(FPStore.InstanceExists);
                 Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, FPStore.Instance.AppContextData.ContentSavePath);
             });
@@ -169,7 +139,7 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 WebCamTexture.devices = new[] { new WebCamDevice { name = "Camera" } };
-                OpenFromHub(ContentType.DrawingsPhoto, 10, "drawingsphoto", PeldaNorPlayer.PaintingScenes.PhotoScene);
+                ContentFromHub.Open(ContentType.DrawingsPhoto, 10, "drawingsphoto", PeldaNorPlayer.PaintingScenes.PhotoScene, PeldaNorPlayer.PaintingScenes.Register);
                 Assert.True(PPStore.InstanceExists);
                 Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, PPStore.Instance.AppContextData.ContentSavePath);
             });
@@ -180,7 +150,7 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                OpenFromHub(ContentType.KidsRoom, 15, "kidsroom", PeldaNorPlayer.PaintingScenes.KidsRoomScene);
+                ContentFromHub.Open(ContentType.KidsRoom, 15, "kidsroom", PeldaNorPlayer.PaintingScenes.KidsRoomScene, PeldaNorPlayer.PaintingScenes.Register);
                 Assert.True(KidsRoom_Store.InstanceExists);
                 Assert.NotNull(KidsRoom_Store.Instance.PersistentData);
             });

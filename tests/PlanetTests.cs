@@ -43,42 +43,12 @@ namespace Tests
             File.WriteAllText(SavePath(context), JsonUtility.ToJson(new PlanetDatabase { StartWp = startWp, CurrentWp = currentWp, Finished = finished, TotalAnsweredQuestions = 6 }));
         }
 
-        /// <summary>
-        /// The app from its bootstrap scene, offline, with this content's (empty) bundle and its
-        /// scenes registered, then opens the content as the hub does, up to its entry scene.
-        /// </summary>
-        static void OpenFromHub(PeldaNor.ContentType type, int contentId, string bundle, string entryScene)
-        {
-            string streaming = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets");
-            string folder = System.IO.Path.Combine(streaming, PeldaNor.MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
-            System.IO.Directory.CreateDirectory(folder);
-            System.IO.File.Copy(System.IO.Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), System.IO.Path.Combine(streaming, "ServerLinks.txt"));
-            System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle), System.IO.Compression.ZipArchiveMode.Create).Dispose();
-            Application.streamingAssetsPath = streaming;
-
-            PeldaNorPlayer.StartScenes.Register();
-            PeldaNorPlayer.PlanetScenes.Register();
-            PeldaNor.DBManager.Instance.AddSetting("AcceptedARWarning", true);
-            // The app is offline; the content's versions are those the content manager saved last time.
-            PeldaNor.DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":" + contentId + ",\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]}]}");
-            UnityEngine.SceneManagement.SceneManager.LoadScene(PeldaNor.MKConstants.BootstrapSceneName);
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 3000));
-            // The country's catalog lists the game (the fallback catalog of an offline start has none).
-            var items = PeldaNor.CatalogStore.Catalog.CatalogItems;
-            items.Add(new PeldaNor.CatalogContent(90, bundle, bundle, null, null, null, null, null, 3, contentId, null, false));
-            PeldaNor.ContentManager.Instance.RefreshContentInfoAvailability(items);
-            Assert.Equal(PeldaNor.ContentState.Ready, PeldaNor.ContentManager.Instance.GetState(type));
-            PeldaNor.ContentManager.OpenContent(type);
-            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == entryScene && !PeldaNor.AppNavigationStore.Instance.IsTransitioning, 600));
-            Assert.Equal(type, PeldaNor.AppNavigationStore.Instance.ActiveContent.ContentType);
-        }
-
         [Fact]
         public void TheHubOpensTheGlobeWithItsStore()
         {
             UnityMain.Run(() =>
             {
-                OpenFromHub(PeldaNor.ContentType.Planet, 5, "planet", PlanetScenes.EntryScene);
+                ContentFromHub.Open(PeldaNor.ContentType.Planet, 5, "planet", PlanetScenes.EntryScene, PeldaNorPlayer.PlanetScenes.Register);
                 Assert.True(PlanetStore.InstanceExists);
                 var store = PlanetStore.Instance;
                 Assert.True(EngineHost.RunUntil(() => store.CurrentUiState == PlanetUIState.Finish, 10));
