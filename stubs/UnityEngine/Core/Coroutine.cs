@@ -16,6 +16,7 @@ namespace UnityEngine
         internal object waitingOn;
         internal float waitUntil;
         internal bool finished;
+        internal int yieldedFrame = -1;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; root = routine; stack.Push(routine); }
 
@@ -30,6 +31,8 @@ namespace UnityEngine
         internal bool Ready()
         {
             if (finished) return false;
+            // a yield resumes on a later frame, never within the frame (or the call) that yielded
+            if (yieldedFrame == Time.frameCount && !(waitingOn is WaitForEndOfFrame)) return false;
             switch (waitingOn)
             {
                 case null: return true;
@@ -64,7 +67,7 @@ namespace UnityEngine
                 waitingOn = y;
                 if (y is WaitForSecondsRealtime r) waitUntil = Time.unscaledTime + r.waitTime;
                 else if (y is WaitForSeconds w) waitUntil = Time.time + w.seconds;
-                if (y is CustomYieldInstruction || y is AsyncOperation || y is Coroutine) { if (Ready()) continue; }
+                yieldedFrame = Time.frameCount;
                 return;
             }
         }
