@@ -8,7 +8,8 @@ namespace PeldaNorPlayer
 {
     /// <summary>
     /// The Unity player's part: loads the start scene and steps the frame loop until the hub scene
-    /// is open, tapping OK on a message box that waits for the user. The log goes to the console.
+    /// is open, tapping OK on a message box that waits for the user, then runs the user's input from
+    /// standard input, one command a line (UserInput), and quits at its end. The log goes to the console.
     /// </summary>
     public static class Program
     {
@@ -58,7 +59,11 @@ namespace PeldaNorPlayer
                     Console.WriteLine("[Player] hub scene '" + StartScenes.HubScene + "' opened at frame " + Time.frameCount
                         + "; active content: " + AppNavigationStore.Instance.ActiveContent.ContentType
                         + "; sessions counted: " + DBManager.Instance.GetSetting("number_of_sessions", 0));
-                    return ShowHub() ? 0 : 1;
+                    bool shown = ShowHub();
+                    string line;
+                    while ((line = Console.In.ReadLine()) != null) UserInput.Execute(line);
+                    Application.Quit();
+                    return shown ? 0 : 1;
                 }
             }
 
@@ -86,7 +91,6 @@ namespace PeldaNorPlayer
             {
                 Console.WriteLine("[Player] the hub built no islands");
             }
-            Application.Quit();
             return built;
         }
     }

@@ -10,6 +10,10 @@ namespace UnityEngine
     public partial class WebCamTexture : Texture
     {
         static WebCamDevice[] s_Devices = new WebCamDevice[0];
+        static Texture2D s_Image;
+
+        /// <summary>The image every camera shows from now on (the host's `camera FILE`); null shows a blank frame.</summary>
+        public static void ShowImage(Texture2D image) { s_Image = image; }
 
         bool m_Playing;
         int m_Width, m_Height;
@@ -27,19 +31,25 @@ namespace UnityEngine
 
         public string deviceName { get; set; }
         public bool isPlaying { get { return m_Playing; } }
-        public bool didUpdateThisFrame { get { return false; } }
+        public bool didUpdateThisFrame { get { return m_Playing && s_Image != null; } }
         public bool videoVerticallyMirrored { get { return false; } }
         public int videoRotationAngle { get { return 0; } }
 
-        public override int width { get { return m_Width; } set { } }
-        public override int height { get { return m_Height; } set { } }
+        public override int width { get { return s_Image != null ? s_Image.width : m_Width; } set { } }
+        public override int height { get { return s_Image != null ? s_Image.height : m_Height; } set { } }
 
         public void Play() { m_Playing = true; }
         public void Pause() { m_Playing = false; }
         public void Stop() { m_Playing = false; }
 
-        public Color[] GetPixels() { return new Color[m_Width * m_Height]; }
-        public Color32[] GetPixels32() { return new Color32[m_Width * m_Height]; }
-        public Color32[] GetPixels32(Color32[] colors) { return colors != null && colors.Length == m_Width * m_Height ? colors : GetPixels32(); }
+        public Color[] GetPixels() { return s_Image != null ? s_Image.GetPixels() : new Color[m_Width * m_Height]; }
+        public Color32[] GetPixels32() { return s_Image != null ? s_Image.GetPixels32() : new Color32[m_Width * m_Height]; }
+        public Color32[] GetPixels32(Color32[] colors)
+        {
+            var pixels = GetPixels32();
+            if (colors == null || colors.Length != pixels.Length) return pixels;
+            pixels.CopyTo(colors, 0);
+            return colors;
+        }
     }
 }

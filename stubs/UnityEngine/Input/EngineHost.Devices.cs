@@ -12,6 +12,7 @@ namespace UnityEngine
             Resources.ClearRegistered();
             UnityEngine.Android.Permission.ResetGrants();
             WebCamTexture.devices = new WebCamDevice[0];
+            WebCamTexture.ShowImage(null);
             AssetBundle.ForgetLoaded();
         }
     }

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PeldaNor;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace PeldaNorPlayer
+{
+    /// <summary>
+    /// The user's input, one command a line, as the device hands it to the app: a tap, a drag, typed text, the
+    /// back key, the camera's image, a wait and a list of what takes a tap. After each command the frames run
+    /// until the app is idle.
+    /// </summary>
+    public static class UserInput
+    {
+        /// <summary>Runs one command line; false when it is not understood or its object is not found.</summary>
+        public static bool Execute(string line)
+        {
+            if (line.TrimStart().StartsWith("#")) return true;
+            var words = Words(line);
+            string command = words[0];
+            Console.WriteLine("[Player] > " + line.Trim());
+            try
+            {
+                switch (command)
+                {
+                    case "": return true;
+                    case "tap": Tap(string.Join(" ", words.Skip(1))); break;
+                    case "drag":
+                        Drag(string.Join(" ", words.Skip(1).Take(words.Length - 5)), Number(words, 4), Number(words, 3), Number(words, 2), Number(words, 1));
+                        break;
+                    case "type": Type(words[1], string.Join(" ", words.Skip(2))); break;
+                    case "back": Back(); break;
+                    case "camera": Camera(string.Join(" ", words.Skip(1))); break;
+                    case "wait": EngineHost.Run(int.Parse(words[1])); break;
+                    case "list": foreach (var path in List()) Console.WriteLine("[Player]   " + path); return true;
+                    default: Console.WriteLine("[Player] unknown command '" + command + "'"); return false;
+                }
+            }
+            catch (ArgumentException e)
+            {
+                Console.WriteLine("[Player] " + e.Message);
+                return false;
+            }
+            Console.WriteLine("[Player] scene: " + SceneManager.GetActiveScene().name);
+            return true;
+        }
+
+        /// <summary>The line's words; a word with spaces (an object's name) stands in double quotes.</summary>
+        static string[] Words(string line)
+        {
+            var parts = line.Trim().Split('"');
+            var words = new List<string>();
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (i % 2 == 1) words.Add(parts[i]);
+                else words.AddRange(parts[i].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+            if (words.Count == 0) words.Add("");
+            return words.ToArray();
+        }
+
+        static float Number(string[] words, int fromEnd) { return float.Parse(words[words.Length - fromEnd], System.Globalization.CultureInfo.InvariantCulture); }
+
+        /// <summary>A pointer click through the EventSystem on the active object at that path.</summary>
+        public static void Tap(string path)
+        {
+            PointerInput.Tap(Find(path), EngineHost.Step);
+            Idle();
+        }
+
+        /// <summary>Pointer down at (x1, y1) on the object, dragged to (x2, y2) and released, in screen coordinates.</summary>
+        public static void Drag(string path, float x1, float y1, float x2, float y2)
+        {
+            PointerInput.Drag(Find(path), new Vector2(x1, y1), new Vector2(x2, y2), 10, EngineHost.Step);
+            Idle();
+        }
+
+        /// <summary>The input field's text, as typed: its value-changed events, then its end-edit event.</summary>
+        public static void Type(string path, string text)
+        {
+            var field = Find(path).GetComponent<InputField>();
+            if (field == null) throw new ArgumentException("no input field at " + path);
+            PointerInput.Tap(field.gameObject, EngineHost.Step);
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+            Idle();
+        }
+
+        /// <summary>The device's back key.</summary>
+        public static void Back()
+        {
+            Input.SetKey(KeyCode.Escape, true);
+            EngineHost.Step();
+            Input.SetKey(KeyCode.Escape, false);
+            Idle();
+        }
+
+        /// <summary>The cameras show this image from now on.</summary>
+        public static void Camera(string file)
+        {
+            if (!File.Exists(file)) throw new ArgumentException("no image file " + file);
+            var image = new Texture2D(2, 2);
+            image.LoadImage(File.ReadAllBytes(file));
+            WebCamTexture.ShowImage(image);
+            Idle();
+        }
+
+        /// <summary>Runs the frames until no scene change is under way, and a moment more.</summary>
+        public static void Idle()
+        {
+            EngineHost.Run(10);
+            EngineHost.RunUntil(() => !AppNavigationStore.Instance.IsTransitioning, 1800);
+            EngineHost.Run(30);
+        }
+
+        /// <summary>The active object at that hierarchy path (from a root, or the end of a longer path).</summary>
+        public static GameObject Find(string path)
+        {
+            var active = Object.FindObjectsOfType<Transform>();
+            var found = active.FirstOrDefault(t => PathOf(t) == path) ?? active.FirstOrDefault(t => PathOf(t).EndsWith("/" + path));
+            if (found == null) throw new ArgumentException("no active object at " + path);
+            return found.gameObject;
+        }
+
+        public static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+        /// <summary>The paths of the active objects that take a tap or a drag.</summary>
+        public static List<string> List()
+        {
+            return Object.FindObjectsOfType<Transform>()
+                .Where(t => t.GetComponents<Component>().Any(c => (c is IPointerClickHandler || c is IPointerDownHandler || c is IDragHandler)
+                    && (!(c is Behaviour b) || b.isActiveAndEnabled) && (!(c is Selectable s) || s.IsInteractable())))
+                .Select(PathOf).OrderBy(p => p, StringComparer.Ordinal).ToList();
+        }
+    }
+}
