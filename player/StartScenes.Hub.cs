@@ -12,13 +12,13 @@ namespace PeldaNorPlayer
     /// The hub scene: the navigator store, the islands on their scroller and camera path, the hub
     /// camera, the level-1 buttons and panels, the level-2 container layer, the Waka game and the
     /// app's extra panels; and the asset-bundle prefabs its panels load (parent gate, reason to
-    /// register, app rater, screen lock, Waka loader).
+    /// register, app rater, Waka loader); the app's services and its bundled prefabs.
     /// </summary>
     public static partial class StartScenes
     {
         public const int IslandPlaces = 6;
 
-        /// <summary>The services the app opens (the video service), and the analytics store.</summary>
+        /// <summary>The services the app opens (the QR and video services), and the analytics store.</summary>
         static void HubDependencies()
         {
             var video = ScriptableObject.CreateInstance<AppServiceInfo>();
@@ -26,11 +26,21 @@ namespace PeldaNorPlayer
             video._SceneName = "VideoService";
             video._BundleName = "";
             var services = ScriptableObject.CreateInstance<AppServiceDatabase>();
-            Set(services, "_Database", new AppServiceDictionary { { AppServiceType.VideoService, video } });
+            Set(services, "_Database", new AppServiceDictionary { { AppServiceType.VideoService, video }, { AppServiceType.QRService, QRServiceInfo() } });
             Set(new GameObject("AppServiceManager").AddComponent<AppServiceManager>(), "_ServiceDB", services);
 
             var analytics = new GameObject("AnalyticsStore");
             analytics.AddComponent<AnalyticsStore>().googleAnalytics = analytics.AddComponent<GoogleAnalyticsV3>();
+
+            // The avatar frame (with its star trail) and the screen lock, used in every scene: held
+            // here, and in the app's own asset bundles (StreamingAssets) that AssetSingleton loads them
+            // from by name once an Unload has let them go.
+            var bundled = Hidden(null, "Bundled prefabs").transform;
+            Object.DontDestroyOnLoad(bundled.gameObject);
+            AssetSingleton<AvatarFrameRenderer>.Prefab = AvatarFramePrefab(bundled);
+            AssetSingleton<ScreenlockHelper>.Prefab = Bundled<ScreenlockHelper>(bundled, "Screenlock");
+            AssetBundle.RegisterPrefab("avatarframeprefab", AssetSingleton<AvatarFrameRenderer>.Prefab);
+            AssetBundle.RegisterPrefab("screenlock", AssetSingleton<ScreenlockHelper>.Prefab);
         }
 
         static void HubSceneSetUp()
@@ -39,9 +49,7 @@ namespace PeldaNorPlayer
             AssetSingleton<ParentGate>.Prefab = Bundled<ParentGate>(prefabs, "ParentGate");
             AssetSingleton<ReasonRegisterFrame>.Prefab = Bundled<ReasonRegisterFrame>(prefabs, "ReasonRegisterFrame");
             AssetSingleton<AppRaterRenderer>.Prefab = AppRaterPrefab(prefabs);
-            AssetSingleton<ScreenlockHelper>.Prefab = Bundled<ScreenlockHelper>(prefabs, "Screenlock");
             AssetSingleton<WakaLoader>.Prefab = WakaLoaderPrefab(prefabs);
-            AssetSingleton<AvatarFrameRenderer>.Prefab = AvatarFramePrefab(prefabs);
 
             // Camera, islands scroller and the camera path the scroller drives.
             var camera = new GameObject("Main Camera", typeof(Camera));

@@ -26,13 +26,6 @@ namespace PeldaNorPlayer
             var holder = new GameObject("UserManager Prefabs");
             holder.SetActive(false);
             s_UserManagerPrefabs = holder.transform;
-            if (AssetSingleton<ScreenlockHelper>.Prefab == null)
-            {
-                Object.DontDestroyOnLoad(holder);
-                var screenlock = Child(holder.transform, "Screenlock").AddComponent<ScreenlockHelper>();
-                screenlock.Root = Child(screenlock.transform, "Root");
-                AssetSingleton<ScreenlockHelper>.Prefab = screenlock.gameObject;
-            }
 
             // The message box's slider and gender pickers, as its prefab holds them.
             foreach (var box in new[] { MessageBox.HasInstance ? MessageBox.Instance : null, Resources.Load<GameObject>("Prefabs/MessageBox")?.GetComponent<MessageBox>() })

@@ -14,67 +14,11 @@ namespace Tests
 {
     public class AppLevelTests
     {
-        /// <summary>A grey camera frame (Vuforia's GRAYSCALE layout) holding a QR code of text, centred with a white border.</summary>
-        static Vuforia.Image QRFrame(string text)
-        {
-            const int size = 300, code = 180, offset = 60;
-            var matrix = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, code, code);
-            var pixels = new byte[size * size];
-            for (int i = 0; i < pixels.Length; i++) pixels[i] = 255;
-            for (int y = 0; y < code; y++)
-                for (int x = 0; x < code; x++)
-                    if (matrix[x, y]) pixels[(y + offset) * size + x + offset] = 0;
-            return new Vuforia.Image { Pixels = pixels, Width = size, Height = size, BufferWidth = size, BufferHeight = size };
-        }
-
-        /// <summary>A scanner as the QR scene holds it, with the frame the camera would deliver to it.</summary>
-        static MobileQRScanner Scanner(string code, List<string> scanned)
-        {
-            var scanner = new GameObject("QR Scanner").AddComponent<MobileQRScanner>();
-            scanner.OnCodeScanned = scanned.Add;
-            EngineHost.Step();
-            typeof(MobileQRScanner).GetField("_ImageFeed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scanner, QRFrame(code));
-            return scanner;
-        }
-
-        /// <summary>Steps frames in real time while the scanner's decoder thread works.</summary>
+        /// <summary>Steps frames in real time while work runs on other threads.</summary>
         static void StepUntil(Func<bool> done)
         {
             var clock = Stopwatch.StartNew();
             while (!done() && clock.Elapsed < TimeSpan.FromSeconds(15)) { EngineHost.Step(); Thread.Sleep(20); }
-        }
-
-        [Fact]
-        public void TheQRScannerDecodesTheCameraFrameAndHandsOnTheCodeWithoutItsPrefix()
-        {
-            UnityMain.Run(() =>
-            {
-                var scanned = new List<string>();
-                var scanner = Scanner("http://codes.example/SUP-42", scanned);
-                StepUntil(() => scanned.Count > 0);
-                Object.Destroy(scanner.gameObject);
-                EngineHost.Step();
-
-                Assert.Equal(new[] { "SUP-42" }, scanned);
-                Assert.NotEqual(default(DateTime), scanner.LastCheck);
-            });
-        }
-
-        [Fact]
-        public void TheQRScannerReadsButDropsCodesWithoutTheAcceptedPrefix()
-        {
-            UnityMain.Run(() =>
-            {
-                var scanned = new List<string>();
-                var scanner = Scanner("http://elsewhere.example/SUP-42", scanned);
-                StepUntil(() => scanner.LastCheck != default(DateTime));
-                EngineHost.Run(5);
-                Object.Destroy(scanner.gameObject);
-                EngineHost.Step();
-
-                Assert.NotEqual(default(DateTime), scanner.LastCheck);
-                Assert.Empty(scanned);
-            });
         }
 
         class TrackingLog : SymerexTrackingEvent

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using FluxUnity;
 using PeldaNor;
 using PeldaNor.NewContent;
@@ -32,7 +33,7 @@ namespace Tests
             string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(streaming, "ServerLinks.txt"), File.ReadAllLines(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"))
-                .Select(l => baseUrl != null && l.StartsWith("BASE_URL ") ? "BASE_URL " + baseUrl : l));
+                .Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL " + (baseUrl ?? "http://127.0.0.1:1") : l));
             foreach (var bundle in bundles)
                 ZipFile.Open(Path.Combine(folder, bundle), ZipArchiveMode.Create).Dispose();
             Application.streamingAssetsPath = streaming;
@@ -279,6 +280,63 @@ namespace Tests
                 System.Threading.Thread.Sleep(1);
             }
             return true;
+        }
+
+        /// <summary>A printed QR code of text, as a picture file the camera can be shown.</summary>
+        static string QRPicture(string text)
+        {
+            var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 4 } };
+            var data = writer.Write(text);
+            var pixels = new Color32[data.Width * data.Height];
+            for (int i = 0; i < pixels.Length; i++)
+                pixels[i] = new Color32(data.Pixels[i * 4 + 2], data.Pixels[i * 4 + 1], data.Pixels[i * 4], 255);
+            var picture = new Texture2D(data.Width, data.Height);
+            picture.SetPixels32(pixels);
+            string file = System.IO.Path.Combine(Application.persistentDataPath, "qr.png");
+            System.IO.File.WriteAllBytes(file, picture.EncodeToPNG());
+            return file;
+        }
+
+        /// <summary>Steps frames in real time while the scanner's decoder thread works.</summary>
+        static bool StepUntil(System.Func<bool> done)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && clock.Elapsed < System.TimeSpan.FromSeconds(15)) { EngineHost.Step(); Thread.Sleep(20); }
+            return done();
+        }
+
+        [Fact]
+        public void AContentsQRScanReadsTheCameraAndHandsBackACodeOfItsListOrItsExit()
+        {
+            UnityMain.Run(() =>
+            {
+                StartHub("bubblezor");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                Assert.Equal("Bubblezor", SceneManager.GetActiveScene().name);
+                var scanned = new List<string>();
+                bool exited = false;
+                // The content asks the host for the scanner, and goes back to its scene with the code.
+                MKExternal.MK_EI_OnQRScanSuccess back = code => { scanned.Add(code); MKExternal.MKExternalInterface.Instance.OpenScene("Bubblezor", null, false); };
+                MKExternal.MKExternalInterface.Instance.OpenQRService(() => exited = true, back, ScreenOrientation.Landscape);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "QRService" && !AppNavigationStore.Instance.IsTransitioning, 600));
+
+                UserInput.Camera(QRPicture("http://qr.example/BUBBLES"));
+                Assert.True(StepUntil(() => SceneManager.GetActiveScene().name == "Bubblezor"));
+                UserInput.Idle();
+                Assert.Equal(new[] { "BUBBLES" }, scanned);
+                Assert.True(SurpriseryStore.Instance.UsedQRCodes.ContainsKey("BUBBLES"));
+
+                // Scanned again within a day, the code is refused; the back button leaves.
+                MKExternal.MKExternalInterface.Instance.OpenQRService(() => exited = true, back, ScreenOrientation.Landscape);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "QRService" && !AppNavigationStore.Instance.IsTransitioning, 600));
+                var box = Object.FindObjectOfType<QRServiceInterface>().ErrorBox;
+                Assert.True(StepUntil(() => box.activeSelf));
+                UserInput.Tap("QR Service/Canvas/Back");
+                Assert.True(exited);
+                Assert.Single(scanned);
+                WebCamTexture.ShowImage(null);
+            });
         }
 
         [Fact]

@@ -44,6 +44,8 @@ namespace UnityEngine
                 if (type == typeof(Object) || type == typeof(AudioClip))
                     asset = AudioClip.FromBytes(name, read());
             }
+            else if (Path.GetExtension(fileName).ToLowerInvariant() == ".prefab" && type.IsAssignableFrom(typeof(GameObject)))
+                return AssetBundle.RegisteredPrefab(name);
             if (asset != null) asset.name = name;
             return asset;
         }
