@@ -1,4 +1,4 @@
-// Stand-in for Vuforia (AR tracking SDK), the camera the QR scanners read: no camera starts, so no frame and no started callback.
+// Stand-in for Vuforia (AR tracking SDK), the camera the QR scanners read: it starts on the frame after a scanner asks, and each frame's image is the device camera's (the host's image, as WebCamTexture shows it).
 using System;
 using System.Collections.Generic;
 
@@ -40,11 +40,25 @@ namespace Vuforia
             return true;
         }
 
-        /// <summary>No camera runs, so there is no frame in any format.</summary>
-        public Image GetCameraImage(Image.PIXEL_FORMAT format) { return null; }
+        /// <summary>The camera's frame as its luminance, one byte a pixel, top row first; null while the camera shows nothing.</summary>
+        public Image GetCameraImage(Image.PIXEL_FORMAT format)
+        {
+            var shown = UnityEngine.WebCamTexture.ShownImage;
+            if (shown == null) return null;
+            int w = shown.width, h = shown.height;
+            var pixels = shown.GetPixels32();
+            var luma = new byte[w * h];
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    var c = pixels[(h - 1 - y) * w + x];
+                    luma[y * w + x] = (byte)((c.r * 299 + c.g * 587 + c.b * 114) / 1000);
+                }
+            return new Image { Pixels = luma, Width = w, Height = h, BufferWidth = w, BufferHeight = h };
+        }
     }
 
-    /// <summary>The AR controller: keeps the callbacks; the camera never starts, so they are not called.</summary>
+    /// <summary>The AR controller: the camera starts on the next frame (the started callbacks), then reports each frame (the trackables-updated callbacks).</summary>
     public partial class VuforiaARController
     {
         static VuforiaARController s_Instance;
@@ -55,7 +69,22 @@ namespace Vuforia
 
         public bool HasStarted { get; private set; }
 
-        public void RegisterVuforiaStartedCallback(Action callback) { m_Started.Add(callback); }
-        public void RegisterTrackablesUpdatedCallback(Action callback) { m_TrackablesUpdated.Add(callback); }
+        public void RegisterVuforiaStartedCallback(Action callback) { m_Started.Add(callback); Run(); }
+        public void RegisterTrackablesUpdatedCallback(Action callback) { m_TrackablesUpdated.Add(callback); Run(); }
+
+        void Run()
+        {
+            UnityEngine.EngineHost.BeforeUpdate -= Frame;
+            UnityEngine.EngineHost.BeforeUpdate += Frame;
+        }
+
+        void Frame()
+        {
+            HasStarted = true;
+            var started = m_Started.ToArray();
+            m_Started.Clear();
+            foreach (var callback in started) callback();
+            foreach (var callback in m_TrackablesUpdated.ToArray()) callback();
+        }
     }
 }

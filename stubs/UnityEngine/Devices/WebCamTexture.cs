@@ -14,6 +14,7 @@ namespace UnityEngine
 
         /// <summary>The image every camera shows from now on (the host's `camera FILE`); null shows a blank frame.</summary>
         public static void ShowImage(Texture2D image) { s_Image = image; }
+        internal static Texture2D ShownImage { get { return s_Image; } }
 
         bool m_Playing;
         int m_Width, m_Height;
