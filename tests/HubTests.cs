@@ -36,6 +36,8 @@ namespace Tests
                 .Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL " + (baseUrl ?? "http://127.0.0.1:1") : l));
             foreach (var bundle in bundles)
                 ZipFile.Open(Path.Combine(folder, bundle), ZipArchiveMode.Create).Dispose();
+            // The app's own bundles (the avatar frame) come with it.
+            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", "avatarframeprefab"), Path.Combine(folder, "avatarframeprefab"));
             Application.streamingAssetsPath = streaming;
 
             foreach (var scene in new[] { MKConstants.TransitionScene, "Bubblezor", "UserManagerScene", "VideoService" })
@@ -336,6 +338,34 @@ namespace Tests
                 Assert.True(exited);
                 Assert.Single(scanned);
                 WebCamTexture.ShowImage(null);
+            });
+        }
+
+        [Fact]
+        public void AContentPaysAndSpendsStarsThroughTheAvatarFrameAfterTheHubClosed()
+        {
+            UnityMain.Run(() =>
+            {
+                StartHub("bubblezor");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                Assert.Equal("Bubblezor", SceneManager.GetActiveScene().name);
+                var progress = UserManagerStore.Instance.CurrentChild.CurrentProgress;
+                var host = MKExternal.MKExternalInterface.Instance;
+                var caller = Object.FindObjectOfType<ContentManager>();
+
+                // The content pays three stars, closes the frame, then spends two.
+                bool done = false;
+                host.AddStarsAvatar(3, Vector3.zero, "test", caller, () => done = true);
+                Assert.True(EngineHost.RunUntil(() => done, 600));
+                Assert.Equal(3, progress.CurrentStarCount);
+                host.CloseAvatar();
+                Assert.True(EngineHost.RunUntil(() => !AssetSingleton<AvatarFrameRenderer>.IsInstanciated, 600));
+                done = false;
+                host.UseStarsAvatar(2, Vector3.zero, "test", caller, () => done = true);
+                Assert.True(EngineHost.RunUntil(() => done, 600));
+                Assert.Equal(1, progress.CurrentStarCount);
+                Assert.Equal("1", AssetSingleton<AvatarFrameRenderer>.Instance.TextStarCount.text);
             });
         }
 
