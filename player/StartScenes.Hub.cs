@@ -47,6 +47,9 @@ namespace PeldaNorPlayer
         {
             var prefabs = Hidden(null, "Hub prefabs").transform;
             AssetSingleton<ParentGate>.Prefab = Bundled<ParentGate>(prefabs, "ParentGate");
+            var gate = AssetSingleton<ParentGate>.Prefab.GetComponent<ParentGate>();
+            Wire(Child(gate.Root.transform, "Answer").AddComponent<Button>(), gate, "Verify");
+            Wire(Child(gate.Root.transform, "Close").AddComponent<Button>(), gate, "Cancel");
             AssetSingleton<ReasonRegisterFrame>.Prefab = Bundled<ReasonRegisterFrame>(prefabs, "ReasonRegisterFrame");
             AssetSingleton<AppRaterRenderer>.Prefab = AppRaterPrefab(prefabs);
             AssetSingleton<WakaLoader>.Prefab = WakaLoaderPrefab(prefabs);

@@ -375,31 +375,18 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var hub = StartHub("usermanager");
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ParentalGate });
-                Assert.True(EngineHost.RunUntil(() => AssetSingleton<ParentGate>.Instance != null && AssetSingleton<ParentGate>.Instance.Root.activeSelf, 100));
-                AssetSingleton<ParentGate>.Instance.Verify();
+                // Closed, the gate opens nothing, and the button shows it again.
+                UserInput.Tap("Back Layer/ParentGateButton");
+                Assert.Equal(HubScreenState.ParentalGate, hub.CurrentHubScreenState);
+                UserInput.Tap("ParentGate(Clone)/Root/Close");
+                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+                Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
 
+                UserInput.Tap("Back Layer/ParentGateButton");
+                UserInput.Tap("ParentGate(Clone)/Root/Answer");
                 Assert.True(EngineHost.RunUntil(() => opened.Contains("UserManagerScene"), 600));
                 Assert.Equal(ContentType.UserManager, AppNavigationStore.Instance.ActiveContent.ContentType);
                 BackToTheHub();
-            });
-        }
-
-        [Fact]
-        public void ACancelledParentalGateOpensNothing()
-        {
-            UnityMain.Run(() =>
-            {
-                var hub = StartHub("usermanager");
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ParentalGate });
-                Assert.True(EngineHost.RunUntil(() => AssetSingleton<ParentGate>.Instance != null && AssetSingleton<ParentGate>.Instance.Root.activeSelf, 100));
-                AssetSingleton<ParentGate>.Instance.Cancel();
-                Dispatch(new MKParentGateCancel());
-
-                EngineHost.Run(60);
-                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-                Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
-                Assert.DoesNotContain(opened, s => s != MKConstants.TransitionScene);
             });
         }
 

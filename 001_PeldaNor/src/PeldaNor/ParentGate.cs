@@ -25,6 +25,8 @@ namespace PeldaNor
 
             if (Root != null)
                 Root.SetActive(false);
+            // Answered, the gate goes, so that the next ShowParentalGate finds none and shows a new one.
+            Destroy(gameObject);
             yield return _Result.Value;
         }
 
@@ -34,6 +36,7 @@ namespace PeldaNor
         public void Verify()
         {
             _Result = true;
+            FluxUnity.FluxDispatcher<MKDispatcher>.Instance.Dispatch(new MKParentGateVerified());
         }
 
         /// <summary>
@@ -42,6 +45,7 @@ namespace PeldaNor
         public void Cancel()
         {
             _Result = false;
+            FluxUnity.FluxDispatcher<MKDispatcher>.Instance.Dispatch(new MKParentGateCancel());
         }
     }
 }
