@@ -51,6 +51,9 @@ namespace PeldaNorPlayer
             Wire(Child(gate.Root.transform, "Answer").AddComponent<Button>(), gate, "Verify");
             Wire(Child(gate.Root.transform, "Close").AddComponent<Button>(), gate, "Cancel");
             AssetSingleton<ReasonRegisterFrame>.Prefab = Bundled<ReasonRegisterFrame>(prefabs, "ReasonRegisterFrame");
+            var reason = AssetSingleton<ReasonRegisterFrame>.Prefab.GetComponent<ReasonRegisterFrame>();
+            Wire(Child(reason.Root.transform, "Register").AddComponent<Button>(), reason, "Register");
+            Wire(Child(reason.Root.transform, "Close").AddComponent<Button>(), reason, "Cancel");
             AssetSingleton<AppRaterRenderer>.Prefab = AppRaterPrefab(prefabs);
             AssetSingleton<WakaLoader>.Prefab = WakaLoaderPrefab(prefabs);
 

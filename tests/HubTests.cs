@@ -415,23 +415,21 @@ namespace Tests
         }
 
         [Fact]
-        public void TheAppRaterAndTheReasonToRegisterCloseWithTheirAnswers()
+        public void AGuestsFourthSessionShowsTheReasonToRegisterWhichClosesAndFreesTheHub()
         {
             UnityMain.Run(() =>
             {
+                // A new run of the app at a guest's fourth session; the rater was answered before.
+                foreach (var flag in new[] { "FIRST_HUB_VISIT", "RTR_FIRST_TIME" })
+                    typeof(HubUIAppExtraPanelsRenderer).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+                DBManager.Instance.AddSetting("number_of_sessions", 3);
+                DBManager.Instance.AddSetting("app_rater_accepted_or_dismissed", true);
                 var hub = StartHub();
-                var rater = Object.Instantiate(AssetSingleton<AppRaterRenderer>.Prefab).GetComponent<AppRaterRenderer>();
-                EngineHost.Step();
-                rater.Show();
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AppRater });
-                Assert.Equal(HubScreenState.AppRater, hub.CurrentHubScreenState);
-                rater.remindMeLaterButton.onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => hub.CurrentHubScreenState == HubScreenState.ReasonToRegister, 300));
+                UserInput.Tap("ReasonRegisterFrame(Clone)/Root/Close");
                 Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ReasonToRegister });
-                Assert.Equal(HubScreenState.ReasonToRegister, hub.CurrentHubScreenState);
-                Dispatch(new MKCancelReasonToRegister());
-                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+                UserInput.Tap("Back Layer/ParentGateButton");
+                Assert.Equal(HubScreenState.ParentalGate, hub.CurrentHubScreenState);
             });
         }
 

@@ -25,13 +25,39 @@ namespace PeldaNor
             _Hide = StartCoroutine(HideAfter(seconds));
         }
 
-        private IEnumerator HideAfter(float seconds)
+        /// <summary>
+        /// The frame's register button: the guest goes to register, through the parental gate.
+        /// </summary>
+        public void Register()
         {
-            yield return new WaitForSeconds(seconds);
+            Close(new MKReasonDoRegister());
+            FluxUnity.FluxDispatcher<MKDispatcher>.Instance.Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ParentalGate });
+        }
+
+        /// <summary>
+        /// The frame's close button; the frame also closes this way when its time is up.
+        /// </summary>
+        public void Cancel()
+        {
+            Close(new MKCancelReasonToRegister());
+        }
+
+        private void Close(FluxUnity.IFluxAction answer)
+        {
+            if (_Hide != null)
+                StopCoroutine(_Hide);
+            _Hide = null;
             Active = false;
             if (Root != null)
                 Root.SetActive(false);
+            FluxUnity.FluxDispatcher<MKDispatcher>.Instance.Dispatch(answer);
+        }
+
+        private IEnumerator HideAfter(float seconds)
+        {
+            yield return new WaitForSeconds(seconds);
             _Hide = null;
+            Cancel();
         }
     }
 }
