@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using PeldaNor;
 using StoryPlayer.EnhancedUI.EnhancedScroller;
@@ -63,8 +64,72 @@ namespace PeldaNorPlayer
             register.InputPanel.BirthdayField.transform.parent.gameObject.AddComponent<Animator>();
             register.TermsPanel.RegisterButton.gameObject.AddComponent<Animator>();
             register.TermsPanel.TermsScroler.gameObject.AddComponent<ScrollRect>();
+            WireUserManager(root.transform);
 
             root.SetActive(true);
+        }
+
+        /// <summary>
+        /// Nests each screen's parts under the panels the screen shows and hides, and gives the screens
+        /// their buttons with the prefab's persistent calls and their fields' listeners.
+        /// </summary>
+        static void WireUserManager(Transform root)
+        {
+            foreach (var screen in root.GetComponentsInChildren<FluxUnity.FluxBaseRenderer>(true))
+            {
+                var placeholder = screen.transform.Find("Placeholder");
+                if (placeholder == null) continue;
+                foreach (Transform part in screen.transform.Cast<Transform>().ToList())
+                    if (part != placeholder) part.SetParent(placeholder, false);
+            }
+
+            var login = root.GetComponentInChildren<LoginRenderer>(true);
+            foreach (var part in new Component[] { login.EmailInput, login.EmailPlaceholder, login.PasswordInput })
+                part.transform.parent.SetParent(login.LoginPanel.transform, false);
+            foreach (var method in new[] { "Login", "ForgotPassword", "Register", "About" })
+                Tapped(login.LoginPanel.transform, method, login, method);
+
+            var menubar = root.GetComponentInChildren<MenubarRenderer>(true);
+            foreach (var method in new[] { "ShowAvatarList", "ShowSettings", "ShowAbout", "ShowChildSettings" })
+                Tapped(menubar.Placeholder.transform, method, menubar, method);
+            Wire(menubar.LogoutButton.AddComponent<Button>(), menubar, "Logout");
+
+            var list = root.GetComponentInChildren<AvatarListRenderer>(true);
+            Tapped(list.Placeholder.transform, "AddChild", list, "AddChild");
+            Tapped(list.Placeholder.transform, "DeleteMode", list, "ToggleDeleteMode");
+            Wire(list.AvatarScroller.CellPrefab.gameObject.AddComponent<Button>(), list.AvatarScroller.CellPrefab, "OnClick");
+
+            var edit = root.GetComponentInChildren<AvatarEditRenderer>(true);
+            foreach (var method in new[] { "ApplyChanges", "PickGender", "SetBirthday" })
+                Tapped(edit.Placeholder.transform, method, edit, method);
+            Wire(edit.CancelButton, edit, "ProcessBackButton");
+            edit.NameField.onValueChanged.AddListener(edit.OnNameChanged);
+
+            var settings = root.GetComponentInChildren<SettingsRenderer>(true);
+            foreach (var method in new[] { "SetBirthday", "SetGender", "SetCountry", "SetStorage" })
+                Tapped(settings.Placeholder.transform, method, settings, method);
+
+            var register = root.GetComponentInChildren<RegisterRenderer>(true);
+            foreach (var part in new Component[] { register.InputPanel, register.TermsPanel, register.RegistrationSuccessPanel, register.CloseRegisterButton })
+                part.transform.parent.SetParent(register.Canvas.transform, false);
+            Wire(register.CloseRegisterButton, register, "Close");
+            var input = register.InputPanel;
+            Wire(input.ContinueButton, input, "Continue");
+            Wire(input.ValidationButton, input, "RequestCode");
+            foreach (var method in new[] { "SetBirthday", "SetCountry", "ShowInfoPassword" })
+                Tapped(input.transform, method, input, method);
+            foreach (var field in new[] { input.LoginInput, input.PasswordInput, input.ValidationInput })
+                field.onValueChanged.AddListener(field.GetComponent<FieldValidator>().OnFieldChange);
+            Wire(register.TermsPanel.RegisterButton, register.TermsPanel, "Register");
+            Tapped(register.TermsPanel.transform, "Back", register.TermsPanel, "Back");
+            Wire(register.RegistrationSuccessPanel.ContinueButton, register.RegistrationSuccessPanel, "Login");
+        }
+
+        /// <summary>A button on a panel, with the prefab's persistent call to a method of the screen.</summary>
+        static void Tapped(Transform panel, string name, MonoBehaviour target, string method)
+        {
+            var button = Child(panel, name).AddComponent<Button>();
+            Wire(button, target, method);
         }
 
         /// <summary>A screen of the content, its references filled as its prefab holds them.</summary>

@@ -337,6 +337,7 @@ namespace Tests
                 UserInput.Tap("QR Service/Canvas/Back");
                 Assert.True(exited);
                 Assert.Single(scanned);
+                BackToTheHub();
                 WebCamTexture.ShowImage(null);
             });
         }
@@ -353,19 +354,21 @@ namespace Tests
                 var progress = UserManagerStore.Instance.CurrentChild.CurrentProgress;
                 var host = MKExternal.MKExternalInterface.Instance;
                 var caller = Object.FindObjectOfType<ContentManager>();
+                int stars = progress.CurrentStarCount;
 
-                // The content pays three stars, closes the frame, then spends two.
+                // The content pays three stars, closes the frame, then spends them.
                 bool done = false;
                 host.AddStarsAvatar(3, Vector3.zero, "test", caller, () => done = true);
                 Assert.True(EngineHost.RunUntil(() => done, 600));
-                Assert.Equal(3, progress.CurrentStarCount);
+                Assert.Equal(stars + 3, progress.CurrentStarCount);
                 host.CloseAvatar();
                 Assert.True(EngineHost.RunUntil(() => !AssetSingleton<AvatarFrameRenderer>.IsInstanciated, 600));
                 done = false;
-                host.UseStarsAvatar(2, Vector3.zero, "test", caller, () => done = true);
+                host.UseStarsAvatar(3, Vector3.zero, "test", caller, () => done = true);
                 Assert.True(EngineHost.RunUntil(() => done, 600));
-                Assert.Equal(1, progress.CurrentStarCount);
-                Assert.Equal("1", AssetSingleton<AvatarFrameRenderer>.Instance.TextStarCount.text);
+                Assert.Equal(stars, progress.CurrentStarCount);
+                Assert.Equal(stars.ToString(), AssetSingleton<AvatarFrameRenderer>.Instance.TextStarCount.text);
+                BackToTheHub();
             });
         }
 

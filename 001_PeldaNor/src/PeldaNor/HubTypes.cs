@@ -13,10 +13,10 @@ namespace PeldaNor
         Download,
         NewContent,
         ParentalGate,
-        ProfileList,
         ReasonToRegister,
         Waka,
-        UserSelectState = AvatarPicker
+        UserSelectState = AvatarPicker,
+        ProfileList = AvatarPicker
     }
 
     /// <summary>
