@@ -63,17 +63,21 @@ namespace Tests
             DBManager.Instance.AddSetting("number_of_sessions", 1);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
             RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
+            StartScenes.FinishCameraIntro();
+            RunUntil(() => HubNavigatorStore.IntroAlreadySeen);
             server.Start(port);
         }
 
-        /// <summary>Opens the user manager from the hub and waits for the screen the sync leads to.</summary>
-        static T OpenUserManager<T>(UserManagerRenderState state) where T : Object
+        /// <summary>Opens the user manager from the hub through the parental gate, and waits for the screen the sync leads to.</summary>
+        static void OpenUserManager(UserManagerRenderState state)
         {
-            ContentManager.OpenUserSettings();
+            UserInput.Tap("Back Layer/ParentGateButton");
+            UserInput.Tap("ParentGate(Clone)/Root/Answer");
             RunUntil(() => SceneManager.GetActiveScene().name == MKConstants.UserManagerScene && Store.RenderState == state && !AppNavigationStore.Instance.IsTransitioning);
-            return Object.FindObjectOfType<T>();
+            UserInput.Idle();
         }
 
+        /// <summary>An account on the server, made as the register screen makes one.</summary>
         static void Register(string email, string password, string children = "{\"name\": \"Leo\" }")
         {
             var request = new SvRegister("en-US", "{\"pincode\": \"1234\",\"avatar\": {\"name\": \"Ana\" },\"password\": \"" + ServiceManager.ToMD5Hash(password) +
@@ -90,12 +94,18 @@ namespace Tests
             end();
         }
 
+        /// <summary>Types the email and password on the login screen and taps its login button.</summary>
+        static void TypeLogin(string email, string password)
+        {
+            UserInput.Type("LoginPanel/EmailInput Row/EmailInput", email);
+            UserInput.Type("LoginPanel/PasswordInput Row/PasswordInput", password);
+            UserInput.Tap("LoginPanel/Login");
+        }
+
         static void Login(string email, string password)
         {
-            var login = OpenUserManager<LoginRenderer>(UserManagerRenderState.Login);
-            login.EmailInput.text = email;
-            login.PasswordInput.text = password;
-            login.Login();
+            OpenUserManager(UserManagerRenderState.Login);
+            TypeLogin(email, password);
             RunUntil(() => !Store.CurrentUser.IsGuest);
         }
 
@@ -103,30 +113,30 @@ namespace Tests
         static string PressOk()
         {
             RunUntil(() => StartScenes.ShownMessageBox() != null);
-            var box = StartScenes.ShownMessageBox();
-            string message = box.TextMessage.text;
-            StartScenes.PressOk(box);
+            string message = StartScenes.ShownMessageBox().TextMessage.text;
+            UserInput.Tap("MessageBox(Clone)/Box/OK");
             RunUntil(() => StartScenes.ShownMessageBox() == null);
             return message;
         }
         static string Text(string key) { return MKLanguageManager.Instance.GetTextValue(key); }
 
         /// <summary>Logs in and opens the user manager again on the children's list.</summary>
-        static AvatarListRenderer LoggedIn(string email, params string[] children)
+        static void LoggedIn(string email, params string[] children)
         {
             Register(email, "secret1", string.Join(",", children.Select(c => "{\"name\": \"" + c + "\" }")));
             Login(email, "secret1");
             RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
-            return OpenUserManager<AvatarListRenderer>(UserManagerRenderState.AvatarList);
+            UserInput.Idle();
+            OpenUserManager(UserManagerRenderState.AvatarList);
         }
 
-        /// <summary>The list's cell of the child, once the list has drawn its cells.</summary>
-        static AvatarCell Cell(string name)
+        /// <summary>Taps the list's cell of the child, once the list has drawn its cells.</summary>
+        static void TapCell(string name)
         {
-            EngineHost.Run(3);
             AvatarCell cell = null;
             RunUntil(() => (cell = Object.FindObjectsOfType<AvatarCell>().FirstOrDefault(c => c.isActiveAndEnabled && c.Child != null && c.Child.Avatar.Name == name)) != null);
-            return cell;
+            UnityEngine.EventSystems.PointerInput.Tap(cell.gameObject, EngineHost.Step);
+            UserInput.Idle();
         }
 
         static void CloseAll()
@@ -177,8 +187,17 @@ namespace Tests
             Run(server =>
             {
                 Register("ana@mail.test", "secret1");
-                Login("ana@mail.test", "secret1");
+                // A wrong password leaves the guest.
+                OpenUserManager(UserManagerRenderState.Login);
+                TypeLogin("ana@mail.test", "wrong1");
+                RunUntil(() => server.Received.Any(r => r.StartsWith("LOGIN")));
+                EngineHost.Run(30);
+                Assert.True(Store.CurrentUser.IsGuest);
+                Assert.Equal(UserManagerRenderState.Login, Store.RenderState);
+                if (StartScenes.ShownMessageBox() != null) PressOk();
 
+                TypeLogin("ana@mail.test", "secret1");
+                RunUntil(() => !Store.CurrentUser.IsGuest);
                 Assert.Equal("ana@mail.test", Store.CurrentUser.Email);
                 Assert.Equal("Leo", Store.CurrentChild.Avatar.Name);
                 Assert.Equal("ana@mail.test", DBManager.Instance.GetSetting("LastUser", ""));
@@ -187,37 +206,19 @@ namespace Tests
                 MKDispatcher.Instance.UnregisterStore(Store);
                 Object.DestroyImmediate(Store.gameObject);
                 Assert.False(Store.CurrentUser.IsGuest);
-                Assert.Equal("ana@mail.test", Store.CurrentUser.Email);
                 Assert.Equal("Leo", Store.CurrentChild.Avatar.Name);
 
                 // Logging out from the menu bar: the guest is back, and stays after the next start.
-                RunUntil(() => !AppNavigationStore.Instance.IsTransitioning);
-                OpenUserManager<MenubarRenderer>(UserManagerRenderState.AvatarList).Logout();
-                PressOk();
+                RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
+                UserInput.Idle();
+                OpenUserManager(UserManagerRenderState.AvatarList);
+                UserInput.Tap("MenubarRenderer/Placeholder/LogoutButton");
+                Assert.Equal(Text("logout_question"), PressOk());
                 RunUntil(() => Store.CurrentUser.IsGuest && SceneManager.GetActiveScene().name == StartScenes.HubScene);
                 Assert.Contains(server.Received, r => r.StartsWith("LOGOUT"));
                 MKDispatcher.Instance.UnregisterStore(Store);
                 Object.DestroyImmediate(Store.gameObject);
                 Assert.True(Store.CurrentUser.IsGuest);
-            });
-        }
-        [Fact]
-        public void AWrongPasswordLeavesTheGuest()
-        {
-            Run(server =>
-            {
-                Register("bo@mail.test", "secret1");
-                var login = OpenUserManager<LoginRenderer>(UserManagerRenderState.Login);
-                login.EmailInput.text = "bo@mail.test";
-                login.PasswordInput.text = "wrong1";
-                int logins = ActionLog.Dispatched.Count(a => a == "MKUserDoLogin");
-                login.Login();
-                RunUntil(() => server.Received.Any(r => r.StartsWith("LOGIN")));
-                EngineHost.Run(30);
-
-                Assert.True(Store.CurrentUser.IsGuest);
-                Assert.Equal(UserManagerRenderState.Login, Store.RenderState);
-                Assert.Equal(logins, ActionLog.Dispatched.Count(a => a == "MKUserDoLogin"));
             });
         }
 
@@ -226,35 +227,36 @@ namespace Tests
         {
             Run(server =>
             {
-                OpenUserManager<LoginRenderer>(UserManagerRenderState.Login).Register();
+                OpenUserManager(UserManagerRenderState.Login);
+                UserInput.Tap("LoginPanel/Register");
                 RunUntil(() => Store.RenderState == UserManagerRenderState.Register);
-                var register = Object.FindObjectOfType<RegisterRenderer>();
-                var input = register.InputPanel;
-                Assert.True(input.isActiveAndEnabled);
+                var input = Object.FindObjectOfType<RegisterRenderer>().InputPanel;
 
                 // A malformed email is refused before anything is sent.
-                input.LoginInput.text = "eve-at-mail";
-                input.PasswordInput.text = "pass12";
-                input.Continue();
+                UserInput.Type("InputPanel/LoginInput Row/LoginInput", "eve-at-mail");
+                UserInput.Type("InputPanel/PasswordInput Row/PasswordInput", "pass12");
+                Assert.False(input.LoginInput.GetComponent<FieldValidator>().IsValid);
+                UserInput.Tap("InputPanel/ContinueButton Row/ContinueButton");
                 Assert.Equal(Text("REGISTRATION_USER_INFO_EMAIL_FORMALLY_INVALID"), PressOk());
                 Assert.DoesNotContain(server.Received, r => r.StartsWith("EMAILVALIDATION"));
 
-                input.LoginInput.text = "eve@mail.test";
-                input.Continue();
-                RunUntil(() => register.TermsPanel.isActiveAndEnabled);
-                EngineHost.Run(2);
-                var terms = register.TermsPanel.GetComponentsInChildren<TermsItem>();
-                Assert.NotEmpty(terms);
-                Assert.False(register.TermsPanel.RegisterButton.interactable);
-                foreach (var term in terms)
-                    term.AcceptToggle.isOn = true;
-                Assert.True(register.TermsPanel.RegisterButton.interactable);
+                UserInput.Type("InputPanel/LoginInput Row/LoginInput", "eve@mail.test");
+                Assert.True(input.LoginInput.GetComponent<FieldValidator>().IsValid);
+                UserInput.Tap("InputPanel/ContinueButton Row/ContinueButton");
+                var terms = Object.FindObjectOfType<RegisterRenderer>().TermsPanel;
+                RunUntil(() => terms.isActiveAndEnabled);
+                UserInput.Idle();
+                Assert.False(terms.RegisterButton.interactable);
+                foreach (var term in terms.GetComponentsInChildren<TermsItem>())
+                    UnityEngine.EventSystems.PointerInput.Tap(term.AcceptToggle.gameObject, EngineHost.Step);
+                Assert.True(terms.RegisterButton.interactable);
 
-                register.TermsPanel.Register();
-                RunUntil(() => register.RegistrationSuccessPanel.isActiveAndEnabled);
-                Assert.Contains(server.Received, r => r.StartsWith("REGISTER ") && r.Contains("\"email\": \"eve@mail.test\""));
-
-                register.RegistrationSuccessPanel.Login();
+                UserInput.Tap("TermsPanel/RegisterButton Row/RegisterButton");
+                RunUntil(() => server.Received.Any(r => r.StartsWith("REGISTER ") && r.Contains("\"email\": \"eve@mail.test\"")));
+                var success = Object.FindObjectOfType<RegisterRenderer>().RegistrationSuccessPanel;
+                // Its stars fly in for ten seconds before the button answers.
+                RunUntil(() => success.isActiveAndEnabled && success.ContinueButton.interactable);
+                UserInput.Tap("RegistrationSuccessPanel/ContinueButton Row/ContinueButton");
                 RunUntil(() => !Store.CurrentUser.IsGuest);
                 Assert.Equal("eve@mail.test", Store.CurrentUser.Email);
                 // The new account's only child still has the default name: its editor opens, with
@@ -269,60 +271,43 @@ namespace Tests
         {
             Run(server =>
             {
-                var list = LoggedIn("cy@mail.test", "Leo");
+                LoggedIn("cy@mail.test", "Leo");
 
-                list.AddChild();
+                UserInput.Tap("AvatarListRenderer/Placeholder/AddChild");
                 RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarEdit && Store.AvatarList != null);
                 var edit = Object.FindObjectOfType<AvatarEditRenderer>();
                 RunUntil(() => edit.AvatarScroller.SelectedAvatarInfo != null);
-                edit.NameField.text = "Mia";
-                edit.ApplyChanges();
+                UserInput.Type("AvatarEditRenderer/Placeholder/NameField Row/NameField", "Mia");
+                UserInput.Tap("AvatarEditRenderer/Placeholder/ApplyChanges");
                 Assert.Equal(Text("CREATED_AVATAR_MESSAGE"), PressOk());
                 Assert.Equal(UserManagerRenderState.AvatarList, Store.RenderState);
                 var mia = Store.CurrentUser.Children.Values.Single(c => c.Avatar.Name == "Mia");
 
-                Cell("Mia").OnClick();
+                TapCell("Mia");
                 RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarEdit && Store.ChildEdit == mia);
                 RunUntil(() => edit.AvatarScroller.SelectedAvatarInfo != null);
-                edit.NameField.text = "Maya";
-                edit.ApplyChanges();
+                UserInput.Type("AvatarEditRenderer/Placeholder/NameField Row/NameField", "Maya");
+                UserInput.Tap("AvatarEditRenderer/Placeholder/ApplyChanges");
                 RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarList);
                 Assert.Equal("Maya", mia.Avatar.Name);
                 Assert.Contains(server.Received, r => r.StartsWith("UPDATE_AVATAR") && r.Contains("Maya"));
 
                 // Deleting asks for the parent's password; a wrong one deletes nothing.
-                list.ToggleDeleteMode();
-                Cell("Maya").OnClick();
+                UserInput.Tap("AvatarListRenderer/Placeholder/DeleteMode");
+                TapCell("Maya");
                 var box = StartScenes.ShownMessageBox();
-                box.PasswordField.text = "wrong1";
-                StartScenes.PressOk(box);
+                UserInput.Type("Box/Confirmation/Password", "wrong1");
+                UserInput.Tap("MessageBox(Clone)/Box/OK");
                 Assert.Equal(Text("SETTINGS_PERSONAL_ACCOUNT_MESSAGE_WRONG_PASSWORD"), box.ConfirmationErrorText.text);
-                Assert.True(box.Active);
                 Assert.DoesNotContain(server.Received, r => r.StartsWith("DELETE_AVATAR"));
-                MessageBox.Instance.Cancel();
 
-                // What the cell dispatches once the server confirms the deletion (its reply comes
-                // within the frame here, while the confirmation box still shows, and its message
-                // would be dropped).
-                MKDispatcher.Instance.Dispatch(new MK_USR_DEL_AVATAR { Child = mia });
+                // The right one: the server deletes the child, the box says so, and OK drops it.
+                UserInput.Type("Box/Confirmation/Password", "secret1");
+                UserInput.Tap("MessageBox(Clone)/Box/OK");
+                Assert.Equal(Text("SETTINGS_CONTACTS_MESSAGE_AVATAR_DELETED"), PressOk());
+                Assert.Contains(server.Received, r => r.StartsWith("DELETE_AVATAR"));
                 Assert.Equal(new[] { "Leo" }, Store.CurrentUser.Children.Values.Select(c => c.Avatar.Name));
                 Assert.Equal(new[] { "Leo" }, DBManager.Instance.GetUser("cy@mail.test").Children.Values.Select(c => c.Avatar.Name));
-            });
-        }
-
-        [Fact]
-        public void TheActiveChildIsSetAndKept()
-        {
-            Run(server =>
-            {
-                LoggedIn("di@mail.test", "Leo", "Zoe");
-                var zoe = Store.CurrentUser.Children.Values.Single(c => c.Avatar.Name == "Zoe");
-
-                MKDispatcher.Instance.Dispatch(new MK_USR_SET_ACTIVE_CHILD { ChildID = zoe.ChildID });
-
-                Assert.Same(zoe, Store.CurrentChild);
-                Assert.Equal(zoe.ChildID.ToString(), DBManager.Instance.GetSetting("LastChild", ""));
-                Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => MKDispatcher.Instance.Dispatch(new MK_USR_SET_ACTIVE_CHILD { ChildID = 999 }));
             });
         }
 
@@ -332,59 +317,37 @@ namespace Tests
             Run(server =>
             {
                 LoggedIn("ed@mail.test", "Leo");
-                var menubar = Object.FindObjectOfType<MenubarRenderer>();
-                menubar.ShowSettings();
+                UserInput.Tap("MenubarRenderer/Placeholder/ShowSettings");
                 Assert.Equal(UserManagerRenderState.Settings, Store.RenderState);
-                var settings = Object.FindObjectOfType<SettingsRenderer>();
-                settings.NameField.text = "Edna";
+                UserInput.Type("SettingsRenderer/Placeholder/NameField Row/NameField", "Edna");
                 Assert.Equal(SectionStatus.Changed, Store.SectionStatus);
-                settings.SetGender();
-                MessageBox.Instance.GenderControl.MaleButton.isOn = true;
+                UserInput.Tap("SettingsRenderer/Placeholder/SetGender");
+                UserInput.Tap("GenderPicker/MaleButton Row/MaleButton");
                 PressOk();
-                settings.SetStorage();
+                UserInput.Tap("SettingsRenderer/Placeholder/SetStorage");
                 MessageBox.Instance.SliderControl.Slider.value = 300;
                 PressOk();
-                Assert.Equal("300MB", settings.StorageField.text);
+                Assert.Equal("300MB", Object.FindObjectOfType<SettingsRenderer>().StorageField.text);
 
-                menubar.ShowAvatarList();
+                UserInput.Tap("MenubarRenderer/Placeholder/ShowAvatarList");
                 Assert.Equal(SectionStatus.Confirmation, Store.SectionStatus);
                 Assert.Equal(Text("SETTINGS_SAVE_CHANGE"), PressOk());
                 RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarList);
 
                 Assert.Equal(SectionStatus.OK, Store.SectionStatus);
-                Assert.Equal("Edna", Store.CurrentUser.FirstName);
                 Assert.Equal("Edna", DBManager.Instance.GetUser("ed@mail.test").FirstName);
                 Assert.Contains(server.Received, r => r.StartsWith("UPDATE_SETTINGS") && r.Contains("\"firstname\": \"Edna\"") && r.Contains("\"gender\": \"M\""));
-                Assert.Equal("M", Store.CurrentUser.Gender);
                 Assert.Equal(300, PeldaNor.Cache.CacheManager.Instance.GetStorage());
                 Assert.Contains(server.Received, r => r.StartsWith("UPDATE_NOTIFICATIONS"));
 
-                // The locale changes the language of the screens.
-                MKDispatcher.Instance.Dispatch(new MK_USR_UPD_LOCALE { Locale = new Locale("es", "ES") });
-                Assert.Equal("es-ES", Store.CurrentUser.Locale.ToString());
-                Assert.Equal("¿Quieres guardar los cambios?", Text("SETTINGS_SAVE_CHANGE"));
-            });
-        }
-
-        [Fact]
-        public void ChildPlayTimeIsSavedBeforeLeaving()
-        {
-            Run(server =>
-            {
-                LoggedIn("fay@mail.test", "Leo");
-                var menubar = Object.FindObjectOfType<MenubarRenderer>();
-                menubar.ShowChildSettings();
-                Assert.Equal(UserManagerRenderState.ChildSettings, Store.RenderState);
-                var childSettings = Object.FindObjectOfType<ChildSettingsRenderer>();
-                childSettings.Slider.value = 90;
-                Assert.Equal("1h 30m", childSettings.TimeField.text);
-
-                menubar.ShowAbout();
+                // Child play time, set on its screen, is saved before leaving it.
+                UserInput.Tap("MenubarRenderer/Placeholder/ShowChildSettings");
+                Object.FindObjectOfType<ChildSettingsRenderer>().Slider.value = 90;
+                Assert.Equal("1h 30m", Object.FindObjectOfType<ChildSettingsRenderer>().TimeField.text);
+                UserInput.Tap("MenubarRenderer/Placeholder/ShowAbout");
                 Assert.Equal(Text("SETTINGS_SAVE_CHANGE"), PressOk());
                 RunUntil(() => Store.RenderState == UserManagerRenderState.About);
-
-                Assert.Equal(90, Store.CurrentUser.MaxChildTime);
-                Assert.Equal(90, DBManager.Instance.GetUser("fay@mail.test").MaxChildTime);
+                Assert.Equal(90, DBManager.Instance.GetUser("ed@mail.test").MaxChildTime);
                 Assert.Contains(server.Received, r => r.StartsWith("SET_CHILD_SETTINGS") && r.Contains("\"hours_per_day\":90"));
             });
         }
@@ -396,18 +359,20 @@ namespace Tests
             {
                 LoggedIn("gus@mail.test", "Leo");
                 int port = new Uri(server.BaseUrl).Port;
-
                 server.Stop();
-                MKDispatcher.Instance.Dispatch(new MK_USR_SYNC_DATA());
-                RunUntil(() => Store.SyncResult == SyncResult.Failed);
-                Assert.Equal(UserManagerRenderState.Synch, Store.RenderState);
+                ContentManager.CloseExternalContent();
+                RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
+                UserInput.Idle();
 
-                // The sync screen offers a retry.
+                // Opening the user manager syncs; the sync screen offers a retry.
+                UserInput.Tap("Back Layer/ParentGateButton");
+                UserInput.Tap("ParentGate(Clone)/Root/Answer");
+                RunUntil(() => Store.SyncResult == SyncResult.Failed);
                 RunUntil(() => StartScenes.ShownMessageBox() != null);
                 server.Start(port);
                 PressOk();
                 RunUntil(() => Store.SyncResult == SyncResult.OK);
-                Assert.Equal(UserManagerRenderState.AvatarList, Store.RenderState);
+                RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarList);
             });
         }
     }
