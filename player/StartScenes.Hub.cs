@@ -148,7 +148,7 @@ namespace PeldaNorPlayer
             var frontLayer = front.AddComponent<HubUILevel1_FrontLayerRenderer>();
             Set(frontLayer, "_BlockPanel", Hidden(front.transform, "Block"));
             Set(frontLayer, "_AvatarEditPanel", AvatarEditPanel(front.transform, prefabs));
-            Set(frontLayer, "_AvatarPickerPanel", Hidden(front.transform, "Avatar Picker").AddComponent<HubUIAvatarPickerPanel>());
+            Set(frontLayer, "_AvatarPickerPanel", AvatarPickerPanel(front.transform, prefabs));
             Set(frontLayer, "_NewContentScroller", NewContentPanel(front.transform, prefabs));
             front.SetActive(true);
 
@@ -305,6 +305,31 @@ namespace PeldaNorPlayer
             Wire(unlock, panel, "OnLockClicked");
             Set(panel, "_LockButton", unlock);
             Set(panel, "_ArrowAnimator", Child(go.transform, "Arrow").AddComponent<Animator>());
+            return panel;
+        }
+
+        /// <summary>The avatar picker: a scroller of the user's other children, one cell each.</summary>
+        static HubUIAvatarPickerPanel AvatarPickerPanel(Transform parent, Transform prefabs)
+        {
+            var go = Hidden(parent, "Avatar Picker");
+            var panel = go.AddComponent<HubUIAvatarPickerPanel>();
+            var list = Child(go.transform, "Children");
+            list.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 270);
+            var scrollRect = list.AddComponent<ScrollRect>();
+            var cell = Child(prefabs, "Child Cell").AddComponent<AvatarCell>();
+            cell.cellIdentifier = "Child";
+            cell.ImgPortrait = cell.gameObject.AddComponent<Image>();
+            cell.TextName = Child(cell.transform, "Name").AddComponent<Text>();
+            cell.AvatarAnimator = cell.gameObject.AddComponent<Animator>();
+            Wire(cell.gameObject.AddComponent<Button>(), cell, "OnClick");
+            var mapper = go.AddComponent<Scroll_mapping>();
+            go.AddComponent<Animator>();
+            Set(panel, "_Scroller", list.AddComponent<EnhancedScroller>());
+            Set(panel, "_CellSize", 250f);
+            Set(panel, "_CellPrefab", cell);
+            Set(panel, "_ScrollerAnimator", list.AddComponent<Animator>());
+            Set(panel, "_AvatarScrollRect", scrollRect);
+            Set(panel, "_AvatarScrollMapper", mapper);
             return panel;
         }
 

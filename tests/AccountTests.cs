@@ -312,6 +312,40 @@ namespace Tests
         }
 
         [Fact]
+        public void InTheHubTheParentsPortraitPicksAnotherChildAndItsEditorUnlocksAStarPricedAvatar()
+        {
+            Run(server =>
+            {
+                LoggedIn("di@mail.test", "Leo", "Zoe");
+                UserInput.Back();
+                RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
+                UserInput.Idle();
+
+                // The portrait lists the other children; a tap on one makes it the active child.
+                UserInput.Tap("Back Layer/AvatarPortaitButton");
+                TapCell("Zoe");
+                Assert.Equal("Zoe", Store.CurrentChild.Avatar.Name);
+                Assert.Equal(Store.CurrentChild.ChildID.ToString(), DBManager.Instance.GetSetting("LastChild", ""));
+
+                // With the picker open, the edit button opens the avatar editor.
+                UserInput.Tap("Back Layer/AvatarPortaitButton");
+                UserInput.Tap("Back Layer/AvatarEditButton");
+                var progress = Store.CurrentChild.CurrentProgress;
+                AvatarListCell priced = null;
+                RunUntil(() => (priced = Object.FindObjectsOfType<AvatarListCell>().FirstOrDefault(c => c.isActiveAndEnabled && c.AvatarInfo != null && !progress.IsAvatarUnlocked(c.AvatarInfo))) != null);
+                UnityEngine.EventSystems.PointerInput.Tap(priced.gameObject, EngineHost.Step);
+                UserInput.Tap("Avatar Edit/Lock");
+                Assert.False(progress.IsAvatarUnlocked(priced.AvatarInfo));
+
+                // Stars a content paid: now the lock takes nine of them.
+                progress.AddStars(9 - progress.CurrentStarCount, "test");
+                UserInput.Tap("Avatar Edit/Lock");
+                Assert.True(progress.IsAvatarUnlocked(priced.AvatarInfo));
+                RunUntil(() => progress.CurrentStarCount == 0);
+            });
+        }
+
+        [Fact]
         public void UnsavedSettingsAskBeforeLeavingAndAreSaved()
         {
             Run(server =>

@@ -222,54 +222,6 @@ namespace Tests
             });
         }
 
-        [Fact]
-        public void AStarPricedAvatarIsUnlockedOnlyWithEnoughStars()
-        {
-            UnityMain.Run(() =>
-            {
-                // The app starts offline; the server comes up once the hub is open.
-                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                baseUrl = "http://127.0.0.1:" + port;
-                var hub = StartHub();
-                var server = new LoopbackServer(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
-                server.Start(port);
-                try
-                {
-                    var progress = UserManagerStore.Instance.CurrentChild.CurrentProgress;
-                    // The avatars are fetched when the picker is asked for, even for a guest.
-                    Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarPicker });
-                    Assert.True(RunUntil(() => UserManagerStore.Instance.AvatarList != null));
-                    Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarEdit });
-                    var panel = Object.FindObjectOfType<HubUIAvatarEditPanel>();
-                    var scroller = Object.FindObjectOfType<ChildAvatarScroller>();
-                    Assert.True(RunUntil(() => scroller.SelectedAvatarInfo != null));
-
-                    var priced = UserManagerStore.Instance.AvatarList.First(a => !progress.IsAvatarUnlocked(a));
-                    scroller.SelectCell(UserManagerStore.Instance.AvatarList.IndexOf(priced));
-                    var unlock = panel.transform.Find("Lock").GetComponent<Button>();
-                    unlock.onClick.Invoke();
-                    EngineHost.Step();
-                    Assert.False(progress.IsAvatarUnlocked(priced));
-
-                    progress.AddStars(9, "test");
-                    unlock.onClick.Invoke();
-                    EngineHost.Step();
-                    Assert.True(progress.IsAvatarUnlocked(priced));
-                    // The nine stars fly from the counter of the avatar frame, which then spends them.
-                    var frame = AssetSingleton<AvatarFrameRenderer>.Instance;
-                    Assert.True(RunUntil(() => progress.CurrentStarCount == 0));
-                    Assert.Equal("0", frame.TextStarCount.text);
-                }
-                finally
-                {
-                    server.Stop();
-                }
-            });
-        }
-
         /// <summary>Steps frames until done; the server's answers take wall-clock time.</summary>
         static bool RunUntil(System.Func<bool> done, int seconds = 10)
         {
@@ -394,24 +346,16 @@ namespace Tests
         }
 
         [Fact]
-        public void AGuestCannotOpenTheAvatarPicker()
+        public void AGuestsPortraitOpensNothingAndThePrivacyButtonOpensThePageInAWebView()
         {
             UnityMain.Run(() =>
             {
                 var hub = StartHub();
                 Assert.True(UserManagerStore.Instance.CurrentUser.IsGuest);
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarPicker });
+                UserInput.Tap("Back Layer/AvatarPortaitButton");
                 Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-            });
-        }
 
-        [Fact]
-        public void ThePrivacyPageOpensInAWebView()
-        {
-            UnityMain.Run(() =>
-            {
-                var hub = StartHub();
-                Dispatch(new MKOpenPrivacyPolicy());
+                UserInput.Tap("Back Layer/PrivacyPolicyButton");
                 var webView = hub.GetComponent<UniWebView>();
                 Assert.Equal(AppConfig.GetPrivacyPolicyURL(UserManagerStore.Instance.CurrentUser.GetLanguageCode), webView.url);
             });
