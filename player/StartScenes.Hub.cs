@@ -98,10 +98,18 @@ namespace PeldaNorPlayer
             database.ContentsDict = new IslandsContentDict();
             database.ContainersDict = new IslandsContainerDict();
             database.DefaultIsland = new IslandResources { IslandPrefab = IslandPrefab(prefabs), ShowDefaultClouds = true };
+            // The islands' names, by the content or container they open.
+            foreach (var island in new[] { (ContentType.Surprisery, "SORPRESARIO_HP_TITLE"), (ContentType.DrawingsMagic, "HOME_BUTTON_SECTION_CREATOR"),
+                (ContentType.StoryMaker, "HOME_BUTTON_SECTION_STORIES"), (ContentType.Planet, "HOME_BUTTON_SECTION_PLANET") })
+                database.ContentsDict.Add(island.Item1, new IslandResources { IslandPrefab = database.DefaultIsland.IslandPrefab, LocalizedName = island.Item2, ShowDefaultClouds = true });
+            foreach (var island in new[] { (CatalogContainerType.Video, "HOME_BUTTON_SECTION_VIDEOS"), (CatalogContainerType.VideoCategory, "HOME_BUTTON_SECTION_VIDEOS"),
+                (CatalogContainerType.Game, "HOME_BUTTON_SECTION_PLAY_AND_LEARN") })
+                database.ContainersDict.Add(island.Item1, new IslandResources { IslandPrefab = database.DefaultIsland.IslandPrefab, LocalizedName = island.Item2, ShowDefaultClouds = true });
             Set(islandsRenderer, "_CameraTween", path);
             Set(islandsRenderer, "_ScrollViewContent", scroller.content);
             Set(islandsRenderer, "_IslandPositions", places);
             Set(islandsRenderer, "_IslandsDatabase", database);
+            islands.AddComponent<HubIslandsViewNotifier>();
             islands.SetActive(true);
 
             // Level 1: the buttons over the islands and the panels in front of them.
@@ -146,7 +154,15 @@ namespace PeldaNorPlayer
             var front = Child(level1.transform, "Front Layer");
             front.SetActive(false);
             var frontLayer = front.AddComponent<HubUILevel1_FrontLayerRenderer>();
-            Set(frontLayer, "_BlockPanel", Hidden(front.transform, "Block"));
+            // A tap on the block outside the open panel closes it (a tap on the avatar edit button goes on to it).
+            var block = Hidden(front.transform, "Block").AddComponent<HubUIBlockPanelRenderer>();
+            var raycast = canvas.AddComponent<GraphicsRaycastHelper>();
+            Set(raycast, "_Raycaster", canvas.AddComponent<GraphicRaycaster>());
+            Set(raycast, "_Camera", camera.GetComponent<Camera>());
+            Set(block, "_AvatarEditButtonTarget", back.transform.Find("AvatarEditButton").gameObject);
+            Set(block, "_RaycastHelper", raycast);
+            Set(block, "_BackLayerRenderer", backLayer);
+            Set(frontLayer, "_BlockPanel", block.gameObject);
             Set(frontLayer, "_AvatarEditPanel", AvatarEditPanel(front.transform, prefabs));
             Set(frontLayer, "_AvatarPickerPanel", AvatarPickerPanel(front.transform, prefabs));
             Set(frontLayer, "_NewContentScroller", NewContentPanel(front.transform, prefabs));
@@ -162,6 +178,13 @@ namespace PeldaNorPlayer
             var close = Hidden(level2.transform, "Close");
             Set(front2, "_CloseContainerButton", close.AddComponent<Button>());
             layer2.SetActive(true);
+            var background = Child(canvas.transform, "Level 2 Background");
+            background.SetActive(false);
+            var backLayer2 = background.AddComponent<HubUILevel2_BackLayerRenderer>();
+            var container = Child(background.transform, "Container");
+            Set(backLayer2, "_BgImageContainer", container);
+            Set(backLayer2, "_BgImage", container.AddComponent<RawImage>());
+            background.SetActive(true);
             var manager = new GameObject("HubUIManager");
             manager.SetActive(false);
             var uiManager = manager.AddComponent<HubUIManager>();
@@ -191,6 +214,9 @@ namespace PeldaNorPlayer
             Set(mascot, "_BoxCollider", mascotGo.AddComponent<BoxCollider>());
             Set(mascot, "_AudioSource", mascotGo.AddComponent<AudioSource>());
             Set(mascot, "_HubCamera", camera.GetComponent<Camera>());
+            var tap = new UnityEvent();
+            tap.AddListener(mascot.OnMascotClicked);
+            Set(mascotGo.AddComponent<TapEventDisptacher>(), "_OnTapEvent", tap);
             mascotGo.SetActive(true);
 
             new GameObject("Extra Panels").AddComponent<HubUIAppExtraPanelsRenderer>();
@@ -268,6 +294,11 @@ namespace PeldaNorPlayer
             Set(cell, "_Button", cell.gameObject.AddComponent<Button>());
             Set(cell, "_Animator", cell.gameObject.AddComponent<Animator>());
             Set(cell, "_NewBorderAnimator", Child(cell.transform, "New Border").AddComponent<Animator>());
+            var badge = Child(cell.transform, "Download").AddComponent<HubUICatalogItemDownloadRenderer>();
+            Set(badge, "_DownloadAnimator", badge.gameObject.AddComponent<Animator>());
+            Set(badge, "_DownloadButton", badge.gameObject.AddComponent<Button>());
+            Set(badge, "_DownloadProgressImage", Child(badge.transform, "Progress").AddComponent<Image>());
+            Set(cell, "_DownloadRenderer", badge);
             Set(items, "_Scroller", scroller);
             Set(items, "_Prefab", cell);
             return items;
