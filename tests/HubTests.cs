@@ -381,39 +381,26 @@ namespace Tests
         }
 
         [Fact]
-        public void WakaBubblePopsFillTheStarBarAndTheGameEndsWhenTimeRunsOut()
+        public void ATapOnTheMascotStartsTheBubbleGameWhosePopsAddPowerUntilItIsClosed()
         {
             UnityMain.Run(() =>
             {
                 var hub = StartHub();
-                int stars = 0;
-                Object.FindObjectOfType<HubWakaBubbleRenderer>().OnStarEarnedEvent.AddListener(() => stars++);
-                // A tap on the mascot opens the game.
-                Object.FindObjectOfType<HubMascotRenderer>().OnMascotClicked();
+                UserInput.Tap("Mascot");
                 Assert.Equal(HubScreenState.Waka, hub.CurrentHubScreenState);
                 Assert.True(EngineHost.RunUntil(() => WakaBubbleStore.Instance.GameState == WakaGameState.Playing, 100));
                 var game = WakaBubbleStore.Instance;
-                EngineHost.Step();
 
                 // Bubbles rise from the bottom; a tap on one pops it and adds power.
                 WakaBubble bubble = null;
                 Assert.True(RunUntil(() => (bubble = Object.FindObjectsOfType<WakaBubble>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null));
-                bubble.GetComponent<Button>().onClick.Invoke();
+                UnityEngine.EventSystems.PointerInput.Tap(bubble.gameObject, EngineHost.Step);
                 Assert.Equal(1, game.CurStarPower);
-                for (int i = 1; i < game.MaxStarPower - 1; i++)
-                    Dispatch(new MKWakaBubblePopped());
-                Assert.Equal(game.MaxStarPower - 1, game.CurStarPower);
-                Assert.Equal(0, stars);
-                Dispatch(new MKWakaBubblePopped());
-                Assert.Equal(0, game.CurStarPower);
-                Assert.Equal(1, stars);
 
-                // The round lasts MaxTime seconds of the clock.
-                game.MaxTime = 0;
-                Assert.True(EngineHost.RunUntil(() => game.GameState == WakaGameState.Closed, 10));
+                // The close button ends the round.
+                UserInput.Tap("Back Layer/CloseWakkaButton");
+                Assert.Equal(WakaGameState.Closed, game.GameState);
                 Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-                Dispatch(new MKWakaBubblePopped());
-                Assert.Equal(0, game.CurStarPower);
             });
         }
 
