@@ -288,6 +288,7 @@ namespace PeldaNorPlayer
             go.AddComponent<ScrollRect>();
             var scroller = go.AddComponent<EnhancedScroller>();
             var items = go.AddComponent<HubUIIslandItemsScroller>();
+            go.AddComponent<OnBoardingSwipe>();
             var cell = Child(prefabs, "Catalog Item").AddComponent<HubUICatalogItemRenderer>();
             cell.cellIdentifier = "Item";
             Set(cell, "_Thumbnail", cell.gameObject.AddComponent<RawImage>());

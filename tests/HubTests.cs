@@ -129,16 +129,7 @@ namespace Tests
                 var hub = StartHub();
                 var first = hub.FocusedIsland;
                 var scroller = GameObject.Find("Hub Canvas").transform.Find("Islands Scroller").gameObject;
-                var e = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(1500, 500) };
-                foreach (var h in scroller.GetComponents<IInitializePotentialDragHandler>()) h.OnInitializePotentialDrag(e);
-                foreach (var h in scroller.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(e);
-                for (int i = 0; i < 10; i++)
-                {
-                    e.position += new Vector2(-60, 0);
-                    foreach (var h in scroller.GetComponents<IDragHandler>()) h.OnDrag(e);
-                    EngineHost.Step();
-                }
-                foreach (var h in scroller.GetComponents<IEndDragHandler>()) h.OnEndDrag(e);
+                UserInput.Drag("Hub Canvas/Islands Scroller", 1500, 500, 900, 500);
 
                 var rect = scroller.GetComponent<ScrollRect>();
                 Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland != first && rect.velocity == Vector2.zero, 600));
@@ -405,17 +396,20 @@ namespace Tests
         }
 
         [Fact]
-        public void OnboardingStepsAreRecordedInTheDatabase()
+        public void ASwipeOverAContainersItemsRecordsTheContentOnboardingStep()
         {
             UnityMain.Run(() =>
             {
-                StartHub();
-                Dispatch(new MK_ONB_SWIPED_ISLANDS());
-                Dispatch(new MK_ONB_SWIPED_CONTENT());
-                Assert.True(OnBoardingStore.Instance.HasSwipedIslands);
+                var hub = StartHub();
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
+                Assert.Equal(HubNavigationLevel.Second, hub.CurrentNavLevel);
+                UserInput.Drag("Level 2/Items", 1200, 500, 600, 500);
                 Assert.True(OnBoardingStore.Instance.HasSwipedContent);
-                Assert.True(DBManager.Instance.GetSetting("ONBOARDING_SWIPED_ISLANDS", false));
                 Assert.True(DBManager.Instance.GetSetting("ONBOARDING_SWIPED_CONTENT", false));
+                UserInput.Tap("Level 2/Close");
+                Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
             });
         }
 
