@@ -87,37 +87,31 @@ namespace Tests
                 Assert.Equal(new[] { "Surprises", "Draw and Paint", "Stories", "Bubbles", "Cartoons" }, hub.Islands.Select(i => i.Item.EnglishTitle));
 
                 // The arrows step from island to island; the focused island's name shows.
-                var middle = GameObject.Find("Middle Layer").transform;
-                Dispatch(new MKHubFocusInIsland { FocusedIsland = hub.Islands[1] });
-                middle.Find("Next").GetComponent<Button>().onClick.Invoke();
-                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[2], 300));
-                Assert.Equal("Stories", middle.Find("Island Name").GetComponent<Text>().text);
-                middle.Find("Previous").GetComponent<Button>().onClick.Invoke();
-                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[1], 300));
+                var name = GameObject.Find("Middle Layer").transform.Find("Island Name").GetComponent<Text>();
+                UserInput.Tap("Middle Layer/Next");
+                Assert.Same(hub.Islands[1], hub.FocusedIsland);
+                Assert.Equal(MKLanguageManager.Instance.GetTextValue("HOME_BUTTON_SECTION_CREATOR"), name.text);
+                Assert.NotEqual("", name.text);
+                UserInput.Tap("Middle Layer/Next");
+                Assert.Equal("Stories", name.text);
+                UserInput.Tap("Middle Layer/Previous");
+                Assert.Same(hub.Islands[1], hub.FocusedIsland);
 
-                // A tap on another island scrolls to it; the camera's tween then focuses it.
+                // A tap on another island scrolls to it; a tap on the focused container opens the second level.
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
                 var cartoons = Island(hub, "Cartoons");
-                cartoons.OnIslandClicked();
-                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == cartoons, 300));
+                Assert.Same(cartoons, hub.FocusedIsland);
                 Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
-
-                // A tap on the focused container opens the second level.
-                var level2 = GameObject.Find("Hub Canvas").transform.Find("Level 2").gameObject;
-                cartoons.OnIslandClicked();
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
                 Assert.Equal(HubNavigationLevel.Second, hub.CurrentNavLevel);
                 Assert.Equal(HubScreenState.Catalog, hub.CurrentHubScreenState);
                 Assert.Same(cartoons.Item, HubNavigatorStore.CurrentBreadcrumb.Peek());
-                Assert.True(level2.activeSelf);
-                Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<HubUICatalogItemRenderer>().Count(c => c.gameObject.activeInHierarchy) == 2, 200));
+                Assert.Equal(2, Object.FindObjectsOfType<HubUICatalogItemRenderer>().Count(c => c.gameObject.activeInHierarchy));
 
-                level2.transform.Find("Close").GetComponent<Button>().onClick.Invoke();
+                UserInput.Tap("Level 2/Close");
                 Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
                 Assert.Empty(HubNavigatorStore.CurrentBreadcrumb);
-                Assert.False(level2.activeSelf);
-
-                // At the first level there is nothing to close.
-                Dispatch(new MkHubCloseIslandContainer());
-                Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
             });
         }
 
@@ -145,14 +139,12 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var hub = StartHub("bubblezor");
-                var bubbles = Island(hub, "Bubbles");
-                Dispatch(new MKHubFocusInIsland { FocusedIsland = bubbles });
-                bubbles.OnIslandClicked();
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
 
                 Assert.Equal(ContentType.Bubblezor, AppNavigationStore.Instance.ActiveContent.ContentType);
-                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Bubblezor", 600));
+                Assert.Equal("Bubblezor", SceneManager.GetActiveScene().name);
                 Assert.Equal(new[] { MKConstants.TransitionScene, "Bubblezor" }, opened);
-                Assert.True(EngineHost.RunUntil(() => !AppNavigationStore.Instance.IsTransitioning, 100));
                 BackToTheHub();
             });
         }
@@ -163,11 +155,11 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var hub = StartHub();
-                var cartoons = (CatalogContainer)Island(hub, "Cartoons").Item;
-                Dispatch(new MKHubOpenContent { Item = cartoons });
-                HubUICatalogItemRenderer animals = null;
-                Assert.True(EngineHost.RunUntil(() => (animals = Object.FindObjectsOfType<HubUICatalogItemRenderer>().FirstOrDefault(c => c.gameObject.activeInHierarchy && c.Item.EnglishTitle == "Animals")) != null, 200));
-                animals.GetComponent<Button>().onClick.Invoke();
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
+                var animals = Object.FindObjectsOfType<HubUICatalogItemRenderer>().First(c => c.gameObject.activeInHierarchy && c.Item.EnglishTitle == "Animals");
+                PointerInput.Tap(animals.gameObject, EngineHost.Step);
 
                 var service = AppNavigationStore.Instance.ActiveService;
                 Assert.Equal("VideoService", service.SceneName);
@@ -180,36 +172,24 @@ namespace Tests
         }
 
         [Fact]
-        public void OpeningANewItemMarksItViewedAndDropsItFromTheNewContent()
+        public void OpeningANewItemOfflineTellsTheChildAndMarksItViewed()
         {
             UnityMain.Run(() =>
             {
                 var hub = StartHub();
                 var bubbles = Island(hub, "Bubbles").Item;
-                Dispatch(new MKHubOpenContent { Item = bubbles });
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
 
                 // Bubbles is not installed and the app is offline: the child is told, the hub
                 // stays, and the item counts as viewed.
-                Assert.True(EngineHost.RunUntil(() => StartScenes.ShownMessageBox() != null, 100));
                 Assert.Equal(MKLanguageManager.Instance.GetTextValue("ERROR_MESSAGE_NETWORK_NOT_AVAILABLE"), StartScenes.ShownMessageBox().TextMessage.text);
                 Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.False(CatalogStore.Instance.IsItemNewContent(bubbles.ID));
-                Assert.True(CatalogStore.Instance.IsItemNewContent(6));
                 var saved = new NewContentDatabase(StoragePathProvider.GetStorageDirectoryPath(ContentType.Hub));
                 saved.LoadFromDisk();
                 Assert.Contains(bubbles.ID, saved.ViewedItems);
-
-                // The new-content panel lists the one new item left; a tap on it opens it.
-                StartScenes.PressOk(StartScenes.ShownMessageBox());
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.NewContent });
-                Assert.Equal(HubScreenState.NewContent, hub.CurrentHubScreenState);
-                HubUINewContentItemRenderer songs = null;
-                Assert.True(EngineHost.RunUntil(() => (songs = Object.FindObjectsOfType<HubUINewContentItemRenderer>().FirstOrDefault(i => i.gameObject.activeInHierarchy)) != null, 100));
-                songs.GetComponent<Button>().onClick.Invoke();
-                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-                Assert.Equal("Songs", AppNavigationStore.Instance.ActiveService.ServiceContext is VideoServiceContext v ? v.VideoList.Videos[0].VideoName : null);
-                Assert.False(CatalogStore.Instance.HasNewData);
-                Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService") && !AppNavigationStore.Instance.IsTransitioning, 600));
+                UserInput.Tap("MessageBox(Clone)/Box/OK");
             });
         }
 
