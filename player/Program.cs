@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 namespace PeldaNorPlayer
 {
     /// <summary>
-    /// The Unity player's part: loads the start scene and steps the frame loop until the hub scene
+    /// The Unity player's part: starts the app's server stand-in, loads the start scene and steps the frame loop until the hub scene
     /// is open, tapping OK on a message box that waits for the user, then runs the user's input from
     /// standard input, one command a line (UserInput), and quits at its end. The log goes to the console.
     /// </summary>
@@ -30,6 +30,10 @@ namespace PeldaNorPlayer
             EmojiScenes.Register();
             DrawingsScenes.Register();
             PaintingScenes.Register();
+            // The app's server (its stand-in) on a free port; the app reads the links file from the player's
+            // StreamingAssets, a copy of the app's pointing at it.
+            Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            using var server = PeldaNorServer.LoopbackServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

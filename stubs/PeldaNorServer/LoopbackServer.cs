@@ -70,15 +70,23 @@ namespace PeldaNorServer
         }
 
         /// <summary>
-        /// What the player starts: the server on the port of the BASE_URL setting in the app's links
-        /// file (001_PeldaNor/StreamingAssets/ServerLinks.txt), with the data files beside this stand-in.
+        /// What the player starts: the server on a free port, with the data files beside this stand-in, and
+        /// a copy of the app's StreamingAssets (001_PeldaNor/StreamingAssets) in streamingFolder whose links
+        /// file's BASE_URL points at it.
         /// </summary>
-        public static LoopbackServer StartForApp(string projectRoot)
+        public static LoopbackServer StartForApp(string projectRoot, string streamingFolder)
         {
-            string links = Path.Combine(projectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
-            var baseUrl = File.ReadAllLines(links).Select(l => l.Trim()).First(l => l.StartsWith("BASE_URL ")).Substring(9).Trim();
-            var server = new LoopbackServer(links, DefaultDataFolder(projectRoot));
-            server.Start(new Uri(baseUrl).Port);
+            string assets = Path.Combine(projectRoot, "001_PeldaNor", "StreamingAssets");
+            var server = new LoopbackServer(Path.Combine(assets, "ServerLinks.txt"), DefaultDataFolder(projectRoot));
+            server.Start();
+            foreach (var file in Directory.GetFiles(assets, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(streamingFolder, Path.GetRelativePath(assets, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy, true);
+            }
+            string links = Path.Combine(streamingFolder, "ServerLinks.txt");
+            File.WriteAllLines(links, File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL " + server.BaseUrl : l));
             return server;
         }
 
@@ -127,8 +135,13 @@ namespace PeldaNorServer
         {
             int code;
             string reply;
+            byte[] file = null;
             try
             {
+                // The files the replies name (images, content bundles, stories) lie in data/files.
+                var path = context.Request.Url.AbsolutePath;
+                if (path.StartsWith("/files/") && File.Exists(Path.Combine(m_DataFolder, path.Substring(1))))
+                    file = File.ReadAllBytes(Path.Combine(m_DataFolder, path.Substring(1)));
                 string body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                 string endpoint;
@@ -155,11 +168,11 @@ namespace PeldaNorServer
 
             try
             {
-                var bytes = Encoding.UTF8.GetBytes(reply ?? "");
-                context.Response.StatusCode = code;
+                var bytes = file ?? Encoding.UTF8.GetBytes(reply ?? "");
+                context.Response.StatusCode = file != null ? 200 : code;
                 // No kept-alive connections, so that a stopped server refuses the next request at once.
                 context.Response.KeepAlive = false;
-                context.Response.ContentType = "application/json";
+                context.Response.ContentType = file != null ? "application/octet-stream" : "application/json";
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
@@ -179,7 +192,8 @@ namespace PeldaNorServer
         static string Result(JsonNode result) { return new JsonObject { ["result"] = result }.ToJsonString(); }
         static string Error(string message) { return new JsonObject { ["error"] = message }.ToJsonString(); }
 
-        string Data(string file) { return File.ReadAllText(Path.Combine(m_DataFolder, file)); }
+        /// <summary>A data file's reply; "{base}" in it stands for this server's address.</summary>
+        string Data(string file) { return File.ReadAllText(Path.Combine(m_DataFolder, file)).Replace("{base}", BaseUrl); }
 
         int Handle(Request r, out string reply)
         {
@@ -209,6 +223,8 @@ namespace PeldaNorServer
                     reply = Result(new JsonObject { ["code"] = m_Random.Next(1000, 10000).ToString() });
                     return 200;
                 case "UNLOCK_SURPRISE": return UnlockSurprise(r, out reply);
+                // The address look-up service's reply: the client's address under its own key.
+                case "IP_LOOKUP": reply = new JsonObject { ["YourFuckingIPAddress"] = "127.0.0.1" }.ToJsonString(); return 200;
             }
 
             if (r.Endpoint == "SESSION_START")

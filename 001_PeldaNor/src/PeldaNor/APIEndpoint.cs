@@ -37,6 +37,7 @@ namespace PeldaNor
         GET_SURPRISERYCATALOG,
         DAILY_SUP,
         GET_IP_ADDRESS,
-        CHECK_DP_FOOTPRINT
+        CHECK_DP_FOOTPRINT,
+        IP_LOOKUP
     }
 }

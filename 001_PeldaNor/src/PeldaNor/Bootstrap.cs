@@ -142,7 +142,7 @@ namespace PeldaNor
 
         IEnumerator GetIpAddress()
         {
-            var www = new WWW("https://wtfismyip.com/json");
+            var www = new WWW(ServiceManager.Instance.LinkList[APIEndpoint.IP_LOOKUP]);
             var startTime = Time.time;
             while (!www.isDone)
             {

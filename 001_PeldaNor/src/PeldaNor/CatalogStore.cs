@@ -196,6 +196,8 @@ namespace PeldaNor
         
         private IEnumerator FetchCatalogData(bool countryChanged)
         {
+            // A fetch can start (on the first internet check) before Start's wait is over.
+            while (!ContentManager.HasInstance || !ContentManager.Instance.Initialized) yield return null;
             // Zero unless a catalog is loaded and the country is unchanged; a nonzero value lets
             // the server send only what has changed.
             int catalogTimestamp = 0;
