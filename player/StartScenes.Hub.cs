@@ -16,7 +16,7 @@ namespace PeldaNorPlayer
     /// </summary>
     public static partial class StartScenes
     {
-        public const int IslandPlaces = 6;
+        public const int IslandPlaces = 20;
 
         /// <summary>The services the app opens (the video service), and the analytics store.</summary>
         static void HubDependencies()

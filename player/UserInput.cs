@@ -115,6 +115,10 @@ namespace PeldaNorPlayer
         public static void Idle()
         {
             EngineHost.Run(10);
+            // A content's download from the hub takes the network's time.
+            for (var until = DateTime.Now.AddSeconds(30); HubNavigatorStore.InstanceExists && DateTime.Now < until
+                && HubNavigatorStore.Instance.CurrentHubScreenState == HubScreenState.Download; System.Threading.Thread.Sleep(1))
+                EngineHost.Step();
             EngineHost.RunUntil(() => !AppNavigationStore.Instance.IsTransitioning, 1800);
             EngineHost.Run(30);
         }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -138,10 +139,11 @@ namespace PeldaNorServer
             byte[] file = null;
             try
             {
-                // The files the replies name (images, content bundles, stories) lie in data/files.
-                var path = context.Request.Url.AbsolutePath;
-                if (path.StartsWith("/files/") && File.Exists(Path.Combine(m_DataFolder, path.Substring(1))))
-                    file = File.ReadAllBytes(Path.Combine(m_DataFolder, path.Substring(1)));
+                // The files the replies name (images, stories, content bundles) lie in data/files; a
+                // folder there is a bundle, sent as the .zip archive of its files that AssetBundle reads.
+                var local = Path.Combine(m_DataFolder, context.Request.Url.AbsolutePath.TrimStart('/'));
+                if (context.Request.Url.AbsolutePath.StartsWith("/files/"))
+                    file = File.Exists(local) ? File.ReadAllBytes(local) : Directory.Exists(local) ? Zip(local) : null;
                 string body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                 string endpoint;
@@ -178,6 +180,15 @@ namespace PeldaNorServer
                 context.Response.Close();
             }
             catch (Exception) { }
+        }
+
+        static byte[] Zip(string folder)
+        {
+            var bytes = new MemoryStream();
+            using (var zip = new ZipArchive(bytes, ZipArchiveMode.Create))
+                foreach (var f in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+                    zip.CreateEntryFromFile(f, Path.GetRelativePath(folder, f).Replace('\\', '/'));
+            return bytes.ToArray();
         }
 
         class Request
