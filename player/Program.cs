@@ -40,6 +40,8 @@ namespace PeldaNorPlayer
             for (int frame = 0; frame < MaxFrames; frame++)
             {
                 EngineHost.Step();
+                // The frames take time, as on the device, while the server's replies arrive.
+                System.Threading.Thread.Sleep(1);
 
                 // The user reads the box for a moment, then taps OK.
                 var box = StartScenes.ShownMessageBox();

@@ -16,7 +16,7 @@ namespace PeldaNorPlayer
     /// </summary>
     public static partial class StartScenes
     {
-        public const int IslandPlaces = 20;
+        public const int IslandPlaces = 19;
 
         /// <summary>The services the app opens (the video service), and the analytics store.</summary>
         static void HubDependencies()
@@ -53,7 +53,7 @@ namespace PeldaNorPlayer
             scrollerGo.AddComponent<RectTransform>();
             var scroller = scrollerGo.AddComponent<ScrollRect>();
             scroller.content = Child(scroller.transform, "Content").AddComponent<RectTransform>();
-            scroller.content.sizeDelta = new Vector2(6000, 600);
+            scroller.content.sizeDelta = new Vector2(IslandPlaces * 1000, 600);
             scroller.onValueChanged.AddListener(path.SetPathProgress);
             scroller.GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
             scroller.horizontal = true;

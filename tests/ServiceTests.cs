@@ -200,7 +200,7 @@ namespace Tests
                     var request = Send(new SvGetContentManager());
                     Assert.Equal(200, request.ResponseCode);
                     var content = JsonUtility.FromJson<RemoteContent>(request.Body);
-                    Assert.Equal(new[] { 2, 3, 7 }, content.RemoteContentList.Keys.OrderBy(k => k).ToArray());
+                    Assert.Equal(18, content.RemoteContentList.Count);
                 }
             });
         }

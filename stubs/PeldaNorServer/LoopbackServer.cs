@@ -16,8 +16,8 @@ namespace PeldaNorServer
     /// Keeps devices, sessions, users (registered by REGISTER, logged in by email and MD5 password),
     /// their children, settings, notifications, unlocked surprises and used QR codes in memory;
     /// serves the country, avatar, catalog, content, planet, surprise, terms and about replies from
-    /// data/*.json. Replies carry {"result": ...}; an unknown address gets 404, a missing or wrong
-    /// token 401.
+    /// data/*.json, and the files of data/files. Replies carry {"result": ...}; an unknown address gets
+    /// 404, a missing or wrong token 401.
     /// </summary>
     public partial class LoopbackServer : IDisposable
     {
