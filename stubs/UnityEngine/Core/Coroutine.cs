@@ -26,6 +26,17 @@ namespace UnityEngine
             owner.coroutines.Remove(this);
         }
 
+        // a coroutine that yielded this one goes on as soon as it ends, in the same frame, as Unity resumes it
+        void ResumeWaiting()
+        {
+            foreach (var waiting in EngineHost.coroutines.ToArray())
+                if (waiting.waitingOn == this && !waiting.finished)
+                {
+                    waiting.waitingOn = null;
+                    waiting.Advance();
+                }
+        }
+
         internal bool WaitsForEndOfFrame { get { return !finished && waitingOn is WaitForEndOfFrame; } }
 
         internal bool Ready()
@@ -59,7 +70,7 @@ namespace UnityEngine
                 if (!moved)
                 {
                     stack.Pop();
-                    if (stack.Count == 0) { Stop(); return; }
+                    if (stack.Count == 0) { Stop(); ResumeWaiting(); return; }
                     continue;
                 }
                 var y = top.Current;

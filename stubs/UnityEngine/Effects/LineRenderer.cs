@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public partial class LineRenderer : Renderer
     {
-        [SerializeField] Vector3[] m_Positions = new Vector3[0];
+        [SerializeField] Vector3[] m_Positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
 
         [field: SerializeField] public bool useWorldSpace { get; set; } = true;
         [field: SerializeField] public bool loop { get; set; }
