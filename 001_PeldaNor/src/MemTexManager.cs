@@ -2,8 +2,6 @@ using PeldaNor.Cache;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using PeldaNor.Cache.DataStructures;
-using PeldaNor.Cache.Exceptions;
 using UnityEngine.UI;
 
 

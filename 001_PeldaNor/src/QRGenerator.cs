@@ -44,12 +44,12 @@ public class QRGenerator : MonoBehaviour
             }
             else 
             {
-                var e = UnitySingleton<MessageBox>.Instance.ShowMessageAsync("", "QR Code already used.");
+                UnitySingleton<MessageBox>.Instance.ShowMessageAsync("", "QR Code already used.");
             }
         }
         else
         {
-            var e = UnitySingleton<MessageBox>.Instance.ShowMessageAsync("", "QR Code already used.");
+            UnitySingleton<MessageBox>.Instance.ShowMessageAsync("", "QR Code already used.");
         }
     }
 

@@ -40,6 +40,10 @@ namespace Vuforia
             return true;
         }
 
+        /// <summary>No camera runs, so starting fails and stopping has nothing to stop.</summary>
+        public bool Start() { return false; }
+        public bool Stop() { return true; }
+
         /// <summary>No camera runs, so there is no frame in any format.</summary>
         public Image GetCameraImage(Image.PIXEL_FORMAT format) { return null; }
     }

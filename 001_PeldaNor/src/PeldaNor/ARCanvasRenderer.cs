@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using PeldaNor.Kids3d.Common;
 using Flux;
 
 namespace PeldaNor

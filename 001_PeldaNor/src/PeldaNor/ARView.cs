@@ -11,6 +11,16 @@ namespace PeldaNor
 	/// A struct, so each copy is independent. Unset fields hold a null Code, an ID of 0 and a
 	/// Timestamp of 0.
 	/// </summary>
+	/// <summary>
+	/// What OPEN_ARVIEW carries: the drawing's printable marker and its animal.
+	/// </summary>
+	public class ARPaylod
+	{
+		public UnityEngine.TextAsset PDFMarker;
+
+		public Creator.AnimalType Type;
+	}
+
 	public struct QRCode
 	{
 		public string Code;

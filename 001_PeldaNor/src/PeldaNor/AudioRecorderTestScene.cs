@@ -18,7 +18,7 @@ namespace PeldaNor
       lastRecordPath = Application.persistentDataPath + "/sound" + Random.Range (0, 123123)
               .ToString () + ".wav";
 
-      audioRecorder.StartRecording (lastRecordPath, 20f);
+      audioRecorder.StartRecording (lastRecordPath, 20);
     }
 
     public void StopRecording() {

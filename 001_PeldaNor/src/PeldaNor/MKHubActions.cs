@@ -29,6 +29,11 @@ namespace PeldaNor
 
     public class MKHubPanelStateChanged : IFluxEvent { }
 
+    /// <summary>
+    /// A drag through the catalog ended half a second ago (DragNotifier).
+    /// </summary>
+    public class MK_CATALOG_END_SECTION_DRAG : IFluxAction { }
+
     public class MKHubPanelProcessNewState : IFluxAction
     {
         public HubScreenState NewState;

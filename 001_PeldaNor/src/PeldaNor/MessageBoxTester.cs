@@ -5,7 +5,6 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using DG.Tweening;
-using Flux.Actions;
 using FluxUnity;
 using UnityEngine;
 

@@ -176,14 +176,14 @@ namespace PeldaNor
 
         private IEnumerator ShowReasonRegister()
         {
-            var coroutine = this.StartCoroutine(AssetSingleton<ReasonRegisterFrame>.WaitForInstance());
+            var coroutine = this.StartCoroutine<ReasonRegisterFrame>(AssetSingleton<ReasonRegisterFrame>.WaitForInstance());
             yield return coroutine.coroutine;
             AssetSingleton<ReasonRegisterFrame>.Instance.Show(5f);
         }
 
         private IEnumerator OpenAppRater()
         {
-            var coroutine = this.StartCoroutine(AssetSingleton<AppRaterRenderer>.WaitForInstance());
+            var coroutine = this.StartCoroutine<AppRaterRenderer>(AssetSingleton<AppRaterRenderer>.WaitForInstance());
             yield return coroutine.coroutine;
             AssetSingleton<AppRaterRenderer>.Instance.Show();
         }

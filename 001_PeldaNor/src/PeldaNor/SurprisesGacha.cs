@@ -164,6 +164,14 @@ namespace PeldaNor
     public class UnlockedSurpriseList
     {
         public List<string> unlockedSurprise;
+
+        /// <summary>
+        /// Unwrapped from the "result" object as DailyInfo is; null when the body does not parse.
+        /// </summary>
+        public static UnlockedSurpriseList CreateFromJSON(string jsonString)
+        {
+            return new UnlockedSurpriseListParser().Parse(jsonString);
+        }
     }
     
     [Serializable]

@@ -43,6 +43,14 @@ namespace PeldaNor.Cache
 			return id;
 		}
 
+		/// <summary>
+		/// The same load by the cache's own resource type, whose values match MKExternal's.
+		/// </summary>
+		public ulong LoadResource(string url, ResourceType type, MKExternal.ResourceCallback onLoaded, MKExternal.FailureCallback onFailure, MKExternal.ProgressCallback onProgress = null, bool storeInCache = true)
+		{
+			return LoadResource(url, (MKExternal.ResourceType)(int)type, onLoaded, onFailure, onProgress, storeInCache);
+		}
+
 		public bool IsResourceInCache(string url)
 		{
 			object path;
