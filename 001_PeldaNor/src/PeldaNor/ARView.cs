@@ -8,10 +8,6 @@ namespace PeldaNor
 	}
 
 	/// <summary>
-	/// A struct, so each copy is independent. Unset fields hold a null Code, an ID of 0 and a
-	/// Timestamp of 0.
-	/// </summary>
-	/// <summary>
 	/// What OPEN_ARVIEW carries: the drawing's printable marker and its animal.
 	/// </summary>
 	public class ARPaylod
@@ -21,6 +17,10 @@ namespace PeldaNor
 		public Creator.AnimalType Type;
 	}
 
+	/// <summary>
+	/// A struct, so each copy is independent. Unset fields hold a null Code, an ID of 0 and a
+	/// Timestamp of 0.
+	/// </summary>
 	public struct QRCode
 	{
 		public string Code;
