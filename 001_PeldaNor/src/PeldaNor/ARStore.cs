@@ -99,11 +99,4 @@ namespace PeldaNor {
 
 
     public class ARStateChange : IFluxEvent { }
-
-    public class ARPaylod
-    {
-        public TextAsset PDFMarker;
-
-        public Creator.AnimalType Type;
-    }
 }

@@ -8,7 +8,7 @@ namespace PeldaNor
 	}
 
 	/// <summary>
-	/// What OPEN_ARVIEW carries: the drawing's printable marker and its animal.
+	/// What OPEN_ARVIEW carries: the drawing's printable marker and its animal (moved here from the left-out ARStore.cs).
 	/// </summary>
 	public class ARPaylod
 	{
