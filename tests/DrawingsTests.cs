@@ -257,13 +257,29 @@ namespace Tests
         #endregion
 
         [Fact]
-        public void AnimatedTheHubOpensTheDrawingSceneWithItsStore()
+        public void AnimatedOpensWithTheBundlesSheetsTurnsThemAndClosesToTheHub()
         {
             UnityMain.Run(() =>
             {
+                // The content's resources bundle holds its sheet prefabs.
+                string folder = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets", MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+                System.IO.Directory.CreateDirectory(folder);
+                using (var zip = System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, "drawingsanimated_resources"), System.IO.Compression.ZipArchiveMode.Create))
+                    foreach (var sheet in PeldaNorPlayer.DrawingsScenes.SheetNames) zip.CreateEntry(sheet + ".prefab");
                 ContentFromHub.Open(ContentType.DrawingsAnimated, 12, "drawingsanimated", PeldaNorPlayer.DrawingsScenes.AnimatedScene, PeldaNorPlayer.DrawingsScenes.Register);
-                Assert.True(ADStore.InstanceExists);
-                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, ADStore.Instance.AppContextData.ContentSavePath);
+                var holder = UnityEngine.Object.FindObjectOfType<ADSheetHolder>();
+                Assert.True(EngineHost.RunUntil(() => holder.CurrentSheet != null, 10));
+                Assert.Equal("Shapes(Clone)", holder.CurrentSheet.name);
+                PeldaNorPlayer.UserInput.Tap("Canvas/Next");
+                Assert.Equal("Snowman(Clone)", holder.CurrentSheet.name);
+                PeldaNorPlayer.UserInput.Tap("Canvas/Previous");
+                PeldaNorPlayer.UserInput.Tap("Canvas/Previous");
+                Assert.Equal("Snowman(Clone)", holder.CurrentSheet.name);
+                Assert.Equal(0, UnityEngine.Object.FindObjectOfType<ADDrawingManager>().CloneNumber);
+
+                PeldaNorPlayer.UserInput.Tap("Canvas/Close");
+                Assert.Equal(PeldaNorPlayer.StartScenes.HubScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                Assert.False(ADStore.InstanceExists);
             });
         }
 

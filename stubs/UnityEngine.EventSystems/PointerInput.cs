@@ -43,8 +43,16 @@ namespace UnityEngine.EventSystems
                 button = PointerEventData.InputButton.Left,
                 position = position,
                 pressPosition = position,
-                pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = position },
+                pointerCurrentRaycast = Hit(target, position),
             };
+        }
+
+        /// <summary>The pointer's hit on the object: a world object's hit point lies at its depth under the screen point, as the physics raycaster finds it.</summary>
+        static RaycastResult Hit(GameObject target, Vector2 position)
+        {
+            var cam = target.transform is RectTransform ? null : Camera.main;
+            var world = cam == null ? (Vector3)position : cam.ScreenToWorldPoint(new Vector3(position.x, position.y, cam.WorldToScreenPoint(target.transform.position).z));
+            return new RaycastResult { gameObject = target, screenPosition = position, worldPosition = world };
         }
 
         static void Pointer(Vector2 position, bool held, TouchPhase phase, Vector2 delta)
@@ -88,6 +96,7 @@ namespace UnityEngine.EventSystems
                 var point = Vector2.Lerp(from, to, (float)i / steps);
                 data.delta = point - last;
                 data.position = point;
+                data.pointerCurrentRaycast = Hit(target, point);
                 last = point;
                 Pointer(point, true, TouchPhase.Moved, data.delta);
                 Send<IDragHandler>(drag, data, (h, d) => h.OnDrag(d));

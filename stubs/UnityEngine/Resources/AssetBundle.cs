@@ -96,6 +96,7 @@ namespace UnityEngine
         {
             string key = Find(name);
             if (key == null) return null;
+            if (Prefab(key) != null) return type.IsInstanceOfType(Prefab(key)) ? Prefab(key) : null;
             Object cached;
             string cacheKey = key + "|" + type.FullName;
             if (m_Cache.TryGetValue(cacheKey, out cached) && cached != null) return cached;
