@@ -6,6 +6,7 @@ using PriteVik;
 using RenleRo;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace PeldaNorPlayer
 {
@@ -104,14 +105,45 @@ namespace PeldaNorPlayer
             foreach (var f in new[] { "_BrushPaintAudio", "_BucketPaintAudio", "_AudioSource" }) Set(page, f, audio);
             Set(page, "_DrawingContainer", container);
             Set(page, "_Environment", new GameObject("Environment"));
-            Set(page, "_SheetRendererA", Sheet("SheetA"));
-            Set(page, "_SheetRendererB", Sheet("SheetB"));
+            var sheetA = Sheet("SheetA");
+            var sheetB = Sheet("SheetB");
+            Set(page, "_SheetRendererA", sheetA);
+            Set(page, "_SheetRendererB", sheetB);
             Set(page, "_CameraParentAnimator", go.AddComponent<Animator>());
             Set(page, "_CameraAnimator", new GameObject("Camera").AddComponent<Animator>());
             Set(page, "_ObjectsToHideDuringTransition", new GameObject[0]);
             Set(page, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
+            var canvas = Canvas();
+            var layers = new GameObject("Layers");
+            layers.SetActive(false);
+            var top = layers.AddComponent<MPTopLayerRenderer>();
+            var tools = Group(canvas, "Left", 120, 960, "NewSheet", "Rubber", "Bucket", "Brush", "ColorPicker", "3D");
+            var replay = Group(canvas, "TopRight", 1280, 960, "Previous", "Play", "Next");
+            foreach (var b in new[] { "NewSheet", "Rubber", "Bucket", "Brush", "ColorPicker", "3D" }) Set(top, "_" + b + "Button", tools[b]);
+            Set(top, "_PlayButton", replay["Play"]);
+            Set(top, "_NextButton", replay["Next"]);
+            Set(top, "_PrevButton", replay["Previous"]);
+            Set(top, "_CloseBtn", DrawingsScenes.UI<Button>(canvas, "Close", 1800, 960));
+            Set(top, "_ColorPickerImage", tools["ColorPicker"].GetComponent<Image>());
+            Set(top, "_TopRightButtonsContainer", canvas.transform.Find("TopRight"));
+            Set(top, "_TapAudioSource", audio);
+            Set(top, "_CameraAnimator", page.GetType().GetField("_CameraAnimator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page));
+            Set(top, "_PageAAnimator", sheetA.GetComponent<Animator>());
+            Set(top, "_PageBAnimator", sheetB.GetComponent<Animator>());
+            Set(top, "_TopSectionRoot", canvas.transform.Find("Left").gameObject);
+            Set(top, "_LeftGroup", canvas.transform.Find("Left").GetComponent<GridLayoutGroup>());
+            Set(top, "_RightGroup", canvas.transform.Find("TopRight").GetComponent<GridLayoutGroup>());
+            var middle = layers.AddComponent<MPMiddleLayerRenderer>();
+            var gallery = DrawingsScenes.Child(canvas, "Gallery");
+            Set(middle, "_PreviousDrawingButton", DrawingsScenes.UI<Button>(gallery, "Previous", 120, 540));
+            Set(middle, "_NextDrawingButton", DrawingsScenes.UI<Button>(gallery, "Next", 1800, 540));
+            Set(middle, "_TapAudioSource", audio);
+            Set(middle, "_MiddleLayerRoot", gallery);
+            Set(middle, "_CameraAnimator", top.GetType().GetField("_CameraAnimator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(top));
+            PencilBox<MPPencil>(layers.AddComponent<MPPencilSetRenderer>(), canvas);
             storeGO.SetActive(true);
             go.SetActive(true);
+            layers.SetActive(true);
             return container.transform;
         }
 
@@ -127,7 +159,32 @@ namespace PeldaNorPlayer
             Set(sheet, "_BrushTexture", Blank(8, 8, Color.white));
             Set(sheet, "_RenderTexture", new RenderTexture(256, 256, 0));
             Set(sheet, "_PaintCanvasSize", new Vector2(256, 256));
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var canvas = Canvas();
+            var layers = new GameObject("Layers");
+            layers.SetActive(false);
+            var top = layers.AddComponent<FPTopLayerRenderer>();
+            var left = Group(canvas, "Left", 120, 960, "NewSheet", "ColorPicker", "Pencil", "Rubber");
+            var middle = Group(canvas, "Middle", 700, 960, "Previous", "Play", "Next");
+            foreach (var b in left) Set(top, "_" + b.Key + "Button", b.Value);
+            Set(top, "_PlayButton", middle["Play"]);
+            Set(top, "_NextButton", middle["Next"]);
+            Set(top, "_PrevButton", middle["Previous"]);
+            Set(top, "_CloseBtn", DrawingsScenes.UI<Button>(canvas, "Close", 1800, 960));
+            var right = DrawingsScenes.Child(canvas, "Right");
+            right.AddComponent<GridLayoutGroup>();
+            Set(top, "_LeftContainer", canvas.transform.Find("Left").gameObject);
+            Set(top, "_MiddleContainer", canvas.transform.Find("Middle").gameObject);
+            Set(top, "_RightContainer", right);
+            Set(top, "_ColorPickerImage", left["ColorPicker"].GetComponent<Image>());
+            Set(top, "_TapAudioSource", layers.AddComponent<AudioSource>());
+            Set(top, "_LeftGroup", canvas.transform.Find("Left").GetComponent<GridLayoutGroup>());
+            Set(top, "_MiddleGroup", canvas.transform.Find("Middle").GetComponent<GridLayoutGroup>());
+            Set(top, "_RightGroup", right.GetComponent<GridLayoutGroup>());
+            PencilBox<FPPencil>(layers.AddComponent<FPPencilSetRenderer>(), canvas);
+            Intro(ScriptableObject.CreateInstance<FPIntroAnimNotifier>());
             go.SetActive(true);
+            layers.SetActive(true);
             return sheet;
         }
 
@@ -152,19 +209,44 @@ namespace PeldaNorPlayer
             Set(photo, "_BrushPaintAudio", go.AddComponent<AudioSource>());
             Set(photo, "_DrawingContainer", canvas);
             Set(photo, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
+            var ui = Canvas();
+            var layers = new GameObject("Layers");
+            layers.SetActive(false);
+            var top = layers.AddComponent<PPTopLayerRenderer>();
+            var left = Group(ui, "Left", 120, 960, "Screenshot", "SwapCamera", "Reset", "ColorPicker", "Pencil", "Rubber");
+            var middle = Group(ui, "Middle", 1000, 960, "Previous", "Play", "Next");
+            foreach (var b in left) Set(top, "_" + b.Key + "Button", b.Value);
+            Set(top, "_PlayButton", middle["Play"]);
+            Set(top, "_NextButton", middle["Next"]);
+            Set(top, "_PrevButton", middle["Previous"]);
+            Set(top, "_CloseBtn", DrawingsScenes.UI<Button>(ui, "Close", 1800, 960));
+            Set(top, "_ColorPickerImage", left["ColorPicker"].GetComponent<Image>());
+            Set(top, "_TapAudioSource", layers.AddComponent<AudioSource>());
+            Set(top, "_CameraAnimator", layers.AddComponent<Animator>());
+            Set(top, "_LeftGroup", ui.transform.Find("Left").GetComponent<GridLayoutGroup>());
+            Set(top, "_MiddleGroup", ui.transform.Find("Middle").GetComponent<GridLayoutGroup>());
+            Set(top, "_RightGroup", DrawingsScenes.Child(ui, "Right").AddComponent<GridLayoutGroup>());
+            PencilBox<PPPencil>(layers.AddComponent<PPPencilSetRenderer>(), ui);
+            Intro(ScriptableObject.CreateInstance<PPIntroAnimNotifier>());
             go.SetActive(true);
+            layers.SetActive(true);
             return painter;
         }
 
-        /// <summary>The room: the store, a camera and three spots in Index order, each with its camera view ten units apart.</summary>
+        /// <summary>
+        /// The room: the store, a camera and three spots in Index order (photo wall, easel, free drawings wall), each with
+        /// its camera view ten units apart and a collider in front of it, and the wall's drawing frames by their spots.
+        /// </summary>
         public static Camera KidsRoom()
         {
             Store<KidsRoom_Store>(s => { });
-            var camera = new GameObject("Camera").AddComponent<Camera>();
-            var go = new GameObject("Navigation");
+            var room = new GameObject("Room");
+            var camera = DrawingsScenes.Add<Camera>(room, "Camera");
+            camera.tag = "MainCamera";
+            var go = DrawingsScenes.Child(room, "Navigation");
             go.SetActive(false);
             var nav = go.AddComponent<KidsRoom_CameraNavigation>();
-            nav.NavMethod = KidsRoom_CameraNavigation.NavigationMethod.Swipe;
+            nav.NavMethod = KidsRoom_CameraNavigation.NavigationMethod.Free;
             nav.CameraGO = camera.gameObject;
             nav.Curve = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
             nav.AudioSource = go.AddComponent<AudioSource>();
@@ -172,20 +254,111 @@ namespace PeldaNorPlayer
             var areas = new[] { KidsRoom_Area.CameraDraw, KidsRoom_Area.MagicPaint, KidsRoom_Area.FreeDraw };
             for (int k = 0; k < 3; k++)
             {
-                var spot = new GameObject("Spot" + k).AddComponent<KidsRoom_Object>();
+                var spot = DrawingsScenes.Add<KidsRoom_Object>(room, "Spot" + k);
+                spot.transform.position = new Vector3(10 * k, -1, 5);
+                spot.Collider = spot.gameObject.AddComponent<BoxCollider>();
                 spot.KidsRoomArea = areas[k];
                 spot.Index = k;
-                spot.CameraView = new GameObject("View" + k);
+                spot.CameraView = DrawingsScenes.Child(room, "View" + k);
                 spot.CameraView.transform.position = new Vector3(10 * k, 0, 0);
                 nav.Objects.Add(spot);
             }
+            var wall = DrawingsScenes.Add<KidsRoom_DrawingsLoader>(room, "Wall");
+            wall.DrawingMaterial = new Material(Shader.Find("MK/Wall"));
+            wall.FreeDrawings = new List<KidsRoom_Drawing> { Frame(wall, "Free1", new Vector3(19, 1, 5)), Frame(wall, "Free2", new Vector3(21, 1, 5)) };
+            wall.PhotoDrawings = new List<KidsRoom_Drawing> { Frame(wall, "Photo1", new Vector3(0, 1, 5)) };
             go.SetActive(true);
             return camera;
+        }
+
+        /// <summary>A drawing's frame on the wall, hidden until the loader puts a drawing in it.</summary>
+        static KidsRoom_Drawing Frame(Component wall, string name, Vector3 position)
+        {
+            var frame = DrawingsScenes.Child(wall.gameObject, name);
+            frame.SetActive(false);
+            frame.transform.position = position;
+            frame.AddComponent<BoxCollider>();
+            var drawing = frame.AddComponent<KidsRoom_Drawing>();
+            drawing.Renderer = frame.AddComponent<MeshRenderer>();
+            return drawing;
         }
 
         public static void Set(object o, string field, object value)
         {
             o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+        }
+
+        /// <summary>The UI canvas and an orthographic main camera whose view is one unit high (the sheet's quad).</summary>
+        static GameObject Canvas()
+        {
+            var root = new GameObject("UI");
+            DrawingsScenes.MainCamera(root).orthographicSize = 0.5f;
+            return DrawingsScenes.Canvas(root);
+        }
+
+        /// <summary>A group of buttons: each in its own slot, the group a grid.</summary>
+        static Dictionary<string, Button> Group(GameObject canvas, string name, float x, float y, params string[] buttons)
+        {
+            var group = new GameObject(name, typeof(RectTransform));
+            group.transform.SetParent(canvas.transform, false);
+            group.AddComponent<GridLayoutGroup>();
+            var result = new Dictionary<string, Button>();
+            for (int k = 0; k < buttons.Length; k++)
+                result[buttons[k]] = DrawingsScenes.UI<Button>(DrawingsScenes.Child(group, buttons[k] + "Slot"), buttons[k], x + 130 * k, y);
+            return result;
+        }
+
+        /// <summary>The colour pencil box: its container (hidden), the pencil prefab, the colours and the box's buttons.</summary>
+        static void PencilBox<TPencil>(MonoBehaviour box, GameObject canvas) where TPencil : MonoBehaviour
+        {
+            var container = DrawingsScenes.Child(canvas, "PencilBox");
+            container.SetActive(false);
+            var prefabs = DrawingsScenes.Child(box.gameObject, "Prefabs");
+            prefabs.SetActive(false);
+            var pencil = DrawingsScenes.UI<Image>(prefabs, "Pencil", 0, 0);
+            Set(pencil.gameObject.AddComponent<TPencil>(), "_Image", pencil);
+            var pencils = new GameObject("Pencils", typeof(RectTransform));
+            pencils.transform.SetParent(container.transform, false);
+            pencils.transform.position = new Vector3(960, 540, 0);
+            Set(box, "_Container", container);
+            Set(box, "_PencilPrefab", pencil.GetComponent<TPencil>());
+            Set(box, "_ColorSet", new List<Color> { Color.red, Color.blue, Color.yellow, Color.green });
+            Set(box, "_PencilContainer", pencils.transform);
+            Set(box, "_CloseButton", DrawingsScenes.UI<Button>(container, "Close", 1800, 800));
+            if (box.GetType().GetField("_ScrollRect", BindingFlags.NonPublic | BindingFlags.Instance) == null) return;
+            Set(box, "_Animator", container.AddComponent<Animator>());
+            Set(box, "_NextButton", DrawingsScenes.UI<Button>(container, "Next", 1800, 540));
+            Set(box, "_PrevButton", DrawingsScenes.UI<Button>(container, "Previous", 120, 540));
+            Set(box, "_ScrollRect", container.AddComponent<ScrollRect>());
+            Set(box, "_OpenBoxClip", AudioClip.Create("OpenBox", 44100, 1, 44100, false));
+        }
+
+        /// <summary>The intro's animator, its state holding the content's notifier.</summary>
+        static void Intro(StateMachineBehaviour notifier)
+        {
+            var intro = new GameObject("Intro").AddComponent<IntroState>();
+            intro.gameObject.AddComponent<Animator>();
+            intro.Behaviour = notifier;
+        }
+    }
+
+    /// <summary>
+    /// The engine's part for an intro animation's state: it plays the state for its clip's length and hands its
+    /// behaviour the state's progress each frame, as the animator does.
+    /// </summary>
+    public class IntroState : MonoBehaviour
+    {
+        public StateMachineBehaviour Behaviour;
+        public float Length = 1f;
+        float _Time;
+
+        public bool Done { get { return _Time > Length + 0.1f; } }
+
+        void Update()
+        {
+            _Time += Time.deltaTime;
+            if (_Time <= Length + 0.1f)
+                Behaviour.OnStateUpdate(GetComponent<Animator>(), new AnimatorStateInfo(0, 0, _Time / Length, Length, 1f), 0);
         }
     }
 }

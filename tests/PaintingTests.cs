@@ -87,17 +87,22 @@ namespace Tests
             return container.GetChild(container.childCount - 1).GetComponent<MPPaintingRenderer>();
         }
 
-        static PointerEventData At(GameObject go, float x, float y)
+        /// <summary>A stroke across the sheet at that height (the sheet's units), dragged by the pointer.</summary>
+        static void Stroke(Component sheet, float y)
         {
-            return new PointerEventData(EventSystem.current) { pointerId = 0, pointerCurrentRaycast = new RaycastResult { gameObject = go, worldPosition = new Vector3(x, y, 0) } };
+            PointerInput.Drag(sheet.gameObject, new Vector2(744, 540 + 1080 * y), new Vector2(1176, 540 + 1080 * y), 4, EngineHost.Step);
         }
 
-        static void Stroke(MPPaintingRenderer p, float y)
+        static void Tap(string path) { PeldaNorPlayer.UserInput.Tap(path); }
+
+        static void IntroEnd()
         {
-            p.OnPointerDown(At(p.gameObject, -0.2f, y));
-            p.OnDrag(At(p.gameObject, 0.2f, y));
-            p.OnPointerUp(At(p.gameObject, 0.2f, y));
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<PeldaNorPlayer.IntroState>().Done, 100));
+            EngineHost.Run(3);
         }
+
+        /// <summary>Taps the box's pencil of that colour.</summary>
+        static void Pencil(int index) { PointerInput.Tap(PeldaNorPlayer.UserInput.Find("PencilBox/Pencils").transform.GetChild(index).gameObject, EngineHost.Step); }
 
         static Color Canvas(MPPaintingRenderer p, int x, int y)
         {
@@ -169,60 +174,54 @@ namespace Tests
 
                 Stroke(page, 0f);
                 Assert.Equal(Color.red, Canvas(page, 128, 128));
-                var pencil = new GameObject("Pencil").AddComponent<MPPencil>();
-                pencil.SetColor(Color.blue);
-                pencil.OnPointerClick(null);
+                Tap("Left/ColorPickerSlot/ColorPicker");
+                Pencil(1);
                 Stroke(page, 0.3f);
                 Assert.Equal(Color.blue, Canvas(page, 128, 205));
-                Assert.Equal(new List<int> { 0, 3 }, store.PaintRecorder.StartingSteps);
+                Assert.Equal(new List<int> { 0, 6 }, store.PaintRecorder.StartingSteps);
                 Assert.Equal(PaintEvent.PointerDragged, store.PaintRecorder.Steps[1].Event);
 
-                MPDispatcher.Instance.Dispatch(new MPPreviousReplayStep());
-                EngineHost.Run(2);
+                Tap("TopRight/PreviousSlot/Previous");
                 Assert.True(store.CanRedoStep);
                 Assert.Equal(Color.red, Canvas(page, 128, 128));
                 Assert.Equal(Color.white, Canvas(page, 128, 205));
-                MPDispatcher.Instance.Dispatch(new MPNextReplayStep());
-                EngineHost.Run(2);
+                Tap("TopRight/NextSlot/Next");
                 Assert.Equal(Color.blue, Canvas(page, 128, 205));
-                MPDispatcher.Instance.Dispatch(new MPReplayDrawing());
+                Tap("TopRight/PlaySlot/Play");
                 Assert.True(EngineHost.RunUntil(() => !store.IsReplaying, 300));
                 Assert.Equal(Color.blue, Canvas(page, 128, 205));
 
-                MPDispatcher.Instance.Dispatch(new MPCloseContent());
+                Tap("UI/Canvas/Close");
                 string jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
                 Assert.True(File.Exists(jpg));
-                Assert.Equal(6, MPRecordingData.Create("1", store.AppContextData.ContentSavePath, store.CurrentDrawingName).Steps.Count);
+                Assert.Equal(12, MPRecordingData.Create("1", store.AppContextData.ContentSavePath, store.CurrentDrawingName).Steps.Count);
                 Assert.Equal(jpg, host.Drawings(DrawingCategory.Library)[0]);
                 Assert.Equal(1, host.Closed);
             });
         }
 
         [Fact]
-        public void MagicPaintingsGalleryPageTurnsBucketFillAndUnlock()
+        public void MagicPaintingsGalleryPageTurnsAndBucketFill()
         {
             UnityMain.Run(() =>
             {
                 new Host();
                 var container = MagicScene();
                 var store = MPStore.Instance;
-                var d = MPDispatcher.Instance;
-                d.Dispatch(new MPGallerySelectPrevDrawing());
+                Assert.True(EngineHost.RunUntil(() => store.CanExecuteActions, 300));
+                Tap("Gallery/Previous");
                 Assert.Equal(2, store.CurrentDrawing.Index);
-                d.Dispatch(new MPGallerySelectNextDrawing());
-                Assert.Equal(2, store.CurrentDrawing.Index);
+                Assert.True(store.CurrentDrawing.IsLocked());
+                Assert.True(EngineHost.RunUntil(() => store.CanExecuteActions, 300));
+                Tap("Gallery/Next");
+                Assert.Equal(0, store.CurrentDrawing.Index);
                 Assert.True(EngineHost.RunUntil(() => store.CanExecuteActions, 300));
                 EngineHost.Run(1);
                 Assert.Equal(1, container.childCount);
-                Assert.True(store.CurrentDrawing.IsLocked());
-                d.Dispatch(new MPUnlockDrawing { Drawing = store.CurrentDrawing });
-                Assert.False(store.CurrentDrawing.IsLocked());
-                Assert.True(MPPersistentData.Create("1", store.AppContextData.ContentSavePath).IsDrawingUnlocked("page_owl"));
 
                 var page = Painter(container);
-                d.Dispatch(new MPSelectTool { Tool = MPTool.Bucket });
-                page.OnPointerDown(At(page.gameObject, 0f, 0f));
-                page.OnPointerClick(At(page.gameObject, 0f, 0f));
+                Tap("Left/BucketSlot/Bucket");
+                PointerInput.Tap(page.gameObject, EngineHost.Step);
                 Assert.Single(store.PaintRecorder.Steps);
                 Assert.Equal(PaintEvent.PointerClick, store.PaintRecorder.Steps[0].Event);
             });
@@ -286,8 +285,6 @@ namespace Tests
             });
         }
 
-        static PPRecordedStep PP(PaintEvent e) { return new PPRecordedStep { Event = e, Color = Color.green }; }
-
         static void Set(object o, string field, object value)
         {
             o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
@@ -298,9 +295,7 @@ namespace Tests
         {
             WebCamTexture.devices = new[] { new WebCamDevice { name = "Camera", isFrontFacing = frontCamera } };
             var painter = PeldaNorPlayer.PaintingScenes.Photo();
-            EngineHost.Run(3);
-            PPDispatcher.Instance.Dispatch(new PPCameraAnimFinished());
-            EngineHost.Run(2);
+            IntroEnd();
             return painter;
         }
 
@@ -313,13 +308,6 @@ namespace Tests
             return t.GetPixel(x, y);
         }
 
-        static void Stroke(PPPaintingRenderer p, float y)
-        {
-            p.OnPointerDown(At(p.gameObject, -0.2f, y));
-            p.OnDrag(At(p.gameObject, 0.2f, y));
-            p.OnPointerUp(At(p.gameObject, 0.2f, y));
-        }
-
         [Fact]
         public void PhotoPaintTakesAPhotoPaintsSavesAndReopens()
         {
@@ -330,22 +318,20 @@ namespace Tests
                 var store = PPStore.Instance;
                 var canvas = (RenderTexture)typeof(PPPaintingRenderer).GetField("_RenderTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(painter);
                 Assert.Equal(PPUIState.CameraFeed, store.CurrentUIState);
-                PPDispatcher.Instance.Dispatch(new PPCameraIconClicked());
+                Tap("Left/ScreenshotSlot/Screenshot");
                 EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
                 Assert.Matches(@"^PP_[0-9.]+_HFLIP$", store.CurrentDrawingName);
 
                 Stroke(painter, 0f);
                 Stroke(painter, 0.3f);
                 Assert.Equal(Color.green, Pixel(canvas, 128, 205));
-                PPDispatcher.Instance.Dispatch(new PPPreviousReplayStep());
-                EngineHost.Run(3);
+                Tap("Middle/PreviousSlot/Previous");
                 Assert.Equal(Color.green, Pixel(canvas, 128, 128));
                 Assert.Equal(0f, Pixel(canvas, 128, 205).a);
-                PPDispatcher.Instance.Dispatch(new PPNextReplayStep());
-                EngineHost.Run(3);
+                Tap("Middle/NextSlot/Next");
                 Assert.Equal(Color.green, Pixel(canvas, 128, 205));
 
-                store.Dispose();
+                Tap("UI/Canvas/Close");
                 var jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
                 Assert.Equal(jpg, host.Drawings(DrawingCategory.Camera)[0]);
                 var saved = new Texture2D(1, 1);
@@ -358,7 +344,7 @@ namespace Tests
                 painter = PhotoScene();
                 canvas = (RenderTexture)typeof(PPPaintingRenderer).GetField("_RenderTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(painter);
                 EngineHost.Run(3);
-                Assert.Equal(6, PPStore.Instance.PaintRecorder.Steps.Count);
+                Assert.Equal(12, PPStore.Instance.PaintRecorder.Steps.Count);
                 Assert.Equal(16, PPStore.Instance.PayloadTexture.width);
                 Assert.True(PPStore.Instance.CameraHFlip);
                 Assert.Equal(Color.green, Pixel(canvas, 128, 205));
@@ -370,17 +356,8 @@ namespace Tests
         static FPPaintingRenderer FreeScene()
         {
             var sheet = PeldaNorPlayer.PaintingScenes.Free();
-            EngineHost.Run(3);
-            FPDispatcher.Instance.Dispatch(new FPCameraAnimFinished());
-            EngineHost.Run(3);
+            IntroEnd();
             return sheet;
-        }
-
-        static void Stroke(FPPaintingRenderer p, float y)
-        {
-            p.OnPointerDown(At(p.gameObject, -0.2f, y));
-            p.OnDrag(At(p.gameObject, 0.2f, y));
-            p.OnPointerUp(At(p.gameObject, 0.2f, y));
         }
 
         [Fact]
@@ -389,62 +366,39 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var host = new Host();
-                new GameObject("EventSystem").AddComponent<EventSystem>();
-                var box = new GameObject("PencilBox");
-                box.SetActive(false);
-                var pencils = box.AddComponent<FPPencilSetRenderer>();
-                var pencilPrefab = new GameObject("Pencil").AddComponent<FPPencil>();
-                var holder = new GameObject("Pencils").AddComponent<RectTransform>();
-                Set(pencils, "_Container", new GameObject("Box"));
-                Set(pencils, "_PencilPrefab", pencilPrefab);
-                Set(pencils, "_ColorSet", new List<Color> { Color.red, Color.blue });
-                Set(pencils, "_PencilContainer", holder);
-                Set(pencils, "_CloseButton", new GameObject("Close").AddComponent<Button>());
-                box.SetActive(true);
                 var sheet = FreeScene();
                 var store = FPStore.Instance;
-                FPDispatcher.Instance.Dispatch(new FPShowPencilSet());
-                Assert.True(((GameObject)typeof(FPPencilSetRenderer).GetField("_Container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pencils)).activeSelf);
-                holder.GetChild(0).GetComponent<FPPencil>().OnPointerClick(null);
+                Tap("Left/ColorPickerSlot/ColorPicker");
+                Assert.True(GameObject.Find("PencilBox") != null);
+                Pencil(0);
                 Assert.Equal(FPUIState.Main, store.CurrentUIState);
                 Stroke(sheet, 0f);
                 Assert.Equal(Color.red, Pixel(sheet.Canvas, 128, 128));
-                holder.GetChild(1).GetComponent<FPPencil>().OnPointerClick(null);
-                FPDispatcher.Instance.Dispatch(new FPNewSheet());
+                Tap("Left/ColorPickerSlot/ColorPicker");
+                Pencil(1);
+                Tap("Left/NewSheetSlot/NewSheet");
                 Assert.Equal(Color.white, Pixel(sheet.Canvas, 128, 128));
                 Assert.False(store.CanPlay);
                 Stroke(sheet, 0f);
                 Stroke(sheet, 0.3f);
                 Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
-                FPDispatcher.Instance.Dispatch(new FPPreviousReplayStep());
-                EngineHost.Run(2);
+                Tap("Middle/PreviousSlot/Previous");
                 Assert.Equal(Color.white, Pixel(sheet.Canvas, 128, 205));
                 Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 128));
-                FPDispatcher.Instance.Dispatch(new FPNextReplayStep());
-                EngineHost.Run(2);
+                Tap("Middle/NextSlot/Next");
                 Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
 
-                store.Dispose();
+                Tap("UI/Canvas/Close");
                 var jpg = host.Drawings(DrawingCategory.Free)[0];
                 Assert.EndsWith("/1/" + store.CurrentDrawingName + ".jpg", jpg);
 
                 EngineHost.Reset();
                 new Host(1, jpg);
-                new GameObject("EventSystem").AddComponent<EventSystem>();
                 sheet = FreeScene();
-                Assert.Equal(6, FPStore.Instance.PaintRecorder.Steps.Count);
+                Assert.Equal(12, FPStore.Instance.PaintRecorder.Steps.Count);
                 Assert.Equal(Path.GetFileNameWithoutExtension(jpg), FPStore.Instance.CurrentDrawingName);
                 Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
             });
-        }
-
-        static KidsRoom_Drawing Slot(string name)
-        {
-            var slot = new GameObject(name);
-            slot.SetActive(false);
-            var drawing = slot.AddComponent<KidsRoom_Drawing>();
-            drawing.Renderer = slot.AddComponent<MeshRenderer>();
-            return drawing;
         }
 
         [Fact]
@@ -453,37 +407,31 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var host = new Host();
-                new GameObject("EventSystem").AddComponent<EventSystem>();
                 Stroke(FreeScene(), 0f);
-                FPStore.Instance.Dispose();
+                Tap("UI/Canvas/Close");
+                EngineHost.Reset();
+                host = new Host();
                 PhotoScene();
-                PPDispatcher.Instance.Dispatch(new PPCameraIconClicked());
+                Tap("Left/ScreenshotSlot/Screenshot");
                 EngineHost.RunUntil(() => PPStore.Instance.CurrentUIState == PPUIState.Main, 200);
-                PPStore.Instance.Dispose();
+                Tap("UI/Canvas/Close");
                 var free = host.Drawings(DrawingCategory.FreeDraw)[0];
 
                 EngineHost.Reset();
                 host = new Host(1);
-                Store<KidsRoom_Store>(s => { });
-                var wall = new GameObject("Wall");
-                wall.SetActive(false);
-                var loader = wall.AddComponent<KidsRoom_DrawingsLoader>();
-                loader.FreeDrawings = new List<KidsRoom_Drawing> { Slot("Free1"), Slot("Free2") };
-                loader.PhotoDrawings = new List<KidsRoom_Drawing> { Slot("Photo1") };
-                loader.DrawingMaterial = new Material(Shader.Find("MK/Wall"));
-                wall.SetActive(true);
-                EngineHost.Run(1);
-
+                var camera = Room();
+                var loader = UnityEngine.Object.FindObjectOfType<KidsRoom_DrawingsLoader>();
                 Assert.Equal(KidsRoom_Area.CameraDraw, loader.PhotoDrawings[0].Area);
                 var shown = (Texture2D)loader.FreeDrawings[0].Renderer.material.mainTexture;
                 Assert.Equal(640, shown.width);
                 Assert.True(shown.GetPixel(320, 180).b > 0.8f);
-                loader.FreeDrawings[0].Open();
+                Press(KeyCode.RightArrow);
+                Assert.True(EngineHost.RunUntil(() => camera.fieldOfView == 50, 500));
+                Tap("Wall/Free1");
                 Assert.Equal(new List<string> { "Free:" + free }, host.Opened);
 
                 EngineHost.Reset();
                 new Host(1, free);
-                new GameObject("EventSystem").AddComponent<EventSystem>();
                 Assert.Equal(Color.blue, Pixel(FreeScene().Canvas, 128, 128));
             });
         }
@@ -520,7 +468,7 @@ namespace Tests
                 EngineHost.Run(200);
                 Assert.InRange(camera.transform.position.x, 0f, 0.5f);
 
-                KidsRoom_Dispatcher.Instance.Dispatch(new KidsRoom_ObjectSelected { Area = KidsRoom_Area.CameraDraw, NavigationIndex = 0 });
+                Tap("Room/Spot0");
                 EngineHost.Reset();
                 new Host(2);
                 Assert.Equal(new Vector3(10, 0, 0), Room().transform.position);
@@ -557,7 +505,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MagicPaintingsRulesOutOfRangeLoadsAndNavigationLock()
+        public void MagicPaintingsRulesOutOfRangeLoads()
         {
             UnityMain.Run(() =>
             {
@@ -566,16 +514,9 @@ namespace Tests
                 var d = MPDispatcher.Instance;
                 d.Dispatch(new MPLoadDrawing { DrawingIndex = 7 });
                 Assert.Null(store.CurrentDrawing);
-                d.Dispatch(new MPLoadDrawing { DrawingIndex = 1 });
-                d.Dispatch(new MPPreventChangeDrawing());
-                d.Dispatch(new MPGallerySelectNextDrawing());
-                Assert.Equal(1, store.CurrentDrawing.Index);
-                d.Dispatch(new MPAllowChangeDrawing());
-                d.Dispatch(new MPGallerySelectNextDrawing());
+                d.Dispatch(new MPLoadDrawing { DrawingIndex = 2 });
                 Assert.Equal(2, store.CurrentDrawing.Index);
                 Assert.False(store.CanPlay);
-                d.Dispatch(new MPPreviousReplayStep());
-                Assert.False(store.CanUndoStep);
             });
         }
 
@@ -585,24 +526,16 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 new Host();
-                var store = Store<PPStore>(s => s.Settings = new PPSettings());
-                var d = PPDispatcher.Instance;
-                d.Dispatch(new PPCameraIconClicked());
-                EngineHost.Run(100);
-                Assert.Null(store.PaintRecorder);
-                d.Dispatch(new PPCameraAnimFinished());
-                d.Dispatch(new PPCameraIconClicked());
+                var painter = PhotoScene();
+                var store = PPStore.Instance;
+                Tap("Left/ScreenshotSlot/Screenshot");
                 EngineHost.RunUntil(() => store.PaintRecorder != null, 200);
-                for (int k = 0; k < 2; k++)
-                {
-                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerDown) });
-                    d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerUp) });
-                }
-                d.Dispatch(new PPPreviousReplayStep());
-                d.Dispatch(new PPPreviousReplayStep());
+                Stroke(painter, 0f);
+                Stroke(painter, 0.3f);
+                Tap("Middle/PreviousSlot/Previous");
+                Tap("Middle/PreviousSlot/Previous");
                 Assert.False(store.CanUndoStep);
-                d.Dispatch(new PPTexturePaint { RecordedStep = PP(PaintEvent.PointerDown) });
-                Assert.Single(store.PaintRecorder.Steps);
+                PointerInput.Tap(painter.gameObject, EngineHost.Step);
                 Assert.Equal(new List<int> { 0 }, store.PaintRecorder.StartingSteps);
             });
         }

@@ -56,14 +56,14 @@ namespace RenleRo
         {
             get
             {
-                return _CurrentStartingStepIdx < (_PaintRecorder.StartingSteps.Count - 1);
+                return _CurrentStartingStepIdx < (_PaintRecorder?.StartingSteps.Count - 1);
             }
         }
         public bool CanPlay
         {
             get
             {
-                return _PaintRecorder.StartingSteps.Count > 0;
+                return _PaintRecorder?.StartingSteps.Count > 0;
             }
         }
         public FPRecordingData PaintRecorder { get { return _PaintRecorder; } }
