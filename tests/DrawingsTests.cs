@@ -418,14 +418,13 @@ namespace Tests
                 var stroke = GameObject.Find("Drawing0");
                 Assert.NotSame(Get<Sprite[]>(scene.Sheet, "_steps")[0], scene.Holder.CenterStepImage.sprite);
 
-                Get<Button>(scene.TopLayer, "_ResetBtn").OnSubmit(null);
-                EngineHost.Step();
+                PeldaNorPlayer.UserInput.Tap("Canvas/Reset");
                 Assert.True(stroke == null);
                 Assert.Contains(scene.Events.Events, e => e is ADReset);
                 Assert.Same(Get<Sprite[]>(scene.Sheet, "_steps")[0], scene.Holder.CenterStepImage.sprite);
 
                 var savePath = scene.Store.AppContextData.ContentSavePath;
-                Get<Button>(scene.TopLayer, "_CloseBtn").OnSubmit(null);
+                PeldaNorPlayer.UserInput.Tap("Canvas/Close");
                 Assert.Equal(1, scene.Host.Closed);
                 Assert.False(ADStore.InstanceExists);
                 Assert.Empty(scene.Host.Saved);
@@ -473,9 +472,8 @@ namespace Tests
                 Assert.False(scene.Sheet.IsDone);
                 Assert.Empty(scene.Events.Events.OfType<ADDrawingComplete>());
 
-                scene.Holder.DoneButton.OnSubmit(null);
+                PeldaNorPlayer.UserInput.Tap("Canvas/Done");
                 Assert.False(scene.Holder.DoneButton.gameObject.activeSelf);
-                EngineHost.Run(2);
                 Assert.True(scene.Sheet.IsDone);
                 Assert.Equal(new[] { "Head", "Body" }, new[] { headStroke.name, bodyStroke.name });
                 Assert.Single(scene.Events.Events.OfType<ADDrawingComplete>());
@@ -527,15 +525,10 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var scene = new PDScene();
-                scene.Drawing.LayerMask = 1;
-                scene.Drawing.MousePointer.layer = 2;
-                var wall = Child(scene.Root, "Wall");
-                wall.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
-                wall.AddComponent<PDPreventDraw>();
                 EngineHost.Run(3);
 
-                // A press on the blocked object draws nothing.
-                scene.Draw(Walk(Polygon(Centre, 50, 8)));
+                // A press on the ground draws nothing.
+                scene.Draw(Walk(Polygon(new Vector2(960, 40), 30, 8)));
                 Assert.Equal(0, scene.Drawing.CloneNumber);
                 Assert.Equal(0, scene.Shapes.childCount);
 
