@@ -56,8 +56,8 @@ namespace PriteVik
         /// after the current position.
         /// </summary>
         public bool CanUndoStep { get { return _CurrentStartingStepIdx > -1; } }
-        public bool CanRedoStep { get { return _CurrentStartingStepIdx < (_PaintRecorder.StartingSteps.Count - 1); } }
-        public bool CanPlay { get { return _PaintRecorder.StartingSteps.Count > 0; } }
+        public bool CanRedoStep { get { return _CurrentStartingStepIdx < (_PaintRecorder?.StartingSteps.Count - 1); } }
+        public bool CanPlay { get { return _PaintRecorder?.StartingSteps.Count > 0; } }
         /// <summary>
         /// This is the Steps index where the current stroke begins; at -1 it falls back to the
         /// first stroke. Check CanPlay first, because StartingSteps[0] throws on an empty
