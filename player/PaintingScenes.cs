@@ -21,6 +21,8 @@ namespace PeldaNorPlayer
             EngineHost.RegisterScene(FreeScene, () => Free());
             EngineHost.RegisterScene(PhotoScene, () => Photo());
             EngineHost.RegisterScene(KidsRoomScene, () => KidsRoom());
+            // The device the player stands in for has a back camera (it shows the host's `camera` image).
+            if (WebCamTexture.devices.Length == 0) WebCamTexture.devices = new[] { new WebCamDevice { name = "Camera" } };
         }
 
         /// <summary>Creates the store as the scene holds it: fields set before it wakes.</summary>
