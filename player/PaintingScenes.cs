@@ -269,6 +269,7 @@ namespace PeldaNorPlayer
             wall.DrawingMaterial = new Material(Shader.Find("MK/Wall"));
             wall.FreeDrawings = new List<KidsRoom_Drawing> { Frame(wall, "Free1", new Vector3(19, 1, 5)), Frame(wall, "Free2", new Vector3(21, 1, 5)) };
             wall.PhotoDrawings = new List<KidsRoom_Drawing> { Frame(wall, "Photo1", new Vector3(0, 1, 5)) };
+            Set(DrawingsScenes.Add<KidsRoom_TopLayerRenderer>(room, "TopLayer"), "_CloseBtn", DrawingsScenes.UI<Button>(DrawingsScenes.Canvas(room), "Close", 1800, 960));
             go.SetActive(true);
             return camera;
         }

@@ -453,11 +453,11 @@ namespace Tests
         }
 
         [Fact]
-        public void KidsRoomNavigatesBetweenSpotsAndRemembersTheChosenOnePerChild()
+        public void KidsRoomNavigatesOpensTheChosenSpotRemembersItPerChildAndCloses()
         {
             UnityMain.Run(() =>
             {
-                new Host(1);
+                var host = new Host(1);
                 var camera = Room();
                 Assert.Equal(new Vector3(10, 0, 0), camera.transform.position);
                 Assert.Equal(1, KidsRoom_Store.Instance.PersistentData.LastNavigationIndex);
@@ -468,7 +468,12 @@ namespace Tests
                 EngineHost.Run(200);
                 Assert.InRange(camera.transform.position.x, 0f, 0.5f);
 
+                // A tap on the spot in view opens its activity with a new drawing; the close button leaves the room.
                 Tap("Room/Spot0");
+                Assert.Equal(new List<string> { "Photo:" }, host.Opened);
+                Tap("Room/Canvas/Close");
+                Assert.Equal(1, host.Closed);
+                Assert.False(KidsRoom_Store.InstanceExists);
                 EngineHost.Reset();
                 new Host(2);
                 Assert.Equal(new Vector3(10, 0, 0), Room().transform.position);
