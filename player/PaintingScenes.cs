@@ -21,6 +21,7 @@ namespace PeldaNorPlayer
             EngineHost.RegisterScene(FreeScene, () => Free());
             EngineHost.RegisterScene(PhotoScene, () => Photo());
             EngineHost.RegisterScene(KidsRoomScene, () => KidsRoom());
+            ModelPrefab();
             // The device the player stands in for has a back camera (it shows the host's `camera` image).
             if (WebCamTexture.devices.Length == 0) WebCamTexture.devices = new[] { new WebCamDevice { name = "Camera" } };
         }
@@ -56,7 +57,9 @@ namespace PeldaNorPlayer
             s.PaintCanvasSize = new Vector2(256, 256);
             s.StartColor = Color.red;
             var page = PagePrefab();
-            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_cat", Prefab = page });
+            var cat = ScriptableObject.CreateInstance<MPModelInfo3D>();
+            cat.PrefabName = "model_cat";
+            s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_cat", Prefab = page, ModelInfo3D = cat });
             s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_dog", Prefab = page });
             s.Gallery.Drawings.Add(new MPDrawing { PrefabName = "page_owl", StarsCost = 5, Prefab = page });
             s.Gallery.OnAfterDeserialize();
@@ -76,6 +79,20 @@ namespace PeldaNorPlayer
             go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("MK/Page"));
             go.AddComponent<MPPaintingRenderer>().AreasTexture = Blank(16, 16, Color.white);
             return go;
+        }
+
+        /// <summary>What the cat's 3D model prefab file of the Magic Paintings resources bundle holds, with no mesh or art.</summary>
+        static void ModelPrefab()
+        {
+            var bundle = new GameObject("drawingsmagic_resources");
+            bundle.SetActive(false);
+            Object.DontDestroyOnLoad(bundle);
+            var model = DrawingsScenes.Add<MPModel3DRenderer>(bundle, "model_cat");
+            model.Animator = model.gameObject.AddComponent<Animator>();
+            model.CreatorScale = 2;
+            Set(model, "_ModelRenderers", new Renderer[0]);
+            Set(model, "_ModelName", "Cat3D");
+            AssetBundle.RegisterPrefab(model.gameObject);
         }
 
         static MPPaperSheetRenderer Sheet(string name)
@@ -143,6 +160,15 @@ namespace PeldaNorPlayer
             Set(middle, "_MiddleLayerRoot", gallery);
             Set(middle, "_CameraAnimator", top.GetType().GetField("_CameraAnimator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(top));
             PencilBox<MPPencil>(layers.AddComponent<MPPencilSetRenderer>(), canvas);
+            var view = layers.AddComponent<MPMagicDrawingModeRenderer>();
+            var container3D = new GameObject("Container3D");
+            Set(view, "_Container3D", container3D);
+            Set(view, "_ModelSpawnPivot", DrawingsScenes.Child(container3D, "Pivot"));
+            var buttons3D = Group(canvas, "View3D", 1410, 120, "Back", "Talk", "Run", "Jump");
+            foreach (var b in buttons3D) Set(view, "_" + b.Key + "Button", b.Value);
+            foreach (var f in new[] { "_CameraAnimator", "_ActionButtonsAnimator", "_ListeningPopupAnimator", "_Close3DAnimalViewButtonAnimator" })
+                Set(view, f, DrawingsScenes.Child(container3D, f.Substring(1)).AddComponent<Animator>());
+            Set(view, "_BGAudioSource", audio);
             storeGO.SetActive(true);
             go.SetActive(true);
             layers.SetActive(true);

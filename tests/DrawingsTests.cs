@@ -256,16 +256,21 @@ namespace Tests
         static Vector2[] StepTriangle { get { return Polygon(new Vector2(100, 100), 85, 3); } }
         #endregion
 
+        /// <summary>The content's resources bundle beside its bundle, holding these prefabs.</summary>
+        public static void ResourcesBundle(string bundle, params string[] prefabs)
+        {
+            string folder = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets", MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            System.IO.Directory.CreateDirectory(folder);
+            using (var zip = System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle + "_resources"), System.IO.Compression.ZipArchiveMode.Create))
+                foreach (var prefab in prefabs) zip.CreateEntry(prefab + ".prefab");
+        }
+
         [Fact]
         public void AnimatedOpensWithTheBundlesSheetsTurnsThemAndClosesToTheHub()
         {
             UnityMain.Run(() =>
             {
-                // The content's resources bundle holds its sheet prefabs.
-                string folder = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets", MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
-                System.IO.Directory.CreateDirectory(folder);
-                using (var zip = System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, "drawingsanimated_resources"), System.IO.Compression.ZipArchiveMode.Create))
-                    foreach (var sheet in PeldaNorPlayer.DrawingsScenes.SheetNames) zip.CreateEntry(sheet + ".prefab");
+                ResourcesBundle("drawingsanimated", PeldaNorPlayer.DrawingsScenes.SheetNames);
                 ContentFromHub.Open(ContentType.DrawingsAnimated, 12, "drawingsanimated", PeldaNorPlayer.DrawingsScenes.AnimatedScene, PeldaNorPlayer.DrawingsScenes.Register);
                 var holder = UnityEngine.Object.FindObjectOfType<ADSheetHolder>();
                 Assert.True(EngineHost.RunUntil(() => holder.CurrentSheet != null, 10));

@@ -52,18 +52,6 @@ namespace Tests
             public List<string> Drawings(DrawingCategory category) { return MKExternalInterface.Instance.GetDrawings(category); }
         }
 
-        /// <summary>Creates the store as the scene holds it: fields set before it wakes, then its Start frame.</summary>
-        static T Store<T>(Action<T> setUp) where T : MonoBehaviour
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            var store = go.AddComponent<T>();
-            setUp(store);
-            go.SetActive(true);
-            EngineHost.Run(2);
-            return store;
-        }
-
         static Texture2D Blank(int w, int h, Color c)
         {
             var t = new Texture2D(w, h);
@@ -115,15 +103,30 @@ namespace Tests
         }
 
         [Fact]
-        public void MagicPaintingsTheHubOpensThePageWithItsStore()
+        public void MagicPaintingsFromTheHubShowThePaintedCatIn3DAndBack()
         {
             UnityMain.Run(() =>
             {
+                DrawingsTests.ResourcesBundle("drawingsmagic", "model_cat");
                 ContentFromHub.Open(ContentType.DrawingsMagic, 3, "drawingsmagic", PeldaNorPlayer.PaintingScenes.MagicScene, PeldaNorPlayer.PaintingScenes.Register);
-                Assert.True(MPStore.InstanceExists);
-                Assert.True(EngineHost.RunUntil(() => MPStore.Instance.CurrentDrawing != null, 10));
-                Assert.Equal("page_cat", MPStore.Instance.CurrentDrawing.Name);
-                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, MPStore.Instance.AppContextData.ContentSavePath);
+                var store = MPStore.Instance;
+                Assert.True(EngineHost.RunUntil(() => store.CurrentDrawing != null && store.CanExecuteActions, 300));
+                Assert.Equal("page_cat", store.CurrentDrawing.Name);
+                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, store.AppContextData.ContentSavePath);
+                var page = Painter(GameObject.Find("Container").transform);
+                Stroke(page, 0f);
+
+                Tap("Left/3DSlot/3D");
+                Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
+                var pivot = GameObject.Find("Container3D").transform.Find("Pivot");
+                Assert.True(EngineHost.RunUntil(() => pivot.childCount == 1, 300));
+                var shown = pivot.GetChild(0);
+                Assert.Equal("Cat3D", shown.name);
+                Assert.Equal(2f, shown.localScale.x);
+                Assert.Equal(Color.red, Pixel((RenderTexture)store.CurrentModel3DTexture, 128, 128));
+                Assert.False(page.gameObject.activeSelf);
+                Tap("View3D/BackSlot/Back");
+                Assert.Equal(MPUIState.Main, store.CurrentUIState);
             });
         }
 
@@ -224,64 +227,6 @@ namespace Tests
                 PointerInput.Tap(page.gameObject, EngineHost.Step);
                 Assert.Single(store.PaintRecorder.Steps);
                 Assert.Equal(PaintEvent.PointerClick, store.PaintRecorder.Steps[0].Event);
-            });
-        }
-
-        /// <summary>The 3D view: its container, the pivot the animal stands on, its buttons and animators.</summary>
-        static Button Magic3DView(out GameObject pivot)
-        {
-            var go = new GameObject("Magic3D");
-            go.SetActive(false);
-            var view = go.AddComponent<MPMagicDrawingModeRenderer>();
-            pivot = new GameObject("Pivot");
-            Set(view, "_Container3D", new GameObject("Container3D"));
-            Set(view, "_ModelSpawnPivot", pivot);
-            var back = new GameObject("Back").AddComponent<Button>();
-            Set(view, "_BackButton", back);
-            foreach (var f in new[] { "_TalkButton", "_RunButton", "_JumpButton" }) Set(view, f, new GameObject(f).AddComponent<Button>());
-            foreach (var f in new[] { "_CameraAnimator", "_ActionButtonsAnimator", "_ListeningPopupAnimator", "_Close3DAnimalViewButtonAnimator" }) Set(view, f, new GameObject(f).AddComponent<Animator>());
-            Set(view, "_BGAudioSource", go.AddComponent<AudioSource>());
-            go.SetActive(true);
-            return back;
-        }
-
-        [Fact]
-        public void MagicPaintings3DViewShowsTheAnimalWithThePaintingAndClosesBack()
-        {
-            UnityMain.Run(() =>
-            {
-                new Host();
-                var bundle = new GameObject("Models");
-                bundle.SetActive(false);
-                var model = new GameObject("Cat");
-                model.transform.SetParent(bundle.transform);
-                var animal = model.AddComponent<MPModel3DRenderer>();
-                animal.Animator = model.AddComponent<Animator>();
-                animal.CreatorScale = 2;
-                Set(animal, "_ModelRenderers", new Renderer[0]);
-                Set(animal, "_ModelName", "Cat3D");
-                var container = MagicScene();
-                var store = MPStore.Instance;
-                store.CurrentDrawing.ModelInfo3D = ScriptableObject.CreateInstance<MPModelInfo3D>();
-                store.CurrentDrawing.ModelInfo3D.PrefabName = "model_cat";
-                var pages = MKExternalInterface.Instance.LoadResource;
-                MKExternalInterface.Instance.LoadResource = name => name == "model_cat" ? model : pages(name);
-                var back = Magic3DView(out var pivot);
-                EngineHost.Run(1);
-                var page = Painter(container);
-                Stroke(page, 0f);
-
-                MPDispatcher.Instance.Dispatch(new MPLoad3DModel());
-                Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
-                Assert.True(EngineHost.RunUntil(() => pivot.transform.childCount == 1, 300));
-                var shown = pivot.transform.GetChild(0);
-                Assert.Equal("Cat3D", shown.name);
-                Assert.Equal(2f, shown.localScale.x);
-                Assert.Equal(Color.red, Pixel((RenderTexture)store.CurrentModel3DTexture, 128, 128));
-                Assert.False(page.gameObject.activeSelf);
-
-                back.onClick.Invoke();
-                Assert.Equal(MPUIState.Main, store.CurrentUIState);
             });
         }
 
@@ -494,14 +439,13 @@ namespace Tests
                 Assert.DoesNotContain("/x/a.jpg", host.Drawings(DrawingCategory.FreeDraw));
                 Assert.DoesNotContain("/x/b.jpg", host.Drawings(DrawingCategory.FreeDraw));
 
-                var fp = Store<FPStore>(s => s.Settings = new FPSettings());
                 var names = new List<string>();
                 for (int k = 0; k < 4; k++)
                 {
-                    FPDispatcher.Instance.Dispatch(new FPNewSheet());
-                    fp.SaveDrawing(new byte[] { 1 });
+                    if (k > 0) { EngineHost.Reset(); host = new Host(); }
+                    Stroke(FreeScene(), 0f);
+                    Tap("UI/Canvas/Close");
                     names.Add(host.Drawings(DrawingCategory.FreePaint)[0]);
-                    System.Threading.Thread.Sleep(5);
                 }
                 Assert.Equal(3, host.Drawings(DrawingCategory.Free).Count);
                 Assert.False(File.Exists(names[0]));
@@ -515,10 +459,11 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 new Host();
-                var store = Store<MPStore>(s => s.Settings = PeldaNorPlayer.PaintingScenes.MagicSettings());
+                MagicScene();
+                var store = MPStore.Instance;
                 var d = MPDispatcher.Instance;
                 d.Dispatch(new MPLoadDrawing { DrawingIndex = 7 });
-                Assert.Null(store.CurrentDrawing);
+                Assert.Equal(0, store.CurrentDrawing.Index);
                 d.Dispatch(new MPLoadDrawing { DrawingIndex = 2 });
                 Assert.Equal(2, store.CurrentDrawing.Index);
                 Assert.False(store.CanPlay);
