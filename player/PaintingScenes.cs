@@ -112,7 +112,6 @@ namespace PeldaNorPlayer
         /// </summary>
         public static Transform Magic()
         {
-            new GameObject("EventSystem").AddComponent<EventSystem>();
             var storeGO = new GameObject("MPStore");
             storeGO.SetActive(false);
             storeGO.AddComponent<MPStore>().Settings = MagicSettings();
@@ -187,7 +186,6 @@ namespace PeldaNorPlayer
             Set(sheet, "_BrushTexture", Blank(8, 8, Color.white));
             Set(sheet, "_RenderTexture", new RenderTexture(256, 256, 0));
             Set(sheet, "_PaintCanvasSize", new Vector2(256, 256));
-            new GameObject("EventSystem").AddComponent<EventSystem>();
             var canvas = Canvas();
             var layers = new GameObject("Layers");
             layers.SetActive(false);
@@ -220,7 +218,6 @@ namespace PeldaNorPlayer
         public static PPPaintingRenderer Photo()
         {
             Store<PPStore>(s => s.Settings = new PPSettings { BrushTexture = Blank(8, 8, Color.white), PaintCanvasSize = new Vector2(256, 256), StartColor = Color.green });
-            new GameObject("EventSystem").AddComponent<EventSystem>();
             var screen = new GameObject("CameraScreen").AddComponent<MeshRenderer>();
             screen.sharedMaterial = new Material(Shader.Find("MK/Camera"));
             var canvas = new GameObject("Canvas");

@@ -280,7 +280,7 @@ namespace Tests
                 PeldaNorPlayer.UserInput.Tap("Canvas/Previous");
                 PeldaNorPlayer.UserInput.Tap("Canvas/Previous");
                 Assert.Equal("Snowman(Clone)", holder.CurrentSheet.name);
-                Assert.Equal(0, UnityEngine.Object.FindObjectOfType<ADDrawingManager>().CloneNumber);
+                Assert.Null(GameObject.Find("Drawing0"));
 
                 PeldaNorPlayer.UserInput.Tap("Canvas/Close");
                 Assert.Equal(PeldaNorPlayer.StartScenes.HubScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
