@@ -16,7 +16,7 @@ namespace PeldaNorPlayer
     /// </summary>
     public static partial class StartScenes
     {
-        public const int IslandPlaces = 6;
+        public const int IslandPlaces = 19;
 
         /// <summary>The services the app opens (the QR and video services), and the analytics store.</summary>
         static void HubDependencies()
@@ -39,8 +39,10 @@ namespace PeldaNorPlayer
             Object.DontDestroyOnLoad(bundled.gameObject);
             AssetSingleton<AvatarFrameRenderer>.Prefab = AvatarFramePrefab(bundled);
             AssetSingleton<ScreenlockHelper>.Prefab = Bundled<ScreenlockHelper>(bundled, "Screenlock");
-            AssetBundle.RegisterPrefab("avatarframeprefab", AssetSingleton<AvatarFrameRenderer>.Prefab);
-            AssetBundle.RegisterPrefab("screenlock", AssetSingleton<ScreenlockHelper>.Prefab);
+            AssetSingleton<AvatarFrameRenderer>.Prefab.name = "avatarframeprefab";
+            AssetSingleton<ScreenlockHelper>.Prefab.name = "screenlock";
+            AssetBundle.RegisterPrefab(AssetSingleton<AvatarFrameRenderer>.Prefab);
+            AssetBundle.RegisterPrefab(AssetSingleton<ScreenlockHelper>.Prefab);
         }
 
         static void HubSceneSetUp()
@@ -67,7 +69,7 @@ namespace PeldaNorPlayer
             scrollerGo.AddComponent<RectTransform>();
             var scroller = scrollerGo.AddComponent<ScrollRect>();
             scroller.content = Child(scroller.transform, "Content").AddComponent<RectTransform>();
-            scroller.content.sizeDelta = new Vector2(6000, 600);
+            scroller.content.sizeDelta = new Vector2(IslandPlaces * 1000, 600);
             scroller.onValueChanged.AddListener(path.SetPathProgress);
             scroller.GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
             scroller.horizontal = true;

@@ -40,6 +40,10 @@ namespace Vuforia
             return true;
         }
 
+        /// <summary>No camera runs, so starting fails and stopping has nothing to stop.</summary>
+        public bool Start() { return false; }
+        public bool Stop() { return true; }
+
         /// <summary>The camera's frame as its luminance, one byte a pixel, top row first; null while the camera shows nothing.</summary>
         public Image GetCameraImage(Image.PIXEL_FORMAT format)
         {

@@ -1,16 +1,19 @@
-// Stand-in for UnityEngine.AssetBundle (prefabs): a bundle's `.prefab` file stands for the prefab the host built under that name, as a scene file stands for its set-up.
-using System;
+// Stand-in for UnityEngine.AssetBundle (prefabs): a bundle's .prefab entry is answered with the prefab the host registers under its name, as the prefab file holds it.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public partial class AssetBundle
     {
-        static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>(System.StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>The prefab that a bundle's file of this name (e.g. `avatarframeprefab.prefab`) holds.</summary>
-        public static void RegisterPrefab(string name, GameObject prefab) { s_Prefabs[name] = prefab; }
+        /// <summary>Host hook: what a prefab file of that name holds.</summary>
+        public static void RegisterPrefab(GameObject prefab) { s_Prefabs[prefab.name] = prefab; }
 
-        internal static GameObject RegisteredPrefab(string name) { GameObject prefab; return s_Prefabs.TryGetValue(name, out prefab) ? prefab : null; }
+        static Object Prefab(string key)
+        {
+            GameObject prefab;
+            return key.EndsWith(".prefab", System.StringComparison.OrdinalIgnoreCase) && s_Prefabs.TryGetValue(System.IO.Path.GetFileNameWithoutExtension(key), out prefab) && prefab != null ? prefab : null;
+        }
     }
 }
