@@ -346,6 +346,24 @@ namespace Tests
         }
 
         [Fact]
+        public void OnlineTheNewContentButtonListsTheNewItemsAndATapOutsideClosesIt()
+        {
+            Run(server =>
+            {
+                // Back in the hub once the app is online, the hub shows the new-content button.
+                OpenUserManager(UserManagerRenderState.Login);
+                UserInput.Back();
+                RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
+                UserInput.Idle();
+                UserInput.Tap("Back Layer/NewContentButton");
+                Assert.Equal(HubScreenState.NewContent, HubNavigatorStore.Instance.CurrentHubScreenState);
+                RunUntil(() => Object.FindObjectsOfType<PeldaNor.NewContent.HubUINewContentItemRenderer>().Any(i => i.gameObject.activeInHierarchy));
+                UserInput.Tap("Front Layer/Block");
+                Assert.Equal(HubScreenState.None, HubNavigatorStore.Instance.CurrentHubScreenState);
+            });
+        }
+
+        [Fact]
         public void UnsavedSettingsAskBeforeLeavingAndAreSaved()
         {
             Run(server =>
