@@ -24,7 +24,7 @@ namespace PeldaNorPlayer
             host.StoryPlayerContentRenderer = content;
             host.CreateYourOwnStoryDelegate = AddCustomization(root, content, ProfanityFilterStrings);
             host.AvatarDatabase = AvatarDatabase();
-            host.LocalSurpriseDatabase = ScriptableObject.CreateInstance<StoryMakersLocalSurpriseDatabase>();
+            host.LocalSurpriseDatabase = StoryMakerScenes.LocalSurpriseDatabase();
             // The library is in the scene too, so that a story finished here is saved to the shelf.
             root.AddComponent<StoryMakersLibraryStore>().AvatarDatabase = host.AvatarDatabase;
             return host;
@@ -86,13 +86,14 @@ namespace PeldaNorPlayer
             option0.CustomTextInputField = Add<InputField>(option0.gameObject, "Input");
             option0.CustomTextInputField.placeholder = Add<Text>(option0.CustomTextInputField.gameObject, "Placeholder");
             option0.CustomTextInputField.textComponent = Add<Text>(option0.CustomTextInputField.gameObject, "Typed");
-            option0.CustomTextInputField.onEndEdit.AddListener(text => option0.UserFinishedInputEdit());
+            // Persistent calls, so that each option cloned from this one calls itself.
+            StoryMakerScenes.WireEndEdit(option0.CustomTextInputField, option0, "UserFinishedInputEdit", false);
             option0.OptionIconImageRenderer = Add<Image>(option0.gameObject, "Icon");
             option0.OptionIconTextRenderer = Add<Text>(option0.gameObject, "Icon text");
             option0.InputFieldLimitReminder = Add<Text>(option0.gameObject, "Limit");
             option0.InputFieldLimitStringFormat = "{0}/12";
             option0.ProfanityFilterRemainder = Child(option0.gameObject, "Not that word");
-            option0.gameObject.AddComponent<Button>().onClick.AddListener(option0.SelectOption);
+            StoryMakerScenes.Wire(option0.gameObject.AddComponent<Button>(), option0, "SelectOption");
             textChoice.BaseOptionRendererer = option0;
 
             var cyos = root.AddComponent<CreateYourOwnStoryDelegate>();

@@ -30,6 +30,7 @@ namespace PeldaNorPlayer
             EmojiScenes.Register();
             DrawingsScenes.Register();
             PaintingScenes.Register();
+            StoryMakerScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

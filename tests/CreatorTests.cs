@@ -209,62 +209,99 @@ namespace Tests
 
         // ---------------- Story Makers ----------------
 
-        static StoryMakersLibraryStore BuildLibrary()
+        /// <summary>
+        /// Story Makers opened from the hub as ContentFromHub does, offline, with the story player
+        /// installed beside it and the surprise catalog kept from an earlier online start.
+        /// </summary>
+        static void OpenStoryMakers()
         {
-            var go = new GameObject("StoryMakersLibrary");
-            go.SetActive(false);
-            var library = go.AddComponent<StoryMakersLibraryStore>();
-            library.AvatarDatabase = ScriptableObject.CreateInstance<StoryMakersAvatarDatabase>();
-            library.AvatarDatabase.Images = new System.Collections.Generic.List<StoryMakerAvatarImage> { new StoryMakerAvatarImage(), new StoryMakerAvatarImage() };
-            ((ISerializationCallbackReceiver)library.AvatarDatabase).OnAfterDeserialize();
-            go.SetActive(true);
-            return library;
+            string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), Path.Combine(streaming, "ServerLinks.txt"));
+            foreach (var bundle in new[] { "storymaker", "storyplayer" })
+                ZipFile.Open(Path.Combine(folder, bundle), ZipArchiveMode.Create).Dispose();
+            Application.streamingAssetsPath = streaming;
+            StartScenes.Register();
+            StoryMakerScenes.Register();
+            StoryPlayerScenes.Register();
+            DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            const string version = "\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]";
+            DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":7," + version + "},{\"contentid\":6," + version + "}]}");
+            SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
+            var items = CatalogStore.Catalog.CatalogItems;
+            items.Add(new CatalogContent(90, "StoryMakers", "StoryMakers", null, null, null, null, null, 3, 7, null, false));
+            items.Add(new CatalogContent(91, "Stories", "Stories", null, null, null, null, null, 3, 6, null, false));
+            ContentManager.Instance.RefreshContentInfoAvailability(items);
+            DBManager.Instance.UpdateSupCatalog(UserManagerStore.Instance.CurrentUser.CountryID,
+                File.ReadAllText(Path.Combine(EngineHost.ProjectRoot, "stubs", "PeldaNorServer", "data", "surprises.json")));
+            Assert.True(EngineHost.RunUntil(() => SurpriseryStore.Instance.SurpriseInfo != null, 600));
+            ContentManager.OpenContent(ContentType.StoryMaker);
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryMakerScenes.SceneName && !AppNavigationStore.Instance.IsTransitioning, 600));
+        }
+
+        /// <summary>Taps the object once it is shown (screens come in after their transition).</summary>
+        static void Tap(string path)
+        {
+            UserInput.Tap(Shown(path));
+        }
+
+        static string Shown(string path)
+        {
+            EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Transform>().Any(t => UserInput.PathOf(t).EndsWith(path)), 300);
+            return path;
         }
 
         [Fact]
-        public void StoryMakersSavedStoryIsKeptInTheChildsDatabaseAndRemovingTakesItOffTheShelf()
+        public void StoryMakersAvatarStoryMadeFromTheShelfIsSavedReadBackAndRemoved()
         {
             UnityMain.Run(() =>
             {
-                var library = BuildLibrary();
-                var avatar = new StoryMakersAvatar { Name = "Mia", ImageDatabaseIndex = 1 };
-                MKDispatcher.Instance.Dispatch(new UpdateAvatar { Avatar = avatar });
-                var choices = new StoryChoicesResults();
-                choices.TextChoiceResults.Add(new StoryTextChoiceResult { ChoiceCode = "PET", ChoiceResult = "dragon" });
-                MKDispatcher.Instance.Dispatch(new SaveCreatedStory
-                {
-                    Avatar = avatar,
-                    Surprise = new StoryMakersSurprise { Name = "Robot", ImageURL = "file:///robot.png" },
-                    ChoicesMade = choices,
-                    StoryURL = "file:///story.json",
-                    StoryName = "Forest"
-                });
-                Assert.Single(library.Database.Stories);
+                OpenStoryMakers();
+                // First visit: the avatar picker. A picture and a name show the done button.
+                Tap("Avatar Selection/Avatars/Avatar(Clone)");
+                UserInput.Type("Avatar Selection/Name", "Mia");
+                Tap("Avatar Selection/Done");
+                Assert.Equal("Mia", StoryMakersLibraryStore.Instance.Database.CurrentAvatar.Name);
+                Assert.True(UserInput.Find("StoryMakers Canvas/Shelf/Create Your First Story").activeSelf);
 
-                // The next start of the app reads the same shelf and avatar back from disk.
+                // Create: a toy, its name, the story, the cover; the story player reads it with both names.
+                Tap("Shelf/Create Story");
+                Tap("Surprise Selection/Surprises/Container/Row(Clone)/Toy 0");
+                Tap("Surprise Selection/Next");
+                UserInput.Type("Surprise Name/Name", "Robo");
+                Tap("Surprise Name/Next");
+                Tap("Story Selection/Forest");
+                Tap("Story Selection/Next");
+                Assert.Equal("Robo AND Mia", UserInput.Find("Story Creation/Cover/Names").GetComponent<Text>().text);
+                Tap("Cover/Next");
+                Assert.Equal(StoryPlayerScenes.SceneName, SceneManager.GetActiveScene().name);
+                Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Page, 600));
+                EngineHost.Run(30);
+                Assert.Contains("Mia and Robo walk", Object.FindObjectOfType<StoryPlayerUIText>().BaseText);
+
+                // The last page's close button saves the story on the shelf, back in Story Makers.
+                Tap("Page 0/Element 2");
+                Tap("Page 1/Element 1");
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryMakerScenes.SceneName, 600));
+                Assert.Equal("Robo and Mia", UserInput.Find(Shown("Shelf/Books/Book(Clone)/Characters")).GetComponent<Text>().text);
+                Assert.Equal("Forest", StoryMakersLibraryStore.Instance.Database.Stories.Single().StoryName);
+
+                // A tap on the book reads it back with the same names; the back key returns to the shelf.
+                Tap("Shelf/Books/Book(Clone)");
+                Assert.True(EngineHost.RunUntil(() => StoryPlayContext.Current.IsReadingCreatedStory() && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Page, 600));
+                EngineHost.Run(30);
+                Assert.Contains("Mia and Robo walk", Object.FindObjectOfType<StoryPlayerUIText>().BaseText);
+                UserInput.Back();
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryMakerScenes.SceneName, 600));
+
+                // Removing it asks first; OK takes it off the shelf and out of the child's saved shelf.
+                Tap("Shelf/Books/Book(Clone)/Remove");
+                Tap("MessageBox(Clone)/Box/OK");
+                Assert.Empty(StoryMakersLibraryStore.Instance.Database.Stories);
                 var dir = Path.Combine(DeviceUtils.PersistentInternalDataPath, "story_makers", Mathf.Abs(UserManagerStore.Instance.CurrentChild.ChildID).ToString());
-                var reread = new StoryMakersDatabase(dir);
-                var saved = reread.Stories.Single();
-                Assert.Equal("Forest", saved.StoryName);
-                Assert.Equal("Robot", saved.SurpriseUsed.Name);
-                Assert.Equal("dragon", saved.ChoicesMade.TextChoiceResults.Single().ChoiceResult);
-                Assert.Equal("Mia", reread.CurrentAvatar.Name);
-
-                MKDispatcher.Instance.Dispatch(new RemoveStory { Story = library.Database.Stories[0] });
-                Assert.Empty(library.Database.Stories);
                 Assert.Empty(new StoryMakersDatabase(dir).Stories);
-            });
-        }
-
-        [Fact]
-        public void StoryMakersDatabaseWithoutAvatarHasNoCurrentAvatarAndIgnoresUnknownStories()
-        {
-            UnityMain.Run(() =>
-            {
-                var library = BuildLibrary();
-                Assert.Null(library.CurrentAvatar);
-                MKDispatcher.Instance.Dispatch(new RemoveStory { Story = new StoryMakersCreatedStory() });
-                Assert.Empty(library.Database.Stories);
             });
         }
 
@@ -451,16 +488,14 @@ namespace Tests
                 Assert.Equal("dragon", options[0].OptionDisplayTextRenderer.text);
                 Assert.True(options[1].CustomTextInputField.gameObject.activeSelf);
 
-                options[1].CustomTextInputField.text = "Ugly";
-                options[1].UserFinishedInputEdit();
+                UserInput.Type("Text choice/Options/Option(Clone)/Input", "Ugly");
                 Assert.True(options[1].ProfanityFilterRemainder.activeSelf);
                 Assert.False(player.TextChoice.DoneButton.enabled);
                 EngineHost.RunUntil(() => options[1].CustomTextInputField.gameObject.activeSelf, 600);
 
-                options[1].CustomTextInputField.text = "Rex";
-                options[1].UserFinishedInputEdit();
+                UserInput.Type("Text choice/Options/Option(Clone)/Input", "Rex");
                 Assert.True(player.TextChoice.DoneButton.enabled);
-                player.TextChoice.DoneButton.onClick.Invoke();
+                UserInput.Tap("Text choice/Done");
 
                 Assert.Equal("Rex", player.Store.ChoicesResults.TextChoiceResults.Single().ChoiceResult);
                 Assert.False(player.TextChoice.gameObject.activeSelf);
@@ -495,78 +530,6 @@ namespace Tests
                 Assert.Equal(1, player.Store.NumGoalsReached);
                 Assert.Equal("I am happy", player.Text(0));
                 Assert.Same(goalImage.ImageAfterOneGoalReached.MainSprite, player.Background);
-            });
-        }
-
-        [Fact]
-        public void StoryMakersStoryMadeWithAvatarAndSurpriseIsSavedAndReadBackInThePlayer()
-        {
-            UnityMain.Run(() =>
-            {
-                try
-                {
-                    Application.streamingAssetsPath = null;
-                    if (MKDispatcher.Instance.GetStore(AppNavigationStore.Instance.FluxStoreID) == null)
-                        MKDispatcher.Instance.RegisterStore(AppNavigationStore.Instance);
-                    StartScenes.Register();
-                    StoryPlayerScenes.Register();
-                    SceneManager.LoadScene(MKConstants.BootstrapSceneName);
-                    Assert.True(EngineHost.RunUntil(() =>
-                    {
-                        var box = StartScenes.ShownMessageBox();
-                        if (box != null) StartScenes.PressOk(box);
-                        return SceneManager.GetActiveScene().name == StartScenes.HubScene;
-                    }, 2000));
-
-                    var files = new Cyos { BaseUrl = new Uri(Path.Combine(Application.persistentDataPath, "made")).AbsoluteUri };
-                    files.Image("close", Color.gray);
-                    var dir = new Uri(files.BaseUrl).LocalPath;
-                    File.WriteAllBytes(Path.Combine(dir, "robot.png"), new Texture2D(4, 4).EncodeToPNG());
-                    File.WriteAllText(Path.Combine(dir, "story.json"), "{\"Name\":\"Forest\",\"Type\":1,\"CloseButton\":" + Img("close") +
-                        ",\"Customization\":{\"AvatarName\":{\"CodeToReplace\":\"ME\"},\"SurpriseName\":{\"CodeToReplace\":\"IT\"}}" +
-                        ",\"Pages\":[{\"Name\":\"p0\",\"Elements\":[" + Text("{ME} meets {IT}") + "]},{\"Name\":\"p1\"}]}");
-                    var avatar = new StoryMakersAvatar { Name = "Mia", ImageDatabaseIndex = 2 };
-                    var surprise = new StoryMakersSurprise { Name = "Robot", ImageURL = new Uri(Path.Combine(dir, "robot.png")).AbsoluteUri };
-                    string storyUrl = new Uri(Path.Combine(dir, "story.json")).AbsoluteUri;
-
-                    ContentManager.OpenStoryPlayer(new CreateStory { Avatar = avatar, Surprise = surprise, StoryURL = storyUrl });
-                    var player = new Cyos();
-                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryPlayerScenes.SceneName && StoryNavigationStore.InstanceExists
-                        && player.Nav.CurrentState == StoryNavigationStore.State.Page && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
-                    EngineHost.Run(5);
-                    Assert.Equal("Mia meets Robot", player.Text(0));
-
-                    StoryAction.GoToNextPage.Perform();
-                    player.WaitForPage(1);
-                    StoryAction.ExitStory.Perform();
-                    var library = StoryMakersLibraryStore.Instance;
-                    Assert.True(EngineHost.RunUntil(() => library.Database.Stories.Count == 1, 600));
-                    var saved = library.Database.Stories[0];
-                    Assert.Equal("Forest", saved.StoryName);
-                    Assert.Equal("Mia", saved.AvatarUsed.Name);
-
-                    // The Story Makers content is not installed here, so the child goes back home;
-                    // read back from the shelf, the player opens it with the same avatar and surprise.
-                    ContentManager.CloseExternalContent();
-                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
-                    ContentManager.OpenStoryPlayer(new ReadCreatedStory { Avatar = saved.AvatarUsed, Surprise = saved.SurpriseUsed, StoryURL = saved.StoryURL, ChoicesMade = saved.ChoicesMade });
-                    Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryPlayContext.Current != null
-                        && StoryPlayContext.Current.IsReadingCreatedStory() && player.Nav.CurrentState == StoryNavigationStore.State.Page
-                        && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
-                    EngineHost.Run(5);
-                    Assert.Equal("Mia meets Robot", player.Text(0));
-                    ContentManager.CloseExternalContent();
-                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
-                }
-                finally
-                {
-                    for (int id = 0; id <= ActionLog.StoreID; id++)
-                    {
-                        var store = MKDispatcher.Instance.GetStore(id);
-                        if (store is MonoBehaviour || store is ActionLog)
-                            MKDispatcher.Instance.UnregisterStore(store);
-                    }
-                }
             });
         }
     }

@@ -1083,7 +1083,7 @@ namespace PeldaNor
             }
             else
             {
-                throw new Exception("Creator Bundle was not properly initialized: " + state);
+                throw new Exception("StoryMaker Bundle was not properly initialized: " + state);
             }
         }
 
