@@ -128,6 +128,49 @@ namespace PeldaNorPlayer
             StartScenes.Set(table, "m_RecycleBin", Child(root.transform, "Recycle Bin").transform);
             StartScenes.Set(table, "m_BlockDestroyedEffect", Effect(root.transform, "Block Destroyed"));
             StartScenes.Set(table, "m_PowerCollectedEffect", Effect(root.transform, "Power Collected"));
+
+            // The ball and the shot the paddle's pools copy.
+            var ball = Child(root.transform, "Ball");
+            ball.SetActive(false);
+            ball.AddComponent<SpriteRenderer>();
+            ball.AddComponent<CircleCollider2D>();
+            ball.AddComponent<Rigidbody2D>();
+            var ballComponent = ball.AddComponent<ArkanoidBall>();
+            foreach (var f in new[] { "m_BallTrailEffect", "m_BallStandartHit", "m_BallLostEffect" })
+                StartScenes.Set(ballComponent, f, Effect(ball.transform, f.Substring(2)));
+            var shot = Child(root.transform, "Projectile");
+            shot.SetActive(false);
+            shot.AddComponent<BoxCollider2D>();
+            var projectile = shot.AddComponent<ArkanoidProjectile>();
+            StartScenes.Set(projectile, "m_ProjectileHitEffect", Effect(shot.transform, "Hit"));
+            StartScenes.Set(projectile, "m_MainLayer", shot.AddComponent<SpriteRenderer>());
+
+            // The paddle, moved by drags anywhere on the play area.
+            var paddle = Child(root.transform, "Paddle");
+            paddle.AddComponent<SpriteRenderer>();
+            paddle.AddComponent<BoxCollider2D>();
+            var paddleRenderer = paddle.AddComponent<ArkanoidPaddleRenderer>();
+            StartScenes.Set(paddleRenderer, "m_BallPrefab", ballComponent);
+            StartScenes.Set(paddleRenderer, "m_ProjectilePrefab", projectile);
+            StartScenes.Set(paddleRenderer, "m_RecycleBin", root.transform.Find("Recycle Bin"));
+            StartScenes.Set(paddleRenderer, "m_PaddleHitEffect", Effect(paddle.transform, "Hit"));
+            StartScenes.Set(paddleRenderer, "m_PaddleTrailEffect", Effect(paddle.transform, "Trail"));
+            var area = Child(root.transform, "Drag Area");
+            area.AddComponent<Image>().color = Color.clear;
+            var bridge = area.AddComponent<DragForwardBridge>();
+            bridge.OnDragEvent = new MyVvector2Event();
+            var call = area.AddComponent<PersistentDragCall>();
+            call.Bridge = bridge;
+            call.Target = paddleRenderer;
+
+            // The lives and the score.
+            var lives = Child(root.transform, "Lives").AddComponent<ArkanoidLifeRenderer>();
+            var life = Child(root.transform, "Life");
+            life.SetActive(false);
+            life.AddComponent<Image>();
+            StartScenes.Set(lives, "m_HealthPrefab", life.AddComponent<ArkanoidLifeImage>());
+            StartScenes.Set(lives, "m_RecycleBin", root.transform.Find("Recycle Bin"));
+            Child(root.transform, "Score").AddComponent<ArkanoidScoreRenderer>().ScoreText = Child(root.transform.Find("Score"), "Text").AddComponent<Text>();
             return WithOnBoarding<ArkanoidOnBoarding>(root);
         }
 
@@ -171,10 +214,57 @@ namespace PeldaNorPlayer
         /// <summary>The tool bar the store sizes.</summary>
         static GameObject DrawingActivity(GameObject root)
         {
+            // The store hands the canvas the main camera: it draws through the camera, zoomed with the page.
+            root.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceCamera;
             var store = root.GetComponent<DAStore>();
             store.ToolsGroup = Child(root.transform, "Tools").AddComponent<HorizontalLayoutGroup>();
+            store.ToolsGroup.transform.localPosition = new Vector3(820, 470, 0);
             store.BucketToolElement = Child(store.ToolsGroup.transform, "Bucket").AddComponent<LayoutElement>();
             store.RubberToolElement = Child(store.ToolsGroup.transform, "Rubber").AddComponent<LayoutElement>();
+            foreach (var element in new[] { store.BucketToolElement, store.RubberToolElement })
+            {
+                var tool = element.gameObject.AddComponent<DAToolButtonRenderer>();
+                tool.Tool = element == store.BucketToolElement ? DAStore.Tool.Bucket : DAStore.Tool.Rubber;
+                tool.ButtonShadow = element.gameObject.AddComponent<Image>();
+                tool.ButtonImage = Child(element.transform, "Icon").AddComponent<Image>();
+            }
+
+            // The page: the picture the pointer fills (no raycast target, so a press on it is not a press on the UI).
+            var container = Child(root.transform, "Page Container");
+            container.GetComponent<RectTransform>().sizeDelta = new Vector2(1440, 810);
+            var picture = Child(container.transform, "Page").AddComponent<RawImage>();
+            picture.raycastTarget = false;
+            picture.gameObject.AddComponent<AspectRatioFitter>();
+            var page = container.AddComponent<DAPageRenderer>();
+            StartScenes.Set(page, "m_Image", picture);
+            StartScenes.Set(page, "m_PageContainer", container.GetComponent<RectTransform>());
+            StartScenes.Set(page, "m_AudioSource", container.AddComponent<AudioSource>());
+
+            // The palette: a scroller of colour swatches.
+            var list = Child(root.transform, "Palette");
+            list.GetComponent<RectTransform>().sizeDelta = new Vector2(1200, 150);
+            list.transform.localPosition = new Vector3(0, -470, 0);
+            list.AddComponent<ScrollRect>();
+            var palette = list.AddComponent<DAPaletteRenderer>();
+            palette.Scroller = list.AddComponent<StoryPlayer.EnhancedUI.EnhancedScroller.EnhancedScroller>();
+            palette.CenterPointTransform = Child(list.transform, "Center").transform;
+            palette.SpinningAudioSource = list.AddComponent<AudioSource>();
+            var swatch = Child(Child(root.transform, "Swatch Prefab").transform, "Color");
+            swatch.transform.parent.gameObject.SetActive(false);
+            swatch.AddComponent<LayoutElement>().preferredWidth = 120;
+            var pick = swatch.AddComponent<DAColorPickRenderer>();
+            pick.cellIdentifier = "Color";
+            pick.InnerChildTransform = Child(swatch.transform, "Inner").GetComponent<RectTransform>();
+            pick.VerticalDisplacementWithHorizontalDistance = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0));
+            pick.ColorImage = pick.InnerChildTransform.gameObject.AddComponent<Image>();
+            pick.Button = swatch.AddComponent<Button>();
+            pick.SpinningClickAudioSource = swatch.AddComponent<AudioSource>();
+            palette.ColorPickPrefab = pick;
+
+            var mixer = Child(root.transform, "Mixer").AddComponent<DAColorMixerRenderer>();
+            mixer.transform.localPosition = new Vector3(-820, -470, 0);
+            mixer.LeftPart = Child(mixer.transform, "Left").AddComponent<Image>();
+            mixer.RightPart = Child(mixer.transform, "Right").AddComponent<Image>();
             return WithOnBoarding<DrawingActivityOnBoarding>(root);
         }
 
@@ -327,6 +417,21 @@ namespace PeldaNorPlayer
             var go = new GameObject(name, typeof(RectTransform));
             go.transform.SetParent(parent, false);
             return go;
+        }
+    }
+
+    /// <summary>
+    /// A drag bridge's persistent listener, as the prefab file stores it: on load it hands each drag
+    /// delta to its target's OnDrag.
+    /// </summary>
+    public class PersistentDragCall : MonoBehaviour
+    {
+        public DragForwardBridge Bridge;
+        public MonoBehaviour Target;
+
+        void Awake()
+        {
+            Bridge.OnDragEvent.AddListener(delta => Target.SendMessage("OnDrag", delta));
         }
     }
 }

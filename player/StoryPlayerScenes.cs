@@ -29,6 +29,8 @@ namespace PeldaNorPlayer
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             camera.GetComponent<Camera>().orthographic = true;
             camera.GetComponent<Camera>().orthographicSize = 5;
+            camera.transform.position = new Vector3(0, 0, -10);
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 
             var scene = new GameObject("StoryPlayerScene");
             scene.SetActive(false);

@@ -40,11 +40,13 @@ namespace Tests
             }
 
             /// <summary>Writes an image bundle where the resolver sends "/img/{name}.png".</summary>
-            public string Image(string name, int width = 64, int height = 64)
+            public string Image(string name, int width = 64, int height = 64, Color? fill = null)
             {
                 var dir = Path.Combine(new Uri(BaseUrl).LocalPath, "android");
                 Directory.CreateDirectory(dir);
-                var bytes = new Texture2D(width, height).EncodeToPNG();
+                var texture = new Texture2D(width, height);
+                if (fill != null) texture.SetPixels(Enumerable.Repeat(fill.Value, width * height).ToArray());
+                var bytes = texture.EncodeToPNG();
                 var path = Path.Combine(dir, "img" + name + ".png");
                 if (!File.Exists(path))
                     using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
@@ -71,6 +73,8 @@ namespace Tests
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             camera.GetComponent<Camera>().orthographic = true;
             camera.GetComponent<Camera>().orthographicSize = 5;
+            camera.transform.position = new Vector3(0, 0, -10);
+            new GameObject("EventSystem").AddComponent<EventSystem>();
             var root = new GameObject("StoryPlayer", typeof(RectTransform));
             root.SetActive(false);
             var content = StoryPlayerScenes.BuildPlayer(root);
@@ -125,17 +129,23 @@ namespace Tests
             {
                 var player = BuildScene();
                 player.PlayGame(StoryGameKind.DrawingActivity, "DrawingActivityGame", "{\"ColorPalette\":[{\"r\":255,\"g\":0,\"b\":0,\"a\":255},{\"r\":0,\"g\":0,\"b\":255,\"a\":255}]," +
-                    "\"RubberIcon\":" + player.Image("rubber") + ",\"BucketIcon\":" + player.Image("bucket") + ",\"BucketToolSize\":{\"Width\":90,\"Height\":90},\"RubberToolSize\":{\"Width\":80,\"Height\":80}}");
+                    "\"ColoringPage\":" + player.Image("page", 64, 64, Color.white) + ",\"RubberIcon\":" + player.Image("rubber") + ",\"BucketIcon\":" + player.Image("bucket") + ",\"BucketToolSize\":{\"Width\":90,\"Height\":90},\"RubberToolSize\":{\"Width\":80,\"Height\":80}}");
                 var store = DAStore.Instance;
                 Assert.Equal(MiniGameState.Playing, store.GameState);
                 Assert.Equal(90, store.BucketToolElement.preferredWidth);
                 Assert.Equal(DAStore.Tool.Bucket, store.SelectedTool);
 
-                Dispatch(new DA_COLOR_SELECTED { Color = new Color32(255, 0, 0, 255) });
-                Dispatch(new DA_COLOR_SELECTED { Color = new Color32(0, 0, 255, 255) });
-                Dispatch(new DA_COLOR_MIX());
+                // The palette's swatches pick red, then blue; the mixer mixes them.
+                UserInput.Tap("Palette/Container/Color 0");
+                UserInput.Tap("Palette/Container/Color 1");
+                UserInput.Tap("Drawing Activity Game(Clone)/Mixer");
                 Color32 mixed = store.CurrentColor;
                 Assert.True(mixed.r > 0 && mixed.b > 0 && mixed.g == 0);
+                Assert.Equal((Color)mixed, UserInput.Find("Mixer/Left").GetComponent<Image>().color);
+                // A tap on the page fills the white area under it.
+                UserInput.Tap("Page Container/Page");
+                var shown = (Texture2D)UserInput.Find("Page Container/Page").GetComponent<RawImage>().texture;
+                Assert.Equal(mixed, (Color32)shown.GetPixel(shown.width / 2, shown.height / 2));
 
                 // a white page split by a black line: the fill stops at the line
                 var page = new Texture2D(8, 8);
@@ -147,7 +157,7 @@ namespace Tests
                 Assert.Equal(mixed, drawing.Pixels[1 * 8 + 2]);
                 Assert.Equal(DrawableTextureContainer.White, drawing.Pixels[1 * 8 + 6]);
 
-                Dispatch(new DA_RUBBER_SELECTED());
+                UserInput.Tap("Tools/Rubber");
                 Assert.Equal(DAStore.Tool.Rubber, store.SelectedTool);
             });
         }
@@ -362,8 +372,16 @@ namespace Tests
                 var store = ArkanoidStore.Instance;
                 Assert.Equal(MiniGameState.Playing, store.GameState);
                 Assert.Equal(3, store.CurrentLives);
-
-                AssertHintHiddenBy(() => Dispatch(new AK_PADDLE_DRAG()));
+                // The paddle holds its ball, the lives show, and the drag hint comes a second later.
+                var paddle = UnityEngine.Object.FindObjectOfType<ArkanoidPaddleRenderer>();
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<ArkanoidBall>());
+                Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<ArkanoidLifeImage>().Length);
+                Assert.True(EngineHost.RunUntil(() => OnBoardingControl.Instance.Showing, 120));
+                // A drag on the play area moves the paddle and hides the hint.
+                float x = paddle.transform.position.x;
+                UserInput.Drag("Arkanoid Game(Clone)/Drag Area", 400, 300, 700, 300);
+                Assert.True(paddle.transform.position.x > x);
+                Assert.False(OnBoardingControl.Instance.Showing);
                 var blocks = UnityEngine.Object.FindObjectsOfType<ArkanoidBlock>().Where(b => b.gameObject.activeInHierarchy).ToList();
                 Assert.NotEmpty(blocks);
                 Assert.Equal(blocks.Count, store.GeneratedBlocks);
@@ -374,6 +392,7 @@ namespace Tests
                 foreach (var block in blocks.Skip(1))
                     block.DamageBlock();
                 Assert.Equal(5 * blocks.Count, store.CurrentScore);
+                Assert.EndsWith((5 * blocks.Count).ToString(), UnityEngine.Object.FindObjectOfType<ArkanoidScoreRenderer>().ScoreText.text);
                 player.WaitForPage(1);
             });
         }

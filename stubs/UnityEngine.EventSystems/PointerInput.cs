@@ -54,12 +54,21 @@ namespace UnityEngine.EventSystems
             Input.SetTouches(new Touch { fingerId = 0, position = position, deltaPosition = delta, deltaTime = Time.deltaTime, phase = phase });
         }
 
+        /// <summary>A press on anything but the selected object clears the selection, as the input module does.</summary>
+        static void Deselect(GameObject target, PointerEventData data)
+        {
+            var system = EventSystem.current;
+            if (system != null && system.currentSelectedGameObject != null && HandlerOf<ISelectHandler>(target) != system.currentSelectedGameObject)
+                system.SetSelectedGameObject(null, data);
+        }
+
         /// <summary>A tap on the object: pointer down, up and click, one frame apart, the host stepping the frames.</summary>
         public static void Tap(GameObject target, Action stepFrame)
         {
             var position = ScreenPoint(target);
             var data = Data(target, position);
             Pointer(position, true, TouchPhase.Began, Vector2.zero);
+            Deselect(target, data);
             var down = HandlerOf<IPointerDownHandler>(target);
             var click = HandlerOf<IPointerClickHandler>(target);
             Send<IPointerDownHandler>(down, data, (h, d) => h.OnPointerDown(d));
@@ -76,6 +85,7 @@ namespace UnityEngine.EventSystems
         {
             var data = Data(target, from);
             Pointer(from, true, TouchPhase.Began, Vector2.zero);
+            Deselect(target, data);
             var down = HandlerOf<IPointerDownHandler>(target);
             var drag = HandlerOf<IDragHandler>(target);
             Send<IPointerDownHandler>(down, data, (h, d) => h.OnPointerDown(d));

@@ -68,6 +68,8 @@ namespace StoryPlayer.Arkanoid
 
         private bool m_SentClickEvent;
 
+        public ArkanoidPaddleRenderer() { }
+
         public ArkanoidPaddleRenderer(SpriteRenderer spriteRenderer)
         {
             m_SpriteRenderer = spriteRenderer;

@@ -6,7 +6,8 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed partial class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
+        [SerializeField] RenderMode m_RenderMode;
+        public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
