@@ -112,6 +112,8 @@ namespace PeldaNorPlayer
             Set(page, "_SavedMessage", new GameObject("Saved").AddComponent<UnityEngine.UI.Text>());
             storeGO.SetActive(true);
             go.SetActive(true);
+            // The same content's Creator colouring book (ContentManager.OpenCreator's "Creator Bundle").
+            CreatorScenes.AddTo();
             return container.transform;
         }
 

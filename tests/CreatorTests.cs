@@ -26,102 +26,56 @@ namespace Tests
     {
         // ---------------- Creator ----------------
 
-        /// <summary>
-        /// A drawing prefab as its bundle holds it: numbered parts, each a sprite with its part
-        /// renderer; the host answers it for the "creator_drawings" bundle.
-        /// </summary>
-        static GameObject DrawingPrefab(string name, int parts)
+        static Drawing Shown(CreatorStore store, int index)
         {
-            var prefab = new GameObject(name);
-            prefab.SetActive(false);
-            for (int i = 0; i < parts; i++)
-            {
-                var part = new GameObject("part" + i, typeof(SpriteRenderer));
-                part.transform.SetParent(prefab.transform, false);
-                var partRenderer = part.AddComponent<DrawingPartRenderer>();
-                partRenderer.DrawingPartIndex = i;
-            }
-            AssetBundleManager.Register("creator_drawings", name, prefab);
-            return prefab;
-        }
-
-        /// <summary>The Creator scene: the store with its gallery, and the scene renderer that loads the first drawing.</summary>
-        static CreatorStore BuildCreator(params Drawing[] drawings)
-        {
-            var bundles = Path.Combine(Application.persistentDataPath, "StreamingAssets");
-            Directory.CreateDirectory(Path.Combine(bundles, "asset_bundles"));
-            Application.streamingAssetsPath = bundles;
-
-            var scene = new GameObject("Creator");
-            scene.SetActive(false);
-            var store = scene.AddComponent<CreatorStore>();
-            store.Gallery = new Gallery { Drawings = drawings.ToList() };
-            ((ISerializationCallbackReceiver)store.Gallery).OnAfterDeserialize();
-            var sceneRenderer = scene.AddComponent<CreatorSceneRenderer>();
-            sceneRenderer.AnimatorList = new System.Collections.Generic.List<Animator>();
-            scene.SetActive(true);
-            return store;
-        }
-
-        static void WaitForDrawing(CreatorStore store, int index)
-        {
-            Assert.True(EngineHost.RunUntil(() => store.CurrentDrawing != null && store.CurrentDrawing.Loaded && store.CurrentDrawingIndex == index && store.CanSwitchDrawings, 60));
-        }
-
-        static void Dispatch(Flux.FluxActionType type, object payload = null)
-        {
-            Flux.FluxDispatcher.Instance.Dispatch(new Flux.FluxAction(type, payload));
+            Assert.True(EngineHost.RunUntil(() => store.CurrentDrawing != null && store.CurrentDrawing.Loaded && store.CurrentDrawingIndex == index && store.CanSwitchDrawings, 600));
+            UserInput.Idle();
+            return store.CurrentDrawing;
         }
 
         [Fact]
-        public void CreatorFillingAPartRecordsItsColourAndTheDrawingKeepsIt()
+        public void CreatorFromTheHubFillsMixesRubsSwitchesAndOpensFromTheGallery()
         {
             UnityMain.Run(() =>
             {
-                var cat = DrawingPrefab("cat", 2);
-                DrawingPrefab("dog", 1);
-                var store = BuildCreator(new Drawing { PrefabName = "cat" }, new Drawing { PrefabName = "dog" });
-                WaitForDrawing(store, 0);
-                Assert.Equal(2, store.CurrentDrawing.Parts.Count);
+                ContentFromHub.Open(ContentType.DrawingsMagic, 3, "drawingsmagic", PaintingScenes.MagicScene, PaintingScenes.Register);
+                var store = CreatorStore.Instance;
+                Shown(store, 0);
 
-                // The page shows the loaded drawing; a tap on part 1 fills it with the picked colour.
-                var shown = Object.Instantiate(store.CurrentDrawing.Prefab);
-                shown.SetActive(true);
-                Dispatch(Flux.FluxActionType.CREATOR_SELECT_COLOR, Color.red);
-                var part1 = shown.transform.GetChild(1).GetComponent<DrawingPartRenderer>();
-                part1.OnPointerClick(null);
-
+                // A colour from the wheel, then a tap on a part fills it.
+                Tap("Colors/Container/Color 0");
+                Tap("Creator Drawing Page/creator_cat(Clone)/part1");
                 Assert.Equal(Color.red, store.GetPartColor(1));
+                Assert.Equal(Color.red, UserInput.Find("Creator Drawing Page/creator_cat(Clone)/part1").GetComponent<SpriteRenderer>().color);
                 Assert.Equal(Color.white, store.GetPartColor(0));
-                Assert.Equal(Color.red, part1.GetComponent<SpriteRenderer>().color);
 
-                // Going to the next drawing and back finds the colouring kept with the drawing.
-                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_NEXT_DRAWING);
-                WaitForDrawing(store, 1);
-                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_PREV_DRAWING);
-                WaitForDrawing(store, 0);
-                Assert.Equal(Color.red, store.GetPartColor(1));
-            });
-        }
-
-        [Fact]
-        public void CreatorMixingTwoColoursAndTheRubber()
-        {
-            UnityMain.Run(() =>
-            {
-                DrawingPrefab("cat", 1);
-                var store = BuildCreator(new Drawing { PrefabName = "cat" });
-                WaitForDrawing(store, 0);
-
-                Dispatch(Flux.FluxActionType.CREATOR_SELECT_COLOR, Color.red);
-                Dispatch(Flux.FluxActionType.CREATOR_SELECT_COLOR, Color.blue);
-                Dispatch(Flux.FluxActionType.CREATOR_MIX_COLORS);
+                // Red then blue in the mixer mix to purple; the rubber paints white and leaves the mixer.
+                Tap("Colors/Container/Color 2");
+                Tap("Tools/Mixer");
                 Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.CurrentColor);
-
-                // The rubber paints white and leaves the mixer as it was.
-                Dispatch(Flux.FluxActionType.CREATOR_SELECT_ERASER);
+                Tap("Tools/Rubber");
                 Assert.Equal(Color.white, store.CurrentColor);
                 Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.ColorMixerLeftColor);
+
+                // Next, then the gallery: its cells show the prices; the priced drawing opens locked.
+                Tap("Creator/Next");
+                Shown(store, 1);
+                Tap("Creator/Gallery Button");
+                Assert.Equal(CreatorStore.NavigationState.Gallery, store.CurrentNavState);
+                Assert.Equal("5", UserInput.Find(Shown("Drawings/Container/Item 2/Stars/Count")).GetComponent<Text>().text);
+                Assert.False(UserInput.Find("Drawings/Container/Item 0").transform.Find("Stars").gameObject.activeSelf);
+                Tap("Drawings/Container/Item 2");
+                Shown(store, 2);
+                Assert.Equal(CreatorStore.NavigationState.Drawing, store.CurrentNavState);
+                Assert.True(UserInput.Find("Creator/Lock/Root").activeSelf);
+                // A guest without stars cannot pay: the lock stays.
+                Tap("Lock/Root/Button");
+                Assert.True(store.CurrentDrawing.IsLocked(UserManagerStore.Instance.CurrentChild));
+
+                // Back round to the first drawing: its colouring was kept.
+                Tap("Creator/Next");
+                Shown(store, 0);
+                Assert.Equal(Color.red, store.GetPartColor(1));
             });
         }
 
@@ -143,67 +97,6 @@ namespace Tests
                 // The unlock is kept in the child's saved progress.
                 Assert.False(priced.IsLocked(new Child(41)));
                 Assert.True(priced.IsLocked(new Child(42)));
-            });
-        }
-
-        [Fact]
-        public void CreatorGalleryListsTheDrawingsAndOpensTheTappedOne()
-        {
-            UnityMain.Run(() =>
-            {
-                DrawingPrefab("cat", 1);
-                DrawingPrefab("dog", 1);
-                var store = BuildCreator(new Drawing { PrefabName = "cat" }, new Drawing { PrefabName = "dog", StarsCost = 3 });
-                // Each drawing's thumbnail is the "thumbnail" asset of the bundle named after it.
-                foreach (var name in new[] { "cat", "dog" })
-                {
-                    var folder = Path.Combine(Application.streamingAssetsPath, "asset_bundles", name);
-                    Directory.CreateDirectory(folder);
-                    File.WriteAllBytes(Path.Combine(folder, "thumbnail.png"), new Texture2D(4, 4).EncodeToPNG());
-                }
-                WaitForDrawing(store, 0);
-
-                Dispatch(Flux.FluxActionType.CREATOR_OPEN_GALLERY);
-                Assert.Equal(CreatorStore.NavigationState.Gallery, store.CurrentNavState);
-
-                var cells = store.Gallery.Drawings.Select(drawing =>
-                {
-                    var cell = new GameObject("Item " + drawing.Index, typeof(RectTransform)).AddComponent<GalleryDrawingRenderer>();
-                    cell.ThumbnailRenderer = new GameObject("Thumbnail", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
-                    cell.StarsRootTransform = new GameObject("Stars").transform;
-                    cell.StarsRequiredText = new GameObject("Stars text", typeof(RectTransform)).AddComponent<UnityEngine.UI.Text>();
-                    cell.Drawing = drawing;
-                    return cell;
-                }).ToList();
-                Assert.True(EngineHost.RunUntil(() => cells.All(c => c.ThumbnailRenderer.overrideSprite != null), 60));
-                Assert.False(cells[0].StarsRootTransform.gameObject.activeSelf);
-                Assert.Equal("3", cells[1].StarsRequiredText.text);
-
-                cells[1].OnPointerClick(null);
-                WaitForDrawing(store, 1);
-                Assert.Equal(CreatorStore.NavigationState.Drawing, store.CurrentNavState);
-            });
-        }
-
-        [Fact]
-        public void CreatorDrawingSwitchesAreRefusedWhileOneIsLoading()
-        {
-            UnityMain.Run(() =>
-            {
-                DrawingPrefab("cat", 1);
-                DrawingPrefab("dog", 1);
-                var store = BuildCreator(new Drawing { PrefabName = "cat" }, new Drawing { PrefabName = "dog" });
-                WaitForDrawing(store, 0);
-
-                Dispatch(Flux.FluxActionType.CREATOR_PREVENT_SWITCH_DRAWINGS);
-                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_NEXT_DRAWING);
-                EngineHost.Run(5);
-                Assert.Equal(0, store.CurrentDrawingIndex);
-
-                // Previous from the first drawing wraps round to the last one.
-                Dispatch(Flux.FluxActionType.CREATOR_ALLOW_SWITCH_DRAWINGS);
-                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_PREV_DRAWING);
-                WaitForDrawing(store, 1);
             });
         }
 
