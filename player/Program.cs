@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 namespace PeldaNorPlayer
 {
     /// <summary>
-    /// The Unity player's part: loads the start scene and steps the frame loop until the hub scene
+    /// The Unity player's part: starts the app's server stand-in, loads the start scene and steps the frame loop until the hub scene
     /// is open, tapping OK on a message box that waits for the user, then runs the user's input from
     /// standard input, one command a line (UserInput), and quits at its end. The log goes to the console.
     /// </summary>
@@ -31,12 +31,18 @@ namespace PeldaNorPlayer
             DrawingsScenes.Register();
             PaintingScenes.Register();
             StoryMakerScenes.Register();
+            // The app's server (its stand-in) on a free port; the app reads the links file from the player's
+            // StreamingAssets, a copy of the app's pointing at it.
+            Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            using var server = PeldaNorServer.LoopbackServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;
             for (int frame = 0; frame < MaxFrames; frame++)
             {
                 EngineHost.Step();
+                // The frames take time, as on the device, while the server's replies arrive.
+                System.Threading.Thread.Sleep(1);
 
                 // The user reads the box for a moment, then taps OK.
                 var box = StartScenes.ShownMessageBox();
