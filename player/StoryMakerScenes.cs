@@ -41,8 +41,12 @@ namespace PeldaNorPlayer
         /// <summary>The story templates a child picks from: story files of the project's StreamingAssets.</summary>
         public static StoryMakersCatalogStoryTemplate[] StoryTemplates()
         {
-            var folder = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "StoryMakers", "forest");
-            return new[] { new StoryMakersCatalogStoryTemplate { Name = "Forest", URL = new Uri(Path.Combine(folder, "story.json")).AbsoluteUri } };
+            var folder = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "StoryMakers");
+            return new[]
+            {
+                new StoryMakersCatalogStoryTemplate { Name = "Forest", URL = new Uri(Path.Combine(folder, "forest", "story.json")).AbsoluteUri },
+                new StoryMakersCatalogStoryTemplate { Name = "Playground", URL = new Uri(Path.Combine(folder, "playground", "story.json")).AbsoluteUri },
+            };
         }
 
         static void StoryMakerScene()
