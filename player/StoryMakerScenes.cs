@@ -65,6 +65,8 @@ namespace PeldaNorPlayer
             scene.BackgroundAnimator = canvas.AddComponent<Animator>();
             scene.AvatarDatabase = avatars;
             scene.CloseSceneButton = Add<Button>(canvas, "Close");
+            // The close button leaves the content, back to where the child came from.
+            scene.CloseSceneButton.onClick.AddListener(ContentManager.CloseExternalContent);
             scene.ShelfRenderer = Shelf(canvas, prefabs, scene, avatars);
             scene.AvatarRenderer = AvatarSelection(canvas, prefabs, avatars);
             scene.StoryCreationRenderer = StoryCreation(canvas, prefabs);
