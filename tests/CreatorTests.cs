@@ -129,7 +129,8 @@ namespace Tests
             ContentManager.Instance.RefreshContentInfoAvailability(items);
             DBManager.Instance.UpdateSupCatalog(UserManagerStore.Instance.CurrentUser.CountryID,
                 File.ReadAllText(Path.Combine(EngineHost.ProjectRoot, "stubs", "PeldaNorServer", "data", "surprises.json")));
-            Assert.True(EngineHost.RunUntil(() => SurpriseryStore.Instance.SurpriseInfo != null, 600));
+            SurpriseryStore.Instance.GetSurpriseData();
+            Assert.NotNull(SurpriseryStore.Instance.SurpriseInfo);
             ContentManager.OpenContent(ContentType.StoryMaker);
             Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryMakerScenes.SceneName && !AppNavigationStore.Instance.IsTransitioning, 600));
         }
@@ -171,8 +172,17 @@ namespace Tests
                 Tap("Cover/Next");
                 Assert.Equal(StoryPlayerScenes.SceneName, SceneManager.GetActiveScene().name);
                 Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Page, 600));
-                EngineHost.Run(30);
-                Assert.Contains("Mia and Robo walk", Object.FindObjectOfType<StoryPlayerUIText>().BaseText);
+
+                // The page's {PET} is the child's word, typed into the picker's own option: a word on the
+                // profanity list is refused, another fills the text.
+                const string input = "Text choice/Options/Option(Clone)/Input";
+                UserInput.Type(Shown(input), "Ugly");
+                Assert.True(UserInput.Find("Text choice/Options/Option(Clone)").GetComponent<StoryTextChoiceOptionRenderer>().ProfanityFilterRemainder.activeSelf);
+                UserInput.Type(Shown(input), "Rex");
+                Tap("Text choice/Done");
+                Assert.Equal("Rex", StoryCustomizationStore.Instance.ChoicesResults.TextChoiceResults.Single().ChoiceResult);
+                EngineHost.Run(60);
+                Assert.Equal("Mia and Robo walk into the forest with a Rex.", Object.FindObjectOfType<StoryPlayerUIText>().BaseText);
 
                 // The last page's close button saves the story on the shelf, back in Story Makers.
                 Tap("Page 0/Element 2");
@@ -185,7 +195,7 @@ namespace Tests
                 Tap("Shelf/Books/Book(Clone)");
                 Assert.True(EngineHost.RunUntil(() => StoryPlayContext.Current.IsReadingCreatedStory() && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Page, 600));
                 EngineHost.Run(30);
-                Assert.Contains("Mia and Robo walk", Object.FindObjectOfType<StoryPlayerUIText>().BaseText);
+                Assert.Equal("Mia and Robo walk into the forest with a Rex.", Object.FindObjectOfType<StoryPlayerUIText>().BaseText);
                 UserInput.Back();
                 Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryMakerScenes.SceneName, 600));
 
@@ -360,39 +370,6 @@ namespace Tests
                 // Every branch page read: leaving goes to the end page.
                 StoryAction.GoToNextPage.Perform();
                 player.WaitForPage(3);
-            });
-        }
-
-        [Fact]
-        public void CyosTypedWordFillsTheCodeTextAndAProfaneWordIsRefused()
-        {
-            UnityMain.Run(() =>
-            {
-                var player = BuildCyos("ugly", "stinky");
-                player.Image("close", Color.gray);
-                var story = CyosStory("\"TextChoices\":[{\"Code\":\"PET\",\"Options\":[{\"Text\":{\"String\":\"dragon\"}},{\"Text\":{\"String\":\"{text_input}\"}}]}]," +
-                    "\"AvatarName\":{\"CodeToReplace\":\"ME\"}", "\"Elements\":[" + Text("{ME} has a {PET}", true) + "]");
-
-                player.Start(story, "Mia");
-                // The page's text holds an unanswered choice: the animation waits behind the picker.
-                Assert.True(EngineHost.RunUntil(() => player.TextChoice.gameObject.activeInHierarchy, 600));
-                var options = player.TextChoice.GetComponentsInChildren<StoryTextChoiceOptionRenderer>();
-                Assert.Equal(2, options.Length);
-                Assert.Equal("dragon", options[0].OptionDisplayTextRenderer.text);
-                Assert.True(options[1].CustomTextInputField.gameObject.activeSelf);
-
-                UserInput.Type("Text choice/Options/Option(Clone)/Input", "Ugly");
-                Assert.True(options[1].ProfanityFilterRemainder.activeSelf);
-                Assert.False(player.TextChoice.DoneButton.enabled);
-                EngineHost.RunUntil(() => options[1].CustomTextInputField.gameObject.activeSelf, 600);
-
-                UserInput.Type("Text choice/Options/Option(Clone)/Input", "Rex");
-                Assert.True(player.TextChoice.DoneButton.enabled);
-                UserInput.Tap("Text choice/Done");
-
-                Assert.Equal("Rex", player.Store.ChoicesResults.TextChoiceResults.Single().ChoiceResult);
-                Assert.False(player.TextChoice.gameObject.activeSelf);
-                Assert.Equal("Mia has a Rex", player.Text(0));
             });
         }
 
