@@ -256,14 +256,35 @@ namespace Tests
         static Vector2[] StepTriangle { get { return Polygon(new Vector2(100, 100), 85, 3); } }
         #endregion
 
+        /// <summary>The content's resources bundle beside its bundle, holding these prefabs.</summary>
+        public static void ResourcesBundle(string bundle, params string[] prefabs)
+        {
+            string folder = System.IO.Path.Combine(Application.persistentDataPath, "StreamingAssets", MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            System.IO.Directory.CreateDirectory(folder);
+            using (var zip = System.IO.Compression.ZipFile.Open(System.IO.Path.Combine(folder, bundle + "_resources"), System.IO.Compression.ZipArchiveMode.Create))
+                foreach (var prefab in prefabs) zip.CreateEntry(prefab + ".prefab");
+        }
+
         [Fact]
-        public void AnimatedTheHubOpensTheDrawingSceneWithItsStore()
+        public void AnimatedOpensWithTheBundlesSheetsTurnsThemAndClosesToTheHub()
         {
             UnityMain.Run(() =>
             {
+                ResourcesBundle("drawingsanimated", PeldaNorPlayer.DrawingsScenes.SheetNames);
                 ContentFromHub.Open(ContentType.DrawingsAnimated, 12, "drawingsanimated", PeldaNorPlayer.DrawingsScenes.AnimatedScene, PeldaNorPlayer.DrawingsScenes.Register);
-                Assert.True(ADStore.InstanceExists);
-                Assert.Equal(AppNavigationStore.Instance.ActiveContent.DirPath, ADStore.Instance.AppContextData.ContentSavePath);
+                var holder = UnityEngine.Object.FindObjectOfType<ADSheetHolder>();
+                Assert.True(EngineHost.RunUntil(() => holder.CurrentSheet != null, 10));
+                Assert.Equal("Shapes(Clone)", holder.CurrentSheet.name);
+                PeldaNorPlayer.UserInput.Tap("Canvas/Next");
+                Assert.Equal("Snowman(Clone)", holder.CurrentSheet.name);
+                PeldaNorPlayer.UserInput.Tap("Canvas/Previous");
+                PeldaNorPlayer.UserInput.Tap("Canvas/Previous");
+                Assert.Equal("Snowman(Clone)", holder.CurrentSheet.name);
+                Assert.Null(GameObject.Find("Drawing0"));
+
+                PeldaNorPlayer.UserInput.Tap("Canvas/Close");
+                Assert.Equal(PeldaNorPlayer.StartScenes.HubScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                Assert.False(ADStore.InstanceExists);
             });
         }
 
@@ -402,14 +423,13 @@ namespace Tests
                 var stroke = GameObject.Find("Drawing0");
                 Assert.NotSame(Get<Sprite[]>(scene.Sheet, "_steps")[0], scene.Holder.CenterStepImage.sprite);
 
-                Get<Button>(scene.TopLayer, "_ResetBtn").OnSubmit(null);
-                EngineHost.Step();
+                PeldaNorPlayer.UserInput.Tap("Canvas/Reset");
                 Assert.True(stroke == null);
                 Assert.Contains(scene.Events.Events, e => e is ADReset);
                 Assert.Same(Get<Sprite[]>(scene.Sheet, "_steps")[0], scene.Holder.CenterStepImage.sprite);
 
                 var savePath = scene.Store.AppContextData.ContentSavePath;
-                Get<Button>(scene.TopLayer, "_CloseBtn").OnSubmit(null);
+                PeldaNorPlayer.UserInput.Tap("Canvas/Close");
                 Assert.Equal(1, scene.Host.Closed);
                 Assert.False(ADStore.InstanceExists);
                 Assert.Empty(scene.Host.Saved);
@@ -457,9 +477,8 @@ namespace Tests
                 Assert.False(scene.Sheet.IsDone);
                 Assert.Empty(scene.Events.Events.OfType<ADDrawingComplete>());
 
-                scene.Holder.DoneButton.OnSubmit(null);
+                PeldaNorPlayer.UserInput.Tap("Canvas/Done");
                 Assert.False(scene.Holder.DoneButton.gameObject.activeSelf);
-                EngineHost.Run(2);
                 Assert.True(scene.Sheet.IsDone);
                 Assert.Equal(new[] { "Head", "Body" }, new[] { headStroke.name, bodyStroke.name });
                 Assert.Single(scene.Events.Events.OfType<ADDrawingComplete>());
@@ -511,15 +530,10 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var scene = new PDScene();
-                scene.Drawing.LayerMask = 1;
-                scene.Drawing.MousePointer.layer = 2;
-                var wall = Child(scene.Root, "Wall");
-                wall.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
-                wall.AddComponent<PDPreventDraw>();
                 EngineHost.Run(3);
 
-                // A press on the blocked object draws nothing.
-                scene.Draw(Walk(Polygon(Centre, 50, 8)));
+                // A press on the ground draws nothing.
+                scene.Draw(Walk(Polygon(new Vector2(960, 40), 30, 8)));
                 Assert.Equal(0, scene.Drawing.CloneNumber);
                 Assert.Equal(0, scene.Shapes.childCount);
 
