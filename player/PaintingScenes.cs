@@ -171,6 +171,8 @@ namespace PeldaNorPlayer
             storeGO.SetActive(true);
             go.SetActive(true);
             layers.SetActive(true);
+            // The same content's Creator colouring book (ContentManager.OpenCreator's "Creator Bundle").
+            CreatorScenes.AddTo();
             return container.transform;
         }
 
