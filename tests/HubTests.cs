@@ -63,18 +63,13 @@ namespace Tests
             // The navigator drops requests until its scene change has finished.
             Assert.True(EngineHost.RunUntil(() => !AppNavigationStore.Instance.IsTransitioning, 600));
             EngineHost.Run(10);
-            Dispatch(new MKOpenHub());
+            ContentManager.CloseExternalContent();
             Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 600));
         }
 
         static HubIslandRenderer Island(HubNavigatorStore hub, string title)
         {
             return hub.Islands.First(i => i.Item.EnglishTitle == title);
-        }
-
-        static void Dispatch(IFluxAction action)
-        {
-            MKDispatcher.Instance.Dispatch(action);
         }
 
         [Fact]
