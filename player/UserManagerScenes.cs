@@ -88,6 +88,8 @@ namespace PeldaNorPlayer
                 part.transform.parent.SetParent(login.LoginPanel.transform, false);
             foreach (var method in new[] { "Login", "ForgotPassword", "Register", "About" })
                 Tapped(login.LoginPanel.transform, method, login, method);
+            // The forgotten-password step: the email, sent when its editing ends.
+            Child(login.ForgotW1Panel.transform, "RecoveryEmail").AddComponent<InputField>().onEndEdit.AddListener(login.RecoverPassword);
 
             var menubar = root.GetComponentInChildren<MenubarRenderer>(true);
             foreach (var method in new[] { "ShowAvatarList", "ShowSettings", "ShowAbout", "ShowChildSettings" })

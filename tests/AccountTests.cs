@@ -196,6 +196,12 @@ namespace Tests
                 Assert.Equal(UserManagerRenderState.Login, Store.RenderState);
                 if (StartScenes.ShownMessageBox() != null) PressOk();
 
+                // A forgotten password is sent to the account's email.
+                UserInput.Tap("LoginPanel/ForgotPassword");
+                UserInput.Type("ForgotW1Panel/RecoveryEmail", "ana@mail.test");
+                RunUntil(() => server.Received.Any(r => r.StartsWith("PASSWORDRECOVERY")) && Object.FindObjectOfType<LoginRenderer>().ForgotW2Panel.activeSelf);
+                UserInput.Back();
+
                 TypeLogin("ana@mail.test", "secret1");
                 RunUntil(() => !Store.CurrentUser.IsGuest);
                 Assert.Equal("ana@mail.test", Store.CurrentUser.Email);
