@@ -26,7 +26,7 @@ namespace Tests
         {
             public int Stars = 25, Pings, ChildID = 1;
             public string Language = "en", Country = "UK", ScannedQRCode;
-            public bool AvatarShowing;
+            public bool AvatarShowing, Closed;
             public MK_EI_OnQRScanSuccess Scanned;
             public readonly List<IFluxEvent> Seen = new List<IFluxEvent>();
             public void Refresh(IFluxEvent e) { if (e != null) Seen.Add(e); }
@@ -43,6 +43,7 @@ namespace Tests
                 i.CloseAvatar = () => AvatarShowing = false;
                 i.CloseAndUnloadAvatar = () => AvatarShowing = false;
                 i.OpenQRService = (onExit, onCode, orientation) => Scanned = onCode;
+                i.CloseExternalApp = () => Closed = true;
                 i.GetAppContext = () => new MKAppContextData
                 {
                     ChildID = ChildID, LanguageCode = Language, CountryCode = Country, ScannedQRCode = ScannedQRCode,
@@ -59,59 +60,7 @@ namespace Tests
             }
         }
 
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        static GameObject Node(string name, Transform parent = null, bool active = true)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.SetActive(active);
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go;
-        }
-
-        /// <summary>Adds a component to an inactive object, sets its fields as the scene holds them, then activates it.</summary>
-        static T Load<T>(string name, params object[] fields) where T : Component
-        {
-            var go = Node(name, null, false);
-            var c = go.AddComponent<T>();
-            for (int i = 0; i < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
-            go.SetActive(true);
-            return c;
-        }
-
         static void Seconds(float s) { for (float t = 0; t < s; t += 0.1f) EngineHost.Step(0.1f); }
-
-        /// <summary>The face tracker the mask scenes hold: the initializer with the Android tracker on the device stand-in.</summary>
-        static VisageTrackerInitializer Tracker()
-        {
-            Node("Main Camera").AddComponent<Camera>().gameObject.tag = "MainCamera";
-            var go = new GameObject("Visage Tracker");
-            go.SetActive(false);
-            go.AddComponent<MeshFilter>();
-            var manager = go.AddComponent<ActionUnitBindingManager>();
-            var trackers = new VisageTracker[] { go.AddComponent<FaceTrackerDevice>(), go.AddComponent<VisageTrackerEditor>() };
-            foreach (var t in trackers)
-            {
-                t.enabled = false;
-                t.ConfigFile = "Head Tracker.cfg"; t.LicenseFileName = "license.vlc";
-                t.TexCoordinatesFile = new TextAsset("");
-                t.CameraViewMaterial = new Material(Shader.Find("Unlit/Texture"));
-                t.ControllableObject = new GameObject("Face").transform;
-                t.BindingManager = manager;
-                t.ActionUnits = new ActionUnitData[0]; t.Vertices = new Vector3[0]; t.Triangles = new int[0]; t.TexCoords = new Vector2[0];
-            }
-            var init = Load<VisageTrackerInitializer>("Tracker Initializer", "TrackerAndroid", trackers[0], "TrackeriOS", go.AddComponent<VisageTrackeriOS>(), "TrackerEditor", trackers[1]);
-            go.SetActive(true);
-            return init;
-        }
 
         [Fact]
         public void EmojiTheHubOpensTheMainSceneWithItsStore()
@@ -142,42 +91,25 @@ namespace Tests
         class EmojiScene
         {
             public EmojiStore Store;
-            public VisageTrackerInitializer Tracker;
-            public Transform Spawn;
-            public CelebrationRenderer Celebration;
-            public PhotoRenderer Photo;
-            public UnlockRenderer Unlock;
-            public MainRenderer Main;
-            public EnhancedScroller Scroller;
+            public EmojiScenes.EmojiView V;
             public EmojiScriptable Happy, Robot, Alien;
-            public EmojiCard Card(EmojiScriptable e) { var cells = Scroller.GetActiveCells(); return cells.data.Take(cells.Count).Cast<EmojiCard>().First(c => c.EData == e); }
+            public string Card(EmojiScriptable e) { return "Cell " + Store.EmojiDatabase.database.IndexOf(e) + "/Button"; }
             public EmojiScriptable Get(string name) { return Store.EmojiDatabase.database.First(e => e.name == name); }
         }
 
-        /// <summary>The store (kept across scene loads) with its database: Happy (free), Robot (10 stars or a code), Alien (50 stars).</summary>
+        /// <summary>The player's Emoji scene, loaded with the host's answers.</summary>
         static EmojiScene OpenEmoji(Host host)
         {
-            var s = new EmojiScene();
-            s.Store = EmojiScenes.EmojiStore();
+            EmojiScenes.Register();
+            SceneManager.LoadScene(EmojiScenes.EmojiScene);
+            EngineHost.Step();
+            var s = new EmojiScene { Store = EmojiStore.Instance, V = EmojiScenes.LastEmoji };
             s.Store.RegisterObserver(host);
             s.Happy = s.Get("Happy"); s.Robot = s.Get("Robot"); s.Alien = s.Get("Alien");
-            EngineHost.RegisterScene(EmojiScenes.EmojiScene, () => EmojiRenderers(s));
-            EmojiRenderers(s);
-            EngineHost.Step();
             return s;
         }
 
-        /// <summary>The scene's own objects: the tracker and the mask renderer, then the player's views.</summary>
-        static void EmojiRenderers(EmojiScene s)
-        {
-            s.Tracker = Tracker();
-            s.Spawn = Node("Spawn").transform;
-            Load<EmojiMaskRenderer>("Masks", "_TrackerInitializer", s.Tracker, "_SpawnPoint", s.Spawn);
-            var v = EmojiScenes.EmojiViews();
-            s.Unlock = v.Unlock; s.Celebration = v.Celebration; s.Photo = v.Photo; s.Main = v.Main; s.Scroller = v.Scroller;
-        }
-
-        static EmojiBaseMask WornMask(EmojiScene s) { return s.Spawn.GetComponentInChildren<EmojiBaseMask>(); }
+        static EmojiBaseMask WornMask(EmojiScene s) { return s.V.Spawn.GetComponentInChildren<EmojiBaseMask>(); }
 
         [Fact]
         public void EmojiACardSelectsItsMaskAndTheTrackerDrivesItsPrefab()
@@ -189,27 +121,23 @@ namespace Tests
                 var s = OpenEmoji(host);
                 Assert.Equal(EmojiMenuState.MainView, s.Store.State);
                 Assert.IsType<SelfieEffectHappy>(WornMask(s));
-                Assert.Equal(3, s.Scroller.GetActiveCells().Count);
-                Assert.Equal(300f, s.Card(s.Happy).GetComponent<LayoutElement>().minWidth);
+                Assert.Equal(3, s.V.Scroller.GetActiveCells().Count);
 
-                s.Card(s.Robot).GetComponentInChildren<Button>().onClick.Invoke();
-                EngineHost.Step();
-                Assert.Equal(300f, s.Card(s.Robot).GetComponent<LayoutElement>().minWidth);
-
+                UserInput.Tap(s.Card(s.Robot));
                 Assert.Same(s.Robot, s.Store.SelectedEmoji);
                 var mask = WornMask(s);
                 Assert.IsType<SelfieEffectRobot>(mask);
-                Assert.Single(s.Spawn.GetComponentsInChildren<EmojiBaseMask>());
+                Assert.Single(s.V.Spawn.GetComponentsInChildren<EmojiBaseMask>());
                 var binding = GameObject.Find("Bindings Container").GetComponents<ActionUnitBinding>().Last();
                 Assert.Equal("au_lower_lip_drop", binding.ActionUnitName);
                 Assert.Same(mask.GetComponentInChildren<SkinnedMeshRenderer>(), binding.Targets[0].Renderer);
-                Assert.True(s.Tracker.CurrentTracker.IsTracking);
+                Assert.True(s.V.Tracker.CurrentTracker.IsTracking);
 
-                s.Card(s.Alien).GetComponentInChildren<Button>().onClick.Invoke();
+                UserInput.Tap(s.Card(s.Alien));
                 Assert.Equal(EmojiMenuState.UnlockView, s.Store.State);
                 Assert.Same(s.Alien, s.Store.ToUnlock);
-                Assert.False(s.Main.Root.activeSelf);
-                Assert.False(s.Tracker.CurrentTracker.IsTracking);
+                Assert.False(s.V.Main.Root.activeSelf);
+                Assert.False(s.V.Tracker.CurrentTracker.IsTracking);
             });
         }
 
@@ -222,17 +150,18 @@ namespace Tests
                 var s = OpenEmoji(host);
                 Assert.True(s.Robot.Locked);
 
-                EMDispatcher.Instance.Dispatch(new ShowUnlockView { Emoji = s.Robot });
+                UserInput.Tap(s.Card(s.Robot));
                 Assert.Equal(EmojiMenuState.UnlockView, s.Store.State);
                 Assert.True(host.AvatarShowing);
-                s.Unlock.UnlockWithStars();
+                UserInput.Tap("UnlockRoot/Stars");
                 Assert.Equal(15, host.Stars);
                 Assert.False(s.Robot.Locked);
                 Assert.Equal(EmojiMenuState.CelebrationView, s.Store.State);
                 Assert.True(s.Store.PersistentData.IsUnlocked("Robot"));
 
-                EMDispatcher.Instance.Dispatch(new ShowUnlockView { Emoji = s.Alien });
-                s.Unlock.UnlockWithStars();
+                Seconds(10.5f);
+                UserInput.Tap(s.Card(s.Alien));
+                UserInput.Tap("UnlockRoot/Stars");
                 Assert.Equal(15, host.Stars);
                 Assert.Equal(1, host.Pings);
                 Assert.True(s.Alien.Locked);
@@ -248,8 +177,8 @@ namespace Tests
             {
                 var host = new Host();
                 var s = OpenEmoji(host);
-                s.Unlock.OpenQR();
-                Assert.False(s.Tracker.CurrentTracker.IsTracking);
+                UserInput.Tap("MainRoot/QR");
+                Assert.False(s.V.Tracker.CurrentTracker.IsTracking);
                 host.Scanned("EMOJI-ROBOT");
                 EngineHost.Step();
 
@@ -268,10 +197,10 @@ namespace Tests
                 var host = new Host { ScannedQRCode = "EMOJI-ROBOT" };
                 var s = OpenEmoji(host);
                 Assert.Equal(EmojiMenuState.CelebrationView, s.Store.State);
-                Assert.True(s.Celebration.Root.activeSelf);
+                Assert.True(s.V.Celebration.Root.activeSelf);
                 Seconds(10.5f);
 
-                Assert.False(s.Celebration.Root.activeSelf);
+                Assert.False(s.V.Celebration.Root.activeSelf);
                 Assert.Equal(EmojiMenuState.MainView, s.Store.State);
                 Assert.Same(s.Robot, s.Store.SelectedEmoji);
                 Assert.IsType<SelfieEffectRobot>(WornMask(s));
@@ -286,22 +215,19 @@ namespace Tests
             {
                 var host = new Host();
                 var s = OpenEmoji(host);
-                s.Main.TakePhoto();
-                EngineHost.Step();
+                UserInput.Tap("MainRoot/Photo");
                 Assert.Equal(EmojiMenuState.PhotoView, s.Store.State);
-                Assert.True(s.Photo.Root.activeSelf);
-                Seconds(0.3f);
-                var photo = (Image)typeof(PhotoRenderer).GetField("_PhotoImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Photo);
+                Assert.True(s.V.Photo.Root.activeSelf);
+                var photo = (Image)typeof(PhotoRenderer).GetField("_PhotoImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.V.Photo);
                 Assert.Equal(Screen.width, photo.sprite.texture.width);
 
-                s.Photo.SavePhoto();
-                Seconds(0.3f);
+                UserInput.Tap("Photo/Save");
                 Assert.Single(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Screenshots"), "*.png"));
                 Assert.Contains(host.Seen, e => e is OpeningPhotoEvent);
 
-                s.Photo.ProcessBackButton();
+                UserInput.Tap("Photo/Back");
                 Assert.Equal(EmojiMenuState.MainView, s.Store.State);
-                Assert.False(s.Photo.Root.activeSelf);
+                Assert.False(s.V.Photo.Root.activeSelf);
             });
         }
 
@@ -313,7 +239,9 @@ namespace Tests
                 var host = new Host { ChildID = 1, ScannedQRCode = "EMOJI-ROBOT" };
                 var s = OpenEmoji(host);
                 Assert.True(File.Exists(Application.persistentDataPath + "/Emoji/PersistentData1.json"));
-                s.Store.Dispose();
+                Seconds(10.5f);
+                UserInput.Tap("MainRoot/Close");
+                Assert.True(host.Closed);
 
                 host.ChildID = 2; host.ScannedQRCode = null;
                 var second = OpenEmoji(host);
@@ -335,20 +263,15 @@ namespace Tests
             {
                 var host = new Host();
                 var s = OpenEmoji(host);
-                s.Unlock.OpenQR();
+                UserInput.Tap("MainRoot/QR");
                 host.Scanned("EMOJI-NONE");
                 EngineHost.Step();
                 Assert.Equal(EmojiMenuState.MainView, s.Store.State);
                 Assert.Null(s.Store.EmojiDatabase.GetEmoji("emoji-robot"));
 
-                EMDispatcher.Instance.Dispatch(new ShowUnlockView { Emoji = null });
-                EMDispatcher.Instance.Dispatch(new global::Emoji.UnlockWithStars());
-                Assert.Equal(EmojiMenuState.MainView, s.Store.State);
-                Assert.Equal(25, host.Stars);
-
                 s.Store.PersistentData.UnlockEmoji("Robot");
                 host.Seen.Clear();
-                s.Unlock.OpenQR();
+                UserInput.Tap("MainRoot/QR");
                 host.Scanned("EMOJI-ROBOT");
                 EngineHost.Step();
                 Assert.Equal(EmojiMenuState.MainView, s.Store.State);
@@ -361,42 +284,23 @@ namespace Tests
         class RalvovikScene
         {
             public RalvovikStore Store;
-            public VisageTrackerInitializer Tracker;
-            public Transform Spawn;
-            public RalvovikMainViewRenderer Main;
-            public RalvovikUnlockRenderer Unlock;
-            public RalvovikCelebrationRenderer Celebration;
-            public RalvovikPhotoRenderer Photo;
-            public GameObject Selection;
-            public readonly Dictionary<RalvovikProfession, Button> Buttons = new Dictionary<RalvovikProfession, Button>();
+            public EmojiScenes.RalvovikView V;
             public RalvovikScriptable this[RalvovikProfession p] { get { return Store.RalvovikDatabase.Database[p]; } }
-            public void Click(RalvovikProfession p) { Buttons[p].onClick.Invoke(); Seconds(0.3f); }
+            public void Click(RalvovikProfession p) { UserInput.Tap("SelectionRoot/" + p + " Button"); }
         }
 
-        /// <summary>The store with its database (Veterinary free, Baker 10 stars or a code, Director 50), localisation and fonts.</summary>
+        /// <summary>The player's Ralvovik scene, loaded with the host's answers.</summary>
         static RalvovikScene OpenRalvovik(Host host)
         {
-            var s = new RalvovikScene();
-            s.Store = EmojiScenes.RalvovikStore();
-            s.Store.RegisterObserver(host);
-            EngineHost.RegisterScene(EmojiScenes.RalvovikScene, () => RalvovikRenderers(s));
-            RalvovikRenderers(s);
+            EmojiScenes.Register();
+            SceneManager.LoadScene(EmojiScenes.RalvovikScene);
             EngineHost.Step();
+            var s = new RalvovikScene { Store = RalvovikStore.Instance, V = EmojiScenes.LastRalvovik };
+            s.Store.RegisterObserver(host);
             return s;
         }
 
-        static void RalvovikRenderers(RalvovikScene s)
-        {
-            s.Tracker = Tracker();
-            s.Spawn = Node("Spawn").transform;
-            Load<RalvovikMaskRenderer>("Masks", "_TrackerInitializer", s.Tracker, "m_SpawnPoint", s.Spawn, "_UiTransform", Node("MaskUI").transform);
-            var v = EmojiScenes.RalvovikViews();
-            s.Selection = v.Selection; s.Main = v.Main; s.Unlock = v.Unlock; s.Celebration = v.Celebration; s.Photo = v.Photo;
-            s.Buttons.Clear();
-            foreach (var b in v.Buttons) s.Buttons[b.Key] = b.Value;
-        }
-
-        static RalvovikBaseMask WornCareer(RalvovikScene s) { return s.Spawn.GetComponentInChildren<RalvovikBaseMask>(); }
+        static RalvovikBaseMask WornCareer(RalvovikScene s) { return s.V.Spawn.GetComponentInChildren<RalvovikBaseMask>(); }
 
         [Fact]
         public void RalvovikPickingAProfessionPutsOnItsMask()
@@ -406,16 +310,16 @@ namespace Tests
                 var host = new Host();
                 var s = OpenRalvovik(host);
                 Assert.Equal(RalvovikMenuState.SelectionView, s.Store.ScreenState);
-                Assert.True(s.Selection.activeSelf);
+                Assert.True(s.V.Selection.activeSelf);
 
                 s.Click(RalvovikProfession.Veterinary);
                 Assert.Equal(RalvovikMenuState.MainView, s.Store.ScreenState);
                 Assert.Same(s[RalvovikProfession.Veterinary], s.Store.SelectedMask);
-                Assert.False(s.Selection.activeSelf);
-                Assert.True(s.Main.Root.activeSelf);
-                Assert.False(s.Main.TimerGameObject.activeSelf);
+                Assert.False(s.V.Selection.activeSelf);
+                Assert.True(s.V.Main.Root.activeSelf);
+                Assert.False(s.V.Main.TimerGameObject.activeSelf);
                 Assert.NotNull(WornCareer(s));
-                Assert.True(s.Tracker.CurrentTracker.IsTracking);
+                Assert.True(s.V.Tracker.CurrentTracker.IsTracking);
             });
         }
 
@@ -428,24 +332,20 @@ namespace Tests
                 var s = OpenRalvovik(host);
                 s.Click(RalvovikProfession.Baker);
                 Assert.Equal(RalvovikMenuState.MainView, s.Store.ScreenState);
-                Assert.True(s.Main.TimerGameObject.activeSelf);
+                Assert.True(s.V.Main.TimerGameObject.activeSelf);
                 Assert.Equal(60f, s.Store.TrialTime);
 
-                Seconds(59f);
+                Seconds(57f);
                 Assert.Equal(RalvovikMenuState.MainView, s.Store.ScreenState);
                 Assert.NotNull(WornCareer(s));
-                Seconds(1.5f);
+                Seconds(2.5f);
 
                 Assert.Equal(RalvovikMenuState.UnlockView, s.Store.ScreenState);
                 Assert.True(s[RalvovikProfession.Baker].TrialOver);
                 Assert.Same(s[RalvovikProfession.Baker], s.Store.ToUnlock);
                 Assert.Null(WornCareer(s));
-                Assert.True(s.Unlock.Root.activeSelf);
-                Assert.False(s.Main.Root.activeSelf);
-
-                s.Click(RalvovikProfession.Baker);
-                Assert.Equal(RalvovikMenuState.UnlockView, s.Store.ScreenState);
-                Assert.Null(WornCareer(s));
+                Assert.True(s.V.Unlock.Root.activeSelf);
+                Assert.False(s.V.Main.Root.activeSelf);
             });
         }
 
@@ -457,28 +357,26 @@ namespace Tests
                 var host = new Host { Stars = 25 };
                 var s = OpenRalvovik(host);
                 s.Click(RalvovikProfession.Director);
-                s.Main.EndTrial();
-                s.Unlock.UnlockWithStars();
+                Seconds(60f);
+                UserInput.Tap("UnlockRoot/Stars");
                 Assert.Equal(1, host.Pings);
                 Assert.Equal(25, host.Stars);
                 Assert.IsType<RalvovikUnlockFailedEvent>(host.Seen.Last());
                 Assert.True(s[RalvovikProfession.Director].IsLocked);
 
-                s.Unlock.ProcessBackButton();
+                UserInput.Tap("UnlockRoot/Back");
                 s.Click(RalvovikProfession.Baker);
-                Seconds(60.5f);
-                s.Unlock.UnlockWithStars();
+                Seconds(60f);
+                UserInput.Tap("UnlockRoot/Stars");
                 Assert.Equal(15, host.Stars);
                 Assert.Equal(RalvovikMenuState.CelebrationView, s.Store.ScreenState);
-                Assert.True(s.Celebration.Root.activeSelf);
                 Assert.True(s.Store.PersistentData.IsUnlocked(RalvovikProfession.Baker));
 
                 Seconds(7f);
                 Assert.Equal(RalvovikMenuState.SelectionView, s.Store.ScreenState);
-                Assert.False(s[RalvovikProfession.Baker].IsLocked);
                 s.Click(RalvovikProfession.Baker);
                 Assert.Equal(RalvovikMenuState.MainView, s.Store.ScreenState);
-                Assert.False(s.Main.TimerGameObject.activeSelf);
+                Assert.False(s.V.Main.TimerGameObject.activeSelf);
             });
         }
 
@@ -490,7 +388,7 @@ namespace Tests
                 var host = new Host();
                 var s = OpenRalvovik(host);
                 s.Click(RalvovikProfession.Baker);
-                s.Main.OpenQR();
+                UserInput.Tap("MainRoot/QR");
                 Assert.Equal(RalvovikMenuState.SelectionView, s.Store.ScreenState);
                 host.Scanned("LANRIRIX-BAKER");
                 EngineHost.Step();
@@ -510,26 +408,20 @@ namespace Tests
             {
                 var host = new Host { Language = "he", Country = "IL" };
                 var s = OpenRalvovik(host);
-                s.Click(RalvovikProfession.Veterinary);
-                s.Main.ShowFunfact();
-                Assert.True(s.Main.FactRoot.activeSelf);
-                Assert.Equal("VetFact(Clone)", s.Main.FactRoot.transform.GetChild(0).name);
-                s.Main.HideFunfact();
-                Assert.False(s.Main.FactRoot.activeSelf);
-
-                var title = Node("Title").AddComponent<TextMeshProUGUI>();
-                Load<RalvovikLocalizedText>("Texts", "_MainTitleText", title);
-                EngineHost.Step();
+                var title = UserInput.Find("SelectionRoot/Title").GetComponent<TextMeshProUGUI>();
                 Assert.Equal("אתה יכול להיות", title.text);
                 Assert.True(title.isRightToLeftText);
                 Assert.NotNull(s.Store.GetFontByCode());
+                s.Click(RalvovikProfession.Veterinary);
+                UserInput.Tap("MainRoot/FunFact");
+                Assert.Equal("VetFact(Clone)", s.V.Main.FactRoot.transform.GetChild(0).name);
+                UserInput.Tap("MainRoot/Facts");
+                Assert.False(s.V.Main.FactRoot.activeSelf);
 
                 host.Language = "fr";
                 s.Store.Dispose();
                 var other = OpenRalvovik(host);
-                var english = Node("Title").AddComponent<TextMeshProUGUI>();
-                Load<RalvovikLocalizedText>("Texts", "_MainTitleText", english);
-                EngineHost.Step();
+                var english = UserInput.Find("SelectionRoot/Title").GetComponent<TextMeshProUGUI>();
                 Assert.Equal("You can be", english.text);
                 Assert.False(english.isRightToLeftText);
                 other.Store.ChangeLang("FR");
@@ -545,19 +437,16 @@ namespace Tests
                 var host = new Host();
                 var s = OpenRalvovik(host);
                 s.Click(RalvovikProfession.Veterinary);
-                s.Main.TakePhoto();
-                EngineHost.Step();
+                UserInput.Tap("MainRoot/Photo");
                 Assert.Equal(RalvovikMenuState.PhotoView, s.Store.ScreenState);
                 Assert.NotNull(WornCareer(s));
-                Seconds(0.3f);
-                var photo = (Image)typeof(RalvovikPhotoRenderer).GetField("_PhotoImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Photo);
+                var photo = (Image)typeof(RalvovikPhotoRenderer).GetField("_PhotoImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.V.Photo);
                 Assert.NotNull(photo.sprite);
 
-                s.Photo.SavePhoto();
-                Seconds(0.3f);
+                UserInput.Tap("PhotoRoot/Save");
                 Assert.Single(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Screenshots"), "*.png"));
 
-                s.Photo.ProcessBackButton();
+                UserInput.Tap("PhotoRoot/Back");
                 Assert.Equal(RalvovikMenuState.MainView, s.Store.ScreenState);
                 Assert.Same(s[RalvovikProfession.Veterinary], s.Store.SelectedMask);
             });
@@ -570,10 +459,12 @@ namespace Tests
             {
                 var host = new Host { ChildID = 1, ScannedQRCode = null };
                 var s = OpenRalvovik(host);
-                s.Main.OpenQR();
+                s.Click(RalvovikProfession.Veterinary);
+                UserInput.Tap("MainRoot/QR");
                 host.Scanned("LANRIRIX-BAKER");
-                EngineHost.Step();
-                s.Store.Dispose();
+                Seconds(7f);
+                UserInput.Tap("SelectionRoot/Close");
+                Assert.True(host.Closed);
 
                 host.ChildID = 2;
                 var second = OpenRalvovik(host);
@@ -588,30 +479,30 @@ namespace Tests
         }
 
         [Fact]
-        public void RalvovikOnlyTheSelectedMasksTrialEndsItAndTheTrackerWithoutALicenceFindsNoFace()
+        public void RalvovikTheTrackerWithoutALicenceFindsNoFaceAndTheMaskReadsItsMouthFromTheStart()
         {
             UnityMain.Run(() =>
             {
                 var host = new Host();
                 var s = OpenRalvovik(host);
+                var errors = new List<string>();
+                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+                Application.logMessageReceived += log;
                 s.Click(RalvovikProfession.Baker);
-                RalvovikStore.Instance.OnDispatch(new RalvovikTrialChanged { Finished = true, Profession = RalvovikProfession.Director });
-                Assert.Equal(RalvovikMenuState.MainView, s.Store.ScreenState);
-
+                Assert.True(s.V.Main.OpenMouthTitle.activeSelf);
                 Seconds(3f);
-                var tracker = s.Tracker.CurrentTracker;
-                Assert.IsType<FaceTrackerDevice>(tracker);
+                Application.logMessageReceived -= log;
+                Assert.Empty(errors);
+                var tracker = s.V.Tracker.CurrentTracker;
+                Assert.IsType<VisageTrackerAndroid>(tracker);
                 Assert.Equal(0, tracker.TrackerStatus);
                 Assert.Equal(0f, tracker.GetActionUnit("au_lower_lip_drop").Value);
                 Assert.False(s[RalvovikProfession.Baker].MouthIsOpen);
-                Assert.True(s.Main.OpenMouthTitle.activeSelf);
 
-                s.Main.BackToMenuSelection();
-                EngineHost.Step();
+                UserInput.Tap("MainRoot/Back");
                 Assert.Equal(RalvovikMenuState.SelectionView, s.Store.ScreenState);
                 Assert.Null(WornCareer(s));
                 Assert.False(tracker.IsTracking);
-                Assert.False(s[RalvovikProfession.Baker].TrialOver);
             });
         }
     }

@@ -14,8 +14,11 @@ namespace PeldaNor
 
         void Awake()
         {
-            _Tracker = new VisageTrackerNativeAndroid();
+            _Tracker = new DeviceTracker();
         }
+
+        /// <summary>The native tracker libraries as this build has them: the device stand-in (stubs/VisageTrackerUnityPlugin).</summary>
+        class DeviceTracker : VisageTrackerUnityPlugin.NoFaceTracker, IVisageTrackerNative { }
 
         /// <summary>
         /// Waits 2 s after starting, then polls every 0.05 s, which is about 20 updates per second

@@ -1,30 +1,17 @@
-// Stand-in for the Visage|SDK face tracker device (its native plugin, camera and licence): no native call, no face found.
+// Stand-in for the Visage|SDK face tracker's native libraries (VisageTrackerUnityPlugin, VisageVision: tracker, camera and licence): no native call, no face found.
 using System;
 using System.Runtime.InteropServices;
-using PeldaNor;
 
-namespace Tests
+namespace VisageTrackerUnityPlugin
 {
     /// <summary>
-    /// The Android tracker as the scene holds it, wired to the device stand-in instead of the
-    /// native plugin; everything else is the project's own tracker code.
+    /// The native tracker with the calls the app's tracker binding makes. Its licence check nothing
+    /// passes (no key exists), so it never finds a face: blank frames, status 0, every action unit at 0.
     /// </summary>
-    public class FaceTrackerDevice : VisageTrackerAndroid
+    public class NoFaceTracker
     {
-        void Awake()
-        {
-            _Tracker = new NoFaceTrackerNative();
-        }
-    }
-
-    /// <summary>
-    /// A tracker binding whose licence check nothing passes (no key exists), so it never finds a
-    /// face: blank frames, status 0, every action unit at 0.
-    /// </summary>
-    public class NoFaceTrackerNative : IVisageTrackerNative
-    {
-        /// <summary>The action units the masks read, named as Emoji's Globals names them; index 4 is the mouth.</summary>
-        static readonly string[] ActionUnitNames =
+        /// <summary>The action units the device lists, named as Emoji's Globals names them; index 4 is the mouth.</summary>
+        public static readonly string[] ActionUnitNames =
         {
             "au_leye_closed", "au_reye_closed", "au_left_outer_brow_raiser", "au_right_outer_brow_raiser",
             "au_lower_lip_drop", "au_lip_stretcher_left", "au_lip_stretcher_right"
