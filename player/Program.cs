@@ -18,6 +18,7 @@ namespace PeldaNorPlayer
         public static int Main(string[] args)
         {
             Application.persistentDataPath = Path.Combine(EngineHost.ProjectRoot, "player", "data");
+            EmojiMusicServer.MusicServer.StartForApp(EngineHost.ProjectRoot);
             StartScenes.Register();
             StoryPlayerScenes.Register();
             VideoScenes.Register();
@@ -28,6 +29,7 @@ namespace PeldaNorPlayer
             PlanetScenes.Register();
             IxraDorScenes.Register();
             EmojiScenes.Register();
+            EmojiMusicScenes.Register();
             DrawingsScenes.Register();
             PaintingScenes.Register();
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);

@@ -160,9 +160,16 @@ namespace EmojiMusicServer
                 if (request.Headers["X-Reply-Token"] != (string)m_Accounts["reply_token"]) return Error(401, "not authorised");
                 return HandleInternal(method, path.Substring("/internal".Length), Body(body));
             }
-            // Art and audio addresses are the ones the replies hand out: open to a plain GET.
+            // Art and audio addresses are the ones the replies hand out: open to a plain GET. An audio
+            // address streams the track to a signed-in player; a plain GET (the offline download) gets the
+            // track as the app keeps it offline: encrypted (data/silence.track, made by the app's AesEncryptor).
             if (path.StartsWith("/images/")) return new Reply(File.ReadAllBytes(Path.Combine(m_Data, "cover.png")), "image/png");
-            if (method == "GET" && path.StartsWith("/audio/")) return new Reply(File.ReadAllBytes(Path.Combine(m_Data, "silence.wav")), "audio/mpeg");
+            if (method == "GET" && path.StartsWith("/audio/"))
+            {
+                string bearer = request.Headers["authorization"] ?? "";
+                bool stream = bearer.StartsWith("Bearer ") && m_Tokens.Contains(bearer.Substring(7));
+                return new Reply(File.ReadAllBytes(Path.Combine(m_Data, stream ? "silence.wav" : "silence.track")), "audio/mpeg");
+            }
             if (request.Headers["api-key"] != (string)m_Accounts["api_key"]) return Error(403, "invalid_api_key");
 
             if (method == "POST" && path == "/auth/login")

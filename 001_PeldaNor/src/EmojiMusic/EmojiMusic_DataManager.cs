@@ -639,5 +639,19 @@ namespace EmojiMusic
 			InitializeDirectories ();
 			Initialize ();
         }		
+
+		// The request events are static: a handler left on them by this scene's copy would answer the
+		// next copy's requests (a failed login retries forever) and stop the later handlers with its error.
+		void OnDestroy ()
+		{
+			RequestManager.OnLoginFinished -= RequestManagerOnLoginFinished;
+			RequestManager.OnPlaylistFinished -= RequestManagerOnPlaylistFinished;
+			RequestManager.OnGetUserPlayList -= RequestManagerGetUserPlaylist;
+			RequestManager.OnTracklistFinished -= RequestManagerOnOnTracklistFinished;
+			RequestManager.OnTracklistFinished -= RequestManagerOnOnTracklistFinished_All;
+			RequestManager.OnDownloadTrackListFinished -= RequestManagerOnOnDownloadTrackListFinished;
+			EmojiMusic_ContentManager.OnDownloadFinish -= EmojiMusicContentManagerOnOnDownloadFinish;
+			EmojiMusic_ContentManager.OnDownloading -= EmojiMusicContentManagerOnOnDownloading;
+		}
 	}
 }

@@ -402,8 +402,8 @@ namespace EmojiMusic
             string playlistID = args.playlistID;
             int playlistIndex = dataManager.GetPlaylistIndex(playlistID);
         
-            // Only indices above 0 open the unlock screen; index 0 is skipped as well.
-            if (playlistIndex > 0)
+            // -1 (no such playlist) opens no unlock screen.
+            if (playlistIndex >= 0)
             {
                 // Remaining part of a 3 s wait from launch, in seconds. E.g. 1200 ms elapsed gives
                 // 1.8 s, and anything past 3000 ms is clamped to 0.

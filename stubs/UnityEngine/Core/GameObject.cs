@@ -123,9 +123,10 @@ namespace UnityEngine
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
-        internal IEnumerable<Component> ComponentsInChildren(bool includeInactive)
+        /// <summary>With self, the object itself is searched even when inactive (as GetComponentInChildren does in Unity).</summary>
+        internal IEnumerable<Component> ComponentsInChildren(bool includeInactive, bool self = false)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            if (!includeInactive && !activeInHierarchy && !self) yield break;
             foreach (var c in components) if (!c.destroyed) yield return c;
             foreach (Transform child in transformComponent.Children())
                 foreach (var c in child.gameObject.ComponentsInChildren(includeInactive)) yield return c;
@@ -137,9 +138,9 @@ namespace UnityEngine
                     foreach (var c in t.gameObject.components) if (!c.destroyed) yield return c;
         }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return ComponentsInChildren(includeInactive).OfType<T>().FirstOrDefault(); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return ComponentsInChildren(includeInactive, true).OfType<T>().FirstOrDefault(); }
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive) { return ComponentsInChildren(includeInactive).FirstOrDefault(type.IsInstanceOfType); }
+        public Component GetComponentInChildren(Type type, bool includeInactive) { return ComponentsInChildren(includeInactive, true).FirstOrDefault(type.IsInstanceOfType); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return ComponentsInChildren(includeInactive).OfType<T>().ToArray(); }
         public void GetComponentsInChildren<T>(List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>()); }
