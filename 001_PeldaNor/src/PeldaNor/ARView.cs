@@ -8,6 +8,16 @@ namespace PeldaNor
 	}
 
 	/// <summary>
+	/// What OPEN_ARVIEW carries: the drawing's printable marker and its animal (moved here from the left-out ARStore.cs).
+	/// </summary>
+	public class ARPaylod
+	{
+		public UnityEngine.TextAsset PDFMarker;
+
+		public Creator.AnimalType Type;
+	}
+
+	/// <summary>
 	/// A struct, so each copy is independent. Unset fields hold a null Code, an ID of 0 and a
 	/// Timestamp of 0.
 	/// </summary>
