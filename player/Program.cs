@@ -18,7 +18,6 @@ namespace PeldaNorPlayer
         public static int Main(string[] args)
         {
             Application.persistentDataPath = Path.Combine(EngineHost.ProjectRoot, "player", "data");
-            EmojiMusicServer.MusicServer.StartForApp(EngineHost.ProjectRoot);
             StartScenes.Register();
             StoryPlayerScenes.Register();
             VideoScenes.Register();
@@ -36,6 +35,7 @@ namespace PeldaNorPlayer
             // StreamingAssets, a copy of the app's pointing at it.
             Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             using var server = PeldaNorServer.LoopbackServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath);
+            using var musicServer = EmojiMusicServer.MusicServer.StartForApp(EngineHost.ProjectRoot);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

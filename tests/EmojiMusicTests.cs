@@ -120,6 +120,26 @@ namespace Tests
         }
 
         [Fact]
+        public void EmojiMusicTheHubOpensItsSceneOnTheMusicServerOfTheSettingFile()
+        {
+            UnityMain.Run(() =>
+            {
+                using (var server = new MusicServer(MusicServer.DefaultDataFolder(EngineHost.ProjectRoot)))
+                {
+                    server.Start();
+                    string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+                    Directory.CreateDirectory(streaming);
+                    File.WriteAllLines(Path.Combine(streaming, Macros.SETTINGS_FILE), MusicServer.SettingLines(server.BaseUrl));
+                    Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+                    ContentFromHub.Open(PeldaNor.ContentType.EmojiMusic, 201, "emojimusic", EmojiMusicScenes.EntryScene, EmojiMusicScenes.Register);
+                    var s = new Scene { server = server, v = EmojiMusicScenes.Last };
+                    MenuReady(s);
+                    Assert.Contains("POST /auth/login", server.Received);
+                }
+            });
+        }
+
+        [Fact]
         public void StartLogsInFetchesPlaylistsMergesThemIntoSavedDataAndOpensTheMenu()
         {
             UnityMain.Run(() =>

@@ -45,7 +45,8 @@ namespace VisageTrackerUnityPlugin
         public void GetActionUnitValues(float[] values) { Array.Clear(values, 0, values.Length); }
 
         public int Track() { return 0; }
-        public bool GrabFrame() { return true; }
+        /// <summary>No camera frame arrives.</summary>
+        public bool GrabFrame() { return false; }
 
         public void OpenCamera(int orientation, int device, int width, int height, int mirrored) { }
         public void CloseCamera() { }
