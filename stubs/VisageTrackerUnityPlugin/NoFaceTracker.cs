@@ -6,7 +6,7 @@ namespace VisageTrackerUnityPlugin
 {
     /// <summary>
     /// The native tracker with the calls the app's tracker binding makes. Its licence check nothing
-    /// passes (no key exists), so it never finds a face: blank frames, status 0, every action unit at 0.
+    /// passes (no key exists), so it never finds a face: no camera frame, status 0, every action unit at 0.
     /// </summary>
     public class NoFaceTracker
     {
