@@ -28,6 +28,7 @@ namespace PeldaNorPlayer
             PlanetScenes.Register();
             IxraDorScenes.Register();
             EmojiScenes.Register();
+            EmojiMusicScenes.Register();
             DrawingsScenes.Register();
             PaintingScenes.Register();
             StoryMakerScenes.Register();
@@ -35,6 +36,7 @@ namespace PeldaNorPlayer
             // StreamingAssets, a copy of the app's pointing at it.
             Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             using var server = PeldaNorServer.LoopbackServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath);
+            using var musicServer = EmojiMusicServer.MusicServer.StartForApp(EngineHost.ProjectRoot);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;
