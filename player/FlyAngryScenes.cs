@@ -1,42 +1,331 @@
+using System.Collections.Generic;
 using FlyAngry;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace PeldaNorPlayer
 {
     /// <summary>
-    /// What the FlyAngry content's start menu scene holds, built as Unity would load it: the main
-    /// camera, and the menu renderer with its canvas, the bird collection (two birds, each with its
-    /// lock) and the localisation hub. The configuration store makes itself when the menu starts.
+    /// What the FlyAngry content's scenes hold, built as Unity would load them. The start menu: the
+    /// main camera, the configuration store with the QR list of the bird cards, the collection
+    /// (four birds, a locked one opens the unlock popup), the unlock popup, the QR screen behind
+    /// the load screen, the campaign map (blocks of three level pins over the campaign's levels),
+    /// and the toy hint, whose first close reads the navigation store and so registers it with its
+    /// dispatcher. The game scene: the round store, the camera and the level's chunks. The unlock
+    /// scene: the reveal of the bird in the navigation store's payload.
     /// </summary>
     public static class FlyAngryScenes
     {
         public static void Register()
         {
             EngineHost.RegisterScene(GameScene.MainMenuSceneName, () => StartMenu());
+            EngineHost.RegisterScene(GameScene.GameSceneName, () => Game());
+            EngineHost.RegisterScene(GameScene.FlierUnlockSceneName, () => FlierUnlock());
         }
+
+        /// <summary>The QR codes printed on the bird cards (ContentDatabase.json lists the same).</summary>
+        public static BirdQRCodeDictionary QRCodes()
+        {
+            return new BirdQRCodeDictionary { { "AB-RED", FlierType.Red }, { "AB-YELLOW", FlierType.Yellow }, { "AB-BLUE", FlierType.Blue } };
+        }
+
+        static readonly FlierType[] Birds = { FlierType.Hatchling, FlierType.Red, FlierType.Yellow, FlierType.Blue };
 
         public static StartMenuRenderer StartMenu()
         {
             var cam = new GameObject("Main Camera");
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>();
+            var listing = Listing();
+
+            var storeGo = new GameObject("FlyAngryConfigurationStore");
+            storeGo.SetActive(false);
+            storeGo.AddComponent<FlyAngryConfigurationStore>().QRList = QRCodes();
+            storeGo.SetActive(true);
+
             var go = new GameObject("StartMenu");
             go.SetActive(false);
             var menu = go.AddComponent<StartMenuRenderer>();
             menu.Root = Child(go, "Root");
             menu.GameCanvas = Child(go, "Canvas").AddComponent<Canvas>();
             menu.BirdContainer = Child(menu.Root, "Birds").transform;
-            foreach (var type in new[] { FlierType.Hatchling, FlierType.Red })
+            menu.UnlockMenu = UnlockPopup(go);
+            foreach (var type in Birds)
             {
                 var bird = Child(menu.BirdContainer.gameObject, type.ToString()).AddComponent<FlierCollectionControl>();
                 bird.FlierType = type;
                 bird.LockedObject = Child(bird.gameObject, "Lock");
+                Button(bird.gameObject, bird.OpenUnlock);
             }
+            Button(Child(menu.Root, "Play"), menu.OpenModeSelection);
+            Button(Child(menu.Root, "QR"), menu.OpenQR);
+            Button(Child(menu.Root, "Close"), menu.CloseGame);
+            menu.LoadScreen = Child(go, "LoadScreen");
+            menu.LoadScreen.SetActive(false);
+            QRScreen(menu.LoadScreen);
             menu.LocalizationHub = ScriptableObject.CreateInstance<LocalizationHub>();
             menu.LocalizationHub.LocalizationData["EN"] = new FlyAngry.LocalizationData { { "PLAY", "Play" } };
             menu.LocalizationHub.LocalizationData["PT"] = new FlyAngry.LocalizationData { { "PLAY", "Jogar" } };
+
+            Campaign(listing);
+            ToyHint();
             go.SetActive(true);
             return menu;
+        }
+
+        /// <summary>The star unlock popup: the preview spot, the texts, and its three buttons.</summary>
+        static StarBirdUnlockControl UnlockPopup(GameObject parent)
+        {
+            var go = Child(parent, "UnlockMenu");
+            go.SetActive(false);
+            go.AddComponent<AudioSource>();
+            var popup = go.AddComponent<StarBirdUnlockControl>();
+            var panel = Child(go, "Popup");
+            popup.FlierContainer = Child(panel, "Flier").transform;
+            popup.TotalStarsText = Child(panel, "TotalStars").AddComponent<Text>();
+            popup.BirdCostText = Child(panel, "Cost").AddComponent<Text>();
+            popup.QRTip = Child(panel, "QRTip").AddComponent<Text>();
+            popup.StarTip = Child(panel, "StarTip").AddComponent<Text>();
+            var unlock = Child(panel, "Unlock");
+            popup.UnlockButtonRT = unlock.AddComponent<RectTransform>();
+            Button(unlock, popup.UnlockBird);
+            Button(Child(panel, "QR"), popup.OpenQR);
+            Button(Child(panel, "Close"), popup.Close);
+            Gather(panel);
+            return popup;
+        }
+
+        /// <summary>The camera reader, shown by the load screen: the scanner, its crosshair and the error box.</summary>
+        static QRCodeRenderer QRScreen(GameObject parent)
+        {
+            var go = Child(parent, "QR");
+            var screen = go.AddComponent<QRCodeRenderer>();
+            screen.Root = Child(go, "Root");
+            screen.QRCanvas = Child(go, "Canvas").AddComponent<Canvas>();
+            screen.ScreenspaceCamera = Child(go, "Camera").AddComponent<Camera>();
+            screen.LiveScanner = Child(go, "Scanner").AddComponent<MobileQRScanner>();
+            screen.CrossairAnimator = Child(go, "Crosshair").AddComponent<Animator>();
+            screen.ErrorBox = Child(screen.Root, "Error");
+            screen.ErrorBox.SetActive(false);
+            screen.ErrorBoxText = Child(screen.ErrorBox, "Text").AddComponent<Text>();
+            Button(Child(screen.ErrorBox, "OK"), screen.CloseErrorBox);
+            screen.BlockPanel = Child(go, "Block");
+            screen.CloseButton = Child(screen.Root, "Close");
+            Button(screen.CloseButton, screen.Close);
+            screen.QRList = QRCodes();
+            return screen;
+        }
+
+        /// <summary>The campaign map: the scroller over a block prefab of three pins, the back button and the loading screen.</summary>
+        static void Campaign(PrefabListing listing)
+        {
+            var go = new GameObject("Campaign");
+            go.SetActive(false);
+            var campaign = go.AddComponent<CampaignMenuRenderer>();
+            campaign.Root = Child(go, "Root");
+            Button(Child(campaign.Root, "Back"), campaign.ProcessBackButton);
+            campaign.LoadingScreen = Child(go, "Loading");
+
+            var prefabs = Child(go, "Prefabs");
+            prefabs.SetActive(false);
+            var pin = Child(prefabs, "Pin");
+            pin.AddComponent<AudioSource>();
+            var levelPin = pin.AddComponent<CampaignMapLevelPin>();
+            levelPin.UnlockedPin = Child(pin, "Unlocked");
+            levelPin.LockedPin = Child(pin, "Locked");
+            Child(levelPin.LockedPin, "Lock");
+            levelPin.UnlockedLevelText = Child(levelPin.UnlockedPin, "Level").AddComponent<TMPro.TextMeshPro>();
+            levelPin.LockedLevelText = Child(levelPin.LockedPin, "Level").AddComponent<TMPro.TextMeshPro>();
+            levelPin.StarList = new List<GameObject>();
+            for (int i = 0; i < 3; i++) levelPin.StarList.Add(Child(levelPin.UnlockedPin, "Star" + i));
+            var block = Child(prefabs, "Block").AddComponent<CampaignMapBlock>();
+            block.PinPrefab = levelPin;
+            block.LevelRootList = new List<Transform>();
+            block.PropRootList = new List<Transform>();
+            for (int i = 0; i < 3; i++)
+            {
+                block.LevelRootList.Add(Child(block.gameObject, "Level" + i).transform);
+                block.PropRootList.Add(Child(block.gameObject, "Prop" + i).transform);
+            }
+
+            var scroller = Child(go, "Map").AddComponent<CampaignMapScroller>();
+            scroller.NumBlocks = 2;
+            scroller.BlockPrefab = block;
+            scroller.PrefabListing = listing;
+            scroller.LevelList = Levels(listing);
+            scroller.MapScrollRect = Child(campaign.Root, "MapScroll").AddComponent<MapScrollRect>();
+            scroller.MapScrollRect.content = Child(scroller.MapScrollRect.gameObject, "Content").AddComponent<RectTransform>();
+            campaign.MapScroller = scroller;
+            go.SetActive(true);
+        }
+
+        /// <summary>The toy hint popup over the menu; it closes itself as it starts.</summary>
+        static void ToyHint()
+        {
+            var go = new GameObject("ToyHint");
+            go.SetActive(false);
+            go.AddComponent<AudioSource>();
+            var hint = go.AddComponent<ToyHintHelper>();
+            hint.CanvasOwner = go.AddComponent<Canvas>();
+            hint.Root = Child(go, "Root");
+            hint.HintRT = Child(hint.Root, "Hint").AddComponent<RectTransform>();
+            hint.QRText = Child(hint.Root, "QRText").AddComponent<Text>();
+            hint.ToyText = Child(hint.Root, "ToyText").AddComponent<Text>();
+            hint.ToyFx = Child(go, "ToyFx");
+            Button(Child(hint.Root, "QR"), hint.OpenQR);
+            Gather(hint.Root);
+            go.SetActive(true);
+        }
+
+        /// <summary>The prefab list asset: a preview and a game bird per type, the pig fighter.</summary>
+        static PrefabListing Listing()
+        {
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var listing = ScriptableObject.CreateInstance<PrefabListing>();
+            foreach (FlierType type in System.Enum.GetValues(typeof(FlierType)))
+            {
+                var preview = Child(prefabs, type + "Preview");
+                preview.AddComponent<MockFlier>().ModelAnimator = preview.AddComponent<Animator>();
+                listing.UIBirdList[type] = preview;
+            }
+            listing.PList[SpawnType.FighterPig] = Child(prefabs, "FighterPig");
+            listing.PList[SpawnType.FighterPig].AddComponent<FighterPig>();
+            return listing;
+        }
+
+        /// <summary>
+        /// The campaign: six levels of 6000 units with two checkpoints, built from one chunk
+        /// catalogue (a start chunk, pathways of three lengths each with two pig spawn points, a
+        /// checkpoint and an end chunk); the first is always open.
+        /// </summary>
+        static CampaignLevelList Levels(PrefabListing listing)
+        {
+            var prefabs = new GameObject("Chunks");
+            prefabs.SetActive(false);
+            Object.DontDestroyOnLoad(prefabs);
+            var chunks = ScriptableObject.CreateInstance<ChunkList>();
+            GameObject Add<T>(ChunkType type, LengthType length, string name) where T : BaseChunk
+            {
+                var go = Child(prefabs, name);
+                go.AddComponent<T>().LengthType = length;
+                if (!chunks.TypeDictionary.ContainsKey(type))
+                    chunks.TypeDictionary[type] = new ChunkTypeList { LengthDictionary = new LengthTypeDictionary() };
+                var lengths = chunks.TypeDictionary[type].LengthDictionary;
+                if (!lengths.ContainsKey(length))
+                    lengths[length] = new LengthTypeList { PrefabList = new List<GameObject>() };
+                lengths[length].PrefabList.Add(go);
+                return go;
+            }
+            var start = Add<StartChunk>(ChunkType.Start, LengthType.Double, "Start");
+            start.GetComponent<StartChunk>().SlingshotAnchor = Child(start, "Anchor").transform;
+            foreach (LengthType l in new[] { LengthType.Single, LengthType.Double, LengthType.Triple })
+                for (int i = 0; i < 3; i++)
+                {
+                    var chunk = Add<PathwayChunk>(ChunkType.Pathway, l, "Path" + l + i);
+                    var root = Child(chunk, "Spawns");
+                    chunk.GetComponent<PathwayChunk>().SpawnRoot = root.transform;
+                    for (int j = 0; j < 2; j++)
+                    {
+                        var sp = Child(root, "Point" + j).AddComponent<BaseSpawnPoint>();
+                        sp.SpawnType = SpawnType.FighterPig;
+                        sp.Weight = 1;
+                        sp.IgnoreBounds = true;
+                        sp.transform.localPosition = new Vector3(j * 50, 0, 100);
+                    }
+                }
+            Add<CheckpointChunk>(ChunkType.Checkpoint, LengthType.Double, "Checkpoint");
+            Add<EndChunk>(ChunkType.End, LengthType.Double, "End");
+
+            var list = ScriptableObject.CreateInstance<CampaignLevelList>();
+            for (int id = 1; id <= 6; id++)
+            {
+                var lp = ScriptableObject.CreateInstance<LevelParameters>();
+                lp.LevelID = id;
+                lp.AlwaysUnlocked = id == 1;
+                lp.LevelLength = 6000;
+                lp.CheckPointCount = 2;
+                lp.ChunkList = chunks;
+                lp.SpawnParameters = ScriptableObject.CreateInstance<LevelSpawnParameters>();
+                list.LevelDictionary[id] = lp;
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// The game scene: the round store (with its audio source, the prefab list, a team area
+        /// prefab of three sling slots and a special one, the slingshot prefab), the camera that
+        /// follows the bird, and the chunk manager that builds the started level.
+        /// </summary>
+        public static FlyAngryStore Game()
+        {
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var area = Child(prefabs, "TeamArea");
+            var team = area.AddComponent<TeamArea>();
+            team.SlingshotPosition = Child(area, "Slingshot").transform;
+            team.SelectionCamPos = Child(area, "CamPos").transform;
+            team.StartBase = Child(area, "Base");
+            team.SlingSpawnRoot = Child(area, "Slots").transform;
+            for (int i = 0; i < 4; i++)
+                Child(team.SlingSpawnRoot.gameObject, "Slot" + i).AddComponent<SlingSpawnpoint>().IsSpecial = i == 3;
+
+            var go = new GameObject("FlyAngryStore");
+            go.SetActive(false);
+            go.AddComponent<AudioSource>();
+            var store = go.AddComponent<FlyAngryStore>();
+            var cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            cam.AddComponent<SmoothFollow>();
+            store.CamHandler = cam.AddComponent<CameraHandler>();
+            store.CamHandler.FadeImage = new GameObject("Fade").AddComponent<Image>();
+            store.TeamAreaPrefab = team;
+            store.SlingshotPrefab = Child(prefabs, "SlingshotPrefab");
+            store.PrefabListing = Listing();
+            go.SetActive(true);
+
+            var level = FlyAngryConfigurationStore.Instance.LevelParameters;
+            var chunks = new GameObject("Chunks");
+            chunks.SetActive(false);
+            var manager = chunks.AddComponent<ChunkManager>();
+            manager.ChunkList = level != null ? level.ChunkList : null;
+            manager.ViewMinLength = 1500;
+            chunks.SetActive(true);
+            return store;
+        }
+
+        /// <summary>The unlock scene: the reveal's spawn spot, puff, block panel and its continue button.</summary>
+        public static FlierUnlockRenderer FlierUnlock()
+        {
+            var cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            var go = new GameObject("FlierUnlock");
+            go.SetActive(false);
+            var reveal = go.AddComponent<FlierUnlockRenderer>();
+            reveal.SpawnRoot = Child(go, "Spawn").transform;
+            reveal.BlockPanel = Child(go, "Block").AddComponent<Image>();
+            reveal.SpawnPuff = Child(go, "Puff").AddComponent<ParticleSystem>();
+            reveal.PList = Listing();
+            reveal.ContinueButton = Child(go, "Continue");
+            Button(reveal.ContinueButton, reveal.Close);
+            go.SetActive(true);
+            return reveal;
+        }
+
+        /// <summary>A popup's animator with the parts it scales, as its inspector button gathers them.</summary>
+        static void Gather(GameObject go)
+        {
+            var popup = go.AddComponent<PopupAnimator>();
+            typeof(PopupAnimator).GetMethod("GetComponents", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(popup, null);
+        }
+
+        static void Button(GameObject go, UnityAction onClick)
+        {
+            go.AddComponent<Image>();
+            go.AddComponent<Button>().onClick.AddListener(onClick);
         }
 
         static GameObject Child(GameObject parent, string name)

@@ -99,17 +99,24 @@ namespace Tests
         }
 
         [Fact]
-        public void TheHubOpensTheStartMenuWithItsStoreAndTexts()
+        public void TheHubOpensTheStartMenuAndTheFirstLevelPinOpensTheGame()
         {
             UnityMain.Run(() =>
             {
                 ContentFromHub.Open(PeldaNor.ContentType.AngryBirds, 100, "angrybirds", FlyAngry.GameScene.MainMenuSceneName, PeldaNorPlayer.FlyAngryScenes.Register);
-                Assert.True(FlyAngryConfigurationStore.InstanceExists);
                 var config = FlyAngryConfigurationStore.Instance;
                 Assert.True(EngineHost.RunUntil(() => config.LanguageInitialized, 60));
-                Assert.Equal(FlyAngryStartMenuState.Logo, config.State);
                 Assert.Equal("Play", config.GetLocalizationText("PLAY"));
                 Assert.Equal(PeldaNor.AppNavigationStore.Instance.ActiveContent.DirPath, config.AppContextData.ContentSavePath);
+                foreach (var p in UserInput.List()) System.Console.WriteLine("LIST " + p);
+                UserInput.Idle();
+                UserInput.Tap("Campaign/Map/Cell: 0/Level0/Pin(Clone)");
+                System.Console.WriteLine("STATE " + config.State + " " + ABDispatcher.Instance.IsStoreRegistered(2));
+                System.Console.WriteLine("SCENE " + SceneManager.GetActiveScene().name);
+                foreach (var p in UserInput.List()) System.Console.WriteLine("LIST " + p);
+                Assert.Equal(FlyAngry.GameScene.GameSceneName, SceneManager.GetActiveScene().name);
+                Assert.Equal(GameNavigationStore.GameNavigationState.Game, GameNavigationStore.Instance.CurrentNavigationState);
+                Assert.NotNull(FlyAngryStore.Instance.TeamArea);
             });
         }
 

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using FluxUnity;
 using UnityEngine;
 
 namespace FlyAngry
@@ -31,6 +32,17 @@ namespace FlyAngry
             if (animate && unlocked)
             {
                 transform.DOPunchScale(Vector3.one * 0.2f, 0.5f);
+            }
+        }
+
+        /// <summary>
+        /// A tap on a locked bird asks for its unlock popup.
+        /// </summary>
+        public void OpenUnlock()
+        {
+            if (!Unlocked)
+            {
+                FluxDispatcher<ABDispatcher>.Instance.Dispatch(new ShowUnlockMenu { FlierType = FlierType });
             }
         }
     }

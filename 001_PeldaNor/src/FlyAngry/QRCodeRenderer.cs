@@ -126,7 +126,7 @@ namespace FlyAngry
             CrossairAnimator.SetBool("Camera_ON", false);
             BlockPanel.SetActive(true);
             yield return new WaitForSeconds(1.5f);
-            FluxDispatcher<ABDispatcher>.Instance.Dispatch(new OpenFlierUnlock());
+            FluxDispatcher<ABDispatcher>.Instance.Dispatch(new OpenFlierUnlock { FlierType = fType });
         }
 
         // Update is called once per frame
