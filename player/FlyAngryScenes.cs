@@ -39,10 +39,13 @@ namespace PeldaNorPlayer
             cam.AddComponent<Camera>();
             var listing = Listing();
 
-            var storeGo = new GameObject("FlyAngryConfigurationStore");
-            storeGo.SetActive(false);
-            storeGo.AddComponent<FlyAngryConfigurationStore>().QRList = QRCodes();
-            storeGo.SetActive(true);
+            if (!FlyAngryConfigurationStore.InstanceExists)
+            {
+                var storeGo = new GameObject("FlyAngryConfigurationStore");
+                storeGo.SetActive(false);
+                storeGo.AddComponent<FlyAngryConfigurationStore>().QRList = QRCodes();
+                storeGo.SetActive(true);
+            }
 
             var go = new GameObject("StartMenu");
             go.SetActive(false);

@@ -72,10 +72,9 @@ namespace GarneLia
             }
             AppContextData = MKExternal.MKExternalInterface.Instance.GetAppContext();
            
-            // ChildID is still unset at this point because it is assigned on the next line, so
-            // PersistentData.Create receives the property's current value.
-            PersistentData = PersistentData.Create(ChildID, AppContextData.ContentSavePath);
+            // The save is per child, so ChildID is set before the save is read.
             ChildID = AppContextData.ChildID.ToString();
+            PersistentData = PersistentData.Create(ChildID, AppContextData.ContentSavePath);
 
             // A QR code passed in at launch unlocks its vehicle straight away and opens the unlock
             // screen. Codes not in QRList are ignored.

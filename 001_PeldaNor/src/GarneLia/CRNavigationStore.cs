@@ -65,6 +65,14 @@ public class CRNavigationStore : FluxBaseMonoBehaviourStore<CRNavigationStore>
 	public object 							LoadPayload { get; private set; }
 	
 	private GameNavigationState 			_gameNavigationState;
+
+	/// <summary>
+	/// The store lives across the scene loads it makes, so it knows which scene is showing.
+	/// </summary>
+	protected override bool ShouldDestroyOnLoad()
+	{
+		return false;
+	}
 	
 	override public void OnDispatch (IFluxAction action)
 	{
