@@ -7,17 +7,103 @@ using UnityEngine.UI;
 namespace PeldaNorPlayer
 {
     /// <summary>
-    /// What the IxraDor content's entry scene holds, built as Unity would load it: the
+    /// What the IxraDor content's scenes hold, built as Unity would load them. The entry scene: the
     /// ApplicationController (with its state machine animator) and its data assets, two story
-    /// levels and their fishes, every other scene reference an object of its own.
+    /// levels and their fishes, every other scene reference an object of its own. The game scene
+    /// (its loader's scene field names GameScene), the menu scene (MenuScene) and the AR scene
+    /// (ARScene).
     /// </summary>
     public static class IxraDorScenes
     {
         public const string EntryScene = "IxraDor";
+        public const string GameScene = "IxraDor_Game";
+        public const string MenuScene = "IxraDor_Menu";
+        public const string ARScene = "IxraDor_AR";
 
         public static void Register()
         {
             EngineHost.RegisterScene(EntryScene, () => Entry(ApplicationController.GameVersionType.Normal));
+            EngineHost.RegisterScene(GameScene, () => Game());
+            EngineHost.RegisterScene(MenuScene, () => Menu());
+            EngineHost.RegisterScene(ARScene, () => AR());
+        }
+
+        /// <summary>The game scene: GameManager with waypoints behind the player, the player's view
+        /// frustum and camera, the fish prefab and the GameUI.</summary>
+        public static GameManager Game()
+        {
+            var scene = new GameObject("GameScene");
+            scene.SetActive(false);
+            var prefabs = Child(scene, "Prefabs");
+            prefabs.SetActive(false);
+            var fishPrefab = Child(prefabs, "Fish", typeof(Animator)).AddComponent<Fish>();
+
+            var waypoints = Child(scene, "Waypoints").AddComponent<WaypointsManager>();
+            var row = Child(waypoints.gameObject, "Row");
+            for (int i = 0; i < 4; i++)
+            {
+                var point = Child(row, "Waypoint" + i).AddComponent<Waypoint>();
+                point.acceptedFishSize = FishesTable.FishSizeMask.Small;
+                point.transform.position = new Vector3(i * 6f - 9f, i % 2 * 4f, -20f - i * i);
+            }
+
+            var player = Child(scene, "Player").AddComponent<Player>();
+            var frustum = Wire(Child(player.gameObject, "Frustum").AddComponent<FrustumPyramid>());
+            frustum.transform.Find("frustumSphere").gameObject.AddComponent<MeshFilter>();
+            frustum.GetCamera().gameObject.AddComponent<MoveCamera>();
+            Set(player, "frustumPyramid", frustum);
+            Set(player, "playerTransform", Child(player.gameObject, "CanvasLayer", typeof(RectTransform), typeof(BoxCollider)).transform);
+
+            var uiRoot = new GameObject("GameUI", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
+            uiRoot.SetActive(false);
+            uiRoot.GetComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
+            var ui = Wire(uiRoot.AddComponent<GameUI>());
+            uiRoot.transform.Find("infoPanel").gameObject.AddComponent<Button>();
+            ((RectTransform)uiRoot.transform.Find("gameAreaBounding")).sizeDelta = new Vector2(400f, 300f);
+
+            var game = Child(scene, "GameManager").AddComponent<GameManager>();
+            Set(game, "waypointsManager", waypoints);
+            Set(game, "fishPrefab", fishPrefab);
+            Set(game, "player", player);
+            Set(game, "gameUI", ui);
+            Wire(game);
+            scene.SetActive(true);
+            uiRoot.SetActive(true);
+            return game;
+        }
+
+        /// <summary>The menu scene: the diorama with one bound creature per fish of the table, and the
+        /// main menu UI.</summary>
+        public static DioramaManager Menu()
+        {
+            var diorama = new GameObject("Diorama");
+            diorama.SetActive(false);
+            var manager = diorama.AddComponent<DioramaManager>();
+            var bindings = new System.Collections.Generic.List<FishBinding>();
+            foreach (var fish in ApplicationController.GetInstance().GetFishesTable().fishesList)
+            {
+                var view = Wire(Child(diorama, fish.type + "View", typeof(Animator), typeof(BoxCollider)).AddComponent<FishView>());
+                bindings.Add(new FishBinding { fishView = view, fishType = fish.type });
+            }
+            Set(manager, "_fishesBindList", bindings);
+            var ui = new GameObject("MainMenuUI", typeof(RectTransform), typeof(Canvas));
+            ui.SetActive(false);
+            Set(manager, "mainUI", Wire(ui.AddComponent<MainMenuUI>()));
+            Wire(manager);
+            ui.SetActive(true);
+            diorama.SetActive(true);
+            return manager;
+        }
+
+        /// <summary>The AR scene: the AR manager and its UI (tutorial popup and the rest).</summary>
+        public static ARManager AR()
+        {
+            var scene = new GameObject("ARScene");
+            scene.SetActive(false);
+            var ar = scene.AddComponent<ARManager>();
+            ar.uiManager = Wire(Child(scene, "ARUI", typeof(RectTransform), typeof(Canvas)).AddComponent<ARUI>());
+            scene.SetActive(true);
+            return ar;
         }
 
         public static ApplicationController Entry(ApplicationController.GameVersionType version)
@@ -103,7 +189,7 @@ namespace PeldaNorPlayer
         }
 
         /// <summary>The data assets: two story levels (Crab at difficulty 1, then Turtle at 3); curves
-        /// grow with difficulty, one target, no NPC, a compass.</summary>
+        /// grow with difficulty, one target, no NPC, a compass; each fish's prefab a view (kept across loads).</summary>
         static void Tables(out LevelsTable levels, out FishesTable fishes)
         {
             levels = ScriptableObject.CreateInstance<LevelsTable>();
@@ -123,6 +209,11 @@ namespace PeldaNorPlayer
             };
             fishes = ScriptableObject.CreateInstance<FishesTable>();
             fishes.fishesList = new[] { Fish(FishesTable.FishType.Crab, "CRAB_NAME"), Fish(FishesTable.FishType.Turtle, "TURTLE_NAME") };
+            var prefabs = new GameObject("FishPrefabs");
+            prefabs.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(prefabs);
+            var view = Wire(Child(prefabs, "FishView", typeof(Animator), typeof(BoxCollider)).AddComponent<FishView>());
+            foreach (var data in fishes.fishesList) data.fishPrefab = view;
         }
     }
 }

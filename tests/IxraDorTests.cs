@@ -27,6 +27,7 @@ namespace Tests
         static ApplicationController Boot(ApplicationController.GameVersionType version = ApplicationController.GameVersionType.Normal)
         {
             Service.DestroyInstance();
+            PeldaNorPlayer.IxraDorScenes.Register();
             Tester.Instance.Initialize();
             Tester.Instance.StarCount = 500;
             MKExternalInterface.Instance.LoadResource = name => name == "Catalog" ? new TextAsset(CatalogJson) : null;
@@ -46,53 +47,16 @@ namespace Tests
             public GameObject FrustumObject;
         }
 
-        /// <summary>The game scene: GameManager with waypoints behind the player, the player's view
-        /// frustum and camera, the fish prefabs and the GameUI.</summary>
+        /// <summary>The player's game scene, loaded over the entry scene.</summary>
         static Round Scene(ApplicationController app)
         {
-            var r = new Round { App = app, Fsm = app.GetComponent<Animator>() };
-            var scene = new GameObject("GameScene");
-            scene.SetActive(false);
-
-            var prefabs = Child(scene, "Prefabs");
-            prefabs.SetActive(false);
-            var fishPrefab = Child(prefabs, "Fish", typeof(Animator)).AddComponent<Fish>();
-            var viewPrefab = Wire(Child(prefabs, "CrabView", typeof(Animator), typeof(BoxCollider)).AddComponent<FishView>());
-            foreach (var data in app.GetFishesTable().fishesList) data.fishPrefab = viewPrefab;
-
-            var waypoints = Child(scene, "Waypoints").AddComponent<WaypointsManager>();
-            var row = Child(waypoints.gameObject, "Row");
-            for (int i = 0; i < 4; i++)
+            UnityEngine.SceneManagement.SceneManager.LoadScene(GameScene);
+            EngineHost.Step();
+            return new Round
             {
-                var point = Child(row, "Waypoint" + i).AddComponent<Waypoint>();
-                point.acceptedFishSize = FishesTable.FishSizeMask.Small;
-                point.transform.position = new Vector3(i * 6f - 9f, i % 2 * 4f, -20f - i * i);
-            }
-
-            var player = Child(scene, "Player").AddComponent<Player>();
-            var frustum = Wire(Child(player.gameObject, "Frustum").AddComponent<FrustumPyramid>());
-            frustum.transform.Find("frustumSphere").gameObject.AddComponent<MeshFilter>();
-            frustum.GetCamera().gameObject.AddComponent<MoveCamera>();
-            r.FrustumObject = frustum.gameObject;
-            Set(player, "frustumPyramid", frustum);
-            Set(player, "playerTransform", Child(player.gameObject, "CanvasLayer", typeof(RectTransform), typeof(BoxCollider)).transform);
-
-            var uiRoot = new GameObject("GameUI", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
-            uiRoot.SetActive(false);
-            uiRoot.GetComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
-            r.Ui = Wire(uiRoot.AddComponent<GameUI>());
-            uiRoot.transform.Find("infoPanel").gameObject.AddComponent<Button>();
-            ((RectTransform)uiRoot.transform.Find("gameAreaBounding")).sizeDelta = new Vector2(400f, 300f);
-
-            r.Game = Child(scene, "GameManager").AddComponent<GameManager>();
-            Set(r.Game, "waypointsManager", waypoints);
-            Set(r.Game, "fishPrefab", fishPrefab);
-            Set(r.Game, "player", player);
-            Set(r.Game, "gameUI", r.Ui);
-            Wire(r.Game);
-            scene.SetActive(true);
-            uiRoot.SetActive(true);
-            return r;
+                App = app, Fsm = app.GetComponent<Animator>(), Game = UnityEngine.Object.FindObjectOfType<GameManager>(),
+                Ui = UnityEngine.Object.FindObjectOfType<GameUI>(), FrustumObject = UnityEngine.Object.FindObjectOfType<FrustumPyramid>().gameObject
+            };
         }
 
         /// <summary>The game scene with the first story level set up as FSM_GameLoader does.</summary>
@@ -300,9 +264,8 @@ namespace Tests
             {
                 var app = Boot();
                 var fsm = app.GetComponent<Animator>();
-                EngineHost.RegisterScene("Game", () => Scene(app));
                 var scene = new SceneField();
-                Set(scene, "m_SceneName", "Game");
+                Set(scene, "m_SceneName", GameScene);
                 var loader = ScriptableObject.CreateInstance<FSM_GameLoader>();
                 Set(loader, "sceneToLoad", scene);
                 Func<FishesTable.FishType> load = () =>
@@ -325,28 +288,6 @@ namespace Tests
             });
         }
 
-        /// <summary>The menu scene: the diorama with one bound creature per fish of the table, and the
-        /// main menu UI.</summary>
-        static void Menu(FishesTable fishes)
-        {
-            var diorama = new GameObject("Diorama");
-            diorama.SetActive(false);
-            var manager = diorama.AddComponent<DioramaManager>();
-            var bindings = new List<FishBinding>();
-            foreach (var fish in fishes.fishesList)
-            {
-                var view = Wire(Child(diorama, fish.type + "View", typeof(Animator), typeof(BoxCollider)).AddComponent<FishView>());
-                bindings.Add(new FishBinding { fishView = view, fishType = fish.type });
-            }
-            Set(manager, "_fishesBindList", bindings);
-            var ui = new GameObject("MainMenuUI", typeof(RectTransform), typeof(Canvas));
-            ui.SetActive(false);
-            Set(manager, "mainUI", Wire(ui.AddComponent<MainMenuUI>()));
-            Wire(manager);
-            ui.SetActive(true);
-            diorama.SetActive(true);
-        }
-
         [Fact]
         public void The_menu_loader_shows_only_the_unlocked_creatures_and_announces_the_new_one()
         {
@@ -355,9 +296,8 @@ namespace Tests
                 var app = Boot();
                 var fsm = app.GetComponent<Animator>();
                 app.GetFishesTable().GetFishData(FishesTable.FishType.Turtle).lockableObject.unlocked = true;
-                EngineHost.RegisterScene("Menu", () => Menu(app.GetFishesTable()));
                 var scene = new SceneField();
-                Set(scene, "m_SceneName", "Menu");
+                Set(scene, "m_SceneName", MenuScene);
                 var loader = ScriptableObject.CreateInstance<FSM_MenuLoader>();
                 Set(loader, "sceneToLoad", scene);
 
@@ -377,12 +317,9 @@ namespace Tests
             {
                 var app = Boot();
                 var fsm = app.GetComponent<Animator>();
-                var scene = new GameObject("ARScene");
-                scene.SetActive(false);
-                var ar = scene.AddComponent<ARManager>();
-                ar.uiManager = Wire(Child(scene, "ARUI", typeof(RectTransform), typeof(Canvas)).AddComponent<ARUI>());
-                scene.SetActive(true);
-                EngineHost.Step();
+                UnityEngine.SceneManagement.SceneManager.LoadScene(ARScene);
+                EngineHost.Run(2);
+                var ar = ARManager.Instance;
                 Assert.True(ARManager.IsReady);
 
                 var start = ScriptableObject.CreateInstance<FSM_StartTracking>();
