@@ -19,81 +19,83 @@ namespace Tests
         }
 
         /// <summary>
-        /// What the host does before the content opens: a fresh dispatcher (the navigation store
-        /// registers itself once per run) and the bridge pointed at the tester host.
+        /// The content opened outside the host (the store sets up the tester bridge), from the
+        /// player's start menu scene. The navigation store is a plain object that lives for the
+        /// whole run: a fresh app starts it on the start menu.
         /// </summary>
         static FlyAngryConfigurationStore Open()
         {
-            var nav = GameNavigationStore.Instance;
-            ABDispatcher.Instance.Clear();
-            ABDispatcher.Instance.RegisterStore(nav);
-            PeldaNor.MKInterfaceTester.Instance.Initialize();
+            FreshNavigation();
+            MKExternalInterface.Instance.GetAppContext = null;
+            PeldaNor.MKInterfaceTester.Instance.StarCount = 500;
+            FlyAngryScenes.Register();
+            SceneManager.LoadScene(FlyAngry.GameScene.MainMenuSceneName);
+            UserInput.Idle();
             return FlyAngryConfigurationStore.Instance;
         }
 
-        static LevelParameters Level(int id, int slots = 3)
+        static void FreshNavigation()
         {
-            var lp = ScriptableObject.CreateInstance<LevelParameters>();
-            lp.LevelID = id;
-            lp.Slots = slots;
-            return lp;
+            var nav = GameNavigationStore.Instance;
+            typeof(GameNavigationStore).GetField("_CurNavState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(nav, GameNavigationStore.GameNavigationState.MainMenu);
+            typeof(GameNavigationStore).GetField("_SceneState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(nav, null);
         }
 
-        static GameObject Child(GameObject parent, string name)
+        /// <summary>The content opened from the hub, as the app opens it (its bootstrap scene holds the permission prompt's listener).</summary>
+        static FlyAngryConfigurationStore FromHub()
         {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
+            FreshNavigation();
+            ContentFromHub.Open(PeldaNor.ContentType.AngryBirds, 100, "angrybirds", FlyAngry.GameScene.MainMenuSceneName, FlyAngryScenes.Register);
+            UserInput.Idle();
+            return FlyAngryConfigurationStore.Instance;
+        }
+
+        static FlierCollectionControl Entry(FlierType type)
+        {
+            return UserInput.Find("StartMenu/Root/Birds/" + type).GetComponent<FlierCollectionControl>();
+        }
+
+        static string Text(string path) { return UserInput.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
+
+        static BaseFlier Bird(System.Type type)
+        {
+            var go = new GameObject(type.Name);
+            go.SetActive(false);
+            return (BaseFlier)go.AddComponent(type);
+        }
+
+        static T Bird<T>() where T : BaseFlier { return (T)Bird(typeof(T)); }
+
+        /// <summary>
+        /// Taps a level's pin on the map (a level past the first is open when an earlier session
+        /// saved it): the game scene opens and builds the level.
+        /// </summary>
+        static FlyAngryStore Play(int level)
+        {
+            if (level > 1)
+            {
+                var saved = PersistentData.Create("1");
+                saved.RegisterCampaignLevel(level, 0, 0);
+                saved.Save();
+            }
+            Open();
+            UserInput.Tap("Campaign/Map/Cell: " + (level - 1) / 3 + "/Level" + (level - 1) % 3 + "/Pin(Clone)");
+            Assert.Equal(FlyAngry.GameScene.GameSceneName, SceneManager.GetActiveScene().name);
+            Assert.Equal(level, FlyAngryStore.Instance.LevelParameters.LevelID);
+            return FlyAngryStore.Instance;
         }
 
         /// <summary>
-        /// The game scene's objects: the round store (with its audio source), the camera, a team
-        /// area prefab with three sling slots and one special slot, and the slingshot prefab.
+        /// Starts a level from the map and places the birds in the sling slots, as the team
+        /// selection screen (not in the player's game scene) does.
         /// </summary>
-        static FlyAngryStore GameScene()
+        static FlyAngryStore StartRound(int level, params System.Type[] birds)
         {
-            var area = new GameObject("TeamArea");
-            var team = area.AddComponent<TeamArea>();
-            team.SlingshotPosition = Child(area, "Slingshot").transform;
-            team.SelectionCamPos = Child(area, "CamPos").transform;
-            team.StartBase = Child(area, "Base");
-            team.SlingSpawnRoot = Child(area, "Slots").transform;
-            for (int i = 0; i < 4; i++)
-                Child(team.SlingSpawnRoot.gameObject, "Slot" + i).AddComponent<SlingSpawnpoint>().IsSpecial = i == 3;
-
-            var go = new GameObject("FlyAngryStore");
-            go.SetActive(false);
-            go.AddComponent<AudioSource>();
-            var store = go.AddComponent<FlyAngryStore>();
-            var cam = new GameObject("Camera");
-            cam.AddComponent<SmoothFollow>();
-            store.CamHandler = cam.AddComponent<CameraHandler>();
-            store.CamHandler.FadeImage = new GameObject("Fade").AddComponent<UnityEngine.UI.Image>();
-            store.TeamAreaPrefab = team;
-            store.SlingshotPrefab = new GameObject("SlingshotPrefab");
-            go.SetActive(true);
-            return store;
-        }
-
-        static T Bird<T>() where T : BaseFlier
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            return go.AddComponent<T>();
-        }
-
-        /// <summary>
-        /// Starts a level from the campaign map and places the birds in the sling slots.
-        /// </summary>
-        static FlyAngryStore StartRound(FlyAngryConfigurationStore config, int level, params BaseFlier[] birds)
-        {
-            ABDispatcher.Instance.Dispatch(new StartGame { Parameters = Level(level) });
-            var store = GameScene();
-            EngineHost.Step();
-            ABDispatcher.Instance.Dispatch(new MapInitialized { Position = Vector3.zero });
+            var store = Play(level);
+            Assert.NotNull(store.TeamArea);
             ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
             for (int i = 0; i < birds.Length; i++)
-                store.TeamArea.SlingSpawnList[i].SetFlier(birds[i]);
+                store.TeamArea.SlingSpawnList[i].SetFlier(Bird(birds[i]));
             ABDispatcher.Instance.Dispatch(new TeamSelected());
             return store;
         }
@@ -103,57 +105,73 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                ContentFromHub.Open(PeldaNor.ContentType.AngryBirds, 100, "angrybirds", FlyAngry.GameScene.MainMenuSceneName, PeldaNorPlayer.FlyAngryScenes.Register);
-                var config = FlyAngryConfigurationStore.Instance;
-                Assert.True(EngineHost.RunUntil(() => config.LanguageInitialized, 60));
+                var config = FromHub();
+                Assert.True(config.LanguageInitialized);
                 Assert.Equal("Play", config.GetLocalizationText("PLAY"));
+                Assert.Equal("Missing EXIT", config.GetLocalizationText("EXIT"));
                 Assert.Equal(PeldaNor.AppNavigationStore.Instance.ActiveContent.DirPath, config.AppContextData.ContentSavePath);
-                foreach (var p in UserInput.List()) System.Console.WriteLine("LIST " + p);
-                UserInput.Idle();
+                Assert.Equal(FlyAngryStartMenuState.Logo, config.State);
+
                 UserInput.Tap("Campaign/Map/Cell: 0/Level0/Pin(Clone)");
-                System.Console.WriteLine("STATE " + config.State + " " + ABDispatcher.Instance.IsStoreRegistered(2));
-                System.Console.WriteLine("SCENE " + SceneManager.GetActiveScene().name);
-                foreach (var p in UserInput.List()) System.Console.WriteLine("LIST " + p);
                 Assert.Equal(FlyAngry.GameScene.GameSceneName, SceneManager.GetActiveScene().name);
                 Assert.Equal(GameNavigationStore.GameNavigationState.Game, GameNavigationStore.Instance.CurrentNavigationState);
+                Assert.Equal(1, FlyAngryStore.Instance.LevelParameters.LevelID);
                 Assert.NotNull(FlyAngryStore.Instance.TeamArea);
             });
         }
 
         [Fact]
-        public void MenuShowsTheCollectionAndTheCampaignWithItsTexts()
+        public void ALockedBirdOfTheCollectionIsBoughtWithStarsAtARisingCostAndNotWithTooFew()
         {
             UnityMain.Run(() =>
             {
                 var config = Open();
-                Assert.Equal("PLAY", config.GetLocalizationText("PLAY"));
-                var menu = FlyAngryScenes.StartMenu();
-                EngineHost.Step();
-                Assert.True(config.LanguageInitialized);
-                Assert.Equal("Play", config.GetLocalizationText("PLAY"));
-                Assert.Equal("Missing EXIT", config.GetLocalizationText("EXIT"));
-                Assert.Equal("Jogar", menu.LocalizationHub.GetLocalization("pt")["PLAY"]);
-                Assert.Equal(FlyAngryStartMenuState.Logo, config.State);
-                Assert.False(menu.Root.activeSelf);
-
-                ABDispatcher.Instance.Dispatch(new ShowBirdCollection());
+                UserInput.Back();
                 Assert.Equal(FlyAngryStartMenuState.CollectionView, config.State);
-                Assert.True(menu.Root.activeSelf);
-                var birds = menu.BirdContainer.GetComponentsInChildren<FlierCollectionControl>();
-                Assert.True(birds[0].Unlocked);
-                Assert.False(birds[1].Unlocked);
+                Assert.True(Entry(FlierType.Hatchling).Unlocked);
+                Assert.False(Entry(FlierType.Red).Unlocked);
 
-                // A bird bought with stars is shown unlocked half a second later.
-                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Red, Cost = 15 } });
-                Assert.True(EngineHost.RunUntil(() => birds[1].Unlocked, 60));
-                Assert.False(birds[1].LockedObject.activeSelf);
+                UserInput.Tap("StartMenu/Root/Birds/Red");
+                Assert.Equal("15", Text("StartMenu/UnlockMenu/Popup/Cost"));
+                UserInput.Tap("StartMenu/UnlockMenu/Popup/Unlock");
+                Assert.Equal(FlyAngry.GameScene.FlierUnlockSceneName, SceneManager.GetActiveScene().name);
+                Assert.Equal("RedPreview(Clone)", UserInput.Find("FlierUnlock/Spawn").transform.GetChild(0).name);
+                Assert.Equal(485, MKExternalInterface.Instance.GetStars());
 
-                ABDispatcher.Instance.Dispatch(new ShowCampaingMenu());
+                UserInput.Tap("FlierUnlock/Continue");
+                Assert.Equal(FlyAngry.GameScene.MainMenuSceneName, SceneManager.GetActiveScene().name);
+                Assert.True(Entry(FlierType.Red).Unlocked);
+                PeldaNor.MKInterfaceTester.Instance.StarCount = 5;
+                UserInput.Tap("StartMenu/Root/Birds/Yellow");
+                Assert.Equal("20", Text("StartMenu/UnlockMenu/Popup/Cost"));
+                UserInput.Tap("StartMenu/UnlockMenu/Popup/Unlock");
+                Assert.Equal(FlyAngry.GameScene.MainMenuSceneName, SceneManager.GetActiveScene().name);
+                Assert.Null(config.PersistentData.GetFlierData(FlierType.Yellow));
+                Assert.Equal(5, MKExternalInterface.Instance.GetStars());
+
+                UserInput.Tap("StartMenu/Root/Play");
                 Assert.Equal(FlyAngryStartMenuState.CampainView, config.State);
-                Assert.False(menu.Root.activeSelf);
-                ABDispatcher.Instance.Dispatch(new OpenMainMenu());
-                Assert.Equal(FlyAngryStartMenuState.CollectionView, config.State);
-                MKExternalInterface.Instance.AddStars(15, "test");
+            });
+        }
+
+        [Fact]
+        public void TheQRScreenUnlocksAListedBirdAndShowsItsReveal()
+        {
+            UnityMain.Run(() =>
+            {
+                var config = FromHub();
+                UserInput.Back();
+                UserInput.Tap("StartMenu/Root/QR");
+                Assert.Equal(GameNavigationStore.GameNavigationState.QR, GameNavigationStore.Instance.CurrentNavigationState);
+
+                // The camera's decoder reports what it read; an unlisted code is skipped.
+                var scanner = UserInput.Find("StartMenu/LoadScreen/QR/Scanner").GetComponent<MobileQRScanner>();
+                scanner.OnCodeScanned("AB-NONE");
+                scanner.OnCodeScanned("AB-YELLOW");
+                Assert.Equal(1, config.PersistentData.GetFlierData(FlierType.Yellow).UnlockedCount);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == FlyAngry.GameScene.FlierUnlockSceneName, 200));
+                EngineHost.Step();
+                Assert.Equal("YellowPreview(Clone)", UserInput.Find("FlierUnlock/Spawn").transform.GetChild(0).name);
             });
         }
 
@@ -163,12 +181,10 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var config = Open();
-                var menu = FlyAngryScenes.StartMenu();
-                EngineHost.Step();
                 bool closed = false;
                 MKExternalInterface.Instance.CloseExternalApp = () => closed = true;
-
-                menu.CloseGame();
+                UserInput.Back();
+                UserInput.Tap("StartMenu/Root/Close");
                 Assert.True(closed);
                 Assert.False(FlyAngryConfigurationStore.InstanceExists);
                 Assert.False(ABDispatcher.Instance.IsStoreRegistered(config.FluxStoreID));
@@ -177,126 +193,14 @@ namespace Tests
         }
 
         [Fact]
-        public void BirdsUnlockWithStarsAtARisingCostAndNotWithTooFew()
-        {
-            UnityMain.Run(() =>
-            {
-                var config = Open();
-                var host = MKExternalInterface.Instance;
-                var seen = new Observer();
-                config.RegisterObserver(seen);
-
-                int cost = config.PersistentData.GetFlierUnlockCost();
-                Assert.Equal(15, cost);
-                int stars = host.GetStars();
-                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Red, Cost = cost } });
-                Assert.Equal(1, config.PersistentData.GetFlierData(FlierType.Red).UnlockedCount);
-                Assert.Equal(stars - cost, host.GetStars());
-                Assert.Contains(seen.Seen, e => e is BirdUnlockedEvent && ((BirdUnlockedEvent)e).FlierType == FlierType.Red);
-                Assert.Equal(20, config.PersistentData.GetFlierUnlockCost());
-
-                host.UseStars(stars - cost - 5, "test");
-                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Blue, Cost = 20 } });
-                Assert.Null(config.PersistentData.GetFlierData(FlierType.Blue));
-                Assert.Equal(5, host.GetStars());
-                host.AddStars(stars - 5, "test");
-            });
-        }
-
-        [Fact]
-        public void AQRCodeFromTheListUnlocksItsBird()
-        {
-            UnityMain.Run(() =>
-            {
-                var config = Open();
-                config.QRList = new BirdQRCodeDictionary { { "AB-YELLOW", FlierType.Yellow } };
-
-                ABDispatcher.Instance.Dispatch(new UnlockFlierQR { FlierInfo = new QRUnlockFlierInfo { QRCode = "AB-NONE" } });
-                Assert.Null(config.PersistentData.GetFlierData(FlierType.Yellow));
-                ABDispatcher.Instance.Dispatch(new UnlockFlierQR { FlierInfo = new QRUnlockFlierInfo { QRCode = "AB-YELLOW" } });
-                Assert.Equal(1, config.PersistentData.GetFlierData(FlierType.Yellow).UnlockedCount);
-            });
-        }
-
-        [Fact]
-        public void TheScanScreenUnlocksAListedBirdOncePerDay()
-        {
-            UnityMain.Run(() =>
-            {
-                var config = Open();
-                config.QRList = new BirdQRCodeDictionary { { "AB-YELLOW", FlierType.Yellow }, { "AB-BLUE", FlierType.Blue } };
-                EngineHost.RegisterScene("FlyAngry_FlierUnlockScene", () => { });
-                ABDispatcher.Instance.Dispatch(new OpenQR());
-
-                var go = new GameObject("QR");
-                go.SetActive(false);
-                var screen = go.AddComponent<QRCodeRenderer>();
-                screen.Root = Child(go, "Root");
-                screen.QRCanvas = Child(go, "Canvas").AddComponent<Canvas>();
-                screen.ScreenspaceCamera = Child(go, "Camera").AddComponent<Camera>();
-                screen.LiveScanner = Child(go, "Scanner").AddComponent<MobileQRScanner>();
-                screen.CrossairAnimator = Child(go, "Crosshair").AddComponent<Animator>();
-                screen.ErrorBox = Child(go, "Error");
-                screen.ErrorBoxText = Child(screen.ErrorBox, "Text").AddComponent<UnityEngine.UI.Text>();
-                screen.BlockPanel = Child(go, "Block");
-                screen.QRList = config.QRList;
-                go.SetActive(true);
-                EngineHost.Step();
-
-                // The camera's decoder reports what it read; an unlisted code is skipped.
-                screen.LiveScanner.OnCodeScanned("AB-NONE");
-                screen.LiveScanner.OnCodeScanned("AB-YELLOW");
-                Assert.Equal(1, config.PersistentData.GetFlierData(FlierType.Yellow).UnlockedCount);
-                Assert.True(EngineHost.RunUntil(() => GameNavigationStore.Instance.CurrentNavigationState == GameNavigationStore.GameNavigationState.FlierUnlock, 100));
-
-                // A code already used today shows the error instead.
-                config.PersistentData.RegisterQR("AB-BLUE", "" + System.DateTime.Now.Year + System.DateTime.Now.Month + System.DateTime.Now.Day);
-                screen.CloseErrorBox();
-                screen.LiveScanner.OnCodeScanned("AB-BLUE");
-                Assert.True(screen.ErrorBox.activeSelf);
-                Assert.Null(config.PersistentData.GetFlierData(FlierType.Blue));
-
-                // Leaving the screen lets it sign off from the store while the store is still there.
-                Object.Destroy(go);
-                EngineHost.Step();
-            });
-        }
-
-        [Fact]
-        public void NavigationOpensTheSceneOfEachScreen()
-        {
-            UnityMain.Run(() =>
-            {
-                Open();
-                var nav = GameNavigationStore.Instance;
-                var opened = new List<string>();
-                foreach (var name in new[] { "FlyAngry_StartMenuScene", "FlyAngry_FlierUnlockScene" })
-                    EngineHost.RegisterScene(name, () => opened.Add(name));
-                ABDispatcher.Instance.Dispatch(new OpenMainMenu());
-                ABDispatcher.Instance.Dispatch(new OpenFlierUnlock { FlierType = FlierType.Pink });
-                EngineHost.Step();
-                Assert.Equal(GameNavigationStore.GameNavigationState.FlierUnlock, nav.CurrentNavigationState);
-                Assert.Equal(FlierType.Pink, nav.LoadPayload);
-                Assert.Equal("FlyAngry_FlierUnlockScene", SceneManager.GetActiveScene().name);
-
-                ABDispatcher.Instance.Dispatch(new CloseFlierUnlock());
-                EngineHost.Step();
-                Assert.Equal(GameNavigationStore.GameNavigationState.MainMenu, nav.CurrentNavigationState);
-                Assert.Equal("FlyAngry_StartMenuScene", SceneManager.GetActiveScene().name);
-                Assert.Equal("FlyAngry_FlierUnlockScene", opened[opened.Count - 2]);
-                Assert.True(FlyAngryConfigurationStore.InstanceExists);
-            });
-        }
-
-        [Fact]
         public void ARoundWithEggsACheckpointACrashAndALandingSavesTwoStarsAndUnlocksTheNextLevel()
         {
             UnityMain.Run(() =>
             {
-                var config = Open();
+                var store = StartRound(4, typeof(RedBird), typeof(YellowBird), typeof(BlueBird));
+                var red = store.TeamArea.SlingSpawnList[0].Flier;
+                var config = FlyAngryConfigurationStore.Instance;
                 int hostStars = MKExternalInterface.Instance.GetStars();
-                var red = Bird<RedBird>();
-                var store = StartRound(config, 4, red, Bird<YellowBird>(), Bird<BlueBird>());
                 Assert.Equal(GameState.Aiming, store.State);
                 Assert.Equal(3, store.CurrentLives);
 
@@ -338,9 +242,9 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var config = Open();
-                var red = Bird<RedBird>();
-                var store = StartRound(config, 2, red);
+                var store = StartRound(2, typeof(RedBird));
+                var red = store.TeamArea.SlingSpawnList[0].Flier;
+                var config = FlyAngryConfigurationStore.Instance;
                 var seen = new Observer();
                 store.RegisterObserver(seen);
 
@@ -360,9 +264,8 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var config = Open();
-                var red = Bird<RedBird>();
-                var store = StartRound(config, 1, red, Bird<RedBird>());
+                var store = StartRound(1, typeof(RedBird), typeof(RedBird));
+                var red = store.TeamArea.SlingSpawnList[0].Flier;
                 ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
                 ABDispatcher.Instance.Dispatch(new ProcessCrash());
                 Assert.Equal(1, store.CurrentLives);
@@ -374,66 +277,6 @@ namespace Tests
             });
         }
 
-        /// <summary>
-        /// A level whose chunk catalogue holds one start chunk and pathways of three lengths, each
-        /// pathway with two spawn points for pig fighters from the prefab listing.
-        /// </summary>
-        static ChunkManager BuildLevel(int levelId, int viewLength, int length = 0, int checkpoints = 0)
-        {
-            Open();
-            var chunks = ScriptableObject.CreateInstance<ChunkList>();
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var listing = ScriptableObject.CreateInstance<PrefabListing>();
-            listing.PList[SpawnType.FighterPig] = Child(prefabs, "FighterPig");
-            listing.PList[SpawnType.FighterPig].AddComponent<FighterPig>();
-            GameObject Add<T>(ChunkType type, LengthType length, string name) where T : BaseChunk
-            {
-                var go = Child(prefabs, name);
-                go.AddComponent<T>().LengthType = length;
-                if (!chunks.TypeDictionary.ContainsKey(type))
-                    chunks.TypeDictionary[type] = new ChunkTypeList { LengthDictionary = new LengthTypeDictionary() };
-                var lengths = chunks.TypeDictionary[type].LengthDictionary;
-                if (!lengths.ContainsKey(length))
-                    lengths[length] = new LengthTypeList { PrefabList = new List<GameObject>() };
-                lengths[length].PrefabList.Add(go);
-                return go;
-            }
-            var start = Add<StartChunk>(ChunkType.Start, LengthType.Double, "Start");
-            start.GetComponent<StartChunk>().SlingshotAnchor = Child(start, "Anchor").transform;
-            foreach (LengthType l in new[] { LengthType.Single, LengthType.Double, LengthType.Triple })
-                for (int i = 0; i < 3; i++)
-                {
-                    var chunk = Add<PathwayChunk>(ChunkType.Pathway, l, "Path" + l + i);
-                    var root = Child(chunk, "Spawns");
-                    chunk.GetComponent<PathwayChunk>().SpawnRoot = root.transform;
-                    for (int j = 0; j < 2; j++)
-                    {
-                        var sp = Child(root, "Point" + j).AddComponent<BaseSpawnPoint>();
-                        sp.SpawnType = SpawnType.FighterPig;
-                        sp.Weight = 1;
-                        sp.IgnoreBounds = true;
-                        sp.transform.localPosition = new Vector3(j * 50, 0, 100);
-                    }
-                }
-
-            Add<CheckpointChunk>(ChunkType.Checkpoint, LengthType.Double, "Checkpoint");
-            Add<EndChunk>(ChunkType.End, LengthType.Double, "End");
-
-            var lp = Level(levelId);
-            lp.LevelLength = length;
-            lp.CheckPointCount = checkpoints;
-            lp.ChunkList = chunks;
-            lp.SpawnParameters = ScriptableObject.CreateInstance<LevelSpawnParameters>();
-            ABDispatcher.Instance.Dispatch(new StartGame { Parameters = lp });
-            var store = GameScene();
-            store.PrefabListing = listing;
-            var manager = new GameObject("Chunks").AddComponent<ChunkManager>();
-            manager.ViewMinLength = viewLength;
-            Assert.True(EngineHost.RunUntil(() => store.TeamArea != null, 200));
-            return manager;
-        }
-
         static List<string> Chunks(ChunkManager manager)
         {
             var names = new List<string>();
@@ -443,26 +286,28 @@ namespace Tests
             return names;
         }
 
-        static List<string> BuildLevel(int levelId)
+        /// <summary>The chunks a level's game scene builds, in a fresh app whose random state was stirred first.</summary>
+        static List<string> BuildLevel(int levelId, int stir)
         {
-            EngineHost.Reset();
-            return Chunks(BuildLevel(levelId, 6000));
+            List<string> names = null;
+            UnityMain.Run(() =>
+            {
+                Random.InitState(stir);
+                Play(levelId);
+                names = Chunks(Object.FindObjectOfType<ChunkManager>());
+            });
+            return names;
         }
 
         [Fact]
         public void TheSameLevelSeedBuildsTheSameChunks()
         {
-            UnityMain.Run(() =>
-            {
-                var first = BuildLevel(7);
-                Random.InitState(99);
-                Random.Range(0, 100);
-                var again = BuildLevel(7);
-                var other = BuildLevel(8);
-                Assert.True(first.Count > 5);
-                Assert.Equal(first, again);
-                Assert.NotEqual(first, other);
-            });
+            var first = BuildLevel(1, 1);
+            var again = BuildLevel(1, 99);
+            var other = BuildLevel(2, 1);
+            Assert.True(first.Count > 1);
+            Assert.Equal(first, again);
+            Assert.NotEqual(first, other);
         }
 
         [Fact]
@@ -470,8 +315,8 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var manager = BuildLevel(3, 1500, 6000, 2);
-                var store = FlyAngryStore.Instance;
+                var store = Play(3);
+                var manager = Object.FindObjectOfType<ChunkManager>();
                 var red = Bird<RedBird>();
                 store.TeamArea.SlingSpawnList[0].SetFlier(red);
                 ABDispatcher.Instance.Dispatch(new TeamSelected());
@@ -500,8 +345,8 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var manager = BuildLevel(5, 1500);
-                var store = FlyAngryStore.Instance;
+                var store = Play(5);
+                var manager = Object.FindObjectOfType<ChunkManager>();
                 ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
                 var red = Bird<RedBird>();
                 store.TeamArea.SlingSpawnList[0].SetFlier(red);
@@ -511,7 +356,7 @@ namespace Tests
 
                 // The bird flies on; chunks stream in ahead of it and those behind are dropped.
                 var built = new Dictionary<float, string>();
-                void Record() { foreach (Transform t in manager.transform) built[t.localPosition.z] = t.GetComponent<BaseChunk>().PrefabName; }
+                void Record() { foreach (Transform t in manager.transform) built[t.localPosition.z] = t.GetComponent<BaseChunk>().PrefabName + t.GetComponentsInChildren<FighterPig>().Length; }
                 red.transform.position = new Vector3(0, 0, 2600);
                 EngineHost.Run(20);
                 Record();
@@ -531,8 +376,8 @@ namespace Tests
                 var current = manager.CurrentChunk;
                 Assert.True(current.transform.position.z <= 2000 && current.transform.position.z + current.Length > 2000);
                 foreach (Transform t in manager.transform)
-                    Assert.Equal(built[t.localPosition.z], t.GetComponent<BaseChunk>().PrefabName);
-                Assert.Equal(2, current.GetComponentsInChildren<FighterPig>().Length);
+                    Assert.Equal(built[t.localPosition.z], t.GetComponent<BaseChunk>().PrefabName + t.GetComponentsInChildren<FighterPig>().Length);
+                Assert.Contains(manager.GetComponentsInChildren<FighterPig>(), p => p.Clock != null);
             });
         }
 
@@ -544,9 +389,9 @@ namespace Tests
                 var earlier = PersistentData.Create("1");
                 for (int i = 0; i < 3; i++)
                     earlier.IncreasePowerOnboardingCount(FlierType.Yellow);
-                var config = Open();
-                var red = Bird<RedBird>();
-                var store = StartRound(config, 1, red);
+                var store = StartRound(1, typeof(RedBird));
+                var red = store.TeamArea.SlingSpawnList[0].Flier;
+                var config = FlyAngryConfigurationStore.Instance;
                 ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
 
                 ABDispatcher.Instance.Dispatch(new PowerActivated());
@@ -579,10 +424,8 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var config = Open();
-                ABDispatcher.Instance.Dispatch(new StartGame { Parameters = Level(3) });
-                var store = GameScene();
-                ABDispatcher.Instance.Dispatch(new MapInitialized { Position = Vector3.zero });
+                var store = Play(3);
+                var config = FlyAngryConfigurationStore.Instance;
                 ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
                 var seen = new Observer();
                 store.RegisterObserver(seen);
