@@ -77,7 +77,7 @@ namespace PeldaNorPlayer
             return menu;
         }
 
-        /// <summary>The star unlock popup: the preview spot, the texts, and its three buttons.</summary>
+        /// <summary>The star unlock popup (in the start menu and in the team area prefab): the preview spot, the texts, and its three buttons.</summary>
         static StarBirdUnlockControl UnlockPopup(GameObject parent)
         {
             var go = Child(parent, "UnlockMenu");
@@ -92,9 +92,9 @@ namespace PeldaNorPlayer
             popup.StarTip = Child(panel, "StarTip").AddComponent<Text>();
             var unlock = Child(panel, "Unlock");
             popup.UnlockButtonRT = unlock.AddComponent<RectTransform>();
-            Button(unlock, popup.UnlockBird);
-            Button(Child(panel, "QR"), popup.OpenQR);
-            Button(Child(panel, "Close"), popup.Close);
+            Button(unlock, popup, "UnlockBird");
+            Button(Child(panel, "QR"), popup, "OpenQR");
+            Button(Child(panel, "Close"), popup, "Close");
             Gather(panel);
             return popup;
         }
@@ -181,7 +181,14 @@ namespace PeldaNorPlayer
             go.SetActive(true);
         }
 
-        /// <summary>The prefab list asset: a preview and a game bird per type, the pig fighter.</summary>
+        static readonly Dictionary<FlierType, System.Type> BirdClasses = new Dictionary<FlierType, System.Type>
+        {
+            { FlierType.Hatchling, typeof(HatchlingBird) }, { FlierType.Red, typeof(RedBird) }, { FlierType.Yellow, typeof(YellowBird) },
+            { FlierType.Blue, typeof(BlueBird) }, { FlierType.BigRed, typeof(BigRedBird) }, { FlierType.Pink, typeof(PinkBird) },
+            { FlierType.Orange, typeof(OrangeBird) }, { FlierType.White, typeof(WhiteBird) }, { FlierType.PigAviator, typeof(PigAviator) }
+        };
+
+        /// <summary>The prefab list asset: a preview and a game bird (its parts filled in) per type, the pig fighter.</summary>
         static PrefabListing Listing()
         {
             var prefabs = new GameObject("Prefabs");
@@ -192,6 +199,12 @@ namespace PeldaNorPlayer
                 var preview = Child(prefabs, type + "Preview");
                 preview.AddComponent<MockFlier>().ModelAnimator = preview.AddComponent<Animator>();
                 listing.UIBirdList[type] = preview;
+            }
+            foreach (var bird in BirdClasses)
+            {
+                var flier = Child(prefabs, bird.Key + "Bird");
+                flier.AddComponent<MovementHandler>();
+                listing.BirdList[bird.Key] = IxraDorScenes.Wire((BaseFlier)flier.AddComponent(bird.Value)).gameObject;
             }
             listing.PList[SpawnType.FighterPig] = Child(prefabs, "FighterPig");
             listing.PList[SpawnType.FighterPig].AddComponent<FighterPig>();
@@ -257,9 +270,10 @@ namespace PeldaNorPlayer
         }
 
         /// <summary>
-        /// The game scene: the round store (with its audio source, the prefab list, a team area
-        /// prefab of three sling slots and a special one, the slingshot prefab), the camera that
-        /// follows the bird, and the chunk manager that builds the started level.
+        /// The game scene: the round store (with its audio source, the prefab list and the
+        /// portrait list, a team area prefab of three sling slots and a special one that holds the
+        /// team selection screen, the slingshot prefab), the camera that follows the bird, the UI
+        /// camera, and the chunk manager that builds the started level.
         /// </summary>
         public static FlyAngryStore Game()
         {
@@ -273,6 +287,7 @@ namespace PeldaNorPlayer
             team.SlingSpawnRoot = Child(area, "Slots").transform;
             for (int i = 0; i < 4; i++)
                 Child(team.SlingSpawnRoot.gameObject, "Slot" + i).AddComponent<SlingSpawnpoint>().IsSpecial = i == 3;
+            TeamSelection(area);
 
             var go = new GameObject("FlyAngryStore");
             go.SetActive(false);
@@ -284,9 +299,13 @@ namespace PeldaNorPlayer
             cam.AddComponent<SmoothFollow>();
             store.CamHandler = cam.AddComponent<CameraHandler>();
             store.CamHandler.FadeImage = new GameObject("Fade").AddComponent<Image>();
+            store.UICamera = new GameObject("UICamera").AddComponent<Camera>();
             store.TeamAreaPrefab = team;
-            store.SlingshotPrefab = Child(prefabs, "SlingshotPrefab");
+            store.SlingshotPrefab = Slingshot(prefabs);
             store.PrefabListing = Listing();
+            store.FlierPortraitDB = ScriptableObject.CreateInstance<FlierPortraitDB>();
+            foreach (FlierType type in System.Enum.GetValues(typeof(FlierType)))
+                store.FlierPortraitDB.FList[type] = new FlierPortraitData();
             go.SetActive(true);
 
             var level = FlyAngryConfigurationStore.Instance.LevelParameters;
@@ -297,6 +316,75 @@ namespace PeldaNorPlayer
             manager.ViewMinLength = 1500;
             chunks.SetActive(true);
             return store;
+        }
+
+        /// <summary>
+        /// The team selection screen inside the team area: a portrait per bird type (in the enum's
+        /// order), the title and play bars, the unlock popup and the toy.
+        /// </summary>
+        static void TeamSelection(GameObject area)
+        {
+            var go = Child(area, "TeamSelection");
+            go.SetActive(false);
+            var selection = go.AddComponent<TeamSelectionRenderer>();
+            selection.Root = Child(go, "Root");
+            selection.Root.AddComponent<Canvas>();
+            var bars = Child(selection.Root, "Bars");
+            selection.TopBarRT = Child(bars, "TopBar").AddComponent<RectTransform>();
+            var title = Child(bars, "Title");
+            selection.PickTeamText = Child(title, "Text").AddComponent<Text>();
+            selection.TitleBarRoot = Gather(title);
+            var play = Child(bars, "Play");
+            selection.PlayButtonRT = play.AddComponent<RectTransform>();
+            Button(play, selection, "StartGame");
+            Gather(play);
+            selection.PortraitRoot = Child(selection.Root, "Portraits").AddComponent<RectTransform>();
+            foreach (FlierType type in System.Enum.GetValues(typeof(FlierType)))
+            {
+                var portrait = Child(selection.PortraitRoot.gameObject, type.ToString());
+                portrait.AddComponent<RectTransform>();
+                var control = portrait.AddComponent<FlierPortraitControl>();
+                control.PortraitHolder = portrait.AddComponent<Image>();
+                control.LabelTex = Child(portrait, "Count").AddComponent<Text>();
+            }
+            selection.UnlockControl = UnlockPopup(go);
+            var toy = Child(go, "Toy");
+            var keyKey = toy.AddComponent<KeyKeyToyControl>();
+            keyKey.ToyImage = toy.AddComponent<Image>();
+            keyKey.CDText = Child(toy, "Cooldown").AddComponent<TMPro.TextMeshProUGUI>();
+            keyKey.OnBoardingRoot = Child(toy, "OnBoarding");
+            keyKey.OnBoardingText = Child(keyKey.OnBoardingRoot, "Text").AddComponent<Text>();
+            Gather(keyKey.OnBoardingRoot);
+            keyKey.ToyAnimator = Child(toy, "Model").AddComponent<Animator>();
+            keyKey.ToyRenderer = keyKey.ToyAnimator.gameObject.AddComponent<MeshRenderer>();
+            keyKey.ToyRenderer.materials = new[] { new Material((Shader)null), new Material((Shader)null) };
+            selection.KKToyControl = keyKey;
+            go.SetActive(true);
+        }
+
+        /// <summary>The slingshot prefab: its chair and hooks, the two bands and the drag surface.</summary>
+        static GameObject Slingshot(GameObject prefabs)
+        {
+            var go = Child(prefabs, "SlingshotPrefab");
+            go.AddComponent<AudioSource>();
+            var sling = go.AddComponent<SlingshotRenderer>();
+            sling.SlingChairPosition = Child(go, "ChairRest").transform;
+            sling.SlingChairPosition.localPosition = new Vector3(0, 2, 0);
+            sling.SlingChair = Child(go, "Chair").transform;
+            sling.SlingChair.localPosition = sling.SlingChairPosition.localPosition;
+            sling.LeftChairHook = Child(sling.SlingChair.gameObject, "LeftHook").transform;
+            sling.RightChairHook = Child(sling.SlingChair.gameObject, "RightHook").transform;
+            sling.LeftSlingHook = Child(go, "LeftPost").transform;
+            sling.RightSlingHook = Child(go, "RightPost").transform;
+            sling.LeftLimitPoint = Child(go, "LeftLimit").transform;
+            sling.RightLimitPoint = Child(go, "RightLimit").transform;
+            sling.CamStartPos = Child(go, "CamStart").transform;
+            sling.CamStartPos.localPosition = new Vector3(0, 4, -8);
+            sling.LeftLine = Child(go, "LeftBand").AddComponent<LineRenderer>();
+            sling.RightLine = Child(go, "RightBand").AddComponent<LineRenderer>();
+            sling.SpawnRoot = Child(go, "Spawn").transform;
+            sling.SDrag = Child(go, "Drag").AddComponent<SlingshotDrag>();
+            return go;
         }
 
         /// <summary>The unlock scene: the reveal's spawn spot, puff, block panel and its continue button.</summary>
@@ -319,10 +407,21 @@ namespace PeldaNorPlayer
         }
 
         /// <summary>A popup's animator with the parts it scales, as its inspector button gathers them.</summary>
-        static void Gather(GameObject go)
+        static PopupAnimator Gather(GameObject go)
         {
             var popup = go.AddComponent<PopupAnimator>();
             typeof(PopupAnimator).GetMethod("GetComponents", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(popup, null);
+            return popup;
+        }
+
+        /// <summary>A button in a prefab: its listener persistent, as the prefab file stores it.</summary>
+        static void Button(GameObject go, MonoBehaviour target, string method)
+        {
+            var call = go.AddComponent<PersistentCall>();
+            call.Button = go.AddComponent<Button>();
+            call.Target = target;
+            call.Method = method;
+            go.AddComponent<Image>();
         }
 
         static void Button(GameObject go, UnityAction onClick)

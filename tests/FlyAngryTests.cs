@@ -57,47 +57,42 @@ namespace Tests
 
         static string Text(string path) { return UserInput.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
 
-        static BaseFlier Bird(System.Type type)
-        {
-            var go = new GameObject(type.Name);
-            go.SetActive(false);
-            return (BaseFlier)go.AddComponent(type);
-        }
-
-        static T Bird<T>() where T : BaseFlier { return (T)Bird(typeof(T)); }
-
         /// <summary>
-        /// Taps a level's pin on the map (a level past the first is open when an earlier session
-        /// saved it): the game scene opens and builds the level.
+        /// Taps a level's pin on the map (a level past the first, and each bird past the
+        /// hatchling, is open when an earlier session saved it): the game scene opens, builds the
+        /// level and shows the team selection.
         /// </summary>
-        static FlyAngryStore Play(int level)
+        static FlyAngryStore Play(int level, params FlierType[] birds)
         {
-            if (level > 1)
-            {
-                var saved = PersistentData.Create("1");
-                saved.RegisterCampaignLevel(level, 0, 0);
-                saved.Save();
-            }
+            var saved = PersistentData.Create("1");
+            if (level > 1) saved.RegisterCampaignLevel(level, 0, 0);
+            foreach (var bird in birds) saved.UnlockFlier(bird);
+            saved.Save();
             Open();
             UserInput.Tap("Campaign/Map/Cell: " + (level - 1) / 3 + "/Level" + (level - 1) % 3 + "/Pin(Clone)");
             Assert.Equal(FlyAngry.GameScene.GameSceneName, SceneManager.GetActiveScene().name);
             Assert.Equal(level, FlyAngryStore.Instance.LevelParameters.LevelID);
+            Assert.Equal(GameState.TeamSelection, FlyAngryStore.Instance.State);
             return FlyAngryStore.Instance;
         }
 
-        /// <summary>
-        /// Starts a level from the map and places the birds in the sling slots, as the team
-        /// selection screen (not in the player's game scene) does.
-        /// </summary>
-        static FlyAngryStore StartRound(int level, params System.Type[] birds)
+        /// <summary>Starts a level from the map: its birds' portraits tapped into the sling slots, then Play.</summary>
+        static FlyAngryStore StartRound(int level, params FlierType[] birds)
         {
-            var store = Play(level);
-            Assert.NotNull(store.TeamArea);
-            ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
-            for (int i = 0; i < birds.Length; i++)
-                store.TeamArea.SlingSpawnList[i].SetFlier(Bird(birds[i]));
-            ABDispatcher.Instance.Dispatch(new TeamSelected());
+            var store = Play(level, birds);
+            foreach (var bird in birds)
+                UserInput.Tap("TeamSelection/Root/Portraits/" + bird);
+            UserInput.Tap("TeamSelection/Root/Bars/Play");
+            Assert.Equal(GameState.Aiming, store.State);
             return store;
+        }
+
+        /// <summary>The slingshot pulled back and let go: it fires the first bird of the team.</summary>
+        static BaseFlier Launch(FlyAngryStore store)
+        {
+            UserInput.Drag("SlingshotPrefab(Clone)/Drag", 400, 300, 400, 100);
+            Assert.Equal(GameState.Flying, store.State);
+            return store.CurrentBird;
         }
 
         [Fact]
@@ -197,14 +192,13 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var store = StartRound(4, typeof(RedBird), typeof(YellowBird), typeof(BlueBird));
-                var red = store.TeamArea.SlingSpawnList[0].Flier;
+                var store = StartRound(4, FlierType.Red, FlierType.Yellow, FlierType.Blue);
                 var config = FlyAngryConfigurationStore.Instance;
                 int hostStars = MKExternalInterface.Instance.GetStars();
                 Assert.Equal(GameState.Aiming, store.State);
                 Assert.Equal(3, store.CurrentLives);
 
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var red = Launch(store);
                 Assert.Equal(GameState.Flying, store.State);
                 ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = 150 });
                 ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = 150 });
@@ -242,13 +236,12 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var store = StartRound(2, typeof(RedBird));
-                var red = store.TeamArea.SlingSpawnList[0].Flier;
+                var store = StartRound(2, FlierType.Red);
                 var config = FlyAngryConfigurationStore.Instance;
                 var seen = new Observer();
                 store.RegisterObserver(seen);
 
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var red = Launch(store);
                 ABDispatcher.Instance.Dispatch(new ProcessCrash());
                 Assert.Equal(0, store.CurrentLives);
                 Assert.Equal(GameState.Result, store.State);
@@ -264,9 +257,8 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var store = StartRound(1, typeof(RedBird), typeof(RedBird));
-                var red = store.TeamArea.SlingSpawnList[0].Flier;
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var store = StartRound(1, FlierType.Red, FlierType.Red);
+                var red = Launch(store);
                 ABDispatcher.Instance.Dispatch(new ProcessCrash());
                 Assert.Equal(1, store.CurrentLives);
                 Assert.Equal(FlierType.Red, store.GetKnockedOutBird());
@@ -315,12 +307,9 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var store = Play(3);
+                var store = StartRound(3, FlierType.Red);
                 var manager = Object.FindObjectOfType<ChunkManager>();
-                var red = Bird<RedBird>();
-                store.TeamArea.SlingSpawnList[0].SetFlier(red);
-                ABDispatcher.Instance.Dispatch(new TeamSelected());
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var red = Launch(store);
 
                 var types = new SortedDictionary<float, ChunkType>();
                 for (int z = 0; z <= 7000; z += 250)
@@ -345,14 +334,9 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var store = Play(5);
+                var store = StartRound(5, FlierType.Red, FlierType.Blue);
                 var manager = Object.FindObjectOfType<ChunkManager>();
-                ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
-                var red = Bird<RedBird>();
-                store.TeamArea.SlingSpawnList[0].SetFlier(red);
-                store.TeamArea.SlingSpawnList[1].SetFlier(Bird<BlueBird>());
-                ABDispatcher.Instance.Dispatch(new TeamSelected());
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var red = Launch(store);
 
                 // The bird flies on; chunks stream in ahead of it and those behind are dropped.
                 var built = new Dictionary<float, string>();
@@ -389,10 +373,9 @@ namespace Tests
                 var earlier = PersistentData.Create("1");
                 for (int i = 0; i < 3; i++)
                     earlier.IncreasePowerOnboardingCount(FlierType.Yellow);
-                var store = StartRound(1, typeof(RedBird));
-                var red = store.TeamArea.SlingSpawnList[0].Flier;
+                var store = StartRound(1, FlierType.Red, FlierType.Yellow);
                 var config = FlyAngryConfigurationStore.Instance;
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                Launch(store);
 
                 ABDispatcher.Instance.Dispatch(new PowerActivated());
                 Assert.Equal(1, config.PersistentData.GetPowerOnboardingCount(FlierType.Red).Key);
@@ -406,15 +389,14 @@ namespace Tests
                 Assert.Equal(0, store.PowerLevel);
 
                 // A bird whose tip was seen three times in earlier sessions gets it no more.
-                var yellow = Bird<YellowBird>();
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = yellow });
+                ABDispatcher.Instance.Dispatch(new ProcessCrash());
+                Assert.True(EngineHost.RunUntil(() => store.State == GameState.Aiming, 200));
+                Assert.Equal(FlierType.Yellow, Launch(store).FlierType);
                 ABDispatcher.Instance.Dispatch(new PowerActivated());
                 Assert.False(TimeManager.Instance.Paused);
                 Assert.Equal(3, config.PersistentData.GetPowerOnboardingCount(FlierType.Yellow).Key);
 
-                Assert.True(config.CanShowToyOnboarding());
-                ABDispatcher.Instance.Dispatch(new ToyOnBoardingShown());
-                Assert.False(config.CanShowToyOnboarding());
+                // The team selection's toy showed its tip once.
                 Assert.Equal(1, config.PersistentData.ToyOnboardingCount);
             });
         }
@@ -426,7 +408,6 @@ namespace Tests
             {
                 var store = Play(3);
                 var config = FlyAngryConfigurationStore.Instance;
-                ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
                 var seen = new Observer();
                 store.RegisterObserver(seen);
 
