@@ -30,6 +30,7 @@ namespace PeldaNorPlayer
             EmojiScenes.Register();
             DrawingsScenes.Register();
             PaintingScenes.Register();
+            StoryMakerScenes.Register();
             // The app's server (its stand-in) on a free port; the app reads the links file from the player's
             // StreamingAssets, a copy of the app's pointing at it.
             Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
