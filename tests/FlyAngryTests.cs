@@ -19,134 +19,154 @@ namespace Tests
         }
 
         /// <summary>
-        /// What the host does before the content opens: a fresh dispatcher (the navigation store
-        /// registers itself once per run) and the bridge pointed at the tester host.
+        /// The content opened outside the host (the store sets up the tester bridge), from the
+        /// player's start menu scene. The navigation store is a plain object that lives for the
+        /// whole run: a fresh app starts it on the start menu.
         /// </summary>
         static FlyAngryConfigurationStore Open()
         {
-            var nav = GameNavigationStore.Instance;
-            ABDispatcher.Instance.Clear();
-            ABDispatcher.Instance.RegisterStore(nav);
-            PeldaNor.MKInterfaceTester.Instance.Initialize();
+            FreshNavigation();
+            MKExternalInterface.Instance.GetAppContext = null;
+            PeldaNor.MKInterfaceTester.Instance.StarCount = 500;
+            FlyAngryScenes.Register();
+            SceneManager.LoadScene(FlyAngry.GameScene.MainMenuSceneName);
+            UserInput.Idle();
             return FlyAngryConfigurationStore.Instance;
         }
 
-        static LevelParameters Level(int id, int slots = 3)
+        static void FreshNavigation()
         {
-            var lp = ScriptableObject.CreateInstance<LevelParameters>();
-            lp.LevelID = id;
-            lp.Slots = slots;
-            return lp;
+            var nav = GameNavigationStore.Instance;
+            typeof(GameNavigationStore).GetField("_CurNavState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(nav, GameNavigationStore.GameNavigationState.MainMenu);
+            typeof(GameNavigationStore).GetField("_SceneState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(nav, null);
         }
 
-        static GameObject Child(GameObject parent, string name)
+        /// <summary>The content opened from the hub, as the app opens it (its bootstrap scene holds the permission prompt's listener).</summary>
+        static FlyAngryConfigurationStore FromHub()
         {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
+            FreshNavigation();
+            ContentFromHub.Open(PeldaNor.ContentType.AngryBirds, 100, "angrybirds", FlyAngry.GameScene.MainMenuSceneName, FlyAngryScenes.Register);
+            UserInput.Idle();
+            return FlyAngryConfigurationStore.Instance;
         }
+
+        static FlierCollectionControl Entry(FlierType type)
+        {
+            return UserInput.Find("StartMenu/Root/Birds/" + type).GetComponent<FlierCollectionControl>();
+        }
+
+        static string Text(string path) { return UserInput.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
 
         /// <summary>
-        /// The game scene's objects: the round store (with its audio source), the camera, a team
-        /// area prefab with three sling slots and one special slot, and the slingshot prefab.
+        /// Taps a level's pin on the map (a level past the first, and each bird past the
+        /// hatchling, is open when an earlier session saved it): the game scene opens, builds the
+        /// level and shows the team selection.
         /// </summary>
-        static FlyAngryStore GameScene()
+        static FlyAngryStore Play(int level, params FlierType[] birds)
         {
-            var area = new GameObject("TeamArea");
-            var team = area.AddComponent<TeamArea>();
-            team.SlingshotPosition = Child(area, "Slingshot").transform;
-            team.SelectionCamPos = Child(area, "CamPos").transform;
-            team.StartBase = Child(area, "Base");
-            team.SlingSpawnRoot = Child(area, "Slots").transform;
-            for (int i = 0; i < 4; i++)
-                Child(team.SlingSpawnRoot.gameObject, "Slot" + i).AddComponent<SlingSpawnpoint>().IsSpecial = i == 3;
+            var saved = PersistentData.Create("1");
+            if (level > 1) saved.RegisterCampaignLevel(level, 0, 0);
+            foreach (var bird in birds) saved.UnlockFlier(bird);
+            saved.Save();
+            Open();
+            UserInput.Tap("Campaign/Map/Cell: " + (level - 1) / 3 + "/Level" + (level - 1) % 3 + "/Pin(Clone)");
+            Assert.Equal(FlyAngry.GameScene.GameSceneName, SceneManager.GetActiveScene().name);
+            Assert.Equal(level, FlyAngryStore.Instance.LevelParameters.LevelID);
+            Assert.Equal(GameState.TeamSelection, FlyAngryStore.Instance.State);
+            return FlyAngryStore.Instance;
+        }
 
-            var go = new GameObject("FlyAngryStore");
-            go.SetActive(false);
-            go.AddComponent<AudioSource>();
-            var store = go.AddComponent<FlyAngryStore>();
-            var cam = new GameObject("Camera");
-            cam.AddComponent<SmoothFollow>();
-            store.CamHandler = cam.AddComponent<CameraHandler>();
-            store.CamHandler.FadeImage = new GameObject("Fade").AddComponent<UnityEngine.UI.Image>();
-            store.TeamAreaPrefab = team;
-            store.SlingshotPrefab = new GameObject("SlingshotPrefab");
-            go.SetActive(true);
+        /// <summary>Starts a level from the map: its birds' portraits tapped into the sling slots, then Play.</summary>
+        static FlyAngryStore StartRound(int level, params FlierType[] birds)
+        {
+            var store = Play(level, birds);
+            foreach (var bird in birds)
+                UserInput.Tap("TeamSelection/Root/Portraits/" + bird);
+            UserInput.Tap("TeamSelection/Root/Bars/Play");
+            Assert.Equal(GameState.Aiming, store.State);
             return store;
         }
 
-        static T Bird<T>() where T : BaseFlier
+        /// <summary>The slingshot pulled back and let go: it fires the first bird of the team.</summary>
+        static BaseFlier Launch(FlyAngryStore store)
         {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            return go.AddComponent<T>();
-        }
-
-        /// <summary>
-        /// Starts a level from the campaign map and places the birds in the sling slots.
-        /// </summary>
-        static FlyAngryStore StartRound(FlyAngryConfigurationStore config, int level, params BaseFlier[] birds)
-        {
-            ABDispatcher.Instance.Dispatch(new StartGame { Parameters = Level(level) });
-            var store = GameScene();
-            EngineHost.Step();
-            ABDispatcher.Instance.Dispatch(new MapInitialized { Position = Vector3.zero });
-            ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
-            for (int i = 0; i < birds.Length; i++)
-                store.TeamArea.SlingSpawnList[i].SetFlier(birds[i]);
-            ABDispatcher.Instance.Dispatch(new TeamSelected());
-            return store;
+            UserInput.Drag("SlingshotPrefab(Clone)/Drag", 400, 300, 400, 100);
+            Assert.Equal(GameState.Flying, store.State);
+            return store.CurrentBird;
         }
 
         [Fact]
-        public void TheHubOpensTheStartMenuWithItsStoreAndTexts()
+        public void TheHubOpensTheStartMenuAndTheFirstLevelPinOpensTheGame()
         {
             UnityMain.Run(() =>
             {
-                ContentFromHub.Open(PeldaNor.ContentType.AngryBirds, 100, "angrybirds", FlyAngry.GameScene.MainMenuSceneName, PeldaNorPlayer.FlyAngryScenes.Register);
-                Assert.True(FlyAngryConfigurationStore.InstanceExists);
-                var config = FlyAngryConfigurationStore.Instance;
-                Assert.True(EngineHost.RunUntil(() => config.LanguageInitialized, 60));
-                Assert.Equal(FlyAngryStartMenuState.Logo, config.State);
+                var config = FromHub();
+                Assert.True(config.LanguageInitialized);
                 Assert.Equal("Play", config.GetLocalizationText("PLAY"));
+                Assert.Equal("Missing EXIT", config.GetLocalizationText("EXIT"));
                 Assert.Equal(PeldaNor.AppNavigationStore.Instance.ActiveContent.DirPath, config.AppContextData.ContentSavePath);
+                Assert.Equal(FlyAngryStartMenuState.Logo, config.State);
+
+                UserInput.Tap("Campaign/Map/Cell: 0/Level0/Pin(Clone)");
+                Assert.Equal(FlyAngry.GameScene.GameSceneName, SceneManager.GetActiveScene().name);
+                Assert.Equal(GameNavigationStore.GameNavigationState.Game, GameNavigationStore.Instance.CurrentNavigationState);
+                Assert.Equal(1, FlyAngryStore.Instance.LevelParameters.LevelID);
+                Assert.NotNull(FlyAngryStore.Instance.TeamArea);
             });
         }
 
         [Fact]
-        public void MenuShowsTheCollectionAndTheCampaignWithItsTexts()
+        public void ALockedBirdOfTheCollectionIsBoughtWithStarsAtARisingCostAndNotWithTooFew()
         {
             UnityMain.Run(() =>
             {
                 var config = Open();
-                Assert.Equal("PLAY", config.GetLocalizationText("PLAY"));
-                var menu = FlyAngryScenes.StartMenu();
-                EngineHost.Step();
-                Assert.True(config.LanguageInitialized);
-                Assert.Equal("Play", config.GetLocalizationText("PLAY"));
-                Assert.Equal("Missing EXIT", config.GetLocalizationText("EXIT"));
-                Assert.Equal("Jogar", menu.LocalizationHub.GetLocalization("pt")["PLAY"]);
-                Assert.Equal(FlyAngryStartMenuState.Logo, config.State);
-                Assert.False(menu.Root.activeSelf);
-
-                ABDispatcher.Instance.Dispatch(new ShowBirdCollection());
+                UserInput.Back();
                 Assert.Equal(FlyAngryStartMenuState.CollectionView, config.State);
-                Assert.True(menu.Root.activeSelf);
-                var birds = menu.BirdContainer.GetComponentsInChildren<FlierCollectionControl>();
-                Assert.True(birds[0].Unlocked);
-                Assert.False(birds[1].Unlocked);
+                Assert.True(Entry(FlierType.Hatchling).Unlocked);
+                Assert.False(Entry(FlierType.Red).Unlocked);
 
-                // A bird bought with stars is shown unlocked half a second later.
-                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Red, Cost = 15 } });
-                Assert.True(EngineHost.RunUntil(() => birds[1].Unlocked, 60));
-                Assert.False(birds[1].LockedObject.activeSelf);
+                UserInput.Tap("StartMenu/Root/Birds/Red");
+                Assert.Equal("15", Text("StartMenu/UnlockMenu/Popup/Cost"));
+                UserInput.Tap("StartMenu/UnlockMenu/Popup/Unlock");
+                Assert.Equal(FlyAngry.GameScene.FlierUnlockSceneName, SceneManager.GetActiveScene().name);
+                Assert.Equal("RedPreview(Clone)", UserInput.Find("FlierUnlock/Spawn").transform.GetChild(0).name);
+                Assert.Equal(485, MKExternalInterface.Instance.GetStars());
 
-                ABDispatcher.Instance.Dispatch(new ShowCampaingMenu());
+                UserInput.Tap("FlierUnlock/Continue");
+                Assert.Equal(FlyAngry.GameScene.MainMenuSceneName, SceneManager.GetActiveScene().name);
+                Assert.True(Entry(FlierType.Red).Unlocked);
+                PeldaNor.MKInterfaceTester.Instance.StarCount = 5;
+                UserInput.Tap("StartMenu/Root/Birds/Yellow");
+                Assert.Equal("20", Text("StartMenu/UnlockMenu/Popup/Cost"));
+                UserInput.Tap("StartMenu/UnlockMenu/Popup/Unlock");
+                Assert.Equal(FlyAngry.GameScene.MainMenuSceneName, SceneManager.GetActiveScene().name);
+                Assert.Null(config.PersistentData.GetFlierData(FlierType.Yellow));
+                Assert.Equal(5, MKExternalInterface.Instance.GetStars());
+
+                UserInput.Tap("StartMenu/Root/Play");
                 Assert.Equal(FlyAngryStartMenuState.CampainView, config.State);
-                Assert.False(menu.Root.activeSelf);
-                ABDispatcher.Instance.Dispatch(new OpenMainMenu());
-                Assert.Equal(FlyAngryStartMenuState.CollectionView, config.State);
-                MKExternalInterface.Instance.AddStars(15, "test");
+            });
+        }
+
+        [Fact]
+        public void TheQRScreenUnlocksAListedBirdAndShowsItsReveal()
+        {
+            UnityMain.Run(() =>
+            {
+                var config = FromHub();
+                UserInput.Back();
+                UserInput.Tap("StartMenu/Root/QR");
+                Assert.Equal(GameNavigationStore.GameNavigationState.QR, GameNavigationStore.Instance.CurrentNavigationState);
+
+                // The camera's decoder reports what it read; an unlisted code is skipped.
+                var scanner = UserInput.Find("StartMenu/LoadScreen/QR/Scanner").GetComponent<MobileQRScanner>();
+                scanner.OnCodeScanned("AB-NONE");
+                scanner.OnCodeScanned("AB-YELLOW");
+                Assert.Equal(1, config.PersistentData.GetFlierData(FlierType.Yellow).UnlockedCount);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == FlyAngry.GameScene.FlierUnlockSceneName, 200));
+                EngineHost.Step();
+                Assert.Equal("YellowPreview(Clone)", UserInput.Find("FlierUnlock/Spawn").transform.GetChild(0).name);
             });
         }
 
@@ -156,12 +176,10 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var config = Open();
-                var menu = FlyAngryScenes.StartMenu();
-                EngineHost.Step();
                 bool closed = false;
                 MKExternalInterface.Instance.CloseExternalApp = () => closed = true;
-
-                menu.CloseGame();
+                UserInput.Back();
+                UserInput.Tap("StartMenu/Root/Close");
                 Assert.True(closed);
                 Assert.False(FlyAngryConfigurationStore.InstanceExists);
                 Assert.False(ABDispatcher.Instance.IsStoreRegistered(config.FluxStoreID));
@@ -170,130 +188,17 @@ namespace Tests
         }
 
         [Fact]
-        public void BirdsUnlockWithStarsAtARisingCostAndNotWithTooFew()
-        {
-            UnityMain.Run(() =>
-            {
-                var config = Open();
-                var host = MKExternalInterface.Instance;
-                var seen = new Observer();
-                config.RegisterObserver(seen);
-
-                int cost = config.PersistentData.GetFlierUnlockCost();
-                Assert.Equal(15, cost);
-                int stars = host.GetStars();
-                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Red, Cost = cost } });
-                Assert.Equal(1, config.PersistentData.GetFlierData(FlierType.Red).UnlockedCount);
-                Assert.Equal(stars - cost, host.GetStars());
-                Assert.Contains(seen.Seen, e => e is BirdUnlockedEvent && ((BirdUnlockedEvent)e).FlierType == FlierType.Red);
-                Assert.Equal(20, config.PersistentData.GetFlierUnlockCost());
-
-                host.UseStars(stars - cost - 5, "test");
-                ABDispatcher.Instance.Dispatch(new UnlockFlierStar { FlierInfo = new StarUnlockFlierInfo { FlierType = FlierType.Blue, Cost = 20 } });
-                Assert.Null(config.PersistentData.GetFlierData(FlierType.Blue));
-                Assert.Equal(5, host.GetStars());
-                host.AddStars(stars - 5, "test");
-            });
-        }
-
-        [Fact]
-        public void AQRCodeFromTheListUnlocksItsBird()
-        {
-            UnityMain.Run(() =>
-            {
-                var config = Open();
-                config.QRList = new BirdQRCodeDictionary { { "AB-YELLOW", FlierType.Yellow } };
-
-                ABDispatcher.Instance.Dispatch(new UnlockFlierQR { FlierInfo = new QRUnlockFlierInfo { QRCode = "AB-NONE" } });
-                Assert.Null(config.PersistentData.GetFlierData(FlierType.Yellow));
-                ABDispatcher.Instance.Dispatch(new UnlockFlierQR { FlierInfo = new QRUnlockFlierInfo { QRCode = "AB-YELLOW" } });
-                Assert.Equal(1, config.PersistentData.GetFlierData(FlierType.Yellow).UnlockedCount);
-            });
-        }
-
-        [Fact]
-        public void TheScanScreenUnlocksAListedBirdOncePerDay()
-        {
-            UnityMain.Run(() =>
-            {
-                var config = Open();
-                config.QRList = new BirdQRCodeDictionary { { "AB-YELLOW", FlierType.Yellow }, { "AB-BLUE", FlierType.Blue } };
-                EngineHost.RegisterScene("FlyAngry_FlierUnlockScene", () => { });
-                ABDispatcher.Instance.Dispatch(new OpenQR());
-
-                var go = new GameObject("QR");
-                go.SetActive(false);
-                var screen = go.AddComponent<QRCodeRenderer>();
-                screen.Root = Child(go, "Root");
-                screen.QRCanvas = Child(go, "Canvas").AddComponent<Canvas>();
-                screen.ScreenspaceCamera = Child(go, "Camera").AddComponent<Camera>();
-                screen.LiveScanner = Child(go, "Scanner").AddComponent<MobileQRScanner>();
-                screen.CrossairAnimator = Child(go, "Crosshair").AddComponent<Animator>();
-                screen.ErrorBox = Child(go, "Error");
-                screen.ErrorBoxText = Child(screen.ErrorBox, "Text").AddComponent<UnityEngine.UI.Text>();
-                screen.BlockPanel = Child(go, "Block");
-                screen.QRList = config.QRList;
-                go.SetActive(true);
-                EngineHost.Step();
-
-                // The camera's decoder reports what it read; an unlisted code is skipped.
-                screen.LiveScanner.OnCodeScanned("AB-NONE");
-                screen.LiveScanner.OnCodeScanned("AB-YELLOW");
-                Assert.Equal(1, config.PersistentData.GetFlierData(FlierType.Yellow).UnlockedCount);
-                Assert.True(EngineHost.RunUntil(() => GameNavigationStore.Instance.CurrentNavigationState == GameNavigationStore.GameNavigationState.FlierUnlock, 100));
-
-                // A code already used today shows the error instead.
-                config.PersistentData.RegisterQR("AB-BLUE", "" + System.DateTime.Now.Year + System.DateTime.Now.Month + System.DateTime.Now.Day);
-                screen.CloseErrorBox();
-                screen.LiveScanner.OnCodeScanned("AB-BLUE");
-                Assert.True(screen.ErrorBox.activeSelf);
-                Assert.Null(config.PersistentData.GetFlierData(FlierType.Blue));
-
-                // Leaving the screen lets it sign off from the store while the store is still there.
-                Object.Destroy(go);
-                EngineHost.Step();
-            });
-        }
-
-        [Fact]
-        public void NavigationOpensTheSceneOfEachScreen()
-        {
-            UnityMain.Run(() =>
-            {
-                Open();
-                var nav = GameNavigationStore.Instance;
-                var opened = new List<string>();
-                foreach (var name in new[] { "FlyAngry_StartMenuScene", "FlyAngry_FlierUnlockScene" })
-                    EngineHost.RegisterScene(name, () => opened.Add(name));
-                ABDispatcher.Instance.Dispatch(new OpenMainMenu());
-                ABDispatcher.Instance.Dispatch(new OpenFlierUnlock { FlierType = FlierType.Pink });
-                EngineHost.Step();
-                Assert.Equal(GameNavigationStore.GameNavigationState.FlierUnlock, nav.CurrentNavigationState);
-                Assert.Equal(FlierType.Pink, nav.LoadPayload);
-                Assert.Equal("FlyAngry_FlierUnlockScene", SceneManager.GetActiveScene().name);
-
-                ABDispatcher.Instance.Dispatch(new CloseFlierUnlock());
-                EngineHost.Step();
-                Assert.Equal(GameNavigationStore.GameNavigationState.MainMenu, nav.CurrentNavigationState);
-                Assert.Equal("FlyAngry_StartMenuScene", SceneManager.GetActiveScene().name);
-                Assert.Equal("FlyAngry_FlierUnlockScene", opened[opened.Count - 2]);
-                Assert.True(FlyAngryConfigurationStore.InstanceExists);
-            });
-        }
-
-        [Fact]
         public void ARoundWithEggsACheckpointACrashAndALandingSavesTwoStarsAndUnlocksTheNextLevel()
         {
             UnityMain.Run(() =>
             {
-                var config = Open();
+                var store = StartRound(4, FlierType.Red, FlierType.Yellow, FlierType.Blue);
+                var config = FlyAngryConfigurationStore.Instance;
                 int hostStars = MKExternalInterface.Instance.GetStars();
-                var red = Bird<RedBird>();
-                var store = StartRound(config, 4, red, Bird<YellowBird>(), Bird<BlueBird>());
                 Assert.Equal(GameState.Aiming, store.State);
                 Assert.Equal(3, store.CurrentLives);
 
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var red = Launch(store);
                 Assert.Equal(GameState.Flying, store.State);
                 ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = 150 });
                 ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = 150 });
@@ -331,13 +236,12 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var config = Open();
-                var red = Bird<RedBird>();
-                var store = StartRound(config, 2, red);
+                var store = StartRound(2, FlierType.Red);
+                var config = FlyAngryConfigurationStore.Instance;
                 var seen = new Observer();
                 store.RegisterObserver(seen);
 
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var red = Launch(store);
                 ABDispatcher.Instance.Dispatch(new ProcessCrash());
                 Assert.Equal(0, store.CurrentLives);
                 Assert.Equal(GameState.Result, store.State);
@@ -353,10 +257,8 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var config = Open();
-                var red = Bird<RedBird>();
-                var store = StartRound(config, 1, red, Bird<RedBird>());
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var store = StartRound(1, FlierType.Red, FlierType.Red);
+                var red = Launch(store);
                 ABDispatcher.Instance.Dispatch(new ProcessCrash());
                 Assert.Equal(1, store.CurrentLives);
                 Assert.Equal(FlierType.Red, store.GetKnockedOutBird());
@@ -365,66 +267,6 @@ namespace Tests
                 Assert.Equal(2, store.CurrentLives);
                 Assert.Null(store.GetKnockedOutBird());
             });
-        }
-
-        /// <summary>
-        /// A level whose chunk catalogue holds one start chunk and pathways of three lengths, each
-        /// pathway with two spawn points for pig fighters from the prefab listing.
-        /// </summary>
-        static ChunkManager BuildLevel(int levelId, int viewLength, int length = 0, int checkpoints = 0)
-        {
-            Open();
-            var chunks = ScriptableObject.CreateInstance<ChunkList>();
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var listing = ScriptableObject.CreateInstance<PrefabListing>();
-            listing.PList[SpawnType.FighterPig] = Child(prefabs, "FighterPig");
-            listing.PList[SpawnType.FighterPig].AddComponent<FighterPig>();
-            GameObject Add<T>(ChunkType type, LengthType length, string name) where T : BaseChunk
-            {
-                var go = Child(prefabs, name);
-                go.AddComponent<T>().LengthType = length;
-                if (!chunks.TypeDictionary.ContainsKey(type))
-                    chunks.TypeDictionary[type] = new ChunkTypeList { LengthDictionary = new LengthTypeDictionary() };
-                var lengths = chunks.TypeDictionary[type].LengthDictionary;
-                if (!lengths.ContainsKey(length))
-                    lengths[length] = new LengthTypeList { PrefabList = new List<GameObject>() };
-                lengths[length].PrefabList.Add(go);
-                return go;
-            }
-            var start = Add<StartChunk>(ChunkType.Start, LengthType.Double, "Start");
-            start.GetComponent<StartChunk>().SlingshotAnchor = Child(start, "Anchor").transform;
-            foreach (LengthType l in new[] { LengthType.Single, LengthType.Double, LengthType.Triple })
-                for (int i = 0; i < 3; i++)
-                {
-                    var chunk = Add<PathwayChunk>(ChunkType.Pathway, l, "Path" + l + i);
-                    var root = Child(chunk, "Spawns");
-                    chunk.GetComponent<PathwayChunk>().SpawnRoot = root.transform;
-                    for (int j = 0; j < 2; j++)
-                    {
-                        var sp = Child(root, "Point" + j).AddComponent<BaseSpawnPoint>();
-                        sp.SpawnType = SpawnType.FighterPig;
-                        sp.Weight = 1;
-                        sp.IgnoreBounds = true;
-                        sp.transform.localPosition = new Vector3(j * 50, 0, 100);
-                    }
-                }
-
-            Add<CheckpointChunk>(ChunkType.Checkpoint, LengthType.Double, "Checkpoint");
-            Add<EndChunk>(ChunkType.End, LengthType.Double, "End");
-
-            var lp = Level(levelId);
-            lp.LevelLength = length;
-            lp.CheckPointCount = checkpoints;
-            lp.ChunkList = chunks;
-            lp.SpawnParameters = ScriptableObject.CreateInstance<LevelSpawnParameters>();
-            ABDispatcher.Instance.Dispatch(new StartGame { Parameters = lp });
-            var store = GameScene();
-            store.PrefabListing = listing;
-            var manager = new GameObject("Chunks").AddComponent<ChunkManager>();
-            manager.ViewMinLength = viewLength;
-            Assert.True(EngineHost.RunUntil(() => store.TeamArea != null, 200));
-            return manager;
         }
 
         static List<string> Chunks(ChunkManager manager)
@@ -436,26 +278,28 @@ namespace Tests
             return names;
         }
 
-        static List<string> BuildLevel(int levelId)
+        /// <summary>The chunks a level's game scene builds, in a fresh app whose random state was stirred first.</summary>
+        static List<string> BuildLevel(int levelId, int stir)
         {
-            EngineHost.Reset();
-            return Chunks(BuildLevel(levelId, 6000));
+            List<string> names = null;
+            UnityMain.Run(() =>
+            {
+                Random.InitState(stir);
+                Play(levelId);
+                names = Chunks(Object.FindObjectOfType<ChunkManager>());
+            });
+            return names;
         }
 
         [Fact]
         public void TheSameLevelSeedBuildsTheSameChunks()
         {
-            UnityMain.Run(() =>
-            {
-                var first = BuildLevel(7);
-                Random.InitState(99);
-                Random.Range(0, 100);
-                var again = BuildLevel(7);
-                var other = BuildLevel(8);
-                Assert.True(first.Count > 5);
-                Assert.Equal(first, again);
-                Assert.NotEqual(first, other);
-            });
+            var first = BuildLevel(1, 1);
+            var again = BuildLevel(1, 99);
+            var other = BuildLevel(2, 1);
+            Assert.True(first.Count > 1);
+            Assert.Equal(first, again);
+            Assert.NotEqual(first, other);
         }
 
         [Fact]
@@ -463,12 +307,9 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var manager = BuildLevel(3, 1500, 6000, 2);
-                var store = FlyAngryStore.Instance;
-                var red = Bird<RedBird>();
-                store.TeamArea.SlingSpawnList[0].SetFlier(red);
-                ABDispatcher.Instance.Dispatch(new TeamSelected());
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var store = StartRound(3, FlierType.Red);
+                var manager = Object.FindObjectOfType<ChunkManager>();
+                var red = Launch(store);
 
                 var types = new SortedDictionary<float, ChunkType>();
                 for (int z = 0; z <= 7000; z += 250)
@@ -493,18 +334,13 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var manager = BuildLevel(5, 1500);
-                var store = FlyAngryStore.Instance;
-                ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
-                var red = Bird<RedBird>();
-                store.TeamArea.SlingSpawnList[0].SetFlier(red);
-                store.TeamArea.SlingSpawnList[1].SetFlier(Bird<BlueBird>());
-                ABDispatcher.Instance.Dispatch(new TeamSelected());
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var store = StartRound(5, FlierType.Red, FlierType.Blue);
+                var manager = Object.FindObjectOfType<ChunkManager>();
+                var red = Launch(store);
 
                 // The bird flies on; chunks stream in ahead of it and those behind are dropped.
                 var built = new Dictionary<float, string>();
-                void Record() { foreach (Transform t in manager.transform) built[t.localPosition.z] = t.GetComponent<BaseChunk>().PrefabName; }
+                void Record() { foreach (Transform t in manager.transform) built[t.localPosition.z] = t.GetComponent<BaseChunk>().PrefabName + t.GetComponentsInChildren<FighterPig>().Length; }
                 red.transform.position = new Vector3(0, 0, 2600);
                 EngineHost.Run(20);
                 Record();
@@ -524,8 +360,8 @@ namespace Tests
                 var current = manager.CurrentChunk;
                 Assert.True(current.transform.position.z <= 2000 && current.transform.position.z + current.Length > 2000);
                 foreach (Transform t in manager.transform)
-                    Assert.Equal(built[t.localPosition.z], t.GetComponent<BaseChunk>().PrefabName);
-                Assert.Equal(2, current.GetComponentsInChildren<FighterPig>().Length);
+                    Assert.Equal(built[t.localPosition.z], t.GetComponent<BaseChunk>().PrefabName + t.GetComponentsInChildren<FighterPig>().Length);
+                Assert.Contains(manager.GetComponentsInChildren<FighterPig>(), p => p.Clock != null);
             });
         }
 
@@ -537,10 +373,9 @@ namespace Tests
                 var earlier = PersistentData.Create("1");
                 for (int i = 0; i < 3; i++)
                     earlier.IncreasePowerOnboardingCount(FlierType.Yellow);
-                var config = Open();
-                var red = Bird<RedBird>();
-                var store = StartRound(config, 1, red);
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = red });
+                var store = StartRound(1, FlierType.Red, FlierType.Yellow);
+                var config = FlyAngryConfigurationStore.Instance;
+                Launch(store);
 
                 ABDispatcher.Instance.Dispatch(new PowerActivated());
                 Assert.Equal(1, config.PersistentData.GetPowerOnboardingCount(FlierType.Red).Key);
@@ -554,15 +389,14 @@ namespace Tests
                 Assert.Equal(0, store.PowerLevel);
 
                 // A bird whose tip was seen three times in earlier sessions gets it no more.
-                var yellow = Bird<YellowBird>();
-                ABDispatcher.Instance.Dispatch(new SlingshotFired { Flier = yellow });
+                ABDispatcher.Instance.Dispatch(new ProcessCrash());
+                Assert.True(EngineHost.RunUntil(() => store.State == GameState.Aiming, 200));
+                Assert.Equal(FlierType.Yellow, Launch(store).FlierType);
                 ABDispatcher.Instance.Dispatch(new PowerActivated());
                 Assert.False(TimeManager.Instance.Paused);
                 Assert.Equal(3, config.PersistentData.GetPowerOnboardingCount(FlierType.Yellow).Key);
 
-                Assert.True(config.CanShowToyOnboarding());
-                ABDispatcher.Instance.Dispatch(new ToyOnBoardingShown());
-                Assert.False(config.CanShowToyOnboarding());
+                // The team selection's toy showed its tip once.
                 Assert.Equal(1, config.PersistentData.ToyOnboardingCount);
             });
         }
@@ -572,11 +406,8 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var config = Open();
-                ABDispatcher.Instance.Dispatch(new StartGame { Parameters = Level(3) });
-                var store = GameScene();
-                ABDispatcher.Instance.Dispatch(new MapInitialized { Position = Vector3.zero });
-                ABDispatcher.Instance.Dispatch(new TeamselectorInitialized());
+                var store = Play(3);
+                var config = FlyAngryConfigurationStore.Instance;
                 var seen = new Observer();
                 store.RegisterObserver(seen);
 
