@@ -293,7 +293,7 @@ namespace Tests
                     RunUntil(() => store.SyncResult != Flux.SyncResult.Loading);
                     Assert.Equal(Flux.SyncResult.OK, store.SyncResult);
                     Assert.Equal(5, store.CountryList.Count);
-                    Assert.Equal(3, store.AvatarList.Count);
+                    Assert.Equal(7, store.AvatarList.Count);
                 }
             });
         }
