@@ -45,6 +45,13 @@ namespace PeldaNorPlayer
             new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             var prefabs = Node("Prefabs");
             prefabs.SetActive(false);
+            if (AssetSingleton<ScreenlockHelper>.Prefab == null)
+            {
+                // The screen lock the QR reader shows while a code is checked.
+                var screenlock = Node("Screenlock", prefabs.transform).AddComponent<ScreenlockHelper>();
+                screenlock.Root = Node("Root", screenlock.transform);
+                AssetSingleton<ScreenlockHelper>.Prefab = screenlock.gameObject;
+            }
             var tab = Node("Tab", prefabs.transform);
             var button = tab.AddComponent<TabButton>();
             button.CollectionImage = Node("Logo", tab.transform).AddComponent<RawImage>();
@@ -76,11 +83,16 @@ namespace PeldaNorPlayer
             view.BoxAnimator = view.gameObject.AddComponent<Animator>();
             view.SupriseAnimator = Node("Toy", view.transform).AddComponent<Animator>();
             view.SupriseImage = view.SupriseAnimator.gameObject.AddComponent<Image>();
-            view.PlayButtons = new[] { Node("Play", view.transform).AddComponent<Button>() };
-            view.PlayContentButton = Node("PlayContent", view.transform).AddComponent<Button>();
             view.PlayContentContainer = Node("ContentButtons", view.transform);
             view.PlayButtonsContainer = Node("GameButtons", view.transform);
-            view.BlockPanel = Node("Block", view.transform);
+            // One Play button for each surprise game kind, its listener passing the kind.
+            view.PlayButtons = new[] { SurpriseryMiniGameType.Arkanoid, SurpriseryMiniGameType.Bubblezor, SurpriseryMiniGameType.Bucket, SurpriseryMiniGameType.Memory }
+                .Select(kind => Listen(Node("Play " + kind, view.PlayButtonsContainer.transform).AddComponent<Button>(), () => view.PlaySurpriseGame((int)kind))).ToArray();
+            view.PlayContentButton = Listen(Node("PlayContent", view.PlayContentContainer.transform).AddComponent<Button>(), view.PlayContent);
+            // Hidden until an item opens (the view shows them once it has flown in).
+            foreach (var play in view.PlayButtons.Append(view.PlayContentButton)) play.gameObject.SetActive(false);
+            // The panel behind the open item: a tap on it closes the item.
+            view.BlockPanel = Listen(Node("Block", view.transform).AddComponent<Button>(), view.Close).gameObject;
             view.StarList = Enumerable.Range(0, 3).Select(i => Node("Star" + i, view.transform).AddComponent<Animator>()).ToList();
             renderer.SurpriseItemView = view;
 
@@ -88,7 +100,38 @@ namespace PeldaNorPlayer
             renderer.CameraObject = Node("CollectionCamera", root.transform);
             renderer.Title = Node("Title", root.transform).AddComponent<Text>();
             renderer.BackgroundList = new List<GameObject>();
+            Listen(Node("QRButton", root.transform).AddComponent<Button>(), renderer.OpenQRReader);
+            QRCode(root.transform);
             root.SetActive(true);
+            return renderer;
+        }
+
+        static Button Listen(Button button, UnityEngine.Events.UnityAction listener)
+        {
+            button.onClick.AddListener(listener);
+            return button;
+        }
+
+        /// <summary>
+        /// The QR reader over the collection: the scanner reading the camera's frame into its image
+        /// (shown with the reader's root), the canvas with the back button, crosshair and help window.
+        /// </summary>
+        static QRCodeRenderer QRCode(Transform parent)
+        {
+            var go = Node("QRCode", parent);
+            var renderer = go.AddComponent<QRCodeRenderer>();
+            renderer.Root = Node("Reader", go.transform);
+            renderer.Root.SetActive(false);
+            var scanner = renderer.Root.AddComponent<PeldaNor.QRScanner>();
+            scanner.CamImage = Node("Cam", renderer.Root.transform).AddComponent<RawImage>();
+            scanner.CamImage.gameObject.AddComponent<AspectRatioFitter>();
+            StartScenes.Set(renderer, "_Scanner", scanner);
+            renderer.QRCanvas = Node("QRCanvas", go.transform).AddComponent<Canvas>();
+            renderer.QRCanvas.gameObject.SetActive(false);
+            renderer.BackButton = Listen(Node("Back", renderer.QRCanvas.transform).AddComponent<Button>(), renderer.ProcessBackButton).gameObject;
+            renderer.CrossairAnimator = Node("Crossair", renderer.QRCanvas.transform).AddComponent<Animator>();
+            renderer.TutorialWindow = Node("Tutorial", renderer.QRCanvas.transform).AddComponent<CamTutorialHandler>();
+            renderer.TutorialWindow.gameObject.AddComponent<Animator>();
             return renderer;
         }
 
@@ -102,6 +145,7 @@ namespace PeldaNorPlayer
             machine.Machine = new GameObject("Machine");
             machine.SupSprite = new GameObject("Surprise").AddComponent<SpriteRenderer>();
             machine.ButtonAnim = new GameObject("Button").AddComponent<Animator>();
+            Listen(machine.ButtonAnim.gameObject.AddComponent<Button>(), machine.ButtonClick);
             machine.MachineAnim = machine.Machine.AddComponent<Animator>();
             machine.MachineView.SetActive(false);
             root.SetActive(true);

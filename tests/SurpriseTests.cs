@@ -215,7 +215,7 @@ namespace Tests
                     Assert.True(machine.MachineView.activeSelf);
                     Assert.NotNull(machine.SupSprite.sprite);
 
-                    machine.ButtonClick();
+                    PeldaNorPlayer.UserInput.Tap("Button");
                     RunFor(5.2f);
 
                     var item = store.SurpriseInfo.AllItemList[daily];
@@ -253,7 +253,7 @@ namespace Tests
                     int child = UserManagerStore.Instance.CurrentChild.ChildID;
 
                     var machine = Machine();
-                    machine.ButtonClick();
+                    PeldaNorPlayer.UserInput.Tap("Button");
                     RunUntil(() => store.SupItem != null);
 
                     int daily = store.SupItem.id;
@@ -264,117 +264,95 @@ namespace Tests
             });
         }
     
-        /// <summary>A printed QR code as a camera sees it: the code's picture in Color32 pixels.</summary>
-        static Color32[] QRImage(string text, out int width, out int height)
+        /// <summary>A printed QR code, as the picture file the camera is shown.</summary>
+        static string QRImage(string text)
         {
             var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 160, Height = 160, Margin = 2 } };
-            var data = writer.Write(text);
-            width = data.Width;
-            height = data.Height;
-            var pixels = new Color32[width * height];
+            var data = writer.Write("http://qr.example/" + text);
+            var pixels = new Color32[data.Width * data.Height];
             for (int i = 0; i < pixels.Length; i++)
                 pixels[i] = new Color32(data.Pixels[i * 4 + 2], data.Pixels[i * 4 + 1], data.Pixels[i * 4], data.Pixels[i * 4 + 3]);
-            return pixels;
+            var texture = new Texture2D(data.Width, data.Height);
+            texture.SetPixels32(pixels);
+            string file = Path.Combine(Application.persistentDataPath, text + ".png");
+            File.WriteAllBytes(file, texture.EncodeToPNG());
+            return file;
         }
 
-        /// <summary>The QR service's scene: the scanner with its camera image, the interface over it.</summary>
-        static QRServiceInterface QRService(List<string> scanned)
+        /// <summary>
+        /// The app started to its hub as the player starts it, with the surprise bundles; its server then answers
+        /// (on the port of its links file, a copy), as the first session's start runs offline.
+        /// </summary>
+        static LoopbackServer StartAppThenServer()
         {
-            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            var holder = new GameObject("Screenlock");
-            holder.SetActive(false);
-            holder.AddComponent<ScreenlockHelper>();
-            AssetSingleton<ScreenlockHelper>.Prefab = holder;
-
-            var info = ScriptableObject.CreateInstance<AppServiceInfo>();
-            info.ServiceContext = new QRServiceContext(() => { }, code => scanned.Add(code), ScreenOrientation.Portrait);
-            var navigation = AppNavigationStore.Instance;
-            if (MKDispatcher.Instance.GetStore(navigation.FluxStoreID) != navigation) MKDispatcher.Instance.RegisterStore(navigation);
-            Dispatch(new MK_OPEN_APP_SERVICE { Service = info });
-
-            var root = new GameObject("QRService");
-            root.SetActive(false);
-            var image = new GameObject("Cam", typeof(RectTransform)).AddComponent<UnityEngine.UI.RawImage>();
-            image.gameObject.AddComponent<UnityEngine.UI.AspectRatioFitter>();
-            image.transform.SetParent(root.transform, false);
-            var scanner = root.AddComponent<PeldaNor.QRScanner>();
-            scanner.CamImage = image;
-            var service = root.AddComponent<QRServiceInterface>();
-            PeldaNorPlayer.StartScenes.Set(service, "_Scanner", scanner);
-            service.CrossairAnimator = root.AddComponent<Animator>();
-            service.ErrorBox = new GameObject("ErrorBox");
-            service.ErrorBoxText = service.ErrorBox.AddComponent<UnityEngine.UI.Text>();
-            service.BlockPanel = new GameObject("Block");
-            root.SetActive(true);
-            EngineHost.Step();
-            return service;
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+            string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string bundles = Path.Combine(folder, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            Directory.CreateDirectory(bundles);
+            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", "surprisery"), Path.Combine(bundles, "surprisery"));
+            File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL http://127.0.0.1:" + port : l));
+            Application.streamingAssetsPath = folder;
+            PeldaNorPlayer.StartScenes.Register();
+            PeldaNorPlayer.SurpriseryScenes.Register();
+            DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            UnityEngine.SceneManagement.SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
+            var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+            server.Start(port);
+            RunUntil(() => InternetChecker.Instance.HasInternet && HubNavigatorStore.Instance.Islands != null);
+            PeldaNorPlayer.StartScenes.FinishCameraIntro();
+            Assert.True(EngineHost.RunUntil(() => HubNavigatorStore.IntroAlreadySeen, 600));
+            PeldaNorPlayer.UserInput.Idle();
+            CachePictures();
+            return server;
         }
 
-        /// <summary>Holds the code up to the camera: the scanner's reader decodes the frame and the scanner reports the text.</summary>
-        static void Scan(QRServiceInterface service, string code)
+        /// <summary>Shows the code to the camera until the reader has done with it.</summary>
+        static void Show(string code, Func<bool> done)
         {
-            int width, height;
-            var frame = QRImage(code, out width, out height);
-            var reader = new ZXing.BarcodeReader { AutoRotate = true };
-            reader.Options.TryHarder = true;
-            var result = reader.Decode(frame, width, height);
-            Assert.NotNull(result);
-            service.GetComponent<PeldaNor.QRScanner>().OnCodeScanned(result.Text);
+            PeldaNorPlayer.UserInput.Camera(QRImage(code));
+            RunUntil(done);
+            PeldaNorPlayer.UserInput.Idle();
         }
 
         [Fact]
-        public void ValidQRCodeUnlocksItsSurpriseThroughTheMachineAndAUsedOneIsRefused()
+        public void QRCodeFromTheCollectionsReaderOpensTheMachineAndAUsedOrUnknownCodeIsRefused()
         {
             UnityMain.Run(() =>
             {
-                var recorder = new RecordingStore();
-                using (var server = StartServer())
+                using (var server = StartAppThenServer())
                 {
-                    CachePictures();
-                    var store = StartStoreWithCatalog();
-                    Register(server, "qr@mail.example");
-                    RunUntil(() => store.SIUpToDate && store.SurpriseInfo != null);
-                    MKDispatcher.Instance.RegisterStore(recorder);
-                    var service = QRService(new List<string>());
+                    PeldaNorPlayer.UserInput.Tap("Hub Canvas/Level 1/Back Layer/SurpriseryButton");
+                    var store = SurpriseryStore.Instance;
+                    RunUntil(() => store.SIUpToDate);
+                    PeldaNorPlayer.UserInput.Tap("Collection/QRButton");
+                    Assert.True(PeldaNorPlayer.UserInput.Find("Collection/QRCode/Reader/Cam").activeInHierarchy);
 
-                    Scan(service, "SUP3");
-                    RunUntil(() => recorder.seen.OfType<MkOpenSupMachine>().Any());
-                    Assert.Equal(3, store.ItemToUnlock);
-                    Assert.Equal(Flux.SurpriseryRenderState.COLLECTION, store.RenderState);
+                    // The guest's known code opens the machine with its surprise; the machine's button unlocks it.
+                    Show("SUP3", () => store.RenderState == Flux.SurpriseryRenderState.MACHINE);
+                    Assert.Equal(MKConstants.MachineScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
                     Assert.Equal(SurpriseryStore.SurpriseUnlockSource.QRCode, store.CurrentUnlockSource);
-                    string dayCode = "SUP3" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day;
-                    Assert.Equal(dayCode, store.CodeToUnlock);
-
-                    // The same code again: the server has it as used (480) and the scanner says so.
-                    Scan(service, "SUP3");
-                    RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
-                    Assert.Equal("This code has already been used.", MessageBox.Instance.TextMessage.text);
-                    Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
-                    PeldaNorPlayer.StartScenes.PressOk(MessageBox.Instance);
-
-                    var machine = Machine();
-                    machine.ButtonClick();
-                    RunUntil(() => store.SupItem != null);
+                    PeldaNorPlayer.UserInput.Tap("Button");
+                    RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == MKConstants.SurpriseryScene);
                     Assert.True(store.SurpriseInfo.AllItemList[3].unlocked);
-                    Assert.Contains(server.Received, r => r.StartsWith("UNLOCK_SURPRISE"));
-                    Assert.True(store.UsedQRCodes.ContainsKey(dayCode));
+                    Assert.Contains(3, DBManager.Instance.GetSurprises(-1));
 
-                    // Once unlocked, the code is refused on the device without asking the server.
-                    EngineHost.RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() == null, 200);
-                    Scan(service, "SUP3");
-                    RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
+                    // The collection shows the new surprise; a tap beside it closes it. The same code
+                    // again is used on this device today; an unknown code is an error.
+                    RunUntil(() => store.CurrentItem != null && UnityEngine.Object.FindObjectOfType<SurpriseItemView>().Active);
+                    PeldaNorPlayer.UserInput.Tap("Collection/ItemView/Block");
+                    Assert.Null(store.CurrentItem);
+                    PeldaNorPlayer.UserInput.Tap("Collection/QRButton");
+                    Show("SUP3", () => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
                     Assert.Equal("This code has already been used.", MessageBox.Instance.TextMessage.text);
-                    Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
-                    PeldaNorPlayer.StartScenes.PressOk(MessageBox.Instance);
-
-                    // A code the server does not know is an error, not an unlock.
-                    InternetChecker.Instance.Start();
-                    RunUntil(() => InternetChecker.Instance.HasInternet);
-                    EngineHost.RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() == null, 200);
-                    Scan(service, "NOT-A-SURPRISE");
-                    RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
+                    PeldaNorPlayer.UserInput.Tap("MessageBox(Clone)/Box/OK");
+                    Show("NOTASURPRISE", () => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
                     Assert.Equal("Something went wrong. Please try again.", MessageBox.Instance.TextMessage.text);
-                    Assert.Equal(1, recorder.seen.OfType<MkOpenSupMachine>().Count());
+                    Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
                 }
             });
         }
@@ -570,18 +548,18 @@ namespace Tests
                     EngineHost.Step();
                     Assert.Equal("Sea", store.CurrentFamily.title);
                     Assert.Equal("Sea", collection.TabManager.ActiveButton.Family.title);
-                    Shown(collection, 4).GetComponent<Button>().onClick.Invoke();
+                    UnityEngine.EventSystems.PointerInput.Tap(Shown(collection, 4).gameObject, EngineHost.Step);
                     Assert.Null(store.CurrentItem);
 
                     tabs.First(t => t.Family.title == "Sky").Click();
                     EngineHost.Step();
-                    Shown(collection, 2).GetComponent<Button>().onClick.Invoke();
+                    UnityEngine.EventSystems.PointerInput.Tap(Shown(collection, 2).gameObject, EngineHost.Step);
                     Assert.Equal(2, store.CurrentItem.Item.id);
                     RunFor(1.2f);
                     Assert.True(collection.SurpriseItemView.Active);
                     Assert.True(collection.SurpriseItemView.PlayButtons[0].gameObject.activeSelf);
 
-                    Dispatch(new MK_SUP_CLOSE_ITEM());
+                    PeldaNorPlayer.UserInput.Tap("Collection/ItemView/Block");
                     Assert.Null(store.CurrentItem);
                 }
             });

@@ -238,6 +238,8 @@ namespace PeldaNorServer
             }
 
             var account = m_Users.Values.FirstOrDefault(a => a.Token != null && a.Token == r.Token);
+            // A guest's QR scan comes without a user token, for child -1.
+            if (account == null && r.Endpoint == "VALIDATE_QR" && r.Arg("child") == "-1") account = new Account();
             if (account == null) { reply = Error("not logged in"); return 401; }
             return HandleUser(r, account, out reply);
         }
