@@ -23,6 +23,7 @@ namespace PeldaNorPlayer
             VideoScenes.Register();
             BubblezorScenes.Register();
             SurpriseryScenes.Register();
+            MinigamesScenes.Register();
             FlyAngryScenes.Register();
             GarneLiaScenes.Register();
             PlanetScenes.Register();

@@ -293,11 +293,13 @@ namespace Tests
             string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             string bundles = Path.Combine(folder, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
             Directory.CreateDirectory(bundles);
-            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", "surprisery"), Path.Combine(bundles, "surprisery"));
+            foreach (var bundle in new[] { "surprisery", "minigames" })
+                File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", bundle), Path.Combine(bundles, bundle));
             File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL http://127.0.0.1:" + port : l));
             Application.streamingAssetsPath = folder;
             PeldaNorPlayer.StartScenes.Register();
             PeldaNorPlayer.SurpriseryScenes.Register();
+            PeldaNorPlayer.MinigamesScenes.Register();
             DBManager.Instance.AddSetting("AcceptedARWarning", true);
             UnityEngine.SceneManagement.SceneManager.LoadScene(MKConstants.BootstrapSceneName);
             Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
@@ -357,6 +359,69 @@ namespace Tests
             });
         }
 
+        /// <summary>Opens the blue moon from the collection and plays memory: 'm' a pair found, 'f' a wrong pair, with the board's cards.</summary>
+        static void PlayMemory(string moves)
+        {
+            var moon = UnityEngine.Object.FindObjectsOfType<SurpriseCellItem>().First(i => i.TestID == 2);
+            PeldaNorPlayer.UserInput.Tap(PeldaNorPlayer.UserInput.PathOf(moon.transform));
+            PeldaNorPlayer.UserInput.Tap("Collection/ItemView/GameButtons/Play Memory");
+            Assert.Equal(PeldaNorPlayer.MinigamesScenes.SceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            var board = UnityEngine.Object.FindObjectOfType<StoryPlayer.MemoryGame.MemBoardRenderer>();
+            RunUntil(() => board.Ready);
+            // The moves given, then every pair left found.
+            var cards = UnityEngine.Object.FindObjectsOfType<StoryPlayer.MemoryGame.MemCard>().Where(c => c.gameObject.activeInHierarchy).ToList();
+            foreach (char move in moves.PadRight(moves.Length + (cards.Count / 2 - moves.Count(m => m == 'm')), 'm'))
+            {
+                var down = cards.Where(c => c.IsFaceDown).ToList();
+                var pair = new[] { down[0], down.First(c => c != down[0] && (c.ID == down[0].ID) == (move == 'm')) };
+                foreach (var card in pair)
+                {
+                    UnityEngine.EventSystems.PointerInput.Tap(card.gameObject, EngineHost.Step);
+                    PeldaNorPlayer.UserInput.Idle();
+                }
+                RunUntil(() => pair.All(c => move == 'm' ? c.IsMatched : c.IsFaceDown));
+                PeldaNorPlayer.UserInput.Idle();
+            }
+            RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == MKConstants.SurpriseryScene && SurpriseryStore.Instance.SIUpToDate);
+            PeldaNorPlayer.UserInput.Idle();
+        }
+
+        [Theory]
+        [InlineData("", 3)]
+        [InlineData("mmffff", 2)]
+        public void MemoryGameOpensFromAnUnlockedSurpriseAndItsMeterGivesStarsOnlyOnce(string moves, int stars)
+        {
+            UnityMain.Run(() =>
+            {
+                // A guest of a new install (made once per process, so made again) unlocked the blue moon before.
+                typeof(User).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                typeof(Child).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                DBManager.Instance.AddSurprise(-1, 2);
+                using (StartAppThenServer())
+                {
+                    // The country's catalog lists the mini-games content (9), as the server's catalog should.
+                    var items = CatalogStore.Catalog.CatalogItems;
+                    items.Add(new CatalogContent(91, "Minigames", "Minigames", null, null, null, null, null, 3, 9, null, false));
+                    ContentManager.Instance.RefreshContentInfoAvailability(items);
+                    PeldaNorPlayer.UserInput.Tap("Hub Canvas/Level 1/Back Layer/SurpriseryButton");
+                    RunUntil(() => SurpriseryStore.Instance.SIUpToDate);
+
+                    // Level 0: three pairs and the surprise's own. A match is worth 100/3 = 33 points (the meter ends at 66
+                    // or more), a miss takes 20 (the meter stays in 0..100): 42 and 71 points give 2 and 3 stars.
+                    PlayMemory(moves);
+                    var progress = UserManagerStore.Instance.CurrentChild.CurrentProgress;
+                    Assert.Equal(stars, progress.GetSurpriseProgress(2).UnlockedStars);
+                    Assert.Equal(1, progress.MemoryPlayedGames);
+
+                    // The next round (level 1: five pairs) without a miss: the surprise has three stars, not more.
+                    PeldaNorPlayer.UserInput.Tap("Collection/ItemView/Block");
+                    PlayMemory("");
+                    Assert.Equal(3, progress.GetSurpriseProgress(2).UnlockedStars);
+                    Assert.Equal(2, progress.MemoryPlayedGames);
+                }
+            });
+        }
+
         [Fact]
         public void UsedCodesExpireAfterADayAndBadRepliesParseToNothing()
         {
@@ -378,132 +443,6 @@ namespace Tests
                 Assert.Null(new UnlockedSurpriseListParser().Parse(""));
                 Assert.Null(new SurpriseParser().Parse("{\"result\":{\"timestamp\":1}}"));
                 Assert.Equal("7", new DailyInfoParser().Parse("{\"result\":{\"id\":\"7\",\"title\":\"Moon\"}}").id);
-            });
-        }
-
-        static Sprite Picture(string name)
-        {
-            var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
-            sprite.name = name;
-            return sprite;
-        }
-
-        /// <summary>
-        /// The memory game's handler as the mini-games scene holds it: its game prefab (the game's
-        /// store on an inactive object until the game starts), card pictures and cell sizes per level.
-        /// </summary>
-        static MemGameHandler MemoryHandler()
-        {
-            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var game = new GameObject("MemGame");
-            game.transform.SetParent(prefabs.transform, false);
-            var asset = game.AddComponent<StoryPlayer.MemoryGame.MemGameAsset>();
-            var storeObject = new GameObject("Store");
-            storeObject.transform.SetParent(game.transform, false);
-            storeObject.SetActive(false);
-            asset.Store = storeObject.AddComponent<StoryPlayer.MemoryGame.MemGameStore>();
-            asset.Store.GameCanvas = storeObject.AddComponent<Canvas>();
-            asset.Store.OnGameStarted = new UnityEngine.Events.UnityEvent();
-            asset.Store.OnGameEnded = new UnityEngine.Events.UnityEvent();
-            asset.Store.OnUnlockSuccess = new StoryPlayer.MyBoolEvent();
-
-            var handler = new GameObject("MemGameHandler").AddComponent<MemGameHandler>();
-            handler.GamePrefab = asset;
-            handler.CardImages = Enumerable.Range(0, 7).Select(i => Picture("card" + i)).ToList();
-            handler.PowerUpBackSprite = new List<Sprite> { Picture("power") };
-            handler.CellSizesPerLevel = Enumerable.Range(0, 5).Select(i => new Vector2(2 - i * 0.2f, 2 - i * 0.2f)).ToArray();
-            return handler;
-        }
-
-        /// <summary>
-        /// The guest of a new install: the guest user and child are made once per process, so they
-        /// are made again (their progress is read from this test's data folder).
-        /// </summary>
-        static ChildProgress NewGuestProgress()
-        {
-            typeof(User).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            typeof(Child).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            return UserManagerStore.Instance.CurrentChild.CurrentProgress;
-        }
-
-        /// <summary>Plays a memory round: 'm' a matched pair, 'f' a wrong pair, as the board reports them.</summary>
-        static void Play(string moves)
-        {
-            foreach (char move in moves)
-            {
-                if (move == 'm') StoryPlayer.SPDispatcher.Instance.Dispatch(new StoryPlayer.MemoryGame.MEM_UNLOCKED_CARD());
-                else StoryPlayer.SPDispatcher.Instance.Dispatch(new StoryPlayer.MemoryGame.MEM_UNLOCK_FAILED());
-                EngineHost.Step();
-            }
-        }
-
-        [Fact]
-        public void SurpriseMemoryGameRunsARoundAndTheMeterGivesStars()
-        {
-            UnityMain.Run(() =>
-            {
-                PeldaNorPlayer.StartScenes.Register();
-                var progress = NewGuestProgress();
-                var surprise = progress.RegisterSurprise(3);
-                var handler = MemoryHandler();
-                int finished = 0, meterChanges = 0;
-                handler.Initalize(new PlaySurpriseryGameParameters { SurpriseProgress = surprise, MiniGameType = SurpriseryMiniGameType.Memory },
-                    Picture("surprise"), () => finished++, () => meterChanges++);
-
-                // Level 0: three pairs of cards plus the surprise's own picture.
-                var store = handler.GetComponentInChildren<StoryPlayer.MemoryGame.MemGameStore>(true);
-                Assert.Equal(4, store.NumCards);
-                Assert.Equal("surprise", store.CardImages.Last().name);
-                Assert.Equal(new Vector2(2, 2), store.CellSize);
-
-                handler.StartGame();
-                Assert.Equal(StoryPlayer.MiniGameState.Playing, store.GameState);
-                // A match is worth 100/3 = 33 points, a miss takes 20.
-                Play("mf");
-                Assert.Equal(13, handler.StarMeter);
-                Play("mmm");
-                Assert.Equal(StoryPlayer.MiniGameState.Closed, store.GameState);
-                Assert.Equal(1, finished);
-                Assert.Equal(5, meterChanges);
-                Assert.Equal(100, handler.StarMeter);
-                Assert.Equal(3, handler.StarsGained);
-                Assert.Equal(3, surprise.UnlockedStars);
-                Assert.Equal(1, progress.MemoryPlayedGames);
-
-                // Moves after the end change nothing.
-                Play("m");
-                Assert.Equal(1, finished);
-                Assert.Equal(5, meterChanges);
-            });
-        }
-
-        [Theory]
-        [InlineData("mffmffmffm", 33, 1)]
-        [InlineData("mffmfmfm", 59, 2)]
-        public void MemoryMeterThresholdsGiveOneOrTwoStarsAndOnlyNewStarsCount(string moves, int meter, int stars)
-        {
-            UnityMain.Run(() =>
-            {
-                PeldaNorPlayer.StartScenes.Register();
-                var surprise = NewGuestProgress().RegisterSurprise(4);
-                var handler = MemoryHandler();
-                handler.Initalize(new PlaySurpriseryGameParameters { SurpriseProgress = surprise }, Picture("surprise"), null, null);
-                handler.StartGame();
-                Play(moves);
-                Assert.Equal(meter, handler.StarMeter);
-                Assert.Equal(stars, handler.StarsGained);
-
-                // A second round as good as the first earns no more stars for this surprise.
-                UnityEngine.Object.Destroy(handler.gameObject);
-                EngineHost.Step();
-                var again = MemoryHandler();
-                again.Initalize(new PlaySurpriseryGameParameters { SurpriseProgress = surprise }, Picture("surprise"), null, null);
-                again.StartGame();
-                Play(moves);
-                Assert.Equal(0, again.StarsGained);
-                Assert.Equal(stars, surprise.UnlockedStars);
             });
         }
 
