@@ -119,7 +119,8 @@ namespace PeldaNorPlayer
             var canvas = Child(root.transform, "Canvas");
             canvas.AddComponent<Canvas>();
             var back = Ui(canvas.transform, "Back Button");
-            back.AddComponent<Button>();
+            // The back button closes the content through the board's renderer.
+            back.AddComponent<Button>().onClick.AddListener(boardGo.GetComponent<BoardRenderer>().Close);
             // Off to the side of the view, where a touch never aims.
             back.transform.position = new Vector3(500f, 500f, 0f);
             cannon.RTBackButton = back.GetComponent<RectTransform>();

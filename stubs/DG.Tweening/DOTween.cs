@@ -104,7 +104,9 @@ namespace DG.Tweening
             foreach (var t in tweens.ToArray())
             {
                 if (!t.active || !t.isPlaying || t.isSequenced) continue;
-                t.Advance(deltaTime * timeScale * t.timeScale);
+                // Safe mode: a tween whose step throws (its target gone) is killed, the others play on.
+                try { t.Advance(deltaTime * timeScale * t.timeScale); }
+                catch (Exception e) { UnityEngine.Debug.LogWarning("DOTween safe mode: " + e.Message); KillTween(t, false); }
             }
         }
     }

@@ -8,7 +8,7 @@ namespace PeldaNor
     /// <summary>
     /// The Minigames content's screen: starts the handler of the surprise game kind that the
     /// opening payload names, with the surprise's picture, and closes the content when the game
-    /// has ended.
+    /// has ended or at the back key.
     /// </summary>
     public class SurpriseryMinigamesRenderer : MonoBehaviour
     {
@@ -29,6 +29,15 @@ namespace PeldaNor
             }
 
             ImageHelper.LoadSprite(SurpriseSprite, m_Params.SurpriseItem.image, StartGame, ContentManager.CloseExternalContent);
+        }
+
+        private void Update()
+        {
+            // The back key leaves the game for the collection.
+            if (Input.GetKeyDown(KeyCode.Escape) && !MessageBox.Instance.Active)
+            {
+                ContentManager.CloseExternalContent();
+            }
         }
 
         private void StartGame()
