@@ -214,6 +214,12 @@ namespace Tests
                 Assert.Equal("videos/112.m3u8", Player.m_strFileName);
                 Assert.InRange(Player.GetSeekBarValue(), 0.5f, 0.6f);
                 Assert.True(Find<VideoRenderer>("Player").IsPlaying);
+
+                // The player's stop button brings the catalog back; its exit button leaves to the hub.
+                PointerInput.Tap(Find<Transform>("Canvas/Player UI/Controls/Stop").gameObject, EngineHost.Step);
+                Assert.True(PlayUntil(() => Find<Transform>("Canvas/Main Menu").gameObject.activeInHierarchy, 5000));
+                PointerInput.Tap(Find<Transform>("Canvas/Exit").gameObject, EngineHost.Step);
+                Assert.True(PlayUntil(InHub));
             });
         }
 

@@ -8,7 +8,8 @@ namespace PeldaNor.Services.Video
     {
         CATALOG,
         SERVICE,
-        CHANNEL,
+        // The catalog browser's older name, which the close and analytics renderers still use.
+        CHANNEL = CATALOG,
         ONBOARDING
     }
 
