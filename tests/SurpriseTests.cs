@@ -293,13 +293,14 @@ namespace Tests
             string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             string bundles = Path.Combine(folder, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
             Directory.CreateDirectory(bundles);
-            foreach (var bundle in new[] { "surprisery", "minigames" })
+            foreach (var bundle in new[] { "surprisery", "minigames", "bubblezor" })
                 File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", bundle), Path.Combine(bundles, bundle));
             File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL http://127.0.0.1:" + port : l));
             Application.streamingAssetsPath = folder;
             PeldaNorPlayer.StartScenes.Register();
             PeldaNorPlayer.SurpriseryScenes.Register();
             PeldaNorPlayer.MinigamesScenes.Register();
+            PeldaNorPlayer.BubblezorScenes.Register();
             DBManager.Instance.AddSetting("AcceptedARWarning", true);
             UnityEngine.SceneManagement.SceneManager.LoadScene(MKConstants.BootstrapSceneName);
             Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
@@ -322,7 +323,7 @@ namespace Tests
         }
 
         [Fact]
-        public void QRCodeFromTheCollectionsReaderOpensTheMachineAndAUsedOrUnknownCodeIsRefused()
+        public void QRCodeUnlocksASurpriseThroughTheMachineItsBubblezorOpensAndAUsedOrUnknownCodeIsRefused()
         {
             UnityMain.Run(() =>
             {
@@ -343,8 +344,19 @@ namespace Tests
                     Assert.True(store.SurpriseInfo.AllItemList[3].unlocked);
                     Assert.Contains(3, DBManager.Instance.GetSurprises(-1));
 
-                    // The collection shows the new surprise; a tap beside it closes it. The same code
-                    // again is used on this device today; an unknown code is an error.
+                    // The collection shows the new surprise, whose Bubblezor game opens with it (the country's catalog lists
+                    // Bubblezor, content 8, as the server's should) and leaves by its back button.
+                    RunUntil(() => store.CurrentItem != null && UnityEngine.Object.FindObjectOfType<SurpriseItemView>().Active);
+                    var items = CatalogStore.Catalog.CatalogItems;
+                    items.Add(new CatalogContent(92, "Bubblezor", "Bubblezor", null, null, null, null, null, 3, 8, null, false));
+                    ContentManager.Instance.RefreshContentInfoAvailability(items);
+                    PeldaNorPlayer.UserInput.Tap("Collection/ItemView/GameButtons/Play Bubblezor");
+                    Assert.Equal(3, UnityEngine.Object.FindObjectOfType<BubblezorStore>().SurpriseItem.id);
+                    PeldaNorPlayer.UserInput.Tap("Bubblezor/Canvas/Back Button");
+                    Assert.Equal(MKConstants.SurpriseryScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+                    // A tap beside the surprise closes it. The same code again is used on this device today; an unknown
+                    // code is an error.
                     RunUntil(() => store.CurrentItem != null && UnityEngine.Object.FindObjectOfType<SurpriseItemView>().Active);
                     PeldaNorPlayer.UserInput.Tap("Collection/ItemView/Block");
                     Assert.Null(store.CurrentItem);
