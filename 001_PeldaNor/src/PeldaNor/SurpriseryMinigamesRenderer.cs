@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using FluxUnity;
 using UnityEngine;
 
@@ -21,6 +22,13 @@ namespace PeldaNor
         private void Start()
         {
             m_Params = FluxBaseStore<AppNavigationStore>.Instance.TransitionPayload as PlaySurpriseryGameParameters;
+            // Without a payload (opened from the hub) the first game kind plays for a random surprise
+            // and saves nothing, as Bubblezor does.
+            if (m_Params == null)
+            {
+                var items = FluxBaseStore<SurpriseryStore>.Instance.SurpriseInfo.AllItemList.Values.ToList();
+                m_Params = new PlaySurpriseryGameParameters { SurpriseProgress = new SurpriseProgress(0), FamilyColor = Color.grey, SurpriseItem = items[Random.Range(0, items.Count)] };
+            }
             m_Handler = Handlers.Find(h => h.GameType == m_Params.MiniGameType);
             // Only the handler of this game kind is shown.
             foreach (var handler in Handlers)
