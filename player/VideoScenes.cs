@@ -30,8 +30,20 @@ namespace PeldaNorPlayer
             EngineHost.RegisterScene(SceneName, VideoServiceScene);
         }
 
+        static void ListVideos(System.Collections.Generic.List<ICatalogItem> items)
+        {
+            foreach (var item in items)
+            {
+                var video = item as CatalogVideo;
+                if (video != null && !MediaPlayerCtrl.Media.ContainsKey(video.Link)) MediaPlayerCtrl.Media[video.Link] = 3000;
+                if (item is CatalogContainer) ListVideos(((CatalogContainer)item).CatalogItems);
+            }
+        }
+
         static void VideoServiceScene()
         {
+            // The device opens the catalog's videos (the player stand-in plays what the host lists), 3 s each.
+            if (CatalogStore.Catalog != null) ListVideos(CatalogStore.Catalog.CatalogItems);
             new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             var eventSystem = new GameObject("EventSystem").AddComponent<EventSystem>();
             if (AssetSingleton<AvatarFrameRenderer>.Prefab == null)

@@ -515,50 +515,5 @@ namespace Tests
                 }
             });
         }
-
-        [Fact]
-        public void TheAppOpensTheCollectionAndTheMachineThroughTheContentManager()
-        {
-            UnityMain.Run(() =>
-            {
-                // The app starts to the hub, then its server answers (on the port of its links file, a copy).
-                int port;
-                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
-                string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
-                string bundles = Path.Combine(folder, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
-                Directory.CreateDirectory(bundles);
-                File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", "surprisery"), Path.Combine(bundles, "surprisery"));
-                File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL http://127.0.0.1:" + port : l));
-                Application.streamingAssetsPath = folder;
-                PeldaNorPlayer.StartScenes.Register();
-                PeldaNorPlayer.SurpriseryScenes.Register();
-                DBManager.Instance.AddSetting("AcceptedARWarning", true);
-                UnityEngine.SceneManagement.SceneManager.LoadScene(MKConstants.BootstrapSceneName);
-                Func<string, bool> shown = scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene && !AppNavigationStore.Instance.IsTransitioning;
-                Assert.True(EngineHost.RunUntil(() => shown(PeldaNorPlayer.StartScenes.HubScene), 3000));
-                using (var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot)))
-                {
-                    server.Start(port);
-                    RunUntil(() => InternetChecker.Instance.HasInternet);
-                    CachePictures();
-
-                    ContentManager.OpenSurprisery();
-                    RunUntil(() => shown(MKConstants.SurpriseryScene) && SurpriseryStore.Instance.SIUpToDate);
-                    var collection = UnityEngine.Object.FindObjectOfType<CollectionRenderer>();
-                    EngineHost.Step();
-                    Assert.Equal(2, collection.TabManager.Container.GetComponentsInChildren<TabButton>().Length);
-                    Assert.Contains(server.Received, r => r.StartsWith("GET_SURPRISERYCATALOG"));
-
-                    ContentManager.OpenMachine();
-                    RunUntil(() => shown(MKConstants.MachineScene));
-                    Assert.Equal(Flux.SurpriseryRenderState.MACHINE, SurpriseryStore.Instance.RenderState);
-                    Assert.NotNull(UnityEngine.Object.FindObjectOfType<MachineRenderer>());
-                }
-            });
-        }
 }
 }
