@@ -9,9 +9,9 @@ namespace PeldaNorPlayer
 {
     /// <summary>
     /// What the surprise content's scenes hold, built as Unity would load them: the collection
-    /// (family tabs from a tab prefab, the scroller of two-surprise cells, the item view, the
-    /// renderer over them) and the machine (its view, the surprise sprite, the button and machine
-    /// animators).
+    /// (family tabs from a tab prefab, the scroller of two-surprise cells, the item view with a Play
+    /// button per game kind, the renderer over them, the QR button and the QR reader) and the machine
+    /// (its view, the surprise sprite, the button and machine animators).
     /// </summary>
     public static class SurpriseryScenes
     {
