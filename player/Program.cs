@@ -29,12 +29,15 @@ namespace PeldaNorPlayer
             PlanetScenes.Register();
             IxraDorScenes.Register();
             EmojiScenes.Register();
+            EmojiMusicScenes.Register();
             DrawingsScenes.Register();
             PaintingScenes.Register();
+            StoryMakerScenes.Register();
             // The app's server (its stand-in) on a free port; the app reads the links file from the player's
             // StreamingAssets, a copy of the app's pointing at it.
             Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             using var server = PeldaNorServer.LoopbackServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath);
+            using var musicServer = EmojiMusicServer.MusicServer.StartForApp(EngineHost.ProjectRoot);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

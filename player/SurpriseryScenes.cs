@@ -45,13 +45,6 @@ namespace PeldaNorPlayer
             new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             var prefabs = Node("Prefabs");
             prefabs.SetActive(false);
-            if (AssetSingleton<ScreenlockHelper>.Prefab == null)
-            {
-                // The screen lock the QR reader shows while a code is checked.
-                var screenlock = Node("Screenlock", prefabs.transform).AddComponent<ScreenlockHelper>();
-                screenlock.Root = Node("Root", screenlock.transform);
-                AssetSingleton<ScreenlockHelper>.Prefab = screenlock.gameObject;
-            }
             var tab = Node("Tab", prefabs.transform);
             var button = tab.AddComponent<TabButton>();
             button.CollectionImage = Node("Logo", tab.transform).AddComponent<RawImage>();

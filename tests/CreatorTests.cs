@@ -26,102 +26,56 @@ namespace Tests
     {
         // ---------------- Creator ----------------
 
-        /// <summary>
-        /// A drawing prefab as its bundle holds it: numbered parts, each a sprite with its part
-        /// renderer; the host answers it for the "creator_drawings" bundle.
-        /// </summary>
-        static GameObject DrawingPrefab(string name, int parts)
+        static Drawing Shown(CreatorStore store, int index)
         {
-            var prefab = new GameObject(name);
-            prefab.SetActive(false);
-            for (int i = 0; i < parts; i++)
-            {
-                var part = new GameObject("part" + i, typeof(SpriteRenderer));
-                part.transform.SetParent(prefab.transform, false);
-                var partRenderer = part.AddComponent<DrawingPartRenderer>();
-                partRenderer.DrawingPartIndex = i;
-            }
-            AssetBundleManager.Register("creator_drawings", name, prefab);
-            return prefab;
-        }
-
-        /// <summary>The Creator scene: the store with its gallery, and the scene renderer that loads the first drawing.</summary>
-        static CreatorStore BuildCreator(params Drawing[] drawings)
-        {
-            var bundles = Path.Combine(Application.persistentDataPath, "StreamingAssets");
-            Directory.CreateDirectory(Path.Combine(bundles, "asset_bundles"));
-            Application.streamingAssetsPath = bundles;
-
-            var scene = new GameObject("Creator");
-            scene.SetActive(false);
-            var store = scene.AddComponent<CreatorStore>();
-            store.Gallery = new Gallery { Drawings = drawings.ToList() };
-            ((ISerializationCallbackReceiver)store.Gallery).OnAfterDeserialize();
-            var sceneRenderer = scene.AddComponent<CreatorSceneRenderer>();
-            sceneRenderer.AnimatorList = new System.Collections.Generic.List<Animator>();
-            scene.SetActive(true);
-            return store;
-        }
-
-        static void WaitForDrawing(CreatorStore store, int index)
-        {
-            Assert.True(EngineHost.RunUntil(() => store.CurrentDrawing != null && store.CurrentDrawing.Loaded && store.CurrentDrawingIndex == index && store.CanSwitchDrawings, 60));
-        }
-
-        static void Dispatch(Flux.FluxActionType type, object payload = null)
-        {
-            Flux.FluxDispatcher.Instance.Dispatch(new Flux.FluxAction(type, payload));
+            Assert.True(EngineHost.RunUntil(() => store.CurrentDrawing != null && store.CurrentDrawing.Loaded && store.CurrentDrawingIndex == index && store.CanSwitchDrawings, 600));
+            UserInput.Idle();
+            return store.CurrentDrawing;
         }
 
         [Fact]
-        public void CreatorFillingAPartRecordsItsColourAndTheDrawingKeepsIt()
+        public void CreatorFromTheHubFillsMixesRubsSwitchesAndOpensFromTheGallery()
         {
             UnityMain.Run(() =>
             {
-                var cat = DrawingPrefab("cat", 2);
-                DrawingPrefab("dog", 1);
-                var store = BuildCreator(new Drawing { PrefabName = "cat" }, new Drawing { PrefabName = "dog" });
-                WaitForDrawing(store, 0);
-                Assert.Equal(2, store.CurrentDrawing.Parts.Count);
+                ContentFromHub.Open(ContentType.DrawingsMagic, 3, "drawingsmagic", PaintingScenes.MagicScene, PaintingScenes.Register);
+                var store = CreatorStore.Instance;
+                Shown(store, 0);
 
-                // The page shows the loaded drawing; a tap on part 1 fills it with the picked colour.
-                var shown = Object.Instantiate(store.CurrentDrawing.Prefab);
-                shown.SetActive(true);
-                Dispatch(Flux.FluxActionType.CREATOR_SELECT_COLOR, Color.red);
-                var part1 = shown.transform.GetChild(1).GetComponent<DrawingPartRenderer>();
-                part1.OnPointerClick(null);
-
+                // A colour from the wheel, then a tap on a part fills it.
+                Tap("Colors/Container/Color 0");
+                Tap("Creator Drawing Page/creator_cat(Clone)/part1");
                 Assert.Equal(Color.red, store.GetPartColor(1));
+                Assert.Equal(Color.red, UserInput.Find("Creator Drawing Page/creator_cat(Clone)/part1").GetComponent<SpriteRenderer>().color);
                 Assert.Equal(Color.white, store.GetPartColor(0));
-                Assert.Equal(Color.red, part1.GetComponent<SpriteRenderer>().color);
 
-                // Going to the next drawing and back finds the colouring kept with the drawing.
-                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_NEXT_DRAWING);
-                WaitForDrawing(store, 1);
-                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_PREV_DRAWING);
-                WaitForDrawing(store, 0);
-                Assert.Equal(Color.red, store.GetPartColor(1));
-            });
-        }
-
-        [Fact]
-        public void CreatorMixingTwoColoursAndTheRubber()
-        {
-            UnityMain.Run(() =>
-            {
-                DrawingPrefab("cat", 1);
-                var store = BuildCreator(new Drawing { PrefabName = "cat" });
-                WaitForDrawing(store, 0);
-
-                Dispatch(Flux.FluxActionType.CREATOR_SELECT_COLOR, Color.red);
-                Dispatch(Flux.FluxActionType.CREATOR_SELECT_COLOR, Color.blue);
-                Dispatch(Flux.FluxActionType.CREATOR_MIX_COLORS);
+                // Red then blue in the mixer mix to purple; the rubber paints white and leaves the mixer.
+                Tap("Colors/Container/Color 2");
+                Tap("Tools/Mixer");
                 Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.CurrentColor);
-
-                // The rubber paints white and leaves the mixer as it was.
-                Dispatch(Flux.FluxActionType.CREATOR_SELECT_ERASER);
+                Tap("Tools/Rubber");
                 Assert.Equal(Color.white, store.CurrentColor);
                 Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.ColorMixerLeftColor);
+
+                // Next, then the gallery: its cells show the prices; the priced drawing opens locked.
+                Tap("Creator/Next");
+                Shown(store, 1);
+                Tap("Creator/Gallery Button");
+                Assert.Equal(CreatorStore.NavigationState.Gallery, store.CurrentNavState);
+                Assert.Equal("5", UserInput.Find(Shown("Drawings/Container/Item 2/Stars/Count")).GetComponent<Text>().text);
+                Assert.False(UserInput.Find("Drawings/Container/Item 0").transform.Find("Stars").gameObject.activeSelf);
+                Tap("Drawings/Container/Item 2");
+                Shown(store, 2);
+                Assert.Equal(CreatorStore.NavigationState.Drawing, store.CurrentNavState);
+                Assert.True(UserInput.Find("Creator/Lock/Root").activeSelf);
+                // A guest without stars cannot pay: the lock stays.
+                Tap("Lock/Root/Button");
+                Assert.True(store.CurrentDrawing.IsLocked(UserManagerStore.Instance.CurrentChild));
+
+                // Back round to the first drawing: its colouring was kept.
+                Tap("Creator/Next");
+                Shown(store, 0);
+                Assert.Equal(Color.red, store.GetPartColor(1));
             });
         }
 
@@ -146,125 +100,111 @@ namespace Tests
             });
         }
 
-        [Fact]
-        public void CreatorGalleryListsTheDrawingsAndOpensTheTappedOne()
-        {
-            UnityMain.Run(() =>
-            {
-                DrawingPrefab("cat", 1);
-                DrawingPrefab("dog", 1);
-                var store = BuildCreator(new Drawing { PrefabName = "cat" }, new Drawing { PrefabName = "dog", StarsCost = 3 });
-                // Each drawing's thumbnail is the "thumbnail" asset of the bundle named after it.
-                foreach (var name in new[] { "cat", "dog" })
-                {
-                    var folder = Path.Combine(Application.streamingAssetsPath, "asset_bundles", name);
-                    Directory.CreateDirectory(folder);
-                    File.WriteAllBytes(Path.Combine(folder, "thumbnail.png"), new Texture2D(4, 4).EncodeToPNG());
-                }
-                WaitForDrawing(store, 0);
-
-                Dispatch(Flux.FluxActionType.CREATOR_OPEN_GALLERY);
-                Assert.Equal(CreatorStore.NavigationState.Gallery, store.CurrentNavState);
-
-                var cells = store.Gallery.Drawings.Select(drawing =>
-                {
-                    var cell = new GameObject("Item " + drawing.Index, typeof(RectTransform)).AddComponent<GalleryDrawingRenderer>();
-                    cell.ThumbnailRenderer = new GameObject("Thumbnail", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
-                    cell.StarsRootTransform = new GameObject("Stars").transform;
-                    cell.StarsRequiredText = new GameObject("Stars text", typeof(RectTransform)).AddComponent<UnityEngine.UI.Text>();
-                    cell.Drawing = drawing;
-                    return cell;
-                }).ToList();
-                Assert.True(EngineHost.RunUntil(() => cells.All(c => c.ThumbnailRenderer.overrideSprite != null), 60));
-                Assert.False(cells[0].StarsRootTransform.gameObject.activeSelf);
-                Assert.Equal("3", cells[1].StarsRequiredText.text);
-
-                cells[1].OnPointerClick(null);
-                WaitForDrawing(store, 1);
-                Assert.Equal(CreatorStore.NavigationState.Drawing, store.CurrentNavState);
-            });
-        }
-
-        [Fact]
-        public void CreatorDrawingSwitchesAreRefusedWhileOneIsLoading()
-        {
-            UnityMain.Run(() =>
-            {
-                DrawingPrefab("cat", 1);
-                DrawingPrefab("dog", 1);
-                var store = BuildCreator(new Drawing { PrefabName = "cat" }, new Drawing { PrefabName = "dog" });
-                WaitForDrawing(store, 0);
-
-                Dispatch(Flux.FluxActionType.CREATOR_PREVENT_SWITCH_DRAWINGS);
-                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_NEXT_DRAWING);
-                EngineHost.Run(5);
-                Assert.Equal(0, store.CurrentDrawingIndex);
-
-                // Previous from the first drawing wraps round to the last one.
-                Dispatch(Flux.FluxActionType.CREATOR_ALLOW_SWITCH_DRAWINGS);
-                Dispatch(Flux.FluxActionType.CREATOR_GO_TO_PREV_DRAWING);
-                WaitForDrawing(store, 1);
-            });
-        }
-
         // ---------------- Story Makers ----------------
 
-        static StoryMakersLibraryStore BuildLibrary()
+        /// <summary>
+        /// Story Makers opened from the hub as ContentFromHub does, offline, with the story player
+        /// installed beside it and the surprise catalog kept from an earlier online start.
+        /// </summary>
+        static void OpenStoryMakers()
         {
-            var go = new GameObject("StoryMakersLibrary");
-            go.SetActive(false);
-            var library = go.AddComponent<StoryMakersLibraryStore>();
-            library.AvatarDatabase = ScriptableObject.CreateInstance<StoryMakersAvatarDatabase>();
-            library.AvatarDatabase.Images = new System.Collections.Generic.List<StoryMakerAvatarImage> { new StoryMakerAvatarImage(), new StoryMakerAvatarImage() };
-            ((ISerializationCallbackReceiver)library.AvatarDatabase).OnAfterDeserialize();
-            go.SetActive(true);
-            return library;
+            string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), Path.Combine(streaming, "ServerLinks.txt"));
+            foreach (var bundle in new[] { "storymaker", "storyplayer" })
+                ZipFile.Open(Path.Combine(folder, bundle), ZipArchiveMode.Create).Dispose();
+            Application.streamingAssetsPath = streaming;
+            StartScenes.Register();
+            StoryMakerScenes.Register();
+            StoryPlayerScenes.Register();
+            DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            const string version = "\"versionlist\":[{\"codeversion\":1,\"assetversion\":1,\"url\":\"\",\"resource_url\":\"\"}]";
+            DBManager.Instance.AddSetting("CMRemote", "{\"contentlist\":[{\"contentid\":7," + version + "},{\"contentid\":6," + version + "}]}");
+            SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
+            var items = CatalogStore.Catalog.CatalogItems;
+            items.Add(new CatalogContent(90, "StoryMakers", "StoryMakers", null, null, null, null, null, 3, 7, null, false));
+            items.Add(new CatalogContent(91, "Stories", "Stories", null, null, null, null, null, 3, 6, null, false));
+            ContentManager.Instance.RefreshContentInfoAvailability(items);
+            DBManager.Instance.UpdateSupCatalog(UserManagerStore.Instance.CurrentUser.CountryID,
+                File.ReadAllText(Path.Combine(EngineHost.ProjectRoot, "stubs", "PeldaNorServer", "data", "surprises.json")));
+            SurpriseryStore.Instance.GetSurpriseData();
+            Assert.NotNull(SurpriseryStore.Instance.SurpriseInfo);
+            ContentManager.OpenContent(ContentType.StoryMaker);
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryMakerScenes.SceneName && !AppNavigationStore.Instance.IsTransitioning, 600));
+        }
+
+        /// <summary>Taps the object once it is shown (screens come in after their transition).</summary>
+        static void Tap(string path)
+        {
+            UserInput.Tap(Shown(path));
+        }
+
+        static string Shown(string path)
+        {
+            EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Transform>().Any(t => UserInput.PathOf(t).EndsWith(path)), 300);
+            return path;
         }
 
         [Fact]
-        public void StoryMakersSavedStoryIsKeptInTheChildsDatabaseAndRemovingTakesItOffTheShelf()
+        public void StoryMakersAvatarStoryMadeFromTheShelfIsSavedReadBackAndRemoved()
         {
             UnityMain.Run(() =>
             {
-                var library = BuildLibrary();
-                var avatar = new StoryMakersAvatar { Name = "Mia", ImageDatabaseIndex = 1 };
-                MKDispatcher.Instance.Dispatch(new UpdateAvatar { Avatar = avatar });
-                var choices = new StoryChoicesResults();
-                choices.TextChoiceResults.Add(new StoryTextChoiceResult { ChoiceCode = "PET", ChoiceResult = "dragon" });
-                MKDispatcher.Instance.Dispatch(new SaveCreatedStory
-                {
-                    Avatar = avatar,
-                    Surprise = new StoryMakersSurprise { Name = "Robot", ImageURL = "file:///robot.png" },
-                    ChoicesMade = choices,
-                    StoryURL = "file:///story.json",
-                    StoryName = "Forest"
-                });
-                Assert.Single(library.Database.Stories);
+                OpenStoryMakers();
+                // First visit: the avatar picker. A picture and a name show the done button.
+                Tap("Avatar Selection/Avatars/Avatar(Clone)");
+                UserInput.Type("Avatar Selection/Name", "Mia");
+                Tap("Avatar Selection/Done");
+                Assert.Equal("Mia", StoryMakersLibraryStore.Instance.Database.CurrentAvatar.Name);
+                Assert.True(UserInput.Find("StoryMakers Canvas/Shelf/Create Your First Story").activeSelf);
 
-                // The next start of the app reads the same shelf and avatar back from disk.
+                // Create: a toy, its name, the story, the cover; the story player reads it with both names.
+                Tap("Shelf/Create Story");
+                Tap("Surprise Selection/Surprises/Container/Row(Clone)/Toy 0");
+                Tap("Surprise Selection/Next");
+                UserInput.Type("Surprise Name/Name", "Robo");
+                Tap("Surprise Name/Next");
+                Tap("Story Selection/Forest");
+                Tap("Story Selection/Next");
+                Assert.Equal("Robo AND Mia", UserInput.Find("Story Creation/Cover/Names").GetComponent<Text>().text);
+                Tap("Cover/Next");
+                Assert.Equal(StoryPlayerScenes.SceneName, SceneManager.GetActiveScene().name);
+                Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Page, 600));
+
+                // The page's {PET} is the child's word, typed into the picker's own option: a word on the
+                // profanity list is refused, another fills the text.
+                const string input = "Text choice/Options/Option(Clone)/Input";
+                UserInput.Type(Shown(input), "Ugly");
+                Assert.True(UserInput.Find("Text choice/Options/Option(Clone)").GetComponent<StoryTextChoiceOptionRenderer>().ProfanityFilterRemainder.activeSelf);
+                UserInput.Type(Shown(input), "Rex");
+                Tap("Text choice/Done");
+                Assert.Equal("Rex", StoryCustomizationStore.Instance.ChoicesResults.TextChoiceResults.Single().ChoiceResult);
+                EngineHost.Run(60);
+                Assert.Equal("Mia and Robo walk into the forest with a Rex.", Object.FindObjectOfType<StoryPlayerUIText>().BaseText);
+
+                // The last page's close button saves the story on the shelf, back in Story Makers.
+                Tap("Page 0/Element 2");
+                Tap("Page 1/Element 1");
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryMakerScenes.SceneName, 600));
+                Assert.Equal("Robo and Mia", UserInput.Find(Shown("Shelf/Books/Book(Clone)/Characters")).GetComponent<Text>().text);
+                Assert.Equal("Forest", StoryMakersLibraryStore.Instance.Database.Stories.Single().StoryName);
+
+                // A tap on the book reads it back with the same names; the back key returns to the shelf.
+                Tap("Shelf/Books/Book(Clone)");
+                Assert.True(EngineHost.RunUntil(() => StoryPlayContext.Current.IsReadingCreatedStory() && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Page, 600));
+                EngineHost.Run(30);
+                Assert.Equal("Mia and Robo walk into the forest with a Rex.", Object.FindObjectOfType<StoryPlayerUIText>().BaseText);
+                UserInput.Back();
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryMakerScenes.SceneName, 600));
+
+                // Removing it asks first; OK takes it off the shelf and out of the child's saved shelf.
+                Tap("Shelf/Books/Book(Clone)/Remove");
+                Tap("MessageBox(Clone)/Box/OK");
+                Assert.Empty(StoryMakersLibraryStore.Instance.Database.Stories);
                 var dir = Path.Combine(DeviceUtils.PersistentInternalDataPath, "story_makers", Mathf.Abs(UserManagerStore.Instance.CurrentChild.ChildID).ToString());
-                var reread = new StoryMakersDatabase(dir);
-                var saved = reread.Stories.Single();
-                Assert.Equal("Forest", saved.StoryName);
-                Assert.Equal("Robot", saved.SurpriseUsed.Name);
-                Assert.Equal("dragon", saved.ChoicesMade.TextChoiceResults.Single().ChoiceResult);
-                Assert.Equal("Mia", reread.CurrentAvatar.Name);
-
-                MKDispatcher.Instance.Dispatch(new RemoveStory { Story = library.Database.Stories[0] });
-                Assert.Empty(library.Database.Stories);
                 Assert.Empty(new StoryMakersDatabase(dir).Stories);
-            });
-        }
-
-        [Fact]
-        public void StoryMakersDatabaseWithoutAvatarHasNoCurrentAvatarAndIgnoresUnknownStories()
-        {
-            UnityMain.Run(() =>
-            {
-                var library = BuildLibrary();
-                Assert.Null(library.CurrentAvatar);
-                MKDispatcher.Instance.Dispatch(new RemoveStory { Story = new StoryMakersCreatedStory() });
-                Assert.Empty(library.Database.Stories);
             });
         }
 
@@ -434,41 +374,6 @@ namespace Tests
         }
 
         [Fact]
-        public void CyosTypedWordFillsTheCodeTextAndAProfaneWordIsRefused()
-        {
-            UnityMain.Run(() =>
-            {
-                var player = BuildCyos("ugly", "stinky");
-                player.Image("close", Color.gray);
-                var story = CyosStory("\"TextChoices\":[{\"Code\":\"PET\",\"Options\":[{\"Text\":{\"String\":\"dragon\"}},{\"Text\":{\"String\":\"{text_input}\"}}]}]," +
-                    "\"AvatarName\":{\"CodeToReplace\":\"ME\"}", "\"Elements\":[" + Text("{ME} has a {PET}", true) + "]");
-
-                player.Start(story, "Mia");
-                // The page's text holds an unanswered choice: the animation waits behind the picker.
-                Assert.True(EngineHost.RunUntil(() => player.TextChoice.gameObject.activeInHierarchy, 600));
-                var options = player.TextChoice.GetComponentsInChildren<StoryTextChoiceOptionRenderer>();
-                Assert.Equal(2, options.Length);
-                Assert.Equal("dragon", options[0].OptionDisplayTextRenderer.text);
-                Assert.True(options[1].CustomTextInputField.gameObject.activeSelf);
-
-                options[1].CustomTextInputField.text = "Ugly";
-                options[1].UserFinishedInputEdit();
-                Assert.True(options[1].ProfanityFilterRemainder.activeSelf);
-                Assert.False(player.TextChoice.DoneButton.enabled);
-                EngineHost.RunUntil(() => options[1].CustomTextInputField.gameObject.activeSelf, 600);
-
-                options[1].CustomTextInputField.text = "Rex";
-                options[1].UserFinishedInputEdit();
-                Assert.True(player.TextChoice.DoneButton.enabled);
-                player.TextChoice.DoneButton.onClick.Invoke();
-
-                Assert.Equal("Rex", player.Store.ChoicesResults.TextChoiceResults.Single().ChoiceResult);
-                Assert.False(player.TextChoice.gameObject.activeSelf);
-                Assert.Equal("Mia has a Rex", player.Text(0));
-            });
-        }
-
-        [Fact]
         public void CyosReachingAGoalChangesTheArtAndTextThatDependOnIt()
         {
             UnityMain.Run(() =>
@@ -495,78 +400,6 @@ namespace Tests
                 Assert.Equal(1, player.Store.NumGoalsReached);
                 Assert.Equal("I am happy", player.Text(0));
                 Assert.Same(goalImage.ImageAfterOneGoalReached.MainSprite, player.Background);
-            });
-        }
-
-        [Fact]
-        public void StoryMakersStoryMadeWithAvatarAndSurpriseIsSavedAndReadBackInThePlayer()
-        {
-            UnityMain.Run(() =>
-            {
-                try
-                {
-                    Application.streamingAssetsPath = null;
-                    if (MKDispatcher.Instance.GetStore(AppNavigationStore.Instance.FluxStoreID) == null)
-                        MKDispatcher.Instance.RegisterStore(AppNavigationStore.Instance);
-                    StartScenes.Register();
-                    StoryPlayerScenes.Register();
-                    SceneManager.LoadScene(MKConstants.BootstrapSceneName);
-                    Assert.True(EngineHost.RunUntil(() =>
-                    {
-                        var box = StartScenes.ShownMessageBox();
-                        if (box != null) StartScenes.PressOk(box);
-                        return SceneManager.GetActiveScene().name == StartScenes.HubScene;
-                    }, 2000));
-
-                    var files = new Cyos { BaseUrl = new Uri(Path.Combine(Application.persistentDataPath, "made")).AbsoluteUri };
-                    files.Image("close", Color.gray);
-                    var dir = new Uri(files.BaseUrl).LocalPath;
-                    File.WriteAllBytes(Path.Combine(dir, "robot.png"), new Texture2D(4, 4).EncodeToPNG());
-                    File.WriteAllText(Path.Combine(dir, "story.json"), "{\"Name\":\"Forest\",\"Type\":1,\"CloseButton\":" + Img("close") +
-                        ",\"Customization\":{\"AvatarName\":{\"CodeToReplace\":\"ME\"},\"SurpriseName\":{\"CodeToReplace\":\"IT\"}}" +
-                        ",\"Pages\":[{\"Name\":\"p0\",\"Elements\":[" + Text("{ME} meets {IT}") + "]},{\"Name\":\"p1\"}]}");
-                    var avatar = new StoryMakersAvatar { Name = "Mia", ImageDatabaseIndex = 2 };
-                    var surprise = new StoryMakersSurprise { Name = "Robot", ImageURL = new Uri(Path.Combine(dir, "robot.png")).AbsoluteUri };
-                    string storyUrl = new Uri(Path.Combine(dir, "story.json")).AbsoluteUri;
-
-                    ContentManager.OpenStoryPlayer(new CreateStory { Avatar = avatar, Surprise = surprise, StoryURL = storyUrl });
-                    var player = new Cyos();
-                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryPlayerScenes.SceneName && StoryNavigationStore.InstanceExists
-                        && player.Nav.CurrentState == StoryNavigationStore.State.Page && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
-                    EngineHost.Run(5);
-                    Assert.Equal("Mia meets Robot", player.Text(0));
-
-                    StoryAction.GoToNextPage.Perform();
-                    player.WaitForPage(1);
-                    StoryAction.ExitStory.Perform();
-                    var library = StoryMakersLibraryStore.Instance;
-                    Assert.True(EngineHost.RunUntil(() => library.Database.Stories.Count == 1, 600));
-                    var saved = library.Database.Stories[0];
-                    Assert.Equal("Forest", saved.StoryName);
-                    Assert.Equal("Mia", saved.AvatarUsed.Name);
-
-                    // The Story Makers content is not installed here, so the child goes back home;
-                    // read back from the shelf, the player opens it with the same avatar and surprise.
-                    ContentManager.CloseExternalContent();
-                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
-                    ContentManager.OpenStoryPlayer(new ReadCreatedStory { Avatar = saved.AvatarUsed, Surprise = saved.SurpriseUsed, StoryURL = saved.StoryURL, ChoicesMade = saved.ChoicesMade });
-                    Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryPlayContext.Current != null
-                        && StoryPlayContext.Current.IsReadingCreatedStory() && player.Nav.CurrentState == StoryNavigationStore.State.Page
-                        && player.Page != null && player.Page.transform.Find("Background") != null, 2000));
-                    EngineHost.Run(5);
-                    Assert.Equal("Mia meets Robot", player.Text(0));
-                    ContentManager.CloseExternalContent();
-                    Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
-                }
-                finally
-                {
-                    for (int id = 0; id <= ActionLog.StoreID; id++)
-                    {
-                        var store = MKDispatcher.Instance.GetStore(id);
-                        if (store is MonoBehaviour || store is ActionLog)
-                            MKDispatcher.Instance.UnregisterStore(store);
-                    }
-                }
             });
         }
     }

@@ -43,8 +43,16 @@ namespace UnityEngine.EventSystems
                 button = PointerEventData.InputButton.Left,
                 position = position,
                 pressPosition = position,
-                pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = position },
+                pointerCurrentRaycast = Hit(target, position),
             };
+        }
+
+        /// <summary>The pointer's hit on the object: a world object's hit point lies at its depth under the screen point, as the physics raycaster finds it.</summary>
+        static RaycastResult Hit(GameObject target, Vector2 position)
+        {
+            var cam = target.transform is RectTransform ? null : Camera.main;
+            var world = cam == null ? (Vector3)position : cam.ScreenToWorldPoint(new Vector3(position.x, position.y, cam.WorldToScreenPoint(target.transform.position).z));
+            return new RaycastResult { gameObject = target, screenPosition = position, worldPosition = world };
         }
 
         static void Pointer(Vector2 position, bool held, TouchPhase phase, Vector2 delta)
@@ -54,12 +62,21 @@ namespace UnityEngine.EventSystems
             Input.SetTouches(new Touch { fingerId = 0, position = position, deltaPosition = delta, deltaTime = Time.deltaTime, phase = phase });
         }
 
+        /// <summary>A press on anything but the selected object clears the selection, as the input module does.</summary>
+        static void Deselect(GameObject target, PointerEventData data)
+        {
+            var system = EventSystem.current;
+            if (system != null && system.currentSelectedGameObject != null && HandlerOf<ISelectHandler>(target) != system.currentSelectedGameObject)
+                system.SetSelectedGameObject(null, data);
+        }
+
         /// <summary>A tap on the object: pointer down, up and click, one frame apart, the host stepping the frames.</summary>
         public static void Tap(GameObject target, Action stepFrame)
         {
             var position = ScreenPoint(target);
             var data = Data(target, position);
             Pointer(position, true, TouchPhase.Began, Vector2.zero);
+            Deselect(target, data);
             var down = HandlerOf<IPointerDownHandler>(target);
             var click = HandlerOf<IPointerClickHandler>(target);
             Send<IPointerDownHandler>(down, data, (h, d) => h.OnPointerDown(d));
@@ -76,6 +93,7 @@ namespace UnityEngine.EventSystems
         {
             var data = Data(target, from);
             Pointer(from, true, TouchPhase.Began, Vector2.zero);
+            Deselect(target, data);
             var down = HandlerOf<IPointerDownHandler>(target);
             var drag = HandlerOf<IDragHandler>(target);
             Send<IPointerDownHandler>(down, data, (h, d) => h.OnPointerDown(d));
@@ -88,6 +106,7 @@ namespace UnityEngine.EventSystems
                 var point = Vector2.Lerp(from, to, (float)i / steps);
                 data.delta = point - last;
                 data.position = point;
+                data.pointerCurrentRaycast = Hit(target, point);
                 last = point;
                 Pointer(point, true, TouchPhase.Moved, data.delta);
                 Send<IDragHandler>(drag, data, (h, d) => h.OnDrag(d));
