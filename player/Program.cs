@@ -73,6 +73,8 @@ namespace PeldaNorPlayer
                     string line;
                     while ((line = Console.In.ReadLine()) != null) UserInput.Execute(line);
                     Application.Quit();
+                    // The player closes: the scenes' objects go, with their OnDisable and OnDestroy.
+                    EngineHost.Reset();
                     return shown ? 0 : 1;
                 }
             }

@@ -37,7 +37,7 @@ namespace PeldaNorPlayer
                     case "type": Type(words[1], string.Join(" ", words.Skip(2))); break;
                     case "back": Back(); break;
                     case "camera": Camera(string.Join(" ", words.Skip(1))); break;
-                    case "wait": EngineHost.Run(int.Parse(words[1])); break;
+                    case "wait": Frames(int.Parse(words[1])); break;
                     case "list": foreach (var path in List()) Console.WriteLine("[Player]   " + path); return true;
                     default: Console.WriteLine("[Player] unknown command '" + command + "'"); return false;
                 }
@@ -70,14 +70,14 @@ namespace PeldaNorPlayer
         /// <summary>A pointer click through the EventSystem on the active object at that path.</summary>
         public static void Tap(string path)
         {
-            PointerInput.Tap(Find(path), EngineHost.Step);
+            PointerInput.Tap(Find(path), Frame);
             Idle();
         }
 
         /// <summary>Pointer down at (x1, y1) on the object, dragged to (x2, y2) and released, in screen coordinates.</summary>
         public static void Drag(string path, float x1, float y1, float x2, float y2)
         {
-            PointerInput.Drag(Find(path), new Vector2(x1, y1), new Vector2(x2, y2), 10, EngineHost.Step);
+            PointerInput.Drag(Find(path), new Vector2(x1, y1), new Vector2(x2, y2), 10, Frame);
             Idle();
         }
 
@@ -86,7 +86,7 @@ namespace PeldaNorPlayer
         {
             var field = Find(path).GetComponent<InputField>();
             if (field == null) throw new ArgumentException("no input field at " + path);
-            PointerInput.Tap(field.gameObject, EngineHost.Step);
+            PointerInput.Tap(field.gameObject, Frame);
             field.text = text;
             field.onEndEdit.Invoke(field.text);
             Idle();
@@ -96,7 +96,7 @@ namespace PeldaNorPlayer
         public static void Back()
         {
             Input.SetKey(KeyCode.Escape, true);
-            EngineHost.Step();
+            Frame();
             Input.SetKey(KeyCode.Escape, false);
             Idle();
         }
@@ -111,16 +111,25 @@ namespace PeldaNorPlayer
             Idle();
         }
 
+        /// <summary>One frame, which takes a moment of real time as on the device (replies and threads go on meanwhile).</summary>
+        public static void Frame()
+        {
+            EngineHost.Step();
+            System.Threading.Thread.Sleep(1);
+        }
+
+        static void Frames(int count) { for (int i = 0; i < count; i++) Frame(); }
+
         /// <summary>Runs the frames until no scene change is under way, and a moment more.</summary>
         public static void Idle()
         {
-            EngineHost.Run(10);
+            Frames(10);
             // A content's download from the hub takes the network's time.
             for (var until = DateTime.Now.AddSeconds(30); HubNavigatorStore.InstanceExists && DateTime.Now < until
-                && HubNavigatorStore.Instance.CurrentHubScreenState == HubScreenState.Download; System.Threading.Thread.Sleep(1))
-                EngineHost.Step();
-            EngineHost.RunUntil(() => !AppNavigationStore.Instance.IsTransitioning, 1800);
-            EngineHost.Run(30);
+                && HubNavigatorStore.Instance.CurrentHubScreenState == HubScreenState.Download;)
+                Frame();
+            for (int i = 0; i < 1800 && AppNavigationStore.Instance.IsTransitioning; i++) Frame();
+            Frames(30);
         }
 
         /// <summary>The active object at that hierarchy path (from a root, or the end of a longer path).</summary>
