@@ -123,6 +123,9 @@ namespace Tests
             Input.mousePosition = Camera.main.WorldToScreenPoint(target);
             Input.SetMouseButton(0, true);
             EngineHost.Run(2);
+            // The aiming laser runs from the barrel to the point the aim hits.
+            Assert.True(Cannon.CannonLaser.SegmentOne.enabled);
+            Assert.NotEqual(Cannon.CannonLaser.SegmentOne.GetPosition(0), Cannon.CannonLaser.SegmentOne.GetPosition(1));
             Input.SetMouseButton(0, false);
             EngineHost.Step();
             Assert.Equal(BubbleState.MOVING, shot.State);
