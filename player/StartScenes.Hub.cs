@@ -43,19 +43,22 @@ namespace PeldaNorPlayer
             AssetSingleton<ScreenlockHelper>.Prefab.name = "screenlock";
             AssetBundle.RegisterPrefab(AssetSingleton<AvatarFrameRenderer>.Prefab);
             AssetBundle.RegisterPrefab(AssetSingleton<ScreenlockHelper>.Prefab);
+            // The parent gate and the reason to register, which contents ask for too (their bundles are named in lower case).
+            AssetSingleton<ParentGate>.Prefab = Bundled<ParentGate>(bundled, "ParentGate");
+            var gate = AssetSingleton<ParentGate>.Prefab.GetComponent<ParentGate>();
+            Wire(Child(gate.Root.transform, "Answer").AddComponent<Button>(), gate, "Verify");
+            Wire(Child(gate.Root.transform, "Close").AddComponent<Button>(), gate, "Cancel");
+            AssetSingleton<ReasonRegisterFrame>.Prefab = Bundled<ReasonRegisterFrame>(bundled, "ReasonRegisterFrame");
+            var reason = AssetSingleton<ReasonRegisterFrame>.Prefab.GetComponent<ReasonRegisterFrame>();
+            Wire(Child(reason.Root.transform, "Register").AddComponent<Button>(), reason, "Register");
+            Wire(Child(reason.Root.transform, "Close").AddComponent<Button>(), reason, "Cancel");
+            AssetBundle.RegisterPrefab(AssetSingleton<ParentGate>.Prefab);
+            AssetBundle.RegisterPrefab(AssetSingleton<ReasonRegisterFrame>.Prefab);
         }
 
         static void HubSceneSetUp()
         {
             var prefabs = Hidden(null, "Hub prefabs").transform;
-            AssetSingleton<ParentGate>.Prefab = Bundled<ParentGate>(prefabs, "ParentGate");
-            var gate = AssetSingleton<ParentGate>.Prefab.GetComponent<ParentGate>();
-            Wire(Child(gate.Root.transform, "Answer").AddComponent<Button>(), gate, "Verify");
-            Wire(Child(gate.Root.transform, "Close").AddComponent<Button>(), gate, "Cancel");
-            AssetSingleton<ReasonRegisterFrame>.Prefab = Bundled<ReasonRegisterFrame>(prefabs, "ReasonRegisterFrame");
-            var reason = AssetSingleton<ReasonRegisterFrame>.Prefab.GetComponent<ReasonRegisterFrame>();
-            Wire(Child(reason.Root.transform, "Register").AddComponent<Button>(), reason, "Register");
-            Wire(Child(reason.Root.transform, "Close").AddComponent<Button>(), reason, "Cancel");
             AssetSingleton<AppRaterRenderer>.Prefab = AppRaterPrefab(prefabs);
             AssetSingleton<WakaLoader>.Prefab = WakaLoaderPrefab(prefabs);
 
