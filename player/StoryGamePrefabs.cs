@@ -155,13 +155,7 @@ namespace PeldaNorPlayer
             StartScenes.Set(paddleRenderer, "m_RecycleBin", root.transform.Find("Recycle Bin"));
             StartScenes.Set(paddleRenderer, "m_PaddleHitEffect", Effect(paddle.transform, "Hit"));
             StartScenes.Set(paddleRenderer, "m_PaddleTrailEffect", Effect(paddle.transform, "Trail"));
-            var area = Child(root.transform, "Drag Area");
-            area.AddComponent<Image>().color = Color.clear;
-            var bridge = area.AddComponent<DragForwardBridge>();
-            bridge.OnDragEvent = new MyVvector2Event();
-            var call = area.AddComponent<PersistentDragCall>();
-            call.Bridge = bridge;
-            call.Target = paddleRenderer;
+            DragArea(root, paddleRenderer);
 
             // The lives and the score.
             var lives = Child(root.transform, "Lives").AddComponent<ArkanoidLifeRenderer>();
@@ -172,6 +166,18 @@ namespace PeldaNorPlayer
             StartScenes.Set(lives, "m_RecycleBin", root.transform.Find("Recycle Bin"));
             Child(root.transform, "Score").AddComponent<ArkanoidScoreRenderer>().ScoreText = Child(root.transform.Find("Score"), "Text").AddComponent<Text>();
             return WithOnBoarding<ArkanoidOnBoarding>(root);
+        }
+
+        /// <summary>A clear area over the play field whose drags the bridge hands to the paddle.</summary>
+        static void DragArea(GameObject root, MonoBehaviour paddle)
+        {
+            var area = Child(root.transform, "Drag Area");
+            area.AddComponent<Image>().color = Color.clear;
+            var bridge = area.AddComponent<DragForwardBridge>();
+            bridge.OnDragEvent = new MyVvector2Event();
+            var call = area.AddComponent<PersistentDragCall>();
+            call.Bridge = bridge;
+            call.Target = paddle;
         }
 
         /// <summary>The items panel of the bucket hint, which the store fills with the good and bad items.</summary>
@@ -192,7 +198,9 @@ namespace PeldaNorPlayer
             var paddle = Child(root.transform, "Paddle");
             paddle.AddComponent<AudioSource>();
             paddle.AddComponent<BoxCollider2D>();
-            paddle.AddComponent<BucketGamePaddleRenderer>().PaddleSpriteRenderer = paddle.AddComponent<SpriteRenderer>();
+            var paddleRenderer = paddle.AddComponent<BucketGamePaddleRenderer>();
+            paddleRenderer.PaddleSpriteRenderer = paddle.AddComponent<SpriteRenderer>();
+            DragArea(root, paddleRenderer);
 
             // the falling item the spawner's pool copies
             var item = Child(root.transform, "Drop Item");

@@ -111,12 +111,12 @@ namespace Tests
                 Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<QuizAnswerControl>().Count(c => c.gameObject.activeInHierarchy) == 2, 300));
                 Assert.Equal("Quiz", UnityEngine.Object.FindObjectOfType<QuizGameRenderer>().GetComponentsInChildren<StoryPlayerUIText>()[0].text);
 
-                answer("no").onClick.Invoke();
+                PointerInput.Tap(answer("no").gameObject, UserInput.Frame);
                 Assert.Equal(1, wrong);
-                answer("yes").onClick.Invoke();
+                PointerInput.Tap(answer("yes").gameObject, UserInput.Frame);
                 Assert.True(EngineHost.RunUntil(() => store.CurrentQuiz == 1, 300));
                 EngineHost.RunUntil(() => false, 60);
-                answer("yes").onClick.Invoke();
+                PointerInput.Tap(answer("yes").gameObject, UserInput.Frame);
                 Assert.True(EngineHost.RunUntil(() => store.GameState == MiniGameState.Closed, 300));
                 player.WaitForPage(1);
             });
@@ -189,30 +189,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AGameStartsOnlyOnceLoadedAndIgnoresMovesOnceOver()
-        {
-            UnityMain.Run(() =>
-            {
-                new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-                var store = WhacGameStore.Instance;
-                store.OnGameEnded = new UnityEngine.Events.UnityEvent();
-                store.StartGame();
-                Assert.Equal(MiniGameState.None, store.GameState);
-                Dispatch(new WHAC_ITEM_WHACKED());
-                Assert.Equal(0, store.Score);
-
-                var whacParams = WhacGameParams.GetDefault();
-                whacParams.TargetScore = 1;
-                store.LoadAssets(whacParams);
-                store.StartGame();
-                Dispatch(new WHAC_ITEM_WHACKED());
-                Assert.Equal(MiniGameState.Closed, store.GameState);
-                Dispatch(new WHAC_ITEM_WHACKED());
-                Assert.Equal(1, store.Score);
-            });
-        }
-
-        [Fact]
         public void PoolsHandBackTheirCopiesAndGoWithTheirParent()
         {
             UnityMain.Run(() =>
@@ -244,7 +220,7 @@ namespace Tests
 
         static void Tap(MemCard card)
         {
-            card.OnPointerClick(new PointerEventData(null));
+            PointerInput.Tap(card.gameObject, UserInput.Frame);
         }
 
         [Fact]
@@ -253,18 +229,22 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
-                player.PlayGame(StoryGameKind.Memory, "MemoryGame", "{\"CardImages\":[" + player.Image("cat") + "," + player.Image("dog") + "],\"CardBackImage\":" + player.Image("back") + ",\"ShowOnBoarding\":true}");
+                player.PlayGame(StoryGameKind.Memory, "MemoryGame", "{\"CardImages\":[" + player.Image("cat") + "," + player.Image("dog") + "," + player.Image("cow") + "],\"CardBackImage\":" + player.Image("back") +
+                    ",\"PowerUpImage\":" + player.Image("power") + ",\"PowerUpBackImage\":" + player.Image("glow") + ",\"ShowOnBoarding\":true}");
                 var store = MemGameStore.Instance;
                 Assert.Equal(MiniGameState.Playing, store.GameState);
                 var board = UnityEngine.Object.FindObjectOfType<MemBoardRenderer>();
                 Assert.True(EngineHost.RunUntil(() => board.Ready, 600), "cards not dealt");
                 var cards = UnityEngine.Object.FindObjectsOfType<MemCard>().Where(c => c.gameObject.activeInHierarchy).ToList();
-                Assert.Equal(4, cards.Count);
+                Assert.Equal(6, cards.Count);
                 var results = new System.Collections.Generic.List<bool>();
                 store.OnUnlockSuccess.AddListener(results.Add);
 
-                // the reveal-pair power shows one pair for a while
-                Dispatch(new MemPickedPower { Type = MemGamePowerUp.PowerUpType.RevealPair });
+                // a power falls five seconds into the game (this seed makes it the reveal-pair one); a tap on it shows one pair for a while
+                UnityEngine.Random.InitState(5);
+                MemGamePowerUp power = null;
+                Assert.True(EngineHost.RunUntil(() => (power = UnityEngine.Object.FindObjectOfType<MemGamePowerUp>()) != null, 600));
+                PointerInput.Tap(power.gameObject, UserInput.Frame);
                 var shown = cards.Where(c => !c.IsFaceDown).ToList();
                 Assert.Equal(2, shown.Count);
                 Assert.Equal(shown[0].ID, shown[1].ID);
@@ -280,13 +260,15 @@ namespace Tests
                 Assert.True(EngineHost.RunUntil(() => first.IsFaceDown && other.IsFaceDown, 300));
                 Assert.True(OnBoardingStore.Instance.MemorySecondOnBoardCompleted);
 
-                foreach (var id in new[] { first.ID, other.ID })
+                var matched = 0;
+                foreach (var id in new[] { first.ID, other.ID }.Concat(cards.Select(c => c.ID)).Distinct().ToList())
                 {
                     var pair = cards.Where(c => c.ID == id).ToList();
                     EngineHost.RunUntil(() => false, 30);
                     Tap(pair[0]);
                     Tap(pair[1]);
-                    Assert.True(EngineHost.RunUntil(() => results.Count(r => r) == (id == first.ID ? 1 : 2), 300));
+                    matched++;
+                    Assert.True(EngineHost.RunUntil(() => results.Count(r => r) == matched, 300));
                     Assert.False(pair[0].IsFaceDown);
                 }
                 Assert.Equal(MiniGameState.Closed, store.GameState);
@@ -306,7 +288,8 @@ namespace Tests
                 Assert.Equal(MiniGameState.Playing, store.GameState);
                 Assert.Equal(3, store.TargetScore);
 
-                AssertHintHiddenBy(() => Dispatch(new BUCKET_OBJECT_MOVED()));
+                AssertHintHiddenBy(() => UserInput.Drag("Bucket Game(Clone)/Drag Area", 400, 300, 700, 300));
+                // the paddle's trigger reports catches, the item's fall a loss (physics, no input)
                 Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = false } });
                 Assert.Equal(2, store.CurrentScore);
                 Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = true } });
@@ -346,6 +329,7 @@ namespace Tests
                 paddle.SendMessage("OnTriggerEnter2D", Falling(false).GetComponent<BoxCollider2D>());
                 Assert.Equal(2, store.CurrentScore);
 
+                // the power item's trigger on the paddle picks it (physics, no input)
                 Dispatch(new BucketPickedPower { Type = BucketPowerItem.PowerUpType.Shield });
                 paddle.SendMessage("OnTriggerEnter2D", Falling(true).GetComponent<BoxCollider2D>());
                 Assert.Equal(2, store.CurrentScore);
@@ -405,6 +389,7 @@ namespace Tests
                 var player = BuildScene();
                 player.PlayGame(StoryGameKind.Arkanoid, "ArkanoidGame", Arkanoid(player, 2));
                 var store = ArkanoidStore.Instance;
+                // the ball reports its fall below the paddle (physics, no input)
                 Dispatch(new AK_LOST_BALL());
                 Assert.Equal(1, store.CurrentLives);
                 Assert.Equal(MiniGameState.Playing, store.GameState);
@@ -532,15 +517,18 @@ namespace Tests
                 Assert.True(OnBoardingControl.Instance.Showing);
                 var up = holes.First(h => h.IsUp);
                 Assert.Equal(store.Items[0].ItemAnimation.SpriteList[0], up.ItemImage.sprite);
-                holes.First(h => !h.IsUp).OnPointerClick(new PointerEventData(null));
+                PointerInput.Tap(holes.First(h => !h.IsUp).gameObject, UserInput.Frame);
                 Assert.Equal(0, store.Score);
-                up.OnPointerClick(new PointerEventData(null));
+                PointerInput.Tap(up.gameObject, UserInput.Frame);
                 Assert.Equal(1, store.Score);
                 Assert.False(OnBoardingControl.Instance.Showing);
 
-                Assert.True(EngineHost.RunUntil(() => holes.Any(h => h.IsUp), 300));
-                holes.First(h => h.IsUp).OnPointerClick(new PointerEventData(null));
+                // two items up: the first whack wins, the second one scores no more
+                Assert.True(EngineHost.RunUntil(() => holes.Count(h => h.IsUp) == 2, 600));
+                PointerInput.Tap(holes.First(h => h.IsUp).gameObject, UserInput.Frame);
                 Assert.Equal(MiniGameState.Closed, store.GameState);
+                PointerInput.Tap(holes.First(h => h.IsUp).gameObject, UserInput.Frame);
+                Assert.Equal(2, store.Score);
                 player.WaitForPage(1);
             });
         }

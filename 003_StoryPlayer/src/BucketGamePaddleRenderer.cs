@@ -318,6 +318,7 @@ namespace StoryPlayer
             // Z is forced to 0 so the paddle stays on the game plane.
             m_Position.z = 0;
             transform.localPosition = m_Position;
+            FluxDispatcher<SPDispatcher>.Instance.Dispatch(new BUCKET_OBJECT_MOVED());
 
         }
 
