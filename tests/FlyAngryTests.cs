@@ -200,6 +200,7 @@ namespace Tests
 
                 var red = Launch(store);
                 Assert.Equal(GameState.Flying, store.State);
+                // Not input: an egg the bird hit reports itself on reaching the counter; a checkpoint's trigger reports the bird.
                 ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = 150 });
                 ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = 150 });
                 Assert.Equal(300, store.EggPoints);
@@ -211,12 +212,12 @@ namespace Tests
                 ABDispatcher.Instance.Dispatch(new ActivateCheckPoint { Position = new Vector3(0, 0, 1000) });
                 Assert.Equal(checkpoint, store.CurrentCheckpoint);
 
-                // The camera closes in on the crash and then hands it back to the store.
+                // The bird's collision reports the crash; the camera closes in and then hands it back to the store.
                 ABDispatcher.Instance.Dispatch(new FlierCrashed());
                 Assert.True(EngineHost.RunUntil(() => store.CurrentLives == 2, 600));
                 Assert.Equal(checkpoint, store.TeamArea.transform.position);
 
-                ABDispatcher.Instance.Dispatch(new FlierLanded());
+                ABDispatcher.Instance.Dispatch(new FlierLanded()); // the end chunk's landing, after its animation
                 Assert.Equal(GameState.Result, store.State);
                 Assert.Equal(2, config.PersistentData.GetCampaignLevelData(4).Stars);
                 Assert.Equal(300, config.PersistentData.GetCampaignLevelData(4).HighScore);
@@ -242,7 +243,7 @@ namespace Tests
                 store.RegisterObserver(seen);
 
                 var red = Launch(store);
-                ABDispatcher.Instance.Dispatch(new ProcessCrash());
+                ABDispatcher.Instance.Dispatch(new ProcessCrash()); // the camera's, after the crash close-up (timer)
                 Assert.Equal(0, store.CurrentLives);
                 Assert.Equal(GameState.Result, store.State);
                 Assert.Contains(seen.Seen, e => e is ShowResultEvent && !((ShowResultEvent)e).Landed);
@@ -263,7 +264,7 @@ namespace Tests
                 Assert.Equal(1, store.CurrentLives);
                 Assert.Equal(FlierType.Red, store.GetKnockedOutBird());
 
-                ABDispatcher.Instance.Dispatch(new FreeFlier { Flier = red });
+                ABDispatcher.Instance.Dispatch(new FreeFlier { Flier = red }); // a cage the bird breaks (collision)
                 Assert.Equal(2, store.CurrentLives);
                 Assert.Null(store.GetKnockedOutBird());
             });
@@ -344,7 +345,7 @@ namespace Tests
                 red.transform.position = new Vector3(0, 0, 2600);
                 EngineHost.Run(20);
                 Record();
-                ABDispatcher.Instance.Dispatch(new ActivateCheckPoint { Position = new Vector3(0, 0, 2000) });
+                ABDispatcher.Instance.Dispatch(new ActivateCheckPoint { Position = new Vector3(0, 0, 2000) }); // the checkpoint's trigger
                 red.transform.position = new Vector3(0, 0, 3400);
                 EngineHost.Run(20);
                 Record();
@@ -377,6 +378,8 @@ namespace Tests
                 var config = FlyAngryConfigurationStore.Instance;
                 Launch(store);
 
+                // The HUD's power button (UIRenderer.UsePower, the bird's OnDoubleTap) and the tip's close button
+                // (PowerOnboardingControl.Close) send these; the player's game scene holds no HUD (UIRenderer) yet.
                 ABDispatcher.Instance.Dispatch(new PowerActivated());
                 Assert.Equal(1, config.PersistentData.GetPowerOnboardingCount(FlierType.Red).Key);
                 Assert.True(TimeManager.Instance.Paused);
@@ -411,6 +414,8 @@ namespace Tests
                 var seen = new Observer();
                 store.RegisterObserver(seen);
 
+                // The toy's three contact points on the screen (PhysicalToyInterface), a device, not a button; the bonus
+                // box's close (ToyBonusHandler.Close) sends ToyBonusUsed, in the HUD the player's game scene lacks yet.
                 ABDispatcher.Instance.Dispatch(new ToyDetected());
                 Assert.True(((ToyUsedEvent)seen.Seen.FindLast(e => e is ToyUsedEvent)).IsEnabled);
 
