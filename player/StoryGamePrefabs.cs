@@ -122,6 +122,7 @@ namespace PeldaNorPlayer
             StartScenes.Set(powerUp, "m_FrontLayer", power.AddComponent<SpriteRenderer>());
             StartScenes.Set(powerUp, "m_BackLayer", Child(power.transform, "Back").AddComponent<SpriteRenderer>());
             StartScenes.Set(powerUp, "m_Collider", power.AddComponent<BoxCollider2D>());
+            DefaultArt(powerUp);
             Fill(powerUp, root);
             StartScenes.Set(table, "m_BlockPrefab", block.GetComponent<ArkanoidBlock>());
             StartScenes.Set(table, "m_PowerUpPrefab", powerUp);
@@ -343,9 +344,18 @@ namespace PeldaNorPlayer
             StartScenes.Set(powerUp, "m_MainSpriteRenderer", power.AddComponent<SpriteRenderer>());
             StartScenes.Set(powerUp, "m_BackSpriteRenderer", Child(power.transform, "Back").AddComponent<SpriteRenderer>());
             StartScenes.Set(powerUp, "m_BoxCollider", power.AddComponent<BoxCollider2D>());
+            DefaultArt(powerUp);
             Fill(powerUp, root);
             StartScenes.Set(renderer, "m_PowerUpPrefab", powerUp);
             return WithOnBoarding<MemoryGameOnBoarding>(root);
+        }
+
+        /// <summary>A power-up's own picture and glow, shown when the story's game names none.</summary>
+        static void DefaultArt(Component powerUp)
+        {
+            var sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(.5f, .5f));
+            StartScenes.Set(powerUp, "m_MainSprite", sprite);
+            StartScenes.Set(powerUp, "m_BackSprites", new System.Collections.Generic.List<Sprite> { sprite });
         }
 
         static ParticleSystem Effect(Transform parent, string name)

@@ -229,8 +229,7 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
-                player.PlayGame(StoryGameKind.Memory, "MemoryGame", "{\"CardImages\":[" + player.Image("cat") + "," + player.Image("dog") + "," + player.Image("cow") + "],\"CardBackImage\":" + player.Image("back") +
-                    ",\"PowerUpImage\":" + player.Image("power") + ",\"PowerUpBackImage\":" + player.Image("glow") + ",\"ShowOnBoarding\":true}");
+                player.PlayGame(StoryGameKind.Memory, "MemoryGame", "{\"CardImages\":[" + player.Image("cat") + "," + player.Image("dog") + "," + player.Image("cow") + "],\"CardBackImage\":" + player.Image("back") + ",\"ShowOnBoarding\":true}");
                 var store = MemGameStore.Instance;
                 Assert.Equal(MiniGameState.Playing, store.GameState);
                 var board = UnityEngine.Object.FindObjectOfType<MemBoardRenderer>();
