@@ -322,9 +322,7 @@ namespace Tests
                 var paddle = UnityEngine.Object.FindObjectOfType<BucketGamePaddleRenderer>();
                 Assert.Same(store.PaddleAnimatedSprite.SpriteList[0], paddle.PaddleSpriteRenderer.sprite);
 
-                Input.SetMouseButton(0, true);
-                EngineHost.Step();
-                Input.SetMouseButton(0, false);
+                UserInput.Tap("Bucket Game(Clone)/Drag Area");
                 paddle.SendMessage("OnTriggerEnter2D", Falling(false).GetComponent<BoxCollider2D>());
                 Assert.Equal(2, store.CurrentScore);
 
@@ -401,18 +399,12 @@ namespace Tests
             });
         }
 
-        /// <summary>Picks a piece, drags it so that it lies on target and lets it go, as the pointer events do.</summary>
+        /// <summary>A finger's drag of a piece so that it lies on target: the piece hangs above the finger by 0.85 of its height.</summary>
         static void DragPiece(JigsawPuzzlePieceRenderer piece, Vector3 target)
         {
-            var data = new PointerEventData(null);
-            piece.OnPointerDown(data);
-            // the piece hangs above the finger by its pick offset
-            var lifted = piece.transform.position - Camera.main.ScreenToWorldPoint(Input.mousePosition);
-            var screen = Camera.main.WorldToScreenPoint(target - new Vector3(lifted.x, lifted.y, 0));
-            Input.mousePosition = new Vector3(screen.x, screen.y, 0);
-            piece.OnDrag(data);
-            piece.OnEndDrag(data);
-            piece.OnPointerUp(data);
+            var camera = Camera.main;
+            var to = camera.WorldToScreenPoint(target) - new Vector3(0, piece.Dimensions.height * 0.85f, 0);
+            PointerInput.Drag(piece.gameObject, camera.WorldToScreenPoint(piece.transform.position), to, 4, UserInput.Frame);
             EngineHost.RunUntil(() => false, 30);
         }
 
@@ -446,12 +438,11 @@ namespace Tests
             });
         }
 
-        /// <summary>Drags piece a onto piece b as the input manager reports it, and waits for the slide.</summary>
+        /// <summary>A finger's drag from piece a onto piece b (the input manager takes swipes of 200 px on), and a wait for the slide.</summary>
         static void Drag(Component a, Component b)
         {
             var camera = Camera.main;
-            SlidePuzzleInputManager.OnBeginDrag(camera.WorldToScreenPoint(a.transform.position));
-            SlidePuzzleInputManager.OnEndDrag(camera.WorldToScreenPoint(b.transform.position));
+            PointerInput.Drag(a.gameObject, camera.WorldToScreenPoint(a.transform.position), camera.WorldToScreenPoint(b.transform.position), 4, UserInput.Frame);
             EngineHost.RunUntil(() => false, 40);
         }
 
@@ -461,7 +452,7 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
-                player.PlayGame(StoryGameKind.SlidePuzzle, "SlidePuzzleGame", "{\"PuzzleColumns\":2,\"PuzzleRows\":2,\"PuzzleImage\":" + player.Image("slide", 200, 200) + ",\"ShowOnBoarding\":true}");
+                player.PlayGame(StoryGameKind.SlidePuzzle, "SlidePuzzleGame", "{\"PuzzleColumns\":2,\"PuzzleRows\":2,\"PuzzleImage\":" + player.Image("slide", 600, 600) + ",\"ShowOnBoarding\":true}");
                 var store = SlidePuzzleStore.Instance;
                 Assert.True(EngineHost.RunUntil(() => OnBoardingControl.Instance.Showing, 400), "not scrambled");
                 EngineHost.RunUntil(() => false, 40);
