@@ -239,10 +239,9 @@ namespace Tests
                 var results = new System.Collections.Generic.List<bool>();
                 store.OnUnlockSuccess.AddListener(results.Add);
 
-                // a power falls five seconds into the game (this seed makes it the reveal-pair one); a tap on it shows one pair for a while
-                UnityEngine.Random.InitState(5);
+                // a power falls five seconds into the game (this seed, set each frame, makes it the reveal-pair one); a tap on it shows one pair for a while
                 MemGamePowerUp power = null;
-                Assert.True(EngineHost.RunUntil(() => (power = UnityEngine.Object.FindObjectOfType<MemGamePowerUp>()) != null, 600));
+                Assert.True(EngineHost.RunUntil(() => { UnityEngine.Random.InitState(5); return (power = UnityEngine.Object.FindObjectOfType<MemGamePowerUp>()) != null; }, 600));
                 PointerInput.Tap(power.gameObject, UserInput.Frame);
                 var shown = cards.Where(c => !c.IsFaceDown).ToList();
                 Assert.Equal(2, shown.Count);
