@@ -50,6 +50,11 @@ namespace PeldaNorPlayer
             button.CollectionImage = Node("Logo", tab.transform).AddComponent<RawImage>();
             button.ColorCircle = Node("Circle", tab.transform).AddComponent<Image>();
             button.Animator = tab.AddComponent<Animator>();
+            // A tap on the tab picks its family (the prefab's persistent call).
+            var call = tab.AddComponent<PersistentCall>();
+            call.Button = tab.AddComponent<Button>();
+            call.Target = button;
+            call.Method = "Click";
             var cell = Node("Cell", prefabs.transform).AddComponent<SurpriseCell>();
             cell.Top = CellItem(cell.transform, "Top");
             cell.Bottom = CellItem(cell.transform, "Bottom");

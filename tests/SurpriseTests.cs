@@ -28,8 +28,6 @@ namespace Tests
                 var recorder = MKDispatcher.Instance.GetStore(902);
                 if (recorder != null) MKDispatcher.Instance.UnregisterStore(recorder);
                 if (saved != null) foreach (var f in saved) f.Key.SetValue(SurpriseryStore.Instance, f.Value);
-                // The scene or service a test opened has come up, as the navigator reports it.
-                MKDispatcher.Instance.Dispatch(new MKFinishedOpeningScene());
             }, fresh: false);
         }
 
@@ -127,7 +125,8 @@ namespace Tests
             return store;
         }
 
-        static void Dispatch(IFluxAction action) { MKDispatcher.Instance.Dispatch(action); }
+        /// <summary>A tap on the object, for one whose path is not unique (a tab, a cell).</summary>
+        static void Tap(Component c) { UnityEngine.EventSystems.PointerInput.Tap(c.gameObject, PeldaNorPlayer.UserInput.Frame); }
 
         static MachineRenderer Machine()
         {
@@ -157,7 +156,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CollectionComesFromServerAndDatabaseAndShowsAFamilyAndAnItem()
+        public void CollectionComesFromServerAndDatabase()
         {
             UnityMain.Run(() =>
             {
@@ -175,23 +174,6 @@ namespace Tests
                     Assert.Equal("Sky", store.FamilyWithMostUnlockedItems.title);
                     // The catalog is kept for the next start without network.
                     Assert.NotNull(DBManager.Instance.GetSupCatalog(UserManagerStore.Instance.CurrentUser.CountryID));
-
-                    var sea = store.SurpriseInfo.families[1];
-                    Dispatch(new MK_SUP_SELECT_FAMILY { SurpriseFamily = sea });
-                    Assert.Same(sea, store.CurrentFamily);
-
-                    var fish = store.SurpriseInfo.AllItemList[4];
-                    Dispatch(new MK_SUP_VIEW_ITEM { SupSelectedItem = new SupSelectedItem { Item = fish } });
-                    Assert.Equal(Flux.SurpriseryColletionState.VIEW_ITEM, store.CollectionState);
-                    Assert.Same(fish, store.CurrentItem.Item);
-
-                    // While an item is open, another family cannot be picked.
-                    Dispatch(new MK_SUP_SELECT_FAMILY { SurpriseFamily = store.SurpriseInfo.families[0] });
-                    Assert.Same(sea, store.CurrentFamily);
-
-                    Dispatch(new MK_SUP_CLOSE_ITEM());
-                    Assert.Null(store.CurrentItem);
-                    Assert.Equal(Flux.SurpriseryColletionState.VIEW_COLLECTION, store.CollectionState);
                 }
             });
         }
@@ -367,6 +349,11 @@ namespace Tests
                     Show("NOTASURPRISE", () => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
                     Assert.Equal("Something went wrong. Please try again.", MessageBox.Instance.TextMessage.text);
                     Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
+
+                    // A content's own code (Bubblezor's) is kept with its time and opens that content.
+                    PeldaNorPlayer.UserInput.Tap("MessageBox(Clone)/Box/OK");
+                    Show("BUBBLES", () => UnityEngine.Object.FindObjectOfType<BubblezorStore>() != null);
+                    Assert.Contains("BUBBLES,", DBManager.Instance.GetSetting("guest_qr_list" + UserManagerStore.Instance.CurrentChild.ChildID, ""));
                 }
             });
         }
@@ -445,10 +432,6 @@ namespace Tests
                     DBManager.Instance.AddSetting(key, "OLD," + DateTime.Now.AddHours(-25).Ticks + ";NEW," + DateTime.Now.AddHours(-23).Ticks + ";");
                     var store = StartStoreWithCatalog();
                     Assert.Equal(new[] { "NEW" }, store.UsedQRCodes.Keys);
-
-                    // A code registered by external content is kept with its time.
-                    Dispatch(new RegisterExternalQR { UnlockCode = "EXT1" });
-                    Assert.Contains("EXT1,", DBManager.Instance.GetSetting(key, ""));
                 }
 
                 Assert.Equal(new[] { "1", "3" }, new UnlockedSurpriseListParser().Parse("{\"result\":{\"unlockedSurprise\":[\"1\",\"3\"]}}").unlockedSurprise);
@@ -495,23 +478,27 @@ namespace Tests
                     Assert.NotNull(Shown(collection, 1));
 
                     // Picking the sea tab shows its surprise; a locked one does not open.
-                    tabs.First(t => t.Family.title == "Sea").Click();
-                    EngineHost.Step();
+                    Tap(tabs.First(t => t.Family.title == "Sea"));
                     Assert.Equal("Sea", store.CurrentFamily.title);
                     Assert.Equal("Sea", collection.TabManager.ActiveButton.Family.title);
-                    UnityEngine.EventSystems.PointerInput.Tap(Shown(collection, 4).gameObject, EngineHost.Step);
+                    Tap(Shown(collection, 4));
                     Assert.Null(store.CurrentItem);
 
-                    tabs.First(t => t.Family.title == "Sky").Click();
-                    EngineHost.Step();
-                    UnityEngine.EventSystems.PointerInput.Tap(Shown(collection, 2).gameObject, EngineHost.Step);
+                    Tap(tabs.First(t => t.Family.title == "Sky"));
+                    Tap(Shown(collection, 2));
                     Assert.Equal(2, store.CurrentItem.Item.id);
+                    Assert.Equal(Flux.SurpriseryColletionState.VIEW_ITEM, store.CollectionState);
                     RunFor(1.2f);
                     Assert.True(collection.SurpriseItemView.Active);
                     Assert.True(collection.SurpriseItemView.PlayButtons[0].gameObject.activeSelf);
 
+                    // While an item is open, another family cannot be picked.
+                    Tap(tabs.First(t => t.Family.title == "Sea"));
+                    Assert.Equal("Sky", store.CurrentFamily.title);
+
                     PeldaNorPlayer.UserInput.Tap("Collection/ItemView/Block");
                     Assert.Null(store.CurrentItem);
+                    Assert.Equal(Flux.SurpriseryColletionState.VIEW_COLLECTION, store.CollectionState);
                 }
             });
         }

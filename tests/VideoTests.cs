@@ -105,7 +105,7 @@ namespace Tests
 
         static void Tap(Button button)
         {
-            button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            PointerInput.Tap(button.gameObject, UserInput.Frame);
         }
 
         static T Find<T>(string path) where T : Component
@@ -185,12 +185,13 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 using var app = StartApp();
+                // Video 112 was watched to about half as a playlist and closed there.
+                float saved = WatchAndClose("112", 0.5f);
                 CatalogContainer island;
                 var catalog = Catalog(6, out island);
                 AppServiceManager.OpenVideoService(catalog, island, BackToHub);
                 var store = WaitForService();
                 Assert.Equal(VideoOpeningContext.CATALOG, store.CurrentContext);
-                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("112") { SeekTime = 0.5f } });
 
                 // One cell per category, named as the catalog names them; a tap lists its channels
                 // with their videos.
@@ -212,7 +213,7 @@ namespace Tests
                 Tap(tiles[1].GetComponentInParent<Button>());
                 Assert.True(PlayUntil(() => Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar").GetVideoIsReady()));
                 Assert.Equal("videos/112.m3u8", Player.m_strFileName);
-                Assert.InRange(Player.GetSeekBarValue(), 0.5f, 0.6f);
+                Assert.InRange(Player.GetSeekBarValue(), saved, saved + 0.1f);
                 Assert.True(Find<VideoRenderer>("Player").IsPlaying);
 
                 // The player's stop button brings the catalog back; its exit button leaves to the hub.
@@ -221,6 +222,17 @@ namespace Tests
                 PointerInput.Tap(Find<Transform>("Canvas/Exit").gameObject, EngineHost.Step);
                 Assert.True(PlayUntil(InHub));
             });
+        }
+
+        /// <summary>Plays the video alone as a playlist (4 s long) to the given position, closes it and returns the position saved.</summary>
+        static float WatchAndClose(string id, float position)
+        {
+            AppServiceManager.OpenVideoServiceWithName(Playlist(4000, id), "Cartoons", false, BackToHub);
+            WaitForService();
+            Assert.True(PlayUntil(() => Player.GetSeekBarValue() >= position));
+            Tap(Find<Button>("Canvas/Close"));
+            Assert.True(PlayUntil(InHub));
+            return SavedProgress().GetProgress(id).SeekTime;
         }
 
         static VideoContentDatabase SavedProgress()
@@ -250,22 +262,17 @@ namespace Tests
                 var progress = SavedProgress().GetProgress("p1");
                 Assert.InRange(progress.SeekTime, 0.05f, 0.9f);
                 Assert.InRange(progress.WatchedTime, 400, 4500);
-            });
-        }
 
-        [Fact]
-        public void SavedProgressAddsTheWatchedTimeAndKeepsTheLastPosition()
-        {
-            UnityMain.Run(() =>
-            {
-                using var app = StartApp();
-                AppServiceManager.OpenVideoServiceWithName(Playlist(5000, "w1"), "Cartoons", false, BackToHub);
+                // Watching it again adds the watched time and keeps the last position.
+                float seek = progress.SeekTime, watched = progress.WatchedTime;
+                AppServiceManager.OpenVideoServiceWithName(Playlist(5000, "p1"), "Cartoons", false, BackToHub);
                 WaitForService();
-                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("w1") { SeekTime = 0.3f, WatchedTime = 30 } });
-                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("w1") { SeekTime = 0.6f, WatchedTime = 20 } });
-                var progress = SavedProgress().GetProgress("w1");
-                Assert.Equal(0.6f, progress.SeekTime);
-                Assert.Equal(50, progress.WatchedTime);
+                Assert.True(PlayUntil(() => Player.GetSeekBarValue() > seek + 0.1f));
+                Tap(Find<Button>("Canvas/Close"));
+                Assert.True(PlayUntil(InHub));
+                progress = SavedProgress().GetProgress("p1");
+                Assert.True(progress.SeekTime > seek + 0.1f);
+                Assert.InRange(progress.WatchedTime - watched, 400, 4500);
             });
         }
 
@@ -336,15 +343,18 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 using var app = StartApp();
+                // Video 111 was watched to nearly its end as a playlist.
+                Assert.True(WatchAndClose("111", 0.96f) >= 0.95f);
                 CatalogContainer island;
                 var catalog = Catalog(6, out island);
                 AppServiceManager.OpenVideoService(catalog, island, BackToHub);
                 var store = WaitForService();
-                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("111") { SeekTime = 0.97f } });
-                var channel = (CatalogContainer)((CatalogContainer)island.CatalogItems[0]).CatalogItems[0];
-                MKDispatcher.Instance.Dispatch(new OpenSelectedVideoChannelAction { SelectedItem = channel });
-                MKDispatcher.Instance.Dispatch(new OpenSelectedVideoAction { Item = (CatalogVideo)channel.CatalogItems[0] });
                 var events = Observe(store);
+                var categories = Find<Transform>("Canvas/Main Menu/Categories");
+                Assert.True(EngineHost.RunUntil(() => categories.childCount == 6, 100));
+                Tap(categories.GetChild(0).GetComponent<Button>());
+                var tiles = Find<Transform>("Canvas/Main Menu/Channels").GetComponentsInChildren<NewVideoItemCellRenderer>();
+                Tap(tiles.First(t => t.Item.ID == 111).GetComponentInParent<Button>());
                 Assert.True(PlayUntil(() => events.OfType<VideoPlayerReadyEvent>().Any()));
                 Assert.Equal(0f, events.OfType<VideoPlayerReadyEvent>().Single().SeekTime);
                 Assert.True(Player.GetSeekBarValue() < 0.5f);
