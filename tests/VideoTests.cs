@@ -62,6 +62,19 @@ namespace Tests
             return SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning;
         }
 
+        /// <summary>The hub's video island (the sixth), tapped once the hub has the server's catalog.</summary>
+        static VideoStore OpenVideoIsland()
+        {
+            Assert.True(PlayUntil(() => HubNavigatorStore.Instance.Islands != null));
+            StartScenes.FinishCameraIntro();
+            Assert.True(EngineHost.RunUntil(() => HubNavigatorStore.IntroAlreadySeen, 600));
+            UserInput.Idle();
+            for (int i = 0; i < 6; i++) UserInput.Tap("Next");
+            UserInput.Tap("Island Place 6/Placeholder/Island(Clone)");
+            return WaitForService();
+        }
+
+        /// <summary>The onExit the hub gives a playlist it opens (a video item's, HubNavigatorStore); the content's Close, Exit or end calls it.</summary>
         static void BackToHub()
         {
             MKDispatcher.Instance.Dispatch(new MKOpenHub());
@@ -129,27 +142,15 @@ namespace Tests
             return ids.Select(id => new ExternalVideoItem(id, "Video " + id, Link(id, lengthMs), false, true, false)).ToList();
         }
 
-        /// <summary>
-        /// The catalog the hub opens the service with: a video island whose categories hold
-        /// channels of videos. Category 1 holds channels 11 (videos 111-113) and 12 (video 121).
-        /// </summary>
+        /// <summary>A video island whose categories are empty.</summary>
         static VideoCatalog Catalog(int categories, out CatalogContainer island)
         {
             var items = new StringBuilder("{\"id\":1,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Videos\",\"title\":\"Videos\"}");
             var structure = new StringBuilder("{\"id\":1,\"referenceList\":[");
             for (int c = 1; c <= categories; c++)
             {
-                items.Append(",{\"id\":" + c * 1000 + ",\"itemType\":200,\"containerType\":30,\"englishTitle\":\"" + VideoScenes.Categories[(c - 1) % 6] + "\",\"title\":\"\"}");
-                structure.Append((c > 1 ? "," : "") + "{\"id\":" + c * 1000 + ",\"referenceList\":[");
-                if (c == 1)
-                {
-                    structure.Append("{\"id\":11,\"referenceList\":[{\"id\":111},{\"id\":112},{\"id\":113}]},{\"id\":12,\"referenceList\":[{\"id\":121}]}");
-                    items.Append(",{\"id\":11,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Bears\",\"title\":\"Bears\"}");
-                    items.Append(",{\"id\":12,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Trains\",\"title\":\"Trains\"}");
-                    foreach (var id in new[] { "111", "112", "113", "121" })
-                        items.Append(",{\"id\":" + id + ",\"itemType\":300,\"englishTitle\":\"Video " + id + "\",\"title\":\"Video " + id + "\",\"link\":\"" + Link(id, 2000) + "\"}");
-                }
-                structure.Append("]}");
+                items.Append(",{\"id\":" + c * 1000 + ",\"itemType\":200,\"containerType\":30,\"englishTitle\":\"" + VideoScenes.Categories[c - 1] + "\",\"title\":\"\"}");
+                structure.Append((c > 1 ? "," : "") + "{\"id\":" + c * 1000 + ",\"referenceList\":[]}");
             }
             structure.Append("]}");
             var catalog = new Catalog("{\"result\":{\"timestamp\":1,\"catalogitems\":[" + items + "],\"catalogstructure\":[" + structure + "]}}", null);
@@ -186,11 +187,8 @@ namespace Tests
             {
                 using var app = StartApp();
                 // Video 112 was watched to about half as a playlist and closed there.
-                float saved = WatchAndClose("112", 0.5f);
-                CatalogContainer island;
-                var catalog = Catalog(6, out island);
-                AppServiceManager.OpenVideoService(catalog, island, BackToHub);
-                var store = WaitForService();
+                float saved = WatchAndClose("1002", 0.5f);
+                var store = OpenVideoIsland();
                 Assert.Equal(VideoOpeningContext.CATALOG, store.CurrentContext);
 
                 // One cell per category, named as the catalog names them; a tap lists its channels
@@ -200,19 +198,19 @@ namespace Tests
                 Assert.Equal(VideoScenes.Categories, categories.Cast<Transform>().Select(c => c.name));
                 Tap(categories.GetChild(0).GetComponent<Button>());
                 var rows = Find<Transform>("Canvas/Main Menu/Channels").GetComponentsInChildren<NewVideoChannelCellRenderer>();
-                Assert.Equal(new[] { "Bears", "Trains" }, rows.Select(r => r.Item.EnglishTitle));
+                Assert.Equal(new[] { "Cartoons Channel" }, rows.Select(r => r.Item.EnglishTitle));
                 var tiles = rows[0].Content.GetComponentsInChildren<NewVideoItemCellRenderer>();
-                Assert.Equal(new[] { 111, 112, 113 }, tiles.Select(t => t.Item.ID));
+                Assert.Equal(new[] { 1001, 1002 }, tiles.Select(t => t.Item.ID));
 
-                // Selecting the channel lists its videos in the video carousel.
+                // Selecting the channel lists its videos in the video carousel (nothing in the code selects a channel row; its tap is empty).
                 rows[0].SetSelected(true);
                 Assert.Same(rows[0].Item, store.SelectedChannel);
-                Assert.Equal(3, Find<VideoItemsRenderer>("Canvas/Video Carousel").GetNumberOfCells(null));
+                Assert.Equal(2, Find<VideoItemsRenderer>("Canvas/Video Carousel").GetNumberOfCells(null));
 
                 // The second video plays from the position saved for it.
                 Tap(tiles[1].GetComponentInParent<Button>());
                 Assert.True(PlayUntil(() => Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar").GetVideoIsReady()));
-                Assert.Equal("videos/112.m3u8", Player.m_strFileName);
+                Assert.EndsWith("/files/videos/1002.m3u8", Player.m_strFileName);
                 Assert.InRange(Player.GetSeekBarValue(), saved, saved + 0.1f);
                 Assert.True(Find<VideoRenderer>("Player").IsPlaying);
 
@@ -344,17 +342,14 @@ namespace Tests
             {
                 using var app = StartApp();
                 // Video 111 was watched to nearly its end as a playlist.
-                Assert.True(WatchAndClose("111", 0.96f) >= 0.95f);
-                CatalogContainer island;
-                var catalog = Catalog(6, out island);
-                AppServiceManager.OpenVideoService(catalog, island, BackToHub);
-                var store = WaitForService();
+                Assert.True(WatchAndClose("1001", 0.96f) >= 0.95f);
+                var store = OpenVideoIsland();
                 var events = Observe(store);
                 var categories = Find<Transform>("Canvas/Main Menu/Categories");
                 Assert.True(EngineHost.RunUntil(() => categories.childCount == 6, 100));
                 Tap(categories.GetChild(0).GetComponent<Button>());
                 var tiles = Find<Transform>("Canvas/Main Menu/Channels").GetComponentsInChildren<NewVideoItemCellRenderer>();
-                Tap(tiles.First(t => t.Item.ID == 111).GetComponentInParent<Button>());
+                Tap(tiles.First(t => t.Item.ID == 1001).GetComponentInParent<Button>());
                 Assert.True(PlayUntil(() => events.OfType<VideoPlayerReadyEvent>().Any()));
                 Assert.Equal(0f, events.OfType<VideoPlayerReadyEvent>().Single().SeekTime);
                 Assert.True(Player.GetSeekBarValue() < 0.5f);
