@@ -462,6 +462,7 @@ namespace Tests
                 MagicScene();
                 var store = MPStore.Instance;
                 var d = MPDispatcher.Instance;
+                // No button sends an index: on a device only the page renderer's first load (on MPStoreReady) sends MPLoadDrawing, with index 0.
                 d.Dispatch(new MPLoadDrawing { DrawingIndex = 7 });
                 Assert.Equal(0, store.CurrentDrawing.Index);
                 d.Dispatch(new MPLoadDrawing { DrawingIndex = 2 });

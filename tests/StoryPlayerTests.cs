@@ -117,11 +117,7 @@ namespace Tests
             return player.Page.GetElementRenderer(index);
         }
 
-        static void Tap(Component element)
-        {
-            foreach (var handler in element.GetComponents<IPointerClickHandler>())
-                handler.OnPointerClick(new PointerEventData(null));
-        }
+        static void Tap(Component element) { PointerInput.Tap(element.gameObject, EngineHost.Step); }
 
         [Fact]
         public void RenderPageGivesElementsSizeTextColourAnimationAndTapAction()
@@ -198,18 +194,24 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
+                WriteImageBundle(player, "next", 40, 40);
                 WriteImageBundle(player, "close", 40, 40);
-                var story = ParseStory("\"CloseButton\":" + Image("close"), "", "");
+                // Page 0's elements go to page 5 (there is none), back (there is no page before) and to page 0.
+                var tapTo = new[] { "\"Type\":1,\"Page\":5", "\"Type\":3", "\"Type\":1,\"Page\":0" }.Select((a, i) => "{\"Id\":\"e" + i + "\",\"OnTapAction\":{" + a + "}}");
+                var story = ParseStory("\"NextButton\":" + Image("next") + ",\"CloseButton\":" + Image("close"), "\"Elements\":[" + string.Join(",", tapTo) + "]", "");
                 player.Start(story, NoProgress());
                 player.WaitForPage(0);
+                var toPage0 = Element(player, 2);
+                var next = player.Page.GetComponentsInChildren<StoryElementRenderer>().First(r => r.Element.OnTapAction.Type == StoryActionType.GoToNextPage);
 
-                SPDispatcher.Instance.Dispatch(new STORYPLAYER_START_LOAD_PAGE { PageIndex = 5 });
-                StoryAction.GoToPreviousPage.Perform();
+                Tap(Element(player, 0));
+                Tap(Element(player, 1));
                 Assert.Equal(StoryNavigationStore.State.Page, player.Nav.CurrentState);
                 Assert.Equal(0, player.Nav.CurrentPageIndex);
 
-                StoryAction.GoToNextPage.Perform();
-                SPDispatcher.Instance.Dispatch(new STORYPLAYER_START_LOAD_PAGE { PageIndex = 0 });
+                // Two fingers in one frame: the second tap comes while page 1 loads.
+                PointerInput.Tap(next.gameObject, () => { });
+                PointerInput.Tap(toPage0.gameObject, () => { });
                 player.WaitForPage(1);
                 Assert.True(player.Nav.WasPageVisited(1));
             });
