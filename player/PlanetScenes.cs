@@ -95,6 +95,9 @@ namespace PeldaNorPlayer
             Finish = Add<FinishRestartRenderer>("Finish");
             foreach (var c in Root.GetComponentsInChildren<MonoBehaviour>(true).Where(c => c.GetType().Namespace == typeof(PlanetStore).Namespace).ToList())
                 Wire(c);
+            // The welcome's buttons stand on its page, and hide with it.
+            foreach (var name in new[] { "m_PreviousButton", "m_NextButton", "m_TouchButton" })
+                PlanetScenes.Get<Button>(Intro, name).transform.SetParent(PlanetScenes.Get<Transform>(Intro, "_Root"));
             PlanetScenes.Get<Button>(QuestionButton, "m_Button").interactable = false;
             PlanetScenes.Get<Button>(Continue, "_Root").onClick.AddListener(Continue.ProcessButtonClick);
             Root.SetActive(true);

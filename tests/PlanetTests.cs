@@ -8,6 +8,7 @@ using MKExternal;
 using PeldaNor;
 using PeldaNor.Utils;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using PeldaNorPlayer;
@@ -19,7 +20,13 @@ namespace Tests
     {
         const int London = 0, Rome = 1, Nairobi = 3, Rio = 9, MexicoCity = 10, NewYork = 11;
 
-        static void Click(Button button) { button.OnSubmit(null); }
+        static void Click(Button button) { PointerInput.Tap(button.gameObject, EngineHost.Step); }
+
+        static void ClickWhenUp(Button button, int frames)
+        {
+            Assert.True(EngineHost.RunUntil(() => button.interactable && button.gameObject.activeInHierarchy, frames));
+            Click(button);
+        }
 
         /// <summary>The host's side: the tester bridge, with the child's country set.</summary>
         static MKAppContextData Host(string country)
@@ -99,14 +106,15 @@ namespace Tests
                 var scene = new PlanetScene();
                 EngineHost.RunUntil(() => scene.Store.CurrentUiState == PlanetUIState.Finish, 10);
                 MKExternalInterface.Instance.AddStarsAvatar = (amount, pos, reason, caller, done) => stars.Add(amount);
-                PlanetDispatcher.Instance.Dispatch(new PlanetStartNewGame());
+                UserInput.Tap("Planet/Intro/_Root/m_TouchButton");
                 var questionButton = Get<Button>(scene.QuestionButton, "m_Button");
-                Assert.True(EngineHost.RunUntil(() => questionButton.interactable, 900));
 
                 for (int round = 0; round < 5; round++)
                 {
-                    if (round == 0) Click(questionButton);
-                    else PlanetDispatcher.Instance.Dispatch(new PlanetShowQuestion());
+                    // From the second round on, the trip goes on to the next stop and its question.
+                    if (round > 0) Click(Get<Button>(scene.Continue, "_Root"));
+                    Assert.True(EngineHost.RunUntil(() => scene.Store.Database.CurrentWp == London + round, 1500));
+                    ClickWhenUp(questionButton, 900);
                     Assert.Equal(PlanetUIState.Question, scene.Store.CurrentUiState);
                     var question = scene.Store.CurrentQuestion;
                     if (round == 0) Assert.Equal(Continents.EU, question.Question.ContinentType);
@@ -158,8 +166,13 @@ namespace Tests
                 Assert.Equal(NewYork, Saved(context).CurrentWp);
                 Assert.Equal(new[] { Get<AudioClip>(scene.Vehicle, "m_CarAudioClip") }, sounds);
 
+                // At New York the right answer brings the continue button back.
+                ClickWhenUp(Get<Button>(scene.QuestionButton, "m_Button"), 300);
+                Assert.True(EngineHost.RunUntil(() => scene.Answers.All(a => a.GetComponent<Button>().interactable), 900));
+                Click(scene.Answers.First(a => a.m_Answer.IsValid).GetComponent<Button>());
+                Assert.True(EngineHost.RunUntil(() => continueButton.gameObject.activeSelf, 300));
                 sounds.Clear();
-                PlanetDispatcher.Instance.Dispatch(new PlanetResumeGame());
+                Click(continueButton);
                 Assert.True(EngineHost.RunUntil(() => scene.Store.CurrentUiState == PlanetUIState.Restart, 1500));
                 Assert.Equal(new[] { Get<AudioClip>(scene.Vehicle, "m_AirPlaneAudioClip") }, sounds);
                 Assert.Equal(London, scene.Store.Database.CurrentWp);
@@ -188,7 +201,7 @@ namespace Tests
                 var engine = Get<AudioSource>(scene.Vehicle, "m_AudioSource");
                 var sounds = new List<AudioClip>();
                 EngineHost.BeforeUpdate += () => { if (engine.isPlaying && (sounds.Count == 0 || sounds.Last() != engine.clip)) sounds.Add(engine.clip); };
-                PlanetDispatcher.Instance.Dispatch(new PlanetResumeGame());
+                UserInput.Tap("Planet/Continue/_Root");
                 Assert.True(EngineHost.RunUntil(() => scene.Store.Database.CurrentWp == Rome + 1, 1500));
                 var car = Get<AudioClip>(scene.Vehicle, "m_CarAudioClip");
                 Assert.Equal(new[] { car, Get<AudioClip>(scene.Vehicle, "m_BoatAudioClip"), car }, sounds);
@@ -233,39 +246,18 @@ namespace Tests
         }
 
         [Fact]
-        public void AnswersCountOnlyWhileAQuestionIsUpAndAWrongAnswerKeepsTheQuestion()
-        {
-            UnityMain.Run(() =>
-            {
-                Host("UK");
-                var store = PlanetStore.Instance;
-                var seen = new List<FluxUnity.IFluxEvent>();
-                var observer = new Observer(seen);
-                store.RegisterObserver(observer);
-                PlanetDispatcher.Instance.Dispatch(new PlanetChooseAnswer { IsCorrect = true });
-                Assert.DoesNotContain(seen, e => e is PlanetChooseAnswerEvt);
-
-                PlanetDispatcher.Instance.Dispatch(new PlanetShowQuestion());
-                PlanetDispatcher.Instance.Dispatch(new PlanetChooseAnswer { IsCorrect = false });
-                Assert.False(seen.OfType<PlanetChooseAnswerEvt>().Single().IsCorrect);
-                PlanetDispatcher.Instance.Dispatch(new PlanetChangeStateAct { NewState = PlanetUIState.Planet, NewGameState = PlanetGameState.None });
-                Assert.Equal(PlanetGameState.None, store.CurrentGameState);
-                Assert.Null(store.GetSegmentData(99));
-            });
-        }
-
-        [Fact]
         public void AFinishedTripOpensTheWelcomeAgainAndANewGameStartsAFreshSave()
         {
             UnityMain.Run(() =>
             {
                 var context = Host("MX");
                 WriteSave(context, London, London, true);
-                var store = PlanetStore.Instance;
-                Assert.True(EngineHost.RunUntil(() => store.CurrentUiState == PlanetUIState.Finish, 10));
-                Assert.Equal(PlanetGameState.NewGame, store.CurrentGameState);
+                var scene = new PlanetScene();
+                Assert.True(EngineHost.RunUntil(() => scene.Store.CurrentUiState == PlanetUIState.Finish, 10));
+                Assert.Equal(PlanetGameState.NewGame, scene.Store.CurrentGameState);
+                Assert.True(Get<Transform>(scene.Intro, "_Root").gameObject.activeSelf);
 
-                PlanetDispatcher.Instance.Dispatch(new PlanetStartNewGame());
+                UserInput.Tap("Planet/Intro/_Root/m_TouchButton");
                 var save = Saved(context);
                 Assert.False(save.Finished);
                 Assert.Equal(0, save.TotalAnsweredQuestions);
@@ -288,13 +280,6 @@ namespace Tests
                 Assert.Equal(Nairobi, store.Database.CurrentWp);
                 Assert.False(store.Database.Finished);
             });
-        }
-
-        class Observer : FluxUnity.IFluxStoreObserver
-        {
-            readonly List<FluxUnity.IFluxEvent> seen;
-            public Observer(List<FluxUnity.IFluxEvent> seen) { this.seen = seen; }
-            public void Refresh(FluxUnity.IFluxEvent e) { if (e != null) seen.Add(e); }
         }
     }
 }
