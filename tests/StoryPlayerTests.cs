@@ -119,6 +119,12 @@ namespace Tests
 
         static void Tap(Component element) { PointerInput.Tap(element.gameObject, EngineHost.Step); }
 
+        /// <summary>The page's navigation button (next, previous, close) of that action.</summary>
+        static StoryElementRenderer NavButton(Player player, StoryActionType type)
+        {
+            return player.Page.GetComponentsInChildren<StoryElementRenderer>().First(r => r.Element.OnTapAction.Type == type);
+        }
+
         [Fact]
         public void RenderPageGivesElementsSizeTextColourAnimationAndTapAction()
         {
@@ -163,27 +169,28 @@ namespace Tests
                 WriteImageBundle(player, "next", 40, 40);
                 WriteImageBundle(player, "prev", 40, 40);
                 WriteImageBundle(player, "close", 40, 40);
-                var story = ParseStory("\"NextButton\":" + Image("next") + ",\"PreviousButton\":" + Image("prev") + ",\"CloseButton\":" + Image("close"), "", "", "");
+                // Page 0 has an element that goes to the page of id "id2"; page 2 one that reloads the page.
+                var story = ParseStory("\"NextButton\":" + Image("next") + ",\"PreviousButton\":" + Image("prev") + ",\"CloseButton\":" + Image("close"),
+                    "\"Elements\":[{\"Id\":\"byId\",\"OnTapAction\":{\"Type\":1,\"PageId\":\"id2\"}}]", "", "\"Elements\":[{\"Id\":\"reload\",\"OnTapAction\":{\"Type\":6}}]");
                 var changes = 0;
                 var refreshes = 0;
                 player.Nav.RegisterObserver(new Observer(e => { if (e is PageChanged) changes++; if (e is PageRefreshed) refreshes++; }));
 
                 player.Start(story, NoProgress());
                 player.WaitForPage(0);
-                var next = player.Page.GetComponentsInChildren<StoryElementRenderer>().First(r => r.Element.OnTapAction.Type == StoryActionType.GoToNextPage);
-                Tap(next);
+                Tap(NavButton(player, StoryActionType.GoToNextPage));
                 player.WaitForPage(1);
-                StoryAction.GoToPreviousPage.Perform();
+                Tap(NavButton(player, StoryActionType.GoToPreviousPage));
                 player.WaitForPage(0);
-                new StoryAction { Type = StoryActionType.GoToPage, PageId = "id2" }.Perform();
+                Tap(Element(player, 0));
                 player.WaitForPage(2);
-                StoryAction.ReloadPage.Perform();
+                PointerInput.Tap(Element(player, 0).gameObject, () => { });
                 Assert.Equal(StoryNavigationStore.State.Loading, player.Nav.CurrentState);
                 player.WaitForPage(2);
                 Assert.Equal(3, changes);
                 Assert.Equal(1, refreshes);
 
-                StoryAction.ExitStory.Perform();
+                Tap(NavButton(player, StoryActionType.ExitStory));
                 Assert.Equal(StoryNavigationStore.State.Finish, player.Nav.CurrentState);
             });
         }
@@ -202,7 +209,7 @@ namespace Tests
                 player.Start(story, NoProgress());
                 player.WaitForPage(0);
                 var toPage0 = Element(player, 2);
-                var next = player.Page.GetComponentsInChildren<StoryElementRenderer>().First(r => r.Element.OnTapAction.Type == StoryActionType.GoToNextPage);
+                var next = NavButton(player, StoryActionType.GoToNextPage);
 
                 Tap(Element(player, 0));
                 Tap(Element(player, 1));
@@ -224,19 +231,21 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
+                WriteImageBundle(player, "next", 40, 40);
+                WriteImageBundle(player, "prev", 40, 40);
                 WriteImageBundle(player, "close", 40, 40);
-                var story = ParseStory("\"CloseButton\":" + Image("close"), "", "\"IsMilestone\":true", "");
+                var story = ParseStory("\"NextButton\":" + Image("next") + ",\"PreviousButton\":" + Image("prev") + ",\"CloseButton\":" + Image("close"), "", "\"IsMilestone\":true", "");
                 player.Start(story, StoryPlayerDatabase.Instance.LoadStoryProgress("milestones"));
                 player.WaitForPage(0);
                 Assert.Same(StoryMilestone.NoMilestone, player.Nav.CurrentProgress.LastMilestoneReached);
 
-                StoryAction.GoToNextPage.Perform();
+                Tap(NavButton(player, StoryActionType.GoToNextPage));
                 player.WaitForPage(1);
-                StoryAction.GoToPreviousPage.Perform();
+                Tap(NavButton(player, StoryActionType.GoToPreviousPage));
                 player.WaitForPage(0);
-                StoryAction.GoToNextPage.Perform();
+                Tap(NavButton(player, StoryActionType.GoToNextPage));
                 player.WaitForPage(1);
-                StoryAction.ExitStory.Perform();
+                Tap(NavButton(player, StoryActionType.ExitStory));
                 // what the host does once the player reaches Finish
                 StoryPlayerDatabase.Instance.SaveStoryProgress("milestones", player.Nav.CurrentProgress);
 
@@ -369,17 +378,18 @@ namespace Tests
                     var dir = Path.Combine(Application.persistentDataPath, "content", "5643");
                     var files = new Player { BaseUrl = new Uri(dir).AbsoluteUri };
                     WriteImageBundle(files, "close", 40, 40);
-                    File.WriteAllText(Path.Combine(dir, "story.json"), "{\"Name\":\"x\",\"CloseButton\":" + Image("close") +
+                    WriteImageBundle(files, "next", 40, 40);
+                    File.WriteAllText(Path.Combine(dir, "story.json"), "{\"Name\":\"x\",\"CloseButton\":" + Image("close") + ",\"NextButton\":" + Image("next") +
                         ",\"Pages\":[{\"Name\":\"p0\"},{\"Name\":\"p1\",\"IsMilestone\":true}]}");
 
                     ContentManager.OpenStoryPlayer(new StoryPlayerParams { StoryURL = new Uri(Path.Combine(dir, "story.json")).AbsoluteUri, StoryID = "5643", EnglishTitle = "Crazy Friends" });
                     Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StoryPlayerScenes.SceneName && StoryNavigationStore.InstanceExists
-                        && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Reading, 2000));
+                        && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Reading && files.Page != null, 2000));
                     Assert.Equal("Crazy Friends", StoryNavigationStore.Instance.CurrentStory.Name);
 
-                    StoryAction.GoToNextPage.Perform();
-                    Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Reading, 600));
-                    StoryAction.ExitStory.Perform();
+                    Tap(NavButton(files, StoryActionType.GoToNextPage));
+                    Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Reading && files.Page != null, 600));
+                    Tap(NavButton(files, StoryActionType.ExitStory));
                     Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene, 2000));
                     Assert.True(StoryPlayerDatabase.Instance.LoadStoryProgress("5643").ReachedMilestone(1));
                 }
