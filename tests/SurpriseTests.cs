@@ -333,7 +333,16 @@ namespace Tests
                     CachePictures();
                     var store = StartStoreWithCatalog();
                     Register(server, "qr@mail.example");
-                    RunUntil(() => store.SIUpToDate && store.SurpriseInfo != null);
+                    // Every catalog reply asks for the daily surprise again; the child scans once they and the
+                    // daily (reply and picture) are in and nothing more is asked for a second, as on a device.
+                    int asked = -1;
+                    var quiet = DateTime.Now;
+                    RunUntil(() =>
+                    {
+                        int n = server.Received.Count(r => r.StartsWith("GET_SURPRISERYCATALOG") || r.StartsWith("DAILY_SUP"));
+                        if (n != asked) { asked = n; quiet = DateTime.Now; }
+                        return store.SIUpToDate && store.SurpriseInfo != null && store.DailyInfo != null && DateTime.Now - quiet > TimeSpan.FromSeconds(1);
+                    });
                     MKDispatcher.Instance.RegisterStore(recorder);
                     var service = QRService(new List<string>());
 
