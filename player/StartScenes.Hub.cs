@@ -12,13 +12,13 @@ namespace PeldaNorPlayer
     /// The hub scene: the navigator store, the islands on their scroller and camera path, the hub
     /// camera, the level-1 buttons and panels, the level-2 container layer, the Waka game and the
     /// app's extra panels; and the asset-bundle prefabs its panels load (parent gate, reason to
-    /// register, app rater, screen lock, Waka loader).
+    /// register, app rater, Waka loader); the app's services and its bundled prefabs.
     /// </summary>
     public static partial class StartScenes
     {
         public const int IslandPlaces = 19;
 
-        /// <summary>The services the app opens (the video service), and the analytics store.</summary>
+        /// <summary>The services the app opens (the QR and video services), and the analytics store.</summary>
         static void HubDependencies()
         {
             var video = ScriptableObject.CreateInstance<AppServiceInfo>();
@@ -26,22 +26,38 @@ namespace PeldaNorPlayer
             video._SceneName = "VideoService";
             video._BundleName = "";
             var services = ScriptableObject.CreateInstance<AppServiceDatabase>();
-            Set(services, "_Database", new AppServiceDictionary { { AppServiceType.VideoService, video } });
+            Set(services, "_Database", new AppServiceDictionary { { AppServiceType.VideoService, video }, { AppServiceType.QRService, QRServiceInfo() } });
             Set(new GameObject("AppServiceManager").AddComponent<AppServiceManager>(), "_ServiceDB", services);
 
             var analytics = new GameObject("AnalyticsStore");
             analytics.AddComponent<AnalyticsStore>().googleAnalytics = analytics.AddComponent<GoogleAnalyticsV3>();
+
+            // The avatar frame (with its star trail) and the screen lock, used in every scene: held
+            // here, and in the app's own asset bundles (StreamingAssets) that AssetSingleton loads them
+            // from by name once an Unload has let them go.
+            var bundled = Hidden(null, "Bundled prefabs").transform;
+            Object.DontDestroyOnLoad(bundled.gameObject);
+            AssetSingleton<AvatarFrameRenderer>.Prefab = AvatarFramePrefab(bundled);
+            AssetSingleton<ScreenlockHelper>.Prefab = Bundled<ScreenlockHelper>(bundled, "Screenlock");
+            AssetSingleton<AvatarFrameRenderer>.Prefab.name = "avatarframeprefab";
+            AssetSingleton<ScreenlockHelper>.Prefab.name = "screenlock";
+            AssetBundle.RegisterPrefab(AssetSingleton<AvatarFrameRenderer>.Prefab);
+            AssetBundle.RegisterPrefab(AssetSingleton<ScreenlockHelper>.Prefab);
         }
 
         static void HubSceneSetUp()
         {
             var prefabs = Hidden(null, "Hub prefabs").transform;
             AssetSingleton<ParentGate>.Prefab = Bundled<ParentGate>(prefabs, "ParentGate");
+            var gate = AssetSingleton<ParentGate>.Prefab.GetComponent<ParentGate>();
+            Wire(Child(gate.Root.transform, "Answer").AddComponent<Button>(), gate, "Verify");
+            Wire(Child(gate.Root.transform, "Close").AddComponent<Button>(), gate, "Cancel");
             AssetSingleton<ReasonRegisterFrame>.Prefab = Bundled<ReasonRegisterFrame>(prefabs, "ReasonRegisterFrame");
+            var reason = AssetSingleton<ReasonRegisterFrame>.Prefab.GetComponent<ReasonRegisterFrame>();
+            Wire(Child(reason.Root.transform, "Register").AddComponent<Button>(), reason, "Register");
+            Wire(Child(reason.Root.transform, "Close").AddComponent<Button>(), reason, "Cancel");
             AssetSingleton<AppRaterRenderer>.Prefab = AppRaterPrefab(prefabs);
-            AssetSingleton<ScreenlockHelper>.Prefab = Bundled<ScreenlockHelper>(prefabs, "Screenlock");
             AssetSingleton<WakaLoader>.Prefab = WakaLoaderPrefab(prefabs);
-            AssetSingleton<AvatarFrameRenderer>.Prefab = AvatarFramePrefab(prefabs);
 
             // Camera, islands scroller and the camera path the scroller drives.
             var camera = new GameObject("Main Camera", typeof(Camera));
@@ -84,10 +100,18 @@ namespace PeldaNorPlayer
             database.ContentsDict = new IslandsContentDict();
             database.ContainersDict = new IslandsContainerDict();
             database.DefaultIsland = new IslandResources { IslandPrefab = IslandPrefab(prefabs), ShowDefaultClouds = true };
+            // The islands' names, by the content or container they open.
+            foreach (var island in new[] { (ContentType.Surprisery, "SORPRESARIO_HP_TITLE"), (ContentType.DrawingsMagic, "HOME_BUTTON_SECTION_CREATOR"),
+                (ContentType.StoryMaker, "HOME_BUTTON_SECTION_STORIES"), (ContentType.Planet, "HOME_BUTTON_SECTION_PLANET") })
+                database.ContentsDict.Add(island.Item1, new IslandResources { IslandPrefab = database.DefaultIsland.IslandPrefab, LocalizedName = island.Item2, ShowDefaultClouds = true });
+            foreach (var island in new[] { (CatalogContainerType.Video, "HOME_BUTTON_SECTION_VIDEOS"), (CatalogContainerType.VideoCategory, "HOME_BUTTON_SECTION_VIDEOS"),
+                (CatalogContainerType.Game, "HOME_BUTTON_SECTION_PLAY_AND_LEARN") })
+                database.ContainersDict.Add(island.Item1, new IslandResources { IslandPrefab = database.DefaultIsland.IslandPrefab, LocalizedName = island.Item2, ShowDefaultClouds = true });
             Set(islandsRenderer, "_CameraTween", path);
             Set(islandsRenderer, "_ScrollViewContent", scroller.content);
             Set(islandsRenderer, "_IslandPositions", places);
             Set(islandsRenderer, "_IslandsDatabase", database);
+            islands.AddComponent<HubIslandsViewNotifier>();
             islands.SetActive(true);
 
             // Level 1: the buttons over the islands and the panels in front of them.
@@ -132,9 +156,17 @@ namespace PeldaNorPlayer
             var front = Child(level1.transform, "Front Layer");
             front.SetActive(false);
             var frontLayer = front.AddComponent<HubUILevel1_FrontLayerRenderer>();
-            Set(frontLayer, "_BlockPanel", Hidden(front.transform, "Block"));
+            // A tap on the block outside the open panel closes it (a tap on the avatar edit button goes on to it).
+            var block = Hidden(front.transform, "Block").AddComponent<HubUIBlockPanelRenderer>();
+            var raycast = canvas.AddComponent<GraphicsRaycastHelper>();
+            Set(raycast, "_Raycaster", canvas.AddComponent<GraphicRaycaster>());
+            Set(raycast, "_Camera", camera.GetComponent<Camera>());
+            Set(block, "_AvatarEditButtonTarget", back.transform.Find("AvatarEditButton").gameObject);
+            Set(block, "_RaycastHelper", raycast);
+            Set(block, "_BackLayerRenderer", backLayer);
+            Set(frontLayer, "_BlockPanel", block.gameObject);
             Set(frontLayer, "_AvatarEditPanel", AvatarEditPanel(front.transform, prefabs));
-            Set(frontLayer, "_AvatarPickerPanel", Hidden(front.transform, "Avatar Picker").AddComponent<HubUIAvatarPickerPanel>());
+            Set(frontLayer, "_AvatarPickerPanel", AvatarPickerPanel(front.transform, prefabs));
             Set(frontLayer, "_NewContentScroller", NewContentPanel(front.transform, prefabs));
             front.SetActive(true);
 
@@ -148,6 +180,13 @@ namespace PeldaNorPlayer
             var close = Hidden(level2.transform, "Close");
             Set(front2, "_CloseContainerButton", close.AddComponent<Button>());
             layer2.SetActive(true);
+            var background = Child(canvas.transform, "Level 2 Background");
+            background.SetActive(false);
+            var backLayer2 = background.AddComponent<HubUILevel2_BackLayerRenderer>();
+            var container = Child(background.transform, "Container");
+            Set(backLayer2, "_BgImageContainer", container);
+            Set(backLayer2, "_BgImage", container.AddComponent<RawImage>());
+            background.SetActive(true);
             var manager = new GameObject("HubUIManager");
             manager.SetActive(false);
             var uiManager = manager.AddComponent<HubUIManager>();
@@ -177,6 +216,9 @@ namespace PeldaNorPlayer
             Set(mascot, "_BoxCollider", mascotGo.AddComponent<BoxCollider>());
             Set(mascot, "_AudioSource", mascotGo.AddComponent<AudioSource>());
             Set(mascot, "_HubCamera", camera.GetComponent<Camera>());
+            var tap = new UnityEvent();
+            tap.AddListener(mascot.OnMascotClicked);
+            Set(mascotGo.AddComponent<TapEventDisptacher>(), "_OnTapEvent", tap);
             mascotGo.SetActive(true);
 
             new GameObject("Extra Panels").AddComponent<HubUIAppExtraPanelsRenderer>();
@@ -248,12 +290,18 @@ namespace PeldaNorPlayer
             go.AddComponent<ScrollRect>();
             var scroller = go.AddComponent<EnhancedScroller>();
             var items = go.AddComponent<HubUIIslandItemsScroller>();
+            go.AddComponent<OnBoardingSwipe>();
             var cell = Child(prefabs, "Catalog Item").AddComponent<HubUICatalogItemRenderer>();
             cell.cellIdentifier = "Item";
             Set(cell, "_Thumbnail", cell.gameObject.AddComponent<RawImage>());
             Set(cell, "_Button", cell.gameObject.AddComponent<Button>());
             Set(cell, "_Animator", cell.gameObject.AddComponent<Animator>());
             Set(cell, "_NewBorderAnimator", Child(cell.transform, "New Border").AddComponent<Animator>());
+            var badge = Child(cell.transform, "Download").AddComponent<HubUICatalogItemDownloadRenderer>();
+            Set(badge, "_DownloadAnimator", badge.gameObject.AddComponent<Animator>());
+            Set(badge, "_DownloadButton", badge.gameObject.AddComponent<Button>());
+            Set(badge, "_DownloadProgressImage", Child(badge.transform, "Progress").AddComponent<Image>());
+            Set(cell, "_DownloadRenderer", badge);
             Set(items, "_Scroller", scroller);
             Set(items, "_Prefab", cell);
             return items;
@@ -291,6 +339,31 @@ namespace PeldaNorPlayer
             Wire(unlock, panel, "OnLockClicked");
             Set(panel, "_LockButton", unlock);
             Set(panel, "_ArrowAnimator", Child(go.transform, "Arrow").AddComponent<Animator>());
+            return panel;
+        }
+
+        /// <summary>The avatar picker: a scroller of the user's other children, one cell each.</summary>
+        static HubUIAvatarPickerPanel AvatarPickerPanel(Transform parent, Transform prefabs)
+        {
+            var go = Hidden(parent, "Avatar Picker");
+            var panel = go.AddComponent<HubUIAvatarPickerPanel>();
+            var list = Child(go.transform, "Children");
+            list.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 270);
+            var scrollRect = list.AddComponent<ScrollRect>();
+            var cell = Child(prefabs, "Child Cell").AddComponent<AvatarCell>();
+            cell.cellIdentifier = "Child";
+            cell.ImgPortrait = cell.gameObject.AddComponent<Image>();
+            cell.TextName = Child(cell.transform, "Name").AddComponent<Text>();
+            cell.AvatarAnimator = cell.gameObject.AddComponent<Animator>();
+            Wire(cell.gameObject.AddComponent<Button>(), cell, "OnClick");
+            var mapper = go.AddComponent<Scroll_mapping>();
+            go.AddComponent<Animator>();
+            Set(panel, "_Scroller", list.AddComponent<EnhancedScroller>());
+            Set(panel, "_CellSize", 250f);
+            Set(panel, "_CellPrefab", cell);
+            Set(panel, "_ScrollerAnimator", list.AddComponent<Animator>());
+            Set(panel, "_AvatarScrollRect", scrollRect);
+            Set(panel, "_AvatarScrollMapper", mapper);
             return panel;
         }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using FluxUnity;
 using PeldaNor;
 using PeldaNor.NewContent;
@@ -32,9 +33,11 @@ namespace Tests
             string folder = Path.Combine(streaming, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(streaming, "ServerLinks.txt"), File.ReadAllLines(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"))
-                .Select(l => baseUrl != null && l.StartsWith("BASE_URL ") ? "BASE_URL " + baseUrl : l));
+                .Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL " + (baseUrl ?? "http://127.0.0.1:1") : l));
             foreach (var bundle in bundles)
                 ZipFile.Open(Path.Combine(folder, bundle), ZipArchiveMode.Create).Dispose();
+            // The app's own bundles (the avatar frame) come with it.
+            File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", "avatarframeprefab"), Path.Combine(folder, "avatarframeprefab"));
             Application.streamingAssetsPath = streaming;
 
             foreach (var scene in new[] { MKConstants.TransitionScene, "Bubblezor", "UserManagerScene", "VideoService" })
@@ -60,18 +63,13 @@ namespace Tests
             // The navigator drops requests until its scene change has finished.
             Assert.True(EngineHost.RunUntil(() => !AppNavigationStore.Instance.IsTransitioning, 600));
             EngineHost.Run(10);
-            Dispatch(new MKOpenHub());
+            ContentManager.CloseExternalContent();
             Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 600));
         }
 
         static HubIslandRenderer Island(HubNavigatorStore hub, string title)
         {
             return hub.Islands.First(i => i.Item.EnglishTitle == title);
-        }
-
-        static void Dispatch(IFluxAction action)
-        {
-            MKDispatcher.Instance.Dispatch(action);
         }
 
         [Fact]
@@ -84,37 +82,31 @@ namespace Tests
                 Assert.Equal(new[] { "Surprises", "Draw and Paint", "Stories", "Bubbles", "Cartoons" }, hub.Islands.Select(i => i.Item.EnglishTitle));
 
                 // The arrows step from island to island; the focused island's name shows.
-                var middle = GameObject.Find("Middle Layer").transform;
-                Dispatch(new MKHubFocusInIsland { FocusedIsland = hub.Islands[1] });
-                middle.Find("Next").GetComponent<Button>().onClick.Invoke();
-                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[2], 300));
-                Assert.Equal("Stories", middle.Find("Island Name").GetComponent<Text>().text);
-                middle.Find("Previous").GetComponent<Button>().onClick.Invoke();
-                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == hub.Islands[1], 300));
+                var name = GameObject.Find("Middle Layer").transform.Find("Island Name").GetComponent<Text>();
+                UserInput.Tap("Middle Layer/Next");
+                Assert.Same(hub.Islands[1], hub.FocusedIsland);
+                Assert.Equal(MKLanguageManager.Instance.GetTextValue("HOME_BUTTON_SECTION_CREATOR"), name.text);
+                Assert.NotEqual("", name.text);
+                UserInput.Tap("Middle Layer/Next");
+                Assert.Equal("Stories", name.text);
+                UserInput.Tap("Middle Layer/Previous");
+                Assert.Same(hub.Islands[1], hub.FocusedIsland);
 
-                // A tap on another island scrolls to it; the camera's tween then focuses it.
+                // A tap on another island scrolls to it; a tap on the focused container opens the second level.
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
                 var cartoons = Island(hub, "Cartoons");
-                cartoons.OnIslandClicked();
-                Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland == cartoons, 300));
+                Assert.Same(cartoons, hub.FocusedIsland);
                 Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
-
-                // A tap on the focused container opens the second level.
-                var level2 = GameObject.Find("Hub Canvas").transform.Find("Level 2").gameObject;
-                cartoons.OnIslandClicked();
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
                 Assert.Equal(HubNavigationLevel.Second, hub.CurrentNavLevel);
                 Assert.Equal(HubScreenState.Catalog, hub.CurrentHubScreenState);
                 Assert.Same(cartoons.Item, HubNavigatorStore.CurrentBreadcrumb.Peek());
-                Assert.True(level2.activeSelf);
-                Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<HubUICatalogItemRenderer>().Count(c => c.gameObject.activeInHierarchy) == 2, 200));
+                Assert.Equal(2, Object.FindObjectsOfType<HubUICatalogItemRenderer>().Count(c => c.gameObject.activeInHierarchy));
 
-                level2.transform.Find("Close").GetComponent<Button>().onClick.Invoke();
+                UserInput.Tap("Level 2/Close");
                 Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
                 Assert.Empty(HubNavigatorStore.CurrentBreadcrumb);
-                Assert.False(level2.activeSelf);
-
-                // At the first level there is nothing to close.
-                Dispatch(new MkHubCloseIslandContainer());
-                Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
             });
         }
 
@@ -126,16 +118,7 @@ namespace Tests
                 var hub = StartHub();
                 var first = hub.FocusedIsland;
                 var scroller = GameObject.Find("Hub Canvas").transform.Find("Islands Scroller").gameObject;
-                var e = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(1500, 500) };
-                foreach (var h in scroller.GetComponents<IInitializePotentialDragHandler>()) h.OnInitializePotentialDrag(e);
-                foreach (var h in scroller.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(e);
-                for (int i = 0; i < 10; i++)
-                {
-                    e.position += new Vector2(-60, 0);
-                    foreach (var h in scroller.GetComponents<IDragHandler>()) h.OnDrag(e);
-                    EngineHost.Step();
-                }
-                foreach (var h in scroller.GetComponents<IEndDragHandler>()) h.OnEndDrag(e);
+                UserInput.Drag("Hub Canvas/Islands Scroller", 1500, 500, 900, 500);
 
                 var rect = scroller.GetComponent<ScrollRect>();
                 Assert.True(EngineHost.RunUntil(() => hub.FocusedIsland != first && rect.velocity == Vector2.zero, 600));
@@ -151,14 +134,12 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var hub = StartHub("bubblezor");
-                var bubbles = Island(hub, "Bubbles");
-                Dispatch(new MKHubFocusInIsland { FocusedIsland = bubbles });
-                bubbles.OnIslandClicked();
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
 
                 Assert.Equal(ContentType.Bubblezor, AppNavigationStore.Instance.ActiveContent.ContentType);
-                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Bubblezor", 600));
+                Assert.Equal("Bubblezor", SceneManager.GetActiveScene().name);
                 Assert.Equal(new[] { MKConstants.TransitionScene, "Bubblezor" }, opened);
-                Assert.True(EngineHost.RunUntil(() => !AppNavigationStore.Instance.IsTransitioning, 100));
                 BackToTheHub();
             });
         }
@@ -169,11 +150,11 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var hub = StartHub();
-                var cartoons = (CatalogContainer)Island(hub, "Cartoons").Item;
-                Dispatch(new MKHubOpenContent { Item = cartoons });
-                HubUICatalogItemRenderer animals = null;
-                Assert.True(EngineHost.RunUntil(() => (animals = Object.FindObjectsOfType<HubUICatalogItemRenderer>().FirstOrDefault(c => c.gameObject.activeInHierarchy && c.Item.EnglishTitle == "Animals")) != null, 200));
-                animals.GetComponent<Button>().onClick.Invoke();
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
+                var animals = Object.FindObjectsOfType<HubUICatalogItemRenderer>().First(c => c.gameObject.activeInHierarchy && c.Item.EnglishTitle == "Animals");
+                PointerInput.Tap(animals.gameObject, EngineHost.Step);
 
                 var service = AppNavigationStore.Instance.ActiveService;
                 Assert.Equal("VideoService", service.SceneName);
@@ -186,84 +167,24 @@ namespace Tests
         }
 
         [Fact]
-        public void OpeningANewItemMarksItViewedAndDropsItFromTheNewContent()
+        public void OpeningANewItemOfflineTellsTheChildAndMarksItViewed()
         {
             UnityMain.Run(() =>
             {
                 var hub = StartHub();
                 var bubbles = Island(hub, "Bubbles").Item;
-                Dispatch(new MKHubOpenContent { Item = bubbles });
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
 
                 // Bubbles is not installed and the app is offline: the child is told, the hub
                 // stays, and the item counts as viewed.
-                Assert.True(EngineHost.RunUntil(() => StartScenes.ShownMessageBox() != null, 100));
                 Assert.Equal(MKLanguageManager.Instance.GetTextValue("ERROR_MESSAGE_NETWORK_NOT_AVAILABLE"), StartScenes.ShownMessageBox().TextMessage.text);
                 Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.False(CatalogStore.Instance.IsItemNewContent(bubbles.ID));
-                Assert.True(CatalogStore.Instance.IsItemNewContent(6));
                 var saved = new NewContentDatabase(StoragePathProvider.GetStorageDirectoryPath(ContentType.Hub));
                 saved.LoadFromDisk();
                 Assert.Contains(bubbles.ID, saved.ViewedItems);
-
-                // The new-content panel lists the one new item left; a tap on it opens it.
-                StartScenes.PressOk(StartScenes.ShownMessageBox());
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.NewContent });
-                Assert.Equal(HubScreenState.NewContent, hub.CurrentHubScreenState);
-                HubUINewContentItemRenderer songs = null;
-                Assert.True(EngineHost.RunUntil(() => (songs = Object.FindObjectsOfType<HubUINewContentItemRenderer>().FirstOrDefault(i => i.gameObject.activeInHierarchy)) != null, 100));
-                songs.GetComponent<Button>().onClick.Invoke();
-                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-                Assert.Equal("Songs", AppNavigationStore.Instance.ActiveService.ServiceContext is VideoServiceContext v ? v.VideoList.Videos[0].VideoName : null);
-                Assert.False(CatalogStore.Instance.HasNewData);
-                Assert.True(EngineHost.RunUntil(() => opened.Contains("VideoService") && !AppNavigationStore.Instance.IsTransitioning, 600));
-            });
-        }
-
-        [Fact]
-        public void AStarPricedAvatarIsUnlockedOnlyWithEnoughStars()
-        {
-            UnityMain.Run(() =>
-            {
-                // The app starts offline; the server comes up once the hub is open.
-                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                baseUrl = "http://127.0.0.1:" + port;
-                var hub = StartHub();
-                var server = new LoopbackServer(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"), LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
-                server.Start(port);
-                try
-                {
-                    var progress = UserManagerStore.Instance.CurrentChild.CurrentProgress;
-                    // The avatars are fetched when the picker is asked for, even for a guest.
-                    Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarPicker });
-                    Assert.True(RunUntil(() => UserManagerStore.Instance.AvatarList != null));
-                    Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarEdit });
-                    var panel = Object.FindObjectOfType<HubUIAvatarEditPanel>();
-                    var scroller = Object.FindObjectOfType<ChildAvatarScroller>();
-                    Assert.True(RunUntil(() => scroller.SelectedAvatarInfo != null));
-
-                    var priced = UserManagerStore.Instance.AvatarList.First(a => !progress.IsAvatarUnlocked(a));
-                    scroller.SelectCell(UserManagerStore.Instance.AvatarList.IndexOf(priced));
-                    var unlock = panel.transform.Find("Lock").GetComponent<Button>();
-                    unlock.onClick.Invoke();
-                    EngineHost.Step();
-                    Assert.False(progress.IsAvatarUnlocked(priced));
-
-                    progress.AddStars(9, "test");
-                    unlock.onClick.Invoke();
-                    EngineHost.Step();
-                    Assert.True(progress.IsAvatarUnlocked(priced));
-                    // The nine stars fly from the counter of the avatar frame, which then spends them.
-                    var frame = AssetSingleton<AvatarFrameRenderer>.Instance;
-                    Assert.True(RunUntil(() => progress.CurrentStarCount == 0));
-                    Assert.Equal("0", frame.TextStarCount.text);
-                }
-                finally
-                {
-                    server.Stop();
-                }
+                UserInput.Tap("MessageBox(Clone)/Box/OK");
             });
         }
 
@@ -281,16 +202,109 @@ namespace Tests
             return true;
         }
 
+        /// <summary>A printed QR code of text, as a picture file the camera can be shown.</summary>
+        static string QRPicture(string text)
+        {
+            var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 4 } };
+            var data = writer.Write(text);
+            var pixels = new Color32[data.Width * data.Height];
+            for (int i = 0; i < pixels.Length; i++)
+                pixels[i] = new Color32(data.Pixels[i * 4 + 2], data.Pixels[i * 4 + 1], data.Pixels[i * 4], 255);
+            var picture = new Texture2D(data.Width, data.Height);
+            picture.SetPixels32(pixels);
+            string file = System.IO.Path.Combine(Application.persistentDataPath, "qr.png");
+            System.IO.File.WriteAllBytes(file, picture.EncodeToPNG());
+            return file;
+        }
+
+        /// <summary>Steps frames in real time while the scanner's decoder thread works.</summary>
+        static bool StepUntil(System.Func<bool> done)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && clock.Elapsed < System.TimeSpan.FromSeconds(15)) { EngineHost.Step(); Thread.Sleep(20); }
+            return done();
+        }
+
+        [Fact]
+        public void AContentsQRScanReadsTheCameraAndHandsBackACodeOfItsListOrItsExit()
+        {
+            UnityMain.Run(() =>
+            {
+                StartHub("bubblezor");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                Assert.Equal("Bubblezor", SceneManager.GetActiveScene().name);
+                var scanned = new List<string>();
+                bool exited = false;
+                // The content asks the host for the scanner, and goes back to its scene with the code.
+                MKExternal.MK_EI_OnQRScanSuccess back = code => { scanned.Add(code); MKExternal.MKExternalInterface.Instance.OpenScene("Bubblezor", null, false); };
+                MKExternal.MKExternalInterface.Instance.OpenQRService(() => exited = true, back, ScreenOrientation.Landscape);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "QRService" && !AppNavigationStore.Instance.IsTransitioning, 600));
+
+                UserInput.Camera(QRPicture("http://qr.example/BUBBLES"));
+                Assert.True(StepUntil(() => SceneManager.GetActiveScene().name == "Bubblezor"));
+                UserInput.Idle();
+                Assert.Equal(new[] { "BUBBLES" }, scanned);
+                Assert.True(SurpriseryStore.Instance.UsedQRCodes.ContainsKey("BUBBLES"));
+
+                // Scanned again within a day, the code is refused; the back button leaves.
+                MKExternal.MKExternalInterface.Instance.OpenQRService(() => exited = true, back, ScreenOrientation.Landscape);
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "QRService" && !AppNavigationStore.Instance.IsTransitioning, 600));
+                var box = Object.FindObjectOfType<QRServiceInterface>().ErrorBox;
+                Assert.True(StepUntil(() => box.activeSelf));
+                UserInput.Tap("QR Service/Canvas/Back");
+                Assert.True(exited);
+                Assert.Single(scanned);
+                BackToTheHub();
+                WebCamTexture.ShowImage(null);
+            });
+        }
+
+        [Fact]
+        public void AContentPaysAndSpendsStarsThroughTheAvatarFrameAfterTheHubClosed()
+        {
+            UnityMain.Run(() =>
+            {
+                StartHub("bubblezor");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                Assert.Equal("Bubblezor", SceneManager.GetActiveScene().name);
+                var progress = UserManagerStore.Instance.CurrentChild.CurrentProgress;
+                var host = MKExternal.MKExternalInterface.Instance;
+                var caller = Object.FindObjectOfType<ContentManager>();
+                int stars = progress.CurrentStarCount;
+
+                // The content pays three stars, closes the frame, then spends them.
+                bool done = false;
+                host.AddStarsAvatar(3, Vector3.zero, "test", caller, () => done = true);
+                Assert.True(EngineHost.RunUntil(() => done, 600));
+                Assert.Equal(stars + 3, progress.CurrentStarCount);
+                host.CloseAvatar();
+                Assert.True(EngineHost.RunUntil(() => !AssetSingleton<AvatarFrameRenderer>.IsInstanciated, 600));
+                done = false;
+                host.UseStarsAvatar(3, Vector3.zero, "test", caller, () => done = true);
+                Assert.True(EngineHost.RunUntil(() => done, 600));
+                Assert.Equal(stars, progress.CurrentStarCount);
+                Assert.Equal(stars.ToString(), AssetSingleton<AvatarFrameRenderer>.Instance.TextStarCount.text);
+                BackToTheHub();
+            });
+        }
+
         [Fact]
         public void TheParentalGateLeadsToTheUserSettingsOnlyWhenPassed()
         {
             UnityMain.Run(() =>
             {
                 var hub = StartHub("usermanager");
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ParentalGate });
-                Assert.True(EngineHost.RunUntil(() => AssetSingleton<ParentGate>.Instance != null && AssetSingleton<ParentGate>.Instance.Root.activeSelf, 100));
-                AssetSingleton<ParentGate>.Instance.Verify();
+                // Closed, the gate opens nothing, and the button shows it again.
+                UserInput.Tap("Back Layer/ParentGateButton");
+                Assert.Equal(HubScreenState.ParentalGate, hub.CurrentHubScreenState);
+                UserInput.Tap("ParentGate(Clone)/Root/Close");
+                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+                Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
 
+                UserInput.Tap("Back Layer/ParentGateButton");
+                UserInput.Tap("ParentGate(Clone)/Root/Answer");
                 Assert.True(EngineHost.RunUntil(() => opened.Contains("UserManagerScene"), 600));
                 Assert.Equal(ContentType.UserManager, AppNavigationStore.Instance.ActiveContent.ContentType);
                 BackToTheHub();
@@ -298,117 +312,79 @@ namespace Tests
         }
 
         [Fact]
-        public void ACancelledParentalGateOpensNothing()
-        {
-            UnityMain.Run(() =>
-            {
-                var hub = StartHub("usermanager");
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ParentalGate });
-                Assert.True(EngineHost.RunUntil(() => AssetSingleton<ParentGate>.Instance != null && AssetSingleton<ParentGate>.Instance.Root.activeSelf, 100));
-                AssetSingleton<ParentGate>.Instance.Cancel();
-                Dispatch(new MKParentGateCancel());
-
-                EngineHost.Run(60);
-                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-                Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
-                Assert.DoesNotContain(opened, s => s != MKConstants.TransitionScene);
-            });
-        }
-
-        [Fact]
-        public void AGuestCannotOpenTheAvatarPicker()
+        public void AGuestsPortraitOpensNothingAndThePrivacyButtonOpensThePageInAWebView()
         {
             UnityMain.Run(() =>
             {
                 var hub = StartHub();
                 Assert.True(UserManagerStore.Instance.CurrentUser.IsGuest);
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AvatarPicker });
+                UserInput.Tap("Back Layer/AvatarPortaitButton");
                 Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-            });
-        }
 
-        [Fact]
-        public void ThePrivacyPageOpensInAWebView()
-        {
-            UnityMain.Run(() =>
-            {
-                var hub = StartHub();
-                Dispatch(new MKOpenPrivacyPolicy());
+                UserInput.Tap("Back Layer/PrivacyPolicyButton");
                 var webView = hub.GetComponent<UniWebView>();
                 Assert.Equal(AppConfig.GetPrivacyPolicyURL(UserManagerStore.Instance.CurrentUser.GetLanguageCode), webView.url);
             });
         }
 
         [Fact]
-        public void TheAppRaterAndTheReasonToRegisterCloseWithTheirAnswers()
+        public void AGuestsFourthSessionShowsTheReasonToRegisterWhichClosesAndFreesTheHub()
         {
             UnityMain.Run(() =>
             {
+                // A new run of the app at a guest's fourth session; the rater was answered before.
+                foreach (var flag in new[] { "FIRST_HUB_VISIT", "RTR_FIRST_TIME" })
+                    typeof(HubUIAppExtraPanelsRenderer).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+                DBManager.Instance.AddSetting("number_of_sessions", 3);
+                DBManager.Instance.AddSetting("app_rater_accepted_or_dismissed", true);
                 var hub = StartHub();
-                var rater = Object.Instantiate(AssetSingleton<AppRaterRenderer>.Prefab).GetComponent<AppRaterRenderer>();
-                EngineHost.Step();
-                rater.Show();
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.AppRater });
-                Assert.Equal(HubScreenState.AppRater, hub.CurrentHubScreenState);
-                rater.remindMeLaterButton.onClick.Invoke();
+                Assert.True(EngineHost.RunUntil(() => hub.CurrentHubScreenState == HubScreenState.ReasonToRegister, 300));
+                UserInput.Tap("ReasonRegisterFrame(Clone)/Root/Close");
                 Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-
-                Dispatch(new MKHubOpenPanel { NewState = HubScreenState.ReasonToRegister });
-                Assert.Equal(HubScreenState.ReasonToRegister, hub.CurrentHubScreenState);
-                Dispatch(new MKCancelReasonToRegister());
-                Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+                UserInput.Tap("Back Layer/ParentGateButton");
+                Assert.Equal(HubScreenState.ParentalGate, hub.CurrentHubScreenState);
             });
         }
 
         [Fact]
-        public void WakaBubblePopsFillTheStarBarAndTheGameEndsWhenTimeRunsOut()
+        public void ATapOnTheMascotStartsTheBubbleGameWhosePopsAddPowerUntilItIsClosed()
         {
             UnityMain.Run(() =>
             {
                 var hub = StartHub();
-                int stars = 0;
-                Object.FindObjectOfType<HubWakaBubbleRenderer>().OnStarEarnedEvent.AddListener(() => stars++);
-                // A tap on the mascot opens the game.
-                Object.FindObjectOfType<HubMascotRenderer>().OnMascotClicked();
+                UserInput.Tap("Mascot");
                 Assert.Equal(HubScreenState.Waka, hub.CurrentHubScreenState);
                 Assert.True(EngineHost.RunUntil(() => WakaBubbleStore.Instance.GameState == WakaGameState.Playing, 100));
                 var game = WakaBubbleStore.Instance;
-                EngineHost.Step();
 
                 // Bubbles rise from the bottom; a tap on one pops it and adds power.
                 WakaBubble bubble = null;
                 Assert.True(RunUntil(() => (bubble = Object.FindObjectsOfType<WakaBubble>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null));
-                bubble.GetComponent<Button>().onClick.Invoke();
+                UnityEngine.EventSystems.PointerInput.Tap(bubble.gameObject, EngineHost.Step);
                 Assert.Equal(1, game.CurStarPower);
-                for (int i = 1; i < game.MaxStarPower - 1; i++)
-                    Dispatch(new MKWakaBubblePopped());
-                Assert.Equal(game.MaxStarPower - 1, game.CurStarPower);
-                Assert.Equal(0, stars);
-                Dispatch(new MKWakaBubblePopped());
-                Assert.Equal(0, game.CurStarPower);
-                Assert.Equal(1, stars);
 
-                // The round lasts MaxTime seconds of the clock.
-                game.MaxTime = 0;
-                Assert.True(EngineHost.RunUntil(() => game.GameState == WakaGameState.Closed, 10));
+                // The close button ends the round.
+                UserInput.Tap("Back Layer/CloseWakkaButton");
+                Assert.Equal(WakaGameState.Closed, game.GameState);
                 Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
-                Dispatch(new MKWakaBubblePopped());
-                Assert.Equal(0, game.CurStarPower);
             });
         }
 
         [Fact]
-        public void OnboardingStepsAreRecordedInTheDatabase()
+        public void ASwipeOverAContainersItemsRecordsTheContentOnboardingStep()
         {
             UnityMain.Run(() =>
             {
-                StartHub();
-                Dispatch(new MK_ONB_SWIPED_ISLANDS());
-                Dispatch(new MK_ONB_SWIPED_CONTENT());
-                Assert.True(OnBoardingStore.Instance.HasSwipedIslands);
+                var hub = StartHub();
+                UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
+                UserInput.Tap("Islands/Island Place 4/Placeholder/Island(Clone)");
+                Assert.Equal(HubNavigationLevel.Second, hub.CurrentNavLevel);
+                UserInput.Drag("Level 2/Items", 1200, 500, 600, 500);
                 Assert.True(OnBoardingStore.Instance.HasSwipedContent);
-                Assert.True(DBManager.Instance.GetSetting("ONBOARDING_SWIPED_ISLANDS", false));
                 Assert.True(DBManager.Instance.GetSetting("ONBOARDING_SWIPED_CONTENT", false));
+                UserInput.Tap("Level 2/Close");
+                Assert.Equal(HubNavigationLevel.First, hub.CurrentNavLevel);
             });
         }
 

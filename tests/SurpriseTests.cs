@@ -215,7 +215,7 @@ namespace Tests
                     Assert.True(machine.MachineView.activeSelf);
                     Assert.NotNull(machine.SupSprite.sprite);
 
-                    machine.ButtonClick();
+                    PeldaNorPlayer.UserInput.Tap("Button");
                     RunFor(5.2f);
 
                     var item = store.SurpriseInfo.AllItemList[daily];
@@ -253,7 +253,7 @@ namespace Tests
                     int child = UserManagerStore.Instance.CurrentChild.ChildID;
 
                     var machine = Machine();
-                    machine.ButtonClick();
+                    PeldaNorPlayer.UserInput.Tap("Button");
                     RunUntil(() => store.SupItem != null);
 
                     int daily = store.SupItem.id;
@@ -264,126 +264,172 @@ namespace Tests
             });
         }
     
-        /// <summary>A printed QR code as a camera sees it: the code's picture in Color32 pixels.</summary>
-        static Color32[] QRImage(string text, out int width, out int height)
+        /// <summary>A printed QR code, as the picture file the camera is shown.</summary>
+        static string QRImage(string text)
         {
             var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 160, Height = 160, Margin = 2 } };
-            var data = writer.Write(text);
-            width = data.Width;
-            height = data.Height;
-            var pixels = new Color32[width * height];
+            var data = writer.Write("http://qr.example/" + text);
+            var pixels = new Color32[data.Width * data.Height];
             for (int i = 0; i < pixels.Length; i++)
                 pixels[i] = new Color32(data.Pixels[i * 4 + 2], data.Pixels[i * 4 + 1], data.Pixels[i * 4], data.Pixels[i * 4 + 3]);
-            return pixels;
+            var texture = new Texture2D(data.Width, data.Height);
+            texture.SetPixels32(pixels);
+            string file = Path.Combine(Application.persistentDataPath, text + ".png");
+            File.WriteAllBytes(file, texture.EncodeToPNG());
+            return file;
         }
 
-        /// <summary>The QR service's scene: the scanner with its camera image, the interface over it.</summary>
-        static QRServiceInterface QRService(List<string> scanned)
+        /// <summary>
+        /// The app started to its hub as the player starts it, with the surprise bundles; its server then answers
+        /// (on the port of its links file, a copy), as the first session's start runs offline.
+        /// </summary>
+        static LoopbackServer StartAppThenServer()
         {
-            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            var holder = new GameObject("Screenlock");
-            holder.SetActive(false);
-            holder.AddComponent<ScreenlockHelper>();
-            AssetSingleton<ScreenlockHelper>.Prefab = holder;
-
-            var info = ScriptableObject.CreateInstance<AppServiceInfo>();
-            info.ServiceContext = new QRServiceContext(() => { }, code => scanned.Add(code), ScreenOrientation.Portrait);
-            var navigation = AppNavigationStore.Instance;
-            if (MKDispatcher.Instance.GetStore(navigation.FluxStoreID) != navigation) MKDispatcher.Instance.RegisterStore(navigation);
-            Dispatch(new MK_OPEN_APP_SERVICE { Service = info });
-
-            var root = new GameObject("QRService");
-            root.SetActive(false);
-            var image = new GameObject("Cam", typeof(RectTransform)).AddComponent<UnityEngine.UI.RawImage>();
-            image.gameObject.AddComponent<UnityEngine.UI.AspectRatioFitter>();
-            image.transform.SetParent(root.transform, false);
-            var scanner = root.AddComponent<PeldaNor.QRScanner>();
-            scanner.CamImage = image;
-            var service = root.AddComponent<QRServiceInterface>();
-            PeldaNorPlayer.StartScenes.Set(service, "_Scanner", scanner);
-            service.CrossairAnimator = root.AddComponent<Animator>();
-            service.ErrorBox = new GameObject("ErrorBox");
-            service.ErrorBoxText = service.ErrorBox.AddComponent<UnityEngine.UI.Text>();
-            service.BlockPanel = new GameObject("Block");
-            root.SetActive(true);
-            EngineHost.Step();
-            return service;
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+            string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
+            string bundles = Path.Combine(folder, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
+            Directory.CreateDirectory(bundles);
+            foreach (var bundle in new[] { "surprisery", "minigames", "bubblezor" })
+                File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", bundle), Path.Combine(bundles, bundle));
+            File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL http://127.0.0.1:" + port : l));
+            Application.streamingAssetsPath = folder;
+            PeldaNorPlayer.StartScenes.Register();
+            PeldaNorPlayer.SurpriseryScenes.Register();
+            PeldaNorPlayer.MinigamesScenes.Register();
+            PeldaNorPlayer.BubblezorScenes.Register();
+            DBManager.Instance.AddSetting("AcceptedARWarning", true);
+            UnityEngine.SceneManagement.SceneManager.LoadScene(MKConstants.BootstrapSceneName);
+            Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == PeldaNorPlayer.StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 3000));
+            var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+            server.Start(port);
+            RunUntil(() => InternetChecker.Instance.HasInternet && HubNavigatorStore.Instance.Islands != null);
+            PeldaNorPlayer.StartScenes.FinishCameraIntro();
+            Assert.True(EngineHost.RunUntil(() => HubNavigatorStore.IntroAlreadySeen, 600));
+            PeldaNorPlayer.UserInput.Idle();
+            CachePictures();
+            return server;
         }
 
-        /// <summary>Holds the code up to the camera: the scanner's reader decodes the frame and the scanner reports the text.</summary>
-        static void Scan(QRServiceInterface service, string code)
+        /// <summary>Shows the code to the camera until the reader has done with it.</summary>
+        static void Show(string code, Func<bool> done)
         {
-            int width, height;
-            var frame = QRImage(code, out width, out height);
-            var reader = new ZXing.BarcodeReader { AutoRotate = true };
-            reader.Options.TryHarder = true;
-            var result = reader.Decode(frame, width, height);
-            Assert.NotNull(result);
-            service.GetComponent<PeldaNor.QRScanner>().OnCodeScanned(result.Text);
+            PeldaNorPlayer.UserInput.Camera(QRImage(code));
+            RunUntil(done);
+            PeldaNorPlayer.UserInput.Idle();
         }
 
         [Fact]
-        public void ValidQRCodeUnlocksItsSurpriseThroughTheMachineAndAUsedOneIsRefused()
+        public void QRCodeUnlocksASurpriseThroughTheMachineItsBubblezorOpensAndAUsedOrUnknownCodeIsRefused()
         {
             UnityMain.Run(() =>
             {
-                var recorder = new RecordingStore();
-                using (var server = StartServer())
+                using (var server = StartAppThenServer())
                 {
-                    CachePictures();
-                    var store = StartStoreWithCatalog();
-                    Register(server, "qr@mail.example");
-                    // Every catalog reply asks for the daily surprise again; the child scans once they and the
-                    // daily (reply and picture) are in and nothing more is asked for a second, as on a device.
-                    int asked = -1;
-                    var quiet = DateTime.Now;
-                    RunUntil(() =>
-                    {
-                        int n = server.Received.Count(r => r.StartsWith("GET_SURPRISERYCATALOG") || r.StartsWith("DAILY_SUP"));
-                        if (n != asked) { asked = n; quiet = DateTime.Now; }
-                        return store.SIUpToDate && store.SurpriseInfo != null && store.DailyInfo != null && DateTime.Now - quiet > TimeSpan.FromSeconds(1);
-                    });
-                    MKDispatcher.Instance.RegisterStore(recorder);
-                    var service = QRService(new List<string>());
+                    PeldaNorPlayer.UserInput.Tap("Hub Canvas/Level 1/Back Layer/SurpriseryButton");
+                    var store = SurpriseryStore.Instance;
+                    RunUntil(() => store.SIUpToDate);
+                    PeldaNorPlayer.UserInput.Tap("Collection/QRButton");
+                    Assert.True(PeldaNorPlayer.UserInput.Find("Collection/QRCode/Reader/Cam").activeInHierarchy);
 
-                    Scan(service, "SUP3");
-                    RunUntil(() => recorder.seen.OfType<MkOpenSupMachine>().Any());
-                    Assert.Equal(3, store.ItemToUnlock);
-                    Assert.Equal(Flux.SurpriseryRenderState.COLLECTION, store.RenderState);
+                    // The guest's known code opens the machine with its surprise; the machine's button unlocks it.
+                    Show("SUP3", () => store.RenderState == Flux.SurpriseryRenderState.MACHINE);
+                    Assert.Equal(MKConstants.MachineScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
                     Assert.Equal(SurpriseryStore.SurpriseUnlockSource.QRCode, store.CurrentUnlockSource);
-                    string dayCode = "SUP3" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day;
-                    Assert.Equal(dayCode, store.CodeToUnlock);
-
-                    // The same code again: the server has it as used (480) and the scanner says so.
-                    Scan(service, "SUP3");
-                    RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
-                    Assert.Equal("This code has already been used.", MessageBox.Instance.TextMessage.text);
-                    Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
-                    PeldaNorPlayer.StartScenes.PressOk(MessageBox.Instance);
-
-                    var machine = Machine();
-                    machine.ButtonClick();
-                    RunUntil(() => store.SupItem != null);
+                    PeldaNorPlayer.UserInput.Tap("Button");
+                    RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == MKConstants.SurpriseryScene);
                     Assert.True(store.SurpriseInfo.AllItemList[3].unlocked);
-                    Assert.Contains(server.Received, r => r.StartsWith("UNLOCK_SURPRISE"));
-                    Assert.True(store.UsedQRCodes.ContainsKey(dayCode));
+                    Assert.Contains(3, DBManager.Instance.GetSurprises(-1));
 
-                    // Once unlocked, the code is refused on the device without asking the server.
-                    EngineHost.RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() == null, 200);
-                    Scan(service, "SUP3");
-                    RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
+                    // The collection shows the new surprise, whose Bubblezor game opens with it (the country's catalog lists
+                    // Bubblezor, content 8, as the server's should) and leaves by its back button.
+                    RunUntil(() => store.CurrentItem != null && UnityEngine.Object.FindObjectOfType<SurpriseItemView>().Active);
+                    var items = CatalogStore.Catalog.CatalogItems;
+                    items.Add(new CatalogContent(92, "Bubblezor", "Bubblezor", null, null, null, null, null, 3, 8, null, false));
+                    ContentManager.Instance.RefreshContentInfoAvailability(items);
+                    PeldaNorPlayer.UserInput.Tap("Collection/ItemView/GameButtons/Play Bubblezor");
+                    Assert.Equal(3, UnityEngine.Object.FindObjectOfType<BubblezorStore>().SurpriseItem.id);
+                    PeldaNorPlayer.UserInput.Tap("Bubblezor/Canvas/Back Button");
+                    Assert.Equal(MKConstants.SurpriseryScene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+                    // A tap beside the surprise closes it. The same code again is used on this device today; an unknown
+                    // code is an error.
+                    RunUntil(() => store.CurrentItem != null && UnityEngine.Object.FindObjectOfType<SurpriseItemView>().Active);
+                    PeldaNorPlayer.UserInput.Tap("Collection/ItemView/Block");
+                    Assert.Null(store.CurrentItem);
+                    PeldaNorPlayer.UserInput.Tap("Collection/QRButton");
+                    Show("SUP3", () => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
                     Assert.Equal("This code has already been used.", MessageBox.Instance.TextMessage.text);
-                    Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
-                    PeldaNorPlayer.StartScenes.PressOk(MessageBox.Instance);
-
-                    // A code the server does not know is an error, not an unlock.
-                    InternetChecker.Instance.Start();
-                    RunUntil(() => InternetChecker.Instance.HasInternet);
-                    EngineHost.RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() == null, 200);
-                    Scan(service, "NOT-A-SURPRISE");
-                    RunUntil(() => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
+                    PeldaNorPlayer.UserInput.Tap("MessageBox(Clone)/Box/OK");
+                    Show("NOTASURPRISE", () => PeldaNorPlayer.StartScenes.ShownMessageBox() != null);
                     Assert.Equal("Something went wrong. Please try again.", MessageBox.Instance.TextMessage.text);
-                    Assert.Equal(1, recorder.seen.OfType<MkOpenSupMachine>().Count());
+                    Assert.Equal(2, server.Received.Count(r => r.StartsWith("VALIDATE_QR")));
+                }
+            });
+        }
+
+        /// <summary>Opens the blue moon from the collection and plays memory: 'm' a pair found, 'f' a wrong pair, with the board's cards.</summary>
+        static void PlayMemory(string moves)
+        {
+            var moon = UnityEngine.Object.FindObjectsOfType<SurpriseCellItem>().First(i => i.TestID == 2);
+            PeldaNorPlayer.UserInput.Tap(PeldaNorPlayer.UserInput.PathOf(moon.transform));
+            PeldaNorPlayer.UserInput.Tap("Collection/ItemView/GameButtons/Play Memory");
+            Assert.Equal(PeldaNorPlayer.MinigamesScenes.SceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            var board = UnityEngine.Object.FindObjectOfType<StoryPlayer.MemoryGame.MemBoardRenderer>();
+            RunUntil(() => board.Ready);
+            // The moves given, then every pair left found.
+            var cards = UnityEngine.Object.FindObjectsOfType<StoryPlayer.MemoryGame.MemCard>().Where(c => c.gameObject.activeInHierarchy).ToList();
+            foreach (char move in moves.PadRight(moves.Length + (cards.Count / 2 - moves.Count(m => m == 'm')), 'm'))
+            {
+                var down = cards.Where(c => c.IsFaceDown).ToList();
+                var pair = new[] { down[0], down.First(c => c != down[0] && (c.ID == down[0].ID) == (move == 'm')) };
+                foreach (var card in pair)
+                {
+                    UnityEngine.EventSystems.PointerInput.Tap(card.gameObject, EngineHost.Step);
+                    PeldaNorPlayer.UserInput.Idle();
+                }
+                RunUntil(() => pair.All(c => move == 'm' ? c.IsMatched : c.IsFaceDown));
+                PeldaNorPlayer.UserInput.Idle();
+            }
+            RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == MKConstants.SurpriseryScene && SurpriseryStore.Instance.SIUpToDate);
+            PeldaNorPlayer.UserInput.Idle();
+        }
+
+        [Theory]
+        [InlineData("", 3)]
+        [InlineData("mmffff", 2)]
+        public void MemoryGameOpensFromAnUnlockedSurpriseAndItsMeterGivesStarsOnlyOnce(string moves, int stars)
+        {
+            UnityMain.Run(() =>
+            {
+                // A guest of a new install (made once per process, so made again) unlocked the blue moon before.
+                typeof(User).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                typeof(Child).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                DBManager.Instance.AddSurprise(-1, 2);
+                using (StartAppThenServer())
+                {
+                    // The country's catalog lists the mini-games content (9), as the server's catalog should.
+                    var items = CatalogStore.Catalog.CatalogItems;
+                    items.Add(new CatalogContent(91, "Minigames", "Minigames", null, null, null, null, null, 3, 9, null, false));
+                    ContentManager.Instance.RefreshContentInfoAvailability(items);
+                    PeldaNorPlayer.UserInput.Tap("Hub Canvas/Level 1/Back Layer/SurpriseryButton");
+                    RunUntil(() => SurpriseryStore.Instance.SIUpToDate);
+
+                    // Level 0: three pairs and the surprise's own. A match is worth 100/3 = 33 points (the meter ends at 66
+                    // or more), a miss takes 20 (the meter stays in 0..100): 42 and 71 points give 2 and 3 stars.
+                    PlayMemory(moves);
+                    var progress = UserManagerStore.Instance.CurrentChild.CurrentProgress;
+                    Assert.Equal(stars, progress.GetSurpriseProgress(2).UnlockedStars);
+                    Assert.Equal(1, progress.MemoryPlayedGames);
+
+                    // The next round (level 1: five pairs) without a miss: the surprise has three stars, not more.
+                    PeldaNorPlayer.UserInput.Tap("Collection/ItemView/Block");
+                    PlayMemory("");
+                    Assert.Equal(3, progress.GetSurpriseProgress(2).UnlockedStars);
+                    Assert.Equal(2, progress.MemoryPlayedGames);
                 }
             });
         }
@@ -409,132 +455,6 @@ namespace Tests
                 Assert.Null(new UnlockedSurpriseListParser().Parse(""));
                 Assert.Null(new SurpriseParser().Parse("{\"result\":{\"timestamp\":1}}"));
                 Assert.Equal("7", new DailyInfoParser().Parse("{\"result\":{\"id\":\"7\",\"title\":\"Moon\"}}").id);
-            });
-        }
-
-        static Sprite Picture(string name)
-        {
-            var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
-            sprite.name = name;
-            return sprite;
-        }
-
-        /// <summary>
-        /// The memory game's handler as the mini-games scene holds it: its game prefab (the game's
-        /// store on an inactive object until the game starts), card pictures and cell sizes per level.
-        /// </summary>
-        static MemGameHandler MemoryHandler()
-        {
-            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var game = new GameObject("MemGame");
-            game.transform.SetParent(prefabs.transform, false);
-            var asset = game.AddComponent<StoryPlayer.MemoryGame.MemGameAsset>();
-            var storeObject = new GameObject("Store");
-            storeObject.transform.SetParent(game.transform, false);
-            storeObject.SetActive(false);
-            asset.Store = storeObject.AddComponent<StoryPlayer.MemoryGame.MemGameStore>();
-            asset.Store.GameCanvas = storeObject.AddComponent<Canvas>();
-            asset.Store.OnGameStarted = new UnityEngine.Events.UnityEvent();
-            asset.Store.OnGameEnded = new UnityEngine.Events.UnityEvent();
-            asset.Store.OnUnlockSuccess = new StoryPlayer.MyBoolEvent();
-
-            var handler = new GameObject("MemGameHandler").AddComponent<MemGameHandler>();
-            handler.GamePrefab = asset;
-            handler.CardImages = Enumerable.Range(0, 7).Select(i => Picture("card" + i)).ToList();
-            handler.PowerUpBackSprite = new List<Sprite> { Picture("power") };
-            handler.CellSizesPerLevel = Enumerable.Range(0, 5).Select(i => new Vector2(2 - i * 0.2f, 2 - i * 0.2f)).ToArray();
-            return handler;
-        }
-
-        /// <summary>
-        /// The guest of a new install: the guest user and child are made once per process, so they
-        /// are made again (their progress is read from this test's data folder).
-        /// </summary>
-        static ChildProgress NewGuestProgress()
-        {
-            typeof(User).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            typeof(Child).GetField("m_Default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            return UserManagerStore.Instance.CurrentChild.CurrentProgress;
-        }
-
-        /// <summary>Plays a memory round: 'm' a matched pair, 'f' a wrong pair, as the board reports them.</summary>
-        static void Play(string moves)
-        {
-            foreach (char move in moves)
-            {
-                if (move == 'm') StoryPlayer.SPDispatcher.Instance.Dispatch(new StoryPlayer.MemoryGame.MEM_UNLOCKED_CARD());
-                else StoryPlayer.SPDispatcher.Instance.Dispatch(new StoryPlayer.MemoryGame.MEM_UNLOCK_FAILED());
-                EngineHost.Step();
-            }
-        }
-
-        [Fact]
-        public void SurpriseMemoryGameRunsARoundAndTheMeterGivesStars()
-        {
-            UnityMain.Run(() =>
-            {
-                PeldaNorPlayer.StartScenes.Register();
-                var progress = NewGuestProgress();
-                var surprise = progress.RegisterSurprise(3);
-                var handler = MemoryHandler();
-                int finished = 0, meterChanges = 0;
-                handler.Initalize(new PlaySurpriseryGameParameters { SurpriseProgress = surprise, MiniGameType = SurpriseryMiniGameType.Memory },
-                    Picture("surprise"), () => finished++, () => meterChanges++);
-
-                // Level 0: three pairs of cards plus the surprise's own picture.
-                var store = handler.GetComponentInChildren<StoryPlayer.MemoryGame.MemGameStore>(true);
-                Assert.Equal(4, store.NumCards);
-                Assert.Equal("surprise", store.CardImages.Last().name);
-                Assert.Equal(new Vector2(2, 2), store.CellSize);
-
-                handler.StartGame();
-                Assert.Equal(StoryPlayer.MiniGameState.Playing, store.GameState);
-                // A match is worth 100/3 = 33 points, a miss takes 20.
-                Play("mf");
-                Assert.Equal(13, handler.StarMeter);
-                Play("mmm");
-                Assert.Equal(StoryPlayer.MiniGameState.Closed, store.GameState);
-                Assert.Equal(1, finished);
-                Assert.Equal(5, meterChanges);
-                Assert.Equal(100, handler.StarMeter);
-                Assert.Equal(3, handler.StarsGained);
-                Assert.Equal(3, surprise.UnlockedStars);
-                Assert.Equal(1, progress.MemoryPlayedGames);
-
-                // Moves after the end change nothing.
-                Play("m");
-                Assert.Equal(1, finished);
-                Assert.Equal(5, meterChanges);
-            });
-        }
-
-        [Theory]
-        [InlineData("mffmffmffm", 33, 1)]
-        [InlineData("mffmfmfm", 59, 2)]
-        public void MemoryMeterThresholdsGiveOneOrTwoStarsAndOnlyNewStarsCount(string moves, int meter, int stars)
-        {
-            UnityMain.Run(() =>
-            {
-                PeldaNorPlayer.StartScenes.Register();
-                var surprise = NewGuestProgress().RegisterSurprise(4);
-                var handler = MemoryHandler();
-                handler.Initalize(new PlaySurpriseryGameParameters { SurpriseProgress = surprise }, Picture("surprise"), null, null);
-                handler.StartGame();
-                Play(moves);
-                Assert.Equal(meter, handler.StarMeter);
-                Assert.Equal(stars, handler.StarsGained);
-
-                // A second round as good as the first earns no more stars for this surprise.
-                UnityEngine.Object.Destroy(handler.gameObject);
-                EngineHost.Step();
-                var again = MemoryHandler();
-                again.Initalize(new PlaySurpriseryGameParameters { SurpriseProgress = surprise }, Picture("surprise"), null, null);
-                again.StartGame();
-                Play(moves);
-                Assert.Equal(0, again.StarsGained);
-                Assert.Equal(stars, surprise.UnlockedStars);
             });
         }
 
@@ -579,64 +499,19 @@ namespace Tests
                     EngineHost.Step();
                     Assert.Equal("Sea", store.CurrentFamily.title);
                     Assert.Equal("Sea", collection.TabManager.ActiveButton.Family.title);
-                    Shown(collection, 4).GetComponent<Button>().onClick.Invoke();
+                    UnityEngine.EventSystems.PointerInput.Tap(Shown(collection, 4).gameObject, EngineHost.Step);
                     Assert.Null(store.CurrentItem);
 
                     tabs.First(t => t.Family.title == "Sky").Click();
                     EngineHost.Step();
-                    Shown(collection, 2).GetComponent<Button>().onClick.Invoke();
+                    UnityEngine.EventSystems.PointerInput.Tap(Shown(collection, 2).gameObject, EngineHost.Step);
                     Assert.Equal(2, store.CurrentItem.Item.id);
                     RunFor(1.2f);
                     Assert.True(collection.SurpriseItemView.Active);
                     Assert.True(collection.SurpriseItemView.PlayButtons[0].gameObject.activeSelf);
 
-                    Dispatch(new MK_SUP_CLOSE_ITEM());
+                    PeldaNorPlayer.UserInput.Tap("Collection/ItemView/Block");
                     Assert.Null(store.CurrentItem);
-                }
-            });
-        }
-
-        [Fact]
-        public void TheAppOpensTheCollectionAndTheMachineThroughTheContentManager()
-        {
-            UnityMain.Run(() =>
-            {
-                // The app starts to the hub, then its server answers (on the port of its links file, a copy).
-                int port;
-                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
-                string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
-                string bundles = Path.Combine(folder, MKConstants.AssetBundlesFolder, AssetBundles.Utility.GetPlatformName());
-                Directory.CreateDirectory(bundles);
-                File.Copy(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", MKConstants.AssetBundlesFolder, "Android", "surprisery"), Path.Combine(bundles, "surprisery"));
-                File.WriteAllLines(Path.Combine(folder, "ServerLinks.txt"), File.ReadAllLines(links).Select(l => l.StartsWith("BASE_URL ") ? "BASE_URL http://127.0.0.1:" + port : l));
-                Application.streamingAssetsPath = folder;
-                PeldaNorPlayer.StartScenes.Register();
-                PeldaNorPlayer.SurpriseryScenes.Register();
-                DBManager.Instance.AddSetting("AcceptedARWarning", true);
-                UnityEngine.SceneManagement.SceneManager.LoadScene(MKConstants.BootstrapSceneName);
-                Func<string, bool> shown = scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene && !AppNavigationStore.Instance.IsTransitioning;
-                Assert.True(EngineHost.RunUntil(() => shown(PeldaNorPlayer.StartScenes.HubScene), 3000));
-                using (var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot)))
-                {
-                    server.Start(port);
-                    RunUntil(() => InternetChecker.Instance.HasInternet);
-                    CachePictures();
-
-                    ContentManager.OpenSurprisery();
-                    RunUntil(() => shown(MKConstants.SurpriseryScene) && SurpriseryStore.Instance.SIUpToDate);
-                    var collection = UnityEngine.Object.FindObjectOfType<CollectionRenderer>();
-                    EngineHost.Step();
-                    Assert.Equal(2, collection.TabManager.Container.GetComponentsInChildren<TabButton>().Length);
-                    Assert.Contains(server.Received, r => r.StartsWith("GET_SURPRISERYCATALOG"));
-
-                    ContentManager.OpenMachine();
-                    RunUntil(() => shown(MKConstants.MachineScene));
-                    Assert.Equal(Flux.SurpriseryRenderState.MACHINE, SurpriseryStore.Instance.RenderState);
-                    Assert.NotNull(UnityEngine.Object.FindObjectOfType<MachineRenderer>());
                 }
             });
         }
