@@ -62,6 +62,19 @@ namespace Tests
             return SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning;
         }
 
+        /// <summary>The hub's video island (the sixth), tapped once the hub has the server's catalog.</summary>
+        static VideoStore OpenVideoIsland()
+        {
+            Assert.True(PlayUntil(() => HubNavigatorStore.Instance.Islands != null));
+            StartScenes.FinishCameraIntro();
+            Assert.True(EngineHost.RunUntil(() => HubNavigatorStore.IntroAlreadySeen, 600));
+            UserInput.Idle();
+            for (int i = 0; i < 6; i++) UserInput.Tap("Next");
+            UserInput.Tap("Island Place 6/Placeholder/Island(Clone)");
+            return WaitForService();
+        }
+
+        /// <summary>The onExit the hub gives a playlist it opens (a video item's, HubNavigatorStore); the content's Close, Exit or end calls it.</summary>
         static void BackToHub()
         {
             MKDispatcher.Instance.Dispatch(new MKOpenHub());
@@ -105,7 +118,7 @@ namespace Tests
 
         static void Tap(Button button)
         {
-            button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            PointerInput.Tap(button.gameObject, UserInput.Frame);
         }
 
         static T Find<T>(string path) where T : Component
@@ -129,27 +142,15 @@ namespace Tests
             return ids.Select(id => new ExternalVideoItem(id, "Video " + id, Link(id, lengthMs), false, true, false)).ToList();
         }
 
-        /// <summary>
-        /// The catalog the hub opens the service with: a video island whose categories hold
-        /// channels of videos. Category 1 holds channels 11 (videos 111-113) and 12 (video 121).
-        /// </summary>
+        /// <summary>A video island whose categories are empty.</summary>
         static VideoCatalog Catalog(int categories, out CatalogContainer island)
         {
             var items = new StringBuilder("{\"id\":1,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Videos\",\"title\":\"Videos\"}");
             var structure = new StringBuilder("{\"id\":1,\"referenceList\":[");
             for (int c = 1; c <= categories; c++)
             {
-                items.Append(",{\"id\":" + c * 1000 + ",\"itemType\":200,\"containerType\":30,\"englishTitle\":\"" + VideoScenes.Categories[(c - 1) % 6] + "\",\"title\":\"\"}");
-                structure.Append((c > 1 ? "," : "") + "{\"id\":" + c * 1000 + ",\"referenceList\":[");
-                if (c == 1)
-                {
-                    structure.Append("{\"id\":11,\"referenceList\":[{\"id\":111},{\"id\":112},{\"id\":113}]},{\"id\":12,\"referenceList\":[{\"id\":121}]}");
-                    items.Append(",{\"id\":11,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Bears\",\"title\":\"Bears\"}");
-                    items.Append(",{\"id\":12,\"itemType\":200,\"containerType\":10,\"englishTitle\":\"Trains\",\"title\":\"Trains\"}");
-                    foreach (var id in new[] { "111", "112", "113", "121" })
-                        items.Append(",{\"id\":" + id + ",\"itemType\":300,\"englishTitle\":\"Video " + id + "\",\"title\":\"Video " + id + "\",\"link\":\"" + Link(id, 2000) + "\"}");
-                }
-                structure.Append("]}");
+                items.Append(",{\"id\":" + c * 1000 + ",\"itemType\":200,\"containerType\":30,\"englishTitle\":\"" + VideoScenes.Categories[c - 1] + "\",\"title\":\"\"}");
+                structure.Append((c > 1 ? "," : "") + "{\"id\":" + c * 1000 + ",\"referenceList\":[]}");
             }
             structure.Append("]}");
             var catalog = new Catalog("{\"result\":{\"timestamp\":1,\"catalogitems\":[" + items + "],\"catalogstructure\":[" + structure + "]}}", null);
@@ -185,12 +186,10 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 using var app = StartApp();
-                CatalogContainer island;
-                var catalog = Catalog(6, out island);
-                AppServiceManager.OpenVideoService(catalog, island, BackToHub);
-                var store = WaitForService();
+                // Video 112 was watched to about half as a playlist and closed there.
+                float saved = WatchAndClose("1002", 0.5f);
+                var store = OpenVideoIsland();
                 Assert.Equal(VideoOpeningContext.CATALOG, store.CurrentContext);
-                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("112") { SeekTime = 0.5f } });
 
                 // One cell per category, named as the catalog names them; a tap lists its channels
                 // with their videos.
@@ -199,20 +198,20 @@ namespace Tests
                 Assert.Equal(VideoScenes.Categories, categories.Cast<Transform>().Select(c => c.name));
                 Tap(categories.GetChild(0).GetComponent<Button>());
                 var rows = Find<Transform>("Canvas/Main Menu/Channels").GetComponentsInChildren<NewVideoChannelCellRenderer>();
-                Assert.Equal(new[] { "Bears", "Trains" }, rows.Select(r => r.Item.EnglishTitle));
+                Assert.Equal(new[] { "Cartoons Channel" }, rows.Select(r => r.Item.EnglishTitle));
                 var tiles = rows[0].Content.GetComponentsInChildren<NewVideoItemCellRenderer>();
-                Assert.Equal(new[] { 111, 112, 113 }, tiles.Select(t => t.Item.ID));
+                Assert.Equal(new[] { 1001, 1002 }, tiles.Select(t => t.Item.ID));
 
-                // Selecting the channel lists its videos in the video carousel.
+                // Selecting the channel lists its videos in the video carousel (nothing in the code selects a channel row; its tap is empty).
                 rows[0].SetSelected(true);
                 Assert.Same(rows[0].Item, store.SelectedChannel);
-                Assert.Equal(3, Find<VideoItemsRenderer>("Canvas/Video Carousel").GetNumberOfCells(null));
+                Assert.Equal(2, Find<VideoItemsRenderer>("Canvas/Video Carousel").GetNumberOfCells(null));
 
                 // The second video plays from the position saved for it.
                 Tap(tiles[1].GetComponentInParent<Button>());
                 Assert.True(PlayUntil(() => Find<VideoSeekBarRenderer>("Canvas/Player UI/Timeline/Seek Bar").GetVideoIsReady()));
-                Assert.Equal("videos/112.m3u8", Player.m_strFileName);
-                Assert.InRange(Player.GetSeekBarValue(), 0.5f, 0.6f);
+                Assert.EndsWith("/files/videos/1002.m3u8", Player.m_strFileName);
+                Assert.InRange(Player.GetSeekBarValue(), saved, saved + 0.1f);
                 Assert.True(Find<VideoRenderer>("Player").IsPlaying);
 
                 // The player's stop button brings the catalog back; its exit button leaves to the hub.
@@ -221,6 +220,17 @@ namespace Tests
                 PointerInput.Tap(Find<Transform>("Canvas/Exit").gameObject, EngineHost.Step);
                 Assert.True(PlayUntil(InHub));
             });
+        }
+
+        /// <summary>Plays the video alone as a playlist (4 s long) to the given position, closes it and returns the position saved.</summary>
+        static float WatchAndClose(string id, float position)
+        {
+            AppServiceManager.OpenVideoServiceWithName(Playlist(4000, id), "Cartoons", false, BackToHub);
+            WaitForService();
+            Assert.True(PlayUntil(() => Player.GetSeekBarValue() >= position));
+            Tap(Find<Button>("Canvas/Close"));
+            Assert.True(PlayUntil(InHub));
+            return SavedProgress().GetProgress(id).SeekTime;
         }
 
         static VideoContentDatabase SavedProgress()
@@ -250,22 +260,17 @@ namespace Tests
                 var progress = SavedProgress().GetProgress("p1");
                 Assert.InRange(progress.SeekTime, 0.05f, 0.9f);
                 Assert.InRange(progress.WatchedTime, 400, 4500);
-            });
-        }
 
-        [Fact]
-        public void SavedProgressAddsTheWatchedTimeAndKeepsTheLastPosition()
-        {
-            UnityMain.Run(() =>
-            {
-                using var app = StartApp();
-                AppServiceManager.OpenVideoServiceWithName(Playlist(5000, "w1"), "Cartoons", false, BackToHub);
+                // Watching it again adds the watched time and keeps the last position.
+                float seek = progress.SeekTime, watched = progress.WatchedTime;
+                AppServiceManager.OpenVideoServiceWithName(Playlist(5000, "p1"), "Cartoons", false, BackToHub);
                 WaitForService();
-                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("w1") { SeekTime = 0.3f, WatchedTime = 30 } });
-                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("w1") { SeekTime = 0.6f, WatchedTime = 20 } });
-                var progress = SavedProgress().GetProgress("w1");
-                Assert.Equal(0.6f, progress.SeekTime);
-                Assert.Equal(50, progress.WatchedTime);
+                Assert.True(PlayUntil(() => Player.GetSeekBarValue() > seek + 0.1f));
+                Tap(Find<Button>("Canvas/Close"));
+                Assert.True(PlayUntil(InHub));
+                progress = SavedProgress().GetProgress("p1");
+                Assert.True(progress.SeekTime > seek + 0.1f);
+                Assert.InRange(progress.WatchedTime - watched, 400, 4500);
             });
         }
 
@@ -336,15 +341,15 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 using var app = StartApp();
-                CatalogContainer island;
-                var catalog = Catalog(6, out island);
-                AppServiceManager.OpenVideoService(catalog, island, BackToHub);
-                var store = WaitForService();
-                MKDispatcher.Instance.Dispatch(new SaveVideoProgressAction { Progress = new VideoProgress("111") { SeekTime = 0.97f } });
-                var channel = (CatalogContainer)((CatalogContainer)island.CatalogItems[0]).CatalogItems[0];
-                MKDispatcher.Instance.Dispatch(new OpenSelectedVideoChannelAction { SelectedItem = channel });
-                MKDispatcher.Instance.Dispatch(new OpenSelectedVideoAction { Item = (CatalogVideo)channel.CatalogItems[0] });
+                // Video 111 was watched to nearly its end as a playlist.
+                Assert.True(WatchAndClose("1001", 0.96f) >= 0.95f);
+                var store = OpenVideoIsland();
                 var events = Observe(store);
+                var categories = Find<Transform>("Canvas/Main Menu/Categories");
+                Assert.True(EngineHost.RunUntil(() => categories.childCount == 6, 100));
+                Tap(categories.GetChild(0).GetComponent<Button>());
+                var tiles = Find<Transform>("Canvas/Main Menu/Channels").GetComponentsInChildren<NewVideoItemCellRenderer>();
+                Tap(tiles.First(t => t.Item.ID == 1001).GetComponentInParent<Button>());
                 Assert.True(PlayUntil(() => events.OfType<VideoPlayerReadyEvent>().Any()));
                 Assert.Equal(0f, events.OfType<VideoPlayerReadyEvent>().Single().SeekTime);
                 Assert.True(Player.GetSeekBarValue() < 0.5f);
