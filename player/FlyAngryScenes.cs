@@ -272,8 +272,8 @@ namespace PeldaNorPlayer
         /// <summary>
         /// The game scene: the round store (with its audio source, the prefab list and the
         /// portrait list, a team area prefab of three sling slots and a special one that holds the
-        /// team selection screen, the slingshot prefab), the camera that follows the bird, the UI
-        /// camera, and the chunk manager that builds the started level.
+        /// team selection screen, the slingshot prefab), the camera that follows the bird (its
+        /// checkpoint flag), the UI camera, the HUD and the chunk manager that builds the started level.
         /// </summary>
         public static FlyAngryStore Game()
         {
@@ -299,6 +299,7 @@ namespace PeldaNorPlayer
             cam.AddComponent<SmoothFollow>();
             store.CamHandler = cam.AddComponent<CameraHandler>();
             store.CamHandler.FadeImage = new GameObject("Fade").AddComponent<Image>();
+            store.CamHandler.CheckpointFlagPS = Child(cam, "CheckpointFlag").AddComponent<ParticleSystem>();
             store.UICamera = new GameObject("UICamera").AddComponent<Camera>();
             store.TeamAreaPrefab = team;
             store.SlingshotPrefab = Slingshot(prefabs);
@@ -307,6 +308,7 @@ namespace PeldaNorPlayer
             foreach (FlierType type in System.Enum.GetValues(typeof(FlierType)))
                 store.FlierPortraitDB.FList[type] = new FlierPortraitData();
             go.SetActive(true);
+            Hud(store);
 
             var level = FlyAngryConfigurationStore.Instance.LevelParameters;
             var chunks = new GameObject("Chunks");
@@ -316,6 +318,75 @@ namespace PeldaNorPlayer
             manager.ViewMinLength = 1500;
             chunks.SetActive(true);
             return store;
+        }
+
+        /// <summary>
+        /// The HUD: the top bar (the team's slots, the power bar with its power button, the back
+        /// button), the path view's progress handle, the checkpoint text, the bonus icon, the
+        /// power overlay, the starting blocker, the power tip and the toy bonus box (the fill-bar
+        /// bonuses, their icons shown).
+        /// </summary>
+        static UIRenderer Hud(FlyAngryStore store)
+        {
+            var go = new GameObject("UI");
+            go.SetActive(false);
+            go.AddComponent<Canvas>();
+            var ui = go.AddComponent<UIRenderer>();
+            ui.Root = Child(go, "Root");
+            ui.Top = Child(ui.Root, "Top");
+            ui.SlotControl = Child(ui.Top, "Slots").AddComponent<GameSlotControl>();
+            ui.SlotControl.PortraitDB = store.FlierPortraitDB;
+            ui.SlotControl.GrayScaleMat = new Material((Shader)null);
+            for (int i = 0; i < 4; i++)
+                Child(Child(ui.SlotControl.gameObject, "Slot" + i), "Portrait").AddComponent<Image>();
+            var bar = Child(ui.Top, "PowerBar");
+            ui.PowerBar = bar.AddComponent<PowerBarControler>();
+            ui.PowerBar.PowerbarAnimator = ui.PowerbarAnimator = bar.AddComponent<Animator>();
+            ui.PowerBar.MainBarImage = Child(bar, "Main").AddComponent<Image>();
+            ui.PowerBar.TargetBarImage = Child(bar, "Target").AddComponent<Image>();
+            ui.BoostFwdCDImage = Child(bar, "Cooldown").AddComponent<Image>();
+            ui.CDAnimator = ui.BoostFwdCDImage.gameObject.AddComponent<Animator>();
+            ui.PowerBar.PowerButton = Child(bar, "Power");
+            ui.PowerBar.PowerButton.SetActive(false);
+            Button(ui.PowerBar.PowerButton, ui, "UsePower");
+            Button(Child(ui.Top, "Back"), ui, "GoBack");
+            ui.PathView = Child(ui.Root, "PathView");
+            ui.ProgressHandleImage = Child(ui.PathView, "Handle").AddComponent<Image>();
+            ui.CheckpointText = Child(ui.Root, "Checkpoint").AddComponent<Text>();
+            ui.BonusImage = Child(ui.Root, "Bonus").AddComponent<Image>();
+            ui.OverlayControl = Child(go, "Overlay").AddComponent<PowerOverlayControl>();
+            ui.OverlayControl.gameObject.AddComponent<Image>();
+            ui.RedPowerColor = Color.red;
+            ui.ChuckPowerColor = Color.yellow;
+            ui.TerrencePowerColor = new Color(0.5f, 0, 0);
+            ui.StartingBlocker = Child(go, "Blocker");
+
+            var tip = Child(go, "PowerTip");
+            ui.PowerOnboarding = tip.AddComponent<PowerOnboardingControl>();
+            var popup = Child(tip, "Popup");
+            ui.PowerOnboarding.OnboardingMessage = Child(popup, "Message").AddComponent<Text>();
+            ui.PowerOnboarding.OnboardingImage = Child(popup, "Image").AddComponent<Image>();
+            ui.PowerOnboarding.ImageList = new PowerOnboardingControl.BirdPrefabDictionary();
+            foreach (FlierType type in System.Enum.GetValues(typeof(FlierType)))
+                ui.PowerOnboarding.ImageList[type] = new PowerOnboardingControl.OnboardingBirdPowerInfo();
+            Button(Child(popup, "Close"), ui.PowerOnboarding, "Close");
+            Gather(popup);
+
+            var box = Child(go, "ToyBonus");
+            box.AddComponent<AudioSource>();
+            var bonus = ui.ToyBonusHandler = box.AddComponent<ToyBonusHandler>();
+            bonus.Root = Child(box, "Root");
+            bonus.BonuInfoText = Child(bonus.Root, "Info").AddComponent<TMPro.TextMeshPro>();
+            Button(Child(bonus.Root, "Close"), bonus, "Close");
+            bonus.BoxAnimator = Child(box, "Box").AddComponent<Animator>();
+            bonus.BonusImageRenderer = Child(bonus.BoxAnimator.gameObject, "Bonus").AddComponent<SkinnedMeshRenderer>();
+            bonus.BonusImageRenderer.materials = new[] { new Material((Shader)null) };
+            bonus.BonusListing = ScriptableObject.CreateInstance<BonusListing>();
+            ui.ValidUIBonus = new List<ToyBonusType> { ToyBonusType.FillBar50, ToyBonusType.FillBar75, ToyBonusType.FillBar100 };
+            foreach (var type in ui.ValidUIBonus)
+                bonus.BonusListing.ToyInfoList[type] = new ToyBonusInfo { Weight = 1, Image = new Texture2D(2, 2) };
+            go.SetActive(true);
+            return ui;
         }
 
         /// <summary>

@@ -95,6 +95,14 @@ namespace Tests
             return store.CurrentBird;
         }
 
+        /// <summary>An egg fills the power bar (the egg reports itself); the HUD's power button shows and is tapped.</summary>
+        static void UsePower(FlyAngryStore store)
+        {
+            ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = store.PowerCap });
+            Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PowerBarControler>().PowerButton.activeSelf, 300));
+            UserInput.Tap("UI/Root/Top/PowerBar/Power");
+        }
+
         [Fact]
         public void TheHubOpensTheStartMenuAndTheFirstLevelPinOpensTheGame()
         {
@@ -378,15 +386,14 @@ namespace Tests
                 var config = FlyAngryConfigurationStore.Instance;
                 Launch(store);
 
-                // The HUD's power button (UIRenderer.UsePower, the bird's OnDoubleTap) and the tip's close button
-                // (PowerOnboardingControl.Close) send these; the player's game scene holds no HUD (UIRenderer) yet.
-                ABDispatcher.Instance.Dispatch(new PowerActivated());
+                UsePower(store);
                 Assert.Equal(1, config.PersistentData.GetPowerOnboardingCount(FlierType.Red).Key);
                 Assert.True(TimeManager.Instance.Paused);
-                ABDispatcher.Instance.Dispatch(new PowerOnBoardingClosed());
+                UserInput.Tap("UI/PowerTip/Popup/Close");
                 Assert.False(TimeManager.Instance.Paused);
 
-                ABDispatcher.Instance.Dispatch(new PowerUsed());
+                // The red bird's power drains the bar.
+                Assert.True(EngineHost.RunUntil(() => store.PowerLevel == 0, 600));
                 Assert.Equal(1, config.PersistentData.GetPowerOnboardingCount(FlierType.Red).Key);
                 Assert.False(TimeManager.Instance.Paused);
                 Assert.Equal(0, store.PowerLevel);
@@ -395,7 +402,7 @@ namespace Tests
                 ABDispatcher.Instance.Dispatch(new ProcessCrash());
                 Assert.True(EngineHost.RunUntil(() => store.State == GameState.Aiming, 200));
                 Assert.Equal(FlierType.Yellow, Launch(store).FlierType);
-                ABDispatcher.Instance.Dispatch(new PowerActivated());
+                UsePower(store);
                 Assert.False(TimeManager.Instance.Paused);
                 Assert.Equal(3, config.PersistentData.GetPowerOnboardingCount(FlierType.Yellow).Key);
 
@@ -414,12 +421,13 @@ namespace Tests
                 var seen = new Observer();
                 store.RegisterObserver(seen);
 
-                // The toy's three contact points on the screen (PhysicalToyInterface), a device, not a button; the bonus
-                // box's close (ToyBonusHandler.Close) sends ToyBonusUsed, in the HUD the player's game scene lacks yet.
+                // The toy's three contact points on the screen (PhysicalToyInterface), a device, not a button. The
+                // HUD's bonus box draws its bonus (the seed picks the half bar) and is closed once shown.
+                Random.InitState(4);
                 ABDispatcher.Instance.Dispatch(new ToyDetected());
                 Assert.True(((ToyUsedEvent)seen.Seen.FindLast(e => e is ToyUsedEvent)).IsEnabled);
-
-                ABDispatcher.Instance.Dispatch(new ToyBonusUsed { BonusType = ToyBonusType.FillBar50 });
+                EngineHost.Run(90);
+                UserInput.Tap("UI/ToyBonus/Root/Close");
                 Assert.Equal(store.PowerCap / 2, store.PowerLevel);
                 Assert.Equal(ToyBonusType.FillBar50, config.CurrentGameInfo.UnlockedBonus);
 
