@@ -344,6 +344,7 @@ namespace PeldaNorPlayer
             ui.PowerBar.PowerbarAnimator = ui.PowerbarAnimator = bar.AddComponent<Animator>();
             ui.PowerBar.MainBarImage = Child(bar, "Main").AddComponent<Image>();
             ui.PowerBar.TargetBarImage = Child(bar, "Target").AddComponent<Image>();
+            ui.PowerBar.MainBarImage.fillAmount = ui.PowerBar.TargetBarImage.fillAmount = 0;
             ui.BoostFwdCDImage = Child(bar, "Cooldown").AddComponent<Image>();
             ui.CDAnimator = ui.BoostFwdCDImage.gameObject.AddComponent<Animator>();
             ui.PowerBar.PowerButton = Child(bar, "Power");
