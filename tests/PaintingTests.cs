@@ -94,12 +94,7 @@ namespace Tests
 
         static Color Canvas(MPPaintingRenderer p, int x, int y)
         {
-            var rt = (RenderTexture)p.GetComponent<Renderer>().material.mainTexture;
-            var t = new Texture2D(rt.width, rt.height);
-            RenderTexture.active = rt;
-            t.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
-            RenderTexture.active = null;
-            return t.GetPixel(x, y);
+            return Pixel((RenderTexture)p.GetComponent<Renderer>().material.mainTexture, x, y);
         }
 
         [Fact]
