@@ -34,6 +34,22 @@ namespace PeldaNorPlayer
                 if (box == null) continue;
                 Fill(box.SliderControl, 1);
                 Fill(box.GenderControl, 1);
+                box.GenderControl.MaleButton.group = box.GenderControl.FemaleButton.group = box.GenderControl.TGroup;
+                // The date pickers' year, month and day, and the country picker: looping lists five rows high.
+                if (box.CountryPicker.GetComponent<ScrollRect>() == null) box.CountryPicker.gameObject.AddComponent<ScrollRect>();
+                foreach (var picker in new Component[] { box.DatePicker, box.DatePickerUS, box.CountryPicker })
+                {
+                    Fill(picker, 3);
+                    // A later visit gives the cell prefab again (the scene's prefab holder has gone).
+                    foreach (var numbers in picker.GetComponentsInChildren<NumberScrollPicker>(true))
+                        Fill(numbers, 2);
+                    foreach (var scroller in picker.GetComponentsInChildren<EnhancedScroller>(true))
+                    {
+                        scroller.scrollDirection = EnhancedScroller.ScrollDirectionEnum.Vertical;
+                        scroller.Loop = true;
+                        ((RectTransform)scroller.transform).sizeDelta = new Vector2(300f, 200f);
+                    }
+                }
             }
 
             var root = new GameObject("UserManager");
@@ -110,6 +126,7 @@ namespace PeldaNorPlayer
             var settings = root.GetComponentInChildren<SettingsRenderer>(true);
             foreach (var method in new[] { "SetBirthday", "SetGender", "SetCountry", "SetStorage" })
                 Tapped(settings.Placeholder.transform, method, settings, method);
+            Wire(settings.AllowNotifField.gameObject.AddComponent<Button>(), settings.AllowNotifField, "OnClick");
 
             var register = root.GetComponentInChildren<RegisterRenderer>(true);
             foreach (var part in new Component[] { register.InputPanel, register.TermsPanel, register.RegistrationSuccessPanel, register.CloseRegisterButton })

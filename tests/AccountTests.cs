@@ -380,8 +380,16 @@ namespace Tests
                 UserInput.Type("SettingsRenderer/Placeholder/NameField Row/NameField", "Edna");
                 Assert.Equal(SectionStatus.Changed, Store.SectionStatus);
                 UserInput.Tap("SettingsRenderer/Placeholder/SetGender");
-                UserInput.Tap("GenderPicker/MaleButton Row/MaleButton");
+                UserInput.Tap("GenderPicker/FemaleButton Row/FemaleButton");
                 PressOk();
+                // The pickers open on the account's birthday (1985-11-05) and country (Spain, the third by name); a tap centres a row.
+                UserInput.Tap("SettingsRenderer/Placeholder/SetBirthday");
+                UserInput.Tap("DatePicker/YearPicker Row/YearPicker/Container/Cell 60/Button Row/Button");
+                PressOk();
+                UserInput.Tap("SettingsRenderer/Placeholder/SetCountry");
+                UserInput.Tap("CountryPicker/Container/Cell 3/Button Row/Button");
+                PressOk();
+                UserInput.Tap("SettingsRenderer/Placeholder/AllowNotifField Row/AllowNotifField");
                 UserInput.Tap("SettingsRenderer/Placeholder/SetStorage");
                 MessageBox.Instance.SliderControl.Slider.value = 300;
                 PressOk();
@@ -394,9 +402,11 @@ namespace Tests
 
                 Assert.Equal(SectionStatus.OK, Store.SectionStatus);
                 Assert.Equal("Edna", DBManager.Instance.GetUser("ed@mail.test").FirstName);
-                Assert.Contains(server.Received, r => r.StartsWith("UPDATE_SETTINGS") && r.Contains("\"firstname\": \"Edna\"") && r.Contains("\"gender\": \"M\""));
+                Assert.Contains(server.Received, r => r.StartsWith("UPDATE_SETTINGS") && r.Contains("\"firstname\": \"Edna\"") && r.Contains("\"gender\": \"F\"")
+                    && r.Contains("\"date_of_birth\": 531532800,") && r.Contains("\"country\": \"526152\""));
                 Assert.Equal(300, PeldaNor.Cache.CacheManager.Instance.GetStorage());
-                Assert.Contains(server.Received, r => r.StartsWith("UPDATE_NOTIFICATIONS"));
+                Assert.Contains(server.Received, r => r.StartsWith("UPDATE_NOTIFICATIONS") && r.Contains("\"mk_events\": 0"));
+                Assert.False(DBManager.Instance.GetUser("ed@mail.test").AllowNotifications);
 
                 // Child play time, set on its screen, is saved before leaving it.
                 UserInput.Tap("MenubarRenderer/Placeholder/ShowChildSettings");

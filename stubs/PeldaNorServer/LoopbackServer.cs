@@ -14,7 +14,8 @@ namespace PeldaNorServer
 {
     /// <summary>
     /// Keeps devices, sessions, users (registered by REGISTER, logged in by email and MD5 password),
-    /// their children, settings, notifications, unlocked surprises and used QR codes in memory;
+    /// their children, settings, notifications, unlocked surprises and used QR codes (in a records file when it
+    /// has one, LoopbackServer.Records.cs);
     /// serves the country, avatar, catalog, content, planet, surprise, terms and about replies from
     /// data/*.json, and the files of data/files. Replies carry {"result": ...}; an unknown address gets
     /// 404, a missing or wrong token 401.
@@ -56,10 +57,15 @@ namespace PeldaNorServer
 
         public string BaseUrl { get; private set; }
 
-        /// <summary>Reads the endpoint addresses from the app's links file; the data files lie in dataFolder.</summary>
-        public LoopbackServer(string linksFile, string dataFolder)
+        /// <summary>
+        /// Reads the endpoint addresses from the app's links file; the data files lie in dataFolder; the records
+        /// (accounts, children, ids, devices, sessions) are kept in recordsFile across starts (none: in memory only).
+        /// </summary>
+        public LoopbackServer(string linksFile, string dataFolder, string recordsFile = null)
         {
             m_DataFolder = dataFolder;
+            m_RecordsFile = recordsFile;
+            LoadRecords();
             foreach (var raw in File.ReadAllLines(linksFile))
             {
                 var line = raw.Trim();
@@ -78,7 +84,8 @@ namespace PeldaNorServer
         public static LoopbackServer StartForApp(string projectRoot, string streamingFolder)
         {
             string assets = Path.Combine(projectRoot, "001_PeldaNor", "StreamingAssets");
-            var server = new LoopbackServer(Path.Combine(assets, "ServerLinks.txt"), DefaultDataFolder(projectRoot));
+            var server = new LoopbackServer(Path.Combine(assets, "ServerLinks.txt"), DefaultDataFolder(projectRoot),
+                Path.Combine(Path.GetDirectoryName(Path.GetFullPath(streamingFolder)), "ServerRecords.json"));
             server.Start();
             foreach (var file in Directory.GetFiles(assets, "*", SearchOption.AllDirectories))
             {
@@ -160,6 +167,8 @@ namespace PeldaNorServer
                 {
                     lock (receivedList) receivedList.Add(endpoint + " " + request.Token + " " + body);
                     code = Handle(request, out reply);
+                    reply = reply?.Replace("{base}", BaseUrl);
+                    SaveRecords();
                 }
             }
             catch (Exception e)
@@ -252,7 +261,7 @@ namespace PeldaNorServer
                 if (string.IsNullOrEmpty(r.Token)) { reply = Error("no token"); return 401; }
                 // The footprint reply is read without the result wrapper; -1 means no code waits.
                 reply = r.Endpoint == "GET_IP_ADDRESS"
-                    ? Result(new JsonObject { ["ip_address"] = "127.0.0.1", ["country_code"] = "US" })
+                    ? Result(new JsonObject { ["ip_address"] = "127.0.0.1", ["country_code"] = Country })
                     : new JsonObject { ["qr_code"] = "-1" }.ToJsonString();
                 return 200;
             }
@@ -386,6 +395,7 @@ namespace PeldaNorServer
                     if (json["name"] != null && account.Children.Any(c => c != child && (string)c["name"] == (string)json["name"])) { reply = Error("duplicate child"); return DuplicateChild; }
                     // The body's "id" is the avatar picture, not the child; the birthday is kept as the text the avatar settings carry.
                     foreach (var pair in json) if (pair.Key != "id") child[pair.Key] = pair.Key == "date_of_birth" ? JsonValue.Create(pair.Value?.ToString()) : pair.Value?.DeepClone();
+                    if (json["id"] != null) SetPicture(child, json["id"].ToString());
                     reply = Result(child.DeepClone());
                     return 200;
                 case "DELETE_AVATAR":
@@ -455,13 +465,33 @@ namespace PeldaNorServer
 
         JsonObject NewChild(string name, string avatarId)
         {
-            return new JsonObject
+            var child = new JsonObject
             {
                 ["id"] = m_NextId++, ["name"] = name, ["image"] = "", ["one_eye_image"] = "", ["eye_closed_image"] = "", ["image_diary"] = "",
                 ["gender"] = "", ["date_of_birth"] = "", ["skin"] = avatarId, ["type"] = avatarId, ["avatar_locked"] = false,
                 ["use_generics_settings"] = true, ["isKinderino"] = false, ["stars"] = 0,
                 ["unlocked_drawings"] = new JsonArray(), ["unlocked_avatars"] = new JsonArray()
             };
+            SetPicture(child, avatarId);
+            return child;
+        }
+
+        /// <summary>
+        /// The child's avatar picture: its id, and its images from data/avatars.json (the portrait is the entry's
+        /// thumb; the closed-eye and wink images are the next two numbers, as the app names them), kept with
+        /// "{base}" for the server's address, which every reply fills in.
+        /// </summary>
+        void SetPicture(JsonObject child, string avatarId)
+        {
+            var avatar = (JsonNode.Parse(File.ReadAllText(Path.Combine(m_DataFolder, "avatars.json")))["result"]["avatars"] as JsonArray).FirstOrDefault(a => a["avatar_id"].ToString() == avatarId);
+            if (avatar == null) return;
+            child["skin"] = avatarId;
+            child["type"] = avatarId;
+            var portrait = (string)avatar["thumb"];
+            var number = System.Text.RegularExpressions.Regex.Match(portrait, @"(\d+)\.png").Groups[1].Value;
+            child["image"] = portrait;
+            child["eye_closed_image"] = portrait.Replace(number + ".png", (int.Parse(number) + 1) + ".png");
+            child["one_eye_image"] = portrait.Replace(number + ".png", (int.Parse(number) + 2) + ".png");
         }
 
         static JsonObject UserInfo(Account account)

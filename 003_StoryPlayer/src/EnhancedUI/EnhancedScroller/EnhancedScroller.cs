@@ -222,7 +222,7 @@ namespace StoryPlayer.EnhancedUI.EnhancedScroller
 
 			float start = loop && _numberOfData > 0 ? _cellOffsets[_numberOfData] - PaddingStart : 0f;
 			_scrollPosition = -1f;
-			SetScrollPosition(start + scrollPositionFactor * (loop ? _cellOffsets[_numberOfData] - PaddingStart : ScrollSize));
+			SetScrollPosition(start + scrollPositionFactor * (loop && _numberOfData > 0 ? _cellOffsets[_numberOfData] - PaddingStart : ScrollSize));
 		}
 
 		/// <summary>
