@@ -24,11 +24,14 @@ namespace Tests
     {
         static UserManagerStore Store { get { return UserManagerStore.Instance; } }
 
-        /// <summary>Starts the server on a free port and points a copy of the links file at it.</summary>
+        /// <summary>
+        /// Starts the server on a free port, its records kept in the test's data folder, and points a copy of
+        /// the links file at it.
+        /// </summary>
         static LoopbackServer StartServer()
         {
             string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
-            var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+            var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot), Path.Combine(Application.persistentDataPath, "ServerRecords.json"));
             server.Start();
             string folder = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             Directory.CreateDirectory(folder);
@@ -293,10 +296,21 @@ namespace Tests
                 RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarEdit && Store.ChildEdit == mia);
                 RunUntil(() => edit.AvatarScroller.SelectedAvatarInfo != null);
                 UserInput.Type("AvatarEditRenderer/Placeholder/NameField Row/NameField", "Maya");
+                // Another free picture: the server keeps it, so the next sync (the user manager opened again) leaves it.
+                AvatarListCell other = null;
+                RunUntil(() => (other = Object.FindObjectsOfType<AvatarListCell>().FirstOrDefault(c => c.isActiveAndEnabled && c.AvatarInfo != null
+                    && mia.CurrentProgress.IsAvatarUnlocked(c.AvatarInfo) && c.AvatarInfo.AvatarPortrait != mia.Avatar.ImgPortrait)) != null);
+                UnityEngine.EventSystems.PointerInput.Tap(other.Button.gameObject, EngineHost.Step);
+                UserInput.Idle();
                 UserInput.Tap("AvatarEditRenderer/Placeholder/ApplyChanges");
                 RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarList);
                 Assert.Equal("Maya", mia.Avatar.Name);
                 Assert.Contains(server.Received, r => r.StartsWith("UPDATE_AVATAR") && r.Contains("Maya"));
+                UserInput.Back();
+                RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
+                UserInput.Idle();
+                OpenUserManager(UserManagerRenderState.AvatarList);
+                Assert.Equal(other.AvatarInfo.AvatarPortrait, Store.CurrentUser.Children.Values.Single(c => c.Avatar.Name == "Maya").Avatar.ImgPortrait);
 
                 // Deleting asks for the parent's password; a wrong one deletes nothing.
                 UserInput.Tap("AvatarListRenderer/Placeholder/DeleteMode");
@@ -417,6 +431,37 @@ namespace Tests
                 RunUntil(() => Store.RenderState == UserManagerRenderState.About);
                 Assert.Equal(90, DBManager.Instance.GetUser("ed@mail.test").MaxChildTime);
                 Assert.Contains(server.Received, r => r.StartsWith("SET_CHILD_SETTINGS") && r.Contains("\"hours_per_day\":90"));
+            });
+        }
+
+        [Fact]
+        public void AfterTheServersRestartItsRecordsSyncAndLogInTheSameAccount()
+        {
+            Run(server =>
+            {
+                LoggedIn("flo@mail.test", "Leo");
+                var ids = Store.CurrentUser.Children.Keys.ToList();
+                int port = new Uri(server.BaseUrl).Port;
+                server.Stop();
+                string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+                using (var next = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot), Path.Combine(Application.persistentDataPath, "ServerRecords.json")))
+                {
+                    next.Start(port);
+                    // The sync with the kept token: the same children, with the same ids.
+                    UserInput.Back();
+                    RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
+                    UserInput.Idle();
+                    OpenUserManager(UserManagerRenderState.AvatarList);
+                    Assert.Equal(SyncResult.OK, Store.SyncResult);
+                    Assert.Equal(ids, Store.CurrentUser.Children.Keys.ToList());
+                    // Logged out, the same email and password log in again.
+                    UserInput.Tap("MenubarRenderer/Placeholder/LogoutButton");
+                    PressOk();
+                    RunUntil(() => Store.CurrentUser.IsGuest && SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
+                    UserInput.Idle();
+                    Login("flo@mail.test", "secret1");
+                    Assert.Equal(ids, Store.CurrentUser.Children.Keys.ToList());
+                }
             });
         }
 

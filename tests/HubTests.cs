@@ -347,6 +347,28 @@ namespace Tests
         }
 
         [Fact]
+        public void OutsideTheUSTheThirdSessionShowsTheAppRater()
+        {
+            UnityMain.Run(() =>
+            {
+                // The server's address look-up answers a Spanish address.
+                string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+                using (var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot)) { Country = "ES" })
+                {
+                    server.Start();
+                    baseUrl = server.BaseUrl;
+                    foreach (var flag in new[] { "FIRST_HUB_VISIT", "RATER_FIRST_TIME" })
+                        typeof(HubUIAppExtraPanelsRenderer).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+                    DBManager.Instance.AddSetting("number_of_sessions", 2);
+                    var hub = StartHub();
+                    Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(1); return hub.CurrentHubScreenState == HubScreenState.AppRater; }, 600));
+                    UserInput.Tap("AppRater(Clone)/Root/Later");
+                    Assert.Equal(HubScreenState.None, hub.CurrentHubScreenState);
+                }
+            });
+        }
+
+        [Fact]
         public void ATapOnTheMascotStartsTheBubbleGameWhosePopsAddPowerUntilItIsClosed()
         {
             UnityMain.Run(() =>

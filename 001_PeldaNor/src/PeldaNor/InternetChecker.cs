@@ -7,7 +7,7 @@ namespace PeldaNor
     /// <summary>
     /// Tells whether the app's server can be reached: once started it asks the server for the
     /// device's address every few seconds and dispatches MKInternetAvailabilityChanged whenever
-    /// the answer changes. The reply's country code is the country the device is in.
+    /// the answer changes. The reply's country code is the country the device is in (the guest's, MK_USR_UPD_GUEST_COUNTRY).
     /// </summary>
     public class InternetChecker : UnitySingleton<InternetChecker>
     {
@@ -50,6 +50,9 @@ namespace PeldaNor
                     if (!string.IsNullOrEmpty(country))
                     {
                         CountryCode = country;
+                        // The guest takes the country of its address when it is another than the one it has.
+                        if (!country.Equals(User.Default.Locale.CountryCode, System.StringComparison.OrdinalIgnoreCase))
+                            FluxDispatcher<MKDispatcher>.Instance.Dispatch(new MK_USR_UPD_GUEST_COUNTRY { CountryCode = country });
                     }
                 }
 
