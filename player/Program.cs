@@ -46,6 +46,7 @@ namespace PeldaNorPlayer
                 EngineHost.Step();
                 // The frames take time, as on the device, while the server's replies arrive.
                 System.Threading.Thread.Sleep(1);
+                UserInput.PrintMessageBox();
 
                 // The user reads the box for a moment, then taps OK.
                 var box = StartScenes.ShownMessageBox();
@@ -59,7 +60,6 @@ namespace PeldaNorPlayer
                 }
                 else if (frame == boxShownAt + 10)
                 {
-                    Console.WriteLine("[Player] message box \"" + box.TextTitle.text + "\": " + box.TextMessage.text);
                     Console.WriteLine("[Player] tapping OK");
                     StartScenes.PressOk(box);
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using PeldaNor;
@@ -13,8 +14,9 @@ namespace PeldaNorPlayer
 {
     /// <summary>
     /// The user's input, one command a line, as the device hands it to the app: a tap, a drag, typed text, the
-    /// back key, the camera's image, a wait and a list of what takes a tap. After each command the frames run
-    /// until the app is idle.
+    /// back key, the camera's image, an opened link, a wait and a list of what takes a tap. After each command the
+    /// frames run until the app is idle. The second and later of same-named siblings are named Name[2], Name[3], ...
+    /// in a path.
     /// </summary>
     public static class UserInput
     {
@@ -32,11 +34,15 @@ namespace PeldaNorPlayer
                     case "": return true;
                     case "tap": Tap(string.Join(" ", words.Skip(1))); break;
                     case "drag":
-                        Drag(string.Join(" ", words.Skip(1).Take(words.Length - 5)), Number(words, 4), Number(words, 3), Number(words, 2), Number(words, 1));
+                        // The path, then the points: the trailing numbers, in pairs.
+                        int numbers = words.Skip(1).Reverse().TakeWhile(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out _)).Count() / 2 * 2;
+                        var points = Enumerable.Range(0, numbers / 2).Select(i => new Vector2(Number(words, numbers - 2 * i), Number(words, numbers - 2 * i - 1))).ToArray();
+                        Drag(string.Join(" ", words.Skip(1).Take(words.Length - 1 - numbers)), points);
                         break;
                     case "type": Type(words[1], string.Join(" ", words.Skip(2))); break;
                     case "back": Back(); break;
                     case "camera": Camera(string.Join(" ", words.Skip(1))); break;
+                    case "link": Link(string.Join(" ", words.Skip(1))); break;
                     case "wait": Frames(int.Parse(words[1])); break;
                     case "list": foreach (var path in List()) Console.WriteLine("[Player]   " + path); return true;
                     default: Console.WriteLine("[Player] unknown command '" + command + "'"); return false;
@@ -65,7 +71,7 @@ namespace PeldaNorPlayer
             return words.ToArray();
         }
 
-        static float Number(string[] words, int fromEnd) { return float.Parse(words[words.Length - fromEnd], System.Globalization.CultureInfo.InvariantCulture); }
+        static float Number(string[] words, int fromEnd) { return float.Parse(words[words.Length - fromEnd], CultureInfo.InvariantCulture); }
 
         /// <summary>A pointer click through the EventSystem on the active object at that path.</summary>
         public static void Tap(string path)
@@ -77,7 +83,14 @@ namespace PeldaNorPlayer
         /// <summary>Pointer down at (x1, y1) on the object, dragged to (x2, y2) and released, in screen coordinates.</summary>
         public static void Drag(string path, float x1, float y1, float x2, float y2)
         {
-            PointerInput.Drag(Find(path), new Vector2(x1, y1), new Vector2(x2, y2), 10, Frame);
+            Drag(path, new Vector2(x1, y1), new Vector2(x2, y2));
+        }
+
+        /// <summary>Pointer down at the first point on the object, dragged through the others in order and released there.</summary>
+        public static void Drag(string path, params Vector2[] points)
+        {
+            if (points.Length < 2) throw new ArgumentException("a drag takes two points or more");
+            PointerInput.Drag(Find(path), points, 10, Frame);
             Idle();
         }
 
@@ -111,11 +124,33 @@ namespace PeldaNorPlayer
             Idle();
         }
 
+        /// <summary>An opened link, handed to the app as the OS does: a native message to the receiver object.</summary>
+        public static void Link(string url)
+        {
+            var receiver = GameObject.Find("AppDeepLinkReceiver");
+            if (receiver == null) throw new ArgumentException("no deep link receiver");
+            receiver.SendMessage("OnDeepLinkReceived", url);
+            Idle();
+        }
+
         /// <summary>One frame, which takes a moment of real time as on the device (replies and threads go on meanwhile).</summary>
         public static void Frame()
         {
             EngineHost.Step();
+            PrintMessageBox();
             System.Threading.Thread.Sleep(1);
+        }
+
+        static string shownBox;
+
+        /// <summary>Prints the message box's title and text (or its kind of picker) when it shows.</summary>
+        public static void PrintMessageBox()
+        {
+            var box = StartScenes.ShownMessageBox();
+            string shown = box == null ? null : "\"" + box.TextTitle.text + "\": " + (box.TextMessage.gameObject.activeSelf ? box.TextMessage.text
+                : box.ConfirmationBox.activeSelf ? box.ConfirmationText.text : "(" + box.Type + ")");
+            if (shown != null && shown != shownBox) Console.WriteLine("[Player] message box " + shown);
+            shownBox = shown;
         }
 
         static void Frames(int count) { for (int i = 0; i < count; i++) Frame(); }
@@ -135,21 +170,33 @@ namespace PeldaNorPlayer
         /// <summary>The active object at that hierarchy path (from a root, or the end of a longer path).</summary>
         public static GameObject Find(string path)
         {
-            var active = Object.FindObjectsOfType<Transform>();
-            var found = active.FirstOrDefault(t => PathOf(t) == path) ?? active.FirstOrDefault(t => PathOf(t).EndsWith("/" + path));
+            var roots = Roots();
+            var active = Object.FindObjectsOfType<Transform>().Select(t => (t, path: PathOf(t, roots))).ToList();
+            var found = active.FirstOrDefault(a => a.path == path).t ?? active.FirstOrDefault(a => a.path.EndsWith("/" + path)).t;
             if (found == null) throw new ArgumentException("no active object at " + path);
             return found.gameObject;
         }
 
-        public static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+        public static string PathOf(Transform t) { return PathOf(t, Roots()); }
+
+        static string PathOf(Transform t, List<Transform> roots)
+        {
+            var siblings = t.parent == null ? roots : Enumerable.Range(0, t.parent.childCount).Select(t.parent.GetChild);
+            int rank = siblings.TakeWhile(s => s != t).Count(s => s.name == t.name);
+            string name = rank == 0 ? t.name : t.name + "[" + (rank + 1) + "]";
+            return t.parent == null ? name : PathOf(t.parent, roots) + "/" + name;
+        }
+
+        static List<Transform> Roots() { return Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null).ToList(); }
 
         /// <summary>The paths of the active objects that take a tap or a drag.</summary>
         public static List<string> List()
         {
+            var roots = Roots();
             return Object.FindObjectsOfType<Transform>()
                 .Where(t => t.GetComponents<Component>().Any(c => (c is IPointerClickHandler || c is IPointerDownHandler || c is IDragHandler)
                     && (!(c is Behaviour b) || b.isActiveAndEnabled) && (!(c is Selectable s) || s.IsInteractable())))
-                .Select(PathOf).OrderBy(p => p, StringComparer.Ordinal).ToList();
+                .Select(t => PathOf(t, roots)).OrderBy(p => p, StringComparer.Ordinal).ToList();
         }
     }
 }

@@ -395,7 +395,7 @@ namespace Tests
             {
                 StartHub("bubblezor");
                 var receiver = Object.FindObjectOfType<AppDeepLinkReceiver>();
-                receiver.OnDeepLinkReceived("https://qr.example/BUBBLES");
+                Assert.True(UserInput.Execute("link https://qr.example/BUBBLES"));
                 Assert.Equal(ContentType.Bubblezor, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.True(EngineHost.RunUntil(() => opened.Contains("Bubblezor"), 600));
                 Assert.Equal("", receiver.RetrieveCode());
@@ -411,9 +411,8 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 StartHub();
-                var receiver = Object.FindObjectOfType<AppDeepLinkReceiver>();
-                receiver.OnDeepLinkReceived("https://qr.example/NOSUCHCODE");
-                receiver.OnDeepLinkReceived("utm_source=x&utm_medium=BUBBLES");
+                UserInput.Execute("link https://qr.example/NOSUCHCODE");
+                UserInput.Execute("link utm_source=x&utm_medium=BUBBLES");
                 EngineHost.Run(60);
                 Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.DoesNotContain(opened, s => s != MKConstants.TransitionScene);

@@ -89,8 +89,8 @@ namespace Tests
             EngineHost.Run(3);
         }
 
-        /// <summary>Taps the box's pencil of that colour.</summary>
-        static void Pencil(int index) { PointerInput.Tap(PeldaNorPlayer.UserInput.Find("PencilBox/Pencils").transform.GetChild(index).gameObject, EngineHost.Step); }
+        /// <summary>Taps the box's pencil of that colour (the second and later by their repeat number).</summary>
+        static void Pencil(int index) { Tap("PencilBox/Pencils/Pencil(Clone)" + (index == 0 ? "" : "[" + (index + 1) + "]")); }
 
         static Color Canvas(MPPaintingRenderer p, int x, int y)
         {
@@ -338,6 +338,24 @@ namespace Tests
                 Assert.Equal(12, FPStore.Instance.PaintRecorder.Steps.Count);
                 Assert.Equal(Path.GetFileNameWithoutExtension(jpg), FPStore.Instance.CurrentDrawingName);
                 Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
+            });
+        }
+
+        [Fact]
+        public void FreePaintATracedStrokeTurnsAtItsPoints()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var sheet = FreeScene();
+                Tap("Left/ColorPickerSlot/ColorPicker");
+                Pencil(1);
+                // One stroke along the middle, up the right side and back: a U on its side.
+                Assert.True(PeldaNorPlayer.UserInput.Execute("drag Sheet 744 540 1176 540 1176 864 744 864"));
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 128));
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 178, 170));
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
+                Assert.Equal(Color.white, Pixel(sheet.Canvas, 100, 170));
             });
         }
 

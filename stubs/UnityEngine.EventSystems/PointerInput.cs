@@ -91,6 +91,13 @@ namespace UnityEngine.EventSystems
         /// <summary>A drag on the object from one screen point to another: down, the drag events over some frames, drop and up.</summary>
         public static void Drag(GameObject target, Vector2 from, Vector2 to, int steps, Action stepFrame)
         {
+            Drag(target, new[] { from, to }, steps, stepFrame);
+        }
+
+        /// <summary>A drag through the points in order, some frames for each stretch, released at the last.</summary>
+        public static void Drag(GameObject target, Vector2[] points, int steps, Action stepFrame)
+        {
+            Vector2 from = points[0], to = points[points.Length - 1];
             var data = Data(target, from);
             Pointer(from, true, TouchPhase.Began, Vector2.zero);
             Deselect(target, data);
@@ -101,9 +108,9 @@ namespace UnityEngine.EventSystems
             stepFrame();
             Send<IBeginDragHandler>(HandlerOf<IBeginDragHandler>(target), data, (h, d) => h.OnBeginDrag(d));
             var last = from;
-            for (int i = 1; i <= steps; i++)
+            for (int i = 1; i <= steps * (points.Length - 1); i++)
             {
-                var point = Vector2.Lerp(from, to, (float)i / steps);
+                var point = Vector2.Lerp(points[(i - 1) / steps], points[(i - 1) / steps + 1], (float)((i - 1) % steps + 1) / steps);
                 data.delta = point - last;
                 data.position = point;
                 data.pointerCurrentRaycast = Hit(target, point);
