@@ -53,8 +53,10 @@ namespace Tests
                 Tap("Colors/Container/Color 2");
                 Tap("Tools/Mixer");
                 Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.CurrentColor);
+                int logged = ActionLog.Dispatched.Count;
                 Tap("Tools/Rubber");
                 Assert.Equal(Color.white, store.CurrentColor);
+                Assert.Contains("CREATOR_SELECT_ERASER", ActionLog.Dispatched.Skip(logged));
                 Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.ColorMixerLeftColor);
 
                 // Next, then the gallery: its cells show the prices; the priced drawing opens locked.

@@ -374,10 +374,7 @@ namespace Tests
                 var down = cards.Where(c => c.IsFaceDown).ToList();
                 var pair = new[] { down[0], down.First(c => c != down[0] && (c.ID == down[0].ID) == (move == 'm')) };
                 foreach (var card in pair)
-                {
-                    UnityEngine.EventSystems.PointerInput.Tap(card.gameObject, EngineHost.Step);
-                    PeldaNorPlayer.UserInput.Idle();
-                }
+                    PeldaNorPlayer.UserInput.Tap(PeldaNorPlayer.UserInput.PathOf(card.transform));
                 RunUntil(() => pair.All(c => move == 'm' ? c.IsMatched : c.IsFaceDown));
                 PeldaNorPlayer.UserInput.Idle();
             }
