@@ -196,7 +196,8 @@ namespace PeldaNorPlayer
             return Object.FindObjectsOfType<Transform>()
                 .Where(t => t.GetComponents<Component>().Any(c => (c is IPointerClickHandler || c is IPointerDownHandler || c is IDragHandler)
                     && (!(c is Behaviour b) || b.isActiveAndEnabled) && (!(c is Selectable s) || s.IsInteractable())))
-                .Select(t => PathOf(t, roots)).OrderBy(p => p, StringComparer.Ordinal).ToList();
+                .Select(t => PathOf(t, roots))
+                .OrderBy(p => System.Text.RegularExpressions.Regex.Replace(p, @"\[(\d+)\]", m => "[" + m.Groups[1].Value.PadLeft(6, '0') + "]"), StringComparer.Ordinal).ToList();
         }
     }
 }
