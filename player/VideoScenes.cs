@@ -130,7 +130,9 @@ namespace PeldaNorPlayer
                 "m_Video2DTarget", video2D, "m_Video3DTarget", video3D, "m_MasterEffects", effects, "m_VideoMeshRenderer", sphere,
                 "m_VideoRawImage", video2D.AddComponent<RawImage>());
 
-            Set(canvas.AddComponent<VideoUIRenderer>(), "m_ChannelsRenderer", channelsRenderer, "m_ItemsRenderer", itemsRenderer,
+            var ui = canvas.AddComponent<VideoUIRenderer>();
+            back.GetComponent<Button>().onClick.AddListener(ui.BackToCategories);
+            Set(ui, "m_ChannelsRenderer", channelsRenderer, "m_ItemsRenderer", itemsRenderer,
                 "m_ChannelsAnimator", channelsRenderer.ItemScrollerAnimator, "m_ItemsAnimator", items.GetComponent<Animator>(),
                 "m_Video2DAnimator", playerUI.GetComponent<Animator>(), "m_ChannelsContainer", channels, "m_ItemsContainer", items,
                 "m_CloseButton", close, "m_VideoPlayerUI", playerUI, "m_TimelineContainer", timeline, "m_ControlsContainer", controlsGo,

@@ -222,6 +222,25 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void BackFromACategoryClearsItsChannelsSoASecondCategoryListsAndPlaysItsOwn()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                OpenVideoIsland();
+                var categories = Find<Transform>("Canvas/Main Menu/Categories");
+                Assert.True(EngineHost.RunUntil(() => categories.childCount == 6, 100));
+                UserInput.Tap("Categories/Cartoons");
+                UserInput.Tap("Main Menu/Back");
+                UserInput.Tap("Categories/Music");
+                var rows = Find<Transform>("Canvas/Main Menu/Channels").GetComponentsInChildren<NewVideoChannelCellRenderer>();
+                Assert.Equal(new[] { "Music Channel" }, rows.Select(r => r.Item.EnglishTitle));
+                UserInput.Tap("Content/Video Tile(Clone)");
+                Assert.True(PlayUntil(() => Player.m_strFileName.EndsWith("/files/videos/1011.m3u8")));
+            });
+        }
+
         /// <summary>Plays the video alone as a playlist (4 s long) to the given position, closes it and returns the position saved.</summary>
         static float WatchAndClose(string id, float position)
         {
