@@ -16,7 +16,7 @@ namespace PeldaNorPlayer
     /// </summary>
     public static partial class StartScenes
     {
-        public const int IslandPlaces = 19;
+        public const int IslandPlaces = 20;
 
         /// <summary>The services the app opens (the QR and video services), and the analytics store.</summary>
         static void HubDependencies()

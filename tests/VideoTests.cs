@@ -65,13 +65,19 @@ namespace Tests
         /// <summary>The hub's video island (the sixth), tapped once the hub has the server's catalog.</summary>
         static VideoStore OpenVideoIsland()
         {
+            TapIsland(6);
+            return WaitForService();
+        }
+
+        /// <summary>The hub's island at that place, tapped once the hub has the server's catalog.</summary>
+        static void TapIsland(int place)
+        {
             Assert.True(PlayUntil(() => HubNavigatorStore.Instance.Islands != null));
             StartScenes.FinishCameraIntro();
             Assert.True(EngineHost.RunUntil(() => HubNavigatorStore.IntroAlreadySeen, 600));
             UserInput.Idle();
-            for (int i = 0; i < 6; i++) UserInput.Tap("Next");
-            UserInput.Tap("Island Place 6/Placeholder/Island(Clone)");
-            return WaitForService();
+            for (int i = 0; i < place; i++) UserInput.Tap("Next");
+            UserInput.Tap("Island Place " + place + "/Placeholder/Island(Clone)");
         }
 
         /// <summary>The onExit the hub gives a playlist it opens (a video item's, HubNavigatorStore); the content's Close, Exit or end calls it.</summary>
@@ -290,6 +296,27 @@ namespace Tests
                 progress = SavedProgress().GetProgress("p1");
                 Assert.True(progress.SeekTime > seek + 0.1f);
                 Assert.InRange(progress.WatchedTime - watched, 400, 4500);
+            });
+        }
+
+        [Fact]
+        public void TheHubsThematicChannelOpensItsVideosAsAPlaylistWhoseProgressIsSaved()
+        {
+            UnityMain.Run(() =>
+            {
+                using var app = StartApp();
+                // The channel's island opens the hub's second level; a tap on its first video plays the channel from it.
+                TapIsland(19);
+                Assert.Equal(HubNavigationLevel.Second, HubNavigatorStore.Instance.CurrentNavLevel);
+                UserInput.Tap("Items/Container/Item 0");
+                var store = WaitForService();
+                Assert.Equal(VideoOpeningContext.SERVICE, store.CurrentContext);
+                Assert.True(PlayUntil(() => Player.GetSeekBarValue() >= 0.3f));
+                Assert.EndsWith("/files/videos/1011.m3u8", Player.m_strFileName);
+                UserInput.Tap("Canvas/Close");
+                Assert.True(PlayUntil(InHub));
+                Assert.InRange(SavedProgress().GetProgress("1011").SeekTime, 0.3f, 0.9f);
+                Assert.Equal(HubNavigationLevel.Second, HubNavigatorStore.Instance.CurrentNavLevel);
             });
         }
 
