@@ -197,7 +197,10 @@ namespace PeldaNorPlayer
             Set(uiManager, "_HubLevel2Container", level2);
             manager.SetActive(true);
 
-            new GameObject("WakaBubbleStore").AddComponent<WakaBubbleStore>();
+            // A round of 30 s whose bubbles come every half second from 1.5 s on (about 40 scoring ones for a bar of 25).
+            var wakaStore = new GameObject("WakaBubbleStore").AddComponent<WakaBubbleStore>();
+            wakaStore.MaxTime = 30;
+            wakaStore.Step = 0.5f;
             var waka = new GameObject("Waka");
             waka.SetActive(false);
             var wakaRenderer = waka.AddComponent<HubWakaBubbleRenderer>();
@@ -206,6 +209,23 @@ namespace PeldaNorPlayer
             wakaRenderer.OnGameEndedEvent = new UnityEvent();
             wakaRenderer.OnStarEarnedEvent = new UnityEvent();
             waka.SetActive(true);
+
+            // The star meter: the power bar that the pops' stars fly to, the round's timer bar, and the star that flies on to the avatar.
+            var meter = Child(canvas.transform, "Waka Stars");
+            meter.SetActive(false);
+            var wakaStars = meter.AddComponent<WakaStarsProgressRenderer>();
+            var star = Child(meter.transform, "Star");
+            Set(wakaStars, "_FillImage", Child(star.transform, "Fill").AddComponent<Image>());
+            Set(wakaStars, "_TimerFillImage", Child(meter.transform, "Timer").AddComponent<Image>());
+            Set(wakaStars, "_StarAnimator", star.AddComponent<Animator>());
+            Set(wakaStars, "_FlyStarDestination", star.transform);
+            Set(wakaStars, "_FlyStarCounterGameObject", Child(meter.transform, "Counter Star"));
+            Set(wakaStars, "_FlyStarAvatarGameObject", Hidden(meter.transform, "Avatar Star"));
+            Set(wakaStars, "_FlyStarCounterGameObjectCanvas", canvas.GetComponent<Canvas>());
+            Set(wakaStars, "_GameAvailableParamName", "Available");
+            Set(wakaStars, "_GameOnOffParamName", "On");
+            Set(wakaStars, "_StarCollectedTrigger", "Collected");
+            meter.SetActive(true);
 
             var mascotGo = new GameObject("Mascot");
             mascotGo.SetActive(false);

@@ -371,6 +371,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AChildWhoPopsEveryBubbleFillsTheWakaBarAndItsStarGoesToTheAvatar()
+        {
+            UnityMain.Run(() =>
+            {
+                StartHub();
+                int stars = UserManagerStore.Instance.CurrentChild.CurrentProgress.CurrentStarCount;
+                UserInput.Tap("Mascot");
+                // Every bubble is tapped as it rises, until the bar's star has flown to the avatar frame.
+                Assert.True(RunUntil(() =>
+                {
+                    var bubble = Object.FindObjectsOfType<BaseWakaBubble>().FirstOrDefault(b => b.GetComponent<Button>().enabled);
+                    if (bubble != null) UnityEngine.EventSystems.PointerInput.Tap(bubble.gameObject, EngineHost.Step);
+                    return AssetSingleton<AvatarFrameRenderer>.IsInstanciated && AssetSingleton<AvatarFrameRenderer>.Instance.TextStarCount.text == (stars + 1).ToString();
+                }, WakaBubbleStore.Instance.MaxTime));
+                UserInput.Tap("Back Layer/CloseWakkaButton");
+                Assert.Equal(stars + 1, UserManagerStore.Instance.CurrentChild.CurrentProgress.CurrentStarCount);
+            });
+        }
+
+        [Fact]
         public void ASwipeOverAContainersItemsRecordsTheContentOnboardingStep()
         {
             UnityMain.Run(() =>
