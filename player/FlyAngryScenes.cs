@@ -188,7 +188,7 @@ namespace PeldaNorPlayer
             { FlierType.Orange, typeof(OrangeBird) }, { FlierType.White, typeof(WhiteBird) }, { FlierType.PigAviator, typeof(PigAviator) }
         };
 
-        /// <summary>The prefab list asset: a preview and a game bird (its parts filled in) per type, the pig fighter.</summary>
+        /// <summary>The prefab list asset: a preview and a game bird (its parts filled in, its collider and flight settings) per type, the pig fighter, the wall, the egg basket.</summary>
         static PrefabListing Listing()
         {
             var prefabs = new GameObject("Prefabs");
@@ -203,18 +203,37 @@ namespace PeldaNorPlayer
             foreach (var bird in BirdClasses)
             {
                 var flier = Child(prefabs, bird.Key + "Bird");
-                flier.AddComponent<MovementHandler>();
-                listing.BirdList[bird.Key] = IxraDorScenes.Wire((BaseFlier)flier.AddComponent(bird.Value)).gameObject;
+                flier.tag = "Bird";
+                flier.AddComponent<SphereCollider>().radius = 1;
+                var movement = flier.AddComponent<MovementHandler>();
+                movement.UseGravity = true;
+                movement.isKinematic = true;
+                movement.CollisionLayer = 1 << SolidLayer;
+                movement.MaxVelocity = new Vector3(50, 50, 100);
+                movement.MaxHeight = 100;
+                var wired = IxraDorScenes.Wire((BaseFlier)flier.AddComponent(bird.Value));
+                wired.BreakLayers = 1 << BreakLayer;
+                listing.BirdList[bird.Key] = wired.gameObject;
             }
             listing.PList[SpawnType.FighterPig] = Child(prefabs, "FighterPig");
             listing.PList[SpawnType.FighterPig].AddComponent<FighterPig>();
+            // A wall across the way (the bird crashes into it) and a basket of eggs that flees the bird until caught.
+            var barrier = Child(prefabs, "Barrier");
+            barrier.AddComponent<Barrier>().AnimationControl = barrier.AddComponent<Animator>();
+            Solid(Child(barrier, "Wall"), new Vector3(0, 20, 0), new Vector3(60, 40, 4));
+            listing.PList[SpawnType.Barrier] = barrier;
+            var basket = Child(prefabs, "EggBasket");
+            basket.AddComponent<SphereCollider>().isTrigger = true;
+            basket.AddComponent<EggBasket>();
+            listing.PList[SpawnType.EggBasket] = basket;
             return listing;
         }
 
         /// <summary>
         /// The campaign: six levels of 6000 units with two checkpoints, built from one chunk
-        /// catalogue (a start chunk, pathways of three lengths each with two pig spawn points, a
-        /// checkpoint and an end chunk); the first is always open.
+        /// catalogue (a start chunk, pathways of three lengths each with two pig spawn points and
+        /// an egg basket's, most with a wall's, a checkpoint with its gate, and an end chunk with
+        /// its landing trigger), every chunk on solid ground; the first is always open.
         /// </summary>
         static CampaignLevelList Levels(PrefabListing listing)
         {
@@ -243,16 +262,27 @@ namespace PeldaNorPlayer
                     var root = Child(chunk, "Spawns");
                     chunk.GetComponent<PathwayChunk>().SpawnRoot = root.transform;
                     for (int j = 0; j < 2; j++)
-                    {
-                        var sp = Child(root, "Point" + j).AddComponent<BaseSpawnPoint>();
-                        sp.SpawnType = SpawnType.FighterPig;
-                        sp.Weight = 1;
-                        sp.IgnoreBounds = true;
-                        sp.transform.localPosition = new Vector3(j * 50, 0, 100);
-                    }
+                        Point(root, "Point" + j, SpawnType.FighterPig, new Vector3(j * 50, 0, 100));
+                    Point(root, "Eggs", SpawnType.EggBasket, new Vector3(0, 10, 150));
+                    if (i > 0) Point(root, "Wall", SpawnType.Barrier, new Vector3(0, -GroundDepth, 225));
                 }
-            Add<CheckpointChunk>(ChunkType.Checkpoint, LengthType.Double, "Checkpoint");
-            Add<EndChunk>(ChunkType.End, LengthType.Double, "End");
+            var checkpoint = Add<CheckpointChunk>(ChunkType.Checkpoint, LengthType.Double, "Checkpoint").GetComponent<CheckpointChunk>();
+            checkpoint.SlingshotAnchor = Child(checkpoint.gameObject, "Anchor").transform;
+            checkpoint.Sparks = Child(checkpoint.gameObject, "Sparks").AddComponent<ParticleSystem>();
+            var gate = checkpoint.gameObject.AddComponent<CapsuleCollider>();
+            gate.center = new Vector3(0, 20, 250);
+            gate.radius = 60;
+            var end = Add<EndChunk>(ChunkType.End, LengthType.Double, "End").GetComponent<EndChunk>();
+            end.LandingAnchor = Child(end.gameObject, "Landing").transform;
+            end.LandingAnchor.localPosition = new Vector3(0, -GroundDepth, 250);
+            var landing = end.GetComponent<BoxCollider>();
+            landing.center = new Vector3(0, 50, 250);
+            landing.size = new Vector3(300, 200, 500);
+            foreach (Transform chunk in prefabs.transform)
+            {
+                var length = chunk.GetComponent<BaseChunk>().Length;
+                Solid(Child(chunk.gameObject, "Ground"), new Vector3(0, -GroundDepth - 5, length / 2f), new Vector3(300, 10, length));
+            }
 
             var list = ScriptableObject.CreateInstance<CampaignLevelList>();
             for (int id = 1; id <= 6; id++)
@@ -267,6 +297,29 @@ namespace PeldaNorPlayer
                 list.LevelDictionary[id] = lp;
             }
             return list;
+        }
+
+        /// <summary>The layers of the level's solid parts (ground and walls: a bird crashes there) and of what a bird breaks through.</summary>
+        const int SolidLayer = 8, BreakLayer = 9;
+
+        /// <summary>How far below the slingshot the ground lies.</summary>
+        const float GroundDepth = 100;
+
+        static void Solid(GameObject go, Vector3 center, Vector3 size)
+        {
+            go.layer = SolidLayer;
+            var box = go.AddComponent<BoxCollider>();
+            box.center = center;
+            box.size = size;
+        }
+
+        static void Point(GameObject root, string name, SpawnType type, Vector3 position)
+        {
+            var sp = Child(root, name).AddComponent<BaseSpawnPoint>();
+            sp.SpawnType = type;
+            sp.Weight = 1;
+            sp.IgnoreBounds = true;
+            sp.transform.localPosition = position;
         }
 
         /// <summary>
@@ -296,7 +349,7 @@ namespace PeldaNorPlayer
             var cam = new GameObject("Main Camera");
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>();
-            cam.AddComponent<SmoothFollow>();
+            cam.AddComponent<SmoothFollow>().MaxSpeed = 200;
             store.CamHandler = cam.AddComponent<CameraHandler>();
             store.CamHandler.FadeImage = new GameObject("Fade").AddComponent<Image>();
             store.CamHandler.CheckpointFlagPS = Child(cam, "CheckpointFlag").AddComponent<ParticleSystem>();

@@ -87,10 +87,10 @@ namespace Tests
             return store;
         }
 
-        /// <summary>The slingshot pulled back and let go: it fires the first bird of the team.</summary>
+        /// <summary>The slingshot pulled straight down from the middle of the screen and let go: it fires the first bird of the team up the way.</summary>
         static BaseFlier Launch(FlyAngryStore store)
         {
-            UserInput.Drag("SlingshotPrefab(Clone)/Drag", 400, 300, 400, 100);
+            UserInput.Drag("SlingshotPrefab(Clone)/Drag", 960, 540, 960, 100);
             Assert.Equal(GameState.Flying, store.State);
             return store.CurrentBird;
         }
@@ -220,8 +220,8 @@ namespace Tests
                 ABDispatcher.Instance.Dispatch(new ActivateCheckPoint { Position = new Vector3(0, 0, 1000) });
                 Assert.Equal(checkpoint, store.CurrentCheckpoint);
 
-                // The bird's collision reports the crash; the camera closes in and then hands it back to the store.
-                ABDispatcher.Instance.Dispatch(new FlierCrashed());
+                // The bird falls onto the ground and crashes; the camera closes in and then hands it back to the store.
+                Assert.True(EngineHost.RunUntil(() => red.IsDead, 600));
                 Assert.True(EngineHost.RunUntil(() => store.CurrentLives == 2, 600));
                 Assert.Equal(checkpoint, store.TeamArea.transform.position);
 
@@ -251,7 +251,9 @@ namespace Tests
                 store.RegisterObserver(seen);
 
                 var red = Launch(store);
-                ABDispatcher.Instance.Dispatch(new ProcessCrash()); // the camera's, after the crash close-up (timer)
+                // The bird falls onto the ground: its crash, the camera's close-up, then the store ends the round.
+                Assert.True(EngineHost.RunUntil(() => store.State == GameState.Result, 900));
+                Assert.True(red.IsDead);
                 Assert.Equal(0, store.CurrentLives);
                 Assert.Equal(GameState.Result, store.State);
                 Assert.Contains(seen.Seen, e => e is ShowResultEvent && !((ShowResultEvent)e).Landed);
