@@ -137,6 +137,7 @@ namespace PeldaNorPlayer
                 var car = Child(holder, type.ToString());
                 car.transform.position = new Vector3(0, 0, -500);
                 car.AddComponent<Rigidbody>();
+                car.AddComponent<BoxCollider>().size = new Vector3(4, 2, 6);
                 var vehicle = car.AddComponent<T>();
                 vehicle.Driver = car.AddComponent<VehicleDriver>();
                 vehicle.ExplosionFX = Child(car, "Explosion").AddComponent<ParticleSystem>();
@@ -145,6 +146,11 @@ namespace PeldaNorPlayer
             Car<MuscleCar>(VehicleType.Muscle);
             Car<BlitzSpeeder>(VehicleType.BlitzSpeeder);
             Car<GTHunter>(VehicleType.GTHunter);
+            // A wrecked car blocking its lane: a road block, so a car driving into it crashes.
+            var wreck = Child(holder, "CarWreck");
+            wreck.AddComponent<RoadBlock>();
+            wreck.AddComponent<BoxCollider>().size = new Vector3(6, 4, 8);
+            db.ActorList.Add(ActorType.CarWreck, wreck);
             return db;
         }
 
@@ -165,8 +171,8 @@ namespace PeldaNorPlayer
         }
 
         /// <summary>
-        /// The campaign: six levels of 1000 units, each a start chunk, 250-unit pathways and the end
-        /// chunk, every chunk with four lanes of waypoints.
+        /// The campaign: six levels of 1000 units, each a start chunk, 250-unit pathways (a car wreck
+        /// may stand in the inner right lane) and the end chunk, every chunk with four lanes of waypoints.
         /// </summary>
         static CampaignLevelList Levels()
         {
@@ -180,6 +186,13 @@ namespace PeldaNorPlayer
                 chunk.LengthType = LengthType.Single;
                 var lanes = Lanes(chunk);
                 chunk.Paths = new ChunkPaths { OuterLeftPath = lanes[0], InnerLeftPath = lanes[1], InnerRightPath = lanes[2], OuterRightPath = lanes[3] };
+                if (type == ChunkType.Pathway)
+                {
+                    chunk.SpawnRoot = Child(chunk.gameObject, "Spawns").transform;
+                    var wreck = Child(chunk.SpawnRoot.gameObject, "Wreck").AddComponent<CarWreckSpawnPoint>();
+                    wreck.Weight = 1;
+                    wreck.transform.localPosition = new Vector3(5, 0, 125);
+                }
                 var lengths = new LengthTypeDictionary();
                 lengths.Add(chunk.LengthType, new LengthTypeList { PrefabList = new List<GameObject> { chunk.gameObject } });
                 chunks.TypeDictionary.Add(type, new ChunkTypeList { LengthDictionary = lengths });
@@ -204,7 +217,7 @@ namespace PeldaNorPlayer
 
         /// <summary>
         /// The game scene: the race store (vehicle and prefab databases, camera, path manager,
-        /// music), the HUD with its boost and back buttons, the result screen and the road.
+        /// music), the HUD with its boost and back buttons, the swipe input, the result screen and the road.
         /// </summary>
         public static CRGameStore Game()
         {
@@ -234,6 +247,13 @@ namespace PeldaNorPlayer
             Button(Child(hud.Root, "Boost"), hud.UseCarBoost);
             Button(Child(hud.Root, "Back"), hud.GoBack);
             hudGo.SetActive(true);
+
+            // The swipes over the screen: left and right change the car's lane.
+            var input = new GameObject("GameInput").AddComponent<GameInputControl>();
+            input.OnSwipeLeftEvent = new UnityEvent();
+            input.OnSwipeLeftEvent.AddListener(() => store.CurrentVehicle.Driver.SwitchLeft());
+            input.OnSwipeRightEvent = new UnityEvent();
+            input.OnSwipeRightEvent.AddListener(() => store.CurrentVehicle.Driver.SwitchRight());
 
             var resultGo = new GameObject("Result");
             resultGo.SetActive(false);

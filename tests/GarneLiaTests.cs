@@ -194,6 +194,32 @@ namespace Tests
         }
 
         [Fact]
+        public void Race_ASwipeChangesTheCarsLaneAndTheRoadHoldsWrecks()
+        {
+            UnityMain.Run(() =>
+            {
+                Open();
+                var store = Race(1, new Observer());
+                DriveUntil(() => store.State == GameState.Driving);
+                var car = store.CurrentVehicle;
+                Assert.Equal(1, car.Driver.CurrentPath.Index);
+
+                UserInput.Drag("GameInput", 600, 500, 1200, 500);
+                Assert.Equal(2, car.Driver.CurrentPath.Index);
+                DriveUntil(() => Mathf.Abs(car.transform.position.x - 5) < 0.5f);
+                UserInput.Drag("GameInput", 1200, 500, 600, 500);
+                UserInput.Drag("GameInput", 1200, 500, 600, 500);
+                Assert.Equal(0, car.Driver.CurrentPath.Index);
+
+                // The pathways' wrecks stand in the inner right lane, ahead on the road.
+                var wrecks = Object.FindObjectsOfType<RoadBlock>();
+                Assert.NotEmpty(wrecks);
+                Assert.All(wrecks, w => Assert.Equal(5, w.transform.position.x, 1));
+                Assert.NotNull(wrecks[0].GetComponent<Collider>());
+            });
+        }
+
+        [Fact]
         public void Race_EachCrashCostsALifeAndTheThirdLoses()
         {
             UnityMain.Run(() =>
