@@ -223,7 +223,9 @@ namespace PeldaNorPlayer
             Solid(Child(barrier, "Wall"), new Vector3(0, 20, 0), new Vector3(60, 40, 4));
             listing.PList[SpawnType.Barrier] = barrier;
             var basket = Child(prefabs, "EggBasket");
-            basket.AddComponent<SphereCollider>().isTrigger = true;
+            var catchZone = basket.AddComponent<SphereCollider>();
+            catchZone.isTrigger = true;
+            catchZone.radius = 5;
             basket.AddComponent<EggBasket>();
             listing.PList[SpawnType.EggBasket] = basket;
             return listing;
@@ -272,12 +274,13 @@ namespace PeldaNorPlayer
             var gate = checkpoint.gameObject.AddComponent<CapsuleCollider>();
             gate.center = new Vector3(0, 20, 250);
             gate.radius = 60;
+            gate.height = 2 * GroundDepth + 100;
             var end = Add<EndChunk>(ChunkType.End, LengthType.Double, "End").GetComponent<EndChunk>();
             end.LandingAnchor = Child(end.gameObject, "Landing").transform;
             end.LandingAnchor.localPosition = new Vector3(0, -GroundDepth, 250);
             var landing = end.GetComponent<BoxCollider>();
-            landing.center = new Vector3(0, 50, 250);
-            landing.size = new Vector3(300, 200, 500);
+            landing.center = new Vector3(0, 0, 250);
+            landing.size = new Vector3(300, 2 * GroundDepth, 500);
             foreach (Transform chunk in prefabs.transform)
             {
                 var length = chunk.GetComponent<BaseChunk>().Length;
