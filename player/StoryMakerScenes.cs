@@ -56,6 +56,11 @@ namespace PeldaNorPlayer
             storeGO.SetActive(false);
             storeGO.AddComponent<StoryMakersLibraryStore>().AvatarDatabase = avatars;
             storeGO.SetActive(true);
+            // The toys' picture loader, with the local toys it shows from the start.
+            var loader = new GameObject("StoryMakersSurpriseImageLoader");
+            loader.SetActive(false);
+            loader.AddComponent<StoryMakersSurpriseImageLoader>().LocalSurpriseDatabase = LocalSurpriseDatabase();
+            loader.SetActive(true);
 
             var canvas = new GameObject("StoryMakers Canvas", typeof(RectTransform), typeof(Canvas));
             canvas.SetActive(false);

@@ -169,6 +169,8 @@ namespace Tests
                 Tap("Story Selection/Forest");
                 Tap("Story Selection/Next");
                 Assert.Equal("Robo AND Mia", UserInput.Find("Story Creation/Cover/Names").GetComponent<Text>().text);
+                // The local toy's picture, from the local toys' database.
+                Assert.NotNull(UserInput.Find("Story Creation/Cover/Surprise").GetComponent<Image>().sprite);
                 Tap("Cover/Next");
                 Assert.Equal(StoryPlayerScenes.SceneName, SceneManager.GetActiveScene().name);
                 Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Page, 600));
@@ -203,8 +205,14 @@ namespace Tests
                 Tap("Shelf/Books/Book(Clone)/Remove");
                 Tap("MessageBox(Clone)/Box/OK");
                 Assert.Empty(StoryMakersLibraryStore.Instance.Database.Stories);
-                var dir = Path.Combine(DeviceUtils.PersistentInternalDataPath, "story_makers", Mathf.Abs(UserManagerStore.Instance.CurrentChild.ChildID).ToString());
+                // The shelf and the avatar are kept in the StoryMaker content folder, where the app's start moves them.
+                var dir = Path.Combine(ContentManager.Instance.GetPersistentDir(ContentType.StoryMaker), Mathf.Abs(UserManagerStore.Instance.CurrentChild.ChildID).ToString());
                 Assert.Empty(new StoryMakersDatabase(dir).Stories);
+                Assert.Equal("Mia", new StoryMakersDatabase(dir).CurrentAvatar.Name);
+
+                // Story Makers' close leaves to the hub: the story player it opened is no longer behind it.
+                Tap("StoryMakers Canvas/Close");
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 600));
             });
         }
 

@@ -39,18 +39,9 @@ public class StoryMakersLibraryStore : FluxBaseMonoBehaviourStore<StoryMakersLib
 	{
 		get
 		{
-			// Abs folds negative IDs onto positive folders: IDs -5 and 5 both map to
-			// story_makers/5.
-			int childID = Mathf.Abs(FluxBaseMonoBehaviourStore<UserManagerStore>.Instance.CurrentChild.ChildID);
-			string childIDString = childID.ToString();
-			string path = System.IO.Path.Combine(System.IO.Path.Combine(DeviceUtils.PersistentInternalDataPath, "story_makers"), childIDString);
-
-			// Reading this property creates the child's folder on first access.
-			if (!Directory.Exists(path))
-			{
-				Directory.CreateDirectory(path);
-			}
-			return path;
+			// The child's folder under the StoryMaker content folder, where ContentManager moves the old
+			// story_makers/<child> folders on start; reading it creates the folder on first access.
+			return StoragePathProvider.GetStorageDirectoryPath(ContentType.StoryMaker);
 		}
 	}
 

@@ -218,7 +218,7 @@ namespace PeldaNor
         protected override void UserFinishedStory()
         {
             // The finished story is saved and tracked only in create mode and only once the last
-            // page is reached; the story maker opens again in every case.
+            // page is reached; in every case the player closes back to the story maker.
             if (_StoryModeState == StoryModeState.Create)
             {
                 if (DidUserReachEndOfStory())
@@ -241,7 +241,7 @@ namespace PeldaNor
                 }
             }
 
-            ContentManager.OpenStoryMaker();
+            base.UserFinishedStory();
         }
     }
 }

@@ -10,10 +10,18 @@ namespace PeldaNor
     /// </summary>
     public class StoryMakersSurpriseImageLoader : UnitySingleton<StoryMakersSurpriseImageLoader>
     {
+        /// <summary>The toys a child has from the start: their "local://" pictures come from here, not the cache.</summary>
+        public StoryMakersLocalSurpriseDatabase LocalSurpriseDatabase;
+
         public void LoadSpriteIntoImage(Image image, string url)
         {
             if (image == null || string.IsNullOrEmpty(url))
             {
+                return;
+            }
+            if (url.StartsWith("local://"))
+            {
+                image.sprite = LocalSurpriseDatabase.LoadSurpriseImageWithImageURL(url);
                 return;
             }
             CacheManager.Instance.LoadResource(url, ResourceType.Texture, (id, textureObj) =>
