@@ -46,6 +46,7 @@ namespace PeldaNorPlayer
             {
                 new StoryMakersCatalogStoryTemplate { Name = "Forest", URL = new Uri(Path.Combine(folder, "forest", "story.json")).AbsoluteUri },
                 new StoryMakersCatalogStoryTemplate { Name = "Playground", URL = new Uri(Path.Combine(folder, "playground", "story.json")).AbsoluteUri },
+                new StoryMakersCatalogStoryTemplate { Name = "Castle", URL = new Uri(Path.Combine(folder, "castle", "story.json")).AbsoluteUri },
             };
         }
 

@@ -410,5 +410,40 @@ namespace Tests
                 Assert.Same(goalImage.ImageAfterOneGoalReached.MainSprite, player.Background);
             });
         }
+
+        [Fact]
+        public void CyosCastleTemplateHasAHeroToPickTwoPathsAndAGoalThatOpensTheDoor()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                var folder = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "StoryMakers", "castle");
+                player.BaseUrl = new Uri(folder).AbsoluteUri;
+                var story = JsonUtility.FromJson<Story>(File.ReadAllText(Path.Combine(folder, "story.json")));
+                player.Start(story);
+                Assert.True(EngineHost.RunUntil(() => player.ImageChoice.gameObject.activeInHierarchy, 600));
+                UserInput.Tap("Image choice/Next");
+                UserInput.Tap("Image choice/Select");
+                player.WaitForPage(0);
+                Assert.Same(story.Customization.ImageChoices[0].ChoiceOptions[1].FullImage.MainSprite, player.Background);
+                Assert.Equal("Mia and Robot come to the castle. The door is locked.", player.Text(0));
+
+                // Leaving the crossroads page asks for a path; both branch pages are read, then the end.
+                UserInput.Tap("Page 0/Element 2");
+                player.WaitForPage(1);
+                UserInput.Tap("Page 1/Element 3");
+                UserInput.Tap("Path choice/Option 1");
+                var first = player.Store.ChoicesResults.PathBranchResults.Single().WentTo;
+                player.WaitForPage(first);
+                UserInput.Tap("Element 3");
+                UserInput.Tap("Path choice/Option 1");
+                player.WaitForPage(5 - first);
+                UserInput.Tap("Element 3");
+                player.WaitForPage(4);
+                Assert.Equal(1, player.Store.NumGoalsReached);
+                Assert.Equal("The castle door is open. The end.", player.Text(0));
+                Assert.Same(story.Customization.GoalImages[0].ImageAfterOneGoalReached.MainSprite, player.Background);
+            });
+        }
     }
 }
