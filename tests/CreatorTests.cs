@@ -431,14 +431,14 @@ namespace Tests
                 // Leaving the crossroads page asks for a path; both branch pages are read, then the end.
                 UserInput.Tap("Page 0/Element 2");
                 player.WaitForPage(1);
-                UserInput.Tap("Page 1/Element 3");
+                UserInput.Tap("Page 1/Element 2");
                 UserInput.Tap("Path choice/Option 1");
                 var first = player.Store.ChoicesResults.PathBranchResults.Single().WentTo;
                 player.WaitForPage(first);
-                UserInput.Tap("Element 3");
+                UserInput.Tap("Element 2");
                 UserInput.Tap("Path choice/Option 1");
                 player.WaitForPage(5 - first);
-                UserInput.Tap("Element 3");
+                UserInput.Tap("Element 2");
                 player.WaitForPage(4);
                 Assert.Equal(1, player.Store.NumGoalsReached);
                 Assert.Equal("The castle door is open. The end.", player.Text(0));

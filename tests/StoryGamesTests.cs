@@ -521,5 +521,53 @@ namespace Tests
                 player.WaitForPage(1);
             });
         }
+
+        [Fact]
+        public void TheServedStoryJumpsByIdGoesBackAndStartsEachOfItsGames()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                using var server = new PeldaNorServer.LoopbackServer(Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt"),
+                    PeldaNorServer.LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot));
+                server.Start();
+                var story = JsonUtility.FromJson<Story>(File.ReadAllText(Path.Combine(PeldaNorServer.LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot), "files", "stories", "1", "story.json")));
+                player.Content.StoryBaseURL = server.BaseUrl + "/files/stories/1";
+                player.Content.Render(story, new StoryPlaySettings { Language = StoryLanguage.English }, new StoryProgress());
+                // The server answers in wall-clock time.
+                Action<int> wait = index =>
+                {
+                    for (var until = DateTime.Now.AddSeconds(20); DateTime.Now < until && !(player.Nav.CurrentState == StoryNavigationStore.State.Page && player.Nav.CurrentPageIndex == index);)
+                        UserInput.Frame();
+                    player.WaitForPage(index);
+                };
+                wait(0);
+
+                // The first page's element jumps to the page of id "end", whose previous button goes back a page
+                // and whose element jumps back to "start".
+                UserInput.Tap("Page 0/Element 1");
+                wait(8);
+                UserInput.Tap("Page 8/Element 3");
+                wait(7);
+                UserInput.Tap("Page 7/Element 1");
+                wait(8);
+                UserInput.Tap("Page 8/Element 1");
+                wait(0);
+
+                // Next through the pages: each game page starts its game.
+                UserInput.Tap("Page 0/Element 3");
+                wait(1);
+                UserInput.Tap("Page 1/Element 2");
+                var games = new Func<MiniGameState>[] { () => QuizGameStore.Instance.GameState, () => MemGameStore.Instance.GameState, () => BucketGameStore.Instance.GameState,
+                    () => JigsawPuzzleStore.Instance.GameState, () => SlidePuzzleStore.Instance.GameState, () => WhacGameStore.Instance.GameState };
+                for (var i = 0; i < games.Length; i++)
+                {
+                    wait(2 + i);
+                    Assert.Equal(MiniGameState.Playing, games[i]());
+                    UserInput.Tap("Page " + (2 + i) + "/Element 1");
+                }
+                wait(8);
+            });
+        }
     }
 }
