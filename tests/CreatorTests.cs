@@ -76,6 +76,13 @@ namespace Tests
                 Tap("Creator/Next");
                 Shown(store, 0);
                 Assert.Equal(Color.red, store.GetPartColor(1));
+
+                // The mixer's colour and the rubber reach the drawing's parts: purple, white, white.
+                Tap("Tools/Mixer");
+                Tap("Creator Drawing Page/creator_cat(Clone)/part0");
+                Tap("Tools/Rubber");
+                Tap("Creator Drawing Page/creator_cat(Clone)/part1");
+                Assert.Equal(new[] { new Color(0.5f, 0f, 0.5f, 1f), Color.white, Color.white }, Enumerable.Range(0, 3).Select(i => UserInput.Find("Creator Drawing Page/creator_cat(Clone)/part" + i).GetComponent<SpriteRenderer>().color));
             });
         }
 
