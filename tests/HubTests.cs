@@ -241,6 +241,9 @@ namespace Tests
                 MKExternal.MKExternalInterface.Instance.OpenQRService(() => exited = true, back, ScreenOrientation.Landscape);
                 Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "QRService" && !AppNavigationStore.Instance.IsTransitioning, 600));
 
+                // A wrong code first: the scanner reads on, and takes the right one after its 5 second window.
+                UserInput.Camera(QRPicture("http://qr.example/NOPE"));
+                Assert.True(StepUntil(() => Object.FindObjectOfType<PeldaNor.QRScanner>().LastCheck != default));
                 UserInput.Camera(QRPicture("http://qr.example/BUBBLES"));
                 Assert.True(StepUntil(() => SceneManager.GetActiveScene().name == "Bubblezor"));
                 UserInput.Idle();

@@ -48,8 +48,8 @@ namespace PeldaNor
             // surprise code and goes to the server.
             if (content != null && content.QRList.Count > 0)
             {
-                // An Invalid result falls to the default case and returns without pausing, so the
-                // scanner keeps reading.
+                // An Invalid result falls to the default case, which resumes the scanner (it pauses
+                // on every code it reads), so the scanner keeps reading.
                 var valid = ProcessExtenalContentCode(content.QRList, code);
                 switch (valid)
                 {
@@ -84,6 +84,7 @@ namespace PeldaNor
                         return;
                     
                     default:
+                        SetPause(false);
                         return;
                 }
             }
