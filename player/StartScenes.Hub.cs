@@ -377,6 +377,7 @@ namespace PeldaNorPlayer
             go.AddComponent<Recycler>().RecycleBin = Hidden(go.transform, "Recycle Bin").transform;
             var frame = go.AddComponent<AvatarFrameRenderer>();
             frame.FrameCanvas = go.AddComponent<Canvas>();
+            go.AddComponent<CanvasScaler>();
             frame.RootTransform = Child(go.transform, "Root").AddComponent<RectTransform>();
             frame.StarHolder = Child(frame.RootTransform, "Stars").AddComponent<RectTransform>();
             frame.ImgPortrait = Child(frame.RootTransform, "Portrait").AddComponent<Image>();

@@ -86,6 +86,31 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void EmojiFromTheHubALockedMaskShowsTheAvatarAndItsCardCodeUnlocksItThroughTheQRService()
+        {
+            UnityMain.Run(() =>
+            {
+                ContentFromHub.Open(ContentType.Emoji, 200, "emoji", EmojiScenes.EmojiScene, PeldaNorPlayer.EmojiScenes.Register);
+                var errors = new List<string>();
+                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+                // The app turns its log off at the start; a developer's console turns it on to hear exceptions.
+                Debug.unityLogger.logEnabled = true;
+                Application.logMessageReceived += log;
+                UserInput.Tap("Cell 1/Button");
+                Application.logMessageReceived -= log;
+                Debug.unityLogger.logEnabled = false;
+                Assert.Empty(errors);
+                Assert.Equal(EmojiMenuState.UnlockView, EmojiStore.Instance.State);
+
+                UserInput.Tap("UnlockRoot/QR");
+                Assert.Equal("QRService", SceneManager.GetActiveScene().name);
+                UserInput.Camera(Path.Combine(EngineHost.ProjectRoot, "player", "camera", "EMOJI-ROBOT.png"));
+                Assert.True(EngineHost.RunUntil(() => EmojiStore.Instance.State == EmojiMenuState.CelebrationView, 600));
+                Assert.True(EmojiStore.Instance.PersistentData.IsUnlocked("Robot"));
+            });
+        }
+
         // ---------------- Emoji ----------------
 
         class EmojiScene
