@@ -261,15 +261,18 @@ namespace Tests
                 Tap("Left/ScreenshotSlot/Screenshot");
                 EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
                 Assert.Matches(@"^PP_[0-9.]+_HFLIP$", store.CurrentDrawingName);
+                // After the photo the colour picker shows: the child picks blue from the pencil box.
+                Tap("Left/ColorPickerSlot/ColorPicker");
+                Pencil(1);
 
                 Stroke(painter, 0f);
                 Stroke(painter, 0.3f);
-                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                Assert.Equal(Color.blue, Pixel(canvas, 128, 205));
                 Tap("Middle/PreviousSlot/Previous");
-                Assert.Equal(Color.green, Pixel(canvas, 128, 128));
+                Assert.Equal(Color.blue, Pixel(canvas, 128, 128));
                 Assert.Equal(0f, Pixel(canvas, 128, 205).a);
                 Tap("Middle/NextSlot/Next");
-                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                Assert.Equal(Color.blue, Pixel(canvas, 128, 205));
 
                 Tap("UI/Canvas/Close");
                 var jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
@@ -287,7 +290,7 @@ namespace Tests
                 Assert.Equal(12, PPStore.Instance.PaintRecorder.Steps.Count);
                 Assert.Equal(16, PPStore.Instance.PayloadTexture.width);
                 Assert.True(PPStore.Instance.CameraHFlip);
-                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                Assert.Equal(Color.blue, Pixel(canvas, 128, 205));
                 Assert.True(PPStore.Instance.CanUndoStep);
             });
         }

@@ -119,9 +119,9 @@ namespace MeldeRia
             }
             else if (transition is PPUIStateChanged)
             {
-                // Only the Paint and CameraFeed states change the colour picker here. Other UI
-                // states leave it as it was.
-                if (_Store.CurrentUIState == PPUIState.Paint)
+                // Only the Main (painting) and CameraFeed states change the colour picker here.
+                // Other UI states leave it as it was.
+                if (_Store.CurrentUIState == PPUIState.Main)
                 {
                     _ColorPickerButton.gameObject.SetActive(true);
                 }
