@@ -92,6 +92,10 @@ namespace PeldaNorPlayer
             model.CreatorScale = 2;
             Set(model, "_ModelRenderers", new Renderer[0]);
             Set(model, "_ModelName", "Cat3D");
+            // the talking loop: the native microphone's recorder and the animal's voice
+            var talking = model.gameObject.AddComponent<PriteVik.MPTalkingModel>();
+            Set(talking, "_Recorder", model.gameObject.AddComponent<MicRecorder2>());
+            Set(talking, "_VoiceSource", model.gameObject.AddComponent<AudioSource>());
             AssetBundle.RegisterPrefab(model.gameObject);
         }
 

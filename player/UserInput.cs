@@ -37,6 +37,7 @@ namespace PeldaNorPlayer
                     case "type": Type(words[1], string.Join(" ", words.Skip(2))); break;
                     case "back": Back(); break;
                     case "camera": Camera(string.Join(" ", words.Skip(1))); break;
+                    case "mic": Mic(string.Join(" ", words.Skip(1))); break;
                     case "wait": Frames(int.Parse(words[1])); break;
                     case "list": foreach (var path in List()) Console.WriteLine("[Player]   " + path); return true;
                     default: Console.WriteLine("[Player] unknown command '" + command + "'"); return false;
@@ -108,6 +109,14 @@ namespace PeldaNorPlayer
             var image = new Texture2D(2, 2);
             image.LoadImage(File.ReadAllBytes(file));
             WebCamTexture.ShowImage(image);
+            Idle();
+        }
+
+        /// <summary>The microphone hears this recording (a .wav file) from now on.</summary>
+        public static void Mic(string file)
+        {
+            if (!File.Exists(file)) throw new ArgumentException("no sound file " + file);
+            Microphone.Hear(file);
             Idle();
         }
 

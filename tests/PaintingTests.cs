@@ -120,6 +120,14 @@ namespace Tests
                 Assert.Equal(2f, shown.localScale.x);
                 Assert.Equal(Color.red, Pixel((RenderTexture)store.CurrentModel3DTexture, 128, 128));
                 Assert.False(page.gameObject.activeSelf);
+
+                // The cat listens, hears the child's voice through the native microphone and speaks it.
+                var talking = shown.GetComponent<MPTalkingModel>();
+                Assert.True(EngineHost.RunUntil(() => talking.IsTalking, 300));
+                PeldaNorPlayer.UserInput.Mic(Path.Combine(EngineHost.ProjectRoot, "player", "mic", "hello.wav"));
+                var voice = shown.GetComponent<AudioSource>();
+                for (int i = 0; i < 3000 && !voice.isPlaying; i++) PeldaNorPlayer.UserInput.Frame();
+                Assert.Equal("PROCESSED_CLIP", voice.clip.name);
                 Tap("View3D/BackSlot/Back");
                 Assert.Equal(MPUIState.Main, store.CurrentUIState);
             });

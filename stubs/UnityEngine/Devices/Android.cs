@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Android bridge (AndroidJavaObject/Class, AndroidJNI, Android.Permission): no native calls, plain answers.
+// Stand-in for UnityEngine's Android bridge (AndroidJavaObject/Class, AndroidJNI, Android.Permission): no native calls, plain answers; the app's recorder class is answered by its stand-in (AndroidMicrophone).
 using System;
 using System.Collections.Generic;
 
@@ -30,12 +30,32 @@ namespace UnityEngine
         }
 
         public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
-        public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(methodName); }
+        public void CallStatic(string methodName, params object[] args) { if (javaClassName == AndroidMicrophone.ClassName) AndroidMicrophone.CallStatic(methodName, args); }
+        public T CallStatic<T>(string methodName, params object[] args)
+        {
+            if (javaClassName == AndroidMicrophone.ClassName) return (T)AndroidMicrophone.CallStatic(methodName, args);
+            return Answer<T>(methodName);
+        }
         public T Get<T>(string fieldName) { return Answer<T>(fieldName); }
         public void Set<T>(string fieldName, T val) { }
         public T GetStatic<T>(string fieldName) { return Answer<T>(fieldName); }
-        public IntPtr GetRawObject() { return IntPtr.Zero; }
+        public IntPtr GetRawObject() { return m_Raw; }
+
+        // A Java array the stand-ins hand out: its raw handle reads back through AndroidJNI.
+        IntPtr m_Raw;
+        static readonly Dictionary<IntPtr, Array> s_Arrays = new Dictionary<IntPtr, Array>();
+
+        internal static AndroidJavaObject JavaArray(Array array)
+        {
+            lock (s_Arrays)
+            {
+                var handle = new IntPtr(s_Arrays.Count + 1);
+                s_Arrays[handle] = array;
+                return new AndroidJavaObject("[" + array.GetType().GetElementType().Name) { m_Raw = handle };
+            }
+        }
+
+        internal static Array ArrayOf(IntPtr handle) { lock (s_Arrays) return s_Arrays.TryGetValue(handle, out var array) ? array : null; }
         public void Dispose() { }
     }
 
@@ -49,7 +69,7 @@ namespace UnityEngine
         public static int AttachCurrentThread() { return 0; }
         public static int DetachCurrentThread() { return 0; }
         public static float[] FromFloatArray(IntPtr array) { return new float[0]; }
-        public static short[] FromShortArray(IntPtr array) { return new short[0]; }
+        public static short[] FromShortArray(IntPtr array) { return AndroidJavaObject.ArrayOf(array) as short[] ?? new short[0]; }
     }
 }
 

@@ -13,6 +13,8 @@ namespace UnityEngine
             UnityEngine.Android.Permission.ResetGrants();
             WebCamTexture.devices = new WebCamDevice[0];
             WebCamTexture.ShowImage(null);
+            Microphone.Hear(null);
+            AndroidMicrophone.Release();
             AssetBundle.ForgetLoaded();
         }
     }
