@@ -41,21 +41,30 @@ namespace UnityEngine
         public T GetStatic<T>(string fieldName) { return Answer<T>(fieldName); }
         public IntPtr GetRawObject() { return m_Raw; }
 
-        // A Java array the stand-ins hand out: its raw handle reads back through AndroidJNI.
+        // A Java array the stand-ins hand out: its raw handle reads back (once) through AndroidJNI.
         IntPtr m_Raw;
         static readonly Dictionary<IntPtr, Array> s_Arrays = new Dictionary<IntPtr, Array>();
+        static int s_LastArray;
 
         internal static AndroidJavaObject JavaArray(Array array)
         {
             lock (s_Arrays)
             {
-                var handle = new IntPtr(s_Arrays.Count + 1);
+                var handle = new IntPtr(++s_LastArray);
                 s_Arrays[handle] = array;
                 return new AndroidJavaObject("[" + array.GetType().GetElementType().Name) { m_Raw = handle };
             }
         }
 
-        internal static Array ArrayOf(IntPtr handle) { lock (s_Arrays) return s_Arrays.TryGetValue(handle, out var array) ? array : null; }
+        internal static Array ArrayOf(IntPtr handle)
+        {
+            lock (s_Arrays)
+            {
+                if (!s_Arrays.TryGetValue(handle, out var array)) return null;
+                s_Arrays.Remove(handle);
+                return array;
+            }
+        }
         public void Dispose() { }
     }
 
