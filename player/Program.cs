@@ -33,11 +33,11 @@ namespace PeldaNorPlayer
             DrawingsScenes.Register();
             PaintingScenes.Register();
             StoryMakerScenes.Register();
-            // The app's server (its stand-in) on a free port; the app reads the links file from the player's
-            // StreamingAssets, a copy of the app's pointing at it.
+            // The app's server and the music server (their stand-ins) on free ports; the app reads the links file and
+            // the music server's setting from the player's StreamingAssets, a copy of the app's pointing at them.
             Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             using var server = PeldaNorServer.LoopbackServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath);
-            using var musicServer = EmojiMusicServer.MusicServer.StartForApp(EngineHost.ProjectRoot);
+            using var musicServer = EmojiMusicServer.MusicServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;

@@ -33,6 +33,7 @@ namespace PeldaNorPlayer
             {
                 if (box == null) continue;
                 Fill(box.SliderControl, 1);
+                SlideArea(box.SliderControl.Slider);
                 Fill(box.GenderControl, 1);
             }
 
@@ -49,7 +50,7 @@ namespace PeldaNorPlayer
             Screen<LoginRenderer>(root.transform);
             Screen<AvatarListRenderer>(root.transform);
             Screen<AvatarEditRenderer>(root.transform);
-            Screen<ChildSettingsRenderer>(root.transform);
+            SlideArea(Screen<ChildSettingsRenderer>(root.transform).Slider);
             Screen<SettingsRenderer>(root.transform);
             Screen<AboutRenderer>(root.transform).gameObject.AddComponent<AboutFetcher>().AboutText = Child(root.transform, "AboutText").AddComponent<Text>();
 

@@ -112,7 +112,8 @@ namespace PeldaNorPlayer
             var timeline = Child(playerUI.transform, "Timeline");
             var seekGo = Child(timeline.transform, "Seek Bar");
             var seekBar = seekGo.AddComponent<VideoSeekBarRenderer>();
-            Set(seekBar, "m_Slider", seekGo.AddComponent<Slider>(), "m_CurrentTime", Child(seekGo.transform, "Time").AddComponent<Text>(),
+            StartScenes.SlideArea(seekGo.AddComponent<Slider>());
+            Set(seekBar, "m_Slider", seekGo.GetComponent<Slider>(), "m_CurrentTime", Child(seekGo.transform, "Time").AddComponent<Text>(),
                 "m_CurrentTimeShadow", Child(seekGo.transform, "Time Shadow").AddComponent<Text>(), "m_VideoRenderer", renderer);
             var controlsGo = Child(playerUI.transform, "Controls");
             Set(controlsGo.AddComponent<VideoControlsRenderer>(), "m_PlayButton", Child(controlsGo.transform, "Play").AddComponent<Button>(),

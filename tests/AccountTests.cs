@@ -383,7 +383,8 @@ namespace Tests
                 UserInput.Tap("GenderPicker/MaleButton Row/MaleButton");
                 PressOk();
                 UserInput.Tap("SettingsRenderer/Placeholder/SetStorage");
-                MessageBox.Instance.SliderControl.Slider.value = 300;
+                // The slider's slide area: 140 px across the box's middle for 100 to 1000 MB.
+                UserInput.Drag("Slider Row/Slider", 960, 540, 921.12f, 540);
                 PressOk();
                 Assert.Equal("300MB", Object.FindObjectOfType<SettingsRenderer>().StorageField.text);
 
@@ -400,7 +401,8 @@ namespace Tests
 
                 // Child play time, set on its screen, is saved before leaving it.
                 UserInput.Tap("MenubarRenderer/Placeholder/ShowChildSettings");
-                Object.FindObjectOfType<ChildSettingsRenderer>().Slider.value = 90;
+                // Its slide area: 140 px across the screen's origin (no canvas above it) for 0 to 120 minutes.
+                UserInput.Drag("ChildSettingsRenderer/Placeholder/Slider Row/Slider", 0, 0, 35, 0);
                 Assert.Equal("1h 30m", Object.FindObjectOfType<ChildSettingsRenderer>().TimeField.text);
                 UserInput.Tap("MenubarRenderer/Placeholder/ShowAbout");
                 Assert.Equal(Text("SETTINGS_SAVE_CHANGE"), PressOk());

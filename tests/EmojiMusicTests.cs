@@ -39,12 +39,9 @@ namespace Tests
         static Scene Load(bool serverRunning = true, EmojiMusic_PersistentData saved = null, string qr = null)
         {
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            var s = new Scene { server = new MusicServer(MusicServer.DefaultDataFolder(EngineHost.ProjectRoot)) };
-            s.server.Start();
-            if (!serverRunning) s.server.Stop();
             Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
-            Directory.CreateDirectory(Application.streamingAssetsPath);
-            File.WriteAllLines(Path.Combine(Application.streamingAssetsPath, Macros.SETTINGS_FILE), MusicServer.SettingLines(s.server.BaseUrl));
+            var s = new Scene { server = MusicServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath) };
+            if (!serverRunning) s.server.Stop();
             if (saved != null) TaltaZo.MyJSON.SaveInfoBytes(saved, s.SavePath + "data_" + Parent + "_GB_en");
 
             var context = new MKAppContextData { ParentID = Parent, ChildID = 1, CountryCode = "GB", LanguageCode = "en", DeviceUDID = "device-1", ContentSavePath = s.SavePath, ScannedQRCode = qr };
@@ -124,12 +121,8 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                using (var server = new MusicServer(MusicServer.DefaultDataFolder(EngineHost.ProjectRoot)))
+                using (var server = MusicServer.StartForApp(EngineHost.ProjectRoot, Path.Combine(Application.persistentDataPath, "StreamingAssets")))
                 {
-                    server.Start();
-                    string streaming = Path.Combine(Application.persistentDataPath, "StreamingAssets");
-                    Directory.CreateDirectory(streaming);
-                    File.WriteAllLines(Path.Combine(streaming, Macros.SETTINGS_FILE), MusicServer.SettingLines(server.BaseUrl));
                     Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
                     ContentFromHub.Open(PeldaNor.ContentType.EmojiMusic, 201, "emojimusic", EmojiMusicScenes.EntryScene, EmojiMusicScenes.Register);
                     var s = new Scene { server = server, v = EmojiMusicScenes.Last };
@@ -338,9 +331,15 @@ namespace Tests
                     Application.internetReachability = NetworkReachability.NotReachable;
                     Press("Player/Next");
                     Until(() => player.IsPlaying());
+                    Assert.True(s.Playlist("5001").tracks.All(t => t.IsAvailableOffline()));
+
+                    // Back while the next cached track loads: its decrypted copy is gone, the load fails and the
+                    // player drops the cached file (offline: an error message).
+                    Press("Player/Next");
+                    Press("Player/Back");
+                    Until(() => !s.Playlist("5001").tracks[s.Store.currentMusicIndex].IsAvailableOffline());
                     Application.logMessageReceived -= log;
                     Assert.Empty(errors);
-                    Assert.True(s.Playlist("5001").tracks.All(t => t.IsAvailableOffline()));
                 }
             });
         }

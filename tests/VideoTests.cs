@@ -325,9 +325,7 @@ namespace Tests
                 Assert.True(PlayUntil(() => seekBar.GetVideoIsReady()));
 
                 // The child drags the seek bar near the end.
-                seekBar.OnPointerDown(null);
-                Find<Slider>("Canvas/Player UI/Timeline/Seek Bar").value = 0.9f;
-                seekBar.OnPointerUp(null);
+                UserInput.Drag("Timeline/Seek Bar", 960, 540, 1016, 540);
                 Assert.True(PlayUntil(() => Player.m_strFileName == "videos/u2.m3u8" && Player.GetDuration() > 0));
                 Assert.True(events.OfType<VideoFinishedEvent>().Single().TotalWatched < 0.8f);
                 Assert.Empty(events.OfType<VideoRewardedEvent>());

@@ -60,13 +60,19 @@ namespace EmojiMusicServer
         /// <summary>The URL and URL_INTERNAL lines of the content's setting file for a server at baseUrl.</summary>
         public static string[] SettingLines(string baseUrl) { return new[] { "URL " + baseUrl, "URL_INTERNAL " + baseUrl + "/internal" }; }
 
-        /// <summary>What the player starts: the server on the port of the URL line of StreamingAssets/EmojiMusicServer.txt.</summary>
-        public static MusicServer StartForApp(string projectRoot)
+        /// <summary>
+        /// What the player starts: the server on a free port, and in streamingFolder a copy of the app's
+        /// StreamingAssets/EmojiMusicServer.txt whose URL lines point at it.
+        /// </summary>
+        public static MusicServer StartForApp(string projectRoot, string streamingFolder)
         {
             string settings = Path.Combine(projectRoot, "001_PeldaNor", "StreamingAssets", "EmojiMusicServer.txt");
-            var url = File.ReadAllLines(settings).Select(l => l.Trim()).First(l => l.StartsWith("URL ")).Substring(4).Trim();
             var server = new MusicServer(DefaultDataFolder(projectRoot));
-            server.Start(new Uri(url).Port);
+            server.Start();
+            var lines = SettingLines(server.BaseUrl);
+            Directory.CreateDirectory(streamingFolder);
+            File.WriteAllLines(Path.Combine(streamingFolder, "EmojiMusicServer.txt"),
+                File.ReadAllLines(settings).Select(l => l.StartsWith("URL ") ? lines[0] : l.StartsWith("URL_INTERNAL ") ? lines[1] : l));
             return server;
         }
 

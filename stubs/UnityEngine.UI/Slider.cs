@@ -1,9 +1,10 @@
-// Stand-in for UnityEngine.UI: Slider and Scrollbar keeping a clamped value and invoking onValueChanged when it changes.
+// Stand-in for UnityEngine.UI: Slider and Scrollbar keeping a clamped value and invoking onValueChanged when it changes; a slider's pointer down and drag set its value.
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public partial class Slider : Selectable
+    public partial class Slider : Selectable, IDragHandler
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         public partial class SliderEvent : UnityEvent<float> { }
@@ -39,6 +40,31 @@ namespace UnityEngine.UI
             if (m_Value == newValue) return;
             m_Value = newValue;
             if (sendCallback) m_OnValueChanged.Invoke(newValue);
+        }
+
+        bool MayDrag(PointerEventData eventData) { return IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left; }
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            if (!MayDrag(eventData)) return;
+            base.OnPointerDown(eventData);
+            UpdateDrag(eventData.position);
+        }
+
+        public virtual void OnDrag(PointerEventData eventData) { if (MayDrag(eventData)) UpdateDrag(eventData.position); }
+
+        /// <summary>The value at the pointer's place along the handle's slide area, in the slider's direction.</summary>
+        void UpdateDrag(Vector2 position)
+        {
+            var area = m_HandleRect != null ? m_HandleRect.parent as RectTransform : null;
+            int axis = m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft ? 0 : 1;
+            if (area == null || area.rect.size[axis] <= 0) return;
+            var canvas = GetComponentInParent<Canvas>();
+            var cam = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera ?? Camera.main : null;
+            Vector2 local;
+            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(area, position, cam, out local)) return;
+            float t = Mathf.Clamp01((local - area.rect.position)[axis] / area.rect.size[axis]);
+            value = Mathf.Lerp(minValue, maxValue, m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom ? 1f - t : t);
         }
     }
 

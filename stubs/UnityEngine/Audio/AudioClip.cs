@@ -70,6 +70,14 @@ namespace UnityEngine
             return clip;
         }
 
+        /// <summary>A clip whose load failed (its file missing or unread): no samples, load state Failed.</summary>
+        internal static AudioClip Failed(string name)
+        {
+            var clip = new AudioClip { m_LoadState = AudioDataLoadState.Failed };
+            clip.name = name;
+            return clip;
+        }
+
         static AudioClip ReadWav(string name, byte[] b)
         {
             if (b == null || b.Length < 44 || b[0] != 'R' || b[1] != 'I' || b[2] != 'F' || b[3] != 'F') return null;

@@ -94,10 +94,10 @@ namespace UnityEngine
 
         public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
         {
-            if (!isDone || error != null) return null;
+            if (!isDone) return null;
             string name = url;
             try { name = Path.GetFileNameWithoutExtension(new Uri(url).AbsolutePath); } catch (UriFormatException) { name = Path.GetFileNameWithoutExtension(url); }
-            return AudioClip.FromBytes(name, m_Transfer.data);
+            return error != null ? AudioClip.Failed(name) : AudioClip.FromBytes(name, m_Transfer.data);
         }
 
         public void Dispose() { if (!m_Transfer.done) m_Transfer.Abort(); }
