@@ -33,11 +33,11 @@ namespace PeldaNorPlayer
             DrawingsScenes.Register();
             PaintingScenes.Register();
             StoryMakerScenes.Register();
-            // The app's server (its stand-in) on a free port; the app reads the links file from the player's
-            // StreamingAssets, a copy of the app's pointing at it.
+            // The app's server and the music server (their stand-ins) on free ports; the app reads the links file and
+            // the music server's setting from the player's StreamingAssets, a copy of the app's pointing at them.
             Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
             using var server = PeldaNorServer.LoopbackServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath);
-            using var musicServer = EmojiMusicServer.MusicServer.StartForApp(EngineHost.ProjectRoot);
+            using var musicServer = EmojiMusicServer.MusicServer.StartForApp(EngineHost.ProjectRoot, Application.streamingAssetsPath);
             SceneManager.LoadScene(MKConstants.BootstrapSceneName);
 
             int boxShownAt = -1;
@@ -46,6 +46,7 @@ namespace PeldaNorPlayer
                 EngineHost.Step();
                 // The frames take time, as on the device, while the server's replies arrive.
                 System.Threading.Thread.Sleep(1);
+                UserInput.PrintMessageBox();
 
                 // The user reads the box for a moment, then taps OK.
                 var box = StartScenes.ShownMessageBox();
@@ -59,7 +60,6 @@ namespace PeldaNorPlayer
                 }
                 else if (frame == boxShownAt + 10)
                 {
-                    Console.WriteLine("[Player] message box \"" + box.TextTitle.text + "\": " + box.TextMessage.text);
                     Console.WriteLine("[Player] tapping OK");
                     StartScenes.PressOk(box);
                 }

@@ -112,7 +112,8 @@ namespace PeldaNorPlayer
             var timeline = Child(playerUI.transform, "Timeline");
             var seekGo = Child(timeline.transform, "Seek Bar");
             var seekBar = seekGo.AddComponent<VideoSeekBarRenderer>();
-            Set(seekBar, "m_Slider", seekGo.AddComponent<Slider>(), "m_CurrentTime", Child(seekGo.transform, "Time").AddComponent<Text>(),
+            StartScenes.SlideArea(seekGo.AddComponent<Slider>());
+            Set(seekBar, "m_Slider", seekGo.GetComponent<Slider>(), "m_CurrentTime", Child(seekGo.transform, "Time").AddComponent<Text>(),
                 "m_CurrentTimeShadow", Child(seekGo.transform, "Time Shadow").AddComponent<Text>(), "m_VideoRenderer", renderer);
             var controlsGo = Child(playerUI.transform, "Controls");
             Set(controlsGo.AddComponent<VideoControlsRenderer>(), "m_PlayButton", Child(controlsGo.transform, "Play").AddComponent<Button>(),
@@ -130,7 +131,9 @@ namespace PeldaNorPlayer
                 "m_Video2DTarget", video2D, "m_Video3DTarget", video3D, "m_MasterEffects", effects, "m_VideoMeshRenderer", sphere,
                 "m_VideoRawImage", video2D.AddComponent<RawImage>());
 
-            Set(canvas.AddComponent<VideoUIRenderer>(), "m_ChannelsRenderer", channelsRenderer, "m_ItemsRenderer", itemsRenderer,
+            var ui = canvas.AddComponent<VideoUIRenderer>();
+            back.GetComponent<Button>().onClick.AddListener(ui.BackToCategories);
+            Set(ui, "m_ChannelsRenderer", channelsRenderer, "m_ItemsRenderer", itemsRenderer,
                 "m_ChannelsAnimator", channelsRenderer.ItemScrollerAnimator, "m_ItemsAnimator", items.GetComponent<Animator>(),
                 "m_Video2DAnimator", playerUI.GetComponent<Animator>(), "m_ChannelsContainer", channels, "m_ItemsContainer", items,
                 "m_CloseButton", close, "m_VideoPlayerUI", playerUI, "m_TimelineContainer", timeline, "m_ControlsContainer", controlsGo,

@@ -53,8 +53,10 @@ namespace Tests
                 Tap("Colors/Container/Color 2");
                 Tap("Tools/Mixer");
                 Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.CurrentColor);
+                int logged = ActionLog.Dispatched.Count;
                 Tap("Tools/Rubber");
                 Assert.Equal(Color.white, store.CurrentColor);
+                Assert.Contains("CREATOR_SELECT_ERASER", ActionLog.Dispatched.Skip(logged));
                 Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), store.ColorMixerLeftColor);
 
                 // Next, then the gallery: its cells show the prices; the priced drawing opens locked.
@@ -76,6 +78,13 @@ namespace Tests
                 Tap("Creator/Next");
                 Shown(store, 0);
                 Assert.Equal(Color.red, store.GetPartColor(1));
+
+                // The mixer's colour and the rubber reach the drawing's parts: purple, white, white.
+                Tap("Tools/Mixer");
+                Tap("Creator Drawing Page/creator_cat(Clone)/part0");
+                Tap("Tools/Rubber");
+                Tap("Creator Drawing Page/creator_cat(Clone)/part1");
+                Assert.Equal(new[] { new Color(0.5f, 0f, 0.5f, 1f), Color.white, Color.white }, Enumerable.Range(0, 3).Select(i => UserInput.Find("Creator Drawing Page/creator_cat(Clone)/part" + i).GetComponent<SpriteRenderer>().color));
             });
         }
 
@@ -169,6 +178,8 @@ namespace Tests
                 Tap("Story Selection/Forest");
                 Tap("Story Selection/Next");
                 Assert.Equal("Robo AND Mia", UserInput.Find("Story Creation/Cover/Names").GetComponent<Text>().text);
+                // The local toy's picture, from the local toys' database.
+                Assert.NotNull(UserInput.Find("Story Creation/Cover/Surprise").GetComponent<Image>().sprite);
                 Tap("Cover/Next");
                 Assert.Equal(StoryPlayerScenes.SceneName, SceneManager.GetActiveScene().name);
                 Assert.True(EngineHost.RunUntil(() => StoryNavigationStore.InstanceExists && StoryNavigationStore.Instance.CurrentState == StoryNavigationStore.State.Page, 600));
@@ -203,8 +214,14 @@ namespace Tests
                 Tap("Shelf/Books/Book(Clone)/Remove");
                 Tap("MessageBox(Clone)/Box/OK");
                 Assert.Empty(StoryMakersLibraryStore.Instance.Database.Stories);
-                var dir = Path.Combine(DeviceUtils.PersistentInternalDataPath, "story_makers", Mathf.Abs(UserManagerStore.Instance.CurrentChild.ChildID).ToString());
+                // The shelf and the avatar are kept in the StoryMaker content folder, where the app's start moves them.
+                var dir = Path.Combine(ContentManager.Instance.GetPersistentDir(ContentType.StoryMaker), Mathf.Abs(UserManagerStore.Instance.CurrentChild.ChildID).ToString());
                 Assert.Empty(new StoryMakersDatabase(dir).Stories);
+                Assert.Equal("Mia", new StoryMakersDatabase(dir).CurrentAvatar.Name);
+
+                // Story Makers' close leaves to the hub: the story player it opened is no longer behind it.
+                Tap("StoryMakers Canvas/Close");
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 600));
             });
         }
 
@@ -400,6 +417,41 @@ namespace Tests
                 Assert.Equal(1, player.Store.NumGoalsReached);
                 Assert.Equal("I am happy", player.Text(0));
                 Assert.Same(goalImage.ImageAfterOneGoalReached.MainSprite, player.Background);
+            });
+        }
+
+        [Fact]
+        public void CyosCastleTemplateHasAHeroToPickTwoPathsAndAGoalThatOpensTheDoor()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildCyos();
+                var folder = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "StoryMakers", "castle");
+                player.BaseUrl = new Uri(folder).AbsoluteUri;
+                var story = JsonUtility.FromJson<Story>(File.ReadAllText(Path.Combine(folder, "story.json")));
+                player.Start(story);
+                Assert.True(EngineHost.RunUntil(() => player.ImageChoice.gameObject.activeInHierarchy, 600));
+                UserInput.Tap("Image choice/Next");
+                UserInput.Tap("Image choice/Select");
+                player.WaitForPage(0);
+                Assert.Same(story.Customization.ImageChoices[0].ChoiceOptions[1].FullImage.MainSprite, player.Background);
+                Assert.Equal("Mia and Robot come to the castle. The door is locked.", player.Text(0));
+
+                // Leaving the crossroads page asks for a path; both branch pages are read, then the end.
+                UserInput.Tap("Page 0/Element 2");
+                player.WaitForPage(1);
+                UserInput.Tap("Page 1/Element 2");
+                UserInput.Tap("Path choice/Option 1");
+                var first = player.Store.ChoicesResults.PathBranchResults.Single().WentTo;
+                player.WaitForPage(first);
+                UserInput.Tap("Element 2");
+                UserInput.Tap("Path choice/Option 1");
+                player.WaitForPage(5 - first);
+                UserInput.Tap("Element 2");
+                player.WaitForPage(4);
+                Assert.Equal(1, player.Store.NumGoalsReached);
+                Assert.Equal("The castle door is open. The end.", player.Text(0));
+                Assert.Same(story.Customization.GoalImages[0].ImageAfterOneGoalReached.MainSprite, player.Background);
             });
         }
     }

@@ -241,6 +241,9 @@ namespace Tests
                 MKExternal.MKExternalInterface.Instance.OpenQRService(() => exited = true, back, ScreenOrientation.Landscape);
                 Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "QRService" && !AppNavigationStore.Instance.IsTransitioning, 600));
 
+                // A wrong code first: the scanner reads on, and takes the right one after its 5 second window.
+                UserInput.Camera(QRPicture("http://qr.example/NOPE"));
+                Assert.True(StepUntil(() => Object.FindObjectOfType<PeldaNor.QRScanner>().LastCheck != default));
                 UserInput.Camera(QRPicture("http://qr.example/BUBBLES"));
                 Assert.True(StepUntil(() => SceneManager.GetActiveScene().name == "Bubblezor"));
                 UserInput.Idle();
@@ -393,6 +396,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AChildWhoPopsEveryBubbleFillsTheWakaBarAndItsStarGoesToTheAvatar()
+        {
+            UnityMain.Run(() =>
+            {
+                StartHub();
+                int stars = UserManagerStore.Instance.CurrentChild.CurrentProgress.CurrentStarCount;
+                UserInput.Tap("Mascot");
+                // Every bubble is tapped as it rises, until the bar's star has flown to the avatar frame.
+                Assert.True(RunUntil(() =>
+                {
+                    var bubble = Object.FindObjectsOfType<BaseWakaBubble>().FirstOrDefault(b => b.GetComponent<Button>().enabled);
+                    if (bubble != null) UnityEngine.EventSystems.PointerInput.Tap(bubble.gameObject, EngineHost.Step);
+                    return AssetSingleton<AvatarFrameRenderer>.IsInstanciated && AssetSingleton<AvatarFrameRenderer>.Instance.TextStarCount.text == (stars + 1).ToString();
+                }, WakaBubbleStore.Instance.MaxTime));
+                UserInput.Tap("Back Layer/CloseWakkaButton");
+                Assert.Equal(stars + 1, UserManagerStore.Instance.CurrentChild.CurrentProgress.CurrentStarCount);
+            });
+        }
+
+        [Fact]
         public void ASwipeOverAContainersItemsRecordsTheContentOnboardingStep()
         {
             UnityMain.Run(() =>
@@ -417,7 +440,7 @@ namespace Tests
             {
                 StartHub("bubblezor");
                 var receiver = Object.FindObjectOfType<AppDeepLinkReceiver>();
-                receiver.OnDeepLinkReceived("https://qr.example/BUBBLES");
+                Assert.True(UserInput.Execute("link https://qr.example/BUBBLES"));
                 Assert.Equal(ContentType.Bubblezor, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.True(EngineHost.RunUntil(() => opened.Contains("Bubblezor"), 600));
                 Assert.Equal("", receiver.RetrieveCode());
@@ -433,9 +456,8 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 StartHub();
-                var receiver = Object.FindObjectOfType<AppDeepLinkReceiver>();
-                receiver.OnDeepLinkReceived("https://qr.example/NOSUCHCODE");
-                receiver.OnDeepLinkReceived("utm_source=x&utm_medium=BUBBLES");
+                UserInput.Execute("link https://qr.example/NOSUCHCODE");
+                UserInput.Execute("link utm_source=x&utm_medium=BUBBLES");
                 EngineHost.Run(60);
                 Assert.Equal(ContentType.Hub, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.DoesNotContain(opened, s => s != MKConstants.TransitionScene);

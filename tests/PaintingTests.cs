@@ -89,8 +89,8 @@ namespace Tests
             EngineHost.Run(3);
         }
 
-        /// <summary>Taps the box's pencil of that colour.</summary>
-        static void Pencil(int index) { PointerInput.Tap(PeldaNorPlayer.UserInput.Find("PencilBox/Pencils").transform.GetChild(index).gameObject, EngineHost.Step); }
+        /// <summary>Taps the box's pencil of that colour (the second and later by their repeat number).</summary>
+        static void Pencil(int index) { Tap("PencilBox/Pencils/Pencil(Clone)" + (index == 0 ? "" : "[" + (index + 1) + "]")); }
 
         static Color Canvas(MPPaintingRenderer p, int x, int y)
         {
@@ -120,6 +120,14 @@ namespace Tests
                 Assert.Equal(2f, shown.localScale.x);
                 Assert.Equal(Color.red, Pixel((RenderTexture)store.CurrentModel3DTexture, 128, 128));
                 Assert.False(page.gameObject.activeSelf);
+
+                // The cat listens, hears the child's voice through the native microphone and speaks it.
+                var talking = shown.GetComponent<MPTalkingModel>();
+                Assert.True(EngineHost.RunUntil(() => talking.IsTalking, 300));
+                PeldaNorPlayer.UserInput.Mic(Path.Combine(EngineHost.ProjectRoot, "player", "mic", "hello.wav"));
+                var voice = shown.GetComponent<AudioSource>();
+                for (int i = 0; i < 3000 && !voice.isPlaying; i++) PeldaNorPlayer.UserInput.Frame();
+                Assert.Equal("PROCESSED_CLIP", voice.clip.name);
                 Tap("View3D/BackSlot/Back");
                 Assert.Equal(MPUIState.Main, store.CurrentUIState);
             });
@@ -261,15 +269,18 @@ namespace Tests
                 Tap("Left/ScreenshotSlot/Screenshot");
                 EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
                 Assert.Matches(@"^PP_[0-9.]+_HFLIP$", store.CurrentDrawingName);
+                // After the photo the colour picker shows: the child picks blue from the pencil box.
+                Tap("Left/ColorPickerSlot/ColorPicker");
+                Pencil(1);
 
                 Stroke(painter, 0f);
                 Stroke(painter, 0.3f);
-                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                Assert.Equal(Color.blue, Pixel(canvas, 128, 205));
                 Tap("Middle/PreviousSlot/Previous");
-                Assert.Equal(Color.green, Pixel(canvas, 128, 128));
+                Assert.Equal(Color.blue, Pixel(canvas, 128, 128));
                 Assert.Equal(0f, Pixel(canvas, 128, 205).a);
                 Tap("Middle/NextSlot/Next");
-                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                Assert.Equal(Color.blue, Pixel(canvas, 128, 205));
 
                 Tap("UI/Canvas/Close");
                 var jpg = store.AppContextData.ContentSavePath + "1/" + store.CurrentDrawingName + ".jpg";
@@ -287,7 +298,7 @@ namespace Tests
                 Assert.Equal(12, PPStore.Instance.PaintRecorder.Steps.Count);
                 Assert.Equal(16, PPStore.Instance.PayloadTexture.width);
                 Assert.True(PPStore.Instance.CameraHFlip);
-                Assert.Equal(Color.green, Pixel(canvas, 128, 205));
+                Assert.Equal(Color.blue, Pixel(canvas, 128, 205));
                 Assert.True(PPStore.Instance.CanUndoStep);
             });
         }
@@ -338,6 +349,24 @@ namespace Tests
                 Assert.Equal(12, FPStore.Instance.PaintRecorder.Steps.Count);
                 Assert.Equal(Path.GetFileNameWithoutExtension(jpg), FPStore.Instance.CurrentDrawingName);
                 Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
+            });
+        }
+
+        [Fact]
+        public void FreePaintATracedStrokeTurnsAtItsPoints()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var sheet = FreeScene();
+                Tap("Left/ColorPickerSlot/ColorPicker");
+                Pencil(1);
+                // One stroke along the middle, up the right side and back: a U on its side.
+                Assert.True(PeldaNorPlayer.UserInput.Execute("drag Sheet 744 540 1176 540 1176 864 744 864"));
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 128));
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 178, 170));
+                Assert.Equal(Color.blue, Pixel(sheet.Canvas, 128, 205));
+                Assert.Equal(Color.white, Pixel(sheet.Canvas, 100, 170));
             });
         }
 
