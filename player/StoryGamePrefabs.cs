@@ -135,7 +135,7 @@ namespace PeldaNorPlayer
             ball.SetActive(false);
             ball.AddComponent<SpriteRenderer>();
             ball.AddComponent<CircleCollider2D>();
-            ball.AddComponent<Rigidbody2D>();
+            ball.AddComponent<Rigidbody2D>().gravityScale = 0f;
             var ballComponent = ball.AddComponent<ArkanoidBall>();
             foreach (var f in new[] { "m_BallTrailEffect", "m_BallStandartHit", "m_BallLostEffect" })
                 StartScenes.Set(ballComponent, f, Effect(ball.transform, f.Substring(2)));
@@ -198,7 +198,7 @@ namespace PeldaNorPlayer
 
             var paddle = Child(root.transform, "Paddle");
             paddle.AddComponent<AudioSource>();
-            paddle.AddComponent<BoxCollider2D>();
+            paddle.AddComponent<BoxCollider2D>().isTrigger = true;
             var paddleRenderer = paddle.AddComponent<BucketGamePaddleRenderer>();
             paddleRenderer.PaddleSpriteRenderer = paddle.AddComponent<SpriteRenderer>();
             DragArea(root, paddleRenderer);
@@ -208,6 +208,7 @@ namespace PeldaNorPlayer
             item.SetActive(false);
             item.AddComponent<SpriteRenderer>();
             item.AddComponent<BoxCollider2D>();
+            item.AddComponent<Rigidbody2D>().isKinematic = true;
             var drop = item.AddComponent<BucketDropItem>();
             drop.OnItemDestroyed = new UnityEvent();
             StartScenes.Set(drop, "m_OptionalLayer", Child(item.transform, "Layer").AddComponent<SpriteRenderer>());

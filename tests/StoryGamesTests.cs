@@ -357,19 +357,18 @@ namespace Tests
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<ArkanoidBall>());
                 Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<ArkanoidLifeImage>().Length);
                 Assert.True(EngineHost.RunUntil(() => OnBoardingControl.Instance.Showing, 120));
-                // A drag on the play area moves the paddle and hides the hint.
+                var blocks = UnityEngine.Object.FindObjectsOfType<ArkanoidBlock>().Where(b => b.gameObject.activeInHierarchy).ToList();
+                Assert.NotEmpty(blocks);
+                Assert.Equal(blocks.Count, store.GeneratedBlocks);
+                // A drag on the play area moves the paddle and hides the hint; its press launches the ball, which breaks the blocks it flies into.
                 float x = paddle.transform.position.x;
                 UserInput.Drag("Arkanoid Game(Clone)/Drag Area", 400, 300, 700, 300);
                 Assert.True(paddle.transform.position.x > x);
                 Assert.False(OnBoardingControl.Instance.Showing);
-                var blocks = UnityEngine.Object.FindObjectsOfType<ArkanoidBlock>().Where(b => b.gameObject.activeInHierarchy).ToList();
-                Assert.NotEmpty(blocks);
-                Assert.Equal(blocks.Count, store.GeneratedBlocks);
-                // what the ball does when it hits a block
-                blocks[0].DamageBlock();
-                Assert.Equal(5, store.CurrentScore);
-                Assert.False(blocks[0].gameObject.activeSelf);
-                foreach (var block in blocks.Skip(1))
+                Assert.True(EngineHost.RunUntil(() => store.CurrentScore > 0, 300));
+                Assert.Equal(5 * blocks.Count(b => !b.gameObject.activeSelf), store.CurrentScore);
+                // the blocks out of its way (the stand-in bounces nothing)
+                foreach (var block in blocks.Where(b => b.gameObject.activeSelf))
                     block.DamageBlock();
                 Assert.Equal(5 * blocks.Count, store.CurrentScore);
                 Assert.EndsWith((5 * blocks.Count).ToString(), UnityEngine.Object.FindObjectOfType<ArkanoidScoreRenderer>().ScoreText.text);
@@ -385,7 +384,7 @@ namespace Tests
                 var player = BuildScene();
                 player.PlayGame(StoryGameKind.Arkanoid, "ArkanoidGame", Arkanoid(player, 2));
                 var store = ArkanoidStore.Instance;
-                // the ball reports its fall below the paddle (physics, no input)
+                // the ball reports its fall below the paddle (the stand-in bounces nothing: a launched ball never comes back down)
                 Dispatch(new AK_LOST_BALL());
                 Assert.Equal(1, store.CurrentLives);
                 Assert.Equal(MiniGameState.Playing, store.GameState);

@@ -109,10 +109,10 @@ namespace UnityEngine
         public Vector2 center { get { return new Vector2(xv + wv / 2f, yv + hv / 2f); } set { xv = value.x - wv / 2f; yv = value.y - hv / 2f; } }
         public Vector2 min { get { return new Vector2(xMin, yMin); } set { xMin = value.x; yMin = value.y; } }
         public Vector2 max { get { return new Vector2(xMax, yMax); } set { xMax = value.x; yMax = value.y; } }
-        public float xMin { get { return Math.Min(xv, xv + wv); } set { float m = xMax; xv = value; wv = m - value; } }
-        public float yMin { get { return Math.Min(yv, yv + hv); } set { float m = yMax; yv = value; hv = m - value; } }
-        public float xMax { get { return Math.Max(xv, xv + wv); } set { wv = value - xv; } }
-        public float yMax { get { return Math.Max(yv, yv + hv); } set { hv = value - yv; } }
+        public float xMin { get { return xv; } set { float m = xMax; xv = value; wv = m - value; } }
+        public float yMin { get { return yv; } set { float m = yMax; yv = value; hv = m - value; } }
+        public float xMax { get { return xv + wv; } set { wv = value - xv; } }
+        public float yMax { get { return yv + hv; } set { hv = value - yv; } }
         public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
         public bool Contains(Vector3 p) { return Contains((Vector2)p); }
         public bool Contains(Vector3 p, bool allowInverse) { return Contains((Vector2)p); }

@@ -61,6 +61,7 @@ namespace UnityEngine
             RunStarts();
             BeforeUpdate?.Invoke();
             Broadcast("FixedUpdate");
+            PhysicsStep.Run(Time.deltaTime);
             Broadcast("Update");
             RunTimers();
             RunCoroutines(false);
@@ -92,6 +93,7 @@ namespace UnityEngine
             BeforeUpdate = null;
             SceneManager.Reset();
             Time.Reset();
+            PhysicsStep.Reset();
             ResetDevices();
             Debug.unityLogger.logEnabled = true;
         }

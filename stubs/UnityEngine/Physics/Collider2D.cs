@@ -121,9 +121,9 @@ namespace UnityEngine
     {
         [field: SerializeField] public float radius { get; set; } = 0.5f;
 
-        Vector2 Center { get { return WorldPoint(Vector2.zero); } }
+        internal Vector2 Center { get { return WorldPoint(Vector2.zero); } }
 
-        float WorldRadius
+        internal float WorldRadius
         {
             get
             {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Collision/Collision2D and contact points: plain data that the host or a test fills before calling a collision handler.
+// Stand-in for UnityEngine.Collision/Collision2D and contact points: plain data that the physics step (PhysicsStep.cs) fills before calling a collision handler.
 namespace UnityEngine
 {
     public partial struct ContactPoint

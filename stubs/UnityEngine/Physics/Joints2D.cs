@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's 2D joints and effectors: settings kept as state, nothing simulated.
+// Stand-in for UnityEngine's 2D joints and effectors: settings kept as state; the physics step moves a TargetJoint2D's object to its target.
 namespace UnityEngine
 {
     public partial class Joint2D : Behaviour

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics: no simulation; ray and box casts are tested against the enabled colliders' world bounds.
+// Stand-in for UnityEngine.Physics: settings and queries (the step is PhysicsStep.cs); ray and box casts are tested against the enabled colliders' world bounds.
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics2D: no simulation; point, circle and ray queries are tested against the enabled 2D colliders' shapes.
+// Stand-in for UnityEngine.Physics2D: settings and queries (the step is PhysicsStep.cs); point, circle and ray queries are tested against the enabled 2D colliders' shapes.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -27,6 +27,8 @@ namespace UnityEngine
             long key = System.Math.Min(layer1, layer2) * 64L + System.Math.Max(layer1, layer2);
             if (ignore) s_IgnoredLayerPairs.Add(key); else s_IgnoredLayerPairs.Remove(key);
         }
+
+        internal static bool IgnoresLayers(int layer1, int layer2) { return s_IgnoredLayerPairs.Contains(System.Math.Min(layer1, layer2) * 64L + System.Math.Max(layer1, layer2)); }
 
         static IEnumerable<Collider2D> Colliders(int layerMask, float minDepth, float maxDepth)
         {

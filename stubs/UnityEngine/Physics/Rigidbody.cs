@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody and Rigidbody2D: body state kept; forces change the velocity, nothing is integrated or moved by itself.
+// Stand-in for UnityEngine.Rigidbody and Rigidbody2D: body state kept; forces change the velocity, which the physics step (PhysicsStep.cs) moves them by.
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
