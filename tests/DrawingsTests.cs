@@ -140,12 +140,10 @@ namespace Tests
         /// </summary>
         static void Draw(Camera main, Camera print, List<Vector2> points)
         {
-            var pointer = GameObject.Find("MousePointer");
             Graphics.Blit(Picture(Screen.width, Screen.height, points.ToArray(), new Color32(0, 0, 0, 255), new Color32(255, 255, 255, 255)), print.targetTexture);
             for (int i = 0; i < points.Count; i++)
             {
                 Input.mousePosition = points[i];
-                pointer.transform.position = main.ScreenToWorldPoint(points[i]);
                 if (i == 0) Input.SetMouseButton(0, true);
                 EngineHost.Step();
             }
@@ -238,14 +236,11 @@ namespace Tests
                 return Shapes.GetChild(Shapes.childCount - 1).gameObject;
             }
 
-            /// <summary>What the engine sends when the first object's body touches the second's collider.</summary>
-            public void Touch(GameObject a, GameObject b)
+            /// <summary>Two lines, the upper drawn first: it falls faster and reaches the lower one.</summary>
+            public (GameObject, GameObject) Falling()
             {
-                a.SendMessage("OnCollisionEnter2D", new Collision2D
-                {
-                    collider = b.GetComponent<Collider2D>(),
-                    contacts = new[] { new ContactPoint2D { point = b.transform.position } }
-                });
+                var a = Line(new Vector2(200, 800));
+                return (a, Line(new Vector2(200, 200)));
             }
         }
         #endregion
@@ -400,12 +395,9 @@ namespace Tests
                 Assert.Contains("Physics Drawings/Drawn Shape/Circle", scene.Host.Analytics);
 
                 // Two drawings of one colour touching explode and are both destroyed.
-                var a = scene.Line(new Vector2(200, 200));
-                var b = scene.Line(new Vector2(200, 800));
+                var (a, b) = scene.Falling();
                 b.GetComponent<PDShapeCollisionDetector>().Color = a.GetComponent<PDShapeCollisionDetector>().Color;
-                scene.Touch(a, b);
-                EngineHost.Run(3);
-                Assert.True(a == null && b == null);
+                Assert.True(EngineHost.RunUntil(() => a == null && b == null, 300));
                 Assert.NotNull(GameObject.Find("Explosion(Clone)"));
                 Assert.Contains(scene.Events.Events, e => e is PDPlayAudioShot shot && shot.Type == PDAudioType.Explosion);
                 Assert.Equal(1, scene.Shapes.childCount);
@@ -543,11 +535,9 @@ namespace Tests
                 Assert.Equal(0, scene.Drawing.CloneNumber);
                 Assert.Equal(0, scene.Shapes.childCount);
 
-                var a = scene.Line(new Vector2(200, 200));
-                var b = scene.Line(new Vector2(200, 800));
+                var (a, b) = scene.Falling();
                 b.GetComponent<PDShapeCollisionDetector>().Color = new Color(0.5f, 0.5f, 0.5f);
-                scene.Touch(a, b);
-                EngineHost.Run(3);
+                Assert.True(EngineHost.RunUntil(() => a.transform.position.y <= b.transform.position.y, 300));
                 Assert.False(a == null || b == null);
                 Assert.DoesNotContain(scene.Events.Events, e => e is PDPlayAudioShot shot && shot.Type == PDAudioType.Explosion);
             });

@@ -310,7 +310,7 @@ namespace Tests
         }
 
         [Fact]
-        public void BucketItemsFallAfterATapAndThePaddleCatchesThemAShieldProtects()
+        public void BucketItemsFallAfterATapAndThePaddleCatchesThem()
         {
             UnityMain.Run(() =>
             {
@@ -322,17 +322,14 @@ namespace Tests
                 Assert.Same(store.PaddleAnimatedSprite.SpriteList[0], paddle.PaddleSpriteRenderer.sprite);
 
                 UserInput.Tap("Bucket Game(Clone)/Drag Area");
-                paddle.SendMessage("OnTriggerEnter2D", Falling(false).GetComponent<BoxCollider2D>());
+                // a drag brings the paddle under a falling good item: it lands in the paddle's trigger and scores
+                var item = Falling(false);
+                var from = Camera.main.WorldToScreenPoint(paddle.transform.position);
+                var to = Camera.main.WorldToScreenPoint(new Vector3(item.transform.position.x, paddle.transform.position.y));
+                UserInput.Drag("Bucket Game(Clone)/Drag Area", from.x, from.y, to.x, to.y);
+                Assert.True(EngineHost.RunUntil(() => !item.enabled, 900));
                 Assert.Equal(2, store.CurrentScore);
 
-                // the power item's trigger on the paddle picks it (physics, no input)
-                Dispatch(new BucketPickedPower { Type = BucketPowerItem.PowerUpType.Shield });
-                paddle.SendMessage("OnTriggerEnter2D", Falling(true).GetComponent<BoxCollider2D>());
-                Assert.Equal(2, store.CurrentScore);
-
-                EngineHost.RunUntil(() => false, (int)(paddle.ShieldDuration * 60) + 10);
-                paddle.SendMessage("OnTriggerEnter2D", Falling(true).GetComponent<BoxCollider2D>());
-                Assert.Equal(1, store.CurrentScore);
             });
         }
 

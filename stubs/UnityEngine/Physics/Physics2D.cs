@@ -24,6 +24,7 @@ namespace UnityEngine
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
+            if (layer1 < 0 || layer2 < 0) return; // as Unity refuses a layer out of 0-31 (an unnamed layer, -1)
             long key = System.Math.Min(layer1, layer2) * 64L + System.Math.Max(layer1, layer2);
             if (ignore) s_IgnoredLayerPairs.Add(key); else s_IgnoredLayerPairs.Remove(key);
         }
