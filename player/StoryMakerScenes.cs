@@ -46,6 +46,7 @@ namespace PeldaNorPlayer
             {
                 new StoryMakersCatalogStoryTemplate { Name = "Forest", URL = new Uri(Path.Combine(folder, "forest", "story.json")).AbsoluteUri },
                 new StoryMakersCatalogStoryTemplate { Name = "Playground", URL = new Uri(Path.Combine(folder, "playground", "story.json")).AbsoluteUri },
+                new StoryMakersCatalogStoryTemplate { Name = "Castle", URL = new Uri(Path.Combine(folder, "castle", "story.json")).AbsoluteUri },
             };
         }
 
@@ -56,6 +57,11 @@ namespace PeldaNorPlayer
             storeGO.SetActive(false);
             storeGO.AddComponent<StoryMakersLibraryStore>().AvatarDatabase = avatars;
             storeGO.SetActive(true);
+            // The toys' picture loader, with the local toys it shows from the start.
+            var loader = new GameObject("StoryMakersSurpriseImageLoader");
+            loader.SetActive(false);
+            loader.AddComponent<StoryMakersSurpriseImageLoader>().LocalSurpriseDatabase = LocalSurpriseDatabase();
+            loader.SetActive(true);
 
             var canvas = new GameObject("StoryMakers Canvas", typeof(RectTransform), typeof(Canvas));
             canvas.SetActive(false);
