@@ -44,7 +44,8 @@ namespace PeldaNorPlayer
 
         static void MinigamesScene()
         {
-            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            // the 2D games' orthographic camera, as the story player's
+            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }.GetComponent<Camera>().orthographic = true;
             var root = new GameObject("Minigames");
             root.SetActive(false);
             var games = root.AddComponent<StoryGameReferenceContainer>();
