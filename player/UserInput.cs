@@ -43,6 +43,7 @@ namespace PeldaNorPlayer
                     case "back": Back(); break;
                     case "camera": Camera(string.Join(" ", words.Skip(1))); break;
                     case "link": Link(string.Join(" ", words.Skip(1))); break;
+                    case "mic": Mic(string.Join(" ", words.Skip(1))); break;
                     case "wait": Frames(int.Parse(words[1])); break;
                     case "list": foreach (var path in List()) Console.WriteLine("[Player]   " + path); return true;
                     default: Console.WriteLine("[Player] unknown command '" + command + "'"); return false;
@@ -130,6 +131,14 @@ namespace PeldaNorPlayer
             var receiver = GameObject.Find("AppDeepLinkReceiver");
             if (receiver == null) throw new ArgumentException("no deep link receiver");
             receiver.SendMessage("OnDeepLinkReceived", url);
+            Idle();
+        }
+
+        /// <summary>The microphone hears this recording (a .wav file) from now on.</summary>
+        public static void Mic(string file)
+        {
+            if (!File.Exists(file)) throw new ArgumentException("no sound file " + file);
+            Microphone.Hear(file);
             Idle();
         }
 
