@@ -205,6 +205,7 @@ namespace PeldaNorPlayer
                 var flier = Child(prefabs, bird.Key + "Bird");
                 flier.tag = "Bird";
                 flier.AddComponent<SphereCollider>().radius = 1;
+                flier.AddComponent<Rigidbody>().isKinematic = true;
                 var movement = flier.AddComponent<MovementHandler>();
                 movement.UseGravity = true;
                 movement.isKinematic = true;
@@ -225,8 +226,11 @@ namespace PeldaNorPlayer
             var basket = Child(prefabs, "EggBasket");
             var catchZone = basket.AddComponent<SphereCollider>();
             catchZone.isTrigger = true;
-            catchZone.radius = 5;
-            basket.AddComponent<EggBasket>();
+            catchZone.radius = 50;
+            var eggs = basket.AddComponent<EggBasket>();
+            eggs.ActivationDistance = 300;
+            eggs.InOutSpeed = 600;
+            eggs.SpeedDecayPercentage = 0.1f;
             listing.PList[SpawnType.EggBasket] = basket;
             return listing;
         }
@@ -235,13 +239,35 @@ namespace PeldaNorPlayer
         /// The campaign: six levels of 6000 units with two checkpoints, built from one chunk
         /// catalogue (a start chunk, pathways of three lengths each with two pig spawn points and
         /// an egg basket's, most with a wall's, a checkpoint with its gate, and an end chunk with
-        /// its landing trigger), every chunk on solid ground; the first is always open.
+        /// its landing trigger), every chunk on solid ground; the first is always open and flies
+        /// through boost rings.
         /// </summary>
         static CampaignLevelList Levels(PrefabListing listing)
         {
-            var prefabs = new GameObject("Chunks");
-            prefabs.SetActive(false);
-            Object.DontDestroyOnLoad(prefabs);
+            var root = new GameObject("Chunks");
+            root.SetActive(false);
+            Object.DontDestroyOnLoad(root);
+            var catalogue = Catalogue(Child(root, "Chunks"), false);
+            var onboarding = Catalogue(Child(root, "Onboarding"), true);
+
+            var list = ScriptableObject.CreateInstance<CampaignLevelList>();
+            for (int id = 1; id <= 6; id++)
+            {
+                var lp = ScriptableObject.CreateInstance<LevelParameters>();
+                lp.LevelID = id;
+                lp.AlwaysUnlocked = id == 1;
+                lp.LevelLength = 6000;
+                lp.CheckPointCount = 2;
+                lp.ChunkList = id == 1 ? onboarding : catalogue;
+                lp.SpawnParameters = ScriptableObject.CreateInstance<LevelSpawnParameters>();
+                list.LevelDictionary[id] = lp;
+            }
+            return list;
+        }
+
+        /// <summary>The chunk catalogue; the first level's (its onboarding) holds a boost ring across the way in each pathway and checkpoint chunk.</summary>
+        static ChunkList Catalogue(GameObject prefabs, bool rings)
+        {
             var chunks = ScriptableObject.CreateInstance<ChunkList>();
             GameObject Add<T>(ChunkType type, LengthType length, string name) where T : BaseChunk
             {
@@ -265,7 +291,7 @@ namespace PeldaNorPlayer
                     chunk.GetComponent<PathwayChunk>().SpawnRoot = root.transform;
                     for (int j = 0; j < 2; j++)
                         Point(root, "Point" + j, SpawnType.FighterPig, new Vector3(j * 50, 0, 100));
-                    Point(root, "Eggs", SpawnType.EggBasket, new Vector3(0, 10, 150));
+                    Point(root, "Eggs", SpawnType.EggBasket, new Vector3(0, 120, 150));
                     if (i > 0) Point(root, "Wall", SpawnType.Barrier, new Vector3(0, -GroundDepth, 225));
                 }
             var checkpoint = Add<CheckpointChunk>(ChunkType.Checkpoint, LengthType.Double, "Checkpoint").GetComponent<CheckpointChunk>();
@@ -285,21 +311,19 @@ namespace PeldaNorPlayer
             {
                 var length = chunk.GetComponent<BaseChunk>().Length;
                 Solid(Child(chunk.gameObject, "Ground"), new Vector3(0, -GroundDepth - 5, length / 2f), new Vector3(300, 10, length));
+                if (rings && !(chunk.GetComponent<BaseChunk>() is StartChunk) && !(chunk.GetComponent<BaseChunk>() is EndChunk))
+                {
+                    var ring = Child(chunk.gameObject, "Ring");
+                    ring.transform.localPosition = new Vector3(0, GroundDepth / 2, 50);
+                    ring.AddComponent<AudioSource>();
+                    Child(ring, "Hoop");
+                    var hoop = ring.AddComponent<BoxCollider>();
+                    hoop.isTrigger = true;
+                    hoop.size = new Vector3(300, 3 * GroundDepth, 10);
+                    ring.AddComponent<OnboardingWaypoint>().Boost = true;
+                }
             }
-
-            var list = ScriptableObject.CreateInstance<CampaignLevelList>();
-            for (int id = 1; id <= 6; id++)
-            {
-                var lp = ScriptableObject.CreateInstance<LevelParameters>();
-                lp.LevelID = id;
-                lp.AlwaysUnlocked = id == 1;
-                lp.LevelLength = 6000;
-                lp.CheckPointCount = 2;
-                lp.ChunkList = chunks;
-                lp.SpawnParameters = ScriptableObject.CreateInstance<LevelSpawnParameters>();
-                list.LevelDictionary[id] = lp;
-            }
-            return list;
+            return chunks;
         }
 
         /// <summary>The layers of the level's solid parts (ground and walls: a bird crashes there) and of what a bird breaks through.</summary>

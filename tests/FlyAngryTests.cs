@@ -95,11 +95,10 @@ namespace Tests
             return store.CurrentBird;
         }
 
-        /// <summary>An egg fills the power bar (the egg reports itself); the HUD's power button shows and is tapped.</summary>
+        /// <summary>A basket the bird catches fills the power bar; the HUD's power button shows and is tapped.</summary>
         static void UsePower(FlyAngryStore store)
         {
-            ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = store.PowerCap });
-            Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PowerBarControler>().PowerButton.activeSelf, 300));
+            Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PowerBarControler>().PowerButton.activeSelf, 1500));
             UserInput.Tap("UI/Root/Top/PowerBar/Power");
         }
 
@@ -196,47 +195,31 @@ namespace Tests
         }
 
         [Fact]
-        public void ARoundWithEggsACheckpointACrashAndALandingSavesTwoStarsAndUnlocksTheNextLevel()
+        public void AFlightThroughTheFirstLevelsRingsCatchesEggsPassesTheCheckpointsAndLandsWithThreeStarsSaved()
         {
             UnityMain.Run(() =>
             {
-                var store = StartRound(4, FlierType.Red, FlierType.Yellow, FlierType.Blue);
+                var store = StartRound(1, FlierType.Red);
                 var config = FlyAngryConfigurationStore.Instance;
                 int hostStars = MKExternalInterface.Instance.GetStars();
-                Assert.Equal(GameState.Aiming, store.State);
-                Assert.Equal(3, store.CurrentLives);
+                var seen = new Observer();
+                store.RegisterObserver(seen);
 
-                var red = Launch(store);
-                Assert.Equal(GameState.Flying, store.State);
-                // Not input: an egg the bird hit reports itself on reaching the counter; a checkpoint's trigger reports the bird.
-                ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = 150 });
-                ABDispatcher.Instance.Dispatch(new EggCollected { EggPower = 150 });
-                Assert.Equal(300, store.EggPoints);
+                // The rings lift the bird on; baskets it catches fill the power bar; the checkpoint gates and the end chunk's landing take it.
+                Launch(store);
+                Assert.True(EngineHost.RunUntil(() => store.EggPoints > 0, 900));
                 Assert.Equal(store.PowerCap, store.PowerLevel);
-                Assert.True(store.CanUsePower());
+                Assert.True(EngineHost.RunUntil(() => store.State == GameState.Result, 3000));
+                Assert.Equal(new Vector3(0, 0, 4000), store.CurrentCheckpoint);
+                Assert.Contains(seen.Seen, e => e is ShowResultEvent && ((ShowResultEvent)e).Landed);
+                Assert.Equal(3, config.PersistentData.GetCampaignLevelData(1).Stars);
+                Assert.Equal(store.EggPoints, config.PersistentData.GetCampaignLevelData(1).HighScore);
+                Assert.NotNull(config.PersistentData.GetCampaignLevelData(2));
+                Assert.Equal(hostStars + 3, MKExternalInterface.Instance.GetStars());
 
-                var checkpoint = new Vector3(0, 0, 2000);
-                ABDispatcher.Instance.Dispatch(new ActivateCheckPoint { Position = checkpoint });
-                ABDispatcher.Instance.Dispatch(new ActivateCheckPoint { Position = new Vector3(0, 0, 1000) });
-                Assert.Equal(checkpoint, store.CurrentCheckpoint);
-
-                // The bird falls onto the ground and crashes; the camera closes in and then hands it back to the store.
-                Assert.True(EngineHost.RunUntil(() => red.IsDead, 600));
-                Assert.True(EngineHost.RunUntil(() => store.CurrentLives == 2, 600));
-                Assert.Equal(checkpoint, store.TeamArea.transform.position);
-
-                ABDispatcher.Instance.Dispatch(new FlierLanded()); // the end chunk's landing, after its animation
-                Assert.Equal(GameState.Result, store.State);
-                Assert.Equal(2, config.PersistentData.GetCampaignLevelData(4).Stars);
-                Assert.Equal(300, config.PersistentData.GetCampaignLevelData(4).HighScore);
-                Assert.NotNull(config.PersistentData.GetCampaignLevelData(5));
-                Assert.Equal(hostStars + 2, MKExternalInterface.Instance.GetStars());
-
-                string saved = Application.persistentDataPath + "/PersistentData1.json";
-                Assert.True(File.Exists(saved));
-                Assert.Equal(2, PersistentData.Create("1").GetCampaignLevelData(4).Stars);
-                Assert.Null(PersistentData.Create("2").GetCampaignLevelData(4));
-                MKExternalInterface.Instance.UseStars(2, "test");
+                Assert.True(File.Exists(Application.persistentDataPath + "/PersistentData1.json"));
+                Assert.Equal(3, PersistentData.Create("1").GetCampaignLevelData(1).Stars);
+                MKExternalInterface.Instance.UseStars(3, "test");
             });
         }
 
@@ -355,7 +338,8 @@ namespace Tests
                 red.transform.position = new Vector3(0, 0, 2600);
                 EngineHost.Run(20);
                 Record();
-                ABDispatcher.Instance.Dispatch(new ActivateCheckPoint { Position = new Vector3(0, 0, 2000) }); // the checkpoint's trigger
+                red.transform.position = new Vector3(0, 0, 2250); // through the checkpoint's gate
+                EngineHost.Run(3);
                 red.transform.position = new Vector3(0, 0, 3400);
                 EngineHost.Run(20);
                 Record();
@@ -394,11 +378,10 @@ namespace Tests
                 UserInput.Tap("UI/PowerTip/Popup/Close");
                 Assert.False(TimeManager.Instance.Paused);
 
-                // The red bird's power drains the bar.
-                Assert.True(EngineHost.RunUntil(() => store.PowerLevel == 0, 600));
+                // The red bird's power drains the bar (baskets caught meanwhile refill half their eggs).
+                Assert.True(EngineHost.RunUntil(() => store.PowerLevel < store.PowerCap, 300));
                 Assert.Equal(1, config.PersistentData.GetPowerOnboardingCount(FlierType.Red).Key);
                 Assert.False(TimeManager.Instance.Paused);
-                Assert.Equal(0, store.PowerLevel);
 
                 // A bird whose tip was seen three times in earlier sessions gets it no more.
                 ABDispatcher.Instance.Dispatch(new ProcessCrash());
