@@ -172,7 +172,8 @@ namespace PeldaNorPlayer
 
         /// <summary>
         /// The campaign: six levels of 1000 units, each a start chunk, 250-unit pathways (a car wreck
-        /// may stand in the inner right lane) and the end chunk, every chunk with four lanes of waypoints.
+        /// may stand in the inner right lane) and the end chunk, every chunk with four lanes of waypoints over
+        /// its road (a collider just below the cars' wheels).
         /// </summary>
         static CampaignLevelList Levels()
         {
@@ -185,6 +186,9 @@ namespace PeldaNorPlayer
                 var chunk = Child(holder, typeof(T).Name).AddComponent<T>();
                 chunk.LengthType = LengthType.Single;
                 var lanes = Lanes(chunk);
+                var road = Child(chunk.gameObject, "Road").AddComponent<BoxCollider>();
+                road.center = new Vector3(0, -1.55f, chunk.Length / 2f);
+                road.size = new Vector3(40, 1, chunk.Length);
                 chunk.Paths = new ChunkPaths { OuterLeftPath = lanes[0], InnerLeftPath = lanes[1], InnerRightPath = lanes[2], OuterRightPath = lanes[3] };
                 if (type == ChunkType.Pathway)
                 {

@@ -231,11 +231,9 @@ namespace Tests
                 var car = store.CurrentVehicle;
                 for (int crash = 1; crash <= 3; crash++)
                 {
-                    EngineHost.Run(5);
-                    var rock = new GameObject("Boulder");
-                    rock.AddComponent<RoadBlock>();
-                    car.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = rock.AddComponent<BoxCollider>() });
-                    Assert.True(car.HasCrashed);
+                    // Steered into the wrecks' lane, the car drives into the next one.
+                    UserInput.Drag("GameInput", 600, 500, 1200, 500);
+                    DriveUntil(() => car.HasCrashed);
                     if (crash == 3)
                     {
                         break;
