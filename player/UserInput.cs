@@ -44,7 +44,7 @@ namespace PeldaNorPlayer
                     case "camera": Camera(string.Join(" ", words.Skip(1))); break;
                     case "link": Link(string.Join(" ", words.Skip(1))); break;
                     case "wait": Frames(int.Parse(words[1])); break;
-                    case "list": foreach (var path in List()) Console.WriteLine("[Player]   " + path); return true;
+                    case "list": foreach (var path in List()) Console.WriteLine("[Player]   " + path + "  " + Where(Find(path))); return true;
                     default: Console.WriteLine("[Player] unknown command '" + command + "'"); return false;
                 }
             }
@@ -187,15 +187,42 @@ namespace PeldaNorPlayer
             return t.parent == null ? name : PathOf(t.parent, roots) + "/" + name;
         }
 
+        /// <summary>Where the object stands on the screen, in the coordinates drag takes: the centre and size of its screen rectangle
+        /// (a world object's collider or renderer bounds seen by the main camera, a UI object's rectangle).</summary>
+        public static string Where(GameObject go)
+        {
+            var collider = go.GetComponent<Collider>();
+            var collider2D = go.GetComponent<Collider2D>();
+            var renderer = go.GetComponent<Renderer>();
+            var canvas = go.GetComponentInParent<Canvas>();
+            var camera = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera ?? UnityEngine.Camera.main : UnityEngine.Camera.main;
+            var corners = new Vector3[4];
+            if ((collider != null || collider2D != null || renderer != null) && camera != null)
+            {
+                var b = collider != null ? collider.bounds : collider2D != null ? collider2D.bounds : renderer.bounds;
+                corners = new[] { camera.WorldToScreenPoint(b.min), camera.WorldToScreenPoint(b.max) };
+            }
+            else if (go.transform is RectTransform rect)
+            {
+                rect.GetWorldCorners(corners);
+                if (canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay && camera != null)
+                    corners = corners.Select(camera.WorldToScreenPoint).ToArray();
+            }
+            else corners = new Vector3[] { PointerInput.ScreenPoint(go) };
+            float x1 = corners.Min(c => c.x), x2 = corners.Max(c => c.x), y1 = corners.Min(c => c.y), y2 = corners.Max(c => c.y);
+            return FormattableString.Invariant($"@ {(x1 + x2) / 2:0} {(y1 + y2) / 2:0} ({x2 - x1:0}x{y2 - y1:0})");
+        }
+
         static List<Transform> Roots() { return Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null).ToList(); }
 
-        /// <summary>The paths of the active objects that take a tap or a drag.</summary>
+        /// <summary>The paths of the active objects that take a tap or a drag: pointer handlers, and solid 3D colliders (the games' own raycasts).</summary>
         public static List<string> List()
         {
             var roots = Roots();
             return Object.FindObjectsOfType<Transform>()
                 .Where(t => t.GetComponents<Component>().Any(c => (c is IPointerClickHandler || c is IPointerDownHandler || c is IDragHandler)
-                    && (!(c is Behaviour b) || b.isActiveAndEnabled) && (!(c is Selectable s) || s.IsInteractable())))
+                    && (!(c is Behaviour b) || b.isActiveAndEnabled) && (!(c is Selectable s) || s.IsInteractable())
+                    || c is Collider collider && collider.enabled && !collider.isTrigger))
                 .Select(t => PathOf(t, roots))
                 .OrderBy(p => System.Text.RegularExpressions.Regex.Replace(p, @"\[(\d+)\]", m => "[" + m.Groups[1].Value.PadLeft(6, '0') + "]"), StringComparer.Ordinal).ToList();
         }
