@@ -50,6 +50,7 @@ namespace PeldaNorPlayer
 
             // The bundles' assets, loaded beside the scene (away from the page) once the store is up.
             var bundles = new GameObject("creator_drawings");
+            bundles.SetActive(false);
             bundles.transform.position = new Vector3(1000, 1000, 0);
             for (int i = 0; i < DrawingNames.Length; i++)
             {

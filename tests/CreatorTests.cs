@@ -48,6 +48,8 @@ namespace Tests
                 Assert.Equal(Color.red, store.GetPartColor(1));
                 Assert.Equal(Color.red, UserInput.Find("Creator Drawing Page/creator_cat(Clone)/part1").GetComponent<SpriteRenderer>().color);
                 Assert.Equal(Color.white, store.GetPartColor(0));
+                // The bundle's drawings are templates, not in the scene: only the page's copy takes taps.
+                Assert.DoesNotContain(UserInput.List(), p => p.StartsWith("creator_drawings/"));
 
                 // Red then blue in the mixer mix to purple; the rubber paints white and leaves the mixer.
                 Tap("Colors/Container/Color 2");

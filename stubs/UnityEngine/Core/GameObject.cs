@@ -123,13 +123,14 @@ namespace UnityEngine
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
-        /// <summary>With self, the object itself is searched even when inactive (as GetComponentInChildren does in Unity).</summary>
+        /// <summary>With self, the object itself is searched even when inactive (as GetComponentInChildren does in Unity), and its
+        /// children by their own active state below it, as a prefab file's are (a template kept in an inactive holder).</summary>
         internal IEnumerable<Component> ComponentsInChildren(bool includeInactive, bool self = false)
         {
             if (!includeInactive && !activeInHierarchy && !self) yield break;
             foreach (var c in components) if (!c.destroyed) yield return c;
             foreach (Transform child in transformComponent.Children())
-                foreach (var c in child.gameObject.ComponentsInChildren(includeInactive)) yield return c;
+                foreach (var c in child.gameObject.ComponentsInChildren(includeInactive, self && child.gameObject.activeSelf)) yield return c;
         }
         internal IEnumerable<Component> ComponentsInParent(bool includeInactive)
         {
