@@ -217,7 +217,20 @@ namespace PeldaNorPlayer
 
             var spawner = Child(root.transform, "Spawner");
             spawner.AddComponent<AudioSource>();
-            spawner.AddComponent<BucketGameSpawnRenderer>().ItemPrefab = drop;
+            var spawnRenderer = spawner.AddComponent<BucketGameSpawnRenderer>();
+            spawnRenderer.ItemPrefab = drop;
+
+            // the power that falls now and then, picked up by the paddle
+            var power = Child(root.transform, "Power Up");
+            power.SetActive(false);
+            power.AddComponent<BoxCollider2D>();
+            power.AddComponent<Rigidbody2D>().isKinematic = true;
+            var powerItem = power.AddComponent<BucketPowerItem>();
+            StartScenes.Set(powerItem, "m_FrontLayer", power.AddComponent<SpriteRenderer>());
+            StartScenes.Set(powerItem, "m_BackLayer", Child(power.transform, "Back").AddComponent<SpriteRenderer>());
+            DefaultArt(powerItem);
+            Fill(powerItem, root);
+            spawnRenderer.PowerPrefab = powerItem;
             return root;
         }
 

@@ -280,57 +280,41 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var player = BuildScene();
+                UnityEngine.Random.InitState(6);
                 player.PlayGame(StoryGameKind.Bucket, "BucketGame", "{\"PaddleImage\":" + player.Image("paddle") + ",\"ItemsToCatch\":[" + player.Image("apple") + "],\"DangersToPrevent\":[" + player.Image("rock") +
                     "],\"TargetScore\":3,\"ItemScore\":2,\"DangerScore\":1,\"ShowOnBoarding\":true}");
                 var store = BucketGameStore.Instance;
                 Assert.Equal(MiniGameState.Playing, store.GameState);
                 Assert.Equal(3, store.TargetScore);
+                Assert.Same(store.PaddleAnimatedSprite.SpriteList[0], UnityEngine.Object.FindObjectOfType<BucketGamePaddleRenderer>().PaddleSpriteRenderer.sprite);
+                var catches = 0;
+                store.OnItemCatch.AddListener(bad => catches++);
 
+                // the paddle dragged to x 2.8, where the spawns below drop; its trigger takes what falls on it
                 AssertHintHiddenBy(() => UserInput.Drag("Bucket Game(Clone)/Drag Area", 400, 300, 700, 300));
-                // the paddle's trigger reports catches, the item's fall a loss (physics, no input)
-                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = false } });
+                Drop(12, () => catches == 1);
                 Assert.Equal(2, store.CurrentScore);
-                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = true } });
+                Drop(7, () => catches == 2);
                 Assert.Equal(1, store.CurrentScore);
-                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = true, IsShielded = true } });
+                // a shield power taken, the next bad item costs nothing; a good one reaches the target
+                Drop(1334, () => UnityEngine.Object.FindObjectOfType<BucketPowerItem>() == null);
+                Drop(7, () => catches == 3);
                 Assert.Equal(1, store.CurrentScore);
-                Dispatch(new BUCKET_LOST_ITEM { IsBad = false });
-                Assert.Equal(MiniGameState.Playing, store.GameState);
-                Dispatch(new BUCKET_COUGHT_ITEM { State = new ItemState { IsBad = false } });
+                Drop(12, () => catches == 4);
                 Assert.Equal(MiniGameState.Closed, store.GameState);
                 player.WaitForPage(1);
             });
         }
 
-        static BucketDropItem Falling(bool bad)
+        /// <summary>
+        /// Runs until the next spawn drops above the paddle, then until the condition holds. The random seed, set each
+        /// frame, picks what a spawn drops: 12 a good item, 7 a bad one, 1334 a shield power; 6, set between, far away.
+        /// </summary>
+        static void Drop(int seed, Func<bool> until)
         {
-            BucketDropItem item = null;
-            Assert.True(EngineHost.RunUntil(() => (item = UnityEngine.Object.FindObjectsOfType<BucketDropItem>().FirstOrDefault(i => i.Initialized && i.Bad == bad)) != null, 900));
-            return item;
-        }
-
-        [Fact]
-        public void BucketItemsFallAfterATapAndThePaddleCatchesThem()
-        {
-            UnityMain.Run(() =>
-            {
-                var player = BuildScene();
-                player.PlayGame(StoryGameKind.Bucket, "BucketGame", "{\"PaddleImage\":" + player.Image("paddle") + ",\"ItemsToCatch\":[" + player.Image("apple") + "],\"DangersToPrevent\":[" + player.Image("rock") +
-                    "],\"TargetScore\":10,\"ItemScore\":2,\"DangerScore\":1}");
-                var store = BucketGameStore.Instance;
-                var paddle = UnityEngine.Object.FindObjectOfType<BucketGamePaddleRenderer>();
-                Assert.Same(store.PaddleAnimatedSprite.SpriteList[0], paddle.PaddleSpriteRenderer.sprite);
-
-                UserInput.Tap("Bucket Game(Clone)/Drag Area");
-                // a drag brings the paddle under a falling good item: it lands in the paddle's trigger and scores
-                var item = Falling(false);
-                var from = Camera.main.WorldToScreenPoint(paddle.transform.position);
-                var to = Camera.main.WorldToScreenPoint(new Vector3(item.transform.position.x, paddle.transform.position.y));
-                UserInput.Drag("Bucket Game(Clone)/Drag Area", from.x, from.y, to.x, to.y);
-                Assert.True(EngineHost.RunUntil(() => !item.enabled, 900));
-                Assert.Equal(2, store.CurrentScore);
-
-            });
+            Assert.True(EngineHost.RunUntil(() => { UnityEngine.Random.InitState(seed); return UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .Any(m => (m is BucketDropItem || m is BucketPowerItem) && m.transform.position.y > 6 && Mathf.Abs(m.transform.position.x - 2.8f) < 0.5f); }, 60));
+            Assert.True(EngineHost.RunUntil(() => { UnityEngine.Random.InitState(6); return until(); }, 600));
         }
 
         static string Arkanoid(Player player, int lives)

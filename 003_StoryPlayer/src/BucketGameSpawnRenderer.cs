@@ -14,11 +14,13 @@ namespace StoryPlayer
     public class BucketGameSpawnRenderer : FluxBaseRenderer
     {
         public BucketDropItem ItemPrefab;
+        public BucketPowerItem PowerPrefab;
         private BucketGameStore _Store;
         private bool _Uregistered;
         private Recycler _Recycler;
 
         const string POOL_ITEMS = "Items";
+        const string POOL_POWERS = "Powers";
 
         public float SpawnHorizontalPadding = 0.5f;
         public float SpawnVerticalPadding = 1.2f;
@@ -144,8 +146,23 @@ namespace StoryPlayer
                 var item = PoolManager.Pools[POOL_ITEMS].Spawn(ItemPrefab);
                 ResetItem(item);
 
+                // About one spawn in ten also drops a power.
+                if (PowerPrefab != null && Random.Range(0, 10) == 0)
+                    SpawnPower();
+
                 yield return new WaitForSeconds(speed);
             }
+        }
+
+        private void SpawnPower()
+        {
+            var power = PoolManager.Pools[POOL_POWERS].Spawn(PowerPrefab);
+            power.OnPickedUp.AddListener(p => PoolManager.Pools[POOL_POWERS].Despawn(p));
+            power.OnLost.AddListener(p => PoolManager.Pools[POOL_POWERS].Despawn(p));
+
+            var type = (BucketPowerItem.PowerUpType)Random.Range(1, (int)BucketPowerItem.PowerUpType.Count);
+            power.transform.localPosition = new Vector2(Random.Range(_Store.ScreenRect.x + SpawnHorizontalPadding, _Store.ScreenRect.xMax - SpawnHorizontalPadding), _Store.ScreenRect.y + SpawnVerticalPadding);
+            power.Initialize(transform, _Store.PowerSize, _Store.PowerBackSize, _Store.ItemFallBaseSpeed, _Store.BackItemRotationSpeed, _Store.MovementFuzzyness, _Floor, _Store.PowerSprite, _Store.PowerBackSprite, type);
         }
 
         private void OnDestroy()

@@ -67,6 +67,8 @@ namespace StoryPlayer.BucketGame
                 PaddleSize = new Vector2(1f, 2f),
                 PaddleColliderSize = new Vector2(1, 1),
                 ItemSize = new Vector2(1, 1),
+                PowerUpSize = new Vector2(1, 1),
+                PowerUpBackSize = new Vector2(1, 1),
                 OptionalRelativeSize = new Vector2(0.7f, 0.7f),
                 ScoreAttributes = new GameTextAttributes
                 {
