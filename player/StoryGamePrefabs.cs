@@ -134,7 +134,7 @@ namespace PeldaNorPlayer
             var ball = Child(root.transform, "Ball");
             ball.SetActive(false);
             ball.AddComponent<SpriteRenderer>();
-            ball.AddComponent<CircleCollider2D>();
+            ball.AddComponent<CircleCollider2D>().sharedMaterial = new PhysicsMaterial2D("Ball") { bounciness = 1f, friction = 0f };
             ball.AddComponent<Rigidbody2D>().gravityScale = 0f;
             var ballComponent = ball.AddComponent<ArkanoidBall>();
             foreach (var f in new[] { "m_BallTrailEffect", "m_BallStandartHit", "m_BallLostEffect" })
@@ -145,6 +145,17 @@ namespace PeldaNorPlayer
             var projectile = shot.AddComponent<ArkanoidProjectile>();
             StartScenes.Set(projectile, "m_ProjectileHitEffect", Effect(shot.transform, "Hit"));
             StartScenes.Set(projectile, "m_MainLayer", shot.AddComponent<SpriteRenderer>());
+
+            // The walls the ball bounces off at the edges of the games' camera (orthographic, size 5, 16:9), and the trigger
+            // below the screen where a ball is lost.
+            foreach (var (name, place, size) in new[] { ("Left Wall", new Vector2(-9.39f, 0), new Vector2(1, 12)), ("Right Wall", new Vector2(9.39f, 0), new Vector2(1, 12)),
+                ("Top Wall", new Vector2(0, 5.5f), new Vector2(20, 1)), ("Bottom", new Vector2(0, -5.5f), new Vector2(20, 1)) })
+            {
+                var wall = Child(root.transform, name);
+                wall.transform.localPosition = place;
+                wall.AddComponent<BoxCollider2D>().size = size;
+                wall.GetComponent<BoxCollider2D>().isTrigger = name == "Bottom";
+            }
 
             // The paddle, moved by drags anywhere on the play area.
             var paddle = Child(root.transform, "Paddle");

@@ -364,7 +364,7 @@ namespace Tests
                 Assert.False(OnBoardingControl.Instance.Showing);
                 Assert.True(EngineHost.RunUntil(() => store.CurrentScore > 0, 300));
                 Assert.Equal(5 * blocks.Count(b => !b.gameObject.activeSelf), store.CurrentScore);
-                // the blocks out of its way (the stand-in bounces nothing)
+                // the blocks it has not reached yet
                 foreach (var block in blocks.Where(b => b.gameObject.activeSelf))
                     block.DamageBlock();
                 Assert.Equal(5 * blocks.Count, store.CurrentScore);
@@ -381,11 +381,15 @@ namespace Tests
                 var player = BuildScene();
                 player.PlayGame(StoryGameKind.Arkanoid, "ArkanoidGame", Arkanoid(player, 2));
                 var store = ArkanoidStore.Instance;
-                // the ball reports its fall below the paddle (the stand-in bounces nothing: a launched ball never comes back down)
-                Dispatch(new AK_LOST_BALL());
-                Assert.Equal(1, store.CurrentLives);
-                Assert.Equal(MiniGameState.Playing, store.GameState);
-                Dispatch(new AK_LOST_BALL());
+                // A drag's press launches the ball up to a side while the paddle moves a little: the ball breaks a block,
+                // bounces off it and the side wall and falls past the paddle into the bottom trigger; a new ball waits on the paddle.
+                for (int lives = 1; lives >= 0; lives--)
+                {
+                    Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<ArkanoidBall>() != null, 200));
+                    UserInput.Drag("Arkanoid Game(Clone)/Drag Area", 960, 300, 1060, 300);
+                    Assert.True(EngineHost.RunUntil(() => store.CurrentLives == lives, 600));
+                }
+                Assert.Equal(2 * 5, store.CurrentScore);
                 Assert.Equal(MiniGameState.Closed, store.GameState);
                 Assert.True(EngineHost.RunUntil(() => player.Nav.CurrentState == StoryNavigationStore.State.Loading, 200));
                 player.WaitForPage(0);

@@ -5,6 +5,7 @@ namespace UnityEngine
     {
         public PhysicMaterial() { }
         public PhysicMaterial(string name) { this.name = name; }
+        public float bounciness { get; set; }
     }
 
     public partial class Collider : Component

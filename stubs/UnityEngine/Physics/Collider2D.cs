@@ -8,6 +8,8 @@ namespace UnityEngine
     {
         public PhysicsMaterial2D() { }
         public PhysicsMaterial2D(string name) { this.name = name; }
+        public float bounciness { get; set; }
+        public float friction { get; set; } = 0.4f;
     }
 
     public partial class Collider2D : Behaviour

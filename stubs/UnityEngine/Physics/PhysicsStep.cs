@@ -1,4 +1,4 @@
-// Stand-in for the Unity physics step: target joints pull their bodies, bodies move by velocity and gravity, colliders that begin or stop overlapping get the trigger and collision messages (no collision response).
+// Stand-in for the Unity physics step: target joints pull their bodies, bodies move by velocity and gravity, colliders that begin or stop overlapping get the trigger and collision messages; a dynamic body touching a solid collider is pushed out and bounces by its materials.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -62,6 +62,7 @@ namespace UnityEngine
                     touching.Remove(pair);
                     Send(pair.Item1, pair.Item2, "Exit");
                 }
+                else Respond(pair.Item1, pair.Item2);
             if (moved.Count == 0) return;
 
             var all = colliders.Where(Usable).Select(c => (c, Body(c))).ToList();
@@ -75,9 +76,41 @@ namespace UnityEngine
                     if (k == i || rb == ra || (k < i && rb != null && moved.Contains(rb))) continue;
                     if (!Pairs(a, ra, b, rb) || touching.Contains((a, b)) || touching.Contains((b, a)) || !Overlaps(a, b)) continue;
                     touching.Add((a, b));
+                    Respond(a, b);
                     Send(a, b, "Enter");
                 }
             }
+        }
+
+        /// <summary>
+        /// The collision response, before the messages: the first dynamic body of a solid contact is pushed out along the
+        /// contact's normal (to a skin's depth, so that the contact lasts while it rests) and the normal part of its velocity
+        /// toward the other is reflected by the bounciness (2D: the larger of the two; 3D: their average; 0 without a material).
+        /// </summary>
+        static void Respond(Component a, Component b)
+        {
+            if (Trigger(a) || Trigger(b)) return;
+            Component ra = Body(a), rb = Body(b);
+            if (ra == null || !Dynamic(ra)) { if (rb == null || !Dynamic(rb)) return; (a, b, ra) = (b, a, rb); }
+            Contact(a, b, out var point, out var normal);
+            Vector3 c = a is Collider a3 ? a3.bounds.center : ((Collider2D)a).bounds.center;
+            float depth = Vector3.Dot(point - c, normal) + Reach(a, c, normal) - 0.005f;
+            if (depth > 0f) ra.transform.position += normal * depth;
+            float bounce = a is Collider c3 ? (Bounciness(c3.sharedMaterial) + Bounciness(((Collider)b).sharedMaterial)) / 2f
+                : Mathf.Max(Bounciness(((Collider2D)a).sharedMaterial ?? ((Rigidbody2D)ra).sharedMaterial), Bounciness(((Collider2D)b).sharedMaterial ?? ((Collider2D)b).attachedRigidbody?.sharedMaterial));
+            if (ra is Rigidbody r && Vector3.Dot(r.velocity, normal) < 0f) r.velocity -= normal * (1f + bounce) * Vector3.Dot(r.velocity, normal);
+            if (ra is Rigidbody2D r2 && Vector2.Dot(r2.velocity, normal) < 0f) r2.velocity -= (Vector2)normal * (1f + bounce) * Vector2.Dot(r2.velocity, normal);
+        }
+
+        static float Bounciness(Object material) { return material is PhysicsMaterial2D m2 ? m2.bounciness : material is PhysicMaterial m3 ? m3.bounciness : 0f; }
+
+        /// <summary>How far the collider reaches from its centre against the normal.</summary>
+        static float Reach(Component c, Vector3 centre, Vector3 n)
+        {
+            if (c is Collider c3) { var e = c3.bounds.extents; return Mathf.Abs(n.x) * e.x + Mathf.Abs(n.y) * e.y + Mathf.Abs(n.z) * e.z; }
+            if (c is CircleCollider2D circle) return circle.WorldRadius;
+            var c2 = (Collider2D)c;
+            return c2.WorldPolygon().Max(v => Vector2.Dot((Vector2)centre - v, n)) + c2.EdgeRadius;
         }
 
         static bool Usable(Component c)
@@ -130,7 +163,7 @@ namespace UnityEngine
         /// <summary>The other collider's surface point nearest to this one's centre, and the normal from it toward this one.</summary>
         static void Contact(Component self, Component other, out Vector3 point, out Vector3 normal)
         {
-            Vector3 c = self is Collider s3 ? s3.bounds.center : ((Collider2D)self).bounds.center;
+            Vector3 c = self is Collider s3 ? s3.bounds.center : (Vector3)(Vector2)((Collider2D)self).bounds.center;
             if (other is Collider o3)
                 point = o3.bounds.ClosestPoint(c);
             else if (other is CircleCollider2D circle)
