@@ -151,6 +151,13 @@ namespace PeldaNorPlayer
             wreck.AddComponent<RoadBlock>();
             wreck.AddComponent<BoxCollider>().size = new Vector3(6, 4, 8);
             db.ActorList.Add(ActorType.CarWreck, wreck);
+            // A jerrycan of petrol, picked up by the car that drives through it.
+            var can = Child(holder, "PetrolCan");
+            can.AddComponent<Jerrycan>().SoundSource = can.AddComponent<AudioSource>();
+            var pickup = can.AddComponent<BoxCollider>();
+            pickup.isTrigger = true;
+            pickup.size = new Vector3(2, 2, 2);
+            db.ActorList.Add(ActorType.PetrolCan, can);
             return db;
         }
 
@@ -172,7 +179,7 @@ namespace PeldaNorPlayer
 
         /// <summary>
         /// The campaign: six levels of 1000 units, each a start chunk, 250-unit pathways (a car wreck
-        /// may stand in the inner right lane) and the end chunk, every chunk with four lanes of waypoints over
+        /// may stand in the inner right lane) and the end chunk, a jerrycan in the start's and pathways' inner left lane, every chunk with four lanes of waypoints over
         /// its road (a collider just below the cars' wheels).
         /// </summary>
         static CampaignLevelList Levels()
@@ -196,6 +203,14 @@ namespace PeldaNorPlayer
                     var wreck = Child(chunk.SpawnRoot.gameObject, "Wreck").AddComponent<CarWreckSpawnPoint>();
                     wreck.Weight = 1;
                     wreck.transform.localPosition = new Vector3(5, 0, 125);
+                }
+                if (type == ChunkType.Pathway || type == ChunkType.Start)
+                {
+                    if (chunk.SpawnRoot == null) chunk.SpawnRoot = Child(chunk.gameObject, "Spawns").transform;
+                    var petrol = Child(chunk.SpawnRoot.gameObject, "Petrol").AddComponent<PetrolCanSpawnPoint>();
+                    petrol.Weight = 1;
+                    petrol.IgnoreBounds = true;
+                    petrol.transform.localPosition = new Vector3(-5, 0, type == ChunkType.Start ? 100 : 200);
                 }
                 var lengths = new LengthTypeDictionary();
                 lengths.Add(chunk.LengthType, new LengthTypeList { PrefabList = new List<GameObject> { chunk.gameObject } });

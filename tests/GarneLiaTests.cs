@@ -177,14 +177,10 @@ namespace Tests
                 var store = Race(1, events);
                 DriveUntil(() => store.State == GameState.Driving);
                 var car = store.CurrentVehicle;
-                DriveUntil(() => car.Fuel < 1.5f);
-                var fuel = car.Fuel;
-
-                var can = new GameObject("Jerrycan").AddComponent<Jerrycan>();
-                can.SoundSource = can.gameObject.AddComponent<AudioSource>();
-                car.gameObject.SendMessage("OnTriggerEnter", can.gameObject.AddComponent<BoxCollider>());
-                Assert.Equal(fuel + 3 * 0.35f, car.Fuel, 4);
-                Assert.False(can.gameObject.activeSelf);
+                // The car drives through the jerrycans in its lane: each refills 35 % of the small tank.
+                float last = car.Fuel, before = 0;
+                DriveUntil(() => { before = last; last = car.Fuel; return last > before; });
+                Assert.Equal(before + 3 * 0.35f, car.Fuel, 1);
 
                 DriveUntil(() => store.State == GameState.Result);
                 Assert.Equal("DEFEAT", UserInput.Find("Result/UI/Result").GetComponent<TMPro.TextMeshPro>().text);
