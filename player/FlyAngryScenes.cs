@@ -389,6 +389,7 @@ namespace PeldaNorPlayer
                 store.FlierPortraitDB.FList[type] = new FlierPortraitData();
             go.SetActive(true);
             Hud(store);
+            Result(store);
 
             var level = FlyAngryConfigurationStore.Instance.LevelParameters;
             var chunks = new GameObject("Chunks");
@@ -468,6 +469,50 @@ namespace PeldaNorPlayer
                 bonus.BonusListing.ToyInfoList[type] = new ToyBonusInfo { Weight = 1, Image = new Texture2D(2, 2) };
             go.SetActive(true);
             return ui;
+        }
+
+        /// <summary>
+        /// The result overlay: its canvas (the background, the loading image and the view), the
+        /// spot the bird is shown on, the star animator and three stars, the path bar with its
+        /// checkpoint prefab, the next level's label, and its buttons: play next, replay, menu.
+        /// </summary>
+        static GameResultRenderer Result(FlyAngryStore store)
+        {
+            var go = new GameObject("Result");
+            go.SetActive(false);
+            var result = go.AddComponent<GameResultRenderer>();
+            result.ResultCanvas = Child(go, "Canvas").AddComponent<Canvas>();
+            var canvas = result.ResultCanvas.gameObject;
+            result.BackgroundImage = Child(canvas, "Background");
+            result.BackgroundImage.AddComponent<Image>();
+            result.LoadingImage = Child(canvas, "Loading");
+            result.LoadingImage.AddComponent<Image>();
+            result.ResultView = Child(canvas, "View");
+            result.FlierAnchor = Child(result.ResultView, "Flier").transform;
+            var stars = Child(result.ResultView, "Stars");
+            result.StarAnimator = stars.AddComponent<Animator>();
+            result.StarList = new List<Image>();
+            for (int i = 0; i < 3; i++) result.StarList.Add(Child(stars, "Star" + i).AddComponent<Image>());
+            result.GrayScaleMat = new Material((Shader)null);
+            var path = Child(result.ResultView, "Path");
+            var map = result.ResultPath = path.AddComponent<ResultMap>();
+            map.BarScroll = path.AddComponent<Scrollbar>();
+            var fill = Child(path, "Fill");
+            fill.AddComponent<RectTransform>();
+            map.FillBar = fill.AddComponent<Image>();
+            map.ProgressHandleImage = Child(path, "Handle").AddComponent<Image>();
+            map.CheckpointPrefab = Child(path, "CheckpointPrefab");
+            map.CheckpointPrefab.SetActive(false);
+            map.CheckpointPrefab.AddComponent<RectTransform>();
+            map.CheckpointPrefab.AddComponent<Image>();
+            result.LevelList = Levels(store.PrefabListing);
+            result.PlayNextButton = Child(result.ResultView, "PlayNext");
+            result.NextLevelTx = Child(result.PlayNextButton, "Level").AddComponent<Text>();
+            Button(result.PlayNextButton, result, "PlayNext");
+            Button(Child(result.ResultView, "Replay"), result, "Replay");
+            Button(Child(result.ResultView, "Menu"), result, "Back");
+            go.SetActive(true);
+            return result;
         }
 
         /// <summary>

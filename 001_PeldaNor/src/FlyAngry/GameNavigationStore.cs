@@ -77,6 +77,7 @@ namespace FlyAngry
 		    if (action is ReplayGame)
 		    {
 			    EmitChanges(new AppNavigationReload());	
+			    UnityEngine.SceneManagement.SceneManager.LoadScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			    return;
 		    }
 		    
