@@ -219,6 +219,15 @@ namespace Tests
 
                 Assert.True(File.Exists(Application.persistentDataPath + "/PersistentData1.json"));
                 Assert.Equal(3, PersistentData.Create("1").GetCampaignLevelData(1).Stars);
+
+                // The result shows the three stars lit and the next level; its Play Next opens it.
+                var result = UserInput.Find("Result").GetComponent<GameResultRenderer>();
+                Assert.True(result.ResultView.activeInHierarchy);
+                Assert.All(result.StarList, star => Assert.NotEqual(result.GrayScaleMat, star.material));
+                Assert.Equal("Level 2", result.NextLevelTx.text);
+                UserInput.Tap("Result/Canvas/View/PlayNext");
+                Assert.Equal(2, FlyAngryStore.Instance.LevelParameters.LevelID);
+                Assert.Equal(GameState.TeamSelection, FlyAngryStore.Instance.State);
                 MKExternalInterface.Instance.UseStars(3, "test");
             });
         }
