@@ -22,6 +22,7 @@ namespace PeldaNorPlayer
             EngineHost.RegisterScene(GameScene.MainMenuSceneName, () => StartMenu());
             EngineHost.RegisterScene(GameScene.GameSceneName, () => Game());
             EngineHost.RegisterScene(GameScene.FlierUnlockSceneName, () => FlierUnlock());
+            EngineHost.RegisterScene(GameScene.EndGameSceneName, () => EndGame());
         }
 
         /// <summary>The QR codes printed on the bird cards (ContentDatabase.json lists the same).</summary>
@@ -601,6 +602,27 @@ namespace PeldaNorPlayer
             Button(reveal.ContinueButton, reveal.Close);
             go.SetActive(true);
             return reveal;
+        }
+
+        /// <summary>The end game scene (after the last level): the birds that celebrate, the block panel and the continue button, hidden until the panel has faded.</summary>
+        public static EndGameRenderer EndGame()
+        {
+            var cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            var go = new GameObject("EndGame");
+            go.SetActive(false);
+            var end = go.AddComponent<EndGameRenderer>();
+            end.AnimatorList = new List<Animator>();
+            var birds = Child(go, "Birds");
+            foreach (var type in Birds)
+                end.AnimatorList.Add(Child(birds, type.ToString()).AddComponent<Animator>());
+            end.BlockPanel = Child(go, "Block").AddComponent<Image>();
+            end.ContinueButton = Child(go, "Continue");
+            end.ContinueButton.SetActive(false);
+            Button(end.ContinueButton, end.Close);
+            go.SetActive(true);
+            return end;
         }
 
         /// <summary>A popup's animator with the parts it scales, as its inspector button gathers them.</summary>

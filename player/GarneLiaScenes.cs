@@ -21,6 +21,7 @@ namespace PeldaNorPlayer
             EngineHost.RegisterScene(GameScene.MainMenuSceneName, () => StartMenu());
             EngineHost.RegisterScene(GameScene.GameSceneName, () => Game());
             EngineHost.RegisterScene(GameScene.FlierUnlockSceneName, () => VehicleUnlock());
+            EngineHost.RegisterScene(GameScene.EndGameSceneName, () => EndGame());
         }
 
         /// <summary>The QR codes printed on the vehicle cards (ContentDatabase.json lists the same).</summary>
@@ -315,6 +316,25 @@ namespace PeldaNorPlayer
             Button(reveal.ContinueButton, reveal.Close);
             go.SetActive(true);
             return reveal;
+        }
+
+        /// <summary>The end game scene (after the last level): each vehicle's cheering model by the spawn point, the block panel and the continue button, hidden until the panel has faded.</summary>
+        public static EndGameRenderer EndGame()
+        {
+            Camera();
+            var go = new GameObject("EndGame");
+            go.SetActive(false);
+            var end = go.AddComponent<EndGameRenderer>();
+            end.SpawnPoint = Child(go, "Spawn").transform;
+            end.VehicleList = new EndGameRenderer.CheerVehicleDictionary();
+            var cheers = Child(go, "Cheers");
+            foreach (var type in Vehicles) end.VehicleList.Add(type, Child(cheers, type.ToString()));
+            end.BlockPanel = Child(go, "Block").AddComponent<Image>();
+            end.ContinueButton = Child(go, "Continue");
+            end.ContinueButton.SetActive(false);
+            Button(end.ContinueButton, end.Close);
+            go.SetActive(true);
+            return end;
         }
 
         static void Button(GameObject go, UnityAction onClick)
