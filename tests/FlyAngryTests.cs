@@ -233,6 +233,32 @@ namespace Tests
         }
 
         [Fact]
+        public void TheLastLevelsLandingOpensTheEndGameWhoseContinueShowsTheMenu()
+        {
+            UnityMain.Run(() =>
+            {
+                // Level 6 from an earlier session's save; the bird carried along the way (no rings there) onto the end chunk's landing.
+                var store = StartRound(6, FlierType.Red);
+                var red = Launch(store);
+                for (int z = 250; z <= 6000 && store.State == GameState.Flying; z += 250)
+                {
+                    red.transform.position = new Vector3(0, 0, z);
+                    EngineHost.Run(3);
+                }
+                Assert.True(EngineHost.RunUntil(() => store.State == GameState.Result, 900));
+                Assert.True(UserInput.Find("Result/Canvas/View/PlayNext").activeInHierarchy); // shown only after a landing
+                UserInput.Tap("Result/Canvas/View/PlayNext");
+                Assert.Equal(FlyAngry.GameScene.EndGameSceneName, SceneManager.GetActiveScene().name);
+                Assert.False(UserInput.Find("EndGame").GetComponent<EndGameRenderer>().ContinueButton.activeSelf);
+
+                EngineHost.Step(2.1f);
+                UserInput.Tap("EndGame/Continue");
+                Assert.Equal(FlyAngry.GameScene.MainMenuSceneName, SceneManager.GetActiveScene().name);
+                Assert.Equal(GameNavigationStore.GameNavigationState.MainMenu, GameNavigationStore.Instance.CurrentNavigationState);
+            });
+        }
+
+        [Fact]
         public void LosingEveryBirdEndsTheRoundWithoutStarsAndEasesTheLevel()
         {
             UnityMain.Run(() =>

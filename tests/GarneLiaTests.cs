@@ -149,6 +149,25 @@ namespace Tests
         }
 
         [Fact]
+        public void Race_WinningTheLastLevelOpensTheEndGameWhoseContinueShowsTheMenu()
+        {
+            UnityMain.Run(() =>
+            {
+                Open().PersistentData.RegisterCampaignLevel(6, -1); // open since an earlier session
+                Open();
+                var store = Race(6, new Observer());
+                DriveUntil(() => store.State == GameState.Result, 2400);
+                UserInput.Tap("Result/UI/Next");
+                Assert.Equal(GameScene.EndGameSceneName, SceneManager.GetActiveScene().name);
+                Assert.Equal("Muscle", UserInput.Find("EndGame/Spawn").transform.GetChild(0).name);
+
+                EngineHost.Step(1.1f);
+                UserInput.Tap("EndGame/Continue");
+                Assert.Equal(GameScene.MainMenuSceneName, SceneManager.GetActiveScene().name);
+            });
+        }
+
+        [Fact]
         public void Race_AWinPaysOnlyTheStarsAboveTheLevelsRecord()
         {
             UnityMain.Run(() =>
