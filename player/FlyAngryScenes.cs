@@ -240,16 +240,15 @@ namespace PeldaNorPlayer
         /// The campaign: six levels of 6000 units with two checkpoints, built from one chunk
         /// catalogue (a start chunk, pathways of three lengths each with two pig spawn points and
         /// an egg basket's, most with a wall's, a checkpoint with its gate, and an end chunk with
-        /// its landing trigger), every chunk on solid ground; the first is always open and flies
-        /// through boost rings.
+        /// its landing trigger), every chunk on solid ground and the way through boost rings; the
+        /// first is always open.
         /// </summary>
         static CampaignLevelList Levels(PrefabListing listing)
         {
             var root = new GameObject("Chunks");
             root.SetActive(false);
             Object.DontDestroyOnLoad(root);
-            var catalogue = Catalogue(Child(root, "Chunks"), false);
-            var onboarding = Catalogue(Child(root, "Onboarding"), true);
+            var catalogue = Catalogue(Child(root, "Chunks"));
 
             var list = ScriptableObject.CreateInstance<CampaignLevelList>();
             for (int id = 1; id <= 6; id++)
@@ -259,15 +258,15 @@ namespace PeldaNorPlayer
                 lp.AlwaysUnlocked = id == 1;
                 lp.LevelLength = 6000;
                 lp.CheckPointCount = 2;
-                lp.ChunkList = id == 1 ? onboarding : catalogue;
+                lp.ChunkList = catalogue;
                 lp.SpawnParameters = ScriptableObject.CreateInstance<LevelSpawnParameters>();
                 list.LevelDictionary[id] = lp;
             }
             return list;
         }
 
-        /// <summary>The chunk catalogue; the first level's (its onboarding) holds a boost ring across the way in each pathway and checkpoint chunk.</summary>
-        static ChunkList Catalogue(GameObject prefabs, bool rings)
+        /// <summary>The chunk catalogue; each pathway and checkpoint chunk holds a boost ring across the way.</summary>
+        static ChunkList Catalogue(GameObject prefabs)
         {
             var chunks = ScriptableObject.CreateInstance<ChunkList>();
             GameObject Add<T>(ChunkType type, LengthType length, string name) where T : BaseChunk
@@ -312,7 +311,7 @@ namespace PeldaNorPlayer
             {
                 var length = chunk.GetComponent<BaseChunk>().Length;
                 Solid(Child(chunk.gameObject, "Ground"), new Vector3(0, -GroundDepth - 5, length / 2f), new Vector3(300, 10, length));
-                if (rings && !(chunk.GetComponent<BaseChunk>() is StartChunk) && !(chunk.GetComponent<BaseChunk>() is EndChunk))
+                if (!(chunk.GetComponent<BaseChunk>() is StartChunk) && !(chunk.GetComponent<BaseChunk>() is EndChunk))
                 {
                     var ring = Child(chunk.gameObject, "Ring");
                     ring.transform.localPosition = new Vector3(0, GroundDepth / 2, 50);

@@ -237,15 +237,10 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                // Level 6 from an earlier session's save; the bird carried along the way (no rings there) onto the end chunk's landing.
+                // Level 6 from an earlier session's save; its rings, too, lift the bird on to the end chunk's landing.
                 var store = StartRound(6, FlierType.Red);
-                var red = Launch(store);
-                for (int z = 250; z <= 6000 && store.State == GameState.Flying; z += 250)
-                {
-                    red.transform.position = new Vector3(0, 0, z);
-                    EngineHost.Run(3);
-                }
-                Assert.True(EngineHost.RunUntil(() => store.State == GameState.Result, 900));
+                Launch(store);
+                Assert.True(EngineHost.RunUntil(() => store.State == GameState.Result, 3000));
                 Assert.True(UserInput.Find("Result/Canvas/View/PlayNext").activeInHierarchy); // shown only after a landing
                 UserInput.Tap("Result/Canvas/View/PlayNext");
                 Assert.Equal(FlyAngry.GameScene.EndGameSceneName, SceneManager.GetActiveScene().name);
@@ -268,8 +263,9 @@ namespace Tests
                 var seen = new Observer();
                 store.RegisterObserver(seen);
 
-                var red = Launch(store);
-                // The bird falls onto the ground: its crash, the camera's close-up, then the store ends the round.
+                // Shot sideways, past the rings, the bird falls onto the ground: its crash, the camera's close-up, then the store ends the round.
+                UserInput.Drag("SlingshotPrefab(Clone)/Drag", 960, 540, 1500, 540);
+                var red = store.CurrentBird;
                 Assert.True(EngineHost.RunUntil(() => store.State == GameState.Result, 900));
                 Assert.True(red.IsDead);
                 Assert.Equal(0, store.CurrentLives);
