@@ -160,6 +160,7 @@ namespace PeldaNorPlayer
             scroller.LevelList = Levels(listing);
             scroller.MapScrollRect = Child(campaign.Root, "MapScroll").AddComponent<MapScrollRect>();
             scroller.MapScrollRect.content = Child(scroller.MapScrollRect.gameObject, "Content").AddComponent<RectTransform>();
+            scroller.MapScrollRect.onValueChanged.AddListener(scroller.OnDrag);
             campaign.MapScroller = scroller;
             go.SetActive(true);
         }

@@ -28,6 +28,7 @@ namespace UnityEngine.UI
         Vector2 m_PointerStartLocalCursor;
         Vector2 m_ContentStartPosition;
         Vector2 m_PrevPosition;
+        bool m_HasPrevPosition; // unset until the first LateUpdate, which therefore reports the position once
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; m_HasOrigin = false; } }
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
@@ -187,10 +188,11 @@ namespace UnityEngine.UI
                 var newVelocity = (m_Content.anchoredPosition - m_PrevPosition) / dt;
                 m_Velocity = Vector2.Lerp(m_Velocity, newVelocity, dt * 10);
             }
-            if (m_Content.anchoredPosition != m_PrevPosition)
+            if (!m_HasPrevPosition || m_Content.anchoredPosition != m_PrevPosition)
             {
                 m_OnValueChanged.Invoke(normalizedPosition);
                 m_PrevPosition = m_Content.anchoredPosition;
+                m_HasPrevPosition = true;
             }
         }
 
