@@ -250,6 +250,11 @@ namespace Tests
                 UserInput.Tap("EndGame/Continue");
                 Assert.Equal(FlyAngry.GameScene.MainMenuSceneName, SceneManager.GetActiveScene().name);
                 Assert.Equal(GameNavigationStore.GameNavigationState.MainMenu, GameNavigationStore.Instance.CurrentNavigationState);
+
+                // The map, on level 6's cell, shows its pins (the scroll view's first report fills it); level 6's pin opens its team selection.
+                UserInput.Tap("Campaign/Map/Cell: 1/Level2/Pin(Clone)");
+                Assert.Equal(6, FlyAngryStore.Instance.LevelParameters.LevelID);
+                Assert.Equal(GameState.TeamSelection, FlyAngryStore.Instance.State);
             });
         }
 
