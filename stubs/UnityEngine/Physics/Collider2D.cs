@@ -91,18 +91,18 @@ namespace UnityEngine
             return true;
         }
 
-        static float SegmentDistance(Vector2[] poly, bool closed, Vector2 p)
+        static float SegmentDistance(Vector2[] poly, bool closed, Vector2 p) { return Vector2.Distance(p, NearestPoint(poly, closed, p)); }
+
+        /// <summary>The point of the outline (its edges, closed or not) nearest to p.</summary>
+        internal static Vector2 NearestPoint(Vector2[] poly, bool closed, Vector2 p)
         {
-            if (poly.Length == 1) return Vector2.Distance(poly[0], p);
-            float best = float.MaxValue;
+            Vector2 best = poly[0];
             int n = closed ? poly.Length : poly.Length - 1;
             for (int i = 0; i < n; i++)
             {
-                Vector2 a = poly[i], b = poly[(i + 1) % poly.Length];
-                Vector2 ab = b - a;
-                float len = ab.sqrMagnitude;
-                float k = len > 0f ? Mathf.Clamp01(Vector2.Dot(p - a, ab) / len) : 0f;
-                best = Mathf.Min(best, Vector2.Distance(p, a + ab * k));
+                Vector2 a = poly[i], ab = poly[(i + 1) % poly.Length] - a;
+                var q = a + ab * (ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector2.Dot(p - a, ab) / ab.sqrMagnitude) : 0f);
+                if ((q - p).sqrMagnitude < (best - p).sqrMagnitude) best = q;
             }
             return best;
         }

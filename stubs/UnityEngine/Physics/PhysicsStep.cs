@@ -169,24 +169,14 @@ namespace UnityEngine
             else if (other is CircleCollider2D circle)
                 point = circle.Center + ((Vector2)c - circle.Center).normalized * circle.WorldRadius;
             else
-                point = Nearest(((Collider2D)other).WorldPolygon(), ((Collider2D)other).Closed, c);
+                {
+                var poly = ((Collider2D)other).WorldPolygon();
+                point = poly == null || poly.Length == 0 ? (Vector2)c : Collider2D.NearestPoint(poly, ((Collider2D)other).Closed, c);
+            }
             bool inside = other is Collider2D o2 ? o2.OverlapPoint(c) : false;
             normal = (inside ? point - c : c - point).normalized;
             if (normal == Vector3.zero) normal = (c - other.transform.position).normalized;
             if (other is Collider2D) { point.z = 0f; normal.z = 0f; }
-        }
-
-        static Vector2 Nearest(Vector2[] poly, bool closed, Vector2 p)
-        {
-            if (poly == null || poly.Length == 0) return p;
-            Vector2 best = poly[0];
-            for (int i = 0; i < (closed ? poly.Length : poly.Length - 1); i++)
-            {
-                Vector2 a = poly[i], ab = poly[(i + 1) % poly.Length] - a;
-                var q = a + ab * (ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector2.Dot(p - a, ab) / ab.sqrMagnitude) : 0f);
-                if ((q - p).sqrMagnitude < (best - p).sqrMagnitude) best = q;
-            }
-            return best;
         }
 
         static void Send(Component a, Component b, string phase)
