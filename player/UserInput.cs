@@ -14,7 +14,7 @@ namespace PeldaNorPlayer
 {
     /// <summary>
     /// The user's input, one command a line, as the device hands it to the app: a tap, a drag, typed text, the
-    /// back key, the camera's image, an opened link, a wait and a list of what takes a tap. After each command the
+    /// back key, the camera's image, the device's network, an opened link, a wait and a list of what takes a tap. After each command the
     /// frames run until the app is idle. The second and later of same-named siblings are named Name[2], Name[3], ...
     /// in a path.
     /// </summary>
@@ -44,6 +44,8 @@ namespace PeldaNorPlayer
                     case "camera": Camera(string.Join(" ", words.Skip(1))); break;
                     case "link": Link(string.Join(" ", words.Skip(1))); break;
                     case "mic": Mic(string.Join(" ", words.Skip(1))); break;
+                    case "offline": Network(false); break;
+                    case "online": Network(true); break;
                     case "wait": Frames(int.Parse(words[1])); break;
                     case "list": foreach (var path in List()) Console.WriteLine("[Player]   " + path + "  " + Where(Find(path))); return true;
                     default: Console.WriteLine("[Player] unknown command '" + command + "'"); return false;
@@ -139,6 +141,13 @@ namespace PeldaNorPlayer
         {
             if (!File.Exists(file)) throw new ArgumentException("no sound file " + file);
             Microphone.Hear(file);
+            Idle();
+        }
+
+        /// <summary>The device's network: without it the app's web requests fail, as on a device offline.</summary>
+        public static void Network(bool on)
+        {
+            Application.internetReachability = on ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
             Idle();
         }
 

@@ -468,26 +468,26 @@ namespace Tests
         }
 
         [Fact]
-        public void SyncFailsOfflineAndTheRetrySyncsOnceTheServerAnswers()
+        public void SyncFailsOfflineAndTheRetrySyncsOnceTheDeviceIsOnline()
         {
             Run(server =>
             {
                 LoggedIn("gus@mail.test", "Leo");
-                int port = new Uri(server.BaseUrl).Port;
-                server.Stop();
-                ContentManager.CloseExternalContent();
+                UserInput.Back();
                 RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning);
                 UserInput.Idle();
 
-                // Opening the user manager syncs; the sync screen offers a retry.
+                // Offline, opening the user manager syncs; nothing reaches the server, and the sync screen offers a retry.
+                UserInput.Network(false);
+                int sent = server.Received.Count;
                 UserInput.Tap("Back Layer/ParentGateButton");
                 UserInput.Tap("ParentGate(Clone)/Root/Answer");
-                RunUntil(() => Store.SyncResult == SyncResult.Failed);
-                RunUntil(() => StartScenes.ShownMessageBox() != null);
-                server.Start(port);
-                PressOk();
-                RunUntil(() => Store.SyncResult == SyncResult.OK);
-                RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarList);
+                RunUntil(() => Store.SyncResult == SyncResult.Failed && StartScenes.ShownMessageBox() != null);
+                Assert.Equal(sent, server.Received.Count);
+                UserInput.Network(true);
+                Assert.Equal(Text("ERROR_MESSAGE_SERVICE_UNAVAILABLE") + ", " + Text("ALERT_VIEW_BUTTON_RETRY"), PressOk());
+                RunUntil(() => Store.SyncResult == SyncResult.OK && Store.RenderState == UserManagerRenderState.AvatarList);
+                Assert.Contains(server.Received.Skip(sent), r => r.StartsWith("USER_INFO"));
             });
         }
     }

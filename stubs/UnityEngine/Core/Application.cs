@@ -67,6 +67,7 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        /// <summary>The device's network, as the host sets it; while NotReachable, web requests fail (file:// reads go on).</summary>
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         /// <summary>URLs opened by the code (no browser: the host or a test reads them).</summary>

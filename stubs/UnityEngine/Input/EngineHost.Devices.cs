@@ -1,4 +1,4 @@
-// Stand-in for the Unity player loop (devices part): puts input, physics settings, permissions and registered assets back to their start state.
+// Stand-in for the Unity player loop (devices part): puts input, physics settings, permissions, the network and registered assets back to their start state.
 namespace UnityEngine
 {
     public static partial class EngineHost
@@ -14,6 +14,7 @@ namespace UnityEngine
             WebCamTexture.devices = new WebCamDevice[0];
             WebCamTexture.ShowImage(null);
             Microphone.Hear(null);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             AndroidMicrophone.Release();
             AssetBundle.ForgetLoaded();
         }
