@@ -128,16 +128,16 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                // A quiet 16-bit clip (peak 16000, about 0.49) is scaled to a peak of 1.0.
-                float[] quiet = NativeMicrophone.RunSoundTouch(new short[] { 0, 8000, -16000, 4000 }, 16000, 4f, 0f);
+                // At no pitch change, a quiet 16-bit clip (peak 16000, about 0.49) is scaled to a peak of 1.0.
+                float[] quiet = NativeMicrophone.RunSoundTouch(new short[] { 0, 8000, -16000, 4000 }, 16000, 0f, 0f);
                 Assert.Equal(4, quiet.Length);
                 Assert.Equal(-1f, quiet[2], 3);
                 Assert.Equal(0.5f, quiet[1], 3);
 
                 // Loud clips stay as they are; silence is not scaled.
-                Assert.Equal(new[] { 0.9f, -0.3f }, NativeMicrophone.RunSoundTouch(new[] { 0.9f, -0.3f }, 16000, 4f, 0f));
-                Assert.Equal(new[] { 0f, 0f }, NativeMicrophone.RunSoundTouch(new[] { 0f, 0f }, 16000, 4f, 0f));
-                Assert.Empty(NativeMicrophone.RunSoundTouch(new short[0], 16000, 4f, 0f));
+                Assert.Equal(new[] { 0.9f, -0.3f }, NativeMicrophone.RunSoundTouch(new[] { 0.9f, -0.3f }, 16000, 0f, 0f));
+                Assert.Equal(new[] { 0f, 0f }, NativeMicrophone.RunSoundTouch(new[] { 0f, 0f }, 16000, 0f, 0f));
+                Assert.Empty(NativeMicrophone.RunSoundTouch(new short[0], 16000, 0f, 0f));
             });
         }
 

@@ -121,13 +121,27 @@ namespace Tests
                 Assert.Equal(Color.red, Pixel((RenderTexture)store.CurrentModel3DTexture, 128, 128));
                 Assert.False(page.gameObject.activeSelf);
 
-                // The cat listens, hears the child's voice through the native microphone and speaks it.
+                // The cat listens, hears the child hum a 440 Hz tone (1 s, 16-bit) through the native microphone
+                // and speaks it 5 semitones higher.
                 var talking = shown.GetComponent<MPTalkingModel>();
                 Assert.True(EngineHost.RunUntil(() => talking.IsTalking, 300));
-                PeldaNorPlayer.UserInput.Mic(Path.Combine(EngineHost.ProjectRoot, "player", "mic", "hello.wav"));
+                string hum = Path.Combine(Application.persistentDataPath, "hum.wav");
+                using (var w = new BinaryWriter(File.Create(hum)))
+                {
+                    w.Write("RIFF".ToCharArray()); w.Write(36 + 44100); w.Write("WAVEfmt ".ToCharArray()); w.Write(16); w.Write((short)1);
+                    w.Write((short)1); w.Write(22050); w.Write(44100); w.Write((short)2); w.Write((short)16); w.Write("data".ToCharArray()); w.Write(44100);
+                    for (int i = 0; i < 22050; i++) w.Write((short)(16000 * Math.Sin(2 * Math.PI * 440 * i / 22050)));
+                }
+                PeldaNorPlayer.UserInput.Mic(hum);
                 var voice = shown.GetComponent<AudioSource>();
                 for (int i = 0; i < 3000 && !voice.isPlaying; i++) PeldaNorPlayer.UserInput.Frame();
                 Assert.Equal("PROCESSED_CLIP", voice.clip.name);
+                Assert.InRange(voice.clip.length, 0.95f, 1f);
+                var played = new float[voice.clip.samples];
+                voice.clip.GetData(played, 0);
+                int rises = 0, from = played.Length / 4, to = played.Length * 3 / 4;
+                for (int i = from; i < to; i++) if (played[i - 1] < 0 && played[i] >= 0) rises++;
+                Assert.InRange(rises * voice.clip.frequency / (double)(to - from), 440 * Math.Pow(2, 5 / 12.0) * 0.98, 440 * Math.Pow(2, 5 / 12.0) * 1.02);
                 Tap("View3D/BackSlot/Back");
                 Assert.Equal(MPUIState.Main, store.CurrentUIState);
             });

@@ -1,7 +1,9 @@
-// Stand-in for SoundTouch (C# port, pitch/tempo processor; no served package): keeps the settings and hands the samples back unchanged, in order.
+// Stand-in for SoundTouch (C# port, pitch/tempo processor; no served package): shifts the samples' pitch by its semitones with the served NAudio.Core's pitch shifter, keeping their length (the code sets no tempo change).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using NAudio.Effects;
+using NAudio.Wave;
 
 namespace SoundTouch
 {
@@ -11,6 +13,9 @@ namespace SoundTouch
     {
         readonly Queue<TSampleType> m_Fifo = new Queue<TSampleType>();
         readonly Dictionary<SettingId, int> m_Settings = new Dictionary<SettingId, int>();
+        PitchShiftEffect m_Shifter;
+        // Output values still to drop: the shifter's delay, so the shifted voice starts where the input did.
+        int m_Skip;
 
         public int SampleRate { get; private set; }
         public int Channels { get; private set; } = 1;
@@ -25,10 +30,28 @@ namespace SoundTouch
         public void SetTempoChange(double change) { TempoChange = change; }
         public bool SetSetting(SettingId id, int value) { m_Settings[id] = value; return true; }
 
-        /// <summary>Queues numSamples frames (numSamples * channels values) from samples.</summary>
+        /// <summary>Shifts numSamples frames (numSamples * channels values) from samples and queues what comes out.</summary>
         public void PutSamples(Utility.ArrayPtr<TSampleType> samples, int numSamples)
         {
-            for (int i = 0; i < numSamples * Channels; i++) m_Fifo.Enqueue(samples[i]);
+            var block = new float[numSamples * Channels];
+            for (int i = 0; i < block.Length; i++) block[i] = samples[i] is short s ? s / 32768f : Convert.ToSingle(samples[i]);
+            Shift(block);
+        }
+
+        void Shift(float[] block)
+        {
+            if (PitchSemiTones != 0 && m_Shifter == null)
+            {
+                m_Shifter = new PitchShiftEffect { PitchSemitones = (float)PitchSemiTones };
+                m_Shifter.Configure(WaveFormat.CreateIeeeFloatWaveFormat(SampleRate, Channels));
+                m_Skip = m_Shifter.LatencySamples * Channels;
+            }
+            if (m_Shifter != null) m_Shifter.Process(block);
+            foreach (float x in block)
+            {
+                if (m_Skip > 0) m_Skip--;
+                else m_Fifo.Enqueue(typeof(TSampleType) == typeof(short) ? (TSampleType)(object)(short)Math.Clamp(Math.Round(x * 32768f), -32768, 32767) : (TSampleType)(object)x);
+            }
         }
 
         /// <summary>Moves at most maxSamples frames into output; returns the frames moved.</summary>
@@ -39,7 +62,8 @@ namespace SoundTouch
             return frames;
         }
 
-        public void Flush() { }
+        /// <summary>Pushes the shifter's delay of silence through, so the last input comes out.</summary>
+        public void Flush() { if (m_Shifter != null) Shift(new float[m_Shifter.LatencySamples * Channels]); }
     }
 }
 
