@@ -129,7 +129,14 @@ namespace Tests
                 for (int i = 0; i < 3000 && !voice.isPlaying; i++) PeldaNorPlayer.UserInput.Frame();
                 Assert.Equal("PROCESSED_CLIP", voice.clip.name);
                 Tap("View3D/BackSlot/Back");
-                Assert.Equal(MPUIState.Main, store.CurrentUIState);
+                Assert.Equal(MPUIState.Template, store.CurrentUIState);
+
+                // The page comes back down with its tools, painting goes on and the 3D view opens again.
+                Assert.True(EngineHost.RunUntil(() => page.gameObject.activeSelf && store.CanExecuteActions, 600));
+                Stroke(page, 0.3f);
+                Assert.Equal(2, store.PaintRecorder.StartingSteps.Count);
+                Tap("Left/3DSlot/3D");
+                Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
             });
         }
 

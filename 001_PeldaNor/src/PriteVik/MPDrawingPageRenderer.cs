@@ -170,7 +170,7 @@ namespace PriteVik
                     StartCoroutine(DoVerticalMovementUpAnimation());
                 }
 
-                if (_Store.CurrentUIState == MPUIState.None)
+                if (_Store.CurrentUIState == MPUIState.Template)
                 {
                     StartCoroutine(DoVerticalMovementDownAnimation());
                 }

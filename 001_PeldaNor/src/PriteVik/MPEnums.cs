@@ -8,7 +8,8 @@ namespace PriteVik
     }
 
     /// <summary>
-    /// Main paints; ColorPencilSet shows the pencil box; Model3D shows the drawing on its 3D model.
+    /// Main paints; ColorPencilSet shows the pencil box; Model3D shows the drawing on its 3D model;
+    /// Template is the page again after the 3D view, painted on as in Main.
     /// </summary>
     public enum MPUIState
     {

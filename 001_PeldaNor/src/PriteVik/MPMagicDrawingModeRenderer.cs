@@ -133,11 +133,11 @@ namespace PriteVik
                     _Container3D.gameObject.SetActive(true);
                     StartCoroutine(Show());
                     // Hide deactivates the container after 4 s, so this return keeps the Model3D
-                    // and None cases apart.
+                    // and Template cases apart.
                     return;
                 }
 
-                if (_Store.CurrentUIState == MPUIState.None)
+                if (_Store.CurrentUIState == MPUIState.Template)
                 {
                     StartCoroutine(Hide());
                 }

@@ -251,7 +251,7 @@ namespace PriteVik
             }
             else if (action is MPLoad3DModel)
             {
-                if (CurrentUIState == MPUIState.Main)
+                if (CurrentUIState == MPUIState.Main || CurrentUIState == MPUIState.Template)
                 {
                     CurrentUIState = MPUIState.Model3D;
                     EmitChanges(new MPUIStateChanged());
@@ -261,7 +261,7 @@ namespace PriteVik
             {
                 if (CurrentUIState == MPUIState.Model3D)
                 {
-                    CurrentUIState = MPUIState.Main;
+                    CurrentUIState = MPUIState.Template;
                     EmitChanges(new MPUIStateChanged());
                 }
             }
