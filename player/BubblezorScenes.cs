@@ -160,6 +160,7 @@ namespace PeldaNorPlayer
             end.SupriseImage = Ui(end.Root.transform, "Surprise").AddComponent<Image>();
             end.VicAnimator = endGo.AddComponent<Animator>();
             end.ExitButton = Ui(end.Root.transform, "Exit").AddComponent<Button>();
+            end.ExitButton.onClick.AddListener(end.Close);
             end.StarRects = new List<RectTransform>();
             for (int i = 0; i < 3; i++)
                 end.StarRects.Add(Ui(end.Root.transform, "Star " + (i + 1)).GetComponent<RectTransform>());

@@ -339,9 +339,11 @@ namespace Tests
                 Assert.Equal(0, observer.Last<BubbleGameEndEvent>().StarsGained);
                 Assert.Equal(0, surprise.UnlockedStars);
                 Assert.Equal(0, surprise.LastUnlock);
-                // The end screen offers only the way out.
+                // The end screen offers only the way out, which leaves the game for where it was opened.
                 var end = GameObject.Find("End Game").GetComponent<EndGameRenderer>();
                 Assert.True(end.ExitButton.gameObject.activeSelf);
+                UserInput.Tap("End Game/Root/Exit");
+                Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == StartScenes.HubScene && !AppNavigationStore.Instance.IsTransitioning, 900));
             });
         }
 
