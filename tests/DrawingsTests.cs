@@ -400,6 +400,8 @@ namespace Tests
                 Assert.True(EngineHost.RunUntil(() => a == null && b == null, 300));
                 Assert.NotNull(GameObject.Find("Explosion(Clone)"));
                 Assert.Contains(scene.Events.Events, e => e is PDPlayAudioShot shot && shot.Type == PDAudioType.Explosion);
+                // The explosion pushes for a tenth of a second, then is gone with its collider.
+                Assert.True(EngineHost.RunUntil(() => GameObject.Find("Explosion(Clone)") == null, 30));
                 Assert.Equal(1, scene.Shapes.childCount);
             });
         }
