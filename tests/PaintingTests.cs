@@ -143,7 +143,14 @@ namespace Tests
                 for (int i = from; i < to; i++) if (played[i - 1] < 0 && played[i] >= 0) rises++;
                 Assert.InRange(rises * voice.clip.frequency / (double)(to - from), 440 * Math.Pow(2, 5 / 12.0) * 0.98, 440 * Math.Pow(2, 5 / 12.0) * 1.02);
                 Tap("View3D/BackSlot/Back");
-                Assert.Equal(MPUIState.Main, store.CurrentUIState);
+                Assert.Equal(MPUIState.Template, store.CurrentUIState);
+
+                // The page comes back down with its tools, painting goes on and the 3D view opens again.
+                Assert.True(EngineHost.RunUntil(() => page.gameObject.activeSelf && store.CanExecuteActions, 600));
+                Stroke(page, 0.3f);
+                Assert.Equal(2, store.PaintRecorder.StartingSteps.Count);
+                Tap("Left/3DSlot/3D");
+                Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
             });
         }
 
