@@ -430,7 +430,7 @@ namespace Tests
         }
 
         [OpenCvFact]
-        public void LimitedStepsGiveEachStrokeTheStepItMatchesBestWhateverTheOrder()
+        public void LimitedStepsGiveEachStrokeTheStepItMatchesBestWhateverTheOrderAndCloseLeavesTheFinishedSheet()
         {
             UnityMain.Run(() =>
             {
@@ -446,6 +446,15 @@ namespace Tests
                 Assert.Same(square.transform, figure.Find("Body"));
                 Assert.NotSame(square.transform, figure.Find("Head"));
                 Assert.Single(scene.Events.Events.OfType<ADDrawingComplete>());
+
+                // Close turns the finished sheet's drawing manager on again; the release that clicked it is no stroke.
+                var errors = new List<string>();
+                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+                Application.logMessageReceived += log;
+                PeldaNorPlayer.UserInput.Tap("Canvas/Close");
+                Application.logMessageReceived -= log;
+                Assert.Equal(1, scene.Host.Closed);
+                Assert.Empty(errors);
             });
         }
 

@@ -70,7 +70,21 @@ namespace UnityEngine.EventSystems
                 system.SetSelectedGameObject(null, data);
         }
 
-        /// <summary>A tap on the object: pointer down, up and click, one frame apart, the host stepping the frames.</summary>
+        /// <summary>
+        /// The release's events as the EventSystem's Update sends them: in the release frame, after the behaviours' Updates
+        /// have seen the release (at once when the host steps no frame).
+        /// </summary>
+        static void Release(Action send, Action stepFrame)
+        {
+            bool sent = false;
+            Action once = () => { if (!sent) { sent = true; send(); } };
+            EngineHost.Schedule(0f, once);
+            stepFrame();
+            once();
+            Input.SetTouches();
+        }
+
+        /// <summary>A tap on the object: pointer down, then up and click in the next frame, the host stepping the frames.</summary>
         public static void Tap(GameObject target, Action stepFrame)
         {
             var position = ScreenPoint(target);
@@ -82,10 +96,11 @@ namespace UnityEngine.EventSystems
             Send<IPointerDownHandler>(down, data, (h, d) => h.OnPointerDown(d));
             stepFrame();
             Pointer(position, false, TouchPhase.Ended, Vector2.zero);
-            Send<IPointerUpHandler>(down ?? HandlerOf<IPointerUpHandler>(target), data, (h, d) => h.OnPointerUp(d));
-            Send<IPointerClickHandler>(click, data, (h, d) => h.OnPointerClick(d));
-            stepFrame();
-            Input.SetTouches();
+            Release(() =>
+            {
+                Send<IPointerUpHandler>(down ?? HandlerOf<IPointerUpHandler>(target), data, (h, d) => h.OnPointerUp(d));
+                Send<IPointerClickHandler>(click, data, (h, d) => h.OnPointerClick(d));
+            }, stepFrame);
         }
 
         /// <summary>A drag on the object from one screen point to another: down, the drag events over some frames, drop and up.</summary>
@@ -121,11 +136,12 @@ namespace UnityEngine.EventSystems
             }
             data.delta = Vector2.zero;
             Pointer(to, false, TouchPhase.Ended, Vector2.zero);
-            Send<IEndDragHandler>(HandlerOf<IEndDragHandler>(target), data, (h, d) => h.OnEndDrag(d));
-            Send<IDropHandler>(HandlerOf<IDropHandler>(target), data, (h, d) => h.OnDrop(d));
-            Send<IPointerUpHandler>(down ?? HandlerOf<IPointerUpHandler>(target), data, (h, d) => h.OnPointerUp(d));
-            stepFrame();
-            Input.SetTouches();
+            Release(() =>
+            {
+                Send<IEndDragHandler>(HandlerOf<IEndDragHandler>(target), data, (h, d) => h.OnEndDrag(d));
+                Send<IDropHandler>(HandlerOf<IDropHandler>(target), data, (h, d) => h.OnDrop(d));
+                Send<IPointerUpHandler>(down ?? HandlerOf<IPointerUpHandler>(target), data, (h, d) => h.OnPointerUp(d));
+            }, stepFrame);
         }
     }
 }
