@@ -214,6 +214,7 @@ namespace PeldaNorPlayer
                 movement.CollisionLayer = 1 << SolidLayer;
                 movement.MaxVelocity = new Vector3(50, 50, 100);
                 movement.MaxHeight = 100;
+                movement.HorizonalMovementLimited = true;
                 var wired = IxraDorScenes.Wire((BaseFlier)flier.AddComponent(bird.Value));
                 wired.BreakLayers = 1 << BreakLayer;
                 listing.BirdList[bird.Key] = wired.gameObject;
@@ -403,10 +404,11 @@ namespace PeldaNorPlayer
         }
 
         /// <summary>
-        /// The HUD: the top bar (the team's slots, the power bar with its power button, the back
-        /// button), the path view's progress handle, the checkpoint text, the bonus icon, the
-        /// power overlay, the starting blocker, the power tip and the toy bonus box (the fill-bar
-        /// bonuses, their icons shown).
+        /// The HUD: the drag surface (its bridge hands each drag to the current bird), the top bar
+        /// (the team's slots, the power bar with its power button, the back button), the path
+        /// view's progress handle, the checkpoint text, the bonus icon, the power overlay, the
+        /// starting blocker, the power tip and the toy bonus box (the fill-bar bonuses, their
+        /// icons shown).
         /// </summary>
         static UIRenderer Hud(FlyAngryStore store)
         {
@@ -414,6 +416,13 @@ namespace PeldaNorPlayer
             go.SetActive(false);
             go.AddComponent<Canvas>();
             var ui = go.AddComponent<UIRenderer>();
+            var surface = Child(go, "DragSurface");
+            surface.AddComponent<Image>().color = Color.clear;
+            var bridge = surface.AddComponent<DragBridge>();
+            bridge.OnDragEvent = new MyVvector2Event();
+            bridge.OnDragEvent.AddListener(delta => { if (store.CurrentBird != null) store.CurrentBird.OnDrag(delta); });
+            bridge.OnDragEnd = new UnityEvent();
+            bridge.OnDragEnd.AddListener(() => { if (store.CurrentBird != null) store.CurrentBird.OnDragEnd(); });
             ui.Root = Child(go, "Root");
             ui.Top = Child(ui.Root, "Top");
             ui.SlotControl = Child(ui.Top, "Slots").AddComponent<GameSlotControl>();

@@ -259,6 +259,28 @@ namespace Tests
         }
 
         [Fact]
+        public void ADragOnTheSurfaceDuringTheFlightSteersTheBirdSidewaysAndItStillLands()
+        {
+            UnityMain.Run(() =>
+            {
+                var store = StartRound(1, FlierType.Red);
+                var seen = new Observer();
+                store.RegisterObserver(seen);
+                var red = Launch(store);
+                EngineHost.Run(30);
+                Assert.Equal(0, red.transform.position.x);
+
+                // Dragged 40 px right, the bird goes to the right side of the way (its movement's limit, over the ground):
+                // it flies past the baskets in the middle, through the rings, and lands.
+                UserInput.Drag("UI/DragSurface", 960, 540, 1000, 540);
+                Assert.Equal(125, red.transform.position.x);
+                Assert.True(EngineHost.RunUntil(() => store.State == GameState.Result, 3000));
+                Assert.Contains(seen.Seen, e => e is ShowResultEvent && ((ShowResultEvent)e).Landed);
+                Assert.Equal(0, store.EggPoints);
+            });
+        }
+
+        [Fact]
         public void LosingEveryBirdEndsTheRoundWithoutStarsAndEasesTheLevel()
         {
             UnityMain.Run(() =>
