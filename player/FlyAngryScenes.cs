@@ -355,7 +355,8 @@ namespace PeldaNorPlayer
         /// The game scene: the round store (with its audio source, the prefab list and the
         /// portrait list, a team area prefab of three sling slots and a special one that holds the
         /// team selection screen, the slingshot prefab), the camera that follows the bird (its
-        /// checkpoint flag), the UI camera, the HUD and the chunk manager that builds the started level.
+        /// checkpoint flag, its slow-motion tint), the UI camera, the HUD and the chunk manager that
+        /// builds the started level.
         /// </summary>
         public static FlyAngryStore Game()
         {
@@ -382,6 +383,7 @@ namespace PeldaNorPlayer
             store.CamHandler = cam.AddComponent<CameraHandler>();
             store.CamHandler.FadeImage = new GameObject("Fade").AddComponent<Image>();
             store.CamHandler.CheckpointFlagPS = Child(cam, "CheckpointFlag").AddComponent<ParticleSystem>();
+            store.CamHandler.SlomoCorrection = cam.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionLookup>();
             store.UICamera = new GameObject("UICamera").AddComponent<Camera>();
             store.TeamAreaPrefab = team;
             store.SlingshotPrefab = Slingshot(prefabs);
