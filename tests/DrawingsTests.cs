@@ -450,11 +450,7 @@ namespace Tests
                 Assert.Single(scene.Events.Events.OfType<ADDrawingComplete>());
 
                 // Close turns the finished sheet's drawing manager on again; the release that clicked it is no stroke.
-                var errors = new List<string>();
-                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
-                Application.logMessageReceived += log;
-                PeldaNorPlayer.UserInput.Tap("Canvas/Close");
-                Application.logMessageReceived -= log;
+                var errors = UnityMain.Exceptions(() => PeldaNorPlayer.UserInput.Tap("Canvas/Close"));
                 Assert.Equal(1, scene.Host.Closed);
                 Assert.Empty(errors);
             });

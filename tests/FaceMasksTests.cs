@@ -92,13 +92,9 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 ContentFromHub.Open(ContentType.Emoji, 200, "emoji", EmojiScenes.EmojiScene, PeldaNorPlayer.EmojiScenes.Register);
-                var errors = new List<string>();
-                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
                 // The app turns its log off at the start; a developer's console turns it on to hear exceptions.
                 Debug.unityLogger.logEnabled = true;
-                Application.logMessageReceived += log;
-                UserInput.Tap("Cell 1/Button");
-                Application.logMessageReceived -= log;
+                var errors = UnityMain.Exceptions(() => UserInput.Tap("Cell 1/Button"));
                 Debug.unityLogger.logEnabled = false;
                 Assert.Empty(errors);
                 Assert.Equal(EmojiMenuState.UnlockView, EmojiStore.Instance.State);
@@ -510,13 +506,12 @@ namespace Tests
             {
                 var host = new Host();
                 var s = OpenRalvovik(host);
-                var errors = new List<string>();
-                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
-                Application.logMessageReceived += log;
-                s.Click(RalvovikProfession.Baker);
-                Assert.True(s.V.Main.OpenMouthTitle.activeSelf);
-                Seconds(3f);
-                Application.logMessageReceived -= log;
+                var errors = UnityMain.Exceptions(() =>
+                {
+                    s.Click(RalvovikProfession.Baker);
+                    Assert.True(s.V.Main.OpenMouthTitle.activeSelf);
+                    Seconds(3f);
+                });
                 Assert.Empty(errors);
                 var tracker = s.V.Tracker.CurrentTracker;
                 Assert.IsType<VisageTrackerAndroid>(tracker);

@@ -461,13 +461,12 @@ namespace Tests
             {
                 var store = StartRound(1, FlierType.Yellow);
                 Launch(store);
-                var errors = new List<string>();
-                Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
-                Application.logMessageReceived += log;
-                UsePower(store);
-                UserInput.Tap("UI/PowerTip/Popup/Close");
-                EngineHost.Run(45);
-                Application.logMessageReceived -= log;
+                var errors = UnityMain.Exceptions(() =>
+                {
+                    UsePower(store);
+                    UserInput.Tap("UI/PowerTip/Popup/Close");
+                    EngineHost.Run(45);
+                });
                 Assert.Empty(errors);
                 Assert.Equal(0.1f, TimeManager.Instance.GetGroupTimeScale(ClockGroup.World));
                 Assert.True(store.CamHandler.SlomoCorrection.enabled);

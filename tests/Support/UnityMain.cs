@@ -56,6 +56,17 @@ namespace Tests
                 typeof(PeldaNor.AppNavigationStore).GetProperty("IsTransitioning").SetValue(navigation, false);
         }
 
+        /// <summary>The exceptions the app logs while the action runs.</summary>
+        public static System.Collections.Generic.List<string> Exceptions(Action action)
+        {
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += log;
+            try { action(); }
+            finally { Application.logMessageReceived -= log; }
+            return errors;
+        }
+
         /// <summary>Runs the body on the main thread after a fresh engine and data folder.</summary>
         public static void Run(Action body, bool fresh = true)
         {
