@@ -92,7 +92,7 @@ public class AnimalAnimator : MonoBehaviour
             // this function will produce the following values
             //      - no discrete jumps at the beginning of the loop
 
-            normalized = (2f / Mathf.PI) * Mathf.Atan(Mathf.Sin(2 * Mathf.PI * time * m_mouthSpeed) / amplitude) / 1.0F;
+            normalized = Mathf.Max(0f, (2f / Mathf.PI) * Mathf.Atan(Mathf.Sin(2 * Mathf.PI * time * m_mouthSpeed) / amplitude) / 1.0F);
             SetMouthNormalizedValue(normalized, Time.deltaTime);
         }
     }
@@ -101,8 +101,8 @@ public class AnimalAnimator : MonoBehaviour
     {
         // The smoothed value is tracked but the rotation below uses the raw input.
         m_mouthSmooth = Mathf.SmoothDamp(m_mouthSmooth, normalizedOpenValue, ref m_mouthSmoothVelocity, SMOOTH_TIME, float.PositiveInfinity, deltaTime);
-        // Unclamped, so negative input rotates past the closed angle; the wave above reaches about
-        // -1.
+        // Unclamped, so negative input rotates past the closed angle; the wave above does not go
+        // below 0.
         float top_x = Mathf.LerpUnclamped(m_topMouthClosed, m_topMouthOpen, normalizedOpenValue);
         float bottom_x = Mathf.LerpUnclamped(m_bottomMouthClosed, m_bottomJawOpen, normalizedOpenValue);
 
