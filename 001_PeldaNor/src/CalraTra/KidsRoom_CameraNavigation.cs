@@ -45,6 +45,7 @@ namespace CalraTra
         private Vector3 _DragEndMove;
         private Vector3 _DragInitRotation;
         private bool _DragDirection;
+        private Vector3 _SwipeStart;
 
 
         Vector3 _FirstPoint;
@@ -123,7 +124,16 @@ namespace CalraTra
             }
             else
             {
-                if (!InputManager.dragHorizontal && _WasDragging)
+                if (Input.GetMouseButtonDown(0))
+                {
+                    _SwipeStart = Input.mousePosition;
+                }
+
+                if (InputManager.dragHorizontal)
+                {
+                    DragLerp(Input.mousePosition - _SwipeStart);
+                }
+                else if (_WasDragging)
                 {
                     DragEnd();
                     _WasDragging = !_WasDragging;
