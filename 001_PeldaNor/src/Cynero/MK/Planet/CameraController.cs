@@ -114,6 +114,7 @@ namespace Cynero.MK.Planet
                         // Start and current stop both become the route stop nearest the player's
                         // country.
                         _Store.Database.CurrentWp = _Store.Database.StartWp = FindClosestGeoLocationInRoute();
+                        curSegment = _Store.GetSegmentData(_Store.Database.CurrentWp);
 
                         ShowGlobleCutscene(0.25f, () =>
                                                 {
