@@ -57,8 +57,8 @@ namespace Cynero.MK.Planet {
 
       _RestartText.text = restartText;
       _RestartShadowText.text = restartText;
-      // m_WasRestartButtonPressed is reset only in Start, so this handler dispatches restart at
-      // most once per renderer instance.
+      // m_WasRestartButtonPressed is reset in Start and whenever the screen opens, so this handler
+      // dispatches restart at most once per opening.
       m_RestartButton.onClick.AddListener(delegate {
         if (m_WasRestartButtonPressed) {
           return;
@@ -83,6 +83,7 @@ namespace Cynero.MK.Planet {
       if (refreshEvent is PlanetChangeStateEvt) {
         // Only the Restart state opens the screen; other states leave it as it is.
         if (_Store.CurrentUiState == PlanetUIState.Restart) {
+          m_WasRestartButtonPressed = false;
           Show(true);
         }
       }
