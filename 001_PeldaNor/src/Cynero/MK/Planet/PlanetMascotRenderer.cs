@@ -104,7 +104,7 @@ namespace Cynero.MK.Planet {
           return;
         }
 
-        if (m_AudioSource.clip == m_SpaceshipClip && m_AudioSource.isPlaying) { return; }
+        if (m_SpaceshipClip != null && m_AudioSource.clip == m_SpaceshipClip.Clip && m_AudioSource.isPlaying) { return; }
 
         if (DateTime.Now - m_LastRandAnim > TimeSpan.FromSeconds(m_NextWaitTime)) {
           m_NextWaitTime = UnityEngine.Random.Range(9, 18);
@@ -172,7 +172,7 @@ namespace Cynero.MK.Planet {
     public void TriggerShut() {
       // Audio stops if talking or if the talk clip is loaded. Either way the mascot returns to
       // Idle.
-      if (m_CurrentState == PlanetMascotState.Talk || m_AudioSource.clip == m_TalkClip) { StopAudio(); }
+      if (m_CurrentState == PlanetMascotState.Talk || (m_TalkClip != null && m_AudioSource.clip == m_TalkClip.Clip)) { StopAudio(); }
       m_CurrentState = PlanetMascotState.Idle;
       m_MascotAnimator.SetBool("Talk", false);
     }
@@ -194,7 +194,7 @@ namespace Cynero.MK.Planet {
       while (m_MascotAnimator.GetCurrentAnimatorStateInfo(0).shortNameHash != s_IdleState) {
         yield return null;
       }
-      yield return m_AudioSource.clip.length;
+      yield return new WaitForSeconds(m_AudioSource.clip.length);
       // Audio is cut only if no other state took over in the meantime.
       if (m_CurrentState == PlanetMascotState.Blink) { StopAudio(); }
       m_CurrentState = PlanetMascotState.Idle;
@@ -208,6 +208,9 @@ namespace Cynero.MK.Planet {
       m_CurrentState = PlanetMascotState.Wave;
       m_MascotAnimator.SetTrigger("Wave");
 
+      while (m_CurrentState == PlanetMascotState.Wave && m_MascotAnimator.GetCurrentAnimatorStateInfo(0).shortNameHash == s_IdleState) {
+        yield return null;
+      }
       while (m_MascotAnimator.GetCurrentAnimatorStateInfo(0).shortNameHash != s_IdleState) {
         yield return null;
       }
