@@ -11,6 +11,7 @@ namespace Cynero.MK.Ralvovik
 		public GameObject Root;
 		private RalvovikStore _Store;
 		private bool _Unregistered;
+		private Coroutine _PlayRoutine;
 
 		[SerializeField] private Image _UnlockedImage = default;
 
@@ -33,8 +34,9 @@ namespace Cynero.MK.Ralvovik
             {
 				Root.SetActive(state);
 				_UnlockedImage.sprite = _Store.UnlockedRalvovikMask.UnlockedSprite;
-				// Each refresh that meets this condition starts another Play coroutine.
-				StartCoroutine(Play());
+				// Play is started only when no earlier Play coroutine is still running.
+				if (_PlayRoutine == null)
+					_PlayRoutine = StartCoroutine(Play());
 			} else
             {
 				Root.SetActive(false);
@@ -57,7 +59,14 @@ namespace Cynero.MK.Ralvovik
 			yield return new WaitForSeconds(6.5f);
 			print("calling celebration finshed");
 
+			_PlayRoutine = null;
 			FluxDispatcher<LanririxDispatcher>.Instance.Dispatch(new RalvovikCelebrationFinished());
+		}
+
+		void OnDisable()
+		{
+			// Coroutines end when the object is deactivated, so a later refresh may start Play again.
+			_PlayRoutine = null;
 		}
 
 		void OnDestroy()
