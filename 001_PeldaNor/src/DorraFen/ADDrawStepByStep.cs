@@ -334,7 +334,11 @@ namespace DorraFen
                 case StepByStepType.LimitedSteps:
                     // Without evaluation there are no scores, so strokes keep the step assignment
                     // they had when drawn.
-                    if (!FluxBaseMonoBehaviourStore<ADStore>.Instance.UseStepEvaluation) goto case StepByStepType.StepByStep;
+                    if (!FluxBaseMonoBehaviourStore<ADStore>.Instance.UseStepEvaluation)
+                    {
+                        for (int i = 0; i < _lineRenderers.Count && i < _AdSteps.Length; i++) _AdSteps[i].DrawnSteps.Add(_lineRenderers[i]);
+                        goto case StepByStepType.StepByStep;
+                    }
                     // Picks a one-to-one stroke-to-step assignment that maximises total
                     // similarity. Entry i is the step given to stroke i.
                     int[] bestMatches = HungarianAlgorythm(_multiStepClassification);
@@ -545,18 +549,9 @@ namespace DorraFen
                 var markedFalse = new List<int>();
                 for (int i = 0; i < costs.Length; i++)
                 {
-                    for (int j = 0; j < costs.Length; j++)
-                    {
-                        if (assignedRow.Contains(j)) continue;
-                        // Reduced costs are floats, so anything below 0.01 counts as zero.
-                        if (System.Math.Abs(costs[i][j]) < 0.01f)
-                        {
-                            assignedRow[i] = j;
-                            break;
-                        }
-                    }
-
-                    if (assignedRow[i] >= 0) continue;
+                    // An augmenting path moves earlier rows to other zeros, so the assignment is
+                    // as large as the zeros allow and the lines below leave a cost uncovered.
+                    if (AssignRow(costs, i, assignedRow, new bool[costs.Length])) continue;
                     
                     markedTrue.Add(i); // no assigned row? check this row
 
@@ -574,12 +569,20 @@ namespace DorraFen
                 if (!assignedRow.Contains(-1)) return assignedRow;
 
                 var additionalMarkedTrues = new List<int>();
-                foreach (int value in markedFalse)
+                for (int k = 0; k < markedFalse.Count; k++)
                 {
+                    int value = markedFalse[k];
                     for (int j = 0; j < costs.Length; j++)
                     {
                         if (additionalMarkedTrues.Contains(j)) continue;
-                        if (assignedRow[j] == value) additionalMarkedTrues.Add(j);
+                        if (assignedRow[j] == value)
+                        {
+                            additionalMarkedTrues.Add(j);
+                            for (int c = 0; c < costs.Length; c++)
+                            {
+                                if (!markedFalse.Contains(c) && System.Math.Abs(costs[j][c]) < 0.01f) markedFalse.Add(c);
+                            }
+                        }
                     }
                 }
 
@@ -619,13 +622,34 @@ namespace DorraFen
                         {
                             costs[i][j] -= min;
                         }
-                        else if (marked[(i + 1) % costs.Length][j] && marked[i][(j+1) % costs.Length])
+                        else if (!markedTrue.Contains(i) && !additionalMarkedTrues.Contains(i) && markedFalse.Contains(j))
                         {
                             costs[i][j] += min;
                         }
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Gives row i a zero-cost column no other row holds, moving the holder of a taken column to
+        /// another of its zeros when it can. Reduced costs are floats, so anything below 0.01
+        /// counts as zero.
+        /// </summary>
+        private static bool AssignRow(float[][] costs, int i, int[] assignedRow, bool[] seen)
+        {
+            for (int j = 0; j < costs.Length; j++)
+            {
+                if (seen[j] || System.Math.Abs(costs[i][j]) >= 0.01f) continue;
+                seen[j] = true;
+                int holder = Array.IndexOf(assignedRow, j);
+                if (holder < 0 || AssignRow(costs, holder, assignedRow, seen))
+                {
+                    assignedRow[i] = j;
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }
