@@ -28,7 +28,10 @@ namespace DorraFen
                 return;
             }
             // The earlier active state is remembered and restored, rather than forced back on.
-            _WasActive = _DrawingManager.gameObject.activeInHierarchy;
+            if (!_Disabled)
+            {
+                _WasActive = _DrawingManager.gameObject.activeInHierarchy;
+            }
             _DrawingManager.gameObject.SetActive(false);
             _Disabled = true;
         }
