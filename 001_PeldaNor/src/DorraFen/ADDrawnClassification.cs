@@ -234,7 +234,7 @@ namespace DorraFen
             foreach (Vector3 point in points)
             {
                 // A point at (1, 0) with angle 90 gives left1 = 0 and top1 = 1.
-                float left1 = point.x * cosTheta + point.y * sinTheta;
+                float left1 = point.x * cosTheta - point.y * sinTheta;
                 float top1 = point.y * cosTheta + point.x * sinTheta;
                 left = Mathf.Min(left, left1);
                 top = Mathf.Min(top, top1);
