@@ -6,10 +6,10 @@ namespace DorraFen
     {
         void FixedUpdate()
         {
-            if (!Input.gyro.enabled)
+            if (Input.gyro.enabled)
             {
                 // Gravity follows the device's gravity vector scaled by 9.8, but only while the
-                // gyro reports disabled.
+                // gyro reports enabled.
                 Physics2D.gravity = 9.8f * new Vector2(Input.gyro.gravity.x, Input.gyro.gravity.y);
             }
         }
