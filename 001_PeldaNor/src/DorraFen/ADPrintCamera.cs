@@ -84,6 +84,7 @@ namespace DorraFen
             }
 
             OpenCvSharp.Mat mat = OpenCvSharp.Unity.TextureToMat(tex, null);
+            Destroy(tex);
 
             return mat;
         }
