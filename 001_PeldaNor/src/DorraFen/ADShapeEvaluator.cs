@@ -143,9 +143,9 @@ namespace DorraFen
             if (approx.Length == 5 && Cv2.IsContourConvex(approx) && this.RegularPolygon(ref angles, 105)) {
                 Vector2 center = CentroidVector(ref approx);
                 float meanRadius = MeanRadius(ref approx, center);
-                // Vector2.Angle is unsigned (0..180), so rotations mirrored around the down axis
-                // give the same value.
-                float rotation = Vector2.Angle(Vector2.down, new Vector2(approx[0].X - center.x, approx[0].Y - center.y));
+                // Vector2.SignedAngle keeps the direction; y is negated because image rows grow
+                // downward while world y grows upward.
+                float rotation = Vector2.SignedAngle(Vector2.up, new Vector2(approx[0].X - center.x, -(approx[0].Y - center.y)));
 
                 return new ADPentagon(this.ConvertPixelToWorldUnit(meanRadius), rotation);
             }
@@ -207,9 +207,9 @@ namespace DorraFen
                 }
             }
 
-            // Custom shapes are matched only when more than five are registered; otherwise
+            // Custom shapes are matched only when at least one is registered; otherwise
             // unmatched outlines return a plain ADShape.
-            if (this._CustomShapes.Count <= 5)
+            if (this._CustomShapes.Count == 0)
             {
                 return new ADShape();
             }
