@@ -117,13 +117,17 @@ namespace DorraFen
                 StartCoroutine(CurrentSheet.PreProcessSheet());
             }
 
+            bool showHelpers = CenterGhostImage.gameObject.activeSelf;
             // Hide images so they are animated
             CenterGhostImage.gameObject.SetActive(false);
             CenterStepImage.gameObject.SetActive(false);
             // The helper images are hidden and shown again after 0.5 s, which replays their enable
             // animations.
-            StartCoroutine(ShowInSeconds(CenterGhostImage.gameObject, 0.5f));
-            StartCoroutine(ShowInSeconds(CenterStepImage.gameObject, 0.5f));
+            if (showHelpers)
+            {
+                StartCoroutine(ShowInSeconds(CenterGhostImage.gameObject, 0.5f));
+                StartCoroutine(ShowInSeconds(CenterStepImage.gameObject, 0.5f));
+            }
 
             FluxDispatcher<ADDispatcher>.Instance.Dispatch(new ADDrawingLoaded {Template = CurrentSheet.FinalSprite});
 
