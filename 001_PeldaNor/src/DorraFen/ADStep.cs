@@ -74,7 +74,7 @@ namespace DorraFen
             {
                 if (_contour == null)
                 {
-                    ComputeContour();
+                    ComputeContourNow();
                 }
                 return _contour;
             }
@@ -149,7 +149,7 @@ namespace DorraFen
         {
             if (_contour == null)
             {
-                ComputeContour();
+                ComputeContourNow();
             }
             
             switch (this.algorythm)
@@ -204,6 +204,17 @@ namespace DorraFen
             return Mathf.Max(0, (100 - Mathf.Pow((value / classification), 2) * 50));
         }
         
+        /// <summary>
+        /// Runs the ComputeContour coroutine to completion on the calling thread.
+        /// </summary>
+        private void ComputeContourNow()
+        {
+            IEnumerator routine = ComputeContour();
+            while (routine.MoveNext())
+            {
+            }
+        }
+
         /// <summary>
         /// Copies through a temporary render texture, so GetPixel works even when the source asset
         /// is not readable.
