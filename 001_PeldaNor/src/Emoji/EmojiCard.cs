@@ -29,6 +29,7 @@ namespace Emoji {
             }
             // Starts an endless tween ping-pong between plus and minus 10 degrees on Y, 1.2
             // seconds per leg; each completion queues the opposite turn.
+            _RT.DOKill();
             RotateLeft();
         }
 
