@@ -282,7 +282,7 @@ namespace EmojiMusic
 		{
 			// 0.999 instead of 1 because time may never reach the exact length; for a 180 s clip
 			// that is about 0.18 s before the end.
-			if (GetProgress() >= 0.999f && !cooldown) {
+			if (GetProgress() >= 0.999f && !cooldown && !audioSource.loop) {
 				RunEvent (onEnd, new EmojiMusic_PlayerEvent { timePlayed = audioSource.clip.length, track = currentTrack });
 				cooldown = true;
 			}
