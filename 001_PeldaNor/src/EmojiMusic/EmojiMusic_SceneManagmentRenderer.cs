@@ -22,6 +22,7 @@ namespace EmojiMusic
         public GameObject main_player;
 
         bool init = true;
+        bool openOnTracklist;
 
         public override void Refresh(IFluxEvent transition)
         {
@@ -61,11 +62,15 @@ namespace EmojiMusic
                     return;
                 }
 
-                // After startup, only a failed tracklist load matters here. The player can still
-                // open if the current playlist is available offline.
-                if (recievedAction.info == EmojiMusic_DatabaseEvt.TYPE.TRACKLIST && !recievedAction.success)
+                // After startup, only a failed tracklist load, or the one an album press asked
+                // for, matters here. The player can still open if the current playlist is
+                // available offline.
+                if (recievedAction.info == EmojiMusic_DatabaseEvt.TYPE.TRACKLIST &&
+                    (!recievedAction.success || openOnTracklist))
                 {
-                    if (FluxBaseMonoBehaviourStore<EmojiMusic_Store>.Instance.currentPlaylist.IsAvalilableOffline())
+                    openOnTracklist = false;
+                    if (recievedAction.success ||
+                        FluxBaseMonoBehaviourStore<EmojiMusic_Store>.Instance.currentPlaylist.IsAvalilableOffline())
                     {
                         SwitchToPlayer();
                     }
@@ -91,6 +96,7 @@ namespace EmojiMusic
                 // database event, not from this branch.
                 if (FluxBaseMonoBehaviourStore<EmojiMusic_Store>.Instance.currentPlaylist.tracks.Count == 0)
                 {
+                    openOnTracklist = true;
                     Singleton<EmojiMusic_DataManager>.instance.LoadTracklist(playlistIndex);
                 }
                 else if (Singleton<COM.EmojiMusic_InternetChecker>.instance.HasInternet)
