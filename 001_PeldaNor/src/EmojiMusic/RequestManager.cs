@@ -829,7 +829,7 @@ namespace EmojiMusic
 
 			// This polls until the download completes, because the clip can only be built from
 			// finished data.
-			while (www.progress < 1)
+			while (!www.isDone)
 			{
 				yield return new WaitForSeconds(0.1f);
 			}
