@@ -180,8 +180,9 @@ namespace EmojiMusic.UI {
 			Active = false;
 			if (m_CancelCallback != null)
             {
-				m_CancelCallback();
+				MessageBoxCancelCallback cancelCallback = m_CancelCallback;
 				m_CancelCallback = null;
+				cancelCallback();
 			}
 		}
 
