@@ -128,6 +128,7 @@ namespace Flux
             {
                 //only child mode is set in this state.  Cannot create childs in this state
                 m_Child = store.CurrentChild;
+                m_NewChild = false;
             }
             else
             {
