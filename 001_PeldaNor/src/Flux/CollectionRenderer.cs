@@ -89,7 +89,7 @@ namespace Flux
 							{
 								m_Reload = false;
 								m_CurFamily = m_SurpriseryStore.SupItem.Family;
-								m_CurrentUnlockedItems = m_SurpriseryStore.CurrentFamily.unlockedCount;
+								m_CurrentUnlockedItems = m_CurFamily.unlockedCount;
 								TabManager.SetFamily(m_CurFamily);
 								Scroller.UpdateData(m_CurFamily.ItemList, m_SurpriseryStore.SupItem);
 								SetBackgroundColor();
@@ -101,7 +101,7 @@ namespace Flux
 							{
 								m_Reload = false;
 								m_CurFamily = m_SurpriseryStore.SupItem.Family;
-								m_CurrentUnlockedItems = m_SurpriseryStore.CurrentFamily.unlockedCount;
+								m_CurrentUnlockedItems = m_CurFamily.unlockedCount;
 								TabManager.SetFamily(m_CurFamily);
 								Scroller.UpdateData(m_CurFamily.ItemList, m_SurpriseryStore.SupItem);
 								SetBackgroundColor();
