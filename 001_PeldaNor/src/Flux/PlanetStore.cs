@@ -159,11 +159,19 @@ namespace Flux
                             // then.
                             CoroutineHelper.RunAsync<string, PlanetParser>(json =>
                                 {
-                                    sParser.Parse(json);
-                                    return sParser;
+                                    var cacheParser = new PlanetParser();
+                                    cacheParser.Parse(json);
+                                    return cacheParser;
                                 },
                                 dbResult.Json,
-                                SetPlanetInfo);
+                                cached =>
+                                {
+                                    // A server catalog that already arrived takes precedence over the cache.
+                                    if (PlanetInfo == null)
+                                    {
+                                        SetPlanetInfo(cached);
+                                    }
+                                });
                         }
                     }
                 }
