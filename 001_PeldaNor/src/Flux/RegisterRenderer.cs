@@ -253,7 +253,7 @@ namespace Flux
                         Coroutine<IServiceRequest> rInfo = this.StartCoroutine<IServiceRequest>(Singleton<ServiceManager>.Instance.GetService(tRequest));
                         yield return rInfo.coroutine;
 
-                        if (rInfo.Value.ResponseCode == 200)
+                        if (rInfo.Value != null && rInfo.Value.ResponseCode == 200)
                         {
                             ShowTerms(Terms.CreateFromJSON(rInfo.Value.Body, m_RegCountry.SMS));
                         }
@@ -490,6 +490,10 @@ namespace Flux
             {
                 Singleton<MessageBox>.Instance.ShowMessageAsync(string.Empty, LanguageManager.Instance.GetTextValue("PHONE_ALREDY_REGISTERED_MESSAGE"),false, null);
                 yield return new WaitForSeconds(10f);
+                m_JustRequestCode = false;
+            }
+            else
+            {
                 m_JustRequestCode = false;
             }
         }
