@@ -308,6 +308,35 @@ namespace Flux
             }
         }
 
+        private static string EscapeJson(string s)
+        {
+            if (s == null)
+            {
+                return string.Empty;
+            }
+
+            var sb = new System.Text.StringBuilder(s.Length);
+            foreach (char c in s)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    default:
+                        if (c < ' ')
+                        {
+                            sb.Append("\\u").Append(((int)c).ToString("x4"));
+                        }
+                        else
+                        {
+                            sb.Append(c);
+                        }
+                        break;
+                }
+            }
+            return sb.ToString();
+        }
+
         private IEnumerator SaveSettings(UnityAction action = null)
         {
             var result = MonoBehaviorExt.StartCoroutine<bool>(this, ToggleScreenlock(true));
@@ -316,7 +345,7 @@ namespace Flux
             Singleton<Cache.CacheManager>.Instance.SetStorage(m_Storage);
 
             string json = "{ \"date_of_birth\": " + m_UInfo.date_of_birth.ToString() + ", \"gender\": \"" + m_UInfo.gender + "\", \"firstname\": \"" +
-                m_UInfo.firstname + "\", \"country\": \"" + m_UInfo.country + "\",  \"email\": \"" + m_UInfo.email + "\" }";
+                EscapeJson(m_UInfo.firstname) + "\", \"country\": \"" + m_UInfo.country + "\",  \"email\": \"" + m_UInfo.email + "\" }";
             SvUpdateSettings request = new SvUpdateSettings(UserManagerStore.Instance.CurrentUser.Locale.ToString(), json);
             var routine = MonoBehaviorExt.StartCoroutine<IServiceRequest>(this, Singleton<ServiceManager>.Instance.GetService(request));
             yield return routine.coroutine;
