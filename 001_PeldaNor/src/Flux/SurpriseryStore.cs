@@ -308,7 +308,7 @@ namespace Flux
 					if(SupItem != null)
 					{
 						CurrentFamily = SupItem.Family;
-						DBManager.Instance.AddSurprise(UserManagerStore.Instance.CurrentUser.UserID, SupItem.id);
+						DBManager.Instance.AddSurprise(UserManagerStore.Instance.CurrentUser.IsGuest ? -1 : UserManagerStore.Instance.CurrentChild.ChildID, SupItem.id);
 						SupItem.Family.unlockedCount++;
 						SupItem.unlocked = true;
 
@@ -347,6 +347,7 @@ namespace Flux
 						if(data.Value != null)
 						{
 							UpdateSurprises(data.Value);
+							SetChildUnlocks();
 						}
 						EmitChanges(new SurpriseUnlocked { IDUnlocked = ItemToUnlock, UnlockCode = CodeToUnlock });
 					}
