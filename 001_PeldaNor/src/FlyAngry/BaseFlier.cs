@@ -527,6 +527,9 @@ namespace FlyAngry
         if(_FoT != null)
         {
           StopCoroutine(_FoT);
+          _Store.CamHandler._Follower.MaxSpeed = 200f;
+          _MovementHandler.UseGravity = true;
+          _Store.CamHandler.ToggleVerticalLock(false);
         }
         var y = transform.position.y;
         var fy = 0f;
