@@ -108,6 +108,7 @@ namespace FlyAngry
 
             if (_Blocker != null)
                 FlyAngryStore.Instance.MainPool.Despawn(_Blocker);
+            _Blocker = null;
 
 
             StartCoroutine(CreateBuilding(curIndex));
