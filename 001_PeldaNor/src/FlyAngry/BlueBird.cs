@@ -87,7 +87,7 @@ namespace FlyAngry
             var dir = tPos - transform.position;
             var distance = dir.magnitude;
 
-            if (Physics.Raycast(new Ray(tPos, dir), out hit, distance))
+            if (Physics.Raycast(new Ray(transform.position, dir), out hit, distance))
             {
                 return true;
             }
