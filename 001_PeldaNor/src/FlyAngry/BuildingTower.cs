@@ -148,6 +148,7 @@ namespace FlyAngry
         public override void Initialize(ISpawnPointParameters sParameters)
         {
             _IsActive = false;
+            _IsDeleting = false;
             int height;
             var tParams = sParameters as TowerParameters;
             if (tParams != null)
@@ -239,10 +240,15 @@ namespace FlyAngry
 
         public void Activate()
         {
-            gameObject.layer = (int)ActivateLayer;
+            int layerIndex = 0;
+            while (layerIndex < 31 && (ActivateLayer.value & (1 << layerIndex)) == 0)
+            {
+                layerIndex++;
+            }
+            gameObject.layer = layerIndex;
             for (int i = 0; i < _PartList.Count; i++)
             {
-                _PartList[i].Activate(ActivateLayer);
+                _PartList[i].Activate(layerIndex);
             }
             // Cleans itself up 15 seconds after activation.
             Invoke("Delete", 15f);
