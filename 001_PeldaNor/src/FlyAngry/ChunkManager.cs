@@ -96,6 +96,7 @@ namespace FlyAngry
                     // 2000 apart at 2000, 4000, 6000 and 8000. Below 2000 spacing, no checkpoint
                     // is placed.
                     float cpDist = _Store.LevelParameters.LevelLength / (float)(_Store.LevelParameters.CheckPointCount + 1);
+                    cpDist = Mathf.Floor(cpDist / 250f) * 250f;
                     if (cpDist >= 2000)
                     {
                         float containerLength = 0;
@@ -491,6 +492,8 @@ namespace FlyAngry
                 chunk.PrefabName = prefab.name;
                 chunk.name = "chunk " + _HistoryIndex;
 
+                chunk.PreviousChunk = _HistoryIndex == 0 ? null : _LastChunk;
+                _LastChunk = chunk;
                 if (_HistoryIndex == 0)
                 {
                     _CurrentChunk = chunk;
