@@ -90,6 +90,8 @@ namespace FlyAngry
 
 		private bool _CheckPointActivated;
 
+		private Vector3 _MapStartPosition;
+
 		private List<FlierType> _PowerOnboardingList;
 		
 		/// <summary>
@@ -248,6 +250,7 @@ namespace FlyAngry
 				// The map's start position is also the first respawn point, so a crash before any
 				// checkpoint returns the team here.
 				CurrentCheckpoint = TeamArea.transform.position = ((MapInitialized)action).Position;
+				_MapStartPosition = CurrentCheckpoint;
 
 				_SlingShot = GameObject.Instantiate (SlingshotPrefab);
 				_SlingShot.transform.SetParent (TeamArea.SlingshotPosition.transform, false);
@@ -364,14 +367,19 @@ namespace FlyAngry
 			}
 			else if(action is NewGame){
 				// The bird is destroyed, not returned to the pool. Score, power and checkpoint
-				// reset, but the team composition does not.
+				// reset, and every team member is revived.
 				if (CurrentBird != null) {
 					Destroy (CurrentBird.gameObject);
 				}
 				PowerLevel = 0;
 				EggPoints = 0;
 				KickedPigs = 0;
-				CurrentCheckpoint = Vector3.zero;
+				CurrentCheckpoint = _MapStartPosition;
+				_CheckPointActivated = false;
+				_StartTime = Time.time;
+				for (int i = 0; i < TeamComposition.Count; ++i) {
+					TeamComposition [i].Alive = true;
+				}
 				CurrentBird = null;
 
 				EmitChanges(new LoadMapEvent());
