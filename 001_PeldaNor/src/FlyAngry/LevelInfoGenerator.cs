@@ -47,7 +47,7 @@ namespace FlyAngry
                 for (int i = 0; i < Parameters.CheckPointCount; i++)
                 {
                     tDiff += diff;
-                    _CheckpointList.Add(tDiff);
+                    _CheckpointList.Add(Mathf.Round(tDiff / 250f) * 250f);
                 }
             }
             _LastChallenge = 0;
