@@ -47,7 +47,7 @@ namespace FlyAngry
         private void Update()
         {
             // Nothing is recycled until the bird is past z 500 or after the end has been reached.
-            // _ReachedEnd stays set until Reset.
+            // _ReachedEnd stays set until Reset or ResetToCheckpoint.
             if (_BirdTransform != null && _BirdTransform.position.z > 500 && !_ReachedEnd)
             {
                 var newIndex = CalculateCurrentIndex(_BirdTransform.position.z);
@@ -135,13 +135,15 @@ namespace FlyAngry
             
             int index = 1;
             int zPos = (int) curCheck;
+            int startIndex = CalculateCurrentIndex(curCheck);
             while (index < BlockList.Count)
             {
                 int thisBlockIndex = CalculateCurrentIndex(zPos);
                 
-                BlockList[index].transform.position = new Vector3(0, 0, zPos);
-                BlockList[index].ResizeStatues(thisBlockIndex, true);
-                BlockList[index].BlockRoot.SetActive(true);
+                var block = BlockList[(startIndex + index - 1) % BlockList.Count];
+                block.transform.position = new Vector3(0, 0, zPos);
+                block.ResizeStatues(thisBlockIndex, true);
+                block.BlockRoot.SetActive(true);
                 
                 index++;
                 zPos += 1000;
@@ -149,9 +151,11 @@ namespace FlyAngry
 
             // For a checkpoint at z 3500, the index is (3500 - 500) / 1000 = 3.
             _CurrentIndex = CalculateCurrentIndex(curCheck);
-            BlockList[0].transform.position = new Vector3(0,00, curCheck + 2000);
-            BlockList[0].ResizeStatues(CalculateCurrentIndex(curCheck+2000), true);
-            BlockList[0].BlockRoot.SetActive(true);
+            _ReachedEnd = false;
+            var lastBlock = BlockList[(_CurrentIndex + BlockList.Count - 1) % BlockList.Count];
+            lastBlock.transform.position = new Vector3(0,00, curCheck + 2000);
+            lastBlock.ResizeStatues(CalculateCurrentIndex(curCheck+2000), true);
+            lastBlock.BlockRoot.SetActive(true);
             
             FluxDispatcher<ABDispatcher>.Instance.Dispatch(new MapLoaded());
         }
