@@ -80,7 +80,7 @@ namespace FlyAngry
 
             // Four probes 1.2 units up, each rotated a further 90 degrees about the Z axis, giving
             // up, left, down and right offsets around the body.
-            Vector3 pos = transform.localPosition + transform.up * 1.2f;
+            Vector3 pos = transform.up * 1.2f;
             for (int i = 0; i < 4; i++)
             {
                 GameObject go = new GameObject();
