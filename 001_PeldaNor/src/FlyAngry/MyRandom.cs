@@ -27,17 +27,21 @@ namespace FlyAngry
 		/// </summary>
 		public float Range(float x, float y)
 		{
+			var oldState = Random.state;
 			PopState();
 			var val = Random.Range(x, y);
 			PushState();
+			Random.state = oldState;
 			return val;
 		}
 
 		public int Range(int x, int y)
 		{
+			var oldState = Random.state;
 			PopState();
 			var val = Random.Range(x, y);
 			PushState();
+			Random.state = oldState;
 			return val;
 		}
 
