@@ -12,6 +12,7 @@ namespace FlyAngry
         public GameObject VertexPrefab;
         private List<GameObject> _Vertices;
         private LineRenderer _LineRenderer;
+        private Coroutine _DrawRoutine;
         // Use this for initialization
         void Start()
         {
@@ -51,7 +52,9 @@ namespace FlyAngry
                 z += 1;
             maxZ = z * 1000;
 
-            StartCoroutine(DrawPath(pList, maxZ));
+            if (_DrawRoutine != null)
+                StopCoroutine(_DrawRoutine);
+            _DrawRoutine = StartCoroutine(DrawPath(pList, maxZ));
         }
 
         public void Reset()
