@@ -147,6 +147,7 @@ namespace FlyAngry {
         public override void Initialize(ISpawnPointParameters sParameters) {
             _IsActive = false;
             Destroyed = false;
+            _IsDeleting = false;
 
             int height;
             var params1 = sParameters as TowerParameters;
@@ -239,9 +240,13 @@ namespace FlyAngry {
         /// later.
         /// </summary>
         public void Activate() {
-            // Casts the mask value itself to a layer index, which matches the intended layer only
-            // if the mask value equals that index.
-            gameObject.layer = (int)ActivateLayer;
+            // Uses the index of the lowest bit set in the mask as the layer.
+            for (int layer = 0; layer < 32; layer++) {
+                if (((ActivateLayer.value >> layer) & 1) != 0) {
+                    gameObject.layer = layer;
+                    break;
+                }
+            }
             for (int i = 0; i < _PartList.Count; i++)  {
                 _PartList[i].Deactivate();
             }
