@@ -217,7 +217,7 @@ namespace FlyAngry
                 Vector3 escPoint = new Vector3(current.x + deg, current.y + y, current.z - 25);
                 Ray r = new Ray(transform.position, escPoint - transform.position);
                 // Only points with a clear line from the bird are kept.
-                if (!Physics.Raycast(r, 300f))
+                if (!Physics.Raycast(r, Vector3.Distance(transform.position, escPoint)))
                 {
                     Debug.DrawLine(escPoint, escPoint + Vector3.forward * 100, Color.red);
                     RaycastHit hit;
