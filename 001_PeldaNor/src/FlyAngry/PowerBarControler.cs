@@ -91,8 +91,8 @@ namespace FlyAngry {
         IEnumerator UpdateMainToTarget(Image targetBar, Image mainBar, bool increase) {
             var increment = 0.25f;
             if (increase == false) increment = -0.25f;
-            // The Filled flag and the button are evaluated only at the start, and the button again
-            // at the end, not on every step.
+            // The Filled flag and the button are evaluated at the start and again at the end,
+            // not on every step.
             PowerbarAnimator.SetBool("Filled", mainBar.fillAmount >= 1);
             TryShowButton(mainBar);
             while(targetBar.fillAmount != mainBar.fillAmount) {
@@ -107,6 +107,7 @@ namespace FlyAngry {
                 mainBar.fillAmount = newTarget;
                 yield return new WaitForEndOfFrame();
             }
+            PowerbarAnimator.SetBool("Filled", mainBar.fillAmount >= 1);
             TryShowButton(mainBar);
             _UpdateCR = null;
             _State = State.Idle;
