@@ -292,6 +292,7 @@ namespace FlyAngry
 				reference.Selector.Reset(1, 0);
 
 				_FlierReferences.Add(lockedList[rIndex].Key, reference);
+				_LockedReferences.Remove(lockedList[rIndex].Key);
 
 				Debug.LogError("Temp Unlocked: " + lockedList[rIndex].Key);
 			}
