@@ -35,9 +35,11 @@ namespace FlyAngry
 				ForceDrag = fParameters.ForceDrag;
 				DragLength = fParameters.DragLength;
 			}
-
-			ForceDrag = 3000;
-			DragLength = 180;
+			else
+			{
+				ForceDrag = 3000;
+				DragLength = 180;
+			}
 
 			Reset();
 		}
