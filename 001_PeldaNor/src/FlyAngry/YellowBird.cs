@@ -23,9 +23,9 @@ namespace FlyAngry
         {
             if (_State == BirdState.Flying && _Store.CanUsePower() && !_PowerActive)
             {
-                _PowerActive = false;
+                _PowerActive = true;
                 FluxDispatcher<ABDispatcher>.Instance.Dispatch(new PowerActivated());
-                StartCoroutine(ActivatePower());
+                _PowerCR = StartCoroutine(ActivatePower());
             }
         }
 
@@ -41,6 +41,7 @@ namespace FlyAngry
                 // crash.
                 StopCoroutine(_PowerCR);
                 _PowerCR = null;
+                FluxDispatcher<ABDispatcher>.Instance.Dispatch(new PowerDeactivated());
             }
             // The world is forced back to scale 1, not to a saved value.
             TimeManager.Instance.SetGroupTimeScale(ClockGroup.World, 1,0);
@@ -90,6 +91,7 @@ namespace FlyAngry
             _DragScale.Revert();
             PowerAura.Stop();
             _PowerActive = false;
+            _PowerCR = null;
         }
     }
 }
