@@ -225,7 +225,7 @@ namespace Forge.Unity.IxraDor
 
         public int GetEndlessDifficultyLevel()
         {
-            return Mathf.Min(++endlessDifficultyLevel, levelsTable.maxLevel);
+            return Mathf.Min(endlessDifficultyLevel + 1, levelsTable.maxLevel);
         }
 
         public GeneralSettings GetGeneralSettings()
