@@ -136,8 +136,17 @@ public class FSM_GameLoader : FSM_SceneLoader
 			}
 		}
 
-		// This throws if the list is empty, which happens when the only unlocked fish was the
-		// previous target.
+		// If the only unlocked fish was the previous target, allow it again.
+		if (elegibleFishDataList.Count == 0)
+		{
+			foreach (FishesTable.FishData fish in fishesTable.fishesList)
+			{
+				if (fish.lockableObject.unlocked)
+				{
+					elegibleFishDataList.Add(fish);
+				}
+			}
+		}
 		int randomIndex = UnityEngine.Random.Range(0, elegibleFishDataList.Count);
 		firstPlay = false;
 		previousTargetType = elegibleFishDataList[randomIndex].type;
