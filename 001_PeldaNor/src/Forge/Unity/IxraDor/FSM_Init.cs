@@ -10,10 +10,22 @@ namespace Forge.Unity.IxraDor
     {
         protected override bool IsImplemented { get { return true; } }
 
+        private System.Collections.IEnumerator m_waitCoroutine;
+
 
         public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
             base.OnStateEnter(animator, stateInfo, layerIndex);
+            m_waitCoroutine = WaitForApplicationController_Coroutine();
+        }
+
+        public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            base.OnStateUpdate(animator, stateInfo, layerIndex);
+            if (m_waitCoroutine != null && !m_waitCoroutine.MoveNext())
+            {
+                m_waitCoroutine = null;
+            }
         }
 
         /// <summary>
