@@ -196,9 +196,6 @@ namespace Forge.Unity.IxraDor
         public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
             ui.FillCircle(0);
-            // Cleared before the check below, so an engage coroutine still running is not stopped
-            // here.
-            engageCoroutine = null;
 
             ui.onBackButtonPressed  -= OnBackButtonPressed;
             ui.onQuitPopupConfirmed -= OnQuitPopupConfirmed;
