@@ -19,6 +19,7 @@ namespace Forge.Unity.IxraDor
 
         FishView view;
         GameManager gameManager;
+        Coroutine rotateCoroutine;
 
         public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
@@ -38,7 +39,7 @@ namespace Forge.Unity.IxraDor
             view.Rotate();
             // Passes true only when turning toward the player.
             GetModel().OnReadyToBeCaught(destinationType == DestinationType.Player);
-            gameManager.StartCoroutine(Rotate_Coroutine(randomSpeed));
+            rotateCoroutine = gameManager.StartCoroutine(Rotate_Coroutine(randomSpeed));
         }
 
         IEnumerator Rotate_Coroutine(float rotationSpeed)
@@ -101,6 +102,11 @@ namespace Forge.Unity.IxraDor
         public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
             base.OnStateExit(animator, stateInfo, layerIndex);
+            if (rotateCoroutine != null)
+            {
+                gameManager.StopCoroutine(rotateCoroutine);
+                rotateCoroutine = null;
+            }
         }
     }
 }
