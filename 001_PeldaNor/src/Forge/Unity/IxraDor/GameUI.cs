@@ -383,6 +383,7 @@ namespace Forge.Unity.IxraDor
 
       // ASSIGN FISH PICTURE
       shotImage.texture = feedbackScreeshot;
+      renderCamera.targetTexture = null;
 
       // Cleared before the event so a handler can start a new capture.
       renderCoroutine = null;
