@@ -141,7 +141,10 @@ namespace Forge.Unity.IxraDor
 
         public override void Hide()
         {
-            currentFadeType = FadeType.FadeOut;
+            if (LoadingType != LoadingScreenType.ProgressBar)
+            {
+                currentFadeType = FadeType.FadeOut;
+            }
 
             switch (LoadingType)
             {
@@ -150,8 +153,7 @@ namespace Forge.Unity.IxraDor
                     OnAnimationCompleted();
                     break;
                 case LoadingScreenType.ProgressBar:
-                    // currentFadeType was just set to FadeOut, so this also completes immediately
-                    // without a fade.
+                    // currentFadeType is still FadeIn from Show, so this fades the progress UI out.
                     SetLoadingScreenEnabled(1f, false);
                     break;
                 case LoadingScreenType.SubmersionMask:
