@@ -91,6 +91,8 @@ namespace Forge.Unity.IxraDor
                 fish.transform.rotation,
                 direction.magnitude);
 
+            System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+
             foreach (var hit in hits)
             {
                 FishView otherFish = hit.collider.GetComponent<FishView>();
@@ -108,9 +110,9 @@ namespace Forge.Unity.IxraDor
                     }
                     else if (otherFish.GetOwner().GetBehaviourType() == Fish.BehaviourType.Target)
                     {
-                        // Distance from the player to that target, the limit used for later NPC
+                        // Distance from the fish to that target, the limit used for later NPC
                         // hits.
-                        minDistance = direction.magnitude - hit.distance;
+                        minDistance = hit.distance;
                     }
                 }
             }
