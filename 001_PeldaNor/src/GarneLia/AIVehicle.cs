@@ -45,6 +45,11 @@ namespace GarneLia
                     {
                         Debug.LogError("Setting AI max speed", gameObject);
                         _Started = true;
+                        if (this._State == VehicleState.Idle)
+                        {
+                            _State = VehicleState.Racing;
+                            this.Fire(this._Params.Path);
+                        }
                         this.Driver.OverrideBaseSpeed(this._Params.BaseSpeed);
                     }
                     else if (dist < 150 && this._State == VehicleState.Idle)
