@@ -47,7 +47,7 @@ namespace GarneLia
         /// </summary>
         public override void OnWaypointReached(WaypointNode newWaypoint)
         {
-            if (_LaneCheckCR == null)
+            if (_LaneCheckCR == null && _Store.CurrentVehicle != null && _Store.CurrentVehicle.IsRacing)
             {
                 _LaneCheckCR = StartCoroutine(CheckForLaneChange());
             }
