@@ -243,6 +243,21 @@ public class CRNavigationStore : FluxBaseMonoBehaviourStore<CRNavigationStore>
 			code =>
 			{
 				// On QR Unlock Success
+				// A code that is not a key in QRList shows the main menu, as when the native UI is closed.
+				VehicleType vType;
+				try
+				{
+					vType = CRConfigurationStore.Instance.QRList[code];
+				}
+				catch(System.Collections.Generic.KeyNotFoundException)
+				{
+					CurrentNavigationState = GameNavigationState.MainMenu;
+					_gameNavigationState = CurrentNavigationState;
+					
+					MKExternalInterface.Instance.OpenScene(GameScene.MainMenuSceneName);
+					return;
+				}
+
 				QRUnlockVehicleInfo unlockInfo = new QRUnlockVehicleInfo();
 				unlockInfo.QRCode = code;
 				FluxDispatcher<CRDispatcher>.Instance.Dispatch(
@@ -251,9 +266,8 @@ public class CRNavigationStore : FluxBaseMonoBehaviourStore<CRNavigationStore>
 						VehicleInfo = unlockInfo
 					});
 
-				// The code has to be a key in QRList, otherwise the indexer throws. The unlock
-				// action is sent before the unlock scene is loaded.
-				LoadUnlock(CRConfigurationStore.Instance.QRList[code]);
+				// The unlock action is sent before the unlock scene is loaded.
+				LoadUnlock(vType);
 			},
 			ScreenOrientation.LandscapeLeft);
 	}
