@@ -80,7 +80,7 @@ namespace GarneLia
         {
             if (_Cost <= _TotalStars)
             {
-                Invalidate(false);
+                Invalidate(true);
                 var sinfo = new StarUnlockFlierInfo()
                 {
                     VehicleType = _VehicleData.VehicleType,
