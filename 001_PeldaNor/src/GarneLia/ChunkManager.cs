@@ -136,7 +136,8 @@ namespace GarneLia
                         for (int i = 0; i < _Store.LevelParameters.CheckPointCount; i++)
                         {
                             curLength += sectionLength;
-                            _CheckpointList.Add(new CheckpointState(curLength));
+                            // Positions snap to the 250 length unit so pathway chunks can close the gap exactly.
+                            _CheckpointList.Add(new CheckpointState(Mathf.Round(curLength / 250f) * 250f));
                         }
                     }
                 }
@@ -488,7 +489,7 @@ namespace GarneLia
             totalLength = newChunk.Length;
             _CurrentChunk = newChunk;
             NextChunk = null;
-            while (totalLength < ViewMinLength)
+            while (totalLength < ViewMinLength && !_HasReachedEnd)
             {
                 if (_IsSequence)
                 {
@@ -556,6 +557,7 @@ namespace GarneLia
                 if (_HistoryIndex == 0)
                 {
                     _CurrentChunk = chunk;
+                    _LastChunk = chunk;
                 }
                 else
                 {
@@ -563,6 +565,7 @@ namespace GarneLia
                     {
                         NextChunk = chunk;
                     }
+                    chunk.PreviousChunk = _LastChunk;
                     _LastChunk = chunk;
                     _ActiveChunks.Enqueue(chunk);
                 }
@@ -571,12 +574,8 @@ namespace GarneLia
                 _HistoryIndex++;
                 yield return new WaitForEndOfFrame();
             }
-            // Keeps the index inside history when every recorded chunk was rebuilt.
-            if (_HistoryIndex == _ChunkHistory.Count)
-            {
-                //outside of bounds now, go 1 back
-                _HistoryIndex--;
-            }
+            // When every recorded chunk was rebuilt the index equals the history count, so Update
+            // generates new chunks next.
 
             FluxDispatcher<CRDispatcher>.Instance.Dispatch(new MapLoaded());
         }
