@@ -164,6 +164,7 @@ public class Recycler : Singleton<Recycler>
 					}
 				}
 			}
+			alreadyInitialized = _Bin[key].Count;
 		}
 		else
 		{
