@@ -50,6 +50,11 @@ public class HTMLContentDescriptor
             }
         }
 
+        JSONNode dirJson = json ["langDirection"];
+        if (dirJson != null) {
+            langDirection = langDirectionFromString ((string)dirJson);
+        }
+
         string ctInstr = (string)json ["contentType"];
         // Any value other than exactly "story", including a missing one, makes the content a Game.
         if (ctInstr == "story") {
