@@ -108,9 +108,9 @@ public class HomeOnBoarding : FluxBaseRenderer
 			// Daily
 			if (!_Store.HasDoneDaily && SurpriseryStore.Instance.DailyInfo != null)
             {
-                // TapPlaySurprise is stored here, but TapSurprise is what gets dispatched and what
-                // the done check above compares against.
-                _CurrentType = OnBoardingType.TapPlaySurprise;
+                // TapSurprise is stored here, matching what gets dispatched and what the done
+                // check above compares against.
+                _CurrentType = OnBoardingType.TapSurprise;
                 // The control is a prefab singleton that may still be loading; every branch waits
                 // for it before calling it.
                 Coroutine<OnBoardingControl> result = this.StartCoroutine<OnBoardingControl>(AssetSingleton<OnBoardingControl>.WaitForInstance());
