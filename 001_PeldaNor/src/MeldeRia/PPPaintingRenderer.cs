@@ -673,6 +673,10 @@ namespace MeldeRia
             tempTexture2D.ReadPixels(new Rect(0,0,tmpTexture.width, tmpTexture.height),0,0);
             tempTexture2D.Apply();
             RenderTexture.active = null;
+            if (backTexture != _BackTexture)
+            {
+                Object.Destroy(backTexture);
+            }
 
             PPTextureScale.Bilinear(tempTexture2D, 640, 360, t =>
             {
