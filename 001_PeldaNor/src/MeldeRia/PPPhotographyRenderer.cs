@@ -133,7 +133,7 @@ namespace MeldeRia
                     if (!UnityEngine.Android.Permission.HasUserAuthorizedPermission("android.permission.CAMERA"))
                     {
                         UnityEngine.Android.Permission.RequestUserPermission("android.permission.CAMERA");
-                        _CameraFeedTexture.Play();
+                        StartCoroutine(PlayCameraWhenAuthorized());
                     }
                     else
                     {
@@ -221,6 +221,21 @@ namespace MeldeRia
             yield return new WaitForSeconds(1.5f);
             _SavedMessage.DOFade(0.0f, 1.5f);
         }
+
+#if UNITY_ANDROID
+        /// <summary>
+        /// Waits until camera permission is granted, then starts the camera feed.
+        /// </summary>
+        /// <returns>Coroutine</returns>
+        private IEnumerator PlayCameraWhenAuthorized()
+        {
+            while (!UnityEngine.Android.Permission.HasUserAuthorizedPermission("android.permission.CAMERA"))
+            {
+                yield return null;
+            }
+            _CameraFeedTexture.Play();
+        }
+#endif // UNITY_ANDROID
 
         /// <summary>
         /// Reset callback. Currently empty.
