@@ -374,6 +374,7 @@ namespace MeldeRia
                 if (CameraVFlip) CurrentDrawingName += "_VFLIP";
                 
                 _PaintRecorder = PPRecordingData.Create(ChildID, AppContextData.ContentSavePath, CurrentDrawingName);
+                _CurrentStartingStepIdx = -1;
 
                 EmitChanges(new PPPhotographyTaken());
             }
