@@ -26,12 +26,15 @@ public class MicRecorder2 : MonoBehaviour
 
         // start the recording
         Debug.Log(string.Format("MicRecorder2.START MICROPHONE   (sampleRate => {0})", m_microphoneSampleRate));
-        // On failure this only logs and carries on into the wait, which polls the shared state for
-        // SpeechStarted.
+        // On failure this logs and ends without a clip, skipping the wait, which polls the shared
+        // state for SpeechStarted.
         bool started = NativeMicrophone.StartRecording(RECORD_MAX_DURATION_SECONDS, m_microphoneSampleRate, volumeStartThreshold, volumeEndThreshold, pitchDelta, ratePercentage);
         if (!started)
         {
             Debug.LogError("MicRecorder2: could NOT start microphone. Please check this error.");
+            m_recordedClip = null;
+            RecordedClip = null;
+            yield break;
         }
 
         Debug.Log("MicRecorder2: Waiting for recording to end...");
