@@ -58,6 +58,10 @@ public class MobileQRScanner : MonoBehaviour, IQRScanner
     {
         // Each enable starts a new decoder thread. The flags are cleared first, or a quit flag
         // left by OnDisable would end the new loop after its first pass.
+        if (_DecoderThread != null)
+        {
+            _DecoderThread.Join();
+        }
         _IsPaused = _ThreadQuit = false;
 
         _DecoderThread = new Thread(new ThreadStart(DecodeQR));
@@ -195,8 +199,8 @@ public class MobileQRScanner : MonoBehaviour, IQRScanner
     void Stop()
     {
         this.Log("Stopping cam");
-        // The decoder thread and the focus coroutine end after their current pass. Nothing waits
-        // for them.
+        // The decoder thread and the focus coroutine end after their current pass. Stop does not
+        // wait for them; OnEnable waits for the old decoder thread before starting a new one.
         _ThreadQuit = true;
     }
 
