@@ -25,12 +25,11 @@ public class MouthAnimator : MonoBehaviour
 
     public void SetMouthNormalizedValue(float normalizedOpenValue, float deltaTime)
     {
-        // The smoothed value is tracked but the weight below uses the raw input.
+        // The smoothed value drives the weight below.
         m_mouthSmooth = Mathf.SmoothDamp(m_mouthSmooth, normalizedOpenValue, ref m_mouthSmoothVelocity, SMOOTH_TIME, float.PositiveInfinity, deltaTime);
 
-        // Unclamped, so the negative half of the wave drives the weight below m_minMouthValue;
-        // with defaults 0 to 60, -1 gives -60.
-        float newValue = Mathf.LerpUnclamped(m_minMouthValue, m_maxMouthValue, normalizedOpenValue);
+        // Clamped, so the negative half of the wave keeps the weight at m_minMouthValue.
+        float newValue = Mathf.Lerp(m_minMouthValue, m_maxMouthValue, m_mouthSmooth);
         m_skinnedMesh.SetBlendShapeWeight(m_blendShapeIndex, newValue);
     }
 
