@@ -67,11 +67,10 @@ internal class NativeMicrophoneAndroid : NativeMicrophone.PlatformImplementation
 
         lock (genericState.m_mutex)
         {
-            // m_isRecording is set even when start failed, and nothing here clears it, so later
-            // starts are refused.
+            // m_isRecording follows the start result, so a failed start leaves no recording flagged.
             genericState.m_processingStep = (started) ? MicrophoneState.ProcessingStep.Initializing : MicrophoneState.ProcessingStep.Deactivated;
             genericState.m_recordedSamples = null;
-            genericState.m_isRecording = true;
+            genericState.m_isRecording = started;
         }
 
         // Start a WORKER Thread to perform the SoundTouch Processing
@@ -164,8 +163,12 @@ internal class NativeMicrophoneAndroid : NativeMicrophone.PlatformImplementation
             UnityEngine.Debug.LogError("AndroidJavaException found => " + e.Message);
             UnityEngine.Debug.LogError(e);
 
-            // Not locked and leaves the step unchanged, so a waiting coroutine keeps polling.
-            genericState.m_isRecording = false;
+            // Step and flag change together under the lock, as ResetState leaves them.
+            lock (genericState.m_mutex)
+            {
+                genericState.m_processingStep = MicrophoneState.ProcessingStep.Deactivated;
+                genericState.m_isRecording = false;
+            }
         }
         finally
         {
@@ -207,8 +210,8 @@ internal class NativeMicrophoneAndroid : NativeMicrophone.PlatformImplementation
         AndroidJavaObject jArr = microphoneClass.CallStatic<AndroidJavaObject>("convertRecordedDataInt16");
         helper_log(">> C#: convert finished");
 
-        IntPtr ptr = jArr.GetRawObject();
-        if (ptr.ToInt32() == 0)
+        IntPtr ptr = (jArr == null) ? IntPtr.Zero : jArr.GetRawObject();
+        if (ptr == IntPtr.Zero)
         {
             UnityEngine.Debug.LogError("no samples were returned");
             return null;
