@@ -60,6 +60,7 @@ public class NoInteractionAnimation : MonoBehaviour
 
     private void TriggerSleep()
     {
+        if (SleepLock.Instance != null && !SleepLock.Instance.IsLocked) return;
         sleeping = true;
         _AudioSource.enabled = true;
         _AudioSource.clip = Snoring.Clip;
