@@ -288,8 +288,8 @@ namespace PeldaNor
         // takes the camera (render) texture, and makes a local texture copy
         private void CopyCameraToLocalTexture(RenderTexture cameraRenderTexture)
         {
-            // The old texture is destroyed only on a size change, but a new one is always
-            // allocated below.
+            // The old texture is destroyed only on a size change; otherwise it is reused and
+            // overwritten below.
             if (_MeshCapturedTexture != null)
             {
                 // make sure the texture is of the right resolution
@@ -298,10 +298,12 @@ namespace PeldaNor
                 {
                     // destroy the old texture
                     GameObject.Destroy(_MeshCapturedTexture);
+                    _MeshCapturedTexture = null;
                 }
             }
             // construct texture with the new size
-            _MeshCapturedTexture = new Texture2D(cameraRenderTexture.width, cameraRenderTexture.height);
+            if (_MeshCapturedTexture == null)
+                _MeshCapturedTexture = new Texture2D(cameraRenderTexture.width, cameraRenderTexture.height);
             // copy texture from GPU to CPU
             RenderTexture backupRenderTexture = RenderTexture.active; // somewhat nasty management of the active render target, but we\'ve got no other choice generally..
             RenderTexture.active = cameraRenderTexture;
