@@ -50,10 +50,9 @@ namespace PeldaNor
                 // not skipped, and it fails later at the blendshape field.
                 if (!line.StartsWith("#") && !line.StartsWith("//") && !string.IsNullOrEmpty(line))
                 {
-                    // RemoveEmptyEntries shifts fields left, so an empty optional field like
-                    // "a;b;-1;1;;0.5" puts 0.5 into the inverted slot. Fields past the eighth are
-                    // ignored.
-                    string[] fields = line.Split(new string[] { ";" }, System.StringSplitOptions.RemoveEmptyEntries);
+                    // Empty entries are kept, so an empty optional field like "a;b;-1;1;;0.5"
+                    // leaves the inverted slot empty. Fields past the eighth are ignored.
+                    string[] fields = line.Split(new string[] { ";" }, System.StringSplitOptions.None);
                     // Fields left out of the line stay null in temp. The optional fields from
                     // index 4 on then fall back to their defaults.
                     string[] temp = new string[8];
@@ -63,10 +62,10 @@ namespace PeldaNor
                     string actionUnitName = temp[0];
 
                     // The blendshape identifier is written as "objectName:index", for example
-                    // "Face:12". A line with only one field leaves temp[1] null, and the Split
-                    // call then throws.
+                    // "Face:12". A line with only one field leaves temp[1] null, which is
+                    // reported as an invalid identifier.
                     string blendshapeFullName = temp[1];
-                    string[] blendshapeNameAndIndex = blendshapeFullName.Split(new char[] { ':' });
+                    string[] blendshapeNameAndIndex = (blendshapeFullName ?? string.Empty).Split(new char[] { ':' });
                     if (blendshapeNameAndIndex.Length < 2)
                     {
                         Debug.LogError("Invalid blendshape_indentifier value in configuration '" + configuration.name + "'.\nLast line read is:\n" + lineRead, tracker);
