@@ -57,8 +57,9 @@ namespace PeldaNor
                     IsTransitioning = true;
                     if (Breadcrumb == null)
                         Breadcrumb = new Stack<ContentInfo>();
-                    // The first push may be a null ActiveContent.
-                    Breadcrumb.Push(ActiveContent);
+                    // A null ActiveContent is not pushed.
+                    if (ActiveContent != null)
+                        Breadcrumb.Push(ActiveContent);
                     PreviousContent = ActiveContent;
                     ActiveContent = info;
                     ActiveService = null;
@@ -91,7 +92,7 @@ namespace PeldaNor
                     if (Breadcrumb != null && Breadcrumb.Count > 0)
                     {
                         var payload = new MK_OPEN_CONTENT();
-                        // A popped null entry from the first push would fail on the next line.
+                        // Breadcrumb entries are never null.
                         ActiveContent = Breadcrumb.Pop();
                         payload.Content = ActiveContent;
                         payload.SceneName = ActiveContent.EntrySceneName;
