@@ -262,7 +262,7 @@ namespace PeldaNor {
         /// Loads a bundle file only when none is held. If one is already held, the scene is loaded
         /// with that bundle in place, whatever bundleName is passed. If the file fails to load, the
         /// scene is not loaded, and the caller carries on anyway. MKFinishedOpeningScene is
-        /// dispatched here as well as by the caller.
+        /// dispatched by the caller.
         /// </summary>
         IEnumerator LoadSceneFromBundle(string bundleName, string sceneName, string bundlePath)
         {
@@ -280,7 +280,6 @@ namespace PeldaNor {
                 _CurrentBundle = bRequest.assetBundle;
             }
             yield return SceneManager.LoadSceneAsync(sceneName);
-            FluxDispatcher<MKDispatcher>.Instance.Dispatch(new MKFinishedOpeningScene());
         }
 
         /// <summary>
