@@ -73,6 +73,7 @@ namespace PeldaNor
 			}
 
 			currentRecording = null;
+			yield return result;
 		}
 
 		public class RecordResult
