@@ -30,10 +30,10 @@ namespace PeldaNor
             int imgID = int.Parse(value);
             
             AvatarPortrait = portrait;
-            // Replaces every occurrence of the number, e.g. "a/12.png" gives sleep "a/13.png" and
-            // wink "a/14.png"; the same digits elsewhere in the URL change too.
-            AvatarSleep = portrait.Replace(imgID.ToString(), (imgID + 1).ToString());
-            AvatarWink = portrait.Replace(imgID.ToString(), (imgID + 2).ToString());
+            // Replaces the number before ".png", e.g. "a/12.png" gives sleep "a/13.png" and
+            // wink "a/14.png"; the same digits elsewhere in the URL stay as they are.
+            AvatarSleep = portrait.Remove(match.Index, match.Length).Insert(match.Index, match.Value.Replace(imgID.ToString(), (imgID + 1).ToString()));
+            AvatarWink = portrait.Remove(match.Index, match.Length).Insert(match.Index, match.Value.Replace(imgID.ToString(), (imgID + 2).ToString()));
             
          }
         
