@@ -83,7 +83,7 @@ namespace PeldaNor
 
         private void StopBackgroundAudio()
         {
-            if (_AudioSource.isPlaying)
+            if (_AudioSource.isPlaying || _CurrentFadeRoutine != null)
             {
                 if (_CurrentFadeRoutine != null)
                 {
@@ -96,7 +96,7 @@ namespace PeldaNor
 
         private void StartBackgroundAudio()
         {
-            if (!_AudioSource.isPlaying)
+            if (!_AudioSource.isPlaying || _CurrentFadeRoutine != null)
             {
                 // A running fade is stopped first so two coroutines never drive the volume at
                 // once.
