@@ -98,10 +98,10 @@ namespace PeldaNor
 
                 RTBackButton.GetWorldCorners(corners);
 
-                // The second argument is the projected corner difference, which is used as the
-                // rectangle's size.
+                // The second argument is the difference of the projected corners, which is used
+                // as the rectangle's size.
                 m_BBRect = new Rect(RectTransformUtility.WorldToScreenPoint(Camera.main, corners[0]),
-                RectTransformUtility.WorldToScreenPoint(Camera.main, corners[2] - corners[0]));
+                RectTransformUtility.WorldToScreenPoint(Camera.main, corners[2]) - RectTransformUtility.WorldToScreenPoint(Camera.main, corners[0]));
             }
 
             if (Input.GetMouseButton(0))
