@@ -169,7 +169,10 @@ namespace PeldaNor
 		
 		private CatalogItemRenderer prefabForCatalogItem(CatalogItem item) {
 			
-			if (item.isReferenceToGamesSection) {
+			if (item == null) {
+				return defaultItemRendererPrefab;
+
+			} else if (item.isReferenceToGamesSection) {
 				return gameSectionItemRendererPrefab;
 			
 			} else if (item.isReferenceToDrawingsSection) {
