@@ -63,6 +63,11 @@ namespace PeldaNor
                 child.CurrentProgress.UnlockAvatar(avatar);
             }
 
+            if (avatar == null)
+            {
+                return;
+            }
+
             // Send request
             {
                 int avatarId = avatar.AvatarID;
