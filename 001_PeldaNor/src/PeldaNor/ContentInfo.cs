@@ -140,6 +140,7 @@ namespace PeldaNor
                         {
                             Debug.LogError("Deleting older version to save space. Content: " + ContentType);
                             File.Delete(downloadedPath);
+                            hasDownloadedVersion = false;
                         }
                     }
                 }
