@@ -524,7 +524,7 @@ namespace PeldaNor
                     // Quotes are replaced with spaces and then all whitespace is removed, so inner
                     // spaces disappear too. For example, "United Kingdom" becomes UnitedKingdom.
                     var id = result["id"].ToString().Replace('"', ' ').RemoveWhitespace();
-                    var countryName = result["Austria"].ToString().Replace('"', ' ').RemoveWhitespace();
+                    var countryName = result["name"].ToString().Replace('"', ' ').RemoveWhitespace();
                     var sms = result["sms"].AsBool;
                     var iso = result["iso"].ToString().Replace('"', ' ').RemoveWhitespace();
                     // ISO codes are stored in lower case, for example "AT" becomes "at".
@@ -1644,10 +1644,18 @@ namespace PeldaNor
             UnityWebRequest request = UnityWebRequest.Get(url);
 
             request.SendWebRequest();
-            // The progress loop below only starts once the server has answered with a status code,
-            // so while the connection is still opening no cancel check or progress report happens.
-            while (request.responseCode == 0)
+            // The progress loop below only starts once the server has answered with a status code
+            // or the request has ended, so while the connection is still opening only cancel is
+            // checked and no progress report happens.
+            while (request.responseCode == 0 && !request.isDone)
             {
+                if (_CancelDownload[cType])
+                {
+                    request.Abort();
+                    onCancel?.Invoke();
+                    yield break;
+                }
+
                 yield return null;
             }
 
