@@ -140,8 +140,11 @@ namespace PeldaNor
         }
 
         private IEnumerator DoGetSpeechInfo(string langCode, UnityAction<SpeechInfo> onComplete, UnityAction onFail, UnityAction<float> onProgress) {
-            // If no configured bundle matches langCode, the loop finds nothing and neither
-            // onComplete nor onFail is ever called.
+            // If no configured bundle matches langCode, onFail is called and nothing is loaded.
+            if (!HasLanguageBundle(langCode)) {
+                onFail?.Invoke();
+                yield break;
+            }
             foreach (var assetBundle in _CortiriAssetBundles) {
                 if (assetBundle.LanguageCode.ToLower() != langCode.ToLower()) {
                     continue;
@@ -150,10 +153,14 @@ namespace PeldaNor
                 string storagePath = string.Empty;
                 string downloadUrl = string.Empty;
 
-                // The Android storage path and URL are used on every platform; the iOS fields are
-                // never read.
-                storagePath = _StoragePathAndroid;
-                downloadUrl = _DownloadUrlAndroid;
+                // The iOS storage path and URL are used on iOS; the Android ones everywhere else.
+                if (Application.platform == RuntimePlatform.IPhonePlayer) {
+                    storagePath = _StoragePathiOS;
+                    downloadUrl = _DownloadUrliOS;
+                } else {
+                    storagePath = _StoragePathAndroid;
+                    downloadUrl = _DownloadUrlAndroid;
+                }
                 CortiriAssetBundleEntry bundleInfo = null;
 
                 foreach (CortiriAssetBundleEntry entry in _InfoDatabase.Database) {
@@ -201,10 +208,11 @@ namespace PeldaNor
                         }
                     } else {
                         SpeechInfo speechInfo = LoadSpeechInfoFromAssetBundle(fullStoragePathFile, assetBundle.AssetName);
-                        // If the cached bundle fails to load, nothing is invoked and the caller
-                        // gets neither callback.
+                        // If the cached bundle fails to load, onFail is invoked.
                         if (speechInfo != null) {
                             onComplete?.Invoke(speechInfo);
+                        } else {
+                            onFail?.Invoke();
                         }
                         yield break;
                     }
@@ -224,12 +232,15 @@ namespace PeldaNor
                 // succeeds; the outer yield waits only for the manifest download.
                 yield return StartCoroutine(DownloadContent(manifestUrl, manifestFilePath, () => {
                     StartCoroutine(DownloadContent(assetUrl, assetFilePath, () => {
-                        // Ready is recorded with the new ETag before loading, so a bundle that
-                        // then fails to load stays marked Ready.
-                        SaveEntryToDatabase(bundleInfo, langCode, true, etag);
+                        // Ready is recorded with the new ETag only after loading succeeds, so a
+                        // bundle that fails to load is marked not Ready.
                         SpeechInfo speechInfo = LoadSpeechInfoFromAssetBundle(fullStoragePathFile, assetBundle.AssetName);
                         if (speechInfo != null) {
+                            SaveEntryToDatabase(bundleInfo, langCode, true, etag);
                             onComplete?.Invoke(speechInfo);
+                        } else {
+                            SaveEntryToDatabase(bundleInfo, langCode, false, string.Empty);
+                            onFail?.Invoke();
                         }
                         return;
                     }, () => {
