@@ -15,6 +15,7 @@ namespace PeldaNor.Creator {
 		private DrawingModel _CurDrawinModel;
 		private GameObject Model;
 		private DrawingModelInfo _ModelInfo;
+		private Coroutine _ToggleRoutine;
 
 		public override StoreType StoreType { get { return StoreType.CREATOR_STORE; } }
 
@@ -35,9 +36,13 @@ namespace PeldaNor.Creator {
 			if (fEvent is CreatorStateChangelEvent) {
 				
 				if (CreatorStore.Instance.CreatorState == CreatorState.MODEL_VIEW) {
-					StartCoroutine(ToggleAnimators(false, 3.3f));
+					_ToggleRoutine = StartCoroutine(ToggleAnimators(false, 3.3f));
 					StartCoroutine(ShowModel ());
 				} else {
+					if (_ToggleRoutine != null) {
+						StopCoroutine (_ToggleRoutine);
+						_ToggleRoutine = null;
+					}
 					BAnimator.SetBool ("Hidden", true);
 					ButtonsAnimator.SetBool ("Hidden", true);
 
