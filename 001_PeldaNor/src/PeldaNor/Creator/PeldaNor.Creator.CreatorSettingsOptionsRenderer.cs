@@ -20,8 +20,8 @@ namespace PeldaNor.Creator {
 		}
 
 		void Update() {
-			// Escape works only in MODEL_VIEW, a state in which this menu's root is inactive.
-			if (Input.GetKeyDown (KeyCode.Escape) && FluxBaseMonoBehaviourStore<CreatorStore> .Instance.CreatorState == CreatorState.MODEL_VIEW) {
+			// Escape works only in SCREENSHOT_OPTIONS_VIEW, the state in which this menu's root is active.
+			if (Input.GetKeyDown (KeyCode.Escape) && FluxBaseMonoBehaviourStore<CreatorStore> .Instance.CreatorState == CreatorState.SCREENSHOT_OPTIONS_VIEW) {
 				Close ();
 			}
 		}
