@@ -24,6 +24,8 @@ namespace PeldaNor
 
 		private RectTransform m_BackImageRT;
 		private static string BLUR_POSTFIX = "_BLUR";
+		private int m_LoadId;
+		private Coroutine m_LoadRoutine;
 
 		/// <summary>
 		/// Use this for initialization.
@@ -34,6 +36,11 @@ namespace PeldaNor
 
 		public void SetData(DetailInfo dInfo)
 		{
+			m_LoadId++;
+			if (m_LoadRoutine != null)
+			{
+				StopCoroutine (m_LoadRoutine);
+			}
 			// Placeholders are set first so a recycled cell never shows the previous card's
 			// pictures while loading.
 			ThumbImage.texture = DefaultImage.texture;
@@ -46,25 +53,26 @@ namespace PeldaNor
 			// quizzes for earlier cards too.
 			QuizButton.onClick.AddListener (() => this.OpenQuiz (dInfo));
 			BackFadeAnimator.SetTrigger ("trgStartFade");
-			StartCoroutine (this.LoadImages (dInfo));
+			m_LoadRoutine = StartCoroutine (this.LoadImages (dInfo));
 		}
 
 		private IEnumerator LoadImages(DetailInfo dInfo)
 		{
+			int loadId = m_LoadId;
 			yield return new WaitForFixedUpdate ();
 			// Loads the blurred variant first for a quick background, then the full image once
 			// that attempt finishes.
 			ImageHelper.LoadImage (BackgroundImage.gameObject, dInfo.detailImage + BLUR_POSTFIX, null,
-				SetTexture,
+				(Texture2D texture) => { if (loadId == m_LoadId) SetTexture (texture); },
 				() => 
 				{
-					// The cell may have been destroyed while the first load ran.
-					if (BackgroundImage == null)
+					// The cell may have been destroyed or reused while the first load ran.
+					if (BackgroundImage == null || loadId != m_LoadId)
 					{
 						return;
 					}
 					ImageHelper.LoadImage (BackgroundImage.gameObject, dInfo.detailImage, null,
-						SetTexture,
+						(Texture2D texture) => { if (loadId == m_LoadId) SetTexture (texture); },
 						() => 
 						{
 							return;
@@ -80,6 +88,7 @@ namespace PeldaNor
 			ImageHelper.LoadImage (ThumbImage.gameObject, dInfo.circleImage, null,
 				(Texture2D texture) =>
 				{
+					if (loadId != m_LoadId) return;
 					ThumbImage.texture = texture;
 					ThumbImage.gameObject.SetActive (true);
 				}, () =>
@@ -94,6 +103,7 @@ namespace PeldaNor
 			ImageHelper.LoadImage (CountryImage.gameObject, dInfo.locationImage, null,
 				(Texture2D texture) =>
 				{
+					if (loadId != m_LoadId) return;
 					CountryImage.texture = texture;
 					CountryHolder.SetActive (true);
 				}, () =>
