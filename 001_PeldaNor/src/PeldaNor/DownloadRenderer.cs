@@ -157,9 +157,9 @@ namespace PeldaNor
 				Debug.LogError("Download renderer is not active! Call Show() before updating the download progress.");
 				return;
 			}
-			// The bar width shrinks as progress grows, from 480 at 0 down to 80 at 1 with the
+			// The bar width grows with progress, from 80 at 0 up to 480 at 1 with the
 			// defaults; at 0.5 it is 280.
-			float x = _ProgressBarMaxWidth - (_ProgressBarMaxWidth - _ProgressBarMinWidth) * progress;
+			float x = _ProgressBarMinWidth + (_ProgressBarMaxWidth - _ProgressBarMinWidth) * progress;
 			Vector2 sizeDelta = _ProgressBar.sizeDelta;
 			sizeDelta.x = x;
 			_ProgressBar.sizeDelta = sizeDelta;
