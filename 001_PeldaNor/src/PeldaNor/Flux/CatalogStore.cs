@@ -136,10 +136,10 @@ namespace PeldaNor.Flux
 			}
 			else if (action.ActionType == FluxActionType.OPEN_CATALOG_SECTION)
 			{
-				CatalogSection previousSection = _currentSection;
-				// Throws if no section was ever opened through currentSection, since
-				// _currentSection is read directly rather than through the default fallback.
-				_previousSectionsIds.Push(_currentSection.id);
+				CatalogSection previousSection = currentSection;
+				// Read through currentSection so the default section is used when none was
+				// opened yet.
+				_previousSectionsIds.Push(previousSection.id);
 				
 				_currentSection = action.Payload as CatalogSection;
 				EmitChanges(new CatalogSectionChanged()
@@ -365,10 +365,13 @@ namespace PeldaNor.Flux
 		private void AddLocalTestFilesToCatalog(ref Catalog catalog)
 		{
 			var path = Application.persistentDataPath;
-			// Only works on Android; other platforms have no android.os.Environment class.
-			using (AndroidJavaClass jc = new AndroidJavaClass("android.os.Environment"))
+			// Only on Android; other platforms have no android.os.Environment class.
+			if (Application.platform == RuntimePlatform.Android)
 			{
-				path = jc.CallStatic<AndroidJavaObject>("getExternalStorageDirectory").Call<string>("getAbsolutePath");
+				using (AndroidJavaClass jc = new AndroidJavaClass("android.os.Environment"))
+				{
+					path = jc.CallStatic<AndroidJavaObject>("getExternalStorageDirectory").Call<string>("getAbsolutePath");
+				}
 			}
 
 			Debug.Log("Checking local test files in path " + path);
