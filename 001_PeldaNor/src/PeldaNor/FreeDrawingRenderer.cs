@@ -133,10 +133,12 @@ namespace PeldaNor
 
                 Debug.LogFormat("pixelColor {0} (int)xy.x {1}, (int)xy.y {2}", pixelColor, (int)xy.x, (int)xy.y);
 
-                // Returning here skips the dispatch and the audio, yet the pointer id stays
-                // claimed and OnDrag still paints.
+                // Returning here skips the dispatch and the audio, and releases the pointer id so
+                // OnDrag does not paint.
                 if (pixelColor.a == 0)
                 {
+                    pointerCurrentId = -1;
+                    UnityEngine.EventSystems.EventSystem.current.pixelDragThreshold = eventSystemDefaultDragThreshold;
                     return;
                 }
                 // The shader gets the alpha of the area touched, which lets it limit the stroke to
