@@ -77,7 +77,7 @@ namespace PeldaNor
                     m_AngularInertia = 0;
                 }
 
-                if (Input.GetTouch(0).phase == TouchPhase.Ended)
+                if (Input.GetTouch(0).phase == TouchPhase.Began)
                 {
                     m_Inertia = Vector2.zero;
                     m_AngularInertia = 0;
