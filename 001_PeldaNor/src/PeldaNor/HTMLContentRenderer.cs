@@ -573,12 +573,12 @@ namespace PeldaNor
 		}
 
 		void stopPlayingSpeech(){
-			// In recording mode the stop button ends the recording; otherwise it stops playback of
-			// the recorded speech.
-			if (isInRecordingMode) {
-				audioRecorder.StopRecording ();
-			} else if (isCurrentlyPlayingPreviouslyRecordedSound) {
+			// While the recorded speech is playing the stop button stops playback; otherwise, in
+			// recording mode, it ends the recording.
+			if (isCurrentlyPlayingPreviouslyRecordedSound) {
 				audioSource.Stop ();
+			} else if (isInRecordingMode) {
+				audioRecorder.StopRecording ();
 			}
 		}
 
@@ -852,6 +852,7 @@ namespace PeldaNor
 
 		void CloseWebView(){
 			alreadyRendering = false;
+			isWebviewBeingShown = false;
 			htmlContentPathToBeRendered = null; // Reset the content to be rendered to be able to render the next one
 			// Handlers are removed so the next Setup does not subscribe them twice.
 			RemoveCallbacks ();
