@@ -83,7 +83,7 @@ namespace PeldaNor
       string[] components = fileStreamingAssetsRelativePath.Split (new char[] { '/' });
       string fileName = components[components.Length - 1];
 
-      WWW www = new WWW ("file://" + Application.streamingAssetsPath + fileStreamingAssetsRelativePath);
+      WWW www = new WWW ((Application.streamingAssetsPath.Contains ("://") ? "" : "file://") + Application.streamingAssetsPath + fileStreamingAssetsRelativePath);
       yield return www;
 
       File.WriteAllBytes (destinationPath + "/" + fileName, www.bytes);
