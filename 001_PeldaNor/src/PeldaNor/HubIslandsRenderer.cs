@@ -218,8 +218,8 @@ namespace PeldaNor
             curPosition.Island = island.transform;
 
             // Spreads islands evenly over 0..1: with 4 islands the positions are 0, 1/3, 2/3 and
-            // 1. With a single island this is 0/0, which gives NaN.
-            renderer.SetData(i / (numIslands - 1f), i, item, curPosition.DefaultClouds, curPosition.BrandedClouds, resources);
+            // 1. A single island sits at 0.
+            renderer.SetData(numIslands > 1 ? i / (numIslands - 1f) : 0f, i, item, curPosition.DefaultClouds, curPosition.BrandedClouds, resources);
             _Islands.Add(renderer);
         }
 
