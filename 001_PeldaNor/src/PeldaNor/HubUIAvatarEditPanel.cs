@@ -146,6 +146,7 @@ namespace PeldaNor
             {
                 StopCoroutine(_ShowAvatarFrame);
                 _ShowAvatarFrame = null;
+                _ShowingFrame = false;
             }
             _HideAvatarFrame = StartCoroutine(HideAvatarFrame());
             _AvatarEditAnimator.SetBool("Opened", false);
