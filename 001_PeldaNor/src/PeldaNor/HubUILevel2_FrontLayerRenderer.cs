@@ -20,6 +20,8 @@ namespace PeldaNor
 
 		private bool                    _Unregistered;
 
+		private Coroutine               _ShowItemsRoutine;
+
 		#region Unity Methods
 
 		private void Start()
@@ -60,13 +62,18 @@ namespace PeldaNor
 		{
 			// The close button and block panel appear at once, and the items appear after the
 			// delay.
-			StartCoroutine(ShowItemsWithDelay(container));
+			_ShowItemsRoutine = StartCoroutine(ShowItemsWithDelay(container));
 			_CloseContainerButton.gameObject.SetActive(true);
 			_BlockPanel.SetActive(true);
 		}
 
 		private void CloseItems()
 		{
+			if(_ShowItemsRoutine != null)
+			{
+				StopCoroutine(_ShowItemsRoutine);
+				_ShowItemsRoutine = null;
+			}
 			_ItemsScroller.CloseItems();
 			_ItemsScroller.gameObject.SetActive(false);
 			_CloseContainerButton.gameObject.SetActive(false);
