@@ -34,6 +34,10 @@ namespace PeldaNor
 				{
 					FluxBaseMonoBehaviourStore<HubNavigatorStore>.Instance.UnregisterObserver(this);
 				}
+				if(FluxBaseMonoBehaviourStore<WakaBubbleStore>.InstanceExists)
+				{
+					FluxBaseMonoBehaviourStore<WakaBubbleStore>.Instance.UnregisterObserver(this);
+				}
 			}
 		}
 
