@@ -70,7 +70,7 @@ namespace PeldaNor
                 RefreshViews();
 
                 if ((_Store.FirstCountry != null && _Store.FirstCountry.SMS)
-                    || _Store.CurrentUser.CurrentCountryCode.ToUpper().Contains("ZH"))
+                    || (_Store.CurrentUser != null && _Store.CurrentUser.CurrentCountryCode.ToUpper().Contains("ZH")))
                 {
                     TextHelper.SetText(EmailPlaceholder, UnitySingleton<MKLanguageManager>.Instance.GetTextValue("PHONE_LABEL"), true);
                 }
