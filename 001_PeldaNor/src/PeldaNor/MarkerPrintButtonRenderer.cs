@@ -66,14 +66,19 @@ namespace PeldaNor
 			byte[] pdfBytes = FluxBaseMonoBehaviourStore<ARStore>.Instance.MarkerPDF.bytes;
 			// The fixed file name replaces any marker saved earlier.
 			string filename = Path.Combine(basePath, "marker.pdf");
-			File.WriteAllBytes(filename, pdfBytes);
+			try
+			{
+				File.WriteAllBytes(filename, pdfBytes);
 
-			DeviceUtils.NativeOpenImage(filename);
+				DeviceUtils.NativeOpenImage(filename);
 
-			Resources.UnloadUnusedAssets();
-
-			_IsPrinting = false;
-			Vuforia.CameraDevice.Instance.Start();
+				Resources.UnloadUnusedAssets();
+			}
+			finally
+			{
+				_IsPrinting = false;
+				Vuforia.CameraDevice.Instance.Start();
+			}
 
 		}
 
