@@ -58,7 +58,7 @@ namespace PeldaNor
             
             // Column count is about 2/5 of the card total, rounded, with a minimum of 2. For
             // example, 5 images give 10 cards and 4 columns.
-            var cols = (int)(0.5f + _Store.NumCards * 2 / 5.0f);
+            var cols = (int)(0.5f + (_Store.NumCards * 2) * 2 / 5.0f);
             if (cols < 2)
             {
                 cols = 2;
