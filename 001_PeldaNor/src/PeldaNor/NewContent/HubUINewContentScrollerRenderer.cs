@@ -154,7 +154,7 @@ namespace PeldaNor.NewContent
             float paddingLeft = _RowHorGroupSample.padding.left;
 
             // Starts at BASE CELLS COUNT
-            float availableWidth = scrollerWidth - BASE_CELLS * itemWidth - spacing * 2 + paddingLeft - _Scroller.padding.right;
+            float availableWidth = scrollerWidth - BASE_CELLS * itemWidth - spacing * 2 - paddingLeft - _Scroller.padding.right;
             int totalCellsPerRow = BASE_CELLS;
 
             while (availableWidth >= (itemWidth + spacing) && availableWidth > 0)
