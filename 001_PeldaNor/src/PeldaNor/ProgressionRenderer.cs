@@ -30,7 +30,10 @@ namespace PeldaNor
 
 			m_MaxSegment = m_Store.InitialSegmentLength;
 			
-			ValidateSegmentLength();
+			if (m_MaxSegment > 0)
+			{
+				ValidateSegmentLength();
+			}
 
 			ImageHelper.LoadSpriteIntoImage(SurpriseGoal, m_Store.SurpriseItem.imageDetail, null);
 		}
@@ -41,9 +44,9 @@ namespace PeldaNor
 			{
 				BubblePanEvent pe = refreshEvent as BubblePanEvent;
 
-				// A negative initial length means it is unknown, so the first pan event's end
-				// segment is used as the maximum.
-				if (m_MaxSegment < 0)
+				// A zero or negative initial length means it is unknown, so the first pan event's
+				// end segment is used as the maximum.
+				if (m_MaxSegment <= 0)
 				{
 					m_MaxSegment = pe.SegmentEnd;
 
