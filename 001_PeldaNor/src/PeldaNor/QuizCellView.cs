@@ -181,6 +181,7 @@ namespace PeldaNor
                     StartQuiz.gameObject.SetActive(true);
                     StartQuiz.onClick.RemoveAllListeners();
                     StartQuiz.onClick.AddListener(() => sHandler.ExitQuiz());
+                    VideoPanel.SetActive(false);
                     StartQuiz.transform.GetChild(0).GetComponent<Text>()
                         .SetText(linkInfo.action_text);
                     Title.SetText(PlanetStore.Instance.DetailInfo.title);
