@@ -86,6 +86,7 @@ namespace PeldaNor
             // full length.
             PipBarHandler.SetPips((uint)dInfo.linkList.Count, 0);
 
+            m_Scroller.snapping = true;
             m_Scroller.ReloadData();
 
             // Resets the content offset so a reopened quiz starts at the first page and does not
@@ -152,7 +153,7 @@ namespace PeldaNor
                     // Anchors the position on the current page before the animated jump, since
                     // ReloadData may have moved it.
                     m_Scroller.UpdateScrollPosition(dataIndex);
-                    m_Scroller.JumpToDataIndex(nextIndex, 0, 0, true, EnhancedScroller.TweenType.linear, .7f, null);
+                    m_Scroller.JumpToDataIndex(nextIndex, 0, 0, true, EnhancedScroller.TweenType.linear, .7f, () => { m_Scroller.snapping = true; });
                     PipBarHandler.SetActivePip((uint)nextIndex);
 
                     // Reaching the closing page counts as finishing the quiz; completion is
