@@ -268,6 +268,10 @@ namespace PeldaNor
                 yield return new WaitForSeconds(10F);
                 _JustRequestCode = false;
             }
+            else
+            {
+                _JustRequestCode = false;
+            }
 
         }
 
