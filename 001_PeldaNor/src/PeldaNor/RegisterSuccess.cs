@@ -105,6 +105,9 @@ namespace PeldaNor
 			var loginRequest = this.StartCoroutine<bool>(UnitySingleton<ServiceManager>.Instance.Login(_Input.Login, md5password));
 			yield return loginRequest.coroutine;
 
+			var screenunlockRequest = this.StartCoroutine<bool>(ToggleScreenlock(false));
+			yield return screenunlockRequest.coroutine;
+
 			if (loginRequest.Value)
 			{
 				FluxDispatcher<MKDispatcher>.Instance.Dispatch(new TrackAnalyticsScreenAction()
