@@ -480,7 +480,7 @@ namespace PeldaNor
             for (int i = 0; i < SData.SegmentGoalList.Count; i++)
             {
                 var layout = SData.SegmentGoalList[i];
-                for (int j = i + 1; j < SData.SegmentList.Count; j++)
+                for (int j = 0; j < SData.SegmentList.Count; j++)
                 {
                     var otherLayout = SData.SegmentList[j];
                     if (IsConnected(layout, otherLayout))
@@ -546,9 +546,8 @@ namespace PeldaNor
             m_SegmentIndex = (int)SegmentSlider.value;
             IndexText.text = (m_SegmentIndex + 1).ToString();
 
-            // Nothing loads while maxValue is 0 or less, so a list of zero or one segment shows no
-            // layout.
-            if (SegmentSlider.maxValue > 0)
+            // Nothing loads while maxValue is below 0, so an empty list shows no layout.
+            if (SegmentSlider.maxValue >= 0)
             {
                 LoadLayout();
                 SetDiffText();
