@@ -243,9 +243,9 @@ namespace PeldaNor
 
             foreach (KeyValuePair<long, Hex> neighbour in neighbours)
             {
-                // Compares q against a row index, so the lower bound holds along q regardless of
-                // orientation. Recursion depth grows with the size of the connected region.
-                if (neighbour.Value.Item != null && neighbour.Value.q >= segmentStart)
+                // Compares the row key (r for pointy, q otherwise) against a row index, matching
+                // OnAdd. Recursion depth grows with the size of the connected region.
+                if (neighbour.Value.Item != null && (m_Orientation.Equals(HexLayout.Pointy) ? neighbour.Value.r : neighbour.Value.q) >= segmentStart)
                 {
                     GetContected(neighbour.Value, connected, backCount);
                 }
