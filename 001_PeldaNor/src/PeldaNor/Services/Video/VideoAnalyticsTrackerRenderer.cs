@@ -37,18 +37,18 @@ namespace PeldaNor.Services.Video
                 // gives 73, and 1.2 gives 100.
                 int watchPercentage = Mathf.Clamp((int)(finishTransition.TotalWatched * 100), 0, 100);
 
-                // In CHANNEL context the first path part is the catalog title of the video id, and
-                // the second part is the selected channel's title. Otherwise the parts are the
+                // In CHANNEL context the first path part is the selected channel's title, and
+                // the second part is the catalog title of the video id. Otherwise the parts are the
                 // playlist name and the matching playlist video's name.
                 string channelName = VideoStore.Instance.CurrentContext == VideoOpeningContext.CHANNEL ?
-                    GetEnglishTitle(finishTransition.VideoId) : 
+                    VideoStore.Instance.SelectedChannel.EnglishTitle : 
                     VideoStore.Instance.Context.VideoList.PlayListName;
 
                 string videoName = string.Empty;
 
                 if (VideoStore.Instance.CurrentContext == VideoOpeningContext.CHANNEL)
                 {
-                    videoName = VideoStore.Instance.SelectedChannel.EnglishTitle;
+                    videoName = GetEnglishTitle(finishTransition.VideoId);
                 }
                 else
                 {
@@ -84,7 +84,7 @@ namespace PeldaNor.Services.Video
 
                 if (VideoStore.Instance.CurrentContext == VideoOpeningContext.CHANNEL)
                 {
-                    channelName = GetEnglishTitle(playerCloseTransition.VideoId);
+                    channelName = VideoStore.Instance.SelectedChannel.EnglishTitle;
                 }
                 else
                 {
@@ -95,7 +95,7 @@ namespace PeldaNor.Services.Video
 
                 if (VideoStore.Instance.CurrentContext == VideoOpeningContext.CHANNEL)
                 {
-                    videoName = VideoStore.Instance.SelectedChannel.EnglishTitle;
+                    videoName = GetEnglishTitle(playerCloseTransition.VideoId);
                 }
                 else
                 {
