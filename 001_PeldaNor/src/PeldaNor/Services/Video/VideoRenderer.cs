@@ -404,15 +404,15 @@ namespace PeldaNor.Services.Video
             var cached = UnitySingleton<CacheManager>.Instance.IsResourceInCache(
                 CurrentVideo.Url.Replace("m3u8", "mp4"), out cachedVideoPath);
 
-            if (InternetAvailable && !cached)
+            if (InternetAvailable && (!cached || cachedVideoPath == null || !File.Exists(cachedVideoPath.ToString())))
             {
               Debug.LogError("LOAD VIDEO:  " + CurrentVideo.Url);
               m_MediaController.Load(CurrentVideo.Url);
             }
             else
             {
-                // When offline with no cached copy, or when the cached file is missing, nothing is
-                // loaded, so OnReady never fires and m_IsReady stays false.
+                // When offline with no cached copy, or offline with the cached file missing, nothing
+                // is loaded, so OnReady never fires and m_IsReady stays false.
                 if (!InternetAvailable && !cached)
                     yield break;
 
