@@ -37,6 +37,8 @@ namespace PeldaNor.Services.Video
         /// </summary>
         private bool m_Update = true;
 
+        private bool m_Held;
+
         private MediaPlayerCtrl m_PlayerCtrl;
 
         private bool m_VideoIsReady;
@@ -146,11 +148,13 @@ namespace PeldaNor.Services.Video
 
         public void OnPointerExit(PointerEventData eventData)
         {
-            m_Update = true;
+            if (!m_Held)
+                m_Update = true;
         }
 
         public void OnPointerDown(PointerEventData eventData)
         {
+            m_Held = true;
             m_Update = false;
             // Pausing while held keeps playback from moving under the finger. OnPointerUp seeks to
             // the released value and resumes.
@@ -165,6 +169,7 @@ namespace PeldaNor.Services.Video
                 m_PlayerCtrl.SetSeekBarValue(m_Slider.value);
             }
 
+            m_Held = false;
             m_Update = true;
             m_VideoRenderer.ResumePlayer();
         }
