@@ -333,13 +333,13 @@ namespace PeldaNor
             // The cache size is applied locally before the request, so it stays even if the server
             // call fails.
             CacheManager.Instance.SetStorage(m_Storage);
-            // The JSON is built by plain concatenation, with no escaping of the field values.
+            // The JSON is built by concatenation, with the string field values escaped.
             string data = "{ \"date_of_birth\": " +
                                    m_UInfo.date_of_birth +
-                                    ", \"gender\": \"" + m_UInfo.gender +
-                                    "\", \"firstname\": \"" + m_UInfo.firstname +
-                                    "\", \"country\": \"" + m_UInfo.country +
-                                    "\",  \"email\": \"" + m_UInfo.email + "\" }";
+                                    ", \"gender\": \"" + JsonEscape(m_UInfo.gender) +
+                                    "\", \"firstname\": \"" + JsonEscape(m_UInfo.firstname) +
+                                    "\", \"country\": \"" + JsonEscape(m_UInfo.country) +
+                                    "\",  \"email\": \"" + JsonEscape(m_UInfo.email) + "\" }";
             SvUpdateSettings service = new SvUpdateSettings(FluxBaseMonoBehaviourStore<UserManagerStore>.Instance.CurrentUser.Locale.ToString(), data);
             Coroutine<IServiceRequest> routine = this.StartCoroutine<IServiceRequest>(UnitySingleton<ServiceManager>.Instance.GetService(service));
             yield return routine.coroutine;
@@ -349,7 +349,7 @@ namespace PeldaNor
                 if (m_UInfo.allowNotif) enable = 1;
                 // A single consent flag drives all four notification fields, e.g. allowNotif true
                 // sends 1 for each.
-                data = "{ \"email\": \"" + m_UInfo.email +
+                data = "{ \"email\": \"" + JsonEscape(m_UInfo.email) +
                         "\", \"mk_events\": " + enable +
                         ", \"mk_promotions\": " + enable +
                         ", \"mk_educational_contents\": " + enable +
@@ -434,6 +434,21 @@ namespace PeldaNor
             // Moves the lock to z = -2 each time it is toggled.
             AssetSingleton<ScreenlockHelper>.Instance.gameObject.transform.position = new Vector3(0f, 0f, -2f);
             yield return true;
+        }
+
+        private static string JsonEscape(string s)
+        {
+            if (s == null)
+                return "";
+            System.Text.StringBuilder sb = new System.Text.StringBuilder(s.Length);
+            foreach (char c in s)
+            {
+                if (c == '"') sb.Append("\\\"");
+                else if (c == '\\') sb.Append("\\\\");
+                else if (c < ' ') sb.AppendFormat("\\u{0:x4}", (int)c);
+                else sb.Append(c);
+            }
+            return sb.ToString();
         }
     }
 }
