@@ -133,7 +133,7 @@ namespace PeldaNor
 
         public void ProcessCloseButtonClick()
         {
-            OnSurpriseSelected(_currentSurpriseSelected.image);
+            OnSurpriseSelected(_currentSurpriseSelected != null ? _currentSurpriseSelected.image : null);
         }
 
         /// <summary>
