@@ -73,20 +73,26 @@ namespace PeldaNor.StoryPlayer
 			}
 
 			var TriggeredAnimations = Element.TriggeredAnimations;
-			// AddComponent creates a new renderer on every render, so rendering the same element
-			// twice duplicates its animations.
+			// Renderers already on the object are reused in order, and one is added only when none
+			// is left, so rendering the same element twice does not duplicate its animations.
+			var existingAnimationRenderers = gameObject.GetComponents<StoryTriggeredAnimationEffectRenderer>();
+			int animationIndex = 0;
 			foreach (StoryTriggeredAnimationEffect triggeredAnimation in TriggeredAnimations)
 			{
-				StoryTriggeredAnimationEffectRenderer TriggeredAnimationEffectRenderer = gameObject.AddComponent<StoryTriggeredAnimationEffectRenderer>();
+				StoryTriggeredAnimationEffectRenderer TriggeredAnimationEffectRenderer = animationIndex < existingAnimationRenderers.Length ? existingAnimationRenderers[animationIndex] : gameObject.AddComponent<StoryTriggeredAnimationEffectRenderer>();
+				animationIndex++;
 				TriggeredAnimationEffectRenderer.RenderTriggeredAnimation(triggeredAnimation);
 			}
 
 			var TriggeredActions = Element.TriggeredActions;
-			// Each action gets its own performer. This also piles up when the element is rendered
-			// again.
+			// Each action gets its own performer. Performers already on the object are reused in
+			// order, so they do not pile up when the element is rendered again.
+			var existingPerformers = gameObject.GetComponents<StoryTriggeredActionPerformer>();
+			int actionIndex = 0;
 			foreach (StoryTriggeredAction triggeredAction in TriggeredActions)
 			{
-				var performer = gameObject.AddComponent<StoryTriggeredActionPerformer>();
+				var performer = actionIndex < existingPerformers.Length ? existingPerformers[actionIndex] : gameObject.AddComponent<StoryTriggeredActionPerformer>();
+				actionIndex++;
 				performer.SetupAction (triggeredAction);
 			}
 		}
