@@ -32,6 +32,7 @@ namespace PeldaNor.StoryPlayer
 
         private void Render()
         {
+            if (RectTransform == null) RectTransform = GetComponent<RectTransform>();
             ContentSizeFitter fitter = gameObject.EnsureComponent<ContentSizeFitter>();
 
             var newSize = RectTransform.sizeDelta;
