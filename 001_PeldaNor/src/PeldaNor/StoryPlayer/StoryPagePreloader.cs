@@ -41,7 +41,7 @@ namespace PeldaNor.StoryPlayer {
 		private IEnumerator PreloadPage(StoryPage page) {
 			StoryPlayerLogger.LogDebug("Preloading page " + page);
 
-			var currentOperation = new StoryPageLoadOperation(page, SharedFontCache, isPreload: true);
+			var currentOperation = new StoryPageLoadOperation(page, SharedFontCache, preload: true);
 			while (currentOperation.MoveNext()) yield return null;
 
 			// A failed page is logged only; preloading carries on with the next page.
