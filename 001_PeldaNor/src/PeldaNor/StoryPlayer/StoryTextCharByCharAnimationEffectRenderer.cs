@@ -60,6 +60,8 @@ namespace PeldaNor.StoryPlayer
 				.SetEase(Ease.Linear)
 				.OnComplete(() => 
 				{
+					if (!HasNextLetterToShow)
+						return;
 					numberOfLettersBeingShown++;
 					ShowNextLetter();
 				});
