@@ -49,8 +49,8 @@ namespace PeldaNor
 
         public bool IsLinkedToSurprise(SurpriseItem item)
         {
-            // Throws if SetData has never run, since _SItem is only set there.
-            return _SItem.id == item.id;
+            // No match if SetData has never run, since _SItem is only set there.
+            return _SItem != null && _SItem.id == item.id;
         }
 
         /// <summary>
@@ -62,7 +62,8 @@ namespace PeldaNor
             _StartTime = DateTime.Now;
             _Delay = delay;
 
-            TestID = sItem.id;
+            if (sItem != null)
+                TestID = sItem.id;
 
             // The click listener is attached only on the first call so a recycled cell does not
             // fire OnClick several times per tap.
@@ -72,9 +73,9 @@ namespace PeldaNor
                 _Button.onClick.AddListener(() => OnClick());
             }
 
-            // sItem is dereferenced here, before the null check further down, so a null item fails
-            // at this line.
-            LockedImage.color = sItem.Family.GetColor() * 1.1f;
+            // The locked tint follows the item's family; an empty slot keeps its current tint.
+            if (sItem != null)
+                LockedImage.color = sItem.Family.GetColor() * 1.1f;
 
 
             if (_RTransform == null)
