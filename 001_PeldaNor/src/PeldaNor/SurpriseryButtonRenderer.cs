@@ -38,12 +38,15 @@ namespace PeldaNor
             if (CatalogStore.Instance.catalog == null)
                 return;
 
-            // Only hides the button, and nothing here shows it again.
+            // Hides the button outside the home section and shows it again in the home section.
             if (DeactiveButton && !CatalogStore.Instance.currentSection.isHomeSection)
             {
                 button.gameObject.SetActive(false);
                 return;
             }
+
+            if (DeactiveButton)
+                button.gameObject.SetActive(true);
         }
 
         #endregion
