@@ -264,9 +264,9 @@ namespace PeldaNor
 				{
 					CurrentFamily = SupItem.Family;
 
-					// Unlocks are stored under the user ID here, while SetChildUnlocks reads them
-					// by child ID (or -1 for guests).
-					UnitySingleton<DBManager>.Instance.AddSurprise(UserManagerStore.Instance.CurrentUser.UserID, SupItem.id);
+					// Unlocks are stored under the same ID that SetChildUnlocks reads them by:
+					// child ID, or -1 for guests.
+					UnitySingleton<DBManager>.Instance.AddSurprise(UserManagerStore.Instance.CurrentUser.IsGuest ? -1 : UserManagerStore.Instance.CurrentChild.ChildID, SupItem.id);
 					SupItem.Family.unlockedCount++;
 					SupItem.unlocked = true;
 
@@ -305,7 +305,10 @@ namespace PeldaNor
 					}
 
 					if (act.UnlockedSurpriseList != null)
+					{
 						UpdateSurprises(act.UnlockedSurpriseList);
+						SetChildUnlocks();
+					}
 
 					EmitChanges(new SurpriseUnlocked() { IDUnlocked = ItemToUnlock, UnlockCode = CodeToUnlock });
 				}
