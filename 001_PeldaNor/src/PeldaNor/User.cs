@@ -93,8 +93,8 @@ namespace PeldaNor
 
 		public void SetLanguageCode( string languageCode )
 		{
-			// Passes the language code to SetCountryCode.
-			Locale.SetCountryCode( languageCode );
+			// Changes the locale's language in place, as SetCountryCode changes its country.
+			Locale.SetLanguageCode( languageCode );
 		}
 
 		public void SetLocale( Locale locale )
