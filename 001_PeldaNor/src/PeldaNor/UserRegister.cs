@@ -67,19 +67,25 @@ namespace PeldaNor
             }
 
           
-            // Values are concatenated without escaping, so a quote or backslash in any string
-            // field makes the request invalid JSON.
+            // Values are concatenated by hand; string fields are escaped so quotes, backslashes
+            // and line breaks stay inside their JSON strings.
             transString = "{\"pincode\": \"" +
-            pincode + "\",\"avatar\": {\"name\": \"" +
-            AvatarName + "\" },\"password\": \"" + 
-            password + "\",\"gender\": \"" +
-            gender + "\",\"terms_conds\": [" + transString + "],\"email\": \""+
-            email + "\",\"child_avatars\": [{\"name\": \"" +
-            ChildAvatarName + "\" "+unlockedString+" }],\"country\": \"" +
-            country + "\",\"date_of_birth\": " + 
+            Esc(pincode) + "\",\"avatar\": {\"name\": \"" +
+            Esc(AvatarName) + "\" },\"password\": \"" + 
+            Esc(password) + "\",\"gender\": \"" +
+            Esc(gender) + "\",\"terms_conds\": [" + transString + "],\"email\": \""+
+            Esc(email) + "\",\"child_avatars\": [{\"name\": \"" +
+            Esc(ChildAvatarName) + "\" "+unlockedString+" }],\"country\": \"" +
+            Esc(country) + "\",\"date_of_birth\": " + 
             date_of_birth 
             +"}";
            return transString;
+        }
+
+        private static string Esc(string s)
+        {
+            if (s == null) return s;
+            return s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t");
         }
     }
 }
