@@ -153,6 +153,10 @@ namespace PriteVik
             
                 Graphics.Blit(MainTexture, _RenderTexture);
 
+                if (_FillTexture != null)
+                {
+                    Destroy(_FillTexture);
+                }
                 _FillTexture = null;
             }
             
@@ -345,7 +349,7 @@ namespace PriteVik
 
         public void OnPointerUp(PointerEventData eventData)
         {
-            if (Input.touchCount > 1)
+            if (Input.touchCount > 1 && _PointerCurrentId != eventData.pointerId)
             {
                 return;
             }
@@ -523,9 +527,13 @@ namespace PriteVik
         /// </summary>
         public void ReplayDrawing(bool instant, bool reset)
         {
-            RenderTexture.active = _RenderTexture;
+            RenderTexture.active = GetRenderTexture();
             GL.Clear(true, true, Color.clear);
             RenderTexture.active = null;
+            if (_FillTexture != null)
+            {
+                Destroy(_FillTexture);
+            }
             _FillTexture = null;
             
             _Material.mainTexture = MainTexture;
@@ -579,7 +587,7 @@ namespace PriteVik
                     yield break;
                 }
 
-                if (++replayCount == (step.Event == PaintEvent.PointerClick ? MaxFillReplayPerFrame : MaxStrokeReplayPerFrame))
+                if (++replayCount >= (step.Event == PaintEvent.PointerClick ? MaxFillReplayPerFrame : MaxStrokeReplayPerFrame))
                 {
                     replayCount = 0;
                     yield return null;
