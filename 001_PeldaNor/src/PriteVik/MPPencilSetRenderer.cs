@@ -26,6 +26,7 @@ namespace PriteVik
 		[SerializeField] private AudioClip _OpenBoxClip;
 
 		private Tweener _CurrentMoveTween;
+		private Coroutine _HideRoutine;
 		private AudioSource _AudioSource;
 		private static readonly int s_ColorSelection = Animator.StringToHash("Color_selection");
 		/// <summary>
@@ -86,22 +87,37 @@ namespace PriteVik
 			{
 				if (_Store.CurrentUIState == MPUIState.ColorPencilSet)
 				{
+					if (_HideRoutine != null)
+					{
+						StopCoroutine(_HideRoutine);
+						_HideRoutine = null;
+						_Container.SetActive(false);
+					}
 					if (!_Container.activeSelf)
 					{
 						Show();
 					}
 				}
-				else if (_Container.activeSelf)
+				else if (_Container.activeSelf && _HideRoutine == null)
 				{
-					StartCoroutine(DoHide());
+					_HideRoutine = StartCoroutine(DoHide());
 				}
 			}
 			else if (transition is MPColorPicked)
 			{
-				if (_Container.activeSelf)
+				if (_Container.activeSelf && _HideRoutine == null)
 				{
-					StartCoroutine(DoHide());
+					_HideRoutine = StartCoroutine(DoHide());
 				}
+			}
+		}
+
+		private void OnDisable()
+		{
+			if (_HideRoutine != null)
+			{
+				_HideRoutine = null;
+				_Container.SetActive(false);
 			}
 		}
 
@@ -152,6 +168,7 @@ namespace PriteVik
 			yield return new WaitForSeconds(1f);
 
 			_Container.SetActive(false);
+			_HideRoutine = null;
 		}
 
 		private void OnCloseClicked()
