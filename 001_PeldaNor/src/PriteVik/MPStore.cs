@@ -424,7 +424,7 @@ namespace PriteVik
                 }
                 else
                 {
-                    for (int i = _PaintRecorder.Steps.Count - 1; i > _CurrentStartingStepIdx; i--)
+                    for (int i = _PaintRecorder.Steps.Count - 1; i >= _PaintRecorder.StartingSteps[_CurrentStartingStepIdx + 1]; i--)
                     {
                         _PaintRecorder.Steps.RemoveAt(i);
                     }
@@ -533,6 +533,9 @@ namespace PriteVik
         {
             if (_CurrentStartingStepIdx == _PaintRecorder.StartingSteps.Count - 1)
                 return _PaintRecorder.Steps.Count - 1;
+
+            if (_PaintRecorder.Steps[TargetStepIdx].Event == PaintEvent.PointerClick)
+                return TargetStepIdx;
 
             for (int i = TargetStepIdx; i < _PaintRecorder.Steps.Count; i++)
             {
