@@ -80,6 +80,7 @@ namespace QuariRio
 
         private RaycastHit2D _Hit, _MouseRay;
         private bool _MouseHit;
+        private bool _IsStroking;
         private bool _IsReady;
         private bool _Unregistered;
         private PDStore _Store;
@@ -194,12 +195,13 @@ namespace QuariRio
 
                     MousePointer.transform.localScale = new Vector3(WidthEnd, WidthEnd, WidthEnd);
                     StartPrefab();
+                    _IsStroking = true;
                     _CenterOfMassCount = 0;
                     CenterOfMass = Vector2.zero;
                 }
             }
 
-            if (Input.GetMouseButton(0) && _CanDraw) //BEGIN DRAW===================
+            if (Input.GetMouseButton(0) && _CanDraw && _IsStroking) //BEGIN DRAW===================
             {
                 if (EventSystem.current == null || !EventSystem.current.IsPointerOverGameObject()) //NOT DRAW ON UI
                 {
@@ -222,7 +224,7 @@ namespace QuariRio
 
                 PDFreezeMoving.Freeze = false;
 
-                if (_CanDraw)
+                if (_CanDraw && _IsStroking)
                 {
                     MousePointerCircleCollider.isTrigger = true;
                     _MouseHit = false;
@@ -318,6 +320,7 @@ namespace QuariRio
                 }
         
                 _CanDraw = true;
+                _IsStroking = false;
                 PDFreezeMoving.Freeze = false;
                 
                 // Movable strokes get PDFreezeMoving so they can be frozen while later strokes are
