@@ -23,7 +23,7 @@ namespace QuariRio
         public void OnPointerEnter(PointerEventData eventData)
         {
             // Hovering during an active stroke does not interrupt it.
-            if (PDFreezeMoving.Freeze) return;
+            if (PDFreezeMoving.Freeze || _Disabled) return;
             
             _WasActive = _DrawingManager.gameObject.activeInHierarchy;
             _DrawingManager.gameObject.SetActive(false);
