@@ -189,9 +189,8 @@ namespace QuariRio
 
             foreach (Vector3 point in points)
             {
-                float rotX = point.x * cosA + point.y * sinA;
-                // This is not a true rotation, because sinA has the same sign in both terms; it
-                // only agrees with one for angles that are multiples of 180.
+                float rotX = point.x * cosA - point.y * sinA;
+                // Rotates the point by the angle, matching the z rotation applied to the shape.
                 float rotY = point.y * cosA + point.x * sinA;
 
                 minX = Mathf.Min(minX, rotX);
