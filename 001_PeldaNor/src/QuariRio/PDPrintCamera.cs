@@ -75,7 +75,9 @@ namespace QuariRio
             {
                 PrintCanvas.layer = _PrintCanvasLayer;
             }
-            return OpenCvSharp.Unity.TextureToMat(texture);
+            OpenCvSharp.Mat mat = OpenCvSharp.Unity.TextureToMat(texture);
+            Destroy(texture);
+            return mat;
         }
     }
 }
