@@ -223,9 +223,9 @@ namespace QuariRio
                 }
             }
 
-            // Custom shapes are only tried once more than five are registered; with five or fewer,
+            // Custom shapes are only tried once at least one is registered; with none,
             // any outline that failed the built-in tests returns a plain PDShape.
-            if (_CustomShapes.Count <= 5)
+            if (_CustomShapes.Count == 0)
             {
                 return new PDShape();
             }
