@@ -18,9 +18,9 @@ namespace QuariRio
 
         private void Start()
         {
-            // Retries at Start only when no Target was set and Awake found no PDSheetHolder, which
+            // Retries at Start only when Awake found no PDSheetHolder, which
             // covers objects that wake before the holder's Start sets Instance.
-            if (Target == null && _Sheet == null)
+            if (_Sheet == null)
             {
                 AddToSheet(Target);
             }
