@@ -100,9 +100,21 @@ namespace RemoteInspector
         {
             var context = new HTTPContext(listener.EndGetContext(result));
 
-            HandleRequest(context);
-
-            listener.BeginGetContext(new System.AsyncCallback(ListenerCallback), null);
+            try
+            {
+                HandleRequest(context);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                context.Response.StatusCode = (int)HttpStatusCode.BadRequest;
+                context.Response.StatusDescription = "Bad Request";
+                context.Response.Close();
+            }
+            finally
+            {
+                listener.BeginGetContext(new System.AsyncCallback(ListenerCallback), null);
+            }
         }
 
         void HandleRequest(HTTPContext context)
@@ -134,11 +146,17 @@ namespace RemoteInspector
             }
             else
             {
-                while(responseWaitingToBeReplied == null)
+                while(responseWaitingToBeReplied == null && commandWaitingToBeExecuted != null)
                 {
                     System.Threading.Thread.Sleep(500);
                 }
-                context.RespondWithString(responseWaitingToBeReplied);
+                if (responseWaitingToBeReplied == null)
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.BadRequest;
+                    context.Response.StatusDescription = "Bad Request";
+                }
+                else
+                    context.RespondWithString(responseWaitingToBeReplied);
 
                 responseWaitingToBeReplied = null;
             }
