@@ -58,7 +58,8 @@ namespace RenleRo
             }
 
             FPRecordingData recording = JsonUtility.FromJson<FPRecordingData>(loadedData);
-            recording.FilePath = path;
+            if (recording != null)
+                recording.FilePath = path;
 
             return recording;
         }
