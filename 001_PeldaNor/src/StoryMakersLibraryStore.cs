@@ -67,6 +67,11 @@ public class StoryMakersLibraryStore : FluxBaseMonoBehaviourStore<StoryMakersLib
 	void HandleUpdateAvatarAction(UpdateAvatar action)
 	{
 		Database.CurrentAvatar = action.Avatar;
+		CurrentAvatar = Database.CurrentAvatar;
+		if (CurrentAvatar != null)
+		{
+			CurrentAvatar.Sprite = AvatarDatabase.Images[CurrentAvatar.ImageDatabaseIndex].Sprite;
+		}
 		Database.SaveToDisk();
 	}
 
