@@ -219,7 +219,7 @@ public class SymerexDrawingObject : MonoBehaviour, Vuforia.ITrackableEventHandle
             filteredDeltaPosition = this.simpleExponentialSmoothing(cameraDeltaPosition.sqrMagnitude, filteredDeltaPosition, alphaWeight);
             // The test uses squared distance. A threshold of 0.0001 means less than 0.01 units of
             // camera movement in 0.1 s, with the target still on screen.
-            if (cameraDeltaPosition.sqrMagnitude < m_stableDeltaMagnitude && m_regionCaptureObject2.TrackedTargetIsInsideScreen)
+            if (filteredDeltaPosition < m_stableDeltaMagnitude && m_regionCaptureObject2.TrackedTargetIsInsideScreen)
             {
                 // We got a stable position for this marker, get out of the loop
                 break;
