@@ -25,7 +25,7 @@ public class TimeGraphDataSet
     {
         // Drops the oldest values so at most m_maxEntries remain: with a cap of 3, pushing d onto
         // [a,b,c] gives [b,c,d].
-        while (m_data.Count >= m_maxEntries) {
+        while (m_data.Count > 0 && m_data.Count >= m_maxEntries) {
             m_data.RemoveAt(0);
         }
 
