@@ -11,8 +11,8 @@ namespace UnityEngine
         private RectTransform m_RTCanvas;
 
         /// <summary>
-        /// Grows bounds to enclose every child Renderer. It only ever expands, so calling it again
-        /// keeps whatever the bounds already held.
+        /// Grows bounds to enclose every child Renderer. An unset bounds starts from the first
+        /// child; a set one only ever expands, so calling it again keeps whatever it already held.
         /// </summary>
         public void UpdateBoundingSize()
         {
@@ -20,7 +20,10 @@ namespace UnityEngine
 
             foreach (var child in children)
             {
-                bounds.Encapsulate(child.bounds);
+                if (!IsBoundingSizeDefined())
+                    bounds = child.bounds;
+                else
+                    bounds.Encapsulate(child.bounds);
             }
         }
 
