@@ -45,9 +45,10 @@ namespace Vuforia
                                         TrackableBehaviour.Status previousStatus,
                                         TrackableBehaviour.Status newStatus)
         {
-            // DETECTED and TRACKED both count as visible. Every other status hides the children.
+            // DETECTED, TRACKED and EXTENDED_TRACKED count as visible. Every other status hides the children.
             if (newStatus == TrackableBehaviour.Status.DETECTED ||
-                newStatus == TrackableBehaviour.Status.TRACKED)
+                newStatus == TrackableBehaviour.Status.TRACKED ||
+                newStatus == TrackableBehaviour.Status.EXTENDED_TRACKED)
             {
                 OnTrackingFound();
             }
