@@ -26,8 +26,8 @@ public class WakaGameCloseButton : MonoBehaviour, IPointerClickHandler, IFluxSto
 
     private void OnDestroy()
     {
-        WakaBubbleStore store = FluxBaseMonoBehaviourStore<WakaBubbleStore>.Instance;
-        // Guarded because Instance may be null by the time this object is destroyed.
+        WakaBubbleStore store = FluxBaseMonoBehaviourStore<WakaBubbleStore>.InstanceExists ? FluxBaseMonoBehaviourStore<WakaBubbleStore>.Instance : null;
+        // Guarded because the store may no longer exist by the time this object is destroyed.
         if (store != null)
         {
             store.UnregisterObserver(this);
