@@ -52,7 +52,6 @@ namespace StoryPlayer.Arkanoid
 
             if (mainSprite != null)
             {
-                m_MainSprite = mainSprite;
                 m_FrontLayer.sprite = mainSprite;
             }
 
