@@ -91,7 +91,10 @@ namespace StoryPlayer.BucketGame {
             var heightScale = size.y / spriteHeight;
             transform.localScale = new Vector2(widthScale, heightScale);
 
-            m_OptionalLayer.transform.localScale = new Vector2(widthScale, heightScale);
+            var optionalSprite = sprite.SpriteList[0];
+            m_OptionalLayer.transform.localScale = new Vector2(
+                optionalSize.x * spriteWidth / (optionalSprite.rect.width / optionalSprite.pixelsPerUnit),
+                optionalSize.y * spriteHeight / (optionalSprite.rect.height / optionalSprite.pixelsPerUnit));
 
             Initialized = true;
             // The sway is applied around this starting x, not around a running position.
@@ -115,8 +118,8 @@ namespace StoryPlayer.BucketGame {
                 Vector3 dir = Vector3.MoveTowards(transform.position, 
                     m_Magnet.position,
                     m_Speed * 2f * Time.deltaTime);
-                dir.z = 0; //WorldPosition is used instead of LocalPos, so the zIndex must be undone
-                transform.localPosition = dir;
+                dir.z = transform.position.z; //Only x and y follow the magnet; the current depth is kept
+                transform.position = dir;
             }
             else {
                 if (transform.localPosition.y > m_HeightLimit) {
