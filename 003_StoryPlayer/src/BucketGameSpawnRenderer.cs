@@ -49,8 +49,8 @@ namespace StoryPlayer
         // Update is called once per frame
         private void Update()
         {
-            // A click after loading also starts spawning; _Spawning guards only this path, so the
-            // game start event can launch a second loop.
+            // A click after loading also starts spawning; _Spawning keeps this path and the game
+            // start event to a single loop.
             if (!_Spawning && Input.GetMouseButtonDown(0) && _Store.GameState >= MiniGameState.LoadEnd)
             {
                 _Spawning = true;
@@ -111,7 +111,11 @@ namespace StoryPlayer
             if (refreshEvent is BucketGameStarted)
             {
 
+                if (!_Spawning)
+                {
+                    _Spawning = true;
                     StartCoroutine(SpawnLoop());
+                }
             }
 
             else if (refreshEvent is BucketGameEnded)
@@ -152,6 +156,7 @@ namespace StoryPlayer
 
                 yield return new WaitForSeconds(speed);
             }
+            _Spawning = false;
         }
 
         private void SpawnPower()
