@@ -157,7 +157,7 @@ namespace StoryPlayer.CreateYourOwnStory
 		/// <summary>
 		/// Checks each space-separated word. A list entry starting with * matches anywhere in a
 		/// word, one ending with * matches at the word's start, others must match the whole word;
-		/// all ignore case. The * itself is part of the search text.
+		/// all ignore case. The * itself is not part of the search text.
 		/// </summary>
 		private bool HasProfanityWords(string text)
 		{
@@ -173,14 +173,14 @@ namespace StoryPlayer.CreateYourOwnStory
 					var word = profanityFilterStrings[it];
 					if (word.StartsWith("*"))
 					{
-						if (splitted.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0)
+						if (splitted.IndexOf(word.Trim('*'), StringComparison.OrdinalIgnoreCase) >= 0)
 						{
 							return true;
 						}
 					}
 					else if (word.EndsWith("*"))
 					{
-						if (splitted.IndexOf(word, StringComparison.OrdinalIgnoreCase) == 0)
+						if (splitted.IndexOf(word.TrimEnd('*'), StringComparison.OrdinalIgnoreCase) == 0)
 						{
 							return true;
 						}
