@@ -20,9 +20,8 @@ namespace StoryPlayer
         Vector2 m_LastPos;
         public void OnBeginDrag(PointerEventData eventData)
         {
-            // The start position keeps only the x coordinate, so the first drag delta also carries
-            // the full y offset.
-            m_LastPos = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, 0, 0));
+            // The start position keeps both coordinates, matching the positions read in OnDrag.
+            m_LastPos = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
         }
         public void OnDrag(PointerEventData data)
         {
