@@ -52,12 +52,14 @@ namespace StoryPlayer.DrawingActivity
 			m_NumCells = m_Store.ColorPalette.Count;
 
 			FluxDispatcher<SPDispatcher>.Instance.Dispatch(new DA_COLOR_SELECTED(){ Color = FluxBaseMonoBehaviourStore<DAStore>.Instance.ColorPalette[0] });
+
+			Scroller.ReloadData();
 		}
 
 		private void Update ()
 		{
 			// If the user stops swiping while the scroller still moves fast, play the spinning sound
-			if(Input.touchCount == 0 && !Input.GetMouseButton(0) && Mathf.Abs(Scroller.LinearVelocity) > 1500f)
+			if(Input.touchCount == 0 && !Input.GetMouseButton(0) && Mathf.Abs(Scroller.LinearVelocity) > 1500f && !SpinningAudioSource.isPlaying)
 			{
 				SpinningAudioSource.Play();
 			}
