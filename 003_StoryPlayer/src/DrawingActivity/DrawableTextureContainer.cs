@@ -71,8 +71,8 @@ namespace StoryPlayer.DrawingActivity {
                 int textureHeight){
                 X = Mathf.Max(x, 0);
                 Y = Mathf.Max(y, 0);
-                Width = Mathf.Min(width, textureWidth);
-                Height = Mathf.Min(height, textureHeight);
+                Width = Mathf.Min(x + width, textureWidth) - X;
+                Height = Mathf.Min(y + height, textureHeight) - Y;
             }
 
             public TextureRegion() {
@@ -169,6 +169,10 @@ namespace StoryPlayer.DrawingActivity {
                 // A threshold of 0.25 makes dark antialiased outline pixels exactly Black, which
                 // is what IsLine detects.
                 NormalizeBlackLines(0.25f);
+            }
+
+            if (useBradleyThreshold) {
+                PerformBradleyThreshold();
             }
         }
 
