@@ -27,7 +27,7 @@ namespace StoryPlayer.DrawingActivity {
 			return new Pixel (b.X + a.X, b.Y + a.Y);
 		}
 		public static Pixel operator - (Pixel a, Pixel b) {
-			return new Pixel (b.X - a.X, b.Y - a.Y);
+			return new Pixel (a.X - b.X, a.Y - b.Y);
 		} 
 	}
 }
