@@ -79,7 +79,7 @@ namespace FlyAngry
             var heading = tPos - transform.position;
             var distance = heading.magnitude;
 
-            if (Physics.Raycast(new Ray(tPos, heading), out hit, distance))
+            if (Physics.Raycast(new Ray(transform.position, heading), out hit, distance))
             {
                 return true;
             }
