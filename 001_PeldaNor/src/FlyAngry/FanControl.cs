@@ -28,10 +28,11 @@ namespace FlyAngry
 				ForceDrag = fp.ForceDrag;
 				DragLength = fp.DragLength;
 			}
-
-			// These fixed values replace whatever the parameters supplied.
-			ForceDrag = 5000;
-			DragLength = 150f;
+			else
+			{
+				ForceDrag = 5000;
+				DragLength = 150f;
+			}
 
 			Reset();
 		}
