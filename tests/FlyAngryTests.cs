@@ -460,14 +460,20 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var store = StartRound(1, FlierType.Yellow);
+                var seen = new Observer();
+                store.RegisterObserver(seen);
                 Launch(store);
                 var errors = UnityMain.Exceptions(() =>
                 {
                     UsePower(store);
+                    // The full bar shows as filled; a second tap while the power starts starts no second one.
+                    Assert.True(Object.FindObjectOfType<PowerBarControler>().PowerbarAnimator.GetBool("Filled"));
                     UserInput.Tap("UI/PowerTip/Popup/Close");
+                    UserInput.Tap("UI/Root/Top/PowerBar/Power");
                     EngineHost.Run(45);
                 });
                 Assert.Empty(errors);
+                Assert.Single(seen.Seen, e => e is PowerActivatedEvent);
                 Assert.Equal(0.1f, TimeManager.Instance.GetGroupTimeScale(ClockGroup.World));
                 Assert.True(store.CamHandler.SlomoCorrection.enabled);
             });
