@@ -535,5 +535,26 @@ namespace Tests
                 Assert.Equal(new List<int> { 0 }, store.PaintRecorder.StartingSteps);
             });
         }
+
+        [Fact]
+        public void PhotoPaintANewPhotoAfterStrokesHasNothingToUndo()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                var painter = PhotoScene();
+                var store = PPStore.Instance;
+                Tap("Left/ScreenshotSlot/Screenshot");
+                EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
+                Stroke(painter, 0f);
+                Stroke(painter, 0.3f);
+                Tap("Left/ResetSlot/Reset");
+                Tap("Left/ScreenshotSlot/Screenshot");
+                EngineHost.RunUntil(() => store.CurrentUIState == PPUIState.Main, 200);
+                Assert.Empty(store.PaintRecorder.StartingSteps);
+                Assert.False(store.CanUndoStep);
+                Tap("Middle/PreviousSlot/Previous");
+            });
+        }
     }
 }
