@@ -29,6 +29,11 @@ namespace GarneLia
                 {
                     Debug.LogError("Setting AI max speed", gameObject);
                     _Started = true;
+                    if (_State == VehicleState.Idle)
+                    {
+                        _State = VehicleState.Racing;
+                        Fire(_Params.Path);
+                    }
                     Driver.OverrideBaseSpeed(FluxBaseMonoBehaviourStore<CRGameStore>.Instance.CurrentVehicle.Stats.BaseSpeed);
                 }
                 else if (distance < 150 && _State == VehicleState.Waiting)
