@@ -10,6 +10,7 @@ namespace Forge.Unity.IxraDor
     {
         FishView view;
         GameManager gameManager;
+        Coroutine swimCoroutine;
 
         public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
@@ -23,7 +24,7 @@ namespace Forge.Unity.IxraDor
             float randomSpeed = Random.Range(data.speedRange.x, data.speedRange.y);
             randomSpeed *= levelParameters.speedMultiplier;
             view.Swim();
-            gameManager.StartCoroutine(Swim_Coroutine(randomSpeed));
+            swimCoroutine = gameManager.StartCoroutine(Swim_Coroutine(randomSpeed));
         }
 
         IEnumerator Swim_Coroutine(float speed)
@@ -55,6 +56,11 @@ namespace Forge.Unity.IxraDor
         public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
             base.OnStateExit(animator, stateInfo, layerIndex);
+            if (swimCoroutine != null)
+            {
+                gameManager.StopCoroutine(swimCoroutine);
+                swimCoroutine = null;
+            }
         }
     }
 }
