@@ -284,7 +284,10 @@ namespace Tests
                 foreach (var fish in app.GetFishesTable().fishesList) fish.lockableObject.unlocked = true;
                 Assert.Equal(FishesTable.FishType.Turtle, load());
                 Assert.Equal(GameManager.GameMode.Endless, app.GetGameMode());
+                float engagement = GameManager.GetInstance().GetLevelParameters().engagementTime;
                 Assert.Equal(FishesTable.FishType.Crab, load());
+                // No round was won in between, so the endless difficulty stays.
+                Assert.Equal(engagement, GameManager.GetInstance().GetLevelParameters().engagementTime);
             });
         }
 
