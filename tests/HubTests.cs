@@ -134,9 +134,12 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var hub = StartHub("bubblezor");
+                int seen = ActionLog.Dispatched.Count;
                 UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
                 UserInput.Tap("Islands/Island Place 3/Placeholder/Island(Clone)");
 
+                // The scene from the content's bundle ends the transition once.
+                Assert.Single(ActionLog.Dispatched.Skip(seen), nameof(MKFinishedOpeningScene));
                 Assert.Equal(ContentType.Bubblezor, AppNavigationStore.Instance.ActiveContent.ContentType);
                 Assert.Equal("Bubblezor", SceneManager.GetActiveScene().name);
                 Assert.Equal(new[] { MKConstants.TransitionScene, "Bubblezor" }, opened);
@@ -185,6 +188,33 @@ namespace Tests
                 saved.LoadFromDisk();
                 Assert.Contains(bubbles.ID, saved.ViewedItems);
                 UserInput.Tap("MessageBox(Clone)/Box/OK");
+            });
+        }
+
+        [Fact]
+        public void ADownloadWhoseConnectionFailsTellsTheChildAndClosesTheOverlay()
+        {
+            UnityMain.Run(() =>
+            {
+                string links = Path.Combine(EngineHost.ProjectRoot, "001_PeldaNor", "StreamingAssets", "ServerLinks.txt");
+                using (var server = new LoopbackServer(links, LoopbackServer.DefaultDataFolder(EngineHost.ProjectRoot)))
+                {
+                    server.Start();
+                    baseUrl = server.BaseUrl;
+                    var hub = StartHub();
+                    while (hub.FocusedIsland.Item.EnglishTitle != "Bubbles")
+                        UserInput.Tap("Middle Layer/Next");
+                    // Just after a check found the server, the network goes: Bubbles' download fails with no answer.
+                    int checks = server.Received.Count(r => r.StartsWith("GET_IP_ADDRESS "));
+                    Assert.True(RunUntil(() => server.Received.Count(r => r.StartsWith("GET_IP_ADDRESS ")) > checks && InternetChecker.Instance.HasInternet));
+                    Thread.Sleep(200);
+                    EngineHost.Run(5);
+                    UserInput.Network(false);
+                    PointerInput.Tap(hub.FocusedIsland.gameObject, EngineHost.Step);
+                    var area = GameObject.Find("Hub Canvas").transform.Find("Download Area").gameObject;
+                    Assert.True(RunUntil(() => StartScenes.ShownMessageBox() != null && !area.activeSelf));
+                    Assert.Equal(MKLanguageManager.Instance.GetTextValue("ERROR_GENERIC_NETWORK"), StartScenes.ShownMessageBox().TextMessage.text);
+                }
             });
         }
 
