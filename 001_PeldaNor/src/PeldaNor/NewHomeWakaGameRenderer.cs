@@ -27,6 +27,10 @@ namespace PeldaNor
         void OnDestroy()
         {
             AppNavigationStore.Instance.UnregisterObserver(this);
+            if (WakaBubbleStore.InstanceExists)
+            {
+                WakaBubbleStore.Instance.UnregisterObserver(this);
+            }
         }
         
         #endregion
