@@ -265,6 +265,12 @@ namespace Tests
                 var success = Object.FindObjectOfType<RegisterRenderer>().RegistrationSuccessPanel;
                 // Its stars fly in for ten seconds before the button answers.
                 RunUntil(() => success.isActiveAndEnabled && success.ContinueButton.interactable);
+                // Offline the login fails: its message shows and the screen lock is gone again.
+                UserInput.Network(false);
+                UserInput.Tap("RegistrationSuccessPanel/ContinueButton Row/ContinueButton");
+                Assert.Equal(Text("ERROR_MESSAGE_EMAIL_NOT_VERIFIED"), PressOk());
+                Assert.False(AssetSingleton<ScreenlockHelper>.Instance.Active);
+                UserInput.Network(true);
                 UserInput.Tap("RegistrationSuccessPanel/ContinueButton Row/ContinueButton");
                 RunUntil(() => !Store.CurrentUser.IsGuest);
                 Assert.Equal("eve@mail.test", Store.CurrentUser.Email);
@@ -433,6 +439,21 @@ namespace Tests
                 RunUntil(() => Store.RenderState == UserManagerRenderState.About);
                 Assert.Equal(90, DBManager.Instance.GetUser("ed@mail.test").MaxChildTime);
                 Assert.Contains(server.Received, r => r.StartsWith("SET_CHILD_SETTINGS") && r.Contains("\"hours_per_day\":90"));
+            });
+        }
+
+        [Fact]
+        public void ANameWithQuotesIsSavedFromTheSettings()
+        {
+            Run(server =>
+            {
+                LoggedIn("di@mail.test", "Leo");
+                UserInput.Tap("MenubarRenderer/Placeholder/ShowSettings");
+                UserInput.Type("SettingsRenderer/Placeholder/NameField Row/NameField", "Di \"Didi\"");
+                UserInput.Tap("MenubarRenderer/Placeholder/ShowAvatarList");
+                Assert.Equal(Text("SETTINGS_SAVE_CHANGE"), PressOk());
+                RunUntil(() => Store.RenderState == UserManagerRenderState.AvatarList);
+                Assert.Equal("Di \"Didi\"", DBManager.Instance.GetUser("di@mail.test").FirstName);
             });
         }
 
