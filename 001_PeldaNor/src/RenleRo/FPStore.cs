@@ -121,9 +121,9 @@ namespace RenleRo
                 // The stroke file is expected at the image path with "jpg" changed to "json".
                 string recordPath = imagePath.Replace("jpg", "json");
 
-                if(File.Exists(imagePath) && File.Exists(recordPath))
+                _PaintRecorder = File.Exists(imagePath) && File.Exists(recordPath) ? FPRecordingData.Load(recordPath) : null;
+                if(_PaintRecorder != null)
                 {
-                    _PaintRecorder = FPRecordingData.Load(recordPath);
                     CurrentDrawingName = _PaintRecorder.DrawingName;
                     CurrentUIState = FPUIState.Main;
                     CurrentColor = Settings.StartColor;
