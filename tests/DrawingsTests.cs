@@ -376,11 +376,17 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var scene = new PDScene();
-                // While the background animation plays, a press draws nothing.
-                Input.SetMouseButton(0, true);
-                EngineHost.Step();
-                Input.SetMouseButton(0, false);
-                EngineHost.Step();
+                // While the background animation plays, a press draws nothing, even held past its end.
+                var errors = UnityMain.Exceptions(() =>
+                {
+                    Input.SetMouseButton(0, true);
+                    EngineHost.Step();
+                    Input.mousePosition = new Vector2(300, 300);
+                    EngineHost.Step();
+                    Input.SetMouseButton(0, false);
+                    EngineHost.Step();
+                });
+                Assert.Empty(errors);
                 Assert.Equal(0, scene.Drawing.CloneNumber);
                 Assert.Contains(scene.Events.Events, e => e is PDBackgroundAnimFinished);
 
