@@ -254,6 +254,23 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void MagicPaintingsThePencilBoxOpensAgainWhileItIsClosing()
+        {
+            UnityMain.Run(() =>
+            {
+                new Host();
+                MagicScene();
+                Tap("Left/ColorPickerSlot/ColorPicker");
+                // A pencil is picked and the colour picker tapped again before the box has shut.
+                PointerInput.Tap(PeldaNorPlayer.UserInput.Find("PencilBox/Pencils/Pencil(Clone)[2]"), EngineHost.Step);
+                PointerInput.Tap(PeldaNorPlayer.UserInput.Find("Left/ColorPickerSlot/ColorPicker"), EngineHost.Step);
+                EngineHost.Run(60);
+                Pencil(2);
+                Assert.Equal(Color.yellow, MPStore.Instance.CurrentColor);
+            });
+        }
+
         static void Set(object o, string field, object value)
         {
             o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
