@@ -242,6 +242,8 @@ namespace Tests
                     Assert.Contains(server.Received, r => r.StartsWith("UNLOCK_SURPRISE"));
                     Assert.True(store.SurpriseInfo.AllItemList[daily].unlocked);
                     Assert.Contains(daily, DBManager.Instance.GetSurprises(child));
+                    // The family's count (the collection's tab order) holds the unlock.
+                    Assert.Equal(1, store.SurpriseInfo.AllItemList[daily].Family.unlockedCount);
                 }
             });
         }
