@@ -75,9 +75,9 @@ namespace PeldaNor.Creator {
 		}
 
 		private void Update() {
-			// The spin sound plays every frame while the list coasts fast with no touch or mouse
-			// held, so it restarts until the speed drops to 1500 or below.
-			if (Input.touchCount == 0 && !Input.GetMouseButton (0) && Mathf.Abs(scroller.LinearVelocity) > 1500f) {
+			// The spin sound plays while the list coasts fast with no touch or mouse held; a
+			// playing sound is not restarted.
+			if (Input.touchCount == 0 && !Input.GetMouseButton (0) && Mathf.Abs(scroller.LinearVelocity) > 1500f && !spinningAudioSource.isPlaying) {
 				spinningAudioSource.Play ();
 			} 
 		}
