@@ -61,7 +61,6 @@ namespace StoryPlayer.BucketGame
 
             if (mainSprite != null)
             {
-                m_MainSprite = mainSprite;
                 m_FrontLayer.sprite = mainSprite;
             }
 
