@@ -342,7 +342,7 @@ namespace PeldaNor
                         {
                             m_Reload = false;
                             m_CurFamily = m_SurpriseryStore.SupItem.Family;
-                            m_CurrentUnlockedItems = m_SurpriseryStore.CurrentFamily.unlockedCount;
+                            m_CurrentUnlockedItems = m_CurFamily.unlockedCount;
                             TabManager.SetFamily(m_CurFamily);
                             Scroller.UpdateData(m_CurFamily.ItemList, m_SurpriseryStore.SupItem);
                             SetBackgroundColor();
@@ -356,7 +356,7 @@ namespace PeldaNor
                         {
                             m_Reload = false;
                             m_CurFamily = m_SurpriseryStore.SupItem.Family;
-                            m_CurrentUnlockedItems = m_SurpriseryStore.CurrentFamily.unlockedCount;
+                            m_CurrentUnlockedItems = m_CurFamily.unlockedCount;
                             TabManager.SetFamily(m_CurFamily);
                             Scroller.UpdateData(m_CurFamily.ItemList, m_SurpriseryStore.SupItem, false);
                             SetBackgroundColor();
