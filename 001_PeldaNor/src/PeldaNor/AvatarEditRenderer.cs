@@ -104,6 +104,7 @@ namespace PeldaNor
             if (s.RenderState == UserManagerRenderState.ChildAvatarEdit)
             {
                 m_Child = s.CurrentChild;
+                m_NewChild = false;
             }
             else
             {
