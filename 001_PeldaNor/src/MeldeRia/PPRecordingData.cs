@@ -48,7 +48,8 @@ namespace MeldeRia
             }
 
             PPRecordingData recording = JsonUtility.FromJson<PPRecordingData>(loadedData);
-            recording.FilePath = path;
+            if (recording != null)
+                recording.FilePath = path;
 
             return recording;
         }
