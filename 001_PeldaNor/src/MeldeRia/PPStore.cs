@@ -118,9 +118,9 @@ namespace MeldeRia
                 // Only the first "jpg" substring matters in practice, but every occurrence in the
                 // path is replaced, including any in directory names.
                 var dataPath = path.Replace("jpg", "json");
-                if (File.Exists(drawPath) && File.Exists(dataPath))
+                _PaintRecorder = File.Exists(drawPath) && File.Exists(dataPath) ? PPRecordingData.Load(dataPath) : null;
+                if (_PaintRecorder != null)
                 {
-                    _PaintRecorder = PPRecordingData.Load(dataPath);
                     CurrentDrawingName = _PaintRecorder.DrawingName;
                 
                     CurrentUIState = PPUIState.Main;
