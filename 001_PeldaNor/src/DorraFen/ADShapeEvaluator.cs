@@ -154,7 +154,7 @@ namespace DorraFen
             {
                 Vector2 centroid = CentroidVector(ref approx);
                 float meanRadius = MeanRadius(ref approx, centroid);
-                float rotation = Vector2.Angle(Vector2.right, new Vector2(approx[0].X - centroid.x, approx[0].Y - centroid.y));
+                float rotation = Vector2.SignedAngle(Vector2.right, new Vector2(approx[0].X - centroid.x, -(approx[0].Y - centroid.y)));
 
                 return new ADHexagon(this.ConvertPixelToWorldUnit(meanRadius), rotation);
             }
@@ -199,7 +199,7 @@ namespace DorraFen
                     }
 
                     Vector2 center = CentroidVector(ref approx);
-                    float rotation = Vector2.Angle(Vector2.down, new Vector2(approx[0].X - center.x, approx[0].Y - center.y));
+                    float rotation = Vector2.SignedAngle(Vector2.up, new Vector2(approx[0].X - center.x, -(approx[0].Y - center.y)));
                     float meanRadius1 = ConvertPixelToWorldUnit(MeanRadius(ref polygon1, CentroidVector(ref polygon1)));
                     float meanRadius2 = ConvertPixelToWorldUnit(MeanRadius(ref polygon2, CentroidVector(ref polygon2)));
 
