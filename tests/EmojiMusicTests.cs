@@ -297,6 +297,9 @@ namespace Tests
                     Assert.False(player.IsPlaying());
                     Press("Player/PlayPause");
                     Assert.True(player.IsPlaying());
+                    // Repeating, the one-second track plays on past its end: the player stays on it.
+                    EngineHost.Run(150);
+                    Assert.Equal(0, s.Store.currentMusicIndex);
 
                     Press("Player/Previous");
                     Assert.Equal(2, s.Store.currentMusicIndex);
