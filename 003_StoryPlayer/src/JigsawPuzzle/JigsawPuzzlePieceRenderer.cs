@@ -224,7 +224,7 @@ namespace StoryPlayer.JigsawPuzzle
 
             // The top-left and top-right screen corners are kept free of pieces.
             bool topLeft = rectScreen.center.x < Screen.width / 6f && rectScreen.center.y > Screen.height - (Screen.height / 4f);
-            bool topRight = rectScreen.center.x > (Screen.width - Screen.width / 6f) && rectScreen.center.y < Screen.width / 4f;
+            bool topRight = rectScreen.center.x > (Screen.width - Screen.width / 6f) && rectScreen.center.y < Screen.height / 4f;
             // The bottom limit uses a full piece height, while the other edges use half a piece.
             bool outOfScreen = rectScreen.center.x < (Dimensions.width / 2) || rectScreen.center.x > Screen.width - Dimensions.width / 2 || rectScreen.center.y < (Dimensions.height) || rectScreen.center.y > (Screen.height - Dimensions.width / 2);
 
