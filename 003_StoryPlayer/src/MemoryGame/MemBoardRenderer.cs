@@ -471,7 +471,8 @@ namespace StoryPlayer.MemoryGame
                     m_FirstCard = null;
                     m_SecondCard = null;
                     m_LastMatchTime = System.DateTime.Now;
-                    m_Blocker.SetActive(false);
+                    if (!HasPowerActive)
+                        m_Blocker.SetActive(false);
                     m_ProcessingCorrectMatch = false;
                 }
 
@@ -483,7 +484,8 @@ namespace StoryPlayer.MemoryGame
             else
                 m_FirstCard = newCard;
 
-            m_Blocker.SetActive(false);
+            if (!HasPowerActive)
+                m_Blocker.SetActive(false);
         }
 
         private void UpdatePowerSpawning()
@@ -721,9 +723,17 @@ namespace StoryPlayer.MemoryGame
 
             MemCard firstCard;
 
-            // Loops until it finds a face-down card. ActivatePower returns early only when every
-            // card is matched, so this relies on some unmatched card being face down after the
-            // reset.
+            // A face-up pair still being matched may be the only unmatched cards left, so the
+            // power ends here when no card is face down.
+            if (!m_CardList.Any(c => c.IsFaceDown))
+            {
+                HasPowerActive = false;
+                if (!m_ProcessingCorrectMatch)
+                    m_Blocker.SetActive(false);
+                return;
+            }
+
+            // Loops until it finds a face-down card, which the check above ensures exists.
             do
             {
                 firstCard = m_CardList[Random.Range(0, m_CardList.Count)];
