@@ -62,6 +62,7 @@ namespace StoryPlayer.OnBoarding
 		{
 			if(m_CurrentHintLoop != null) 
 				StopCoroutine(m_CurrentHintLoop);
+			m_HandRect.DOKill();
 			Show(false);
 		}
 		
@@ -184,6 +185,7 @@ namespace StoryPlayer.OnBoarding
 			if (m_CurrentHintLoop != null)
 				StopCoroutine(m_CurrentHintLoop);
 
+			m_HandRect.DOKill();
 			m_CurrentHintLoop = loop;
 			StartCoroutine(m_CurrentHintLoop);
 		}
