@@ -50,6 +50,14 @@ namespace DG.Tweening
             return n;
         }
 
+        /// <summary>Whether a live tween has the given object as target or id.</summary>
+        public static bool IsTweening(object targetOrId)
+        {
+            foreach (var t in tweens)
+                if (t.active && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))) return true;
+            return false;
+        }
+
         public static int KillAll(bool complete = false)
         {
             int n = 0;

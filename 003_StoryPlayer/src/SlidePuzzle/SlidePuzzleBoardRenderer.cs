@@ -63,6 +63,9 @@ namespace StoryPlayer.SlidePuzzle
 
 		private void OnDestroy ()
 		{
+			SlidePuzzleInputManager.OnBeginDrag -= OnPieceBeginDrag;
+			SlidePuzzleInputManager.OnEndDrag -= OnPieceEndDrag;
+
 			if (!m_Unregistered)
 			{
 				m_Unregistered = true;
@@ -260,6 +263,8 @@ namespace StoryPlayer.SlidePuzzle
 			
 			PlayAudioClip (m_Store.ChoosePieceSound);
 
+			m_Selected = null;
+
 			RaycastHit hit;
 			Ray ray = Camera.main.ScreenPointToRay (pos);
 
@@ -305,8 +310,10 @@ namespace StoryPlayer.SlidePuzzle
 
 			// Only direct neighbours swap: one axis must differ by about one piece size and the
 			// other by under 0.05. Diagonals and distant pieces fail both tests.
-			if ((diffX > offsetFix && diffX <= m_PieceWidthInWorldUnits + offsetFix && diffY < offsetFix) || 
-				(diffY > offsetFix && diffY <= m_PieceHeightInWorldUnits + offsetFix && diffX < offsetFix ))
+			// Pieces still sliding are off their cells, so nothing moves until they arrive.
+			if (!DOTween.IsTweening (pieceA.transform) && !DOTween.IsTweening (pieceB.transform) &&
+				((diffX > offsetFix && diffX <= m_PieceWidthInWorldUnits + offsetFix && diffY < offsetFix) || 
+				(diffY > offsetFix && diffY <= m_PieceHeightInWorldUnits + offsetFix && diffX < offsetFix )))
 			{
 				PlayAudioClip (m_Store.SwapPieceSound);
 				
