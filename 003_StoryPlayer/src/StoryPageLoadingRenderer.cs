@@ -24,6 +24,7 @@ namespace StoryPlayer {
 		public void RenderLoading(Story story) {
 			LoadingContainer.gameObject.SetActive(true);
 			CanvasGroup LoadingContainerCanvasGroup = LoadingContainer.GetComponent<CanvasGroup>();
+			LoadingContainerCanvasGroup.DOKill();
 
 			// Load fade start
 			LoadingContainerCanvasGroup.alpha = 0;
