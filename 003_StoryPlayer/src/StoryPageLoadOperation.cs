@@ -10,12 +10,12 @@ namespace StoryPlayer
 		/// Gathers the page's images, sounds and fonts into one collection load; preload is passed
 		/// straight through.
 		/// </summary>
-		public StoryPageLoadOperation(StoryPage page, StorySharedFontCache FontCache, bool isPreload = false) : base(
+		public StoryPageLoadOperation(StoryPage page, StorySharedFontCache FontCache, bool preload = false) : base(
 			StoryPageUtils.GetImageResources(page).ToArray(),
 			StoryPageUtils.GetAudioResources(page).ToArray(),
 			StoryPageUtils.GetFontResources(page).ToArray(), 
 			FontCache,
-			isPreload
+			preload
 		)
 		{
 		}

@@ -76,10 +76,10 @@ namespace StoryPlayer
 			StoryPageLoadOperation currentOperation = null;
 
 			// The delegate may supply its own operation; otherwise a default one is built with
-			// isPreload set.
+			// preload set.
 			if(!StoryPlayContext.Current.PageLoaderDelegate.UseCustomPagePreloadOperation(page, SharedFontCache, out currentOperation))
 			{
-				currentOperation = new StoryPageLoadOperation(page, SharedFontCache, isPreload:true);
+				currentOperation = new StoryPageLoadOperation(page, SharedFontCache, preload:true);
 			}
 
 			while(currentOperation.MoveNext())
