@@ -141,7 +141,7 @@ namespace StoryPlayer
             {
                 AssetBundle myLoadedAssetBundle;
                 // Another caller already registered this URL, so wait for its download to finish.
-                // If that download failed, LoadingAssetBundle stays true and this loop never ends.
+                // If that download failed, the entry is removed and its bundle stays null.
                 if (AssetBundleRefMap.ContainsKey(url))
                 {
                     assetBundleRef = AssetBundleRefMap[url];
@@ -151,6 +151,11 @@ namespace StoryPlayer
                     }
 
                     myLoadedAssetBundle = assetBundleRef.AssetBundle;
+                    if (myLoadedAssetBundle == null)
+                    {
+                        OnFailureCallback("Failed to load asset bundle " + url);
+                        yield break;
+                    }
                 }
                 else
                 {
@@ -169,6 +174,8 @@ namespace StoryPlayer
                         {
                             string reason = "Failed to load asset bundle " + url + " with error " + www.error;
                             StoryPlayerLogger.LogException(reason);
+                            AssetBundleRefMap.Remove(url);
+                            assetBundleRef.LoadingAssetBundle = false;
                             OnFailureCallback(reason);
                             yield break;
                         }
@@ -185,6 +192,8 @@ namespace StoryPlayer
                         {
                             string reason = "Failed to load asset bundle " + url + " with error " + www.error;
                             StoryPlayerLogger.LogException(reason);
+                            AssetBundleRefMap.Remove(url);
+                            assetBundleRef.LoadingAssetBundle = false;
                             OnFailureCallback(reason);
                             yield break;
                         }
