@@ -89,6 +89,9 @@ namespace StoryPlayerFlux
 
 		void OnEnable ()
 		{
+			if (!object.ReferenceEquals (_instance, this)) {
+				return;
+			}
 			FluxDispatcher.Instance.RegisterStore (this);
 			registered = true;
 		}
