@@ -119,6 +119,7 @@ namespace StoryPlayerFlux
 
 			if (storeWaitingToBeAdded != null) {
 				m_StoreList.Add (storeWaitingToBeAdded.StoreType, storeWaitingToBeAdded);
+				OnStoreRegistered(storeWaitingToBeAdded.StoreType);
 				storeWaitingToBeAdded = null;
 			}
 			if (storeWaitingToBeRemoved != null) {
