@@ -180,6 +180,9 @@ namespace Tests
                 player.WaitForPage(0);
                 Tap(NavButton(player, StoryActionType.GoToNextPage));
                 player.WaitForPage(1);
+                // Next came while page 0's loading screen still faded out: page 1's fades out over its second, not snapped away.
+                var loading = player.Renderer.LoadingRenderer.LoadingContainer.GetComponent<CanvasGroup>();
+                Assert.True(loading.gameObject.activeSelf && loading.alpha > 0.3f, "loading screen at " + loading.alpha);
                 Tap(NavButton(player, StoryActionType.GoToPreviousPage));
                 player.WaitForPage(0);
                 Tap(Element(player, 0));
