@@ -525,6 +525,13 @@ namespace Tests
                         UserInput.Frame();
                     player.WaitForPage(index);
                 };
+                // The device goes offline as the first page shows: the later pages' bundles fail to preload,
+                // and load when their pages open online.
+                for (var until = DateTime.Now.AddSeconds(20); DateTime.Now < until && player.Nav.CurrentState != StoryNavigationStore.State.Page;)
+                    UserInput.Frame();
+                Application.internetReachability = NetworkReachability.NotReachable;
+                EngineHost.Run(30);
+                Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
                 wait(0);
 
                 // The first page's element jumps to the page of id "end", whose previous button goes back a page
