@@ -275,6 +275,37 @@ namespace Tests
         }
 
         [Fact]
+        public void MemoryPairPowerTakenWhileTheLastPairMatchesStillEndsTheGame()
+        {
+            UnityMain.Run(() =>
+            {
+                var player = BuildScene();
+                player.PlayGame(StoryGameKind.Memory, "MemoryGame", "{\"CardImages\":[" + player.Image("cat") + "," + player.Image("dog") + "," + player.Image("cow") + "],\"CardBackImage\":" + player.Image("back") + "}");
+                var store = MemGameStore.Instance;
+                var board = UnityEngine.Object.FindObjectOfType<MemBoardRenderer>();
+                Assert.True(EngineHost.RunUntil(() => board.Ready, 600), "cards not dealt");
+                var cards = UnityEngine.Object.FindObjectsOfType<MemCard>().Where(c => c.gameObject.activeInHierarchy).ToList();
+                var matched = 0;
+                store.OnUnlockSuccess.AddListener(right => { if (right) matched++; });
+
+                // the reveal-pair power falls (as above) and is kept until the last pair is being matched: no card is face down then
+                MemGamePowerUp power = null;
+                Assert.True(EngineHost.RunUntil(() => { UnityEngine.Random.InitState(5); return (power = UnityEngine.Object.FindObjectOfType<MemGamePowerUp>()) != null; }, 600));
+                var pairs = cards.GroupBy(c => c.ID).Select(g => g.ToList()).ToList();
+                foreach (var pair in pairs)
+                {
+                    EngineHost.RunUntil(() => false, 30);
+                    Tap(pair[0]);
+                    Tap(pair[1]);
+                    if (pair == pairs.Last()) PointerInput.Tap(power.gameObject, UserInput.Frame);
+                    Assert.True(EngineHost.RunUntil(() => matched == pairs.IndexOf(pair) + 1, 300));
+                }
+                Assert.Equal(MiniGameState.Closed, store.GameState);
+                player.WaitForPage(1);
+            });
+        }
+
+        [Fact]
         public void BucketGoodCatchesScoreBadOnesCostAShieldProtectsTheTargetWins()
         {
             UnityMain.Run(() =>
