@@ -83,6 +83,9 @@ namespace Flux
 
 		private void OnEnable ()
 		{
+			if (!object.ReferenceEquals (_instance, this)) {
+				return;
+			}
 			// Registration is ignored if a store of the same type is already registered.
 			FluxDispatcher.Instance.RegisterStore (this);
 			registered = true;
