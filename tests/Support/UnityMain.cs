@@ -15,6 +15,7 @@ namespace Tests
     {
         static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         static readonly Thread thread;
+        static bool stuck;
 
         static UnityMain()
         {
@@ -70,6 +71,7 @@ namespace Tests
         /// <summary>Runs the body on the main thread after a fresh engine and data folder.</summary>
         public static void Run(Action body, bool fresh = true)
         {
+            if (stuck) throw new InvalidOperationException("an earlier test's body still holds the main thread");
             Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
@@ -90,7 +92,11 @@ namespace Tests
                     catch (Exception e) { error = e; }
                     finally { done.Set(); }
                 });
-                done.Wait();
+                if (!done.Wait(TimeSpan.FromMinutes(3)))
+                {
+                    stuck = true;
+                    throw new TimeoutException("the test's body did not end in 3 minutes");
+                }
             }
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
