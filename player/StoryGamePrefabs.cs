@@ -347,7 +347,9 @@ namespace PeldaNorPlayer
             var renderer = board.AddComponent<MemBoardRenderer>();
             var grid = Child(board.transform, "Grid");
             StartScenes.Set(renderer, "m_Root", grid.transform);
-            StartScenes.Set(renderer, "m_Grid", grid.AddComponent<GridLayoutGroup>());
+            var layout = grid.AddComponent<GridLayoutGroup>();
+            layout.constraint = GridLayoutGroup.Constraint.FixedRowCount; // the board sets the row count
+            StartScenes.Set(renderer, "m_Grid", layout);
             StartScenes.Set(renderer, "m_Blocker", Child(board.transform, "Blocker"));
             StartScenes.Set(renderer, "m_Recycler", Child(board.transform, "Recycler").transform);
             StartScenes.Set(renderer, "m_RecyclerPowers", Child(board.transform, "Recycler Powers").transform);
