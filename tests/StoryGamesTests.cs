@@ -443,6 +443,14 @@ namespace Tests
                 Assert.Equal(1, refused);
                 Assert.Equal(0, store.PuzzleScore);
                 Assert.True(OnBoardingControl.Instance.Showing);
+                // dropped clear of the board at the right edge: in the top quarter (the close button's corner) refused, lower down it stays
+                var camera = Camera.main;
+                DragPiece(pieces[0], camera.ScreenToWorldPoint(new Vector3(Screen.width - 100, Screen.height - 150, 8)));
+                Assert.Equal(2, refused);
+                var lower = camera.ScreenToWorldPoint(new Vector3(Screen.width - 100, Screen.height - 380, 8));
+                DragPiece(pieces[0], lower);
+                Assert.Equal(2, refused);
+                Assert.True(Vector2.Distance(lower, pieces[0].transform.position) < 0.1f);
                 foreach (var piece in pieces)
                     DragPiece(piece, piece.PuzzlePosition);
                 Assert.Equal(4, store.PuzzleScore);
