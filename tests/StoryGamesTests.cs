@@ -488,12 +488,25 @@ namespace Tests
                 Drag(corner, at(cells[3]));
                 Assert.Same(corner, at(cells[0]));
                 Assert.False(OnBoardingControl.Instance.Showing);
+                // a drag from beside the board onto the corner's neighbour moves nothing either
+                var camera = Camera.main;
+                var screen = camera.WorldToScreenPoint(cells[1]);
+                PointerInput.Drag(UnityEngine.Object.FindObjectOfType<SlidePuzzleInputManager>().gameObject, new Vector2(100, screen.y), screen, 4, UserInput.Frame);
+                EngineHost.RunUntil(() => false, 40);
+                Assert.Same(corner, at(cells[0]));
 
                 // a neighbour drag swaps the two
                 var right = at(cells[1]);
                 Drag(corner, right);
                 Assert.Same(corner, at(cells[1]));
                 Assert.Same(right, at(cells[0]));
+
+                // swapped back, and at once swiped again while the two still slide: that swipe moves nothing, both end on the grid
+                PointerInput.Drag(corner.gameObject, camera.WorldToScreenPoint(cells[1]), camera.WorldToScreenPoint(cells[0]), 1, UserInput.Frame);
+                PointerInput.Drag(right.gameObject, camera.WorldToScreenPoint(cells[0]), camera.WorldToScreenPoint(cells[1]), 1, UserInput.Frame);
+                EngineHost.RunUntil(() => false, 40);
+                Assert.True(pieces.All(p => cells.Any(c => Vector3.Distance(p.transform.position, c) < 0.1f)), "a piece off the grid");
+                Assert.Same(corner, at(cells[0]));
 
                 // solve: bring each cell's piece home, moving along x first, then y
                 var home = new System.Collections.Generic.Dictionary<SlidePuzzlePieceRenderer, Vector3>();
