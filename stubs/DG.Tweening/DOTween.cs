@@ -41,7 +41,7 @@ namespace DG.Tweening
             foreach (var t in tweens.ToArray())
             {
                 if (!t.active) continue;
-                if (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))
+                if (Matches(t, targetOrId))
                 {
                     KillTween(t, complete);
                     n++;
@@ -54,8 +54,13 @@ namespace DG.Tweening
         public static bool IsTweening(object targetOrId)
         {
             foreach (var t in tweens)
-                if (t.active && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))) return true;
+                if (t.active && Matches(t, targetOrId)) return true;
             return false;
+        }
+
+        static bool Matches(Tween t, object targetOrId)
+        {
+            return Equals(t.target, targetOrId) || Equals(t.id, targetOrId);
         }
 
         public static int KillAll(bool complete = false)
