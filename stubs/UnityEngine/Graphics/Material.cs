@@ -71,7 +71,7 @@ namespace UnityEngine
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { var v = m_Props.Has("_MainTex_ST_scale") ? m_Props.Get<Vector2>("_MainTex_ST_scale") : Vector2.one; return v; } set { m_Props.Set("_MainTex_ST_scale", value); } }
+        public Vector2 mainTextureScale { get { return m_Props.Has("_MainTex_ST_scale") ? m_Props.Get<Vector2>("_MainTex_ST_scale") : Vector2.one; } set { m_Props.Set("_MainTex_ST_scale", value); } }
 
         /// <summary>A property counts as present once set, and the colour and main texture every material has.</summary>
         public bool HasProperty(string name) { return m_Props.Has(name) || name == "_Color" || name == "_MainTex"; }

@@ -38,10 +38,9 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest, mat, -1); }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
         {
-            var target = dest;
-            if (target == null) return;
+            if (dest == null) return;
             if (source == null && mat != null) source = mat.mainTexture;
-            if (source != null) target.CopyScaledFrom(source);
+            if (source != null) dest.CopyScaledFrom(source);
             RenderTexture.active = dest;
         }
         public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { Blit(source, dest); }
