@@ -34,7 +34,7 @@ namespace UnityEngine
         public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
 
         /// <summary>Copies the source's pixels (scaled) into the destination; shaders are not run, so a material only tints by its colour when it has one set.</summary>
-        public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, (Material)null); }
+        public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, null); }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest, mat, -1); }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
         {

@@ -27,7 +27,7 @@ namespace UnityEngine
 
         internal virtual float EdgeRadius { get { return 0f; } }
 
-        internal Vector2 WorldPoint(Vector2 local) { return (Vector2)transform.TransformPoint((Vector3)(local + offset)); }
+        internal Vector2 WorldPoint(Vector2 local) { return transform.TransformPoint(local + offset); }
 
         public Bounds bounds
         {
