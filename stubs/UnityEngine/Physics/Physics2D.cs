@@ -80,7 +80,7 @@ namespace UnityEngine
             return sum.sqrMagnitude > 1e-6f && Vector2.Dot(sum, dir) < 0f ? sum.normalized : -dir;
         }
 
-        /// <summary>Marches along the ray in small steps and reports, per collider, the first point inside it.</summary>
+        /// <summary>Reports, per collider, where the ray first meets it (the origin when it starts inside); hits sorted by distance, then by depth.</summary>
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, float minDepth = -Mathf.Infinity, float maxDepth = Mathf.Infinity)
         {
             var hits = new List<RaycastHit2D>();
