@@ -96,8 +96,7 @@ namespace UnityEngine
 
         public static ResourceRequest LoadAsync(string path, Type type)
         {
-            var request = new ResourceRequest(Load(path, type));
-            return request;
+            return new ResourceRequest(Load(path, type));
         }
 
         public static void UnloadAsset(Object assetToUnload)
@@ -114,8 +113,7 @@ namespace UnityEngine
 
         static string Normalize(string path)
         {
-            path = path.Replace('\\', '/').Trim('/');
-            return path;
+            return path.Replace('\\', '/').Trim('/');
         }
 
         static IEnumerable<string> FindFiles(string key)
