@@ -43,7 +43,7 @@ namespace UnityEngine
         public string tag { get { return tagValue; } set { tagValue = value; } }
         public int layer { get; set; }
         public bool isStatic { get; set; }
-        public Scene scene { get { var root = transformComponent.root.gameObject; return root.sceneValue; } }
+        public Scene scene { get { return transformComponent.root.gameObject.sceneValue; } }
 
         internal void SetActiveSelfRaw(bool value) { activeSelfValue = value; }
 
