@@ -38,7 +38,6 @@ namespace UnityEngine
 
         static readonly Dictionary<int, Edge> s_Mouse = new Dictionary<int, Edge>();
         static readonly Dictionary<KeyCode, Edge> s_Keys = new Dictionary<KeyCode, Edge>();
-        static readonly Dictionary<string, Edge> s_Buttons = new Dictionary<string, Edge>();
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         static List<Touch> s_Touches = new List<Touch>();
         static Gyroscope s_Gyro = new Gyroscope();
@@ -94,7 +93,6 @@ namespace UnityEngine
         {
             s_Mouse.Clear();
             s_Keys.Clear();
-            s_Buttons.Clear();
             s_Axes.Clear();
             s_Touches.Clear();
             s_Gyro = new Gyroscope();
