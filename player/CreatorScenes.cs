@@ -29,7 +29,7 @@ namespace PeldaNorPlayer
             var gallery = new Gallery { Drawings = new List<Drawing>() };
             for (int i = 0; i < DrawingNames.Length; i++)
                 gallery.Drawings.Add(new Drawing { PrefabName = DrawingNames[i], StarsCost = DrawingStarsCost[i] });
-            ((ISerializationCallbackReceiver)gallery).OnAfterDeserialize();
+            gallery.OnAfterDeserialize();
 
             var storeGO = new GameObject("CreatorStore");
             storeGO.SetActive(false);

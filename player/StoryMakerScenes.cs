@@ -34,7 +34,7 @@ namespace PeldaNorPlayer
             foreach (var id in new[] { "Robot", "Teddy", "Rocket" })
                 surprises.Add(new StoryMakersLocalSurprise { ID = id, Image = Blank() });
             StartScenes.Set(database, "Surprises", surprises.ToArray());
-            ((ISerializationCallbackReceiver)database).OnAfterDeserialize();
+            database.OnAfterDeserialize();
             return database;
         }
 
