@@ -23,7 +23,7 @@ namespace PeldaNorPlayer
         {
             var video = ScriptableObject.CreateInstance<AppServiceInfo>();
             Set(video, "_ServiceType", AppServiceType.VideoService);
-            video._SceneName = "VideoService";
+            video._SceneName = VideoScenes.SceneName;
             video._BundleName = "";
             var services = ScriptableObject.CreateInstance<AppServiceDatabase>();
             Set(services, "_Database", new AppServiceDictionary { { AppServiceType.VideoService, video }, { AppServiceType.QRService, QRServiceInfo() } });
