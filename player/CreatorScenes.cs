@@ -24,7 +24,7 @@ namespace PeldaNorPlayer
         public const int PartsPerDrawing = 3;
 
         /// <summary>Adds the Creator's objects to the scene being set up.</summary>
-        public static void AddTo()
+        public static void AddToScene()
         {
             var gallery = new Gallery { Drawings = new List<Drawing>() };
             for (int i = 0; i < DrawingNames.Length; i++)

@@ -176,7 +176,7 @@ namespace PeldaNorPlayer
             go.SetActive(true);
             layers.SetActive(true);
             // The same content's Creator colouring book (ContentManager.OpenCreator's "Creator Bundle").
-            CreatorScenes.AddTo();
+            CreatorScenes.AddToScene();
             return container.transform;
         }
 
