@@ -76,7 +76,7 @@ namespace UnityEngine.UI
         {
             float hidden = Axis(HiddenSize(), axis);
             if (m_Content == null || hidden <= 0f) return axis == 0 ? 0f : 1f;
-            float pos = Axis(m_Content.anchoredPosition, axis) - Axis(m_ContentOrigin(), axis);
+            float pos = Axis(m_Content.anchoredPosition, axis) - Axis(ContentOrigin(), axis);
             return axis == 0 ? -pos / hidden : 1f - pos / hidden;
         }
 
@@ -86,7 +86,7 @@ namespace UnityEngine.UI
             float hidden = Axis(HiddenSize(), axis);
             float offset = axis == 0 ? -value * hidden : (1f - value) * hidden;
             var p = m_Content.anchoredPosition;
-            float target = Axis(m_ContentOrigin(), axis) + offset;
+            float target = Axis(ContentOrigin(), axis) + offset;
             if (Mathf.Abs(Axis(p, axis) - target) > 0.0001f)
             {
                 if (axis == 0) { p.x = target; m_Velocity.x = 0; } else { p.y = target; m_Velocity.y = 0; }
@@ -99,7 +99,7 @@ namespace UnityEngine.UI
 
         Vector2 m_Origin;
         bool m_HasOrigin;
-        Vector2 m_ContentOrigin()
+        Vector2 ContentOrigin()
         {
             if (!m_HasOrigin && m_Content != null) { m_Origin = m_Content.anchoredPosition; m_HasOrigin = true; }
             return m_Origin;
@@ -116,7 +116,7 @@ namespace UnityEngine.UI
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null) return;
-            m_ContentOrigin();
+            ContentOrigin();
             m_PointerStartLocalCursor = eventData.position;
             m_ContentStartPosition = m_Content.anchoredPosition;
             m_Dragging = true;
@@ -138,7 +138,7 @@ namespace UnityEngine.UI
         public virtual void OnScroll(PointerEventData data)
         {
             if (!IsActive() || m_Content == null) return;
-            m_ContentOrigin();
+            ContentOrigin();
             var delta = data.scrollDelta;
             delta.y *= -1;
             if (m_Vertical && !m_Horizontal) { if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) delta.y = delta.x; delta.x = 0; }
@@ -160,7 +160,7 @@ namespace UnityEngine.UI
 
         Vector2 Clamp(Vector2 position)
         {
-            var origin = m_ContentOrigin();
+            var origin = ContentOrigin();
             var hidden = HiddenSize();
             position.x = Mathf.Clamp(position.x, origin.x - hidden.x, origin.x);
             position.y = Mathf.Clamp(position.y, origin.y, origin.y + hidden.y);
@@ -205,7 +205,7 @@ namespace UnityEngine.UI
         protected override void OnEnable()
         {
             base.OnEnable();
-            if (m_Content != null) { m_ContentOrigin(); m_PrevPosition = m_Content.anchoredPosition; }
+            if (m_Content != null) { ContentOrigin(); m_PrevPosition = m_Content.anchoredPosition; }
         }
 
         protected override void OnDisable()
