@@ -86,11 +86,7 @@ namespace UnityEngine.UI
 
         public float value
         {
-            get
-            {
-                float v = m_Value;
-                return v;
-            }
+            get { return m_Value; }
             set { Set(value, true); }
         }
 
