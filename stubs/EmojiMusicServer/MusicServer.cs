@@ -25,7 +25,7 @@ namespace EmojiMusicServer
         public const int TooManyAttempts = 492;
 
         readonly object m_Lock = new object();
-        readonly string m_Data;
+        readonly string m_DataFolder;
         readonly JsonObject m_Accounts;
         readonly JsonObject m_Codes;
         readonly HashSet<string> m_Tokens = new HashSet<string>();
@@ -49,7 +49,7 @@ namespace EmojiMusicServer
 
         public MusicServer(string dataFolder)
         {
-            m_Data = dataFolder;
+            m_DataFolder = dataFolder;
             m_Accounts = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(dataFolder, "accounts.json")));
             m_Codes = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(dataFolder, "codes.json")));
         }
@@ -152,7 +152,7 @@ namespace EmojiMusicServer
         static Reply Error(int code, string message) { return new Reply(code, new JsonObject { ["error"] = message }.ToJsonString()); }
         static Reply Json(JsonNode node) { return new Reply(200, node.ToJsonString()); }
         static JsonObject Result(JsonNode result) { return new JsonObject { ["result"] = result }; }
-        JsonNode Data(string file) { return JsonNode.Parse(File.ReadAllText(Path.Combine(m_Data, file)).Replace("{SERVER}", BaseUrl)); }
+        JsonNode Data(string file) { return JsonNode.Parse(File.ReadAllText(Path.Combine(m_DataFolder, file)).Replace("{SERVER}", BaseUrl)); }
         static JsonObject Body(string body) { return string.IsNullOrWhiteSpace(body) ? new JsonObject() : (JsonNode.Parse(body) as JsonObject ?? new JsonObject()); }
 
         Reply Handle(HttpListenerRequest request, string body)
@@ -169,12 +169,12 @@ namespace EmojiMusicServer
             // Art and audio addresses are the ones the replies hand out: open to a plain GET. An audio
             // address streams the track to a signed-in player; a plain GET (the offline download) gets the
             // track as the app keeps it offline: encrypted (data/silence.track, made by the app's AesEncryptor).
-            if (path.StartsWith("/images/")) return new Reply(File.ReadAllBytes(Path.Combine(m_Data, "cover.png")), "image/png");
+            if (path.StartsWith("/images/")) return new Reply(File.ReadAllBytes(Path.Combine(m_DataFolder, "cover.png")), "image/png");
             if (method == "GET" && path.StartsWith("/audio/"))
             {
                 string bearer = request.Headers["authorization"] ?? "";
                 bool stream = bearer.StartsWith("Bearer ") && m_Tokens.Contains(bearer.Substring(7));
-                return new Reply(File.ReadAllBytes(Path.Combine(m_Data, stream ? "silence.wav" : "silence.track")), "audio/mpeg");
+                return new Reply(File.ReadAllBytes(Path.Combine(m_DataFolder, stream ? "silence.wav" : "silence.track")), "audio/mpeg");
             }
             if (request.Headers["api-key"] != (string)m_Accounts["api_key"]) return Error(403, "invalid_api_key");
 
