@@ -48,7 +48,7 @@ namespace TMPro
         public float alpha { get { return color.a; } set { var c = color; c.a = value; color = c; } }
 
         public float preferredWidth { get { return (m_text ?? "").Length * m_fontSize * 0.5f; } }
-        public float preferredHeight { get { return (1 + (m_text ?? "").Split('\n').Length - 1) * m_fontSize * 1.2f; } }
+        public float preferredHeight { get { return (m_text ?? "").Split('\n').Length * m_fontSize * 1.2f; } }
 
         public void SetText(string sourceText) { text = sourceText; }
         public void SetText(string sourceText, bool syncTextInputBox) { text = sourceText; }
