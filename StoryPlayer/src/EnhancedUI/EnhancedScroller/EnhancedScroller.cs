@@ -216,9 +216,9 @@ namespace StoryPlayer.EnhancedUI.EnhancedScroller
 				_cellSizes.Add(size);
 				offset += size + spacing;
 			}
-			var size2 = _container.sizeDelta;
-			if (scrollDirection == ScrollDirectionEnum.Vertical) size2.y = TotalSize; else size2.x = TotalSize;
-			_container.sizeDelta = size2;
+			var containerSize = _container.sizeDelta;
+			if (scrollDirection == ScrollDirectionEnum.Vertical) containerSize.y = TotalSize; else containerSize.x = TotalSize;
+			_container.sizeDelta = containerSize;
 
 			float start = loop && _numberOfData > 0 ? _cellOffsets[_numberOfData] - PaddingStart : 0f;
 			_scrollPosition = -1f;
