@@ -463,8 +463,7 @@ namespace StoryPlayer.EnhancedUI.EnhancedScroller
 			RefreshVisibleCells();
 			if (changed && scrollerScrolled != null)
 			{
-				var val = _scrollRect != null ? _scrollRect.normalizedPosition : Vector2.zero;
-				scrollerScrolled(this, val, _scrollPosition);
+				scrollerScrolled(this, _scrollRect != null ? _scrollRect.normalizedPosition : Vector2.zero, _scrollPosition);
 			}
 		}
 
