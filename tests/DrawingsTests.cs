@@ -125,11 +125,11 @@ namespace Tests
             public Host(Dictionary<string, GameObject> resources = null)
             {
                 MKInterfaceTester.Instance.Initialize();
-                var i = MKExternalInterface.Instance;
-                i.TrackAnalyticsEvent = (category, action, label, value) => Analytics.Add(category + "/" + action + "/" + label);
-                i.CloseExternalApp = () => Closed++;
-                i.SaveDrawing = (category, path, token) => Saved.Add(path);
-                i.LoadResource = name => resources != null && resources.ContainsKey(name) ? resources[name] : null;
+                var bridge = MKExternalInterface.Instance;
+                bridge.TrackAnalyticsEvent = (category, action, label, value) => Analytics.Add(category + "/" + action + "/" + label);
+                bridge.CloseExternalApp = () => Closed++;
+                bridge.SaveDrawing = (category, path, token) => Saved.Add(path);
+                bridge.LoadResource = name => resources != null && resources.ContainsKey(name) ? resources[name] : null;
             }
         }
 

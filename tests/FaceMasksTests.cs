@@ -34,22 +34,22 @@ namespace Tests
             public Host()
             {
                 PeldaNor.MKInterfaceTester.Instance.Initialize();
-                var i = MKExternalInterface.Instance;
-                i.GetStars = () => Stars;
-                i.UseStarsAvatar = (amount, pos, reason, caller, done) => { Stars -= amount; done(); };
-                i.PingAvatarStars = () => Pings++;
-                i.IsAvatarShowing = () => AvatarShowing;
-                i.OpenAvatar = (onShow, caller, layer, orientation) => AvatarShowing = true;
-                i.CloseAvatar = () => AvatarShowing = false;
-                i.CloseAndUnloadAvatar = () => AvatarShowing = false;
-                i.OpenQRService = (onExit, onCode, orientation) => Scanned = onCode;
-                i.CloseExternalApp = () => Closed = true;
-                i.GetAppContext = () => new MKAppContextData
+                var bridge = MKExternalInterface.Instance;
+                bridge.GetStars = () => Stars;
+                bridge.UseStarsAvatar = (amount, pos, reason, caller, done) => { Stars -= amount; done(); };
+                bridge.PingAvatarStars = () => Pings++;
+                bridge.IsAvatarShowing = () => AvatarShowing;
+                bridge.OpenAvatar = (onShow, caller, layer, orientation) => AvatarShowing = true;
+                bridge.CloseAvatar = () => AvatarShowing = false;
+                bridge.CloseAndUnloadAvatar = () => AvatarShowing = false;
+                bridge.OpenQRService = (onExit, onCode, orientation) => Scanned = onCode;
+                bridge.CloseExternalApp = () => Closed = true;
+                bridge.GetAppContext = () => new MKAppContextData
                 {
                     ChildID = ChildID, LanguageCode = Language, CountryCode = Country, ScannedQRCode = ScannedQRCode,
                     ContentSavePath = Application.persistentDataPath + "/ContentManager/Ralvovik/"
                 };
-                i.OpenScene = (name, onFinish, hide) =>
+                bridge.OpenScene = (name, onFinish, hide) =>
                 {
                     Action<UScene, LoadSceneMode> loaded = null;
                     loaded = (s, m) => { SceneManager.sceneLoaded -= loaded; if (onFinish != null) onFinish(); };

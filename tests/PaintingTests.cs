@@ -31,22 +31,22 @@ namespace Tests
             public Host(int child = 1, object payload = null)
             {
                 MKInterfaceTester.Instance.Initialize();
-                var i = MKExternalInterface.Instance;
-                Context = i.GetAppContext();
+                var bridge = MKExternalInterface.Instance;
+                Context = bridge.GetAppContext();
                 Context.ChildID = child;
                 Context.Payload = payload;
-                i.GetAppContext = () => Context;
-                i.TrackAnalyticsEvent = (category, action, label, value) => { };
-                i.CloseExternalApp = () => Closed++;
-                i.OpenDrawingMode = (category, path) => Opened.Add(category + ":" + path);
-                i.LoadResource = name => null;
+                bridge.GetAppContext = () => Context;
+                bridge.TrackAnalyticsEvent = (category, action, label, value) => { };
+                bridge.CloseExternalApp = () => Closed++;
+                bridge.OpenDrawingMode = (category, path) => Opened.Add(category + ":" + path);
+                bridge.LoadResource = name => null;
 
                 // The host's own drawing handlers, as ContentManager wires them, for its current child.
                 var go = new GameObject("ContentManager");
                 go.SetActive(false);
                 var content = go.AddComponent<ContentManager>();
-                i.SaveDrawing = (MK_EI_SaveDrawing)Delegate.CreateDelegate(typeof(MK_EI_SaveDrawing), content, "SaveChildDrawing");
-                i.GetDrawings = (MK_EI_GetDrawings)Delegate.CreateDelegate(typeof(MK_EI_GetDrawings), content, "GetChildDrawings");
+                bridge.SaveDrawing = (MK_EI_SaveDrawing)Delegate.CreateDelegate(typeof(MK_EI_SaveDrawing), content, "SaveChildDrawing");
+                bridge.GetDrawings = (MK_EI_GetDrawings)Delegate.CreateDelegate(typeof(MK_EI_GetDrawings), content, "GetChildDrawings");
             }
 
             public List<string> Drawings(DrawingCategory category) { return MKExternalInterface.Instance.GetDrawings(category); }
