@@ -26,7 +26,7 @@ namespace Tests
             public int stars = 500;
             public bool closed;
             public readonly List<IFluxEvent> seen = new List<IFluxEvent>();
-            public EmojiMusicScene v;
+            public EmojiMusicScene view;
             public void Refresh(IFluxEvent e) { if (e != null) seen.Add(e); }
 
             public EmojiMusic_DataManager Data { get { return EmojiMusic_DataManager.instance; } }
@@ -56,7 +56,7 @@ namespace Tests
             EmojiMusicScenes.Register();
             SceneManager.LoadScene(EmojiMusicScenes.EntryScene);
             EngineHost.Step();
-            s.v = EmojiMusicScenes.Last;
+            s.view = EmojiMusicScenes.Last;
             s.Store.RegisterObserver(s);
             return s;
         }
@@ -87,14 +87,14 @@ namespace Tests
 
         static void ShowsMessage(Scene s, string title)
         {
-            Until(() => s.v.Box.Active);
-            Assert.Equal(title, s.v.Box.TextTitle.text);
+            Until(() => s.view.Box.Active);
+            Assert.Equal(title, s.view.Box.TextTitle.text);
             UserInput.Tap("Box/OK");
         }
 
         static void MenuReady(Scene s)
         {
-            Until(() => s.v.Menu.activeSelf && s.v.Main.scroller.transform.GetChild(0).childCount >= 10);
+            Until(() => s.view.Menu.activeSelf && s.view.Main.scroller.transform.GetChild(0).childCount >= 10);
         }
 
         /// <summary>A tap through the pointer, two frames: the one-second tracks leave no time for the player's idle wait.</summary>
@@ -113,7 +113,7 @@ namespace Tests
         static void OpenUnlockPanel(Scene s)
         {
             OpenFirstAlbum();
-            Until(() => s.v.Unlock.gameObject.activeSelf);
+            Until(() => s.view.Unlock.gameObject.activeSelf);
         }
 
         [Fact]
@@ -125,7 +125,7 @@ namespace Tests
                 {
                     Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
                     ContentFromHub.Open(PeldaNor.ContentType.EmojiMusic, 201, "emojimusic", EmojiMusicScenes.EntryScene, EmojiMusicScenes.Register);
-                    var s = new Scene { server = server, v = EmojiMusicScenes.Last };
+                    var s = new Scene { server = server, view = EmojiMusicScenes.Last };
                     MenuReady(s);
                     Assert.Contains("POST /auth/login", server.Received);
                 }
@@ -140,7 +140,7 @@ namespace Tests
                 var s = Load(saved: Saved(("4999", "Gone #09", null), ("5002", "Dance Party #02", DateTime.UtcNow.AddHours(-1))));
                 using (s.server)
                 {
-                    Until(() => s.v.Menu.activeSelf && s.Playlist("5002").tracks.Count == 3);
+                    Until(() => s.view.Menu.activeSelf && s.Playlist("5002").tracks.Count == 3);
                     Assert.Equal(new[] { "5001", "5002", "5003" }, s.Data.data.playlists.Select(p => p.tracklistID));
                     Assert.Equal(new[] { 1, 2, 3 }, s.Data.data.playlists.Select(p => p.symerexIndex));
                     Assert.True(s.Playlist("5002").IsUnlocked());
@@ -149,7 +149,7 @@ namespace Tests
                     Until(() => s.server.Received.Contains("GET /internal/users/42/playlists"));
                     var file = TaltaZo.MyJSON.LoadInfoBytes<EmojiMusic_PersistentData>(s.SavePath + "data_42_GB_en");
                     Assert.Equal(3, file.playlists.Count);
-                    Until(() => s.v.Main.scroller.transform.GetChild(0).childCount >= 10);
+                    Until(() => s.view.Main.scroller.transform.GetChild(0).childCount >= 10);
                 }
             });
         }
@@ -160,9 +160,9 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 var s = Load(serverRunning: false);
-                Until(() => s.v.Box.Active);
-                Assert.Equal(ErrorMessages.TITLE_FIRST_TIME, s.v.Box.TextTitle.text);
-                Assert.False(s.v.Menu.activeSelf);
+                Until(() => s.view.Box.Active);
+                Assert.Equal(ErrorMessages.TITLE_FIRST_TIME, s.view.Box.TextTitle.text);
+                Assert.False(s.view.Menu.activeSelf);
                 Assert.False(s.closed);
                 UserInput.Tap("Box/OK");
                 Assert.True(s.closed);
@@ -190,7 +190,7 @@ namespace Tests
 
                     s.stars = 19;
                     UserInput.Tap("Unlock/Stars");
-                    Assert.Equal(UnlockScreenController.ERROR_STARS, s.v.Unlock.text_Error.text);
+                    Assert.Equal(UnlockScreenController.ERROR_STARS, s.view.Unlock.text_Error.text);
                     Assert.Equal(19, s.stars);
                     Assert.False(s.Playlist("5001").IsUnlocked());
 
@@ -198,8 +198,8 @@ namespace Tests
                     UserInput.Tap("Unlock/Stars");
                     Assert.Equal(5, s.stars);
                     Assert.True(s.Playlist("5001").IsUnlocked());
-                    Assert.True(s.v.UnlockSuccess.activeSelf);
-                    Assert.False(s.v.Unlock.gameObject.activeSelf);
+                    Assert.True(s.view.UnlockSuccess.activeSelf);
+                    Assert.False(s.view.Unlock.gameObject.activeSelf);
                     Until(() => s.server.Received.Contains("POST /internal/users/playlists") && s.Playlist("5001").tracks.Count == 3);
                 }
             });
@@ -219,7 +219,7 @@ namespace Tests
 
                     enter("wrong-1");
                     ShowsMessage(s, ErrorMessages.TITLE_UNLOCK_INVALID);
-                    Assert.Equal(UnlockScreenController.ERROR_CODE, s.v.Unlock.text_Error.text);
+                    Assert.Equal(UnlockScreenController.ERROR_CODE, s.view.Unlock.text_Error.text);
 
                     enter("emcode-5003");
                     Until(() => s.Playlist("5003").IsUnlocked());
@@ -252,10 +252,10 @@ namespace Tests
                     var playlist = s.Playlist("5001");
                     Assert.True(playlist.IsUnlocked());
                     Press(FirstCard);
-                    Until(() => s.v.MenuTimer.text_seconds.text != "" && int.Parse(s.v.MenuTimer.text_seconds.text) <= 2);
-                    Assert.Equal("00", s.v.MenuTimer.text_days.text);
+                    Until(() => s.view.MenuTimer.text_seconds.text != "" && int.Parse(s.view.MenuTimer.text_seconds.text) <= 2);
+                    Assert.Equal("00", s.view.MenuTimer.text_days.text);
 
-                    Until(() => !playlist.IsUnlocked() && !s.v.Main.GetComponentsInChildren<PlaylistCardElem>().Any(c => c.index == 0 && c.GetComponent<Animator>().GetBool("Unlocked")), 10);
+                    Until(() => !playlist.IsUnlocked() && !s.view.Main.GetComponentsInChildren<PlaylistCardElem>().Any(c => c.index == 0 && c.GetComponent<Animator>().GetBool("Unlocked")), 10);
                 }
             });
         }
@@ -272,8 +272,8 @@ namespace Tests
                     Until(() => s.Playlist("5001").tracks.Count == 3);
                     OpenFirstAlbum();
                     var player = EmojiMusic_Player.instance;
-                    Until(() => s.v.Player.activeSelf && player.IsPlaying());
-                    Assert.False(s.v.Menu.activeSelf);
+                    Until(() => s.view.Player.activeSelf && player.IsPlaying());
+                    Assert.False(s.view.Menu.activeSelf);
                     var first = s.Playlist("5001").tracks[0];
                     Until(() => first.IsAvailableOffline());
                     byte[] wav = File.ReadAllBytes(Path.Combine(MusicServer.DefaultDataFolder(EngineHost.ProjectRoot), "silence.wav"));
@@ -323,7 +323,7 @@ namespace Tests
                     Until(() => s.Playlist("5001").tracks.Count == 3);
                     OpenFirstAlbum();
                     var player = EmojiMusic_Player.instance;
-                    Until(() => s.v.Player.activeSelf && player.IsPlaying());
+                    Until(() => s.view.Player.activeSelf && player.IsPlaying());
                     Press("Player/Download");
                     Until(() => s.Data.IsPlaylistOffline(0) && s.server.Received.Count(r => r.StartsWith("GET /audio/")) >= 4);
                     EngineHost.Run(10);
@@ -396,7 +396,7 @@ namespace Tests
                 s = Load(qr: "EMQR1001");
                 using (s.server)
                 {
-                    Until(() => s.v.Menu.activeSelf);
+                    Until(() => s.view.Menu.activeSelf);
                     ShowsMessage(s, ErrorMessages.TITLE_UNLOCK_USED);
                     Assert.Single(s.Data.GetUnLockedPlaylists());
                 }
@@ -416,9 +416,9 @@ namespace Tests
                     var s = Load(qr: "EMQR2003");
                     using (s.server)
                     {
-                        Until(() => s.v.Menu.activeSelf && s.v.Unlock.gameObject.activeSelf && s.v.Unlock.text_Name.text != "");
+                        Until(() => s.view.Menu.activeSelf && s.view.Unlock.gameObject.activeSelf && s.view.Unlock.text_Name.text != "");
                         Assert.Contains("GET /internal/qrcode/EMQR2003/GB_en", s.server.Received);
-                        Assert.Equal("Happy Days #01", s.v.Unlock.text_Name.text);
+                        Assert.Equal("Happy Days #01", s.view.Unlock.text_Name.text);
                         Assert.Equal(s.Playlist("5001"), s.Store.currentPlaylist);
                         UserInput.Tap("Menu/Close");
                     }

@@ -112,7 +112,7 @@ namespace Tests
         class EmojiScene
         {
             public EmojiStore Store;
-            public EmojiScenes.EmojiView V;
+            public EmojiScenes.EmojiView View;
             public EmojiScriptable Happy, Robot, Alien;
             public string Card(EmojiScriptable e) { return "Cell " + Store.EmojiDatabase.database.IndexOf(e) + "/Button"; }
             public EmojiScriptable Get(string name) { return Store.EmojiDatabase.database.First(e => e.name == name); }
@@ -124,13 +124,13 @@ namespace Tests
             EmojiScenes.Register();
             SceneManager.LoadScene(EmojiScenes.EmojiScene);
             EngineHost.Step();
-            var s = new EmojiScene { Store = EmojiStore.Instance, V = EmojiScenes.LastEmoji };
+            var s = new EmojiScene { Store = EmojiStore.Instance, View = EmojiScenes.LastEmoji };
             s.Store.RegisterObserver(host);
             s.Happy = s.Get("Happy"); s.Robot = s.Get("Robot"); s.Alien = s.Get("Alien");
             return s;
         }
 
-        static EmojiBaseMask WornMask(EmojiScene s) { return s.V.Spawn.GetComponentInChildren<EmojiBaseMask>(); }
+        static EmojiBaseMask WornMask(EmojiScene s) { return s.View.Spawn.GetComponentInChildren<EmojiBaseMask>(); }
 
         [Fact]
         public void EmojiACardSelectsItsMaskAndTheTrackerDrivesItsPrefab()
@@ -142,23 +142,23 @@ namespace Tests
                 var s = OpenEmoji(host);
                 Assert.Equal(EmojiMenuState.MainView, s.Store.State);
                 Assert.IsType<SelfieEffectHappy>(WornMask(s));
-                Assert.Equal(3, s.V.Scroller.GetActiveCells().Count);
+                Assert.Equal(3, s.View.Scroller.GetActiveCells().Count);
 
                 UserInput.Tap(s.Card(s.Robot));
                 Assert.Same(s.Robot, s.Store.SelectedEmoji);
                 var mask = WornMask(s);
                 Assert.IsType<SelfieEffectRobot>(mask);
-                Assert.Single(s.V.Spawn.GetComponentsInChildren<EmojiBaseMask>());
+                Assert.Single(s.View.Spawn.GetComponentsInChildren<EmojiBaseMask>());
                 var binding = GameObject.Find("Bindings Container").GetComponents<ActionUnitBinding>().Last();
                 Assert.Equal("au_lower_lip_drop", binding.ActionUnitName);
                 Assert.Same(mask.GetComponentInChildren<SkinnedMeshRenderer>(), binding.Targets[0].Renderer);
-                Assert.True(s.V.Tracker.CurrentTracker.IsTracking);
+                Assert.True(s.View.Tracker.CurrentTracker.IsTracking);
 
                 UserInput.Tap(s.Card(s.Alien));
                 Assert.Equal(EmojiMenuState.UnlockView, s.Store.State);
                 Assert.Same(s.Alien, s.Store.ToUnlock);
-                Assert.False(s.V.Main.Root.activeSelf);
-                Assert.False(s.V.Tracker.CurrentTracker.IsTracking);
+                Assert.False(s.View.Main.Root.activeSelf);
+                Assert.False(s.View.Tracker.CurrentTracker.IsTracking);
             });
         }
 
@@ -199,7 +199,7 @@ namespace Tests
                 var host = new Host();
                 var s = OpenEmoji(host);
                 UserInput.Tap("MainRoot/QR");
-                Assert.False(s.V.Tracker.CurrentTracker.IsTracking);
+                Assert.False(s.View.Tracker.CurrentTracker.IsTracking);
                 host.Scanned("EMOJI-ROBOT");
                 EngineHost.Step();
 
@@ -218,10 +218,10 @@ namespace Tests
                 var host = new Host { ScannedQRCode = "EMOJI-ROBOT" };
                 var s = OpenEmoji(host);
                 Assert.Equal(EmojiMenuState.CelebrationView, s.Store.State);
-                Assert.True(s.V.Celebration.Root.activeSelf);
+                Assert.True(s.View.Celebration.Root.activeSelf);
                 Seconds(10.5f);
 
-                Assert.False(s.V.Celebration.Root.activeSelf);
+                Assert.False(s.View.Celebration.Root.activeSelf);
                 Assert.Equal(EmojiMenuState.MainView, s.Store.State);
                 Assert.Same(s.Robot, s.Store.SelectedEmoji);
                 Assert.IsType<SelfieEffectRobot>(WornMask(s));
@@ -238,8 +238,8 @@ namespace Tests
                 var s = OpenEmoji(host);
                 UserInput.Tap("MainRoot/Photo");
                 Assert.Equal(EmojiMenuState.PhotoView, s.Store.State);
-                Assert.True(s.V.Photo.Root.activeSelf);
-                var photo = (Image)typeof(PhotoRenderer).GetField("_PhotoImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.V.Photo);
+                Assert.True(s.View.Photo.Root.activeSelf);
+                var photo = (Image)typeof(PhotoRenderer).GetField("_PhotoImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.View.Photo);
                 Assert.Equal(Screen.width, photo.sprite.texture.width);
 
                 UserInput.Tap("Photo/Save");
@@ -248,7 +248,7 @@ namespace Tests
 
                 UserInput.Tap("Photo/Back");
                 Assert.Equal(EmojiMenuState.MainView, s.Store.State);
-                Assert.False(s.V.Photo.Root.activeSelf);
+                Assert.False(s.View.Photo.Root.activeSelf);
             });
         }
 
@@ -305,7 +305,7 @@ namespace Tests
         class RalvovikScene
         {
             public RalvovikStore Store;
-            public EmojiScenes.RalvovikView V;
+            public EmojiScenes.RalvovikView View;
             public RalvovikScriptable this[RalvovikProfession p] { get { return Store.RalvovikDatabase.Database[p]; } }
             public void Click(RalvovikProfession p) { UserInput.Tap("SelectionRoot/" + p + " Button"); }
         }
@@ -316,12 +316,12 @@ namespace Tests
             EmojiScenes.Register();
             SceneManager.LoadScene(EmojiScenes.RalvovikScene);
             EngineHost.Step();
-            var s = new RalvovikScene { Store = RalvovikStore.Instance, V = EmojiScenes.LastRalvovik };
+            var s = new RalvovikScene { Store = RalvovikStore.Instance, View = EmojiScenes.LastRalvovik };
             s.Store.RegisterObserver(host);
             return s;
         }
 
-        static RalvovikBaseMask WornCareer(RalvovikScene s) { return s.V.Spawn.GetComponentInChildren<RalvovikBaseMask>(); }
+        static RalvovikBaseMask WornCareer(RalvovikScene s) { return s.View.Spawn.GetComponentInChildren<RalvovikBaseMask>(); }
 
         [Fact]
         public void RalvovikPickingAProfessionPutsOnItsMask()
@@ -331,16 +331,16 @@ namespace Tests
                 var host = new Host();
                 var s = OpenRalvovik(host);
                 Assert.Equal(RalvovikMenuState.SelectionView, s.Store.ScreenState);
-                Assert.True(s.V.Selection.activeSelf);
+                Assert.True(s.View.Selection.activeSelf);
 
                 s.Click(RalvovikProfession.Veterinary);
                 Assert.Equal(RalvovikMenuState.MainView, s.Store.ScreenState);
                 Assert.Same(s[RalvovikProfession.Veterinary], s.Store.SelectedMask);
-                Assert.False(s.V.Selection.activeSelf);
-                Assert.True(s.V.Main.Root.activeSelf);
-                Assert.False(s.V.Main.TimerGameObject.activeSelf);
+                Assert.False(s.View.Selection.activeSelf);
+                Assert.True(s.View.Main.Root.activeSelf);
+                Assert.False(s.View.Main.TimerGameObject.activeSelf);
                 Assert.NotNull(WornCareer(s));
-                Assert.True(s.V.Tracker.CurrentTracker.IsTracking);
+                Assert.True(s.View.Tracker.CurrentTracker.IsTracking);
             });
         }
 
@@ -353,7 +353,7 @@ namespace Tests
                 var s = OpenRalvovik(host);
                 s.Click(RalvovikProfession.Baker);
                 Assert.Equal(RalvovikMenuState.MainView, s.Store.ScreenState);
-                Assert.True(s.V.Main.TimerGameObject.activeSelf);
+                Assert.True(s.View.Main.TimerGameObject.activeSelf);
                 Assert.Equal(60f, s.Store.TrialTime);
 
                 Seconds(57f);
@@ -365,8 +365,8 @@ namespace Tests
                 Assert.True(s[RalvovikProfession.Baker].TrialOver);
                 Assert.Same(s[RalvovikProfession.Baker], s.Store.ToUnlock);
                 Assert.Null(WornCareer(s));
-                Assert.True(s.V.Unlock.Root.activeSelf);
-                Assert.False(s.V.Main.Root.activeSelf);
+                Assert.True(s.View.Unlock.Root.activeSelf);
+                Assert.False(s.View.Main.Root.activeSelf);
             });
         }
 
@@ -397,7 +397,7 @@ namespace Tests
                 Assert.Equal(RalvovikMenuState.SelectionView, s.Store.ScreenState);
                 s.Click(RalvovikProfession.Baker);
                 Assert.Equal(RalvovikMenuState.MainView, s.Store.ScreenState);
-                Assert.False(s.V.Main.TimerGameObject.activeSelf);
+                Assert.False(s.View.Main.TimerGameObject.activeSelf);
             });
         }
 
@@ -435,9 +435,9 @@ namespace Tests
                 Assert.NotNull(s.Store.GetFontByCode());
                 s.Click(RalvovikProfession.Veterinary);
                 UserInput.Tap("MainRoot/FunFact");
-                Assert.Equal("VetFact(Clone)", s.V.Main.FactRoot.transform.GetChild(0).name);
+                Assert.Equal("VetFact(Clone)", s.View.Main.FactRoot.transform.GetChild(0).name);
                 UserInput.Tap("MainRoot/Facts");
-                Assert.False(s.V.Main.FactRoot.activeSelf);
+                Assert.False(s.View.Main.FactRoot.activeSelf);
 
                 host.Language = "fr";
                 s.Store.Dispose();
@@ -461,7 +461,7 @@ namespace Tests
                 UserInput.Tap("MainRoot/Photo");
                 Assert.Equal(RalvovikMenuState.PhotoView, s.Store.ScreenState);
                 Assert.NotNull(WornCareer(s));
-                var photo = (Image)typeof(RalvovikPhotoRenderer).GetField("_PhotoImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.V.Photo);
+                var photo = (Image)typeof(RalvovikPhotoRenderer).GetField("_PhotoImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.View.Photo);
                 Assert.NotNull(photo.sprite);
 
                 UserInput.Tap("PhotoRoot/Save");
@@ -509,11 +509,11 @@ namespace Tests
                 var errors = UnityMain.Exceptions(() =>
                 {
                     s.Click(RalvovikProfession.Baker);
-                    Assert.True(s.V.Main.OpenMouthTitle.activeSelf);
+                    Assert.True(s.View.Main.OpenMouthTitle.activeSelf);
                     Seconds(3f);
                 });
                 Assert.Empty(errors);
-                var tracker = s.V.Tracker.CurrentTracker;
+                var tracker = s.View.Tracker.CurrentTracker;
                 Assert.IsType<VisageTrackerAndroid>(tracker);
                 Assert.Equal(0, tracker.TrackerStatus);
                 Assert.Equal(0f, tracker.GetActionUnit("au_lower_lip_drop").Value);
