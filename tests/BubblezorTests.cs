@@ -162,7 +162,7 @@ namespace Tests
             return layout;
         }
 
-        static Color C(int id) { return BubblezorScenes.Colors[id - 1]; }
+        static Color ColorOf(int id) { return BubblezorScenes.Colors[id - 1]; }
 
         static Vector3 WorldOf(int q, int r) { return ((MonoBehaviour)At(q, r)).transform.position; }
 
@@ -195,7 +195,7 @@ namespace Tests
                         Assert.NotNull(item);
                         Assert.Equal(cell.Restriction, item.Type);
                         if (item is ColoredBubble)
-                            Assert.Equal(C(cell.RestrictionColorID), ((ColoredBubble)item).Color);
+                            Assert.Equal(ColorOf(cell.RestrictionColorID), ((ColoredBubble)item).Color);
                         var pos = HexLayout.HexToPixel(board.Layout, item.Hex);
                         Assert.Equal(pos, ((MonoBehaviour)item).transform.localPosition);
                         cells++;
@@ -225,7 +225,7 @@ namespace Tests
                 var board = Board;
                 var hit = At(7, -3);
 
-                var shot = Fire(WorldOf(7, -3), C(4), observer);
+                var shot = Fire(WorldOf(7, -3), ColorOf(4), observer);
 
                 // It took a free cell beside the bubble it hit, on the grid.
                 Assert.NotNull(shot.Hex);
@@ -262,7 +262,7 @@ namespace Tests
                 var observer = new Observer();
                 var store = Open(new SurpriseProgress(0), observer);
 
-                Fire(WorldOf(7, -3), C(4), observer);
+                Fire(WorldOf(7, -3), ColorOf(4), observer);
 
                 // Four of colour 4 (with the star and the bomb) popped, and the bomb took the
                 // colour 3 bubble beside it, which was still held.
@@ -297,7 +297,7 @@ namespace Tests
                 var store = Open(surprise, observer);
 
                 // The pop beside the goal frees it.
-                Fire(WorldOf(3, -1), C(1), observer);
+                Fire(WorldOf(3, -1), ColorOf(1), observer);
 
                 Assert.True(Board.GoalFreed);
                 Assert.True(store.GameEnded);
@@ -332,7 +332,7 @@ namespace Tests
                 Assert.Equal(new[] { SegmentDifficulty.HARD }.Concat(Enumerable.Repeat(SegmentDifficulty.MEDIUM, 9)),
                     Board.Segments.Skip(1).Select(s => s.Difficulty));
 
-                Fire(WorldOf(3, -1), C(1), observer);
+                Fire(WorldOf(3, -1), ColorOf(1), observer);
 
                 Assert.True(store.GameEnded);
                 Assert.Equal(0, store.AvailableBubbles);
@@ -361,7 +361,7 @@ namespace Tests
                 // Alone with one bubble of colour 2 it makes no group.
                 Assert.Empty(Board.MatchGroup(Board.Map.Get(3, -1)));
 
-                Fire(WorldOf(3, -1), C(2), observer);
+                Fire(WorldOf(3, -1), ColorOf(2), observer);
 
                 // Two of colour 2 with the multicolour one make three: they pop, beside the goal.
                 Assert.Equal(3, observer.Last<BubbleAddResultEvent>().PopNum);
