@@ -62,7 +62,7 @@ namespace Tests
         /// hatchling, is open when an earlier session saved it): the game scene opens, builds the
         /// level and shows the team selection.
         /// </summary>
-        static FlyAngryStore Play(int level, params FlierType[] birds)
+        static FlyAngryStore OpenLevel(int level, params FlierType[] birds)
         {
             var saved = PersistentData.Create("1");
             if (level > 1) saved.RegisterCampaignLevel(level, 0, 0);
@@ -79,7 +79,7 @@ namespace Tests
         /// <summary>Starts a level from the map: its birds' portraits tapped into the sling slots, then Play.</summary>
         static FlyAngryStore StartRound(int level, params FlierType[] birds)
         {
-            var store = Play(level, birds);
+            var store = OpenLevel(level, birds);
             foreach (var bird in birds)
                 UserInput.Tap("TeamSelection/Root/Portraits/" + bird);
             UserInput.Tap("TeamSelection/Root/Bars/Play");
@@ -337,7 +337,7 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 Random.InitState(stir);
-                Play(levelId);
+                OpenLevel(levelId);
                 names = Chunks(Object.FindObjectOfType<ChunkManager>());
             });
             return names;
@@ -484,7 +484,7 @@ namespace Tests
         {
             UnityMain.Run(() =>
             {
-                var store = Play(3);
+                var store = OpenLevel(3);
                 var config = FlyAngryConfigurationStore.Instance;
                 var seen = new Observer();
                 store.RegisterObserver(seen);
