@@ -196,8 +196,7 @@ namespace Tests
                         Assert.Equal(cell.Restriction, item.Type);
                         if (item is ColoredBubble)
                             Assert.Equal(ColorOf(cell.RestrictionColorID), ((ColoredBubble)item).Color);
-                        var pos = HexLayout.HexToPixel(board.Layout, item.Hex);
-                        Assert.Equal(pos, ((MonoBehaviour)item).transform.localPosition);
+                        Assert.Equal(HexLayout.HexToPixel(board.Layout, item.Hex), ((MonoBehaviour)item).transform.localPosition);
                         cells++;
                     }
                 }
@@ -230,7 +229,7 @@ namespace Tests
                 // It took a free cell beside the bubble it hit, on the grid.
                 Assert.NotNull(shot.Hex);
                 Assert.Equal(1, Hex.Distance(shot.Hex, hit.Hex));
-                Assert.Equal((Vector3)HexLayout.HexToPixel(board.Layout, shot.Hex), shot.transform.localPosition);
+                Assert.Equal(HexLayout.HexToPixel(board.Layout, shot.Hex), shot.transform.localPosition);
                 // Three of colour 4 popped, the bubble that hung on them fell, the rest stays.
                 var result = observer.Last<BubbleAddResultEvent>();
                 Assert.Equal(3, result.PopNum);
