@@ -192,7 +192,7 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 using var app = StartApp();
-                // Video 112 was watched to about half as a playlist and closed there.
+                // Video 1002 was watched to about half as a playlist and closed there.
                 float saved = WatchAndClose("1002", 0.5f);
                 var store = OpenVideoIsland();
                 Assert.Equal(VideoOpeningContext.CATALOG, store.CurrentContext);
@@ -385,7 +385,7 @@ namespace Tests
             UnityMain.Run(() =>
             {
                 using var app = StartApp();
-                // Video 111 was watched to nearly its end as a playlist.
+                // Video 1001 was watched to nearly its end as a playlist.
                 Assert.True(WatchAndClose("1001", 0.96f) >= 0.95f);
                 var store = OpenVideoIsland();
                 var events = Observe(store);
