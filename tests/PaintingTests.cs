@@ -52,16 +52,6 @@ namespace Tests
             public List<string> Drawings(DrawingCategory category) { return MKExternalInterface.Instance.GetDrawings(category); }
         }
 
-        static Texture2D Blank(int w, int h, Color c)
-        {
-            var t = new Texture2D(w, h);
-            var px = new Color[w * h];
-            for (int k = 0; k < px.Length; k++) px[k] = c;
-            t.SetPixels(px);
-            t.Apply();
-            return t;
-        }
-
         /// <summary>The magic paintings scene, after its first frames. Returns the drawing container.</summary>
         static Transform MagicScene()
         {
@@ -269,11 +259,6 @@ namespace Tests
                 Pencil(2);
                 Assert.Equal(Color.yellow, MPStore.Instance.CurrentColor);
             });
-        }
-
-        static void Set(object o, string field, object value)
-        {
-            o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
         }
 
         /// <summary>The photo scene: store, camera screen, the painting canvas and the photography renderer joining them.</summary>
