@@ -134,11 +134,11 @@ namespace PeldaNor
 
             Vector2 pos = transform.position;
             Vector2 stop = m_Target ? m_Target.point - m_Direction * Radius : pos;
-            Vector2 left = stop - pos;
+            Vector2 remaining = stop - pos;
             float step = Speed * Time.deltaTime;
 
             // Still short of the contact point: keep flying.
-            if (Vector2.Dot(left, m_Direction) > step)
+            if (Vector2.Dot(remaining, m_Direction) > step)
             {
                 transform.position = (Vector3)(pos + m_Direction * step) + Vector3.forward * transform.position.z;
                 return;

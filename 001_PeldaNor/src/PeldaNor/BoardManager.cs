@@ -46,8 +46,8 @@ namespace PeldaNor
         public void GenerateBoard(int numSegCur, int numSegPrev, SegmentDifficulty difficulty, List<Color> colorList, string imageURL, Color familyColor)
         {
             m_ColorList = colorList;
-            var geo = CellRadius / (Mathf.Sqrt(3f) / 2f);
-            Layout = new HexLayout(HexLayout.Flat, new Vector2(geo, geo), Vector2.zero);
+            var hexSize = CellRadius / (Mathf.Sqrt(3f) / 2f);
+            Layout = new HexLayout(HexLayout.Flat, new Vector2(hexSize, hexSize), Vector2.zero);
             Map = new ColoredSegmentedHexMap(HexLayout.Flat, NumSegmentsScreen, colorList);
             Segments = PickSegments(numSegCur, numSegPrev, difficulty);
 
