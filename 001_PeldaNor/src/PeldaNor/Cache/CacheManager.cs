@@ -48,7 +48,7 @@ namespace PeldaNor.Cache
 		/// </summary>
 		public ulong LoadResource(string url, ResourceType type, MKExternal.ResourceCallback onLoaded, MKExternal.FailureCallback onFailure, MKExternal.ProgressCallback onProgress = null, bool storeInCache = true)
 		{
-			return LoadResource(url, (MKExternal.ResourceType)(int)type, onLoaded, onFailure, onProgress, storeInCache);
+			return LoadResource(url, (MKExternal.ResourceType)type, onLoaded, onFailure, onProgress, storeInCache);
 		}
 
 		public bool IsResourceInCache(string url)

@@ -87,7 +87,7 @@ namespace PeldaNor.StoryPlayer {
 			else if (this.Type == StoryActionType.GoToPage)
 			{
 				action = string.IsNullOrEmpty(this.PageId)
-					? (IFluxAction)new STORYPLAYER_START_LOAD_PAGE { PageIndex = this.Page }
+					? new STORYPLAYER_START_LOAD_PAGE { PageIndex = this.Page }
 					: new STORYPLAYER_START_LOAD_PAGE_BY_ID { PageID = this.PageId };
 			}
 			else if (this.Type == StoryActionType.ReloadPage)
