@@ -8,7 +8,7 @@ namespace PeldaNor
 	}
 
 	/// <summary>
-	/// What OPEN_ARVIEW carries: the drawing's printable marker and its animal (moved here from the left-out ARStore.cs).
+	/// What OPEN_ARVIEW carries: the drawing's printable marker and its animal.
 	/// </summary>
 	public class ARPaylod
 	{
