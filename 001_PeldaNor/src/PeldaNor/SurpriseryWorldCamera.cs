@@ -34,7 +34,7 @@ namespace PeldaNor
 		}
 
 		/// <summary>
-		/// The animated flag is not used. The camera jumps straight to the closest zoom and moves
+		/// The applyDelay flag is not used. The camera jumps straight to the closest zoom and moves
 		/// to the item's X and Y.
 		/// </summary>
 		public void FocusOnSurpriseItemRenderer(SurpriseryWorldIslandItemRenderer itemRenderer, bool applyDelay)
