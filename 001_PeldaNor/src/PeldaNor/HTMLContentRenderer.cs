@@ -696,7 +696,7 @@ namespace PeldaNor
 
 		void startListeningStoryWithSpeechRecordedByAvatarWithOwnerID(int avatarOwnerId){
 			// If the owner is the content owner
-			if (avatarOwnerId == -3) {
+			if (avatarOwnerId == AvatarWithOwnerID.DefaultRecordOwnerID) {
 				customSpeech = false;
 				customSpeechAvatar = null;
 			} else {
