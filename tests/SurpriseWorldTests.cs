@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class VersionsTests
+    public class SurpriseWorldTests
     {
         [Fact]
         public void SurpriseWorldCameraSetsTheZoomLimitsAndFocusesAnItem()

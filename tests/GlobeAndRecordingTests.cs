@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class LeftOutTests
+    public class GlobeAndRecordingTests
     {
         const string PlanetCatalog = "{\"result\":{\"timestamp\":\"7\",\"planet\":[{\"content_id\":1,\"latitude\":41.9,\"longitude\":12.5,\"details\":["
             + "{\"content_id\":12,\"title\":\"Rome\",\"seeMoreLinks\":[{\"type\":3,\"link\":\"a.png\"}]},"
