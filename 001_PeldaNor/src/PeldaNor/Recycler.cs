@@ -63,10 +63,10 @@ namespace PeldaNor
                 m_Bin.Add(id, new RecycleQueue(DefaultMaxObjects) );
             }
 
-            m_Bin[id].Enqueue(item);
-
             if (item != null)
             {
+                m_Bin[id].Enqueue(item);
+
                 // Parenting under the inactive RecycleBin hides the item without deactivating it
                 // directly.
                 item.gameObject.transform.SetParent(RecycleBin, false);
