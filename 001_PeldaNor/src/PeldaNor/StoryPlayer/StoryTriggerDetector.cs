@@ -12,7 +12,7 @@ namespace PeldaNor.StoryPlayer
 		public StoryTrigger currentTrigger;
 
 		/// <summary>
-		/// Replaces the trigger on each call. OnEnterPage fires once after Delay seconds through
+		/// Replaces the trigger on each call. OnEnterPage fires once after Delay milliseconds through
 		/// Invoke by method name, so Trigger must keep that name.
 		/// </summary>
 		public void WaitForTrigger (StoryTrigger Trigger)
@@ -20,7 +20,7 @@ namespace PeldaNor.StoryPlayer
 			currentTrigger = Trigger;
 
 			if (Trigger.Type == StoryTriggerType.OnEnterPage)
-				this.Invoke("Trigger", (float)Trigger.Delay);
+				this.Invoke("Trigger", Trigger.DelayInSeconds);
 		}
 
 		public void OnPointerDown(PointerEventData eventData)
