@@ -25,11 +25,11 @@ namespace Forge.Unity.IxraDor
             float randomValue = Random.Range(data.numberOfRightPoseRange.x, data.numberOfRightPoseRange.y);
             randomValue *= gameManager.GetLevelParameters().numberOfRightPoseMultiplier;
 
+            view.SetColliderType(FishView.ColliderType.Pose);
+
             // The count is rounded, so a scaled range such as 1.4 to 2.6 can give 1, 2 or 3 poses;
             // zero skips the loop entirely.
             poseCoroutine = gameManager.StartCoroutine(Pose_Coroutine(Mathf.RoundToInt(randomValue)));
-
-            view.SetColliderType(FishView.ColliderType.Pose);
         }
 
         IEnumerator Pose_Coroutine(int totalNumberOfRightPose)
