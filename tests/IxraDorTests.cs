@@ -203,6 +203,23 @@ namespace Tests
         }
 
         [Fact]
+        public void The_target_waits_its_neutral_pose_with_the_default_collider_and_takes_the_pose_one_in_its_right_pose()
+        {
+            UnityMain.Run(() =>
+            {
+                var r = Play(Boot());
+                Engage(r);
+                var colliderType = typeof(FishView).GetField("colliderType", BindingFlags.NonPublic | BindingFlags.Instance);
+
+                Follow(r);
+                Assert.False(r.Target.IsInRightPose());
+                Assert.Equal(FishView.ColliderType.Default, colliderType.GetValue(r.Target.GetView()));
+                Assert.True(EngineHost.RunUntil(() => r.Target.IsInRightPose(), 100));
+                Assert.Equal(FishView.ColliderType.Pose, colliderType.GetValue(r.Target.GetView()));
+            });
+        }
+
+        [Fact]
         public void An_endless_win_pays_stars_through_the_host_while_the_panel_counts_them_up()
         {
             UnityMain.Run(() =>
