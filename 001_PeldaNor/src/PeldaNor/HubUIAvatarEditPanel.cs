@@ -152,7 +152,7 @@ namespace PeldaNor
             _AvatarEditAnimator.SetBool("Opened", false);
 
             // Reports None only if no other panel has taken the state meanwhile.
-            if (FluxBaseMonoBehaviourStore<HubNavigatorStore>.Instance.CurrentHubScreenState == HubScreenState.None)
+            if (FluxBaseMonoBehaviourStore<HubNavigatorStore>.Instance.CurrentHubScreenState == HubScreenState.AvatarEdit)
                 FluxDispatcher<MKDispatcher>.Instance.Dispatch(new MKHubOpenPanel() { NewState = HubScreenState.None});
         }
 
