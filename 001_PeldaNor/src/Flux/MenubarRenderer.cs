@@ -96,7 +96,7 @@ namespace Flux
         
         public override void Refresh(IFluxEvent refreshEvent)
         {
-            if (m_UMStore.RenderState >= UserManagerRenderState.ChildSettings)
+            if (m_UMStore.RenderState >= UserManagerRenderState.AvatarList)
             {
                 StartCoroutine(SetAnimators("Hidden", false, false, false, false));
 
