@@ -177,10 +177,10 @@ namespace PeldaNor
                 return;
             }
 
-            // The screen lock stays up until OnDateCallback releases it.
+            // The screen lock stays up until OnDateCallback or a cancel releases it.
             StartCoroutine(ShowScreenlock(true));
 
-            UnitySingleton<MessageBox>.Instance.ShowDatePicker("Birthday", m_Date, DateTime.Now.Year, OnDateCallback);
+            UnitySingleton<MessageBox>.Instance.ShowDatePicker("Birthday", m_Date, DateTime.Now.Year, OnDateCallback, () => StartCoroutine(ShowScreenlock(false)));
         }
 
         void OnDateCallback(object payload)
