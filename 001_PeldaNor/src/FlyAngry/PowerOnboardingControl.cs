@@ -27,11 +27,9 @@ namespace FlyAngry
         {
 			_Closing = false;
 			gameObject.SetActive(true);
-            // This lookup runs before the ContainsKey check, so a flier type missing from the list
-            // fails here.
-            OnboardingMessage.text = FlyAngryConfigurationStore.Instance.GetLocalizationText(ImageList[fType].TranslationCode.ToString());
 			if (ImageList.ContainsKey(fType))
 			{
+				OnboardingMessage.text = FlyAngryConfigurationStore.Instance.GetLocalizationText(ImageList[fType].TranslationCode.ToString());
 				OnboardingImage.sprite = ImageList[fType].PowerSprite;
 				OnboardingImage.enabled = true;
 			}
