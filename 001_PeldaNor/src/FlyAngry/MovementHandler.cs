@@ -176,6 +176,8 @@ namespace FlyAngry
         public void OverridePosition(Vector3 pos)
         {
             _CurrentState.Position = pos;
+            // FixedUpdate starts each step from the transform, so the override is set there too.
+            transform.position = pos;
         }
 
         /// <summary>
