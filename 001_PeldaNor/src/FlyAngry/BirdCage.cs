@@ -14,6 +14,9 @@ namespace FlyAngry
 
         public override void Despawn()
         {
+            // A bird still caged (the cage never broke) goes back to the pool with it.
+            if (!Destroyed)
+                FlyAngryStore.Instance.MainPool.Despawn(FlierObject);
             FlierObject = null;
             base.Despawn();
         }
