@@ -237,16 +237,16 @@ namespace GarneLia
                         MKExternal.MKExternalInterface.Instance.UseStars(vehInfo.Cost, "ObdeLia - Unlock Vehicle");
                         PersistentData.UnlockVehicle(vehInfo.VehicleType);
                         MKExternal.MKExternalInterface.Instance.TrackAnalyticsEvent("ObdeLia", "UnlockVehicleWithStars", vehInfo.VehicleType.ToString());
-                        // Unlike the QR path, no CRMainMenuStateChange is emitted here, so
-                        // observers see the new state only on a later change event.
+                        // As on the QR path, the selection and state are set before the menu
+                        // change and the unlock event go out.
+                        SelectedVehicleType = vehInfo.VehicleType;
+                        _PreviousState = CRStartMenuState.CollectionView;
+                        State = CRStartMenuState.CampainView;
+                        EmitChanges(new CRMainMenuStateChange());
                         EmitChanges(new VehicleUnlockedEvent()
                         {
                             VehicleType = vehInfo.VehicleType
                         });
-                       
-                        SelectedVehicleType = vehInfo.VehicleType;
-                        _PreviousState = CRStartMenuState.CollectionView;
-                        State = CRStartMenuState.CampainView;
                        
                     }
                 }
