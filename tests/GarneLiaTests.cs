@@ -111,7 +111,11 @@ namespace Tests
 
                 Tester.Instance.StarCount = 120;
                 UserInput.Tap("Menu/Collection/BlitzSpeeder");
+                var events = new Observer();
+                config.RegisterObserver(events);
                 UserInput.Tap("Menu/VehiclePannel/UnlockPannel/Unlock");
+                // The menu change goes out before the unlock event, as on the QR path.
+                Assert.Equal(new[] { typeof(CRMainMenuStateChange), typeof(VehicleUnlockedEvent) }, events.Seen.Select(e => e.GetType()));
                 Assert.Equal(GameScene.FlierUnlockSceneName, SceneManager.GetActiveScene().name);
                 Assert.Equal(105, MKExternalInterface.Instance.GetStars());
                 Assert.True(Reload(config).IsVehicleUnlocked(VehicleType.BlitzSpeeder));
