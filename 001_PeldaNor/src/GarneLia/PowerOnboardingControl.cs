@@ -31,11 +31,9 @@ namespace GarneLia
         {
             _Closing = false;
             this.gameObject.SetActive(true);
-            // The text lookup indexes ImageList before the ContainsKey check, so the type must
-            // already be a key by this point.
-            this.OnboardingMessage.text = FluxBaseMonoBehaviourStore<CRConfigurationStore>.Instance.GetLocalizationText(this.ImageList[fType].TranslationCode.ToString());
             if (ImageList.ContainsKey(fType))
             {            
+                this.OnboardingMessage.text = FluxBaseMonoBehaviourStore<CRConfigurationStore>.Instance.GetLocalizationText(this.ImageList[fType].TranslationCode.ToString());
                 this.OnboardingImage.sprite = ImageList[fType].PowerSprite;
                 this.OnboardingImage.enabled = true;
             }
