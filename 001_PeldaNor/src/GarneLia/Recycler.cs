@@ -117,9 +117,10 @@ public class Recycler : Singleton<Recycler>
 			return item;
 		}
 		
-		// A new instance does not get the parent and does not get OnSpawned. Only reused items get
-		// those.
-		return UnityEngine.Object.Instantiate(prefab).GetComponent<ISpawnable>();
+		// A new instance gets the parent and OnSpawned as well, as a reused item does.
+		var spawned = UnityEngine.Object.Instantiate(prefab, parent).GetComponent<ISpawnable>();
+		if(spawned != null) spawned.OnSpawned();
+		return spawned;
 	}
 
 	public void Recycle(ISpawnable item)
