@@ -64,14 +64,14 @@ namespace Cynero.MK.Planet
                     {                       
                         _Root.gameObject.SetActive(true);                      
 
-                        _ButtonText.text = _LocContinue;
-                        _ShadowText.text = _LocContinue;
-
                         // Retries the lookup when the string came back empty at Start.
                         if (string.IsNullOrEmpty(_LocContinue))
                         {
                             GetGameStrings();
                         }
+
+                        _ButtonText.text = _LocContinue;
+                        _ShadowText.text = _LocContinue;
 
                         _Animator.SetBool(ANIM_PLANET, false);
                     }
