@@ -190,6 +190,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AResumedTripLabelsTheContinueButtonWithAStringLoadedAfterItsStart()
+        {
+            UnityMain.Run(() =>
+            {
+                var context = Host("UK");
+                WriteSave(context, London, MexicoCity);
+                // The host's strings are there only after the button's first look-up, at its Start.
+                bool loaded = false;
+                MKExternalInterface.Instance.GetLocalizedString = (key, language) => loaded && key == "PLANET_BTN_CONTINUE" ? "Continue" : "";
+                var scene = new PlanetScene();
+                EngineHost.Step();
+                loaded = true;
+                Assert.True(EngineHost.RunUntil(() => scene.Store.CurrentGameState == PlanetGameState.Resume, 10));
+                Assert.True(Get<Button>(scene.Continue, "_Root").gameObject.activeSelf);
+                Assert.Equal("Continue", Get<TMPro.TextMeshProUGUI>(scene.Continue, "_ButtonText").text);
+                Assert.Equal("Continue", Get<TMPro.TextMeshProUGUI>(scene.Continue, "_ShadowText").text);
+            });
+        }
+
+        [Fact]
         public void VehicleDrivesOnLandAndTurnsIntoABoatAtSea()
         {
             UnityMain.Run(() =>
