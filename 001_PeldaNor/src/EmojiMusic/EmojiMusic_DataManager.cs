@@ -336,11 +336,10 @@ namespace EmojiMusic
         /// </summary>
         public void DownloadPlaylist ()
         {
-			RequestManager.OnDownloadTrackListFinished += RequestManagerOnOnDownloadTrackListFinished;     
-            
-            // Once past the last track no request is made, but the handler stays subscribed.
+            // Once past the last track no request is made, and no handler is left subscribed.
             if(trackDownloadIndex < data.playlists[playlistDownloadIndex].tracks.Count)
             {
+                RequestManager.OnDownloadTrackListFinished += RequestManagerOnOnDownloadTrackListFinished;
                 TaltaZo.Singleton<RequestManager>.instance.DownloadTrackList(Macros.territoryCode, Macros.languageCode, data.playlists[playlistDownloadIndex].tracklistID,data.playlists[playlistDownloadIndex].tracks[trackDownloadIndex].track.sevenDigitalTrackIdentifier);                    
 			}
         }
