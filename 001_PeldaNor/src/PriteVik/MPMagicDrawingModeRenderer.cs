@@ -66,6 +66,7 @@ namespace PriteVik
         private float _BgMusicInitialVolume;
         private MPTalkingModel _CurrentTalkingModel;
         private bool _Unregistered;
+        private Coroutine _HideRoutine;
 
         private MPStore _Store;
         #endregion Private Variables
@@ -130,6 +131,12 @@ namespace PriteVik
             {
                 if (_Store.CurrentUIState == MPUIState.Model3D)
                 {
+                    // A Hide still waiting from a close less than 4 s ago would hide the view
+                    // opened again.
+                    if (_HideRoutine != null)
+                    {
+                        StopCoroutine(_HideRoutine);
+                    }
                     _Container3D.gameObject.SetActive(true);
                     StartCoroutine(Show());
                     // Hide deactivates the container after 4 s, so this return keeps the Model3D
@@ -139,7 +146,7 @@ namespace PriteVik
 
                 if (_Store.CurrentUIState == MPUIState.Template)
                 {
-                    StartCoroutine(Hide());
+                    _HideRoutine = StartCoroutine(Hide());
                 }
             }
         }
