@@ -139,8 +139,19 @@ namespace Tests
                 Assert.True(EngineHost.RunUntil(() => page.gameObject.activeSelf && store.CanExecuteActions, 600));
                 Stroke(page, 0.3f);
                 Assert.Equal(2, store.PaintRecorder.StartingSteps.Count);
+                var open3D = PeldaNorPlayer.UserInput.Find("Left/3DSlot/3D");
                 Tap("Left/3DSlot/3D");
                 Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
+
+                // Closed once the model is up, and opened again as soon as the tools are back (3 s), within
+                // 4 s of the close: the 3D view stays up.
+                EngineHost.Run(30);
+                Tap("View3D/BackSlot/Back");
+                Assert.True(EngineHost.RunUntil(() => open3D.activeInHierarchy, 300));
+                PointerInput.Tap(open3D, EngineHost.Step);
+                Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
+                EngineHost.Run(60);
+                Assert.True(pivot.parent.gameObject.activeSelf);
             });
         }
 
