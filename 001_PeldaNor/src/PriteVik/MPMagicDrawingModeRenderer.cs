@@ -67,6 +67,7 @@ namespace PriteVik
         private MPTalkingModel _CurrentTalkingModel;
         private bool _Unregistered;
         private Coroutine _HideRoutine;
+        private Coroutine _ShowRoutine;
 
         private MPStore _Store;
         #endregion Private Variables
@@ -138,7 +139,7 @@ namespace PriteVik
                         StopCoroutine(_HideRoutine);
                     }
                     _Container3D.gameObject.SetActive(true);
-                    StartCoroutine(Show());
+                    _ShowRoutine = StartCoroutine(Show());
                     // Hide deactivates the container after 4 s, so this return keeps the Model3D
                     // and Template cases apart.
                     return;
@@ -146,6 +147,12 @@ namespace PriteVik
 
                 if (_Store.CurrentUIState == MPUIState.Template)
                 {
+                    // A close before the model is up, or before its talking starts, stops both.
+                    if (_ShowRoutine != null)
+                    {
+                        StopCoroutine(_ShowRoutine);
+                    }
+                    CancelInvoke("ToggleAnimalTalkingMode");
                     _HideRoutine = StartCoroutine(Hide());
                 }
             }
