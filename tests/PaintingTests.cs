@@ -148,10 +148,23 @@ namespace Tests
                 EngineHost.Run(30);
                 Tap("View3D/BackSlot/Back");
                 Assert.True(EngineHost.RunUntil(() => open3D.activeInHierarchy, 300));
+                // The cat closed before its talking began (2 s after it showed) does not start talking.
+                Assert.False(talking.IsTalking);
+                Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
                 PointerInput.Tap(open3D, EngineHost.Step);
                 Assert.Equal(MPUIState.Model3D, store.CurrentUIState);
                 EngineHost.Run(60);
                 Assert.True(pivot.parent.gameObject.activeSelf);
+
+                // Opened again, the cat talks; closed while it is still coming (its first 2 s), it does not.
+                Assert.True(EngineHost.RunUntil(() => talking.IsTalking, 300));
+                Tap("View3D/BackSlot/Back");
+                Assert.True(EngineHost.RunUntil(() => open3D.activeInHierarchy, 300));
+                Tap("Left/3DSlot/3D");
+                Tap("View3D/BackSlot/Back");
+                Assert.True(EngineHost.RunUntil(() => open3D.activeInHierarchy, 300));
+                Assert.False(talking.IsTalking);
+                Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
             });
         }
 
