@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Flux;
 using UnityEngine;
 
@@ -30,10 +31,10 @@ namespace PeldaNor.StoryPlayer {
 
 		private IEnumerator LoadRequiredResources(Story story) {
 			currentOperation = new StoryResourceCollectionLoadOperation(
-				imageResourcesToLoad: story.GetPersistentImageResources().ToArray(),
-				audioResourcesToLoad: story.GetPersistentAudioResources().ToArray(),
-				fontResourcesToLoad: story.GetPersistentFontResources().ToArray(),
-				sharedFontCache: SharedFontCache
+				images: story.GetPersistentImageResources().ToArray(),
+				sounds: story.GetPersistentAudioResources().ToArray(),
+				fonts: story.GetPersistentFontResources().ToArray(),
+				FontCache: SharedFontCache
 			);
 
 			while (currentOperation.MoveNext()) yield return null;
